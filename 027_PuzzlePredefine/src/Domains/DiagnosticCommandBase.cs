@@ -1,0 +1,10 @@
+namespace Puzzle.Predefine.Domains
+{
+    /// <summary>
+    /// DiagnosticCommandBase
+    /// </summary>
+    public abstract class DiagnosticCommandBase
+    {
+
+    }
+}

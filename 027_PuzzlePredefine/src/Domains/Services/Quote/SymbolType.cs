@@ -1,0 +1,13 @@
+namespace Puzzle.Predefine.Domains.Services.Quote
+{
+    /// <summary>
+    /// Undefined is 0.
+    /// </summary>
+    public enum SymbolType
+    {
+        Undefined = 0,
+        Stock = 1,
+        Futures = 2,
+        Options = 3
+    }
+}

@@ -1,0 +1,53 @@
+using I4CommonControl;
+using Newtonsoft.Json;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using TCoreAPI;
+using static Order.Define;
+using static I4Framework.Func;
+using static I4Framework.Define;
+using static Order.OrderSetting;
+using static Order.Code;
+using Microsoft.Win32;
+using static Order.Setting;
+using static Order.Func;
+using Xceed.Wpf.Toolkit;
+using System.Windows.Threading;
+using I4Framework;
+using Xceed.Wpf.AvalonDock.Controls;
+using FastOrderBox;
+using static I4Framework.AccountData;
+using Xceed.Wpf.AvalonDock;
+using System.Data.OleDb;
+using FastOrderBox.Class;
+using FastOrderBox.Modules;
+
+namespace Order
+{
+    /// <summary>
+    /// UserControl4.xaml 的互動邏輯
+    /// </summary>
+    public partial class UserControl4 : UserControl
+    {
+        /// <summary>
+        /// Refreshes the shared view so its sorting, filtering and grouping are worked out again.
+        /// Any failure is logged rather than thrown, so the caller carries on.
+        /// </summary>
+        void dt()
+        {
+            try
+            {
+                // The view may not exist yet, and then there is nothing to refresh.
+                if (UserControl5.view != null)
+                {
+                    UserControl5.view.Refresh();
+                }
+            }
+            catch (Exception e1)
+            {
+                SystemLogger(LogStatus.Error, this, new string[] { e1.Message + Environment.NewLine + e1.StackTrace });
+            }
+        }
+    }
+}
