@@ -10,8 +10,9 @@ namespace Xceed.Wpf.Toolkit
     /// <summary>
     /// Holds a nullable value of T, kept within Minimum..Maximum by coercion, and its Text. The
     /// template's PART_Spinner (a ButtonSpinner) steps the value; PART_TextBox edits Text, which is
-    /// parsed back into Value (an empty text gives a null Value; text that does not parse puts the
-    /// text of the current value back).
+    /// parsed into Value as it is typed (an empty text gives a null Value, text that does not parse
+    /// leaves Value as it was). Typed text is left as typed while the box has the focus; otherwise,
+    /// and once the focus leaves, Text shows the value in FormatString.
     /// </summary>
     public abstract class UpDownBase<T> : Control where T : struct, IComparable<T>
     {
@@ -41,6 +42,7 @@ namespace Xceed.Wpf.Toolkit
 
         private ButtonSpinner spinner;
         private bool syncing;
+        private bool parsingText;
 
         protected UpDownBase(T minimum, T maximum)
         {
@@ -149,7 +151,8 @@ namespace Xceed.Wpf.Toolkit
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             UpDownBase<T> upDown = (UpDownBase<T>)d;
-            upDown.SyncTextFromValue();
+            if (!upDown.parsingText)
+                upDown.SyncTextFromValue();
             RoutedPropertyChangedEventArgs<object> args = new RoutedPropertyChangedEventArgs<object>(e.OldValue, e.NewValue);
             args.RoutedEvent = ValueChangedEvent;
             upDown.RaiseEvent(args);
@@ -167,12 +170,27 @@ namespace Xceed.Wpf.Toolkit
                 return;
             string text = ((string)e.NewValue ?? string.Empty).Trim();
             T parsed;
-            if (text.Length == 0)
-                upDown.SetCurrentValue(ValueProperty, null);
-            else if (upDown.TryParse(text, out parsed))
-                upDown.SetCurrentValue(ValueProperty, (T?)parsed);
-            // The value may be unchanged (or clipped to the range): the text shows what it holds.
-            upDown.SyncTextFromValue();
+            upDown.parsingText = true;
+            try
+            {
+                if (text.Length == 0)
+                    upDown.SetCurrentValue(ValueProperty, null);
+                else if (upDown.TryParse(text, out parsed))
+                    upDown.SetCurrentValue(ValueProperty, (T?)parsed);
+            }
+            finally
+            {
+                upDown.parsingText = false;
+            }
+            if (!upDown.IsKeyboardFocusWithin)
+                upDown.SyncTextFromValue();
+        }
+
+        protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnIsKeyboardFocusWithinChanged(e);
+            if (!(bool)e.NewValue)
+                SyncTextFromValue();
         }
 
         protected void SyncTextFromValue()
