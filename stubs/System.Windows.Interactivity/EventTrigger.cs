@@ -16,11 +16,11 @@ namespace System.Windows.Interactivity
     {
         public static readonly DependencyProperty EventNameProperty = DependencyProperty.Register(
             "EventName", typeof(string), typeof(EventTrigger),
-            new FrameworkPropertyMetadata("Loaded", OnSourceChanged));
+            new PropertyMetadata("Loaded", OnSourceChanged));
 
         public static readonly DependencyProperty SourceObjectProperty = DependencyProperty.Register(
             "SourceObject", typeof(object), typeof(EventTrigger),
-            new FrameworkPropertyMetadata(null, OnSourceChanged));
+            new PropertyMetadata(null, OnSourceChanged));
 
         private static readonly MethodInfo OnEventMethod =
             typeof(EventTrigger).GetMethod("OnEventRaised", BindingFlags.NonPublic | BindingFlags.Instance);

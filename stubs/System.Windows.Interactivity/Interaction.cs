@@ -9,11 +9,11 @@ namespace System.Windows.Interactivity
 {
     public static class Interaction
     {
-        // Read through GetTriggers, which creates the collection on first use (XAML adds the
-        // triggers written under <i:Interaction.Triggers> to the collection it returns).
+        // Read through GetTriggers, which creates the collection on first use and attaches it to
+        // the element (XAML adds the triggers written under <i:Interaction.Triggers> to the
+        // collection it returns).
         private static readonly DependencyProperty TriggersStoreProperty = DependencyProperty.RegisterAttached(
-            "TriggersStore", typeof(TriggerCollection), typeof(Interaction),
-            new FrameworkPropertyMetadata(null, OnTriggersStoreChanged));
+            "TriggersStore", typeof(TriggerCollection), typeof(Interaction), new PropertyMetadata(null));
 
         public static TriggerCollection GetTriggers(DependencyObject obj)
         {
@@ -24,18 +24,9 @@ namespace System.Windows.Interactivity
             {
                 triggers = new TriggerCollection();
                 obj.SetValue(TriggersStoreProperty, triggers);
+                triggers.Attach(obj);
             }
             return triggers;
-        }
-
-        private static void OnTriggersStoreChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            TriggerCollection oldTriggers = e.OldValue as TriggerCollection;
-            TriggerCollection newTriggers = e.NewValue as TriggerCollection;
-            if (oldTriggers != null)
-                oldTriggers.Detach();
-            if (newTriggers != null)
-                newTriggers.Attach(d);
         }
     }
 

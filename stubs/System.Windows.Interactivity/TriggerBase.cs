@@ -14,7 +14,7 @@ namespace System.Windows.Interactivity
     public abstract class TriggerBase : Freezable, IAttachedObject
     {
         private static readonly DependencyPropertyKey ActionsPropertyKey = DependencyProperty.RegisterReadOnly(
-            "Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new FrameworkPropertyMetadata(null));
+            "Actions", typeof(TriggerActionCollection), typeof(TriggerBase), new PropertyMetadata(null));
 
         public static readonly DependencyProperty ActionsProperty = ActionsPropertyKey.DependencyProperty;
 
