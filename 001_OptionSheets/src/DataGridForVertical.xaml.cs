@@ -7,7 +7,7 @@ namespace OptionSheets
     using System.Windows.Input;
     using I4Framework;
     using Xceed.Wpf.Toolkit;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     public partial class DataGridForVertical : UserControl
     {
         public QuoteTableVerticalData VerticalQuoteTable = new QuoteTableVerticalData();

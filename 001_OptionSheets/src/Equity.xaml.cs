@@ -1,7 +1,7 @@
 namespace OptionSheets
 {
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using System;
     using System.Linq;
     using System.Windows;

@@ -1,7 +1,7 @@
 using CommonControl;
 using FastOrderBox;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using NewOrderBox;
 using System;
 using System.Collections.Concurrent;

@@ -1,7 +1,7 @@
 using Common;
 using FastSheets;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Controls.Primitives;
 
 namespace OptionSheets

@@ -9,7 +9,7 @@ using System.Windows.Media;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Utilities;
 using Newtonsoft.Json;
 using System.Xml.Linq;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

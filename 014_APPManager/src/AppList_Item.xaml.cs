@@ -17,7 +17,7 @@ using System.Security.Cryptography;
 using System.Diagnostics;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Serializable;
 using Newtonsoft.Json.Linq;
 using APPManager.Download;

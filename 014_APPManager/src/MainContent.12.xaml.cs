@@ -2,7 +2,7 @@ using CefSharp.Wpf;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Wrapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -2,7 +2,7 @@ namespace APPManager
 {
     using APPManager.SystemManager;
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using Microsoft.Win32;
     using Newtonsoft.Json.Linq;
     using System;

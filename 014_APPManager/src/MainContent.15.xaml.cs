@@ -1,6 +1,6 @@
 using CefSharp.Wpf;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Windows.Controls;

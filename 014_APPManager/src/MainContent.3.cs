@@ -17,7 +17,7 @@ using System.Windows.Interop;
 using System.Drawing;
 using System.Net.Sockets;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Controls;
 using Microsoft.Win32;
 using TCoreAPI;

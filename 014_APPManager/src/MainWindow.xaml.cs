@@ -23,7 +23,7 @@ using CefSharp;
 using CefSharp.Wpf;
 using System.Net.NetworkInformation;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Interface;
 using I4Framework.Serializable;
 using I4Framework.Sqlite3;

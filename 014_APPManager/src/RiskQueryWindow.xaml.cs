@@ -1,6 +1,6 @@
 using APPManager.SystemManager;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -12,7 +12,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using TCoreAPI;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using PrismFramework.Services.Model;
 using PrismFramework.Prism.Common.Constants;
 

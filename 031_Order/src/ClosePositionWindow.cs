@@ -12,7 +12,7 @@ using System.Windows.Media.Animation;
 using System.Threading;
 using FastOrderBox;
 using System.Windows.Input;
-using static TCoreAPI.Define;
+using static I4Framework.Define;
 
 namespace Order
 {

@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 using I4Framework.Utilities;
 using I4Framework.UserControls;
 using System.Threading;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Threading;
 using System.Diagnostics;
 

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Threading;
 using System.Windows.Media.Animation;
 using System.Runtime.InteropServices;

@@ -11,7 +11,7 @@ namespace Order
     using System.Collections.Generic;
     using System.Linq;
     using TCoreAPI;
-    using I4Framework.Define;
+    using static I4Framework.Define;
 
     /// <summary>
     /// PositionAssembleSettingWindow.xaml 的互動邏輯

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using Newtonsoft.Json;
 

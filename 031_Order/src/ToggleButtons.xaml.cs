@@ -11,7 +11,7 @@ using System.IO;
 using I4Framework;
 using TCoreAPI;
 using TCTradeWrapperAPILib;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Controls.Primitives;
 using System.Threading;
 using System.Runtime.Serialization.Json;

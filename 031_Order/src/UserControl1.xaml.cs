@@ -10,7 +10,7 @@ using System.IO;
 using System.Windows.Input;
 using System.Threading;
 using System.Windows.Threading;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework;
 using I4Framework.Interface;
 using I4Framework.Utilities;

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace Order
 {

@@ -14,7 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.Define;
+using static I4Framework.Define;
 using TCoreAPI.StructData;
 using TCQuoteWrapperAPILib;
 using static I4Framework.Define;

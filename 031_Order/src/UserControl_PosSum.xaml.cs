@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using CommonControls;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using TCoreAPI;
 using TCTradeWrapperAPILib;

@@ -1,7 +1,7 @@
 namespace Order {
     using CommonControl;
     using I4Framework;
-    using I4Framework.Define;
+    using static I4Framework.Define;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

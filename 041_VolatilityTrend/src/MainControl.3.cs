@@ -17,7 +17,7 @@ using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.TCoreAPI.OTC;
 using TCoreAPI;
 using IQuoteService = Puzzle.Predefine.Interfaces.Services.Quote.IQuoteService;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Puzzle.Predefine.Modals;
 namespace VolatilityTrend
 {

@@ -6,7 +6,7 @@ using Prism.Mvvm;
 using Prism.Commands;
 
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using StrategyMonitor.Models;
 using StrategyMonitor.Views;

@@ -21,7 +21,7 @@ using System.Threading;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using APPManager.Net;
-using I4Framework.Define;
+using static I4Framework.Define;
 using I4Framework.Serializable;
 
 namespace APPManager.Download

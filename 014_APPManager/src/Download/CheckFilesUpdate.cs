@@ -3,7 +3,7 @@ using I4Framework;
 using I4Framework.Serializable;
 using System;
 using System.Threading;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Threading;
 
 namespace APPManager.Download

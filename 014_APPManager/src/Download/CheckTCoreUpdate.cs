@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Windows;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 namespace APPManager.Download
 {

@@ -12,7 +12,7 @@ using RaceCore;
 using CommandHandler;
 using System.ServiceModel;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using APPManager.SystemManager;
 using System.Xml.Serialization;
 using System.IO;

@@ -3,7 +3,7 @@ using APPManager.TWSE3;
 using CefSharp;
 using CefSharp.Wpf;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

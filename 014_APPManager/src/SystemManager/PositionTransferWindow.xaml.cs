@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.ComponentModel;
 
 /// <summary>

@@ -9,7 +9,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Windows.Threading;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 /// <summary>
 /// PriceDisplayWindow.xaml 的互動邏輯

@@ -1,7 +1,7 @@
 using CefSharp;
 using CefSharp.Wpf;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using PopupKeyboard;

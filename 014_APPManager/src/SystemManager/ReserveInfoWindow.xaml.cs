@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Diagnostics;
 using I4Framework;
-using I4Framework.Define;
+using static I4Framework.Define;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Interfaces.Orchestration;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Prism.Events;
 using Puzzle.Interfaces.Widget.Predefine;
 using Puzzle.Predefine.Static;

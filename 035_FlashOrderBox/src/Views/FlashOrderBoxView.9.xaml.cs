@@ -11,7 +11,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
 using Newtonsoft.Json;
-using I4Framework.Define;
+using static I4Framework.Define;
 using FlashOrderBox.DataModels;
 using Puzzle.Predefine.Domains;
 using Prism.Events;
