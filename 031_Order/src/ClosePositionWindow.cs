@@ -121,12 +121,12 @@ namespace Order
         {
             try
             {
-                if (MsgType == (int)TCoreAPI.Define.CodeInfo.FUNCTION_REPLY)
+                if (MsgType == (int)I4Framework.Define.CodeInfo.FUNCTION_REPLY)
                 {
                     switch (MsgCode)
                     {
                         //final connect
-                        case (int)TCoreAPI.Define.CodeInfo.R_REQUEST_SUCCSEED_ENGINE_CONNECT:
+                        case (int)I4Framework.Define.CodeInfo.R_REQUEST_SUCCSEED_ENGINE_CONNECT:
                             //CoreAPI 排除斷線在重線後 Symbol 沒有回補的問題
                             new Thread(() =>
                             {
@@ -206,7 +206,7 @@ namespace Order
                     tick = intUpDown_tick.Value.Value;
                 }
 
-                if (type == (int)TCoreAPI.Define.ORDER_PRICE_TYPE.MARKET)
+                if (type == (int)I4Framework.Define.ORDER_PRICE_TYPE.MARKET)
                 {
                     string no_market_trans = TradeAPI.GetNoMarketTrans(pdata.BrokerID + "-" + pdata.Account, pdata.Symbol);
                     Func.SystemLogger(LogStatus.INFORMATION, this, "[GetNoMarketTrans] brokerid=" + pdata.BrokerID + " account=" + pdata.Account + " symbol=" + pdata.Symbol + " result=" + no_market_trans);
@@ -224,18 +224,18 @@ namespace Order
                 }
 
                 //Order的值 
-                int price_type = (int)TCoreAPI.Define.ORDER_PRICE_TYPE.MARKET;
-                if (type == (int)TCoreAPI.Define.ORDER_PRICE_TYPE.BID)
+                int price_type = (int)I4Framework.Define.ORDER_PRICE_TYPE.MARKET;
+                if (type == (int)I4Framework.Define.ORDER_PRICE_TYPE.BID)
                 {
-                    price_type = (int)TCoreAPI.Define.ORDER_PRICE_TYPE.BID;
+                    price_type = (int)I4Framework.Define.ORDER_PRICE_TYPE.BID;
                 }
-                else if (type == (int)TCoreAPI.Define.ORDER_PRICE_TYPE.ASK)
+                else if (type == (int)I4Framework.Define.ORDER_PRICE_TYPE.ASK)
                 {
-                    price_type = (int)TCoreAPI.Define.ORDER_PRICE_TYPE.ASK;
+                    price_type = (int)I4Framework.Define.ORDER_PRICE_TYPE.ASK;
                 }
-                else if (type == (int)TCoreAPI.Define.ORDER_PRICE_TYPE.MARKET)
+                else if (type == (int)I4Framework.Define.ORDER_PRICE_TYPE.MARKET)
                 {
-                    price_type = (int)TCoreAPI.Define.ORDER_PRICE_TYPE.MARKET;
+                    price_type = (int)I4Framework.Define.ORDER_PRICE_TYPE.MARKET;
                 }
 
                 int qty = 0;
@@ -257,7 +257,7 @@ namespace Order
                     {
                         String extCommands = "CancelCloseWorking=2";
 
-                        int side = (int)TCoreAPI.Define.OP_SIDE.SELL;
+                        int side = (int)I4Framework.Define.OP_SIDE.SELL;
                         // A stock close is held to the available quantity, so asking for more
                         // sends LongAvailable or ShortAvailable instead.
                         if (qty <= pdata.LongAvailable)
@@ -273,7 +273,7 @@ namespace Order
                     {
                         String extCommands = "CancelCloseWorking=2";
 
-                        int side = (int)TCoreAPI.Define.OP_SIDE.BUY;
+                        int side = (int)I4Framework.Define.OP_SIDE.BUY;
                         if (qty <= pdata.ShortAvailable)
                         {
                             CloseStockPosition(pdata, qty, side, price_type, tick, extCommands);
@@ -290,14 +290,14 @@ namespace Order
                     {
                         String extCommands = "CancelCloseWorking=1";
 
-                        int side = (int)TCoreAPI.Define.OP_SIDE.SELL;
+                        int side = (int)I4Framework.Define.OP_SIDE.SELL;
                         CloseFutureOptionPosition(pdata, qty, side, price_type, tick, extCommands);
                     }
                     else
                     {
                         String extCommands = "CancelCloseWorking=1";
 
-                        int side = (int)TCoreAPI.Define.OP_SIDE.BUY;
+                        int side = (int)I4Framework.Define.OP_SIDE.BUY;
                         CloseFutureOptionPosition(pdata, qty, side, price_type, tick, extCommands);
                     }
                 }
@@ -328,13 +328,13 @@ namespace Order
 
                 switch (price_type)
                 {
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.MARKET:
-                        NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.MARKET;
-                        NOP.TimeInForce = (int)TCoreAPI.Define.ORDER_ATTR.IOC;
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.MARKET:
+                        NOP.OrderType = (int)I4Framework.Define.ORDER_COND.MARKET;
+                        NOP.TimeInForce = (int)I4Framework.Define.ORDER_ATTR.IOC;
                         NOP.Price = "0";
                         break;
 
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.BID:
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.BID:
 
                         // Combo index 1, 2 and 3 (ROD, IOC, FOK) is sent as the ORDER_ATTR value
                         // as it stands, so the item order in the XAML has to match that enum.
@@ -345,9 +345,9 @@ namespace Order
 
                         if (tick != 0)
                         {
-                            if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                            if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.CHASE;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.CHASE;
 
                                 TCoreAPI.Util.InstrumentInfo iInfo = TCoreAPI.Util.GetInstrumentInfo(pdata.Symbol);
                                 decimal tickSize;
@@ -362,28 +362,28 @@ namespace Order
                                 string tmpPricechaseEx = step.ToString() + "|" + tick.ToString() + "|1|M";
                                 NOP.ChasePrice = tmpPricechaseEx;
                             }
-                            else if (side == (int)TCoreAPI.Define.OP_SIDE.BUY)
+                            else if (side == (int)I4Framework.Define.OP_SIDE.BUY)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.BBook;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.BBook;
                                 NOP.Synthetic = 1;
                             }
                         }
                         else
                         {
-                            if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                            if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.GO_BLOCK;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.GO_BLOCK;
                                 NOP.Synthetic = 1;
                             }
                             else
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.BBook;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.BBook;
                                 NOP.Synthetic = 1;
                             }
                         }
                         break;
 
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.ASK:
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.ASK:
 
                         if (combobox_tif.SelectedIndex > 0)
                             NOP.TimeInForce = combobox_tif.SelectedIndex;
@@ -392,14 +392,14 @@ namespace Order
 
                         if (tick != 0)
                         {
-                            if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                            if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.BBook;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.BBook;
                                 NOP.Synthetic = 1;
                             }
-                            else if (side == (int)TCoreAPI.Define.OP_SIDE.BUY)
+                            else if (side == (int)I4Framework.Define.OP_SIDE.BUY)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.CHASE;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.CHASE;
                                 TCoreAPI.Util.InstrumentInfo iInfo = TCoreAPI.Util.GetInstrumentInfo(pdata.Symbol);
                                 decimal tickSize;
                                 decimal.TryParse(iInfo.TickSize, out tickSize);
@@ -411,28 +411,28 @@ namespace Order
                         }
                         else //Tick == 0
                         {
-                            if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                            if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.BBook;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.BBook;
                                 NOP.Synthetic = 1;
                             }
                             else
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.GO_BLOCK;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.GO_BLOCK;
                                 NOP.Synthetic = 1;
                             }
                         }
                         break;
 
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.STOP:
-                        NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.STOP;
-                        NOP.TimeInForce = (int)TCoreAPI.Define.ORDER_ATTR.IOC;
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.STOP:
+                        NOP.OrderType = (int)I4Framework.Define.ORDER_COND.STOP;
+                        NOP.TimeInForce = (int)I4Framework.Define.ORDER_ATTR.IOC;
                         NOP.Price = "0";
                         break;
 
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.STOP_LIMIT:
-                        NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.STOP_LIMIT;
-                        NOP.TimeInForce = (int)TCoreAPI.Define.ORDER_ATTR.IOC;
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.STOP_LIMIT:
+                        NOP.OrderType = (int)I4Framework.Define.ORDER_COND.STOP_LIMIT;
+                        NOP.TimeInForce = (int)I4Framework.Define.ORDER_ATTR.IOC;
                         NOP.Price = "0";
                         break;
                 }
@@ -442,14 +442,14 @@ namespace Order
                 // side is the side that closes the position, while NOP.Side is set to the opposite
                 // value and StrategyName to the opposite word, so the two stay paired: a SELL
                 // close is logged as "Sell".
-                if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                 {
-                    NOP.Side = (int)TCoreAPI.Define.OP_SIDE.BUY;
+                    NOP.Side = (int)I4Framework.Define.OP_SIDE.BUY;
                     StrategyName = "Sell";
                 }
-                else if (side == (int)TCoreAPI.Define.OP_SIDE.BUY)
+                else if (side == (int)I4Framework.Define.OP_SIDE.BUY)
                 {
-                    NOP.Side = (int)TCoreAPI.Define.OP_SIDE.SELL;
+                    NOP.Side = (int)I4Framework.Define.OP_SIDE.SELL;
                     StrategyName = "Buy";
                 }
                 StrategyName += " Qty=" + qty;
@@ -473,7 +473,7 @@ namespace Order
                 if (NOP.OrderQty <= 0)
                     return;
 
-                int nRet = TradeAPI.NewOrder2((int)TCoreAPI.Define.PRODUCT_TYPE.STOCK_TW, NOP);
+                int nRet = TradeAPI.NewOrder2((int)I4Framework.Define.PRODUCT_TYPE.STOCK_TW, NOP);
                 Func.SystemLogger(LogStatus.INFORMATION, this, "[New Order] " +
                                  "●[Exchange]" + NOP.Exchange.ToString() +
                                  " ●[Security]" + NOP.Security.ToString() +
@@ -527,8 +527,8 @@ namespace Order
 
                 switch (price_type)
                 {
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.MARKET:
-                        NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.MARKET;
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.MARKET:
+                        NOP.OrderType = (int)I4Framework.Define.ORDER_COND.MARKET;
 
                         //TimeInForce
                         Func.SystemLogger(LogStatus.INFORMATION, this, "[CloseFutureOptionPosition] brokerid=" + BrokerID + " account=" + account + " symbol=" + NOP.Symbol + " GetOrderTypeMatrix start...");
@@ -555,17 +555,17 @@ namespace Order
                         {
                             var temp = dict_orderTypeMatrix["MARKET"];
                             if (temp.Contains("ROD"))
-                                NOP.TimeInForce = (int)TCoreAPI.Define.ORDER_ATTR.ROD;
+                                NOP.TimeInForce = (int)I4Framework.Define.ORDER_ATTR.ROD;
                             else if (temp.Contains("IOC"))
-                                NOP.TimeInForce = (int)TCoreAPI.Define.ORDER_ATTR.IOC;
+                                NOP.TimeInForce = (int)I4Framework.Define.ORDER_ATTR.IOC;
                             else if (temp.Contains("FOK"))
-                                NOP.TimeInForce = (int)TCoreAPI.Define.ORDER_ATTR.FOK;
+                                NOP.TimeInForce = (int)I4Framework.Define.ORDER_ATTR.FOK;
                         }
 
                         NOP.Price = "0";
                         break;
 
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.BID:
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.BID:
 
                         if (combobox_tif.SelectedIndex > 0)
                             NOP.TimeInForce = combobox_tif.SelectedIndex;
@@ -574,9 +574,9 @@ namespace Order
 
                         if (tick != 0)
                         {
-                            if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                            if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.CHASE;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.CHASE;
 
                                 TCoreAPI.Util.InstrumentInfo iInfo = TCoreAPI.Util.GetInstrumentInfo(pdata.Symbol);
                                 decimal tickSize;
@@ -586,28 +586,28 @@ namespace Order
                                 string tmpPricechaseEx = step.ToString() + "|" + tick.ToString() + "|1|M";
                                 NOP.ChasePrice = tmpPricechaseEx;
                             }
-                            else if (side == (int)TCoreAPI.Define.OP_SIDE.BUY)
+                            else if (side == (int)I4Framework.Define.OP_SIDE.BUY)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.BBook;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.BBook;
                                 NOP.Synthetic = 1;
                             }
                         }
                         else
                         {
-                            if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                            if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.GO_BLOCK;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.GO_BLOCK;
                                 NOP.Synthetic = 1;
                             }
                             else
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.BBook;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.BBook;
                                 NOP.Synthetic = 1;
                             }
                         }
                         break;
 
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.ASK:
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.ASK:
 
                         if (combobox_tif.SelectedIndex > 0)
                             NOP.TimeInForce = combobox_tif.SelectedIndex;
@@ -616,14 +616,14 @@ namespace Order
 
                         if (tick != 0)
                         {
-                            if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                            if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.BBook;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.BBook;
                                 NOP.Synthetic = 1;
                             }
-                            else if (side == (int)TCoreAPI.Define.OP_SIDE.BUY)
+                            else if (side == (int)I4Framework.Define.OP_SIDE.BUY)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.CHASE;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.CHASE;
                                 TCoreAPI.Util.InstrumentInfo iInfo = TCoreAPI.Util.GetInstrumentInfo(pdata.Symbol);
                                 decimal tickSize;
                                 decimal.TryParse(iInfo.TickSize, out tickSize);
@@ -635,28 +635,28 @@ namespace Order
                         }
                         else
                         {
-                            if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                            if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.BBook;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.BBook;
                                 NOP.Synthetic = 1;
                             }
                             else
                             {
-                                NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.GO_BLOCK;
+                                NOP.OrderType = (int)I4Framework.Define.ORDER_COND.GO_BLOCK;
                                 NOP.Synthetic = 1;
                             }
                         }
                         break;
 
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.STOP:
-                        NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.STOP;
-                        NOP.TimeInForce = (int)TCoreAPI.Define.ORDER_ATTR.IOC;
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.STOP:
+                        NOP.OrderType = (int)I4Framework.Define.ORDER_COND.STOP;
+                        NOP.TimeInForce = (int)I4Framework.Define.ORDER_ATTR.IOC;
                         NOP.Price = "0";
                         break;
 
-                    case (int)TCoreAPI.Define.ORDER_PRICE_TYPE.STOP_LIMIT:
-                        NOP.OrderType = (int)TCoreAPI.Define.ORDER_COND.STOP_LIMIT;
-                        NOP.TimeInForce = (int)TCoreAPI.Define.ORDER_ATTR.IOC;
+                    case (int)I4Framework.Define.ORDER_PRICE_TYPE.STOP_LIMIT:
+                        NOP.OrderType = (int)I4Framework.Define.ORDER_COND.STOP_LIMIT;
+                        NOP.TimeInForce = (int)I4Framework.Define.ORDER_ATTR.IOC;
                         NOP.Price = "0";
                         break;
                 }
@@ -666,14 +666,14 @@ namespace Order
                 //取得下單文字
                 String StrategyName = "";
 
-                if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                 {
-                    NOP.Side = (int)TCoreAPI.Define.OP_SIDE.BUY;
+                    NOP.Side = (int)I4Framework.Define.OP_SIDE.BUY;
                     StrategyName = "Sell";
                 }
-                else if (side == (int)TCoreAPI.Define.OP_SIDE.BUY)
+                else if (side == (int)I4Framework.Define.OP_SIDE.BUY)
                 {
-                    NOP.Side = (int)TCoreAPI.Define.OP_SIDE.SELL;
+                    NOP.Side = (int)I4Framework.Define.OP_SIDE.SELL;
                     StrategyName = "Buy";
                 }
 
@@ -682,7 +682,7 @@ namespace Order
                 // Covered 3 give normal 7 and covered 3.
                 int normal_qty = 0;
                 int covered_qty = 0;
-                if (side == (int)TCoreAPI.Define.OP_SIDE.SELL)
+                if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                 {
                     normal_qty = pdata.LongAvailable;
                 }
@@ -694,7 +694,7 @@ namespace Order
 
                 Func.SystemLogger(LogStatus.INFORMATION, this, "[CloseFutureOptionPosition] brokerid=" + BrokerID + " account=" + account + " symbol=" + NOP.Symbol + " side=" + side + " qty_normal=" + normal_qty + " qty_covered=" + covered_qty);
 
-                NOP.PositionEffect = (int)TCoreAPI.Define.POSITION_EFFECT.CLOSE;
+                NOP.PositionEffect = (int)I4Framework.Define.POSITION_EFFECT.CLOSE;
                 // The normal close never goes beyond the normal part, e.g. qty 9 with normal 7
                 // sends 7.
                 NOP.OrderQty = Math.Min(normal_qty, qty);
@@ -704,7 +704,7 @@ namespace Order
                 jobject["MSG"] = StrategyName;
                 NOP.UserKey2 = jobject.ToString(Newtonsoft.Json.Formatting.None);//UserKey2存訊息, 避免跟戰略衝突。
 
-                NOP.SlicedType = (int)TCoreAPI.Define.SLICEDTYPE.CANCELALL;
+                NOP.SlicedType = (int)I4Framework.Define.SLICEDTYPE.CANCELALL;
                 NOP.DiscloseQty = 0;
                 NOP.ExtCommands = extCommands;
                 // Both orders need TradeAPI and a quantity above zero; unlike the stock path,
@@ -712,7 +712,7 @@ namespace Order
                 if (TradeAPI != null && NOP.OrderQty > 0)
                 {
                     Func.SystemLogger(LogStatus.INFORMATION, this, "[CloseFutureOptionPosition] brokerid=" + BrokerID + " account=" + account + " symbol=" + NOP.Symbol + " NewOrder2 start...");
-                    int nRet = TradeAPI.NewOrder2((int)TCoreAPI.Define.PRODUCT_TYPE.FUTURE, NOP);
+                    int nRet = TradeAPI.NewOrder2((int)I4Framework.Define.PRODUCT_TYPE.FUTURE, NOP);
                     Func.SystemLogger(LogStatus.INFORMATION, this, "[CloseFutureOptionPosition] brokerid=" + BrokerID + " account=" + account + " symbol=" + NOP.Symbol + " NewOrder2 end...");
 
                     Func.SystemLogger(LogStatus.INFORMATION, this, "[New Order] " +
@@ -754,7 +754,7 @@ namespace Order
                 // less and nothing is sent.
                 if (covered_qty > 0)
                 {
-                    NOP.PositionEffect = (int)TCoreAPI.Define.POSITION_EFFECT.COVERED_CLOSE;
+                    NOP.PositionEffect = (int)I4Framework.Define.POSITION_EFFECT.COVERED_CLOSE;
                     NOP.OrderQty = qty - normal_qty; //下單數量 = 下單總量 - 一般平倉量
 
                     // Appended to the text of the first order, so this message holds both
@@ -764,7 +764,7 @@ namespace Order
                     jobject["MSG"] = StrategyName;
                     NOP.UserKey2 = jobject.ToString(Newtonsoft.Json.Formatting.None);//UserKey2存訊息, 避免跟戰略衝突。
 
-                    NOP.SlicedType = (int)TCoreAPI.Define.SLICEDTYPE.CANCELALL;
+                    NOP.SlicedType = (int)I4Framework.Define.SLICEDTYPE.CANCELALL;
                     NOP.DiscloseQty = 0;
                     NOP.ExtCommands = extCommands;
                     if (TradeAPI != null && NOP.OrderQty > 0)
@@ -793,7 +793,7 @@ namespace Order
                                      " ●[Synthetic]" + NOP.Synthetic.ToString());
 
                         Func.SystemLogger(LogStatus.INFORMATION, this, "[CloseFutureOptionPosition] brokerid=" + BrokerID + " account=" + account + " symbol=" + NOP.Symbol + " NewOrder2 start...");
-                        int nRet = TradeAPI.NewOrder2((int)TCoreAPI.Define.PRODUCT_TYPE.FUTURE, NOP);
+                        int nRet = TradeAPI.NewOrder2((int)I4Framework.Define.PRODUCT_TYPE.FUTURE, NOP);
                         Func.SystemLogger(LogStatus.INFORMATION, this, "[CloseFutureOptionPosition] brokerid=" + BrokerID + " account=" + account + " symbol=" + NOP.Symbol + " NewOrder2 end...");
 
                         if (nRet < 0)
@@ -816,17 +816,17 @@ namespace Order
 
         void btn_market_Click(object sender, RoutedEventArgs e)
         {
-            ClosePosition((int)TCoreAPI.Define.ORDER_PRICE_TYPE.MARKET);
+            ClosePosition((int)I4Framework.Define.ORDER_PRICE_TYPE.MARKET);
         }
 
         void btn_ask_Click(object sender, RoutedEventArgs e)
         {
-            ClosePosition((int)TCoreAPI.Define.ORDER_PRICE_TYPE.ASK);
+            ClosePosition((int)I4Framework.Define.ORDER_PRICE_TYPE.ASK);
         }
 
         void btn_bid_Click(object sender, RoutedEventArgs e)
         {
-            ClosePosition((int)TCoreAPI.Define.ORDER_PRICE_TYPE.BID);
+            ClosePosition((int)I4Framework.Define.ORDER_PRICE_TYPE.BID);
         }
 
         void intUpDown_tick_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)

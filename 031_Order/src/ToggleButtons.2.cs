@@ -197,7 +197,7 @@ namespace Order
 
                 switch (e.DataType)
                 {
-                    case TCoreAPI.Define.ACCOUNT_DATA_TYPE_EXERCISE_STATUS:
+                    case I4Framework.Define.ACCOUNT_DATA_TYPE_EXERCISE_STATUS:
                         {
                             List<LockReportData> list_data = new List<LockReportData>();
                             List<string> del_accMask = new List<string>();
@@ -398,7 +398,7 @@ namespace Order
                         }
                         break;
 
-                    case TCoreAPI.Define.ACCOUNT_DATA_TYPE_COMBINATIONORDER:
+                    case I4Framework.Define.ACCOUNT_DATA_TYPE_COMBINATIONORDER:
                         {
                             List<CombReportData> list_data = new List<CombReportData>();
                             List<string> del_accMask = new List<string>();
