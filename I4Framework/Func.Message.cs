@@ -60,15 +60,15 @@ namespace I4Framework
             }
         }
 
-        public static void SendMessage(object sender, MessageType type, object data, string group)
+        public static void SendMessage(object sender, MessageType type, object data, string msgReceivers)
         {
-            Deliver(sender, type, data, group, DispatcherPriority.Normal, false);
+            Deliver(sender, type, data, msgReceivers, DispatcherPriority.Normal, false);
         }
 
         /// <summary>Delivers through each receiver's dispatcher at the given priority, queued.</summary>
-        public static void SendMessage(object sender, MessageType type, object data, DispatcherPriority priority, string group)
+        public static void SendMessage(object sender, MessageType type, object data, DispatcherPriority priority, string msgReceivers)
         {
-            Deliver(sender, type, data, group, priority, true);
+            Deliver(sender, type, data, msgReceivers, priority, true);
         }
 
         private static void Deliver(object sender, MessageType type, object data, string group, DispatcherPriority priority, bool queued)

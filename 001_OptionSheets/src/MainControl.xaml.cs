@@ -19,7 +19,7 @@ using System.Windows.Threading;
 
 using FastOrderBox;
 using I4Framework;
-using I4Message = I4Framework.Message;
+using static I4Framework.Define;
 using TCommonCSharpAPILib;
 using TCoreAPI;
 using TCTradeWrapperAPILib;

@@ -22,7 +22,6 @@ using NewOrderBox;
 using TuplesNRecords;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
-using static I4Framework.Define.MessageDefine;
 
 namespace OptionSheets
 {

@@ -1,6 +1,5 @@
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Interface;
 using OptionSkew.DataStruct;
 using OptionSkew.Enum;
 using OptionSkew.ViewModels;

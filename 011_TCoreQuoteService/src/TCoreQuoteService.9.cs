@@ -6,8 +6,6 @@ using System.IO.Compression;
 using System.Text.RegularExpressions;
 using CommonServiceLocator;
 using I4Framework;
-using I4Framework.DataSets;
-using I4Framework.Debug;
 using Prism.Events;
 using Prism.Ioc;
 using TCoreAPI;

@@ -157,7 +157,7 @@ namespace APPManager
                         string[] splitValue = tag.Split(',');
                         m_appid = splitValue[0];
                         string appname = splitValue[1];
-                        Serializable.Property<string, string> feedback_map = null;
+                        I4Framework.Serializable.Property<string, string> feedback_map = null;
                         // Only apps other than the manager itself need AppInfo.xml; the manager's
                         // report skips it and gets no feedback paths.
                         if (m_appid.ToLower() != "appmanager")

@@ -1,6 +1,4 @@
 using I4Framework;
-using I4Framework.AppSettings.Structure;
-using I4Framework.UserAccount;
 using ReadINISpace;
 using System;
 using System.Windows;

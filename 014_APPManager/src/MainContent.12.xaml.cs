@@ -3,7 +3,6 @@ using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Wrapper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -88,7 +87,7 @@ namespace APPManager
 
         if ( appId != "Master2" ) //master2 是基於 Master1 的，所以 ServiceKey 跟 Master1 是一樣的，Master2 近來時不需要再驗證一次 ServiceKey，避免第一次驗證不過，第二次會通過。
         {
-          Serializable.Property<string, string> property = Download.AppInfo.GetAppInfoMap ( AppFilesPath + appId + @"\AppInfo.xml", this, true );
+          I4Framework.Serializable.Property<string, string> property = Download.AppInfo.GetAppInfoMap ( AppFilesPath + appId + @"\AppInfo.xml", this, true );
           if ( property != null && property.ContainsKey ( "ServiceKey" ) )
           {
             string AppServiceKey = Common.RSADecrypt ( property["ServiceKey"].ToString () );
@@ -156,7 +155,7 @@ namespace APPManager
 
         if ( !restoreOpenApp && File.Exists ( exeFileName ) )//2015/12/8 增加restoreOpenApp參數判斷
         {
-          Serializable.Property<string, string> appInfo = Download.AppInfo.GetAppInfoMap ( AppFilesPath + appId + @"\AppInfo.xml", this, true );
+          I4Framework.Serializable.Property<string, string> appInfo = Download.AppInfo.GetAppInfoMap ( AppFilesPath + appId + @"\AppInfo.xml", this, true );
 
           string configFilePath = exeFileName + ".config";
 

@@ -3,7 +3,6 @@ using CefSharp.Wpf;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
-using I4Framework.AccountManagement;
 using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

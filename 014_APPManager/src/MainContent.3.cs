@@ -18,7 +18,6 @@ using System.Drawing;
 using System.Net.Sockets;
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Controls;
 using Microsoft.Win32;
 using TCoreAPI;
 using APPManager.APITools;

@@ -22,7 +22,6 @@ using I4Extended;
 using System.ComponentModel;
 
 using NewDM.Protocol.Web.Scale;
-using I4Framework.Web.Scale;
 using Newtonsoft.Json;
 
 using System.Security.Cryptography;

@@ -586,7 +586,7 @@ namespace APPManager
                             // 系統設定讀取語系版本
                             if (lang != "" && Directory.Exists(controller.FullName + @"\" + lang))
                             {
-                                Serializable.Property<string, string> dict = AppInfo.GetAppInfoMap(controller.FullName + @"\" + lang + @"\info.xml", this, false);
+                                I4Framework.Serializable.Property<string, string> dict = AppInfo.GetAppInfoMap(controller.FullName + @"\" + lang + @"\info.xml", this, false);
 
                                 if (dict != null && dict.ContainsKey("NAME") && dict.ContainsKey("COMPONENT"))
                                 {

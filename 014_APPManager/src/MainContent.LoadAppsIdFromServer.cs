@@ -1,6 +1,9 @@
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Util;
+using AppGlobalPermanentProperty = System.String;
+using AppPermanentProperty = System.String;
+using AppCommonProperty = System.Object;
+using AppLanguageProperty = System.Object;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -145,7 +148,7 @@ namespace APPManager
                                     string AppInfo_path = appPath + "\\AppInfo.xml";
                                     if (File.Exists(AppInfo_path))
                                     {
-                                        Serializable.Property<string, string> appInfo_map = Download.AppInfo.GetAppInfoMap(AppInfo_path, this, true);
+                                        I4Framework.Serializable.Property<string, string> appInfo_map = Download.AppInfo.GetAppInfoMap(AppInfo_path, this, true);
                                         if (appInfo_map == null) { continue; }
                                         if (!appInfo_map.ContainsKey("APPVER")) { continue; }
                                         Dictionary<string, string> col = new Dictionary<string, string>();

@@ -24,9 +24,7 @@ using CefSharp.Wpf;
 using System.Net.NetworkInformation;
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Interface;
 using I4Framework.Serializable;
-using I4Framework.Sqlite3;
 using ReadINI;
 
 namespace APPManager

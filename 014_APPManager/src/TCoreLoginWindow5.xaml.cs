@@ -3,6 +3,7 @@ using APPManager.Phone;
 using CefSharp;
 using CefSharp.Wpf;
 using I4Framework;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -154,7 +154,7 @@ namespace UpdateAppManager
 
             if (File.Exists(updateInfoFileName))
             {
-                Serializable.Property<string, string> keyValue_list = ReadUpdateXml();
+                I4Framework.Serializable.Property<string, string> keyValue_list = ReadUpdateXml();
 
                 if (keyValue_list.ContainsKey("AppManagerKey"))
                 {
@@ -2945,9 +2945,9 @@ namespace UpdateAppManager
         [DllImport("EncryptInterface.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern void AesDecryptFile(string encryptFile, string decryptFile, string CryptoKey);
 
-        private static Serializable.Property<string, string> ReadUpdateXml()
+        private static I4Framework.Serializable.Property<string, string> ReadUpdateXml()
         {
-            Serializable.Property<string, string> propertyCollection = new Serializable.Property<string, string>();
+            I4Framework.Serializable.Property<string, string> propertyCollection = new I4Framework.Serializable.Property<string, string>();
             try
             {
                 string fileName = Prop.AppRootPath + @"update.xml";

@@ -14,7 +14,6 @@ using System.Windows.Threading;
 using TCoreAPI;
 using System.IO;
 using System.Runtime.InteropServices;
-using I4Framework.Controls;
 using System.Threading;
 using Xceed.Wpf.Toolkit.PropertyGrid.Converters;
 using System.Windows.Markup;

@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using NewOrderBox;
 using Newtonsoft.Json;
 using I4Framework.Utilities;
-using I4Framework.UserControls;
 using System.Threading;
 using static I4Framework.Define;
 using System.Windows.Threading;

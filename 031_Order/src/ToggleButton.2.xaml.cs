@@ -1,6 +1,7 @@
 using CommonControl;
 using FastOrderBox;
 using I4Framework;
+using static I4Framework.Define;
 using I4Layout;
 using LangInclude;
 using MessageBox.Net;

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using I4Framework;
+using static I4Framework.Define;
 
 namespace Order
 {

@@ -12,7 +12,6 @@ using System.Threading;
 using System.Windows.Threading;
 using static I4Framework.Define;
 using I4Framework;
-using I4Framework.Interface;
 using I4Framework.Utilities;
 using TCTradeWrapperAPILib;
 using CommonControl;

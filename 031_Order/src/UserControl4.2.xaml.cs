@@ -19,10 +19,6 @@ using TCoreAPI.StructData;
 using TCQuoteWrapperAPILib;
 using static I4Framework.Define;
 using static ToggleButtons;
-using MessageBox = I4Framework.MessageBox;
-using MessageBoxButton = I4Framework.MessageBoxButton;
-using MessageBoxImage = I4Framework.MessageBoxImage;
-using MessageBoxResult = I4Framework.MessageBoxResult;
 using Window = System.Windows.Window;
 
 namespace Order

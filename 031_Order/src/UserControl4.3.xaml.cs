@@ -10,7 +10,6 @@ using I4Framework;
 using System.Diagnostics;
 using CommonControl;
 using Newtonsoft.Json.Linq;
-using I4Framework.UserControls;
 
 namespace Order
 {

@@ -17,7 +17,6 @@ using System.Windows.Threading;
 using I4Framework;
 using Xceed.Wpf.AvalonDock.Controls;
 using FastOrderBox;
-using static I4Framework.AccountData;
 using Xceed.Wpf.AvalonDock;
 using System.Data.OleDb;
 using FastOrderBox.Class;

@@ -1,6 +1,5 @@
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Log;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Mvvm;

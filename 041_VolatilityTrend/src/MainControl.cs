@@ -1,5 +1,4 @@
 using I4Framework;
-using I4Framework.Windows;
 using Prism.Commands;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains.Services.Quote;

@@ -15,7 +15,6 @@ using System.Timers;
 using System.Windows.Threading;
 using System.Windows.Data;
 using System.Collections.ObjectModel;
-using I4Framework.View;
 using TCoreAPI;
 
 namespace OptionSheets

@@ -1,5 +1,4 @@
 using I4LSubModule.Global.Command;
-using I4Framework.Helper;
 using PositionModule.ViewModel;
 using Predefine.Common;
 using Prism.Mvvm;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using System.Net;
 using System.IO;
-using I4Framework.Web;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using System.Net.Cache;

@@ -6,7 +6,6 @@ using System.Text;
 
 using System.Net;
 using System.IO;
-using I4Framework.Web;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using I4Framework;

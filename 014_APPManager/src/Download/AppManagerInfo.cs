@@ -8,7 +8,6 @@ using System.Net;
 using System.Text;
 using Newtonsoft.Json;
 
-using I4Framework.Web;
 using Newtonsoft.Json.Linq;
 using System.Diagnostics;
 using I4Framework;

@@ -1,5 +1,4 @@
 using I4Framework;
-using I4Framework.Reference;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Windows;

@@ -1,7 +1,6 @@
 using CefSharp.DevTools.Debugger;
 using FirmOrder;
 using I4Framework;
-using I4Framework.Reference;
 using Newtonsoft.Json.Linq;
 using System;
 using System.ComponentModel;

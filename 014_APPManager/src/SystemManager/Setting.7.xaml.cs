@@ -1,4 +1,5 @@
 using I4Framework;
+using static I4Framework.Define;
 using ReadINI;
 using System;
 using System.IO;

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using I4Framework;
 using static I4Framework.Define;
-using I4Framework.Control;
 using System.Threading;
 using System.Windows.Threading;
 

@@ -1,4 +1,3 @@
-using I4Framework.Extensions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using OrderTicket.ViewModels;

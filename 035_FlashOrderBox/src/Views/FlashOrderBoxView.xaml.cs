@@ -1,6 +1,5 @@
 using FlashOrderBox.DataModels;
 using FlashOrderBox.Report;
-using I4Framework.Services.Symbol;
 using I4Framework.Utilities;
 using Prism.Wpf;
 using Puzzle.Interfaces.DataStructures.Objects;
@@ -24,7 +23,6 @@ using System.Windows.Threading;
 using I4Framework;
 using I4Framework.Utilities;
 using Puzzle.Interfaces.Services.Customs.GlobalConfigs;
-using I4Framework.Model;
 using Puzzle.Models.FlashOrderBox;
 using System.Windows.Media.TextFormatting;
 using Prism.Events;

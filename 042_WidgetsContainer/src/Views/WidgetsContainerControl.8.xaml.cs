@@ -12,8 +12,6 @@ using Puzzle.Interfaces.Infrastructure;
 using WidgetsContainer.HorizontalRadioButton;
 using Puzzle.Viewer.Domains.RTDsetting;
 using WidgetsContainer.Definitions;
-using I4Framework.Predefine.Function;
-using I4Framework.Predefine.Utility;
 using System.Windows.Controls.Primitives;
 using System.Linq;
 using Puzzle.Predefine.Domains.MyApp;
