@@ -65,10 +65,13 @@ namespace I4Framework
                     logConfigured = true;
                     if (LogManager.Configuration == null)
                     {
+                        // The folder is looked up at each write: the host may set Prop's folders
+                        // after the first line was logged.
+                        NLog.LayoutRenderers.LayoutRenderer.Register("i4f-logs", e => Path.Combine(Prop.AppGlobalRootPath, "Logs"));
                         LoggingConfiguration config = new LoggingConfiguration();
                         FileTarget file = new FileTarget("file")
                         {
-                            FileName = Path.Combine(Prop.AppGlobalRootPath, "Logs", "I4Framework_${shortdate}.log"),
+                            FileName = "${i4f-logs}" + Path.DirectorySeparatorChar + "I4Framework_${shortdate}.log",
                             Layout = "${longdate} ${level:uppercase=true} ${logger} ${message}"
                         };
                         config.AddRule(LogLevel.Trace, LogLevel.Fatal, file);
