@@ -45,8 +45,8 @@ namespace I4Framework
         /// <summary>The host's events raised on the apps' I4EventInitialize, and download results.</summary>
         public enum Status
         {
-            Normal, Start, ComponentsReady, MainWindowReady, MainWindowActived, LOADED_AGAIN,
-            LOADED_COMMON_AGAIN, Failed, FAILED, Error, Exception
+            Start, ComponentsReady, MainWindowReady, MainWindowActived, LOADED_AGAIN, LOADED_COMMON_AGAIN,
+            Failed, FAILED, Exception
         }
 
         /// <summary>Names of the start-up settings, given as environment variables to started apps.</summary>
@@ -74,7 +74,7 @@ namespace I4Framework
 
         public enum OP_SIDE { BUY = 1, SELL = 2 }
 
-        public enum ORDER_COND { MARKET = 1, LIMIT = 2, STOP = 3, STOP_LIMIT = 4, CHASE = 5, BBook = 6, GO_BLOCK = 7 }
+        public enum ORDER_COND { MARKET = 1, STOP = 3, STOP_LIMIT = 4, CHASE = 5, BBook = 6, GO_BLOCK = 7 }
 
         /// <summary>The price a close order takes.</summary>
         public enum ORDER_PRICE_TYPE { MARKET = 0, BID = 1, ASK = 2, STOP = 3, STOP_LIMIT = 4 }
@@ -82,13 +82,13 @@ namespace I4Framework
         /// <summary>Time in force: the order of the time-in-force combo items (index 1, 2, 3).</summary>
         public enum ORDER_ATTR { ROD = 1, IOC = 2, FOK = 3 }
 
-        public enum POSITION_EFFECT { OPEN = 0, CLOSE = 1, COVERED_CLOSE = 11 }
+        public enum POSITION_EFFECT { CLOSE = 1, COVERED_CLOSE = 11 }
 
         /// <summary>The function code of NewOrder2: 8 stock, 9 futures and options.</summary>
         public enum PRODUCT_TYPE { STOCK_TW = 8, FUTURE = 9 }
 
         /// <summary>0 a plain order, 1 cancel what is not filled at once.</summary>
-        public enum SLICEDTYPE { NORMAL = 0, CANCELALL = 1 }
+        public enum SLICEDTYPE { CANCELALL = 1 }
 
         public enum TRADE_QUERY { ExeAgreement }
 
@@ -98,15 +98,15 @@ namespace I4Framework
 
         public enum SideEnum { Buy, Sell, Cover }
 
-        /// <summary>Message kinds of the DialogWindow.</summary>
-        public enum DialogType { OK, PopupMessageBox, ConfirmMessageBox, OnOff, MCRunning, LoginDuplicate }
+        /// <summary>Message kinds of the DialogWindow, given to it as int.</summary>
+        public enum DialogType { OK = 0 }
 
         public enum UIDialogType { CLOSE_NO_COVER = 100, CLOSE_NO_COVERED = 101 }
 
-        /// <summary>Dialog kinds given to the DialogWindow as int.</summary>
+        /// <summary>The launcher's DialogWindow kinds (its int type): 4 a loading box with a title, 22 type 22.</summary>
         public static class DiaLogType
         {
-            public const int LOADING = 200;
+            public const int LOADING = 4;
             public const int SHOW22 = 22;
         }
 
