@@ -1,6 +1,5 @@
 using I4Framework;
-using I4Framework.Define;
-using I4Framework.Log;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Mvvm;
