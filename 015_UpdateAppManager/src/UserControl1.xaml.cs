@@ -652,7 +652,7 @@ namespace UpdateAppManager
                                 myClass.Name = "";
                                 myClass.Version = "";
                                 progress.Visibility = Visibility.Collapsed;
-                                myClass.Message = Func.GetResource("UpdateAppManager.k10", "AppManager execute fail!\n[name] not exist!").ToString().Replace("\\n", "\r\n").Replace("[path]", app_manager_exe);
+                                myClass.Message = Func.GetResource("UpdateAppManager.k10", "AppManager execute fail!\n[path] not exist!").ToString().Replace("\\n", "\r\n").Replace("[path]", app_manager_exe);
                             }
                             catch (Exception ex)
                             {
