@@ -1,9 +1,7 @@
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Product;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Enum.Order;
 using Puzzle.Predefine.Interfaces;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,5 @@
 namespace Puzzle.Predefine.Domains
 {
-    namespace Services
-    {
         using System.Collections.Generic;
 
         /// <summary>
@@ -30,5 +28,4 @@ namespace Puzzle.Predefine.Domains
             public decimal Rho { get; set; }
             public decimal Theory { get; set; }
         }
-    }
 }

@@ -1,12 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 
 namespace Puzzle.Predefine.Domains
 {
-    namespace Services.Quote
-    {
         public class VirtualSettlementSymbolInfo : SymbolInfoBase
         {
             public SettlementSymbolInfo SymbolInfo { get; private set; }
@@ -322,5 +321,4 @@ namespace Puzzle.Predefine.Domains
                 return null;
             }
         }
-    }
 }

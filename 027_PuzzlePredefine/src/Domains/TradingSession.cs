@@ -1,4 +1,5 @@
 using Predefine.Utilities;
+using Puzzle.Predefine.Domains.Services.Quote;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using Prism.Events;
 using Prism.Mvvm;
 using Puzzle.Predefine.Constants;
 using Puzzle.Predefine.Domains.Services.Quote;

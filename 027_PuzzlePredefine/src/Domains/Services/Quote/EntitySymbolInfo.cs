@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Puzzle.Predefine.Domains.Services.Quote;
 
-namespace Puzzle.Predefine.Domains.Services.Quote
+namespace Puzzle.Predefine.Domains
 {
     /// <summary>
     /// 类型信息
