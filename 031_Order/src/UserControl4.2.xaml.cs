@@ -14,15 +14,11 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.Define;
+using static I4Framework.Define;
 using TCoreAPI.StructData;
 using TCQuoteWrapperAPILib;
 using static I4Framework.Define;
 using static ToggleButtons;
-using MessageBox = I4Framework.MessageBox;
-using MessageBoxButton = I4Framework.MessageBoxButton;
-using MessageBoxImage = I4Framework.MessageBoxImage;
-using MessageBoxResult = I4Framework.MessageBoxResult;
 using Window = System.Windows.Window;
 
 namespace Order
