@@ -98,8 +98,8 @@ namespace Puzzle.Predefine.Domains
         /// <summary>
         /// Rebuilds every tick point from all sessions. A session's leftover partial interval is
         /// carried into the next session. For example, with 15 minutes and 09:00 to 09:40, points
-        /// 09:00, 09:15 and 09:30 are added, 5 minutes remain, and the next session's first step is
-        /// 10 minutes.
+        /// 09:00, 09:15 and 09:30 are added, 09:30 to 09:40 uses 10 of the 15 minutes, and the next
+        /// session's first step is the 5 that remain.
         /// </summary>
         private void DoExpandDateTime(int interval)
         {
