@@ -21,10 +21,11 @@ namespace Prism.Regions
 
         /// <summary>
         /// One view type per region name (a later registration replaces it), and the controls that
-        /// bear each name, held weakly so that closed windows can go.
+        /// bear each name, held weakly so that closed windows can go. Only the methods that meet a
+        /// control name its type, so registering views needs no WPF control type (as under Mono).
         /// </summary>
         private static readonly Dictionary<string, Type> views = new Dictionary<string, Type>();
-        private static readonly Dictionary<string, List<WeakReference<ContentControl>>> regions = new Dictionary<string, List<WeakReference<ContentControl>>>();
+        private static readonly Dictionary<string, List<WeakReference>> regions = new Dictionary<string, List<WeakReference>>();
 
         public static string GetRegionName(DependencyObject regionTarget)
         {
@@ -43,18 +44,23 @@ namespace Prism.Regions
         public IRegionManager RegisterViewWithRegion(string regionName, Type viewType)
         {
             views[regionName] = viewType;
-            if (regions.TryGetValue(regionName, out List<WeakReference<ContentControl>> controls))
+            if (regions.TryGetValue(regionName, out List<WeakReference> controls))
             {
-                controls.RemoveAll(r => !r.TryGetTarget(out ContentControl _));
-                foreach (WeakReference<ContentControl> reference in controls)
-                {
-                    if (reference.TryGetTarget(out ContentControl control) && control.Content == null)
-                    {
-                        control.Content = CreateView(viewType);
-                    }
-                }
+                Fill(controls, viewType);
             }
             return this;
+        }
+
+        private static void Fill(List<WeakReference> controls, Type viewType)
+        {
+            controls.RemoveAll(r => !r.IsAlive);
+            foreach (WeakReference reference in controls)
+            {
+                if (reference.Target is ContentControl control && control.Content == null)
+                {
+                    control.Content = CreateView(viewType);
+                }
+            }
         }
 
         private static void OnRegionNameChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -63,12 +69,12 @@ namespace Prism.Regions
             {
                 return;
             }
-            if (!regions.TryGetValue(regionName, out List<WeakReference<ContentControl>> controls))
+            if (!regions.TryGetValue(regionName, out List<WeakReference> controls))
             {
-                controls = new List<WeakReference<ContentControl>>();
+                controls = new List<WeakReference>();
                 regions.Add(regionName, controls);
             }
-            controls.Add(new WeakReference<ContentControl>(control));
+            controls.Add(new WeakReference(control));
             if (views.TryGetValue(regionName, out Type viewType))
             {
                 control.Content = CreateView(viewType);
