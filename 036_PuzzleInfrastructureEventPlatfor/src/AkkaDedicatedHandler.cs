@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Puzzle.Interfaces.Diagnostic;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Infrastructure;
@@ -249,28 +248,28 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
         /// </summary>
         public IDedicatedEventService AddTask(string taskUID, Type eventType, Action<string, object, Dictionary<string, object>, Dictionary<string, object>> dedicateTask)
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.AddTaskReg).Add(taskUID, eventType, dedicateTask);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.DedicatedTaskAddOrUpdate).Add(taskUID, eventType, dedicateTask);
             FeedAll(args);
             return this;
         }
 
         public IDedicatedEventService DelTask(string taskUID, Type eventType, Action<string, object, Dictionary<string, object>, Dictionary<string, object>> dedicateTask)
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.RemoveTaskReg).Add(taskUID, eventType, dedicateTask);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.DedicatedTaskDelete).Add(taskUID, eventType, dedicateTask);
             FeedAll(args);
             return this;
         }
 
         public IDedicatedEventService DeleteAll()
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.RemoveAllTaskReg);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.DedicatedTaskDeleteAll);
             FeedAll(args);
             return this;
         }
 
         public IDedicatedEventService RegisterStepTask(Action<string, Dictionary<string, object>, Dictionary<string, object>> stepTask)
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.AddStepTaskReg).RegisterStepTask(stepTask);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskRegister).RegisterStepTask(stepTask);
             FeedAll(args);
 
             return this;
@@ -278,7 +277,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
 
         public IDedicatedEventService UnregisterStepTask(Action<string, Dictionary<string, object>, Dictionary<string, object>> stepTask)
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.AddStepTaskReg).UnregisterStepTask(stepTask);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskUnRegister).UnregisterStepTask(stepTask);
             FeedAll(args);
            
             return this;
@@ -286,7 +285,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
 
         public IDedicatedEventService UnregisterAllStepTask()
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.RemoveStepTaskReg).UnregisterAllStepTask();
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskUnRegisterAll).UnregisterAllStepTask();
             FeedAll(args);
             return this;
         }
