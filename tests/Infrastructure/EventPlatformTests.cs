@@ -86,7 +86,7 @@ namespace Client.Tests.Infrastructure
         {
             var factory = new AkkaDedicatedEventServiceFactory();
             string channel = "Steps_" + Guid.NewGuid().ToString("N");
-            var service = factory.FetchDedicatedEventService(channel, 1, 300, 20);
+            var service = factory.FetchDedicatedEventService(channel, 1, 1000, 20);
             int removedRuns = 0;
             var keptRuns = new CountdownEvent(3);
             Action<string, Dictionary<string, object>, Dictionary<string, object>> removed = (key, cache, shareCache) => Interlocked.Increment(ref removedRuns);
