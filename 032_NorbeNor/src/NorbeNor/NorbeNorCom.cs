@@ -82,7 +82,7 @@ namespace NorbeNor
         /// <summary>
         /// Derives the request port from the system name so each system has a fixed port without
         /// configuration: 50000 plus the sum of the UTF-16 code units of "&lt;name&gt;-Trade". For
-        /// "A" the text "A-Trade" sums to 600, giving port 50600.
+        /// "A" the text "A-Trade" sums to 606, giving port 50606.
         /// </summary>
         private int GetPort(string strSystemName)
         {
@@ -283,10 +283,8 @@ namespace NorbeNor
         {
             if (SystemName.Length == 0)
             {
-                // DelTCore removes entries from dictTCoreSystem while this loop enumerates it, and
-                // Dictionary enumeration throws after such a change, so the logout-all path cannot
-                // pass the first system.
-                foreach (var item in dictTCoreSystem)
+                // Loops over a copy, because DelTCore removes entries from dictTCoreSystem.
+                foreach (var item in dictTCoreSystem.ToList())
                 {
                     SystemName = item.Key;
                     var sock = GetTCore(SystemName);
