@@ -50,8 +50,8 @@ namespace APPManager
     {
         public static MainContent self = null;
         public static MemberLoginAPI memberAPI = null;
-        public static TradeAccount TradeAccountAPI = null;
-        public static QuoteAccount QuoteAccountAPI = null;
+        public static TCTradeAccountAPILib.TradeAccount TradeAccountAPI = null;
+        public static TCQuoteAccountAPILib.QuoteAccount QuoteAccountAPI = null;
         public static QuoteAdvAPI QuoteAdvAPI = null;
         public static TradeAdvAPI TradeAdvAPI = null;
         public static TCQuoteAPIEx QuoteAPI = null;

@@ -83,13 +83,13 @@ namespace GreeksCalculators
                         // The method is invoked through reflection as a static member of this
                         // type, with a null target.
                         QuoteAPI = (TCQuoteWrapperAPILib.TCQuoteAPIEx)this.GetType().InvokeMember("GetQuoteAPIFromCLSID", System.Reflection.BindingFlags.InvokeMethod, null, null, null); 
-                        QuoteAPI.OnCommandMsg += new TCQuoteWrapperAPILib.IQWTCQuoteAPIExEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg); 
-                        QuoteAPI.OnQuoteData += new TCQuoteWrapperAPILib.IQWTCQuoteAPIExEvents_OnQuoteDataEventHandler(QuoteAPI_OnQuoteData); 
-                        QuoteAPI.OnSymbolClassificationsUpdate += new TCQuoteWrapperAPILib.IQWTCQuoteAPIExEvents_OnSymbolClassificationsUpdateEventHandler(QuoteAPI_OnSymbolClassificationsUpdate); 
+                        QuoteAPI.OnCommandMsg += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnCommandMsgEventHandler(QuoteAPI_OnCommandMsg); 
+                        QuoteAPI.OnQuoteData += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnQuoteDataEventHandler(QuoteAPI_OnQuoteData); 
+                        QuoteAPI.OnSymbolClassificationsUpdate += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnSymbolClassificationsUpdateEventHandler(QuoteAPI_OnSymbolClassificationsUpdate); 
                         // "GREEKS.RETURN" carries the calculation replies handled in
                         // QuoteAPI_OnSetTopic.
                         QuoteAPI.TopicSub("GREEKS.RETURN"); 
-                        QuoteAPI.OnSetTopic += new TCQuoteWrapperAPILib.IQWTCQuoteAPIExEvents_OnSetTopicEventHandler(QuoteAPI_OnSetTopic);
+                        QuoteAPI.OnSetTopic += new TCQuoteWrapperAPILib._ITCQuoteAPIExEvents_OnSetTopicEventHandler(QuoteAPI_OnSetTopic);
                     }));
                 }).Start();
             }
@@ -103,7 +103,7 @@ namespace GreeksCalculators
                 {
                     this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(delegate
                     {
-                        QuoteAdvAPI.OnCommandMsg += new TCQuoteAdvAPILib.IQWTCQuoteAdvAPIEvents_OnCommandMsgEventHandler(QuoteAdvAPI_OnCommandMsg);                         
+                        QuoteAdvAPI.OnCommandMsg += new TCQuoteAdvAPILib._IQuoteAdvAPIEvents_OnCommandMsgEventHandler(QuoteAdvAPI_OnCommandMsg);                         
                     }));
                 }).Start();
             }

@@ -1,0 +1,162 @@
+// Stands in for the trading server's client library TCMemberLoginAPILib (a COM library not served here):
+// the member sign-in service, written from this program's callers. It connects nowhere, checks no
+// password and keeps none, and grants no app service key, permission or membership: every
+// licence, service-key and expiry check of the program stays in force.
+using System.Collections.Generic;
+
+namespace TCMemberLoginAPILib
+{
+    public delegate void _IMemberLoginAPIEvents_OnCommandMsgEventHandler(int MsgType, int MsgCode, string MsgString);
+    public delegate void _IMemberLoginAPIEvents_OnSetTopicEventHandler(string strTopic, int lParam, string strParam, ref object pvParam);
+    public delegate void _IMemberLoginAPIEvents_OnMemberStatusEventHandler(string MemberID, int Status);
+    public delegate void _IMemberLoginAPIEvents_OnGeneralServiceUpdateEventHandler();
+
+    /// <summary>
+    /// The member client. A connect reports itself connected; trade accounts handed to it are
+    /// kept (without their passwords); general-service values set on it are kept and read back;
+    /// a topic published on it reaches its own subscribers of that topic.
+    /// </summary>
+    public class MemberLoginAPI
+    {
+        public enum MsgTypeDef
+        {
+            MSG_CONNECT_MESSAGE = 1,
+            MSG_SERVICE_MESSAGE = 2,
+        }
+
+        public enum ConnectMessage
+        {
+            CONNECT_STATUS_DISCONNECTED = 0,
+            CONNECT_STATUS_CONNECTED = 1,
+            COMMAND_SERVER_DOWN = 2,
+            COMMAND_RPT_TO_APP_START = 3,
+            COMMAND_RPT_TO_APP_STOP = 4,
+        }
+
+        public enum MemberStatus
+        {
+            MEMBER_DISCONNECTED = 0,
+            MEMBER_CONNECTED = 1,
+        }
+
+        public enum ReturnCodeDef
+        {
+            TCORE_NO_ERROR = 0,
+        }
+
+        public event _IMemberLoginAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
+        public event _IMemberLoginAPIEvents_OnSetTopicEventHandler OnSetTopic;
+        public event _IMemberLoginAPIEvents_OnMemberStatusEventHandler OnMemberStatus;
+        public event _IMemberLoginAPIEvents_OnGeneralServiceUpdateEventHandler OnGeneralServiceUpdate;
+
+        private readonly object _lock = new object();
+        private readonly HashSet<string> _topics = new HashSet<string>();
+        private readonly Dictionary<string, string> _services = new Dictionary<string, string>();
+        private readonly List<KeyValuePair<string, string>> _tradeAccounts = new List<KeyValuePair<string, string>>();
+
+        private string _hostAddress;
+        private string _systemName;
+        private bool _isConnected;
+
+        /// <summary>Records where the code would connect and reports the connection.</summary>
+        public int Connect(string hostAddress, string systemName)
+        {
+            _hostAddress = hostAddress;
+            _systemName = systemName;
+            _isConnected = true;
+            OnCommandMsg?.Invoke((int)MsgTypeDef.MSG_CONNECT_MESSAGE, (int)ConnectMessage.CONNECT_STATUS_CONNECTED, "");
+            return (int)ReturnCodeDef.TCORE_NO_ERROR;
+        }
+
+        public void Disconnect()
+        {
+            if (!_isConnected) return;
+            _isConnected = false;
+            OnCommandMsg?.Invoke((int)MsgTypeDef.MSG_CONNECT_MESSAGE, (int)ConnectMessage.CONNECT_STATUS_DISCONNECTED, "");
+        }
+
+        /// <summary>Closing the trading core: the same as a disconnect here.</summary>
+        public void CoreQuit()
+        {
+            Disconnect();
+        }
+
+        /// <summary>
+        /// Signs the member in as the ID handed (no password is asked or checked): raises
+        /// OnMemberStatus with MEMBER_CONNECTED. This is how a test or a host drives sign-in.
+        /// </summary>
+        public void SignIn(string memberID)
+        {
+            OnMemberStatus?.Invoke(memberID, (int)MemberStatus.MEMBER_CONNECTED);
+        }
+
+        /// <summary>Keeps a trade account for the member; the password is neither checked nor kept.</summary>
+        public void AddTradeAccount(string brokerID, string account, string password, int flag)
+        {
+            lock (_lock)
+            {
+                RemoveAccount(brokerID, account);
+                _tradeAccounts.Add(new KeyValuePair<string, string>(brokerID, account));
+            }
+        }
+
+        public void RemoveTradeAccount(string brokerID, string account)
+        {
+            lock (_lock) RemoveAccount(brokerID, account);
+        }
+
+        private void RemoveAccount(string brokerID, string account)
+        {
+            _tradeAccounts.RemoveAll(kv => kv.Key == brokerID && kv.Value == account);
+        }
+
+        /// <summary>Keeps a general-service value (passwords among them are not kept) and tells of the change.</summary>
+        public void SetGeneralService(string name, string value)
+        {
+            if (name != null && name.EndsWith("Password")) return;
+            lock (_lock) _services[name] = value;
+            OnGeneralServiceUpdate?.Invoke();
+        }
+
+        /// <summary>A value set before, or "" (the server's own services are not here).</summary>
+        public string GetGeneralService(string name)
+        {
+            lock (_lock) return _services.TryGetValue(name ?? "", out var v) ? v : "";
+        }
+
+        /// <summary>No app service key is granted: the list is empty.</summary>
+        public string GetAppServiceKeyList(string appID) => "";
+
+        /// <summary>No permission is granted, so there is no expiry date: "".</summary>
+        public string GetPermissionExpire(int permission) => "";
+
+        /// <summary>
+        /// The server's password encoding is not here and no password is kept or sent: every
+        /// character encodes to "*".
+        /// </summary>
+        public string IceEncode(sbyte value) => "*";
+
+        public void TopicSub(string topic)
+        {
+            lock (_lock) _topics.Add(topic);
+        }
+
+        /// <summary>A published topic reaches the subscribers of this object that took it.</summary>
+        public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
+        {
+            bool subscribed;
+            lock (_lock) subscribed = _topics.Contains(topic);
+            if (subscribed)
+                OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+        }
+
+        // COM lets a caller leave out "ref" on the last parameter; these take such calls.
+        public void TopicPublish(string topic, int lParam, string strParam, object pvParam) => TopicPublish(topic, lParam, strParam, ref pvParam);
+        public void DoSomething(int funcType, int param1, string param2, object param3) => DoSomething(funcType, param1, param2, ref param3);
+
+        /// <summary>Commands to the trading core (lock screen, explorer, DRM query, ...); none is answered here.</summary>
+        public void DoSomething(int funcType, int param1, string param2, ref object param3)
+        {
+        }
+    }
+}

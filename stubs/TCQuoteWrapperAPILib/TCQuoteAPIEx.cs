@@ -1,0 +1,179 @@
+// Stands in for the trading server's client library TCQuoteWrapperAPILib (a COM library not served here):
+// written from this program's callers; it connects nowhere and invents no market data.
+using System.Collections.Generic;
+
+namespace TCQuoteWrapperAPILib
+{
+    // The event delegates OnCommandMsg, OnQuoteData, OnSetTopic and OnSymbolClassificationsUpdate
+    // are the interop fragment that part 005 holds (005_GreeksCalculators/src/TCQuoteWrapperAPILib),
+    // built into this project.
+    public delegate void _ITCQuoteAPIExEvents_OnGeneralQueryReturnEventHandler(int lIndex, string strQueryName, ref object varQueryResult);
+    public delegate void _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler(string strQueryName, string strData);
+    public delegate void _ITCQuoteAPIExEvents_OnUserAppConfigEventHandler(string queryKey, string appConfig);
+    public delegate void _ITCQuoteAPIExEvents_OnSymbolLookupUpdateEventHandler();
+    public delegate void _ITCQuoteAPIExEvents_OnInstrumentInfoUpdateEventHandler();
+    public delegate void _ITCQuoteAPIExEvents_OnProductCurrencyUpdateEventHandler();
+
+    /// <summary>
+    /// The quote client. It keeps the subscriptions, topics and user settings it is handed and
+    /// answers from them: a connect reports itself connected, a history request is answered with
+    /// an empty series for the symbol and range asked, a published topic reaches this object's
+    /// own subscribers. Live quotes and Greeks come only through <see cref="PushQuoteData"/>.
+    /// </summary>
+    public class TCQuoteAPIEx
+    {
+        public event _ITCQuoteAPIExEvents_OnCommandMsgEventHandler OnCommandMsg;
+        public event _ITCQuoteAPIExEvents_OnQuoteDataEventHandler OnQuoteData;
+        public event _ITCQuoteAPIExEvents_OnSetTopicEventHandler OnSetTopic;
+        public event _ITCQuoteAPIExEvents_OnSymbolClassificationsUpdateEventHandler OnSymbolClassificationsUpdate;
+        public event _ITCQuoteAPIExEvents_OnGeneralQueryReturnEventHandler OnGeneralQueryReturn;
+        public event _ITCQuoteAPIExEvents_OnUserConfigUpdateEventHandler OnUserConfigUpdate;
+        public event _ITCQuoteAPIExEvents_OnUserAppConfigEventHandler OnUserAppConfig;
+        public event _ITCQuoteAPIExEvents_OnSymbolLookupUpdateEventHandler OnSymbolLookupUpdate;
+        public event _ITCQuoteAPIExEvents_OnInstrumentInfoUpdateEventHandler OnInstrumentInfoUpdate;
+        public event _ITCQuoteAPIExEvents_OnProductCurrencyUpdateEventHandler OnProductCurrencyUpdate;
+
+        private readonly object _lock = new object();
+        private readonly Dictionary<int, Dictionary<string, DataParameters>> _subscriptions = new Dictionary<int, Dictionary<string, DataParameters>>();
+        private readonly HashSet<string> _topics = new HashSet<string>();
+        private readonly Dictionary<string, string> _userConfig = new Dictionary<string, string>();
+        private readonly HashSet<string> _userConfigSubs = new HashSet<string>();
+
+        private string _hostAddress;
+        private string _systemName;
+        private bool _isConnected;
+
+        /// <summary>Records where the code would connect and reports the connection (type 2, code 1).</summary>
+        public int Connect(string hostAddress, string systemName, string serviceKey, int connectType)
+        {
+            _hostAddress = hostAddress;
+            _systemName = systemName;
+            _isConnected = true;
+            OnCommandMsg?.Invoke((int)eSYSTEM_MESSAGE_TYPE.STM_CONNECTION, (int)eSYSTEM_MESSAGE_CONNECTION.STE_CONNECTION, "");
+            return 0;
+        }
+
+        public void Disconnect()
+        {
+            if (!_isConnected) return;
+            _isConnected = false;
+            lock (_lock) { _subscriptions.Clear(); _topics.Clear(); }
+            OnCommandMsg?.Invoke((int)eSYSTEM_MESSAGE_TYPE.STM_CONNECTION, (int)eSYSTEM_MESSAGE_CONNECTION.STE_DISCONNECT, "");
+        }
+
+        /// <summary>
+        /// Keeps the subscription. A history request (types 2 to 5, 9, 10, 700) is answered at once
+        /// with an empty series for the symbol and range asked; live data types wait for a push.
+        /// </summary>
+        public void SubQuote(int dataType, DataParameters param)
+        {
+            if (param == null) return;
+            lock (_lock)
+            {
+                if (!_subscriptions.TryGetValue(dataType, out var bySymbol))
+                    _subscriptions[dataType] = bySymbol = new Dictionary<string, DataParameters>();
+                bySymbol[param.Symbol ?? ""] = param;
+            }
+            object series = null;
+            switch (dataType)
+            {
+                case 2: case 10: case 700:
+                    series = new TimeAndSales { Symbol = param.Symbol, StartTime = param.StartTime, EndTime = param.EndTime };
+                    break;
+                case 3:
+                    series = new PriceByVolume { Symbol = param.Symbol, StartTime = param.StartTime, EndTime = param.EndTime };
+                    break;
+                case 4: case 5: case 9:
+                    series = new TechanicalAnalysis { Symbol = param.Symbol, StartTime = param.StartTime, EndTime = param.EndTime };
+                    break;
+            }
+            if (series != null)
+                OnQuoteData?.Invoke(param.SecurityType, dataType, series);
+        }
+
+        public void UnsubQuote(int dataType, DataParameters param)
+        {
+            if (param == null) return;
+            lock (_lock)
+            {
+                if (_subscriptions.TryGetValue(dataType, out var bySymbol))
+                    bySymbol.Remove(param.Symbol ?? "");
+            }
+        }
+
+        /// <summary>
+        /// Hands a quote, Greeks or user-defined item to the subscribers as the server would
+        /// (for tests, and for a feed that a machine may have); the stand-in makes none itself.
+        /// </summary>
+        public void PushQuoteData(int symbolType, int dataType, object quoteData)
+        {
+            OnQuoteData?.Invoke(symbolType, dataType, quoteData);
+        }
+
+        public void TopicSub(string topic)
+        {
+            lock (_lock) _topics.Add(topic);
+        }
+
+        public void TopicUnsub(string topic)
+        {
+            lock (_lock) _topics.Remove(topic);
+        }
+
+        /// <summary>A published topic reaches the subscribers of this object that took it.</summary>
+        public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
+        {
+            bool subscribed;
+            lock (_lock) subscribed = _topics.Contains(topic);
+            if (subscribed)
+                OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+        }
+
+        /// <summary>Keeps a user setting and tells the subscribers of its query name.</summary>
+        public void SetUserConfig(string queryName, int type, string data)
+        {
+            bool subscribed;
+            lock (_lock)
+            {
+                _userConfig[queryName] = data;
+                subscribed = _userConfigSubs.Contains(queryName);
+            }
+            if (subscribed)
+                OnUserConfigUpdate?.Invoke(queryName, data);
+        }
+
+        public void SubUserConfig(string queryName, int funcCode)
+        {
+            lock (_lock) _userConfigSubs.Add(queryName);
+        }
+
+        /// <summary>Answers with the setting kept under the query name, if there is one.</summary>
+        public void QueryUserConfig(string queryName, int funcCode)
+        {
+            string data;
+            lock (_lock)
+                if (!_userConfig.TryGetValue(queryName, out data)) return;
+            OnUserConfigUpdate?.Invoke(queryName, data);
+        }
+
+        /// <summary>A query goes to the server; with none here it is not answered.</summary>
+        public int GeneralQuery(int index, string queryName, string queryParam, int contentEncodeType, string accountMask)
+        {
+            return 0;
+        }
+
+        public void DoSomething(int funcType, int param1, string param2, ref object param3)
+        {
+        }
+
+        // Symbol lookups: the stand-in holds no symbol database, so every answer is empty.
+        public string GetSymbolClassifications(string classify, string exchange, string symbol, string month, string callPut) => "";
+        public string GetSymbolName(string symbol) => "";
+        public string GetExpirationDate(string symbol) => "";
+        public string GetProductCurrency(string symbol) => "";
+        public string GetCurrencyExchangeRate(string currency) => "";
+
+        /// <summary>No holiday calendar here: 0, not a holiday.</summary>
+        public int isHoliday(string date, string symbol) => 0;
+    }
+}

@@ -1,0 +1,275 @@
+// Stands in for the trading server's client library TCTradeWrapperAPILib (a COM library not served here):
+// written from this program's callers; it connects nowhere and fills no order.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace TCTradeWrapperAPILib
+{
+    public delegate void _ITCTradeAPIEventsEx_OnCommandMsgEventHandler(int MsgType, int MsgCode, string MsgString);
+    public delegate void _ITCTradeAPIEventsEx_OnExecutionReportEventHandler(string strReportID);
+    public delegate void _ITCTradeAPIEventsEx_OnFilledReportEventHandler(string strReportID);
+    public delegate void _ITCTradeAPIEventsEx_OnExecTCReportEventHandler(string strReportID);
+    public delegate void _ITCTradeAPIEventsEx_OnReportResetEventHandler();
+    public delegate void _ITCTradeAPIEventsEx_OnAccountUpdateEventHandler(int nType, string strAcctMask, int nCount);
+    public delegate void _ITCTradeAPIEventsEx_OnExtendReportEventHandler(int nType, string strReportData);
+    public delegate void _ITCTradeAPIEventsEx_OnGeneralQueryReturnEventHandler(int lIndex, string strQueryName, ref object varQueryResult);
+    public delegate void _ITCTradeAPIEventsEx_OnSetTopicEventHandler(string strTopic, int lParam, string strParam, ref object pvParam);
+    public delegate void _ITCTradeAPIEventsEx_OnUserAppConfigEventHandler(string queryKey, string appConfig);
+    public delegate void _ITCTradeAPIEventsEx_OnInstrumentInfoUpdateEventHandler();
+    public delegate void _ITCTradeAPIEventsEx_OnPositionTrackerEventHandler();
+
+    /// <summary>
+    /// The order client. It keeps the orders it is handed as reports and tells of each change
+    /// through OnExecutionReport: a new order stands placed (ExecType 0) with its whole quantity
+    /// left, a cancel cancels it (ExecType 2), a replace changes it. It makes no fill. Account,
+    /// position and margin data come only through <see cref="PushAccountData"/>.
+    /// </summary>
+    public class CTCTradeAPIEx
+    {
+        public event _ITCTradeAPIEventsEx_OnCommandMsgEventHandler OnCommandMsg;
+        public event _ITCTradeAPIEventsEx_OnExecutionReportEventHandler OnExecutionReport;
+        public event _ITCTradeAPIEventsEx_OnFilledReportEventHandler OnFilledReport;
+        public event _ITCTradeAPIEventsEx_OnExecTCReportEventHandler OnExecTCReport;
+        public event _ITCTradeAPIEventsEx_OnReportResetEventHandler OnReportReset;
+        public event _ITCTradeAPIEventsEx_OnAccountUpdateEventHandler OnAccountUpdate;
+        public event _ITCTradeAPIEventsEx_OnExtendReportEventHandler OnExtendReport;
+        public event _ITCTradeAPIEventsEx_OnGeneralQueryReturnEventHandler OnGeneralQueryReturn;
+        public event _ITCTradeAPIEventsEx_OnSetTopicEventHandler OnSetTopic;
+        public event _ITCTradeAPIEventsEx_OnUserAppConfigEventHandler OnUserAppConfig;
+        public event _ITCTradeAPIEventsEx_OnInstrumentInfoUpdateEventHandler OnInstrumentInfoUpdate;
+        public event _ITCTradeAPIEventsEx_OnPositionTrackerEventHandler OnPositionTracker;
+
+        private readonly object _lock = new object();
+        private readonly List<RPTExecutionReport> _reports = new List<RPTExecutionReport>();
+        private readonly Dictionary<string, RPTExecutionReport> _reportById = new Dictionary<string, RPTExecutionReport>();
+        private readonly Dictionary<string, int> _orderActions = new Dictionary<string, int>();
+        private readonly Dictionary<int, List<KeyValuePair<string, object>>> _accountData = new Dictionary<int, List<KeyValuePair<string, object>>>();
+        private readonly HashSet<string> _topics = new HashSet<string>();
+        private int _nextReportId;
+
+        private string _hostAddress;
+        private string _systemName;
+        private bool _isConnected;
+
+        /// <summary>Records where the code would connect and reports the connection (type 2, code 1).</summary>
+        public int Connect(string hostAddress, string systemName, string serviceKey, int connectType)
+        {
+            _hostAddress = hostAddress;
+            _systemName = systemName;
+            _isConnected = true;
+            OnCommandMsg?.Invoke(2, 1, "");
+            return 0;
+        }
+
+        public void Disconnect()
+        {
+            if (!_isConnected) return;
+            _isConnected = false;
+            OnCommandMsg?.Invoke(2, 0, "");
+        }
+
+        /// <summary>
+        /// Takes a NOPStock or NOPFutOpt, keeps it as a placed report and returns 0; anything
+        /// else is refused with -1.
+        /// </summary>
+        public int NewOrder2(int funcCode, object order)
+        {
+            var report = new RPTExecutionReport { ExecType = (int)TCExecType.Placed, AvgPrice = long.MinValue, TriggeredPrice = long.MinValue };
+            if (order is NOPStock s)
+            {
+                report.BrokerID = s.BrokerID; report.Account = s.Account; report.Exchange = s.Exchange; report.Symbol = s.Symbol;
+                report.Side = s.Side; report.OrderType = s.OrderType; report.TimeInForce = s.TimeInForce; report.OrderQty = s.OrderQty;
+                report.Price = ParsePrice(s.Price); report.StopPrice = ParsePrice(s.StopPrice); report.TouchCondition = s.TouchCondition;
+                report.Strategy = s.Strategy; report.TrailingAmount = s.TrailingAmount;
+                report.UserKey1 = s.UserKey1; report.UserKey2 = s.UserKey2; report.UserKey3 = s.UserKey3;
+            }
+            else if (order is NOPFutOpt f)
+            {
+                report.BrokerID = f.BrokerID; report.Account = f.Account; report.Symbol = f.Symbol;
+                report.Side = f.Side; report.OrderType = f.OrderType; report.TimeInForce = f.TimeInForce; report.OrderQty = f.OrderQty;
+                report.PositionEffect = f.PositionEffect; report.Price = ParsePrice(f.Price); report.StopPrice = ParsePrice(f.StopPrice);
+                report.TouchCondition = f.TouchCondition; report.Strategy = f.Strategy; report.TrailingAmount = f.TrailingAmount;
+                report.UserKey1 = f.UserKey1; report.UserKey2 = f.UserKey2; report.UserKey3 = f.UserKey3;
+            }
+            else
+            {
+                return -1;
+            }
+            report.OriginalQty = report.OrderQty;
+            report.LeavesQty = report.OrderQty;
+            lock (_lock)
+            {
+                report.ReportID = (++_nextReportId).ToString(CultureInfo.InvariantCulture);
+                report.OrderID = report.ReportID;
+                Stamp(report);
+                _reports.Add(report);
+                _reportById[report.ReportID] = report;
+            }
+            OnExecutionReport?.Invoke(report.ReportID);
+            return 0;
+        }
+
+        /// <summary>Cancels a report that still has quantity left; -1 for one unknown or done.</summary>
+        public int CancelOrder(string reportID, string param)
+        {
+            lock (_lock)
+            {
+                if (!_reportById.TryGetValue(reportID ?? "", out var report) || report.LeavesQty <= 0) return -1;
+                report.ExecType = (int)TCExecType.Cancelled;
+                report.LeavesQty = 0;
+                Stamp(report);
+            }
+            OnExecutionReport?.Invoke(reportID);
+            return 0;
+        }
+
+        /// <summary>Replaces quantity, price, stop price or time in force of a working report.</summary>
+        public int ReplaceOrder(NOPReplaceOrder order)
+        {
+            if (order == null) return -1;
+            lock (_lock)
+            {
+                if (!_reportById.TryGetValue(order.ReportID ?? "", out var report) || report.LeavesQty <= 0) return -1;
+                int type = order.ReplaceExecType;
+                if ((type == 1 || type == 2) && order.OrderQty > 0)
+                {
+                    report.OrderQty = report.CumQty + order.OrderQty;
+                    report.LeavesQty = order.OrderQty;
+                }
+                if (type == 0 || type == 2) report.Price = order.Price;
+                if (order.StopPrice != 0) report.StopPrice = order.StopPrice;
+                if (type == 6 && order.TimeInForce != 0) report.TimeInForce = order.TimeInForce;
+                Stamp(report);
+            }
+            OnExecutionReport?.Invoke(order.ReportID);
+            return 0;
+        }
+
+        /// <summary>Keeps the action asked for a report.</summary>
+        public int ChangeOrderAction(string reportID, int action)
+        {
+            lock (_lock)
+            {
+                if (!_reportById.ContainsKey(reportID ?? "")) return -1;
+                _orderActions[reportID] = action;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Type 0 copies the report with the given ID into an RPTExecutionReport (1 found, 0 not);
+        /// type 3 lists the report IDs into an RPTReports. No fills are kept, so type 1 finds none.
+        /// </summary>
+        public int GetReportData(int type, string reportID, object target)
+        {
+            lock (_lock)
+            {
+                if (type == 0 && target is RPTExecutionReport to && _reportById.TryGetValue(reportID ?? "", out var report))
+                {
+                    report.CopyTo(to);
+                    return 1;
+                }
+                if (type == 3 && target is RPTReports list)
+                {
+                    list.ReportIDs.Clear();
+                    foreach (var r in _reports) list.ReportIDs.Add(r.ReportID);
+                    return list.Count;
+                }
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Hands account data (an ADIAccount, ADIPosition, ADIMargin, ...) of a data type to the
+        /// object as the server would, and raises OnAccountUpdate with the count kept for the
+        /// mask (for tests, and for a source that a machine may have); the stand-in makes none.
+        /// </summary>
+        public void PushAccountData(int dataType, string accountMask, object item)
+        {
+            int count;
+            lock (_lock)
+            {
+                if (!_accountData.TryGetValue(dataType, out var items))
+                    _accountData[dataType] = items = new List<KeyValuePair<string, object>>();
+                items.Add(new KeyValuePair<string, object>(accountMask ?? "", item));
+                count = Matching(dataType, accountMask).Count;
+            }
+            OnAccountUpdate?.Invoke(dataType, accountMask ?? "", count);
+        }
+
+        /// <summary>
+        /// Copies the index-th item of a data type (for a mask, or all when the mask is empty) into
+        /// the object given; 0 when copied, -1 when there is no such item.
+        /// </summary>
+        public int GetAccountData(int dataType, int index, string accountMask, object target)
+        {
+            object item;
+            lock (_lock)
+            {
+                var items = Matching(dataType, accountMask);
+                if (index < 0 || index >= items.Count || target == null || items[index].GetType() != target.GetType()) return -1;
+                item = items[index];
+            }
+            foreach (var p in item.GetType().GetProperties())
+                if (p.CanRead && p.CanWrite) p.SetValue(target, p.GetValue(item));
+            return 0;
+        }
+
+        private List<object> Matching(int dataType, string accountMask)
+        {
+            var found = new List<object>();
+            if (_accountData.TryGetValue(dataType, out var items))
+                foreach (var kv in items)
+                    if (string.IsNullOrEmpty(accountMask) || kv.Key == accountMask) found.Add(kv.Value);
+            return found;
+        }
+
+        /// <summary>Asks the server for account data; none here, so nothing comes back.</summary>
+        public int QueryAccountData(int dataType, string brokerID, string account) => 0;
+
+        public void GetPositionTracker(adiPositionTracker tracker)
+        {
+        }
+
+        /// <summary>A query goes to the server; with none here it is not answered.</summary>
+        public int GeneralQuery(int index, string queryName, string queryParam, int contentEncodeType, string accountMask) => 0;
+
+        public int ExtendOrder(int type, int action, string orderData) => 0;
+
+        public void DoSomething(int funcType, int param1, string param2, ref object param3)
+        {
+        }
+
+        // The server's trading rules are not here: no order types, no waiting time, and the
+        // calendar date is the trading date.
+        public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int type) => "";
+        public string GetNoMarketTrans(string brokerAccount, string symbol) => "";
+        public int GetTradeDate(string symbol, int date, int time, int n) => date;
+
+        public void TopicSub(string topic)
+        {
+            lock (_lock) _topics.Add(topic);
+        }
+
+        /// <summary>A published topic reaches the subscribers of this object that took it.</summary>
+        public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
+        {
+            bool subscribed;
+            lock (_lock) subscribed = _topics.Contains(topic);
+            if (subscribed)
+                OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+        }
+
+        private static long ParsePrice(string price)
+            => long.TryParse(price, NumberStyles.Integer, CultureInfo.InvariantCulture, out var v) ? v : 0;
+
+        // Report times are UTC, packed as yyyyMMdd and HHmmss; the callers show them in local time.
+        private static void Stamp(RPTExecutionReport report)
+        {
+            var now = DateTime.UtcNow;
+            report.TransactDate = now.Year * 10000 + now.Month * 100 + now.Day;
+            report.TransactTime = now.Hour * 10000 + now.Minute * 100 + now.Second;
+        }
+    }
+}
