@@ -24,7 +24,6 @@ using System.Linq;
 using System.Xml.Linq;
 using ReadINI;
 using I4Framework.SQLiteData;
-using TQuoteAdvLib;
 using System.Windows.Controls;
 using System.Management;
 using APPPackagePost;
@@ -37,7 +36,6 @@ using APPDataMining;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using SMDashboardLib;
-using TCoreAPILib;
 using APPManager.Module;
 using System.Windows.Threading;
 namespace APPManager

@@ -12,7 +12,6 @@ using Puzzle.Predefine.Enum;
 using Puzzle.QuoteCore.Domains;
 using Microsoft.Practices.ServiceLocation;
 using TCTradeAdvAPILib;
-using TCTradeAdvANY;
 using Puzzle.Predefine.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum.Services.Order;

@@ -35,7 +35,6 @@ using System.Runtime.Remoting;
 using System.Runtime.Versioning;
 using System.Windows;
 using System.Windows.Threading;
-using TCTradeAPILib;
 using TCTradeWrapperAPILib;
 
 namespace TCoreOrderService

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using TCQuoteAdvAPILib;
-using TCQuoteAPILib;
-using TQuoteLib;
 
 namespace APPManager.SystemManager
 {

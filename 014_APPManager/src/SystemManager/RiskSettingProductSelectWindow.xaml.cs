@@ -12,7 +12,6 @@ using System.Windows.Media;
 using System.Collections.ObjectModel;
 using System.Windows.Controls.Primitives;
 using TCoreAPI;
-using TCLIB;
 using System.Windows.Threading;
 
 namespace APPManager.SystemManager
