@@ -1,6 +1,7 @@
 // Stands in for the trading server's client library TCTradeWrapperAPILib (a COM library not served here):
 // written from this program's callers; it connects nowhere and fills no order.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -212,7 +213,21 @@ namespace TCTradeWrapperAPILib
                 item = items[index];
             }
             foreach (var p in item.GetType().GetProperties())
-                if (p.CanRead && p.CanWrite) p.SetValue(target, p.GetValue(item));
+            {
+                if (!p.CanRead || p.GetIndexParameters().Length > 0) continue;
+                if (p.CanWrite)
+                    p.SetValue(target, p.GetValue(item));
+                else if (p.GetValue(target) is IDictionary toMap && p.GetValue(item) is IDictionary fromMap)
+                {
+                    toMap.Clear();
+                    foreach (DictionaryEntry e in fromMap) toMap[e.Key] = e.Value;
+                }
+                else if (p.GetValue(target) is IList toList && p.GetValue(item) is IList fromList)
+                {
+                    toList.Clear();
+                    foreach (var e in fromList) toList.Add(e);
+                }
+            }
             return 0;
         }
 
