@@ -44,6 +44,15 @@ namespace TCMemberLoginAPILib
             TCORE_NO_ERROR = 0,
         }
 
+        /// <summary>lParam of the "AppManager_Command" topic.</summary>
+        public enum LocalAppActionType
+        {
+            OPEN_APP = 1,
+            FOCUS_APP = 2,
+            RESTORE = 4,
+            MINIMIZE = 5,
+        }
+
         public event _IMemberLoginAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
         public event _IMemberLoginAPIEvents_OnSetTopicEventHandler OnSetTopic;
         public event _IMemberLoginAPIEvents_OnMemberStatusEventHandler OnMemberStatus;
