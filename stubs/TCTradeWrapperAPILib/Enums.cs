@@ -50,6 +50,13 @@ namespace TCTradeWrapperAPILib
         CrossMktLmt = 24,
     }
 
+    /// <summary>The Synthetic flag of an order: a stop order kept by the client side or not.</summary>
+    public enum Synthetic
+    {
+        no = 0,
+        yes = 1,
+    }
+
     public enum ADITransactionType
     {
         ADI_UPD_POSITION = 1,
