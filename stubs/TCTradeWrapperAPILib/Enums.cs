@@ -22,10 +22,11 @@ namespace TCTradeWrapperAPILib
         ACCOUNT_STATUS_LOGIN_SUCCESS = 2,
     }
 
+    /// <summary>NewOrder2's function code, as the order service (030) sends it: 8 stock, 9 future/option.</summary>
     public enum ADIFuncCode
     {
-        NewOrder_Stock = 1,
-        NewOrder_FutOpt = 2,
+        NewOrder_Stock = 8,
+        NewOrder_FutOpt = 9,
     }
 
     public enum ADISide
