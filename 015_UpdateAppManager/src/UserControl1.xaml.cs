@@ -154,7 +154,7 @@ namespace UpdateAppManager
 
             if (File.Exists(updateInfoFileName))
             {
-                Serializable.Property<string, string> keyValue_list = ReadUpdateXml();
+                I4Framework.Serializable.Property<string, string> keyValue_list = ReadUpdateXml();
 
                 if (keyValue_list.ContainsKey("AppManagerKey"))
                 {
@@ -652,7 +652,7 @@ namespace UpdateAppManager
                                 myClass.Name = "";
                                 myClass.Version = "";
                                 progress.Visibility = Visibility.Collapsed;
-                                myClass.Message = Func.GetResource("UpdateAppManager.k10", "AppManager execute fail!\n[name] not exist!").ToString().Replace("\\n", "\r\n").Replace("[path]", app_manager_exe);
+                                myClass.Message = Func.GetResource("UpdateAppManager.k10", "AppManager execute fail!\n[path] not exist!").ToString().Replace("\\n", "\r\n").Replace("[path]", app_manager_exe);
                             }
                             catch (Exception ex)
                             {
@@ -2945,9 +2945,9 @@ namespace UpdateAppManager
         [DllImport("EncryptInterface.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern void AesDecryptFile(string encryptFile, string decryptFile, string CryptoKey);
 
-        private static Serializable.Property<string, string> ReadUpdateXml()
+        private static I4Framework.Serializable.Property<string, string> ReadUpdateXml()
         {
-            Serializable.Property<string, string> propertyCollection = new Serializable.Property<string, string>();
+            I4Framework.Serializable.Property<string, string> propertyCollection = new I4Framework.Serializable.Property<string, string>();
             try
             {
                 string fileName = Prop.AppRootPath + @"update.xml";

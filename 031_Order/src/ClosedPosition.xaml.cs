@@ -13,9 +13,8 @@ using Newtonsoft.Json.Linq;
 using NewOrderBox;
 using Newtonsoft.Json;
 using I4Framework.Utilities;
-using I4Framework.UserControls;
 using System.Threading;
-using I4Framework.Define;
+using static I4Framework.Define;
 using System.Windows.Threading;
 using System.Diagnostics;
 
