@@ -13,7 +13,7 @@ namespace TCQuoteWrapperAPILib
         public string ExchangeName { get; set; }
         public string Security { get; set; }
         public string SecurityName { get; set; }
-        public int SecurityType { get; set; }
+        public string SecurityType { get; set; }
         public int FlagOfBuySell { get; set; }
         public int TradeDate { get; set; }
         public int OpenTime { get; set; }

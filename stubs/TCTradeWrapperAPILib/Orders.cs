@@ -22,8 +22,8 @@ namespace TCTradeWrapperAPILib
         public string UserKey1 { get; set; }
         public string UserKey2 { get; set; }
         public string UserKey3 { get; set; }
-        public string TrailingAmount { get; set; }
         public int Side { get; set; }
+        public int TrailingAmount { get; set; }
         public int Side1 { get; set; }
         public int Side2 { get; set; }
         public int SpreadType { get; set; }
@@ -64,8 +64,8 @@ namespace TCTradeWrapperAPILib
         public string UserKey1 { get; set; }
         public string UserKey2 { get; set; }
         public string UserKey3 { get; set; }
-        public string TrailingAmount { get; set; }
         public int Side { get; set; }
+        public int TrailingAmount { get; set; }
         public int OrderType { get; set; }
         public int TimeInForce { get; set; }
         public int OrderQty { get; set; }

@@ -21,12 +21,12 @@ namespace TCTradeWrapperAPILib
         public string CallPut { get; set; }
         public string Strategy { get; set; }
         public string TouchCondition { get; set; }
-        public string TrailingAmount { get; set; }
         public string ExecTypeText { get; set; }
         public string OrderResult { get; set; }
         public string UserKey1 { get; set; }
         public string UserKey2 { get; set; }
         public string UserKey3 { get; set; }
+        public int TrailingAmount { get; set; }
         public int ExecType { get; set; }
         public int ErrorCode { get; set; }
         public int Side { get; set; }
