@@ -14,7 +14,7 @@ namespace TCMemberLoginAPILib
     /// <summary>
     /// The member client. A connect reports itself connected; trade accounts handed to it are
     /// kept (without their passwords); general-service values set on it are kept and read back;
-    /// a topic published on it reaches its own subscribers of that topic.
+    /// a topic published on it reaches every member client in the process that subscribed it.
     /// </summary>
     public class MemberLoginAPI
     {
@@ -50,7 +50,9 @@ namespace TCMemberLoginAPILib
         public event _IMemberLoginAPIEvents_OnGeneralServiceUpdateEventHandler OnGeneralServiceUpdate;
 
         private readonly object _lock = new object();
-        private readonly HashSet<string> _topics = new HashSet<string>();
+        // Topics go to every object of this class in the process that subscribed them, as the
+        // trading core carries them between programs.
+        private static readonly Dictionary<string, HashSet<MemberLoginAPI>> TopicSubscribers = new Dictionary<string, HashSet<MemberLoginAPI>>();
         private readonly Dictionary<string, string> _services = new Dictionary<string, string>();
         private readonly List<KeyValuePair<string, string>> _tradeAccounts = new List<KeyValuePair<string, string>>();
 
@@ -138,16 +140,22 @@ namespace TCMemberLoginAPILib
 
         public void TopicSub(string topic)
         {
-            lock (_lock) _topics.Add(topic);
+            lock (TopicSubscribers)
+            {
+                if (!TopicSubscribers.TryGetValue(topic ?? "", out var subscribers))
+                    TopicSubscribers[topic ?? ""] = subscribers = new HashSet<MemberLoginAPI>();
+                subscribers.Add(this);
+            }
         }
 
-        /// <summary>A published topic reaches the subscribers of this object that took it.</summary>
+        /// <summary>A published topic reaches every object that subscribed it.</summary>
         public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
         {
-            bool subscribed;
-            lock (_lock) subscribed = _topics.Contains(topic);
-            if (subscribed)
-                OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+            MemberLoginAPI[] subscribers;
+            lock (TopicSubscribers)
+                subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<MemberLoginAPI>(set).ToArray() : new MemberLoginAPI[0];
+            foreach (var subscriber in subscribers)
+                subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
         }
 
         // COM lets a caller leave out "ref" on the last parameter; these take such calls.

@@ -17,8 +17,8 @@ namespace TCQuoteWrapperAPILib
     /// <summary>
     /// The quote client. It keeps the subscriptions, topics and user settings it is handed and
     /// answers from them: a connect reports itself connected, a history request is answered with
-    /// an empty series for the symbol and range asked, a published topic reaches this object's
-    /// own subscribers. Live quotes and Greeks come only through <see cref="PushQuoteData"/>.
+    /// an empty series for the symbol and range asked, a published topic reaches every quote
+    /// client in the process that subscribed it. Live quotes and Greeks come only through <see cref="PushQuoteData"/>.
     /// </summary>
     public class TCQuoteAPIEx
     {
@@ -35,7 +35,9 @@ namespace TCQuoteWrapperAPILib
 
         private readonly object _lock = new object();
         private readonly Dictionary<int, Dictionary<string, DataParameters>> _subscriptions = new Dictionary<int, Dictionary<string, DataParameters>>();
-        private readonly HashSet<string> _topics = new HashSet<string>();
+        // Topics go to every object of this class in the process that subscribed them, as the
+        // trading core carries them between programs.
+        private static readonly Dictionary<string, HashSet<TCQuoteAPIEx>> TopicSubscribers = new Dictionary<string, HashSet<TCQuoteAPIEx>>();
         private readonly Dictionary<string, string> _userConfig = new Dictionary<string, string>();
         private readonly HashSet<string> _userConfigSubs = new HashSet<string>();
 
@@ -57,7 +59,7 @@ namespace TCQuoteWrapperAPILib
         {
             if (!_isConnected) return;
             _isConnected = false;
-            lock (_lock) { _subscriptions.Clear(); _topics.Clear(); }
+            lock (_lock) _subscriptions.Clear();
             OnCommandMsg?.Invoke((int)eSYSTEM_MESSAGE_TYPE.STM_CONNECTION, (int)eSYSTEM_MESSAGE_CONNECTION.STE_DISCONNECT, "");
         }
 
@@ -112,21 +114,28 @@ namespace TCQuoteWrapperAPILib
 
         public void TopicSub(string topic)
         {
-            lock (_lock) _topics.Add(topic);
+            lock (TopicSubscribers)
+            {
+                if (!TopicSubscribers.TryGetValue(topic ?? "", out var subscribers))
+                    TopicSubscribers[topic ?? ""] = subscribers = new HashSet<TCQuoteAPIEx>();
+                subscribers.Add(this);
+            }
         }
 
         public void TopicUnsub(string topic)
         {
-            lock (_lock) _topics.Remove(topic);
+            lock (TopicSubscribers)
+                if (TopicSubscribers.TryGetValue(topic ?? "", out var subscribers)) subscribers.Remove(this);
         }
 
-        /// <summary>A published topic reaches the subscribers of this object that took it.</summary>
+        /// <summary>A published topic reaches every object that subscribed it.</summary>
         public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
         {
-            bool subscribed;
-            lock (_lock) subscribed = _topics.Contains(topic);
-            if (subscribed)
-                OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+            TCQuoteAPIEx[] subscribers;
+            lock (TopicSubscribers)
+                subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<TCQuoteAPIEx>(set).ToArray() : new TCQuoteAPIEx[0];
+            foreach (var subscriber in subscribers)
+                subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
         }
 
         /// <summary>Keeps a user setting and tells the subscribers of its query name.</summary>

@@ -46,7 +46,9 @@ namespace TCTradeWrapperAPILib
         private readonly Dictionary<string, RPTExecutionReport> _reportById = new Dictionary<string, RPTExecutionReport>();
         private readonly Dictionary<string, int> _orderActions = new Dictionary<string, int>();
         private readonly Dictionary<int, List<KeyValuePair<string, object>>> _accountData = new Dictionary<int, List<KeyValuePair<string, object>>>();
-        private readonly HashSet<string> _topics = new HashSet<string>();
+        // Topics go to every object of this class in the process that subscribed them, as the
+        // trading core carries them between programs.
+        private static readonly Dictionary<string, HashSet<CTCTradeAPIEx>> TopicSubscribers = new Dictionary<string, HashSet<CTCTradeAPIEx>>();
         private int _nextReportId;
 
         private string _hostAddress;
@@ -264,16 +266,22 @@ namespace TCTradeWrapperAPILib
 
         public void TopicSub(string topic)
         {
-            lock (_lock) _topics.Add(topic);
+            lock (TopicSubscribers)
+            {
+                if (!TopicSubscribers.TryGetValue(topic ?? "", out var subscribers))
+                    TopicSubscribers[topic ?? ""] = subscribers = new HashSet<CTCTradeAPIEx>();
+                subscribers.Add(this);
+            }
         }
 
-        /// <summary>A published topic reaches the subscribers of this object that took it.</summary>
+        /// <summary>A published topic reaches every object that subscribed it.</summary>
         public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
         {
-            bool subscribed;
-            lock (_lock) subscribed = _topics.Contains(topic);
-            if (subscribed)
-                OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+            CTCTradeAPIEx[] subscribers;
+            lock (TopicSubscribers)
+                subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<CTCTradeAPIEx>(set).ToArray() : new CTCTradeAPIEx[0];
+            foreach (var subscriber in subscribers)
+                subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
         }
 
         private static long ParsePrice(string price)
