@@ -64,14 +64,14 @@ namespace TCQuoteAdvAPILib
             lock (_lock) return _engineStatus;
         }
 
-        public void StartGreekEngine() => SetEngineStatus(1);
-
-        public void StopGreekEngine() => SetEngineStatus(0);
-
-        private void SetEngineStatus(int status)
+        public void StartGreekEngine()
         {
-            lock (_lock) _engineStatus = status;
-            OnStatusInfoUpdate?.Invoke("GreekEngine", status);
+            lock (_lock) _engineStatus = 1;
+        }
+
+        public void StopGreekEngine()
+        {
+            lock (_lock) _engineStatus = 0;
         }
 
         /// <summary>Keeps a copy of the options for a Greeks setting and symbol type.</summary>
