@@ -3,8 +3,7 @@ using CefSharp.Wpf;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
-using I4Framework.AccountManagement;
-using I4Framework.Define;
+using static I4Framework.Define;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
@@ -50,8 +49,8 @@ namespace APPManager
     {
         public static MainContent self = null;
         public static MemberLoginAPI memberAPI = null;
-        public static TradeAccount TradeAccountAPI = null;
-        public static QuoteAccount QuoteAccountAPI = null;
+        public static TCTradeAccountAPILib.TradeAccount TradeAccountAPI = null;
+        public static TCQuoteAccountAPILib.QuoteAccount QuoteAccountAPI = null;
         public static QuoteAdvAPI QuoteAdvAPI = null;
         public static TradeAdvAPI TradeAdvAPI = null;
         public static TCQuoteAPIEx QuoteAPI = null;

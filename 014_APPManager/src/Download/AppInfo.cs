@@ -1,4 +1,4 @@
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +6,6 @@ using System.Text;
 
 using System.Net;
 using System.IO;
-using I4Framework.Web;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using System.Net.Cache;
