@@ -12,6 +12,16 @@ namespace Puzzle.Predefine.Domains
             /// 标识
             /// </summary>
             public int Index { get; set; }
+
+            /// <summary>
+            /// The view type the widget is resolved from; an MDI child keeps one per tab.
+            /// </summary>
+            public Type RegionType { get; set; }
+
+            /// <summary>
+            /// Widgets of one group share an MDI child's highlight in the opened-widget list.
+            /// </summary>
+            public string RegionTypeGroup { get; set; }
         }
     }
 }
