@@ -1,4 +1,3 @@
-using Common;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -309,7 +308,7 @@ namespace OptionSheets
             {
                 // IndexOf returns -1 when price is not in the strike list, and then every column
                 // takes the "above" shading.
-                int i = list_strikePrice.IndexOf(price);
+                int i = list_strike.IndexOf(price);
 
                 foreach (System.Windows.Controls.TabItem tabItem in UserControl2.self.tabControl.Items)
                 {
@@ -409,7 +408,7 @@ namespace OptionSheets
         {
             try
             {
-                int i = list_strikePrice.IndexOf(quote.Price);
+                int i = list_strike.IndexOf(quote.Price);
                 foreach (System.Windows.Controls.TabItem tabItem in UserControl2.self.tabControl.Items)
                 {
                     UserControlQuoteTable quoteTable = tabItem.Content as UserControlQuoteTable;

@@ -12,17 +12,13 @@ using TCoreAPI;
 using TCQuoteWrapperAPILib;
 using System.Media;
 using System.Windows.Resources;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using Microsoft.Win32;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using I4Framework;
 using NewOrderBox;
 using FastOrderBox;
 using System.Windows.Threading;
 using System.Drawing;
 using Color = System.Drawing.Color;
-using ProductSheets;
 
 namespace OptionSheets
 {

@@ -23,28 +23,6 @@ namespace OptionSheets
     public partial class MainControl : UserControl
     {
         #region Member variables
-        public bool uc3_symbol_link = false; // 是否開啟UserControl3(Report)的報價連動功能
-        public string m_symbol;
-
-        List<string> list_underlying;
-        List<string> list_sub_symbol;
-
-
-        public static MainControl self;
-        public static CTCTradeAPIEx TradeAPI;
-        public static List<ReportData> list_all_report;
-        public static List<string> list_buy_symbol;
-        public static List<string> list_sell_symbol;
-        public static Dictionary<string, decimal> dict_pointValue;
-        public static int[] list_execType1;
-        public static Dictionary<string, long> dict_delta_long;
-        public static Dictionary<string, long> dict_vega_long;
-        public static Dictionary<string, string> dict_mid;
-        public static Dictionary<string, List<string>> dict_bid;
-        public static Dictionary<string, List<string>> dict_ask;
-        public static Dictionary<string, long> dict_tradingPrice_long;
-        public static Dictionary<string, long> dict_upperLimitPrice_long;
-        public static Dictionary<string, long> dict_lowerLimitPrice_long;
 
         #endregion
 

@@ -8,11 +8,9 @@ using System.Windows.Threading;
 using System.Diagnostics;
 
 using I4Framework;
-using TradingAPI.API;
 using TCoreAPI;
 
 using TCQuoteWrapperAPILib;
-using Xceed.Wpf.Toolkit.Primitives;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
 using System.Windows.Shell;

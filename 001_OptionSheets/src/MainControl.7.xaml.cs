@@ -25,23 +25,6 @@ namespace OptionSheets
     /// </summary>
     public partial class MainControl : System.Windows.Controls.UserControl
     {
-        public Dictionary<string, decimal> dict_alert_iv_up = new Dictionary<string, decimal>();
-        public Dictionary<string, decimal> dict_alert_iv_down = new Dictionary<string, decimal>();
-        public Dictionary<string, int> dict_alert_volume = new Dictionary<string, int>();
-
-        public string m_symbol = "";
-
-        Dictionary<string, decimal> dict_strikeString_to_strikeDecimal = new Dictionary<string, decimal>();
-        public static MainControl self;
-        public static TCTradeWrapperAPILib.ADIAccount m_trade_account;
-        public static Dictionary<string, System.Collections.ObjectModel.ObservableCollection<QuoteTableData>> dict_quoteTableDatas;
-        public static Dictionary<string, Dictionary<string, System.Collections.ObjectModel.ObservableCollection<QuoteTableVerticalData>>> dict_quoteTableVerticalDatas;
-        public static Dictionary<string, FastOrderBoxMainWindow> dict_orderWin;
-        public static List<decimal> list_strike = new List<decimal>();
-        public static List<string> list_month = new List<string>();
-        public static Dictionary<string, decimal> dict_iv = new Dictionary<string, decimal>();
-        public static Dictionary<string, int> dict_tradQuantity = new Dictionary<string, int>();
-        public static Dictionary<string, decimal> dict_reset_iv = new Dictionary<string, decimal>();
 
         /// <summary>
         /// Maps a price to a display colour code: 0 neutral, 1 above reference, 2 below reference,

@@ -23,7 +23,6 @@ using static I4Framework.Define;
 using TCommonCSharpAPILib;
 using TCoreAPI;
 using TCTradeWrapperAPILib;
-using CommonFunction = CommonControl.Func;
 
 
 namespace OptionSheets
@@ -55,7 +54,7 @@ namespace OptionSheets
         string calls = "";
         public bool is_iv_reseted = false;
         private System.Threading.Timer queueTimer;
-        Dictionary<string, decimal> dict_strikeString_to_strikeDecimal = new Dictionary<string, decimal>();
+        internal Dictionary<string, decimal> dict_strikeString_to_strikeDecimal = new Dictionary<string, decimal>();
         List<string> list_sub_symbol = new List<string>();
         List<string> list_report_symbol = new List<string>();
         Dictionary<string, List<decimal>> dict_month_strke = new Dictionary<string, List<decimal>>();

@@ -8,17 +8,10 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using TC.ClientLib;
-using TC.ClientLib.Define;
-using TCCommonControl;
-using TCCommonControl.Toast;
-using TCCommonControl.ToolTip;
 using TCoreAPI;
 using TCTradeWrapperAPILib;
 using I4Framework;
-using Xceed.Wpf.Toolkit.Primitives;
 using FastOrderBox;
-using TC.ConnLib;
 using System.Windows.Controls.Primitives;
 using Xceed.Wpf.Toolkit;
 
@@ -1004,6 +997,7 @@ namespace OptionSheets
                                     {
                                         cbx_acct.SelectedIndex = 0;
                                     }
+                                    UpdateAccounts(list_broker_acc);
                                 }));
                             }
                             break;
@@ -1074,6 +1068,7 @@ namespace OptionSheets
                                             m_trade_account = accountMap.Values.ToList()[0];
                                         }
                                     }
+                                    UpdateAccounts2(list_broker_acc);
                                 }));
                             }
                             break;

@@ -1,4 +1,3 @@
-using Common;
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;

@@ -1,5 +1,3 @@
-using Common;
-using FastSheets;
 using I4Framework;
 using static I4Framework.Define;
 using System;
@@ -12,14 +10,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using Xceed.Wpf.Toolkit.PropertyGrid.Converters;
-using static FastSheets.Interfaces;
 using TCQuoteWrapperAPILib;
 using TCTradeWrapperAPILib;
 using System.Reflection;
 using System.Windows.Media.Animation;
 using NewOrderBox;
-using TuplesNRecords;
 using System.Windows.Threading;
 using System.Runtime.CompilerServices;
 

@@ -211,6 +211,15 @@ namespace OptionSheets
             }
         }
 
+        /// <summary>Cell indices of a row: two call columns, the strike, two put columns.</summary>
+        public enum INDEX
+        {
+            CALL1 = 0,
+            CALL2 = 1,
+            PUT1 = 3,
+            PUT2 = 4
+        }
+
         public void SetSelected(int index, int type)
         {
             switch (index)

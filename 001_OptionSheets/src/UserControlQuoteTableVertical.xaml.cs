@@ -1,4 +1,3 @@
-using CommonControl.Class;
 using I4Framework;
 using static I4Framework.Define;
 using System;
@@ -12,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Markup;
-using TAO;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using FastOrderBox;

@@ -1016,6 +1016,18 @@ namespace OptionSheets
             }
             get { return (_StopPrice_Change); }
         }
+        private string _C13;
+        /// <summary>Exec type code of the last report, as text (the order list's code column).</summary>
+        public string C13
+        {
+            set
+            {
+                if (_C13 == value) return;
+                _C13 = value;
+                Notify("C13");
+            }
+            get { return (_C13); }
+        }
         public string ExecTypeText
         {
             set

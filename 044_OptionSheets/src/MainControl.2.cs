@@ -1,12 +1,7 @@
 using Prism.Commands;
-using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Infrastructure.ExtendMethod;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Services.Auth;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Services.Events;
-using Puzzle.Predefine.Services.Windows;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,14 +5,12 @@ using System.Windows;
 using System.Windows.Controls;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Trading;
 using System.Linq;
 
 using TCoreAPI;
 using Prism.Regions;
 using Puzzle.Interfaces.Infrastructure;
 using System.Windows.Threading;
-using Xceed.Wpf.Toolkit.Primitives;
 using OptionSheets;
 
 namespace OptionSheets

@@ -1,24 +1,16 @@
 namespace OptionSheets
 {
   using I4Framework;
-  using Prism.Wpf;
   using Puzzle.Predefine.Domains;
   using System;
   using System.Linq;
   using System.Windows;
   using System.Windows.Controls;
-  using Puzzle.Infrastructure;
-  using Prism.Events;
   using System.Runtime.InteropServices;
-  using Puzzle.Predefine.Enums;
   using Puzzle.Predefine.Enum;
-  using Puzzle.Predefine.ProductDatas;
-  using Puzzle.Interfaces.MarketData;
   using TCoreAPI;
   using System.Xml.Serialization;
   using Puzzle.Interfaces.Infrastructure;
-  using UniWin;
-  using Order;
   using System.Threading;
   using System.Diagnostics;
 
@@ -496,7 +488,7 @@ namespace OptionSheets
         OpenWidgetEventPlatformArgs ew = new OpenWidgetEventPlatformArgs(this, Guid.Empty);
         ew.Symbol = symbol;
         ew.Lots = 1;
-        ew.Args = GobalSetting.OrderBoxType;
+        ew.Args = gobalSetting.OrderBoxType;
         // SyncSymbol is false, so opening the box does not change the symbol of linked widgets.
         ew.SyncSymbol = false;
         ew.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventSendMessage2Win);

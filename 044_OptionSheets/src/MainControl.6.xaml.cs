@@ -1,7 +1,4 @@
 using Predefine.Domains;
-using Predefine.Domains.Events;
-using Prism.Events;
-using Puzzle.Helpers;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using System;

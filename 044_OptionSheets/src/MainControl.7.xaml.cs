@@ -1,8 +1,6 @@
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Services.Market;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Events;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using System;

@@ -1,9 +1,5 @@
-using Puzzle.Plugins.Domains;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Subscribe;
-using Puzzle.Predefine.Domains.Services.Subscribe.Communications;
-using Puzzle.Predefine.Domains.Services.Subscribe.Data;
 using System;
 using System.Collections.Generic;
 using System.Linq;

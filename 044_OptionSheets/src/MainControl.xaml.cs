@@ -1,10 +1,5 @@
-using LibUsefull;
-using Puzzle.Adapter.QuoteServiceAdapter.Proxy;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Infrastructure.Config;
-using Puzzle.Predefine.Domains.Message;
-using Puzzle.Predefine.Domains.Services.Fast.ClassInfo;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
@@ -13,7 +8,6 @@ using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Services.Account;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,23 +18,13 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Xceed.Wpf.AvalonDock.Controls;
 using OptionQuoteSheets;
 using Predefine.Interfaces.Infrastructure.Config;
 using Predefine.Domains.Infrastructure.ConfigData;
 using System.Windows.Forms;
 using I4Framework;
-using OptionQuoteSheets.Sheet.ViewModel;
 using System.Windows.Forms.Integration;
 using System.Windows.Interop;
-using OptionQuoteSheets.Sheet.Model;
-using OptionQuoteSheets.Sheet;
-using OptionQuoteSheets.Sheet.Utils;
-using OptionQuoteSheets.Sheet.ViewModel.Cell.Span;
-using OptionQuoteSheets.Sheet.ViewModel.Cell;
-using OptionQuoteSheets.Sheet.ViewModel.Cell.Type;
-using OptionQuoteSheets.Sheet.ViewModel.Style;
-using Puzzle.Predefine.Domains.Services.Fast.Message;
 
 namespace OptionSheets
 {

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Services.Message;
 using Puzzle.Predefine.Domains.Services.Order;
 
 namespace OptionSheets

@@ -1,7 +1,5 @@
 using I4Framework;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Common;
-using Puzzle.Predefine.Domains.Services.Market;
 using Puzzle.Predefine.Domains.Services.Order;
 using System;
 using System.Windows;

@@ -1,10 +1,6 @@
-using Predefine.Core;
 using Predefine.Domains;
 using Predefine.Domains.Infrastructure.ConfigData;
-using Predefine.Domains.Infrastructure.Json;
-using Predefine.Enums;
 using Predefine.Utilities;
-using Predefine.Utilities.Extensions;
 using System.Timers;
 using System.Windows.Forms;
 using System.Windows.Input;
