@@ -111,5 +111,28 @@ namespace Puzzle.Predefine.Enum
 
         UpdateOrderStrategy = 66,
         StrategySelected = 67,
+
+        /// <summary>
+        /// A pick made in a symbol search or picker for the widget on the same channel
+        /// (AddNewTabEventPlatformArgs: apply it, or add it as a new tab).
+        /// </summary>
+        AddNewTab = 68,
+
+        /// <summary>
+        /// The symbol picker's own traffic between its panes.
+        /// </summary>
+        EventPlatformChannel_SystemOrderStrategy = 69,
+        EventPlatformChannel_SymbolInfoList = 70,
+        EventPlatformChannel_SymbolInfoPicker = 71,
+        EventPlatformChannel_ExchangeInfoPickerView = 72,
+        EventPlatformChannel_ClassTypeInfoPickerView = 73,
+        EventPlatformChannel_ClassTypeInfoList = 74,
+        RequestClassInfo = 75,
+        RefreshClassInfo = 76,
+        ClassInfoResponse = 77,
+
+        EVENT_PLATFORM_RECONNECT_TXSVR = 78,
+
+        OpenSymbolSearchSendChannel = 79,
     }
 }

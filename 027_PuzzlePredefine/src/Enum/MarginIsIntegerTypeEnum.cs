@@ -10,5 +10,8 @@ namespace Puzzle.Predefine.Enum
         None = -1,
         Integer = 0,
         N2 = 1,
+        Ceiling = 2,
+        Flooring = 3,
+        Rounding = 4,
     }
 }

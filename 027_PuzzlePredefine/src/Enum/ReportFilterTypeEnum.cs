@@ -19,5 +19,11 @@ namespace Puzzle.Predefine.Enum
         Canceled = 3,
         [Description("洗價單")]
         Wash = 4,
+        [Description("不成交")]
+        NoDeal = 5,
+        [Description("異常")]
+        Err = 6,
+        [Description("暫停")]
+        Pause = 7,
     }
 }

@@ -24,6 +24,7 @@ namespace Puzzle.Predefine.Enum.Menu
         MenuGroup_MakeMarket = 8000,
         MenuGroup_Information = 9000,
         MenuGroup_Test = 10000,
-        MenuGroup_Diagnostics = 11000
+        MenuGroup_Diagnostics = 11000,
+        MenuGroup_Widget = 90000
     }
 }

@@ -8,6 +8,11 @@ namespace Puzzle.Predefine.Enum.Menu
     /// </summary>
     public enum MenuGroupItems
     {
+        /// <summary>
+        /// No widget: an open request that names none.
+        /// </summary>
+        None = 0,
+
         // Quote
         ItemQuote_Quotes = 1000,
         ItemQuote_TimeAndSales = 1001,
@@ -53,6 +58,7 @@ namespace Puzzle.Predefine.Enum.Menu
         ItemAnalysis_TrendChartView = 5009,
         ItemAnalysis_TechChart = 5010,
         ItemAnalysis_CandlestickChart = 5011,
+        Quote_Menu_Multi_Kbar = 5012,
         
 
         //Transaction Setting
@@ -76,6 +82,7 @@ namespace Puzzle.Predefine.Enum.Menu
         ItemSystemSetting_PreferenceSetting = 7002,
         ItemSystemSetting_DebugCreateCommodityList = 7003,
         ItemSystemSetting_ExitSystem = 7004,
+        Quote_Menu_WindowListenerSetting = 7005,
 
         //MakeMarket
         ItemMakeMarket_OptionTrading = 8000,
@@ -131,5 +138,18 @@ namespace Puzzle.Predefine.Enum.Menu
         ItemWidget_StrategyOrder = 90017,
         ItemWidget_StrategySelector = 90018,
         ItemWidget_StrategyMonitor = 90019,
+
+        // Title and mask regions of the window that hosts a widget (MenuContext.MdiChildTitleRegionType
+        // and MdiChildMaskRegionType hold the member's name as a region name); not menu items.
+        MdiChildTitle = 99000,
+        MdiChildLogoTitle = 99001,
+        MdiChildLogoMask = 99002,
+        NewOrderMask = 99003,
+        DailyBars = 99004,
+        Functions = 99005,
+        PositionMarquee = 99006,
+        StrategyOrderMask = 99007,
+        SymbolSelect = 99008,
+        未分類項目 = 99009,
     }
 }

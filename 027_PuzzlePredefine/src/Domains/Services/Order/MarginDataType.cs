@@ -7,6 +7,7 @@ namespace Puzzle.Predefine.Domains.Services.Order
     {
         RealTime = 0,
         Query = 1,
+        Response = 2,
     }
      
 }

@@ -8,6 +8,12 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         Undefined = 0,
         Stock = 1,
         Futures = 2,
-        Options = 3
+        Options = 3,
+        BenchMark = 4,
+        Spot = 5,
+        BidAsk = 6,
+        DW = 7,
+        FutureCombination = 8,
+        StockTheDouble = 9
     }
 }

@@ -10,5 +10,6 @@ namespace Puzzle.Predefine.Enum.Services.Order
         GroupHeader = 0,
         GroupSub = 1,
         Normal = 2,
+        API = 3,
     }
 }

@@ -38,6 +38,14 @@ namespace Puzzle.Predefine.Enum.Services.Order
         LVL5MKT = 22, // 第5層內市價
         LVL5MKTL = 23, // 第5層內市價(轉限價)
         MTL = 24, // MTL
-        MWP = 25 // MWP
+        MWP = 25, // MWP
+
+        // Order kinds some parts name that have no code above.
+        SyntheticMarket = 26,
+        SyntheticLimit = 27,
+        MarggingStockAllImmediate = 28,
+        私用OCO = 29,
+        OTOCO = 30,
+        Condition = 31
     }
 }

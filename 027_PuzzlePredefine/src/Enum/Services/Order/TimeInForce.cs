@@ -14,6 +14,11 @@ namespace Puzzle.Predefine.Enum.Services.Order
         GTC = 4, //Good 'Til Canceled
         GTD = 5, //Good 'Til Day
         OPG = 6, //Opening
-        TFXQ = 8 //FX專用TIF
+        TFXQ = 8, //FX專用TIF
+        FillAndKill = 9,
+        GTX = 10, //Good 'Til Crossing
+        ATC = 11, //At The Close
+        GFA = 12, //Good For Auction
+        GFD = 13 //Good For Day
     }
 }
