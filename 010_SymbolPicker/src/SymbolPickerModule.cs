@@ -30,18 +30,18 @@ namespace SymbolPicker
             SymbolInfoService = containerProvider.Resolve<ISymbolInfoService>();
             // The region name is the enum member's text, so it has to match the name the menu
             // manager uses for the same MenuGroupItems value.
-            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.StocksClassTypeInfoPickerView.ToString(), typeof(StocksClassTypeInfoPickerView));
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.ItemWidget_StockSymbolPicker.ToString(), typeof(StocksClassTypeInfoPickerView));
             var menuManagerFactoryStocks = containerProvider.Resolve<IMenuManagerFactory>();
             var menuManagerStocks = menuManagerFactoryStocks.FetchMenuManager(menuManagerFactoryStocks.GetMainMenuName());
             // SingleInstance keeps one stock picker window per menu item; the item index and
             // WidgetType both come from the same enum value.
-            menuManagerStocks.UpdateMenuItem(MenuGroup.Default, (int)MenuGroupItems.StocksClassTypeInfoPickerView,
+            menuManagerStocks.UpdateMenuItem(MenuGroup.MenuGroup_Widget, (int)MenuGroupItems.ItemWidget_StockSymbolPicker,
                 new MenuContext()
                 {
                     WindowTitle = "StocksClassTypeInfoPickerView",
-                    Group = MenuGroup.Default,
-                    WidgetType = MenuGroupItems.StocksClassTypeInfoPickerView,
-                    MenuGroupItemIndex = (int)MenuGroupItems.StocksClassTypeInfoPickerView,
+                    Group = MenuGroup.MenuGroup_Widget,
+                    WidgetType = MenuGroupItems.ItemWidget_StockSymbolPicker,
+                    MenuGroupItemIndex = (int)MenuGroupItems.ItemWidget_StockSymbolPicker,
                     ControlName = "StocksClassTypeInfoPickerView",
                     Width = 400,
                     Height = 600,
@@ -50,16 +50,16 @@ namespace SymbolPicker
                 });
 
             // Same registration pattern as the stock picker, keyed by the futures enum value.
-            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.FuturesClassTypeInfoPickerView.ToString(), typeof(FuturesClassTypeInfoPickerView));
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.ItemWidget_FuturesSymbolPicker.ToString(), typeof(FuturesClassTypeInfoPickerView));
             var menuManagerFactoryFutures = containerProvider.Resolve<IMenuManagerFactory>();
             var menuManagerFutures = menuManagerFactoryFutures.FetchMenuManager(menuManagerFactoryFutures.GetMainMenuName());
-            menuManagerFutures.UpdateMenuItem(MenuGroup.Default, (int)MenuGroupItems.FuturesClassTypeInfoPickerView,
+            menuManagerFutures.UpdateMenuItem(MenuGroup.MenuGroup_Widget, (int)MenuGroupItems.ItemWidget_FuturesSymbolPicker,
                 new MenuContext()
                 {
                     WindowTitle = "FuturesClassTypeInfoPickerView",
-                    Group = MenuGroup.Default,
-                    WidgetType = MenuGroupItems.FuturesClassTypeInfoPickerView,
-                    MenuGroupItemIndex = (int)MenuGroupItems.FuturesClassTypeInfoPickerView,
+                    Group = MenuGroup.MenuGroup_Widget,
+                    WidgetType = MenuGroupItems.ItemWidget_FuturesSymbolPicker,
+                    MenuGroupItemIndex = (int)MenuGroupItems.ItemWidget_FuturesSymbolPicker,
                     ControlName = "FuturesClassTypeInfoPickerView",
                     Width = 400,
                     Height = 600,
@@ -69,18 +69,18 @@ namespace SymbolPicker
 
             //Stock  Futures  andOption Symbol List
 
-            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.OptionsClassTypeInfoPickerView.ToString(), typeof(OptionsClassTypeInfoPickerView));
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.ItemWidget_OptionsSymbolPicker.ToString(), typeof(OptionsClassTypeInfoPickerView));
             // menuManagerOptions is reused further down to add the SymbolInfoPickerView item, so
             // it has to stay in scope.
             var menuManagerFactoryOptions = containerProvider.Resolve<IMenuManagerFactory>();
             IMenuManager menuManagerOptions = menuManagerFactoryOptions.FetchMenuManager(menuManagerFactoryOptions.GetMainMenuName());
-            menuManagerOptions.UpdateMenuItem(MenuGroup.Default, (int)MenuGroupItems.OptionsClassTypeInfoPickerView,
+            menuManagerOptions.UpdateMenuItem(MenuGroup.MenuGroup_Widget, (int)MenuGroupItems.ItemWidget_OptionsSymbolPicker,
                 new MenuContext()
                 {
                     WindowTitle = "OptionsClassTypeInfoPickerView",
-                    Group = MenuGroup.Default,
-                    WidgetType = MenuGroupItems.OptionsClassTypeInfoPickerView,
-                    MenuGroupItemIndex = (int)MenuGroupItems.OptionsClassTypeInfoPickerView,
+                    Group = MenuGroup.MenuGroup_Widget,
+                    WidgetType = MenuGroupItems.ItemWidget_OptionsSymbolPicker,
+                    MenuGroupItemIndex = (int)MenuGroupItems.ItemWidget_OptionsSymbolPicker,
                     ControlName = "OptionsClassTypeInfoPickerView",
                     Width = 400,
                     Height = 600,
@@ -93,17 +93,17 @@ namespace SymbolPicker
             //Stock Futures  No  OptionView
             containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion("StockAndFuturesSymbolInfoPickerView", typeof(StockAndFuturesSymbolInfoPickerView));
             //SymbolListByMode
-            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.SymbolInfoPickerView.ToString(), typeof(SymbolInfoPickerView));
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.ItemWidget_SymbolPicker.ToString(), typeof(SymbolInfoPickerView));
             #region Window
             // Width NaN leaves the width unset so the window sizes to its content, while the
             // height stays fixed at 400.
-            menuManagerOptions.UpdateMenuItem(MenuGroup.Default, (int)MenuGroupItems.SymbolInfoPickerView,
+            menuManagerOptions.UpdateMenuItem(MenuGroup.MenuGroup_Widget, (int)MenuGroupItems.ItemWidget_SymbolPicker,
                 new MenuContext()
                 {
                     WindowTitle = "SymbolInfoPickerView",
-                    Group = MenuGroup.Default,
-                    WidgetType = MenuGroupItems.SymbolInfoPickerView,
-                    MenuGroupItemIndex = (int)MenuGroupItems.SymbolInfoPickerView,
+                    Group = MenuGroup.MenuGroup_Widget,
+                    WidgetType = MenuGroupItems.ItemWidget_SymbolPicker,
+                    MenuGroupItemIndex = (int)MenuGroupItems.ItemWidget_SymbolPicker,
                     ControlName = "SymbolInfoPickerView",
                     Width = Double.NaN,
                     Height = 400,

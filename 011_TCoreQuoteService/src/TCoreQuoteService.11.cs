@@ -1,5 +1,4 @@
 using CommonServiceLocator;
-using Prism.Events;
 using Puzzle.Predefine.Domains.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces;

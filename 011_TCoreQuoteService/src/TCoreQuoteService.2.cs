@@ -175,7 +175,7 @@ namespace TCoreQuoteService
           {
               // Unknow means every symbol type. A type with no catalogue returns null rather than
               // an empty list.
-              if (symbolType == SymbolType.Unknow)
+              if (symbolType == SymbolType.Undefined)
               {
                   return GetAllExchangeInfos();
               }
@@ -208,7 +208,7 @@ namespace TCoreQuoteService
             return UseReadLock(() =>
             {
                 // Unknow returns the classes of all types. A type not in the map returns null.
-                if (symbolType == SymbolType.Unknow)
+                if (symbolType == SymbolType.Undefined)
                 {
                     return GetAllClassInfos();
                 }
@@ -464,11 +464,11 @@ namespace TCoreQuoteService
                 qUptWorker = new QuoteUpdateWorker(this);
                 qUptWorker.Start();
             }
-            QryParityByRefPlatform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.QryParityByRef);
+            QryParityByRefPlatform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.QueryParityByRef);
             // Parity-by-reference requests arrive on this channel, and the replies go out on
             // RtnParityByRefPlatform.
             QryParityByRefPlatform.Subscribe(new Action<object>(QueryParityByRef));
-            RtnParityByRefPlatform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.RtnParityByRef);
+            RtnParityByRefPlatform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ReturnParityByRef);
             _logManager.Info(string.Format("[{0}] TCoreQuoteService Created _serviceGUID[{1}]", _shortID, _serviceGUID));
         }
 

@@ -16,7 +16,7 @@ namespace TCoreQuoteService
 		/// </summary>
 		protected QuoteData GetStockQuote(QuoteDataStock quote, int symbolType)
 		{
-			QuoteData TuningQuote = new QuoteData(quote.Symbol, SymbolType.StockSymbol);
+			QuoteData TuningQuote = new QuoteData(quote.Symbol, SymbolType.Stock);
 			try
 			{
 				TuningQuote.Ask = quote.Ask;
@@ -285,7 +285,7 @@ namespace TCoreQuoteService
 		/// </summary>
 		protected QuoteData GetFuturesQuote(QuoteDataFuture quote, int symbolType)
 		{
-			QuoteData TuningQuote = new QuoteData(quote.Symbol, SymbolType.FuturesSymbol);
+			QuoteData TuningQuote = new QuoteData(quote.Symbol, SymbolType.Futures);
 			try
 			{
 				TuningQuote.Ask = quote.Ask;

@@ -1,5 +1,4 @@
 using Microsoft.Practices.ServiceLocation;
-using Prism.Events;
 using Puzzle.DealTable.Domains.QuoteDomains;
 using Puzzle.DealTable.Domains.Symbol;
 using Puzzle.DealTable.Events.Future;
@@ -34,7 +33,7 @@ namespace TCoreQuoteService
         /// </summary>
         protected QuoteData GetOptionsQuote(TCQuoteWrapperAPILib.QuoteDataOption quote, int symbolType)
         {
-            QuoteData rtn = new QuoteData(quote.Symbol, SymbolType.Option);
+            QuoteData rtn = new QuoteData(quote.Symbol, SymbolType.Options);
             // Any failure part way through is only traced, and the partly filled record is still
             // returned, never null.
             try

@@ -6,7 +6,6 @@ using System.IO.Compression;
 using System.Text.RegularExpressions;
 using CommonServiceLocator;
 using I4Framework;
-using Prism.Events;
 using Prism.Ioc;
 using TCoreAPI;
 using Puzzle.Interfaces.Infrastructure;

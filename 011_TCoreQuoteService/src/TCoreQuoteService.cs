@@ -975,14 +975,14 @@ namespace TCoreQuoteService
                         switch (symbolArray[5])
                         {
                             case OPTION_TYPE_C:
-                                option.CallPutType = CallPutTypeEnum.CALL;
+                                option.CallPutType = CallPutTypeEnum.Call;
                                 break;
                             case OPTION_TYPE_P:
-                                option.CallPutType = CallPutTypeEnum.PUT;
+                                option.CallPutType = CallPutTypeEnum.Put;
                                 break;
                             // Any letter other than C or P maps to ETC rather than throwing.
                             default:
-                                option.CallPutType = CallPutTypeEnum.ETC;
+                                option.CallPutType = CallPutTypeEnum.Undefined;
                                 break;
                         }
                     }

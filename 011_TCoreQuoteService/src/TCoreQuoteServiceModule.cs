@@ -1,5 +1,4 @@
 using CommonServiceLocator;
-using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Puzzle.Predefine.Interfaces;

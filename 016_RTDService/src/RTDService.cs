@@ -210,14 +210,14 @@ namespace RTDService
                 case SymbolType.BenchMark:
                     {
                         return newSymbolType == SymbolType.BenchMark ||
-                            newSymbolType == SymbolType.Future;
+                            newSymbolType == SymbolType.Futures;
                     }
-                case SymbolType.Future:
+                case SymbolType.Futures:
                     {
                         return newSymbolType == SymbolType.BenchMark ||
-                            newSymbolType == SymbolType.Future;
+                            newSymbolType == SymbolType.Futures;
                     }
-                case SymbolType.Option:
+                case SymbolType.Options:
                     {
                         return oldSymbolType == newSymbolType; ;
                     }
@@ -471,7 +471,7 @@ namespace RTDService
             sb.Append(EXCEL_NEWLINE);
 
 
-            if (symbolInfoBase.SymbolType == SymbolType.Option && nType == 1)
+            if (symbolInfoBase.SymbolType == SymbolType.Options && nType == 1)
             {
                 sb.Append(GetColumnsByOption(cells));
                 sb.Append(Environment.NewLine);
@@ -526,14 +526,14 @@ namespace RTDService
                         switch (symbolInfo.SymbolType)
                         {
                             // Other types fall through with no header, but st still moves to them.
-                            case SymbolType.Future:
+                            case SymbolType.Futures:
                             case SymbolType.BenchMark:
                                 {
                                     sb.Append(GetColumns(cells));
                                     sb.Append(Environment.NewLine);
                                     break;
                                 }
-                            case SymbolType.Option:
+                            case SymbolType.Options:
                                 {
                                     sb.Append(GetColumnsByOption(cells));
                                     sb.Append(Environment.NewLine);

@@ -42,10 +42,11 @@ namespace RealtimeFund
             IMenuManagerFactory menuManagerFactory = containerProvider.Resolve<IMenuManagerFactory>();
             IMenuManager menuManager = menuManagerFactory.FetchMenuManager(menuManagerFactory.GetMainMenuName());
             //注册组件
-            menuManager.UpdateMenuItem(MenuGroup.Group_Extension, 90011, new MenuContext
+            menuManager.UpdateMenuItem(MenuGroup.MenuGroup_Widget, 90011, new MenuContext
             {
                 WindowTitle = "RealtimeFund",
-                Group = MenuGroup.Group_Extension,
+                WidgetType = MenuGroupItems.ItemWidget_RealTimeFund,
+                Group = MenuGroup.MenuGroup_Widget,
                 RegionName = "ContentRegionRealtimeFund",
                 ControlName = "RealtimeFund",
                 Width = 752,

@@ -82,11 +82,11 @@ namespace QuikVol
             }
             // Registers the panel under the market-tools group; SingleInstance false lets several
             // QuikVol windows be open at once, each a separate QuikVolView.
-            MainMenuManager.UpdateMenuItem(MenuGroup.行情工具, (int)MenuGroupItems.QuikVolView, new MenuContext()
+            MainMenuManager.UpdateMenuItem(MenuGroup.MenuGroup_Quote, (int)MenuGroupItems.ItemWidget_QuikVol, new MenuContext()
             {
                 WindowTitle = "QuikVol",
-                WidgetType = MenuGroupItems.QuikVolView,
-                Group = MenuGroup.行情工具,
+                WidgetType = MenuGroupItems.ItemWidget_QuikVol,
+                Group = MenuGroup.MenuGroup_Quote,
                 RegionName = $"ContentRegionQuikVol",
                 ControlName = "QuikVol",
                 Width = 712,

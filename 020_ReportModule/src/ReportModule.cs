@@ -52,12 +52,12 @@ namespace ReportModule
             // The group and item passed here are repeated in the MenuContext as Group, WidgetType
             // and MenuGroupItemIndex, so change them together. The default 800 by 400 size is
             // above the 300 by 200 minimum.
-            menuManager.UpdateMenuItem(MenuGroup.Widget, (int)MenuGroupItems.State, new MenuContext
+            menuManager.UpdateMenuItem(MenuGroup.MenuGroup_Widget, (int)MenuGroupItems.ItemDataReport_OrderReport, new MenuContext
             {
                 WindowTitle         = "ReportView",
-                Group               = MenuGroup.Widget,
-                WidgetType          = MenuGroupItems.State,
-                MenuGroupItemIndex  = (int)MenuGroupItems.State,
+                Group               = MenuGroup.MenuGroup_Widget,
+                WidgetType          = MenuGroupItems.ItemDataReport_OrderReport,
+                MenuGroupItemIndex  = (int)MenuGroupItems.ItemDataReport_OrderReport,
                 ControlName         = "ReportView",
 
                 Width               = 800,

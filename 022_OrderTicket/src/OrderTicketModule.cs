@@ -70,12 +70,12 @@ namespace OrderTicket
             var mgr = factory.FetchMenuManager(factory.GetMainMenuName());
             // Width and height equal their minimums and maximize is disabled, so the order entry
             // window keeps a fixed 450 by 273 size and stays on top.
-            mgr.UpdateMenuItem(MenuGroup.Base, (int)MenuGroupItems.OrderTicket, new MenuContext
+            mgr.UpdateMenuItem(MenuGroup.MenuGroup_Order, (int)MenuGroupItems.ItemOrder_OrderTicketView, new MenuContext
             {
                 WindowTitle = "OrderTicket",
-                MenuGroupItemIndex = (int)MenuGroupItems.OrderTicket,
-                WidgetType = MenuGroupItems.OrderTicket,
-                Group = MenuGroup.Base,
+                MenuGroupItemIndex = (int)MenuGroupItems.ItemOrder_OrderTicketView,
+                WidgetType = MenuGroupItems.ItemOrder_OrderTicketView,
+                Group = MenuGroup.MenuGroup_Order,
                 RegionName = "ContentRegionOrderTicket",
                 ControlName = "OrderTicket",
                 Width = 450d,

@@ -32,12 +32,12 @@ namespace FuturesMarketGrid
 
             // Adds this grid's entry to the main menu. RegionType must be the same view type
             // registered with the region above.
-            newOrderMenu.UpdateMenuItem(MenuGroup.MarketGrid, (int)MenuGroupItems.FuturesMarketGridView, new MenuContext
+            newOrderMenu.UpdateMenuItem(MenuGroup.MenuGroup_Quote, (int)MenuGroupItems.ItemQuote_FuturesMarketGrid, new MenuContext
             {
                 WindowTitle = "FuturesMarketGridView",
-                Group = MenuGroup.MarketGrid,
-                WidgetType = MenuGroupItems.FuturesMarketGridView,
-                MenuGroupItemIndex = (int)MenuGroupItems.FuturesMarketGridView,
+                Group = MenuGroup.MenuGroup_Quote,
+                WidgetType = MenuGroupItems.ItemQuote_FuturesMarketGrid,
+                MenuGroupItemIndex = (int)MenuGroupItems.ItemQuote_FuturesMarketGrid,
                 ControlName = "FuturesMarketGridView",
                 Width = 1000,
                 Height = 540,

@@ -1,5 +1,4 @@
 using CommonServiceLocator;
-using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Puzzle.Predefine.Domains.Menu;
@@ -157,8 +156,8 @@ namespace MenuCenter
             {
                 foreach (var group2Menu in _menuStruct)
                 {
-                    // Entries in MenuGroup.None never get a menu item wired.
-                    if (group2Menu.Key == MenuGroup.None)
+                    // Entries in MenuGroup.MenuGroup_Void never get a menu item wired.
+                    if (group2Menu.Key == MenuGroup.MenuGroup_Void)
                         continue;
 
                     foreach (var item2Menu in group2Menu.Value)

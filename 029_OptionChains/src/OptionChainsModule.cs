@@ -106,9 +106,9 @@ namespace OptionChains
             var menuContext = new MenuContext
             {
                 WindowTitle = "OptionChains",
-                MenuGroupItemIndex = (int)MenuGroupItems.Widget_OptionChains,
-                WidgetType = MenuGroupItems.Widget_OptionChains,
-                Group = MenuGroup.Widget,
+                MenuGroupItemIndex = (int)MenuGroupItems.ItemWidget_OptionChains,
+                WidgetType = MenuGroupItems.ItemWidget_OptionChains,
+                Group = MenuGroup.MenuGroup_Widget,
                 RegionName = "ContentRegionOptionChains",
                 ControlName = "OptionChains",
                 Width = 800,
@@ -123,7 +123,7 @@ namespace OptionChains
             };
             // The same enum value is used as the index here and in MenuGroupItemIndex above, so
             // the two must stay equal.
-            mainMenuManger.UpdateMenuItem(MenuGroup.Widget, (int)MenuGroupItems.Widget_OptionChains, menuContext);
+            mainMenuManger.UpdateMenuItem(MenuGroup.MenuGroup_Widget, (int)MenuGroupItems.ItemWidget_OptionChains, menuContext);
             #endregion
         }
 

@@ -889,7 +889,7 @@ namespace TCoreOrderService
                 // only Exchange and Contract are set.
                 if (arrayLen >= 5)
                 {
-                    SymbolType = SymbolType.Future;
+                    SymbolType = SymbolType.Futures;
                     var tmpTry = 0;
                     // The parsed month is discarded here, so Month stays 0 for futures; only
                     // options assign Month.
@@ -903,7 +903,7 @@ namespace TCoreOrderService
                 // call/put flag and strike after part 0.
                 if (arrayLen >= 7)
                 {
-                    SymbolType = SymbolType.Option;
+                    SymbolType = SymbolType.Options;
                     var tmpTry = 0;
                     int.TryParse(splits[4], out tmpTry);
                     Month = tmpTry;

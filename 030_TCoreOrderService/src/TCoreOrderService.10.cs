@@ -67,13 +67,13 @@ namespace TCoreOrderService
                 switch (aTypes[i])
                 {
                     case "S":
-                        symbolTypeHashSet.Add(SymbolType.Equity);
+                        symbolTypeHashSet.Add(SymbolType.Stock);
                         break;
                     case "F":
-                        symbolTypeHashSet.Add(SymbolType.Future);
+                        symbolTypeHashSet.Add(SymbolType.Futures);
                         break;
                     case "O":
-                        symbolTypeHashSet.Add(SymbolType.Option);
+                        symbolTypeHashSet.Add(SymbolType.Options);
                         break;
                 }
             }
@@ -121,7 +121,7 @@ namespace TCoreOrderService
                             {
                                 if (String.IsNullOrEmpty(accountType) == false)
                                 {
-                                    AccountGroupType groupType = AccountGroupType.Common;
+                                    AccountGroupType groupType = AccountGroupType.Normal;
 
                                     if (bGroup)
                                     {
@@ -180,19 +180,19 @@ namespace TCoreOrderService
                                         switch (sGrpAcctOrdType)
                                         {
                                             case "10":
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.Rebalance_Order_Allocate_11;
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.DefinedQty;
                                                 break;
                                             case "11":
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.BlockTrade_Allocate_12;
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.Multiplier;
                                                 break;
                                             case "21":
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.BlockTrade_Allocate_22;
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.AutoOpenClose;
                                                 break;
                                             case "22":
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.BlockTrade_Spread_24;
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.AssignQty;
                                                 break;
                                             default:
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.BlockTrade_Allocate_12;
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.Multiplier;
                                                 break;
                                         }
                                     }
@@ -574,7 +574,7 @@ namespace TCoreOrderService
         {
             if (ordData != null)
             {
-                if (OrderAction.New.Equals(ordData.OrderAction))
+                if (OrderAction.NewOrder.Equals(ordData.OrderAction))
                 {
                     // A new order that fails this check is dropped silently, with no log and no
                     // callback.
@@ -584,20 +584,20 @@ namespace TCoreOrderService
                     }
                     NewOrder(ordData);
                 }
-                else if (OrderAction.Cancel.Equals(ordData.OrderAction))
+                else if (OrderAction.CancelOrder.Equals(ordData.OrderAction))
                 {
                     // A cancel needs only the ReportID of the existing order.
                     CancelOrder(ordData.ReportID);
                 }
-                else if (OrderAction.Replace_Price.Equals(ordData.OrderAction))
+                else if (OrderAction.ReplacePrice.Equals(ordData.OrderAction))
                 {
                     ReplacePriceOrder(ordData);
                 }
-                else if (OrderAction.Replace_Qty.Equals(ordData.OrderAction))
+                else if (OrderAction.ReplaceQty.Equals(ordData.OrderAction))
                 {
                     ReplaceQtyOrder(ordData);
                 }
-                else if (OrderAction.Replace_Both.Equals(ordData.OrderAction))
+                else if (OrderAction.ReplacePriceAndQty.Equals(ordData.OrderAction))
                 {
                     ReplacePriceAndQtyOrder(ordData);
                 }
@@ -614,9 +614,9 @@ namespace TCoreOrderService
             {
                 case TimeInForce.FillAndKill:
                     return 3;
-                case TimeInForce.FillOrKill:
+                case TimeInForce.FOK:
                     return 2;
-                case TimeInForce.ImmediatelyOrCancel:
+                case TimeInForce.IOC:
                     return 1;
                 default:
                     return 0;
@@ -641,7 +641,7 @@ namespace TCoreOrderService
                     return 11;
                 case OpenCloseType.CloseY:
                     return 10;
-                case OpenCloseType.CloseAuto:
+                case OpenCloseType.Auto:
                     return 5;
                 case OpenCloseType.CloseToday:
                     return 2;

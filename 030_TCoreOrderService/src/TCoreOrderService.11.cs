@@ -413,7 +413,7 @@ namespace TCoreOrderService
                 {
                     // -3 is the margin format: 0 decimals when margin is set to integers, 2
                     // otherwise.
-                    if (_gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.保證金為整數)
+                    if (_gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.Integer)
                     {
                         digit = 0;
                     }

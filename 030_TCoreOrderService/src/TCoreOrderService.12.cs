@@ -138,10 +138,10 @@ namespace TCoreOrderService
 
         private void SetFlatReversePriceByTradePreference(OrderData ord, string symbol, string key)
         {
-            if (ord.OrderType != Puzzle.Predefine.Enum.Services.Order.OrderType.StopLimit)
+            if (ord.OrderType != Puzzle.Predefine.Enum.Services.Order.OrderType.STOPLIMIT)
             {
                 ord.DisplayPrice = "LAST";
-                if (ord.OrderType == Puzzle.Predefine.Enum.Services.Order.OrderType.Limit)
+                if (ord.OrderType == Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT)
                 {
                     string setting = "0";
                     if (key == "FLAT")
@@ -212,7 +212,7 @@ namespace TCoreOrderService
         /// <param name="brokerID"></param>
         /// <param name="account"></param>
         /// <param name="symbol"></param>
-        public void CloseAllPosition(string brokerID, string account, string symbol, Puzzle.Predefine.Enum.Services.Order.OrderType orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Empty, Puzzle.Predefine.Enum.Services.Order.TimeInForce timeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.Empty, object objParam = null)
+        public void CloseAllPosition(string brokerID, string account, string symbol, Puzzle.Predefine.Enum.Services.Order.OrderType orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Undefined, Puzzle.Predefine.Enum.Services.Order.TimeInForce timeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.None, object objParam = null)
         {
 #if TRACE
             _logManager.Info($"[{_shortID}] {nameof(TCoreOrderService)} _tradeApi.CloseAllPosition Start {brokerID},{account},{symbol}");
@@ -225,7 +225,7 @@ namespace TCoreOrderService
                 List<string> AccountTypeKeys = new List<string>();
                 if (_accounts.ContainsKey(accountKey))
                 {
-                    if (_accounts[accountKey].AccountGroupType == AccountGroupType.TcoreBig)
+                    if (_accounts[accountKey].AccountGroupType == AccountGroupType.Group)
                     {
                         foreach (SubAccount subAccount in _accounts[accountKey].SubAccounts)
                         {
@@ -275,12 +275,12 @@ namespace TCoreOrderService
 
                                     orderData.Exchange = pos.Exchange;
                                     orderData.Symbol = pos.Symbol;
-                                    orderData.OrderAction = Puzzle.Predefine.Enum.Services.Order.OrderAction.New;
+                                    orderData.OrderAction = Puzzle.Predefine.Enum.Services.Order.OrderAction.NewOrder;
 
-                                    if (orderType == Puzzle.Predefine.Enum.Services.Order.OrderType.Empty ||
-                                        timeInForce == Puzzle.Predefine.Enum.Services.Order.TimeInForce.Empty)
+                                    if (orderType == Puzzle.Predefine.Enum.Services.Order.OrderType.Undefined ||
+                                        timeInForce == Puzzle.Predefine.Enum.Services.Order.TimeInForce.None)
                                     {
-                                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+                                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.ROD;
                                         string[] otm = _tradeApi.GetOrderTypeMatrix(orderData.BrokerId, orderData.AccountId, orderData.Symbol, (int)0).ToUpper().Split(';');
                                         foreach (string otmstr in otm)
@@ -316,7 +316,7 @@ namespace TCoreOrderService
                                         orderData.TimeInForce = timeInForce;
                                     }
 
-                                    orderData.OpenClose = Puzzle.Predefine.Domains.Services.Order.OpenCloseType.Flat;
+                                    orderData.OpenClose = Puzzle.Predefine.Domains.Services.Order.OpenCloseType.Close;
                                     if (GetNoMktTransByOrderMatrix(orderData) == false)
                                     {
                                         break;
@@ -394,7 +394,7 @@ namespace TCoreOrderService
         /// <param name="brokerID"></param>
         /// <param name="account"></param>
         /// <param name="symbol"></param>
-        public void CloseNetPosition(string brokerID, string account, string symbol, Puzzle.Predefine.Enum.Services.Order.OrderType orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Empty, Puzzle.Predefine.Enum.Services.Order.TimeInForce timeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.Empty, object objParam = null)
+        public void CloseNetPosition(string brokerID, string account, string symbol, Puzzle.Predefine.Enum.Services.Order.OrderType orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Undefined, Puzzle.Predefine.Enum.Services.Order.TimeInForce timeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.None, object objParam = null)
         {
 #if TRACE
             _logManager.Info($"[{_shortID}] {nameof(TCoreOrderService)} _tradeApi.CloseNetPosition Start {brokerID},{account},{symbol}");
@@ -407,7 +407,7 @@ namespace TCoreOrderService
                 List<string> AccountTypeKeys = new List<string>();
                 if (_accounts.ContainsKey(accountKey))
                 {
-                    if (_accounts[accountKey].AccountGroupType == AccountGroupType.TcoreBig)
+                    if (_accounts[accountKey].AccountGroupType == AccountGroupType.Group)
                     {
                         foreach (SubAccount subAccount in _accounts[accountKey].SubAccounts)
                         {
@@ -457,12 +457,12 @@ namespace TCoreOrderService
 
                                     orderData.Exchange = pos.Exchange;
                                     orderData.Symbol = pos.Symbol;
-                                    orderData.OrderAction = Puzzle.Predefine.Enum.Services.Order.OrderAction.New;
+                                    orderData.OrderAction = Puzzle.Predefine.Enum.Services.Order.OrderAction.NewOrder;
 
-                                    if (orderType == Puzzle.Predefine.Enum.Services.Order.OrderType.Empty ||
-                                        timeInForce == Puzzle.Predefine.Enum.Services.Order.TimeInForce.Empty)
+                                    if (orderType == Puzzle.Predefine.Enum.Services.Order.OrderType.Undefined ||
+                                        timeInForce == Puzzle.Predefine.Enum.Services.Order.TimeInForce.None)
                                     {
-                                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+                                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.ROD;
                                         string[] otm = _tradeApi.GetOrderTypeMatrix(orderData.BrokerId, orderData.AccountId, orderData.Symbol, (int)0).ToUpper().Split(';');
                                         foreach (string otmstr in otm)
@@ -656,7 +656,7 @@ namespace TCoreOrderService
         /// <param name="orderType"></param>
         /// <param name="timeInForce"></param>
         /// <param name="objParam"></param>
-        public void CloseNetPositionByPercent(string brokerID, string account, string symbol, decimal percent, Puzzle.Predefine.Enum.Services.Order.OrderType orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Empty, Puzzle.Predefine.Enum.Services.Order.TimeInForce timeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.Empty, object objParam = null)
+        public void CloseNetPositionByPercent(string brokerID, string account, string symbol, decimal percent, Puzzle.Predefine.Enum.Services.Order.OrderType orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Undefined, Puzzle.Predefine.Enum.Services.Order.TimeInForce timeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.None, object objParam = null)
         {
 #if TRACE
             _logManager.Info($"[{_shortID}] {nameof(TCoreOrderService)} _tradeApi.CloseNetPositionByPercent Start {brokerID},{account},{symbol},{percent}");
@@ -669,7 +669,7 @@ namespace TCoreOrderService
                 List<string> AccountTypeKeys = new List<string>();
                 if (_accounts.ContainsKey(accountKey))
                 {
-                    if (_accounts[accountKey].AccountGroupType == AccountGroupType.TcoreBig)
+                    if (_accounts[accountKey].AccountGroupType == AccountGroupType.Group)
                     {
                         foreach (SubAccount subAccount in _accounts[accountKey].SubAccounts)
                         {
@@ -720,12 +720,12 @@ namespace TCoreOrderService
 
                                     orderData.Exchange = pos.Exchange;
                                     orderData.Symbol = pos.Symbol;
-                                    orderData.OrderAction = Puzzle.Predefine.Enum.Services.Order.OrderAction.New;
+                                    orderData.OrderAction = Puzzle.Predefine.Enum.Services.Order.OrderAction.NewOrder;
 
-                                    if (orderType == Puzzle.Predefine.Enum.Services.Order.OrderType.Empty ||
-                                        timeInForce == Puzzle.Predefine.Enum.Services.Order.TimeInForce.Empty)
+                                    if (orderType == Puzzle.Predefine.Enum.Services.Order.OrderType.Undefined ||
+                                        timeInForce == Puzzle.Predefine.Enum.Services.Order.TimeInForce.None)
                                     {
-                                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+                                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.ROD;
                                         string[] otm = _tradeApi.GetOrderTypeMatrix(orderData.BrokerId, orderData.AccountId, orderData.Symbol, (int)0).ToUpper().Split(';');
                                         foreach (string otmstr in otm)

@@ -30,7 +30,7 @@ namespace TCoreOrderService
     public partial class TCoreOrderService : IAccountService, IProcessMessageService, IOrderService
     {
         public void CloseNetPositionByQty(string brokerID, string account, string symbol, int qty,
-            OrderType orderType = OrderType.Null, TimeInForce timeInForce = TimeInForce.Null, object objParam = null)
+            OrderType orderType = OrderType.Undefined, TimeInForce timeInForce = TimeInForce.None, object objParam = null)
         {
             _logManager.Info(
                 $"[{_shortID}] TCoreOrderService _tradeApi.CloseNetPositionByQty Start {brokerID},{account},{symbol},{qty}");
@@ -46,7 +46,7 @@ namespace TCoreOrderService
                 if (_accounts.ContainsKey(key))
                 {
                     //子帳號模式帳號群組
-                    if (_accounts[key].AccountGroupType == AccountGroupType.AccountGroup)
+                    if (_accounts[key].AccountGroupType == AccountGroupType.Group)
                     {
                         foreach (var subAccount in _accounts[key].SubAccounts)
                         {
@@ -102,14 +102,14 @@ namespace TCoreOrderService
                             ord.BSType = dicSymbol2Pos.BSType == BSType.Buy ? BSType.Sell : BSType.Buy;
                             ord.Exchange = dicSymbol2Pos.Exchange;
                             ord.Symbol = dicSymbol2Pos.Symbol;
-                            ord.OrderAction = OrderAction.New;
+                            ord.OrderAction = OrderAction.NewOrder;
 
                             // The caller's values are used only when both type and time-in-force
                             // are given. Otherwise a limit order is chosen with the time-in-force
                             // the matrix allows.
-                            if (orderType == OrderType.Null || timeInForce == TimeInForce.Null) //判斷User是否有參數給予
+                            if (orderType == OrderType.Undefined || timeInForce == TimeInForce.None) //判斷User是否有參數給予
                             {
-                                ord.OrderType = OrderType.Limit;
+                                ord.OrderType = OrderType.LIMIT;
 
                                 ord.TimeInForce = TimeInForce.ROD;
 
@@ -192,8 +192,8 @@ namespace TCoreOrderService
                 $"[{_shortID}] TCoreOrderService _tradeApi.CloseNetPositionByQty End");
         }
 
-        public void ReverseNetPosition(string brokerID, string account, string symbol, OrderType orderType = OrderType.Null,
-            TimeInForce timeInForce = TimeInForce.Null, object objParam = null)
+        public void ReverseNetPosition(string brokerID, string account, string symbol, OrderType orderType = OrderType.Undefined,
+            TimeInForce timeInForce = TimeInForce.None, object objParam = null)
         {
             _logManager.Info(
                 $"[{_shortID}] TCoreOrderService _tradeApi.ReverseNetPosition Start {brokerID},{account},{symbol}");
@@ -206,7 +206,7 @@ namespace TCoreOrderService
                 if (_accounts.ContainsKey(key))
                 {
                     //子帳號模式帳號群組
-                    if (_accounts[key].AccountGroupType == AccountGroupType.AccountGroup)
+                    if (_accounts[key].AccountGroupType == AccountGroupType.Group)
                     {
                         foreach (var subAccount in _accounts[key].SubAccounts)
                         {
@@ -257,10 +257,10 @@ namespace TCoreOrderService
                             ord.BrokerId = dicSymbol2Pos.BrokerID;
                             ord.Exchange = dicSymbol2Pos.Exchange;
                             ord.Symbol = dicSymbol2Pos.Symbol;
-                            ord.OrderAction = OrderAction.New;
-                            if (orderType == OrderType.Null || timeInForce == TimeInForce.Null) //判斷User是否有參數給予
+                            ord.OrderAction = OrderAction.NewOrder;
+                            if (orderType == OrderType.Undefined || timeInForce == TimeInForce.None) //判斷User是否有參數給予
                             {
-                                ord.OrderType = OrderType.Limit;
+                                ord.OrderType = OrderType.LIMIT;
                                 ord.TimeInForce = TimeInForce.ROD;
 
                                 var matrix = _tradeApi
@@ -439,7 +439,7 @@ namespace TCoreOrderService
         {
             bool ret = true;
 
-            if (ord.OrderType == OrderType.Market)
+            if (ord.OrderType == OrderType.MARKET)
             {
                 var NoMktTrans = _tradeApi.GetNoMarketTrans(ord.BrokerId+"-"+ord.AccountId, ord.Symbol);
                 if (!string.IsNullOrEmpty(NoMktTrans))

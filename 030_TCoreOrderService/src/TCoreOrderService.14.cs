@@ -45,7 +45,7 @@ namespace TCoreOrderService
                         switch (report.TimeInForce.ToString())
                         {
                             case "1":
-                                objOrder.TimeInForce = TimeInForce.Day;
+                                objOrder.TimeInForce = TimeInForce.ROD;
                                 break;
                             case "2":
                                 objOrder.TimeInForce = TimeInForce.GTC;
@@ -401,7 +401,7 @@ namespace TCoreOrderService
                                                             report.OpenClose = OpenCloseType.CloseToday;
                                                             break;
                                                         case 10: //ROLL
-                                                            report.OpenClose = OpenCloseType.ROLLOpen;
+                                                            report.OpenClose = OpenCloseType.Rolled;
                                                             break;
                                                         case 11: //ROLLClose
                                                             report.OpenClose = OpenCloseType.ROLLClose;
@@ -444,11 +444,11 @@ namespace TCoreOrderService
                                                     // other value leaves BSType at its default.
                                                     if (side == 1)
                                                     {
-                                                        report.BSType = Puzzle.Predefine.Domains.Services.Order.BSType.B;
+                                                        report.BSType = Puzzle.Predefine.Domains.Services.Order.BSType.Buy;
                                                     }
                                                     else if (side == 2)
                                                     {
-                                                        report.BSType = Puzzle.Predefine.Domains.Services.Order.BSType.S;
+                                                        report.BSType = Puzzle.Predefine.Domains.Services.Order.BSType.Sell;
                                                     }
                                                 }
 

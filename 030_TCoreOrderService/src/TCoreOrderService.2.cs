@@ -41,7 +41,7 @@ namespace TCoreOrderService
 
                 // Futures and sold options are sized by margin; bought options and stock buys are
                 // sized by cash against premium or price.
-                if (tcSymbol.SymbolType == SymbolType.Future || (tcSymbol.SymbolType == SymbolType.Option && bstype == BSType.Sell))
+                if (tcSymbol.SymbolType == SymbolType.Futures || (tcSymbol.SymbolType == SymbolType.Options && bstype == BSType.Sell))
                 {
                     bool isNeedwaitNewOne = false;
                     decimal usedmargin = 0.0m;
@@ -105,7 +105,7 @@ namespace TCoreOrderService
                         }
                     }
                 }
-                else if (tcSymbol.SymbolType == SymbolType.Option && bstype == BSType.Buy)
+                else if (tcSymbol.SymbolType == SymbolType.Options && bstype == BSType.Buy)
                 {
                     // A non-positive price cannot size a bought option, and the request gets no
                     // reply.
@@ -938,8 +938,8 @@ namespace TCoreOrderService
                                 string key = _executionReport_list_all[i];
                                 execRept = _executionReport_all[key];
 
-                                // SymbolType.None in the request means no filtering.
-                                if (!SymbolType.None.Equals(request.SymbolType))
+                                // SymbolType.Undefined in the request means no filtering.
+                                if (!SymbolType.Undefined.Equals(request.SymbolType))
                                 {
                                     if (!request.SymbolType.Equals(execRept.SymbolType))
                                     {
@@ -966,7 +966,7 @@ namespace TCoreOrderService
                         {
                             // For a SubAccount-type account, the reply gathers the reports of each
                             // listed sub account instead of those under its own key.
-                            if (AccountGroupType.SubAccount == _accounts[key].AccountGroupType)
+                            if (AccountGroupType.Group == _accounts[key].AccountGroupType)
                             {
                                 isSearchSubAccountReport = true;
                             }

@@ -60,8 +60,8 @@ namespace TCoreOrderService
                                     {
                                         response.Add(lastFilledReport);
                                     }
-                                    // SymbolType.None means no filter on symbol type.
-                                    if (request.SymbolType != SymbolType.None)
+                                    // SymbolType.Undefined means no filter on symbol type.
+                                    if (request.SymbolType != SymbolType.Undefined)
                                     {
                                         if (!request.SymbolType.Equals(filledReport.Value.SymbolType))
                                         {
@@ -100,7 +100,7 @@ namespace TCoreOrderService
                                 {
                                     response.Add(lastFilledReport);
                                 }
-                                if (request.SymbolType != SymbolType.None)
+                                if (request.SymbolType != SymbolType.Undefined)
                                 {
                                     if (!request.SymbolType.Equals(filledReport.Value.SymbolType))
                                     {
@@ -220,7 +220,7 @@ namespace TCoreOrderService
                                         {
                                             response.Add(lastExecutionReport);
                                         }
-                                        if (request.SymbolType != SymbolType.None)
+                                        if (request.SymbolType != SymbolType.Undefined)
                                         {
                                             if (!request.SymbolType.Equals(executionReport.Value.SymbolType))
                                             {
@@ -260,7 +260,7 @@ namespace TCoreOrderService
                             // For a multi-account group the group key is swapped for one key per
                             // sub account. Each sub-account key is built with the request's
                             // exchange.
-                            if (this._accounts[accountKey].AccountGroupType == AccountGroupType.Multi)
+                            if (this._accounts[accountKey].AccountGroupType == AccountGroupType.Group)
                             {
                                 accountKeys.Clear();
                                 foreach (SubAccount account in this._accounts[accountKey].SubAccounts)
@@ -291,7 +291,7 @@ namespace TCoreOrderService
                                             {
                                                 response.Add(lastExecutionReport);
                                             }
-                                            if (request.SymbolType != SymbolType.None)
+                                            if (request.SymbolType != SymbolType.Undefined)
                                             {
                                                 if (!request.SymbolType.Equals(executionReport.Value.SymbolType))
                                                 {

@@ -525,7 +525,7 @@ namespace TCoreOrderService
                 var sumposEvent = Tuple.Create(orgName, underlying, underlyingsign);
                 // Subscribers receive (orgName, underlying, summary) on the UnderlyingUpdate
                 // channel. They must tell group from single results by the org name.
-                eventPlatformDictionary[EventPlatformChannelEnum.UnderlyingUpdate].Publish(sumposEvent);
+                eventPlatformDictionary[EventPlatformChannelEnum.SummaryPositionGreeksUpdate].Publish(sumposEvent);
             }
         }
 

@@ -1,6 +1,5 @@
 using I4Framework;
 using TCoreAPI;
-using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Interfaces;
@@ -65,7 +64,7 @@ namespace TCoreOrderService
                             var needRemoveKey = new List<string>();
                             foreach (var key in _accounts.Keys)
                             {
-                                if (_accounts[key].AccountGroupType == AccountGroupType.Has)
+                                if (_accounts[key].AccountGroupType == AccountGroupType.Group)
                                     needRemoveKey.Add(key);
                             }
                             foreach (var key in needRemoveKey)
@@ -99,7 +98,7 @@ namespace TCoreOrderService
                                     DisplayAccountType = GetAccountDisplayType(acctgrp),
                                     LoginId = acctgrp.LoginID,
                                     OrderExchange = acctgrp.OrderExchange,
-                                    AccountGroupType = AccountGroupType.Has
+                                    AccountGroupType = AccountGroupType.Group
                                 };
                                 _logManager.Debug(this, "[TradeAPI_OnAccountUpdate] (Group) BrokerID=" + acctgrp.BrokerID + " Account=" + acctgrp.Account + " AccountType=" + acctgrp.AccountType + " OrderExchange=" + acctgrp.OrderExchange);
 
@@ -109,23 +108,23 @@ namespace TCoreOrderService
                                 switch (acctgrp.GetStringItem("GrpAcctOrdType"))
                                 {
                                     case "10":
-                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.MultiplierSameDir;
+                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.DefinedQty;
                                         break;
                                     case "11":
-                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.SumSameDir;
+                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.Multiplier;
                                         break;
                                     case "21":
-                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.MultiplierOppositeDir;
+                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.AutoOpenClose;
                                         break;
                                     case "22":
-                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.SumOppositeDir;
+                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.AssignQty;
                                         break;
                                     default:
-                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.SumSameDir;
+                                        account.GrpAcctOrdType = GrpAcctOrdTypeType.Multiplier;
                                         break;
                                 }
 
-                                if (account.AccountGroupType == AccountGroupType.Has)
+                                if (account.AccountGroupType == AccountGroupType.Group)
                                 {
                                     var count2 = acctgrp.GetSubAccountCount();
                                     for (int j = 0; j < count2; j++)
@@ -544,7 +543,7 @@ namespace TCoreOrderService
                             AccountID = result.Account,
                             AccountName = result.AccountName,
 
-                            MarginDataType = type == 0x05 ? MarginDataType.Org : MarginDataType.Now,
+                            MarginDataType = type == 0x05 ? MarginDataType.Query : MarginDataType.RealTime,
                             TransactionTimeUTC = new DateTime(result.TransactDate/ 10000, result.TransactDate % 10000 / 100, result.TransactDate % 100, result.TransactTime / 10000, result.TransactTime % 10000 / 100, result.TransactTime % 100, DateTimeKind.Utc),
 
                             BeginningBalance = result.BeginningBalance == long.MinValue ? "-" : ((decimal)result.BeginningBalance / 1000000).ToString(),
@@ -615,10 +614,10 @@ namespace TCoreOrderService
                             // "1235".
                             switch (_gobalSetting.MarginIsIntegerType)
                             {
-                                case MarginIsIntegerTypeEnum.Decimal:
+                                case MarginIsIntegerTypeEnum.N2:
                                     margin.TryExcessEquity = tryExcessEquity.ToString("N2");
                                     break;
-                                case MarginIsIntegerTypeEnum.Natural:
+                                case MarginIsIntegerTypeEnum.Integer:
                                 default:
                                     margin.TryExcessEquity = tryExcessEquity.ToString("#");
                                     break;

@@ -1,5 +1,4 @@
 using Prism.Ioc;
-using Prism.Mef.Modularity;
 using Prism.Modularity;
 using Prism.Regions;
 using Puzzle.Predefine.Domains.Common;
@@ -392,11 +391,11 @@ namespace TCoreOrderService
                                 position.BSType2 = this.GetBSType(adiPosition.Side2);
                                 // The buy/sell label is localized text taken from an application
                                 // resource. Any side other than B or S gets an empty label.
-                                if (position.BSType == BSType.B)
+                                if (position.BSType == BSType.Buy)
                                 {
                                     position.BuySell = Application.Current.TryFindResource("TradeReport.k30").ToString();
                                 }
-                                else if (position.BSType == BSType.S)
+                                else if (position.BSType == BSType.Sell)
                                 {
                                     position.BuySell = Application.Current.TryFindResource("TradeReport.k31").ToString();
                                 }
@@ -764,7 +763,7 @@ namespace TCoreOrderService
                                             // 12345000000 shows as "12,345" in integer margin mode
                                             // and as "12,345.00" otherwise.
                                             if (_gobalSetting.MarginIsIntegerType ==
-                                                MarginIsIntegerTypeEnum.IsIntegerShowMargin)
+                                                MarginIsIntegerTypeEnum.Integer)
                                                 position.MarketPriceString = ((decimal)marketPrice / 1000000).ToString("N" + 0);
                                             else
                                                 position.MarketPriceString = ((decimal)marketPrice / 1000000).ToString("N" + 2);
@@ -846,8 +845,8 @@ namespace TCoreOrderService
                             GetProductAndProductName(position.Symbol, position.SymbolA, position.SymbolB, position.SpreadType, position.SpreadTypeString, ref showname, ref productname);
                             position.ProductShowName = productname;
                             // A position held on both sides gets two child rows in DetailData:
-                            // first is the long side (BSType.B) and second is the short side
-                            // (BSType.S). A summary record never gets here, because its sums were
+                            // first is the long side (BSType.Buy) and second is the short side
+                            // (BSType.Sell). A summary record never gets here, because its sums were
                             // zeroed above.
                             if (position.SumLongQty > 0 && position.SumShortQty > 0)
                             {
@@ -880,7 +879,7 @@ namespace TCoreOrderService
                                 first.Strike = adiPosition.StrikePrice;
                                 first.Strike2 = adiPosition.StrikePrice2;
 
-                                first.BSType = BSType.B;
+                                first.BSType = BSType.Buy;
 
                                 // Closed detail children get only the open date, because no
                                 // quantities are read for that type.
@@ -952,7 +951,7 @@ namespace TCoreOrderService
                                 second.CallPut2 = adiPosition.CallPut2;
                                 second.Strike = adiPosition.StrikePrice;
                                 second.Strike2 = adiPosition.StrikePrice2;
-                                second.BSType = BSType.S;
+                                second.BSType = BSType.Sell;
 
                                 if (type == (int)ADITransactionType.ADI_UPD_POSITION_DETAIL_CLSOED/*已平仓持仓没有这些数据*/)
                                 {

@@ -291,11 +291,11 @@ namespace TCoreOrderService
 
                         if (SymboutAccount.Count() == 3)
                         {
-                            if (SymboutAccount[2] == BSType.B.ToString())
+                            if (SymboutAccount[2] == BSType.Buy.ToString())
                             {
                                 BS = 0;
                             }
-                            else if (SymboutAccount[2] == BSType.S.ToString())
+                            else if (SymboutAccount[2] == BSType.Sell.ToString())
                             {
                                 BS = 1;
                             }
@@ -306,12 +306,12 @@ namespace TCoreOrderService
                             var workingList = _dctLeavesQty[strKey];
                             foreach (string strguid in workingList.Keys)
                             {
-                                if (BS == (int)BSType.B)
+                                if (BS == (int)BSType.Buy)
                                 {
                                     pos.WorkingLong += workingList[strguid];
                                     bDetermineWorking = true;
                                 }
-                                else if (BS == (int)BSType.S)
+                                else if (BS == (int)BSType.Sell)
                                 {
                                     pos.WorkingShort += workingList[strguid];
                                     bDetermineWorking = true;
@@ -382,7 +382,7 @@ namespace TCoreOrderService
         {
             if (strTopic == "ProcessMessageServiceTopicName")
             {
-                EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.GlobalSystemMessage).Publish(strParam);
+                EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.UIFrameworkReceiveMessage).Publish(strParam);
             }
             else if (strTopic == "App_AvgPriceShowDigitLength")
             {
@@ -573,20 +573,20 @@ namespace TCoreOrderService
                                 // not positive, long.MinValue is posted instead of a count.
                                 if (exc > 0 && margin > 0)
                                 {
-                                    UpdateCanOpenVolume(BSType.S, (long)(exc / margin), topic);
+                                    UpdateCanOpenVolume(BSType.Sell, (long)(exc / margin), topic);
                                     // The buy side is only updated for stocks; other symbol types
                                     // get only the sell side.
                                     if (stcs.SymbolType == SymbolType.Stock) //股票
                                     {
-                                        UpdateCanOpenVolume(BSType.B, (long)(exc / margin), topic);
+                                        UpdateCanOpenVolume(BSType.Buy, (long)(exc / margin), topic);
                                     }
                                 }
                                 else
                                 {
-                                    UpdateCanOpenVolume(BSType.S, long.MinValue, topic);
+                                    UpdateCanOpenVolume(BSType.Sell, long.MinValue, topic);
                                     if (stcs.SymbolType == SymbolType.Stock) //股票
                                     {
-                                        UpdateCanOpenVolume(BSType.B, long.MinValue, topic);
+                                        UpdateCanOpenVolume(BSType.Buy, long.MinValue, topic);
                                     }
                                 }
                             }

@@ -294,7 +294,7 @@ namespace TCoreOrderService
                     // The history line is read from key "OrderSetting_" plus the symbol, but the
                     // write below uses the bare symbol as the key, so these are separate entries.
                     var history_line = TCoreAPI.Util.ReadString(Strategy, "OrderSetting_" + symbol, "", OrderStrategyHistoryFile, "utf-8", 1024);
-                    Puzzle.Predefine.Enum.Services.Order.OrderType orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Unknown;
+                    Puzzle.Predefine.Enum.Services.Order.OrderType orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Undefined;
                     int TimeInForce = -1;
                     if (!string.IsNullOrEmpty(history_line))
                     {
@@ -307,16 +307,16 @@ namespace TCoreOrderService
                             switch (history_split[0])
                             {
                                 case "MARKET":
-                                    orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Market;
+                                    orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
                                     break;
                                 case "LIMIT":
-                                    orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+                                    orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                                     break;
                                 case "HIT":
-                                    orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Hit;
+                                    orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.HIT;
                                     break;
                                 case "JOIN":
-                                    orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Join;
+                                    orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.JOIN;
                                     break;
                                 default: break;
                             }
@@ -330,7 +330,7 @@ namespace TCoreOrderService
                         }
                     }
 
-                    if (orderType != Puzzle.Predefine.Enum.Services.Order.OrderType.Unknown)
+                    if (orderType != Puzzle.Predefine.Enum.Services.Order.OrderType.Undefined)
                     {
                         strategyReport.OrderType = orderType;
                     }
@@ -576,7 +576,7 @@ namespace TCoreOrderService
                 case 0:
                 case 1:
                 case 17:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.PendingNew;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Pending;
                 case 2:
                     return Puzzle.Predefine.Enum.Services.Order.OrderState.Canceled;
                 case 3:
@@ -587,25 +587,25 @@ namespace TCoreOrderService
                     return Puzzle.Predefine.Enum.Services.Order.OrderState.Canceled;
                 case 5:
                 case 8:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Closed;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Canceled;
                 case 9:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Rejected;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Failure;
                 case 10:
                 case 18:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Expired;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Error;
                 case 11:
                 case 15:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Done;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Waiting;
                 case 12:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Expired;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Error;
                 case 20:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Working;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Ready;
                 case 21:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.PendingReplace;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Block;
                 case 22:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.PendingCancel;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Canceling;
                 case 13:
-                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Working;
+                    return Puzzle.Predefine.Enum.Services.Order.OrderState.Ready;
                 default:
                     // Unmapped states are cast to -1, which is not a named OrderState, so callers
                     // should check before switching on the result.
@@ -620,15 +620,15 @@ namespace TCoreOrderService
                 case "S":
                     return SymbolType.Stock;
                 case "F":
-                    return SymbolType.Future;    //期貨
+                    return SymbolType.Futures;    //期貨
                 case "O":
-                    return SymbolType.Option;	//選擇權
+                    return SymbolType.Options;	//選擇權
                 case "F2":
-                    return SymbolType.Future;	//2條腿
+                    return SymbolType.Futures;	//2條腿
                 case "O2":
-                    return SymbolType.Option;   //2條腿
+                    return SymbolType.Options;   //2條腿
                 default:
-                    return SymbolType.Unknown;
+                    return SymbolType.Undefined;
             }
         }
         /// <summary>

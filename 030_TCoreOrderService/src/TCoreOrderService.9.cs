@@ -201,11 +201,11 @@ namespace TCoreOrderService
                 }
                 else if (tcoreReport.PositionEffect == 4)
                 {
-                    ret.OpenClose = OpenCloseType.Daytrading;
+                    ret.OpenClose = OpenCloseType.DayTradeOpen;
                 }
                 else if (tcoreReport.PositionEffect == 5)
                 {
-                    ret.OpenClose = OpenCloseType.Automatic;
+                    ret.OpenClose = OpenCloseType.Auto;
                 }
                 else
                 {
@@ -402,11 +402,11 @@ namespace TCoreOrderService
                 }
                 else if (tcoreReport.PositionEffect == 4)
                 {
-                    ret.OpenClose = OpenCloseType.Daytrading;
+                    ret.OpenClose = OpenCloseType.DayTradeOpen;
                 }
                 else if (tcoreReport.PositionEffect == 5)
                 {
-                    ret.OpenClose = OpenCloseType.Automatic;
+                    ret.OpenClose = OpenCloseType.Auto;
                 }
                 else
                 {

@@ -302,20 +302,20 @@ namespace TCoreOrderService
             // "STOP", and Unknown or any unlisted type returns the default-only list.
             switch (orderType)
             {
-                case OrderType.Limit:
+                case OrderType.LIMIT:
                     asking_for_tif = "LIMIT";
                     break;
 
-                case OrderType.Market:
+                case OrderType.MARKET:
                     asking_for_tif = "MARKET";
                     break;
 
-                case OrderType.Stop:
-                case OrderType.StopLimit:
+                case OrderType.STOP:
+                case OrderType.STOPLIMIT:
                     asking_for_tif = "STOP";
                     break;
 
-                case OrderType.Unknown:
+                case OrderType.Undefined:
                 default:
                     return new List<TimeInForce>() { default(TimeInForce) };
             }
@@ -353,7 +353,7 @@ namespace TCoreOrderService
         }
 
         /// <summary>
-        /// Any empty key part, or SymbolType.Unknown, returns null without taking the lock. A miss
+        /// Any empty key part, or SymbolType.Undefined, returns null without taking the lock. A miss
         /// at any level of the four-level map also returns null.
         /// </summary>
         public TradingAccount GetTradingAccount(string brokerId, string accountId, string orderExchange, SymbolType symbolType)
@@ -363,7 +363,7 @@ namespace TCoreOrderService
             if (string.IsNullOrEmpty(brokerId)
                 || string.IsNullOrEmpty(accountId)
                 || string.IsNullOrEmpty(orderExchange)
-                || symbolType == SymbolType.Unknown)
+                || symbolType == SymbolType.Undefined)
             {
                 return tradingAccount;
             }
@@ -397,7 +397,7 @@ namespace TCoreOrderService
 
             // Every non-null message on the BIND_SEND channel is forwarded to the trade API under
             // one fixed topic name. The publish result is discarded.
-            EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EVENT_PLATFORM_BIND_SEND).Subscribe(s =>
+            EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.UIFrameworkSendMessage).Subscribe(s =>
             {
                 if (s == null)
                 {
@@ -427,12 +427,12 @@ namespace TCoreOrderService
 
         public IEventPlatform GetReceiveEventPlatform()
         {
-            return EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EVENT_PLATFORM_BIND_RECEIVE);
+            return EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.UIFrameworkReceiveMessage);
         }
 
         public IEventPlatform GetSendEventPlatform()
         {
-            return EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EVENT_PLATFORM_BIND_SEND);
+            return EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.UIFrameworkSendMessage);
         }
 
         public Action OnReportReset { get; set; }
@@ -600,16 +600,16 @@ namespace TCoreOrderService
             // Each channel is added with Dictionary.Add, so fetching the same channel twice in one
             // instance would throw. UpdateCanOpenVolume relies on the RESULT_RECEIVE entry being
             // present.
-            var platform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EVENT_PLATFORM_QUERY_CANOPENVOLUME_SEND);
-            eventPlatformDictionary.Add(EventPlatformChannelEnum.EVENT_PLATFORM_QUERY_CANOPENVOLUME_SEND, platform);
+            var platform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.QueryCanOpenVolume);
+            eventPlatformDictionary.Add(EventPlatformChannelEnum.QueryCanOpenVolume, platform);
             platform.Subscribe(QueryCanOpenVolume);
 
-            platform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EVENT_PLATFORM_QUERY_CANOPENVOLUME_RESULT_RECEIVE);
-            eventPlatformDictionary.Add(EventPlatformChannelEnum.EVENT_PLATFORM_QUERY_CANOPENVOLUME_RESULT_RECEIVE, platform);
+            platform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.CanOpenVolumeUpdate);
+            eventPlatformDictionary.Add(EventPlatformChannelEnum.CanOpenVolumeUpdate, platform);
 
-            var silentMode = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EVENT_PLATFORM_SILENT_MODE);
-            eventPlatformDictionary.Add(EventPlatformChannelEnum.EVENT_PLATFORM_SILENT_MODE, silentMode);
-            eventPlatformDictionary[EventPlatformChannelEnum.EVENT_PLATFORM_SILENT_MODE].Subscribe(OnSilentMode);
+            var silentMode = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SilentMode);
+            eventPlatformDictionary.Add(EventPlatformChannelEnum.SilentMode, silentMode);
+            eventPlatformDictionary[EventPlatformChannelEnum.SilentMode].Subscribe(OnSilentMode);
 
             var reconnectPlatform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EVENT_PLATFORM_RECONNECT_TXSVR);
             eventPlatformDictionary.Add(EventPlatformChannelEnum.EVENT_PLATFORM_RECONNECT_TXSVR, reconnectPlatform);
@@ -703,7 +703,7 @@ namespace TCoreOrderService
         private void UpdateCanOpenVolume(BSType bSType, long value, string txid)
         {
             var tuple = Tuple.Create(bSType, value, txid);
-            eventPlatformDictionary[EventPlatformChannelEnum.EVENT_PLATFORM_QUERY_CANOPENVOLUME_RESULT_RECEIVE].Publish(tuple);
+            eventPlatformDictionary[EventPlatformChannelEnum.CanOpenVolumeUpdate].Publish(tuple);
         }
         private FilledReport lastFillReport;
 

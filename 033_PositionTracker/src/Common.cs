@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Prism.Events;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -270,7 +270,7 @@ namespace PositionTracker
                     PosSymbolType = PosSymbolType.Futures;
                     break;
 
-                case SymbolType.Option:
+                case SymbolType.Options:
 
                     if (pos.CallPut == "C")
                     {
@@ -283,7 +283,7 @@ namespace PositionTracker
                     break;
             }
 
-            if (SymbolType == SymbolType.Option)
+            if (SymbolType == SymbolType.Options)
             {
                 // Trailing zeros are trimmed only when a "." is present. "17500.000" becomes
                 // "17500" and "0.250" becomes "0.25", while a whole strike such as "17500" keeps
@@ -312,7 +312,7 @@ namespace PositionTracker
 
             _FTimeValueColor = PositionTrackerView.FG_Par;
             string prifix = "";
-            if (pos.SymbolType == SymbolType.Option)
+            if (pos.SymbolType == SymbolType.Options)
             {
                 // Only options read SetPRIADJ. For every other type the prefix stays empty and
                 // Product equals Security.

@@ -82,12 +82,12 @@ namespace PositionTracker
 
             // Registers the widget in the main menu's Widget group; it opens at 1000×600 and
             // cannot shrink below 800×600.
-            menuManager.UpdateMenuItem(MenuGroup.Widget, (int)MenuGroupItems.PositionTracker, new MenuContext
+            menuManager.UpdateMenuItem(MenuGroup.MenuGroup_Widget, (int)MenuGroupItems.ItemTest_PositionTrackerModuleView, new MenuContext
             {
                 WindowTitle = nameof(PositionTrackerView),
-                Group = MenuGroup.Widget,
-                WidgetType = MenuGroupItems.PositionTracker,
-                MenuGroupItemIndex = (int)MenuGroupItems.PositionTracker,
+                Group = MenuGroup.MenuGroup_Widget,
+                WidgetType = MenuGroupItems.ItemTest_PositionTrackerModuleView,
+                MenuGroupItemIndex = (int)MenuGroupItems.ItemTest_PositionTrackerModuleView,
                 ControlName = nameof(PositionTrackerView),
                 Width = 1000,
                 Height = 600,
@@ -155,7 +155,7 @@ namespace PositionTracker
             string[] aryClassInfo = sClassTypeInfo.Split('.');
 
             var ctInfo = SymbolInfoService.GetClassTypeInfo(aryClassInfo[0],
-                aryClassInfo[1], SymbolType.FUT.ToString());
+                aryClassInfo[1], SymbolType.Futures.ToString());
 
             if (ctInfo != null)
             {

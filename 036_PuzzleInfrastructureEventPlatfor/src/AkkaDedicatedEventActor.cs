@@ -179,7 +179,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
         {
             
             // Removal matches on DedicateTaskUniqueID alone, and unknown IDs are skipped.
-            if(EPDedicatedServiceRegActionType.RemoveTaskReg.Equals(actionType))
+            if(EPDedicatedServiceRegActionType.DedicatedTaskDelete.Equals(actionType))
             {
                 foreach(EPDedicatedServiceRegBase element in elementsBases)
                 {
@@ -192,7 +192,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
                     }
                 }                
             }
-            else if(EPDedicatedServiceRegActionType.RemoveAllTaskReg.Equals(actionType))
+            else if(EPDedicatedServiceRegActionType.DedicatedTaskDeleteAll.Equals(actionType))
             {
                 _registeredTask.Clear();
             }
@@ -228,7 +228,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
             
             // Delegates combine, so adding the same delegate twice makes it run twice per key per
             // tick. Each -= removes one occurrence.
-            if (EPDedicatedServiceRegActionType.AddStepTaskReg.Equals(actionType))
+            if (EPDedicatedServiceRegActionType.StepTaskRegister.Equals(actionType))
             {
                 foreach (var element in elementsBases)
                 {
@@ -238,7 +238,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
                     }
                 }
             }
-            else if(EPDedicatedServiceRegActionType.RemoveStepTaskReg.Equals(actionType))
+            else if(EPDedicatedServiceRegActionType.StepTaskUnRegister.Equals(actionType))
             {
                 foreach (var element in elementsBases)
                 {
@@ -248,7 +248,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
                     }
                 }                
             }
-            else if(EPDedicatedServiceRegActionType.RemoveAllStepTaskReg.Equals(actionType))
+            else if(EPDedicatedServiceRegActionType.StepTaskUnRegisterAll.Equals(actionType))
             {
                 _stepTask = null;
             }
@@ -375,7 +375,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
             int numOfMessages = GetNumberOfMessages();
             var statmentEntity = new EPDiagnosticStatement()
             {
-                DiagnosticGroup = Puzzle.Predefine.Enum.Diagnostic.DiagnosticStatmentGroup.EP,
+                DiagnosticGroup = Puzzle.Predefine.Enum.Diagnostic.DiagnosticStatmentGroup.EventPlatform,
                 UpdateDateTime = DateTime.Now,
                 Key = Self.Path.ToString(),
                 Parent = Self.Path.Parent == null ? string.Empty : Self.Path.Parent.ToString(),

@@ -249,28 +249,28 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
         /// </summary>
         public IDedicatedEventService AddTask(string taskUID, Type eventType, Action<string, object, Dictionary<string, object>, Dictionary<string, object>> dedicateTask)
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.AddTaskReg).Add(taskUID, eventType, dedicateTask);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.DedicatedTaskAddOrUpdate).Add(taskUID, eventType, dedicateTask);
             FeedAll(args);
             return this;
         }
 
         public IDedicatedEventService DelTask(string taskUID, Type eventType, Action<string, object, Dictionary<string, object>, Dictionary<string, object>> dedicateTask)
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.RemoveTaskReg).Add(taskUID, eventType, dedicateTask);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.DedicatedTaskDelete).Add(taskUID, eventType, dedicateTask);
             FeedAll(args);
             return this;
         }
 
         public IDedicatedEventService DeleteAll()
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.RemoveAllTaskReg);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.DedicatedTaskDeleteAll);
             FeedAll(args);
             return this;
         }
 
         public IDedicatedEventService RegisterStepTask(Action<string, Dictionary<string, object>, Dictionary<string, object>> stepTask)
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.AddStepTaskReg).RegisterStepTask(stepTask);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskRegister).RegisterStepTask(stepTask);
             FeedAll(args);
 
             return this;
@@ -278,7 +278,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
 
         public IDedicatedEventService UnregisterStepTask(Action<string, Dictionary<string, object>, Dictionary<string, object>> stepTask)
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.AddStepTaskReg).UnregisterStepTask(stepTask);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskRegister).UnregisterStepTask(stepTask);
             FeedAll(args);
            
             return this;
@@ -286,7 +286,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
 
         public IDedicatedEventService UnregisterAllStepTask()
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.RemoveStepTaskReg).UnregisterAllStepTask();
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskUnRegister).UnregisterAllStepTask();
             FeedAll(args);
             return this;
         }

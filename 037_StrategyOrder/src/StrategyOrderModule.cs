@@ -70,12 +70,12 @@ namespace StrategyOrder
             // the menu entry opens an empty region.
             containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion("ContentRegionStrategyOrder", typeof(Views.StrategyOrderView));
             IMenuManagerFactory menu = containerProvider.Resolve<IMenuManagerFactory>();
-            menu.FetchMenuManager(menu.GetMainMenuName()).UpdateMenuItem(MenuGroup.Widget, (int)MenuGroupItems.StrategyOrder, new MenuContext
+            menu.FetchMenuManager(menu.GetMainMenuName()).UpdateMenuItem(MenuGroup.MenuGroup_Widget, (int)MenuGroupItems.ItemWidget_StrategyOrder, new MenuContext
             {
                 WindowTitle = "StrategyOrder",
-                MenuGroupItemIndex = (int)MenuGroupItems.StrategyOrder,
-                WidgetType = MenuGroupItems.StrategyOrder,
-                Group = MenuGroup.Widget,
+                MenuGroupItemIndex = (int)MenuGroupItems.ItemWidget_StrategyOrder,
+                WidgetType = MenuGroupItems.ItemWidget_StrategyOrder,
+                Group = MenuGroup.MenuGroup_Widget,
                 RegionName = "ContentRegionStrategyOrder",
                 ControlName = "StrategyOrder",
                 Width = 800.0,

@@ -24,7 +24,7 @@ namespace AccountSearch
         public void OnInitialized(IContainerProvider containerProvider)
         {
             var regionManager = containerProvider.Resolve<Prism.Regions.IRegionManager>();
-            regionManager.RegisterViewWithRegion(MenuGroupItems.WidgetAccountSearch.ToString(), typeof(AccountSearchView));
+            regionManager.RegisterViewWithRegion(MenuGroupItems.ItemWidget_AccountSearch.ToString(), typeof(AccountSearchView));
 
             if (m_objCommonLogs == null)
             {

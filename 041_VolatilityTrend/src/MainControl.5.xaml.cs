@@ -1,7 +1,6 @@
 using I4Framework;
 using Microsoft.Practices.ServiceLocation;
 using Newtonsoft.Json;
-using Prism.Events;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Option;

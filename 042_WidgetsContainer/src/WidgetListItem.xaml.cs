@@ -39,7 +39,7 @@ namespace WidgetsContainer
             RegionType = regionType;
             View = view;
             parent = _parent;
-            closeWidgetByMdiEventPlatform = WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.CloseWidget);//關閉MDI-widget
+            closeWidgetByMdiEventPlatform = WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.CloseWidgetByMdi);//關閉MDI-widget
         }
 
         /// <summary>

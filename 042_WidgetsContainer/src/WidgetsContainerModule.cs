@@ -7,7 +7,6 @@ using  Puzzle.Predefine.Interface.Core;
 using  Puzzle.Predefine.Interfaces.Culture;
 using  Puzzle.Predefine.Utils;
 using WidgetsContainer.ViewModels;
-using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using System;
@@ -36,7 +35,7 @@ namespace WidgetsContainer
             ContainerProvider = containerProvider;
 
             LanguageSupport = ContainerProvider.Resolve<ILanguageSupport>();
-            CommonLogs = ContainerProvider.Resolve<ICommonLogsFactory>().GetInstance(CommonLogsTypeEnum.DefaultLogs);
+            CommonLogs = ContainerProvider.Resolve<ICommonLogsFactory>().GetInstance(CommonLogsTypeEnum.System);
             // The factory must be set before the view is registered below, because WidgetListItem
             // fetches its event platform from it.
             EventPlatformFactory = ContainerProvider.Resolve<IEventPlatformFactory>();

@@ -60,10 +60,10 @@ namespace CandlestickChart
             MenuContext _charterMenuContext = new MenuContext
             {
                 WindowTitle = "CandlestickChart",
-                WidgetType = MenuGroupItems.CandleStickChart,
-                Group = MenuGroup.ChartAnalysis,
+                WidgetType = MenuGroupItems.ItemAnalysis_CandlestickChart,
+                Group = MenuGroup.MenuGroup_Analysis,
                 RegionName = "ContentRegionCandlestickChart",
-                MenuGroupItemIndex = (int)MenuGroupItems.CandleStickChart,
+                MenuGroupItemIndex = (int)MenuGroupItems.ItemAnalysis_CandlestickChart,
                 ControlName = "CandlestickChart",
                 Width = 712,
                 Height = 489,
@@ -75,7 +75,7 @@ namespace CandlestickChart
                 MdiChildMaskRegionType = MenuGroupItems.DailyBars.ToString(),
                 SingleInstance = false
             };
-            mainMenuManager.UpdateMenuItem(MenuGroup.ChartAnalysis, (int)MenuGroupItems.CandleStickChart, _charterMenuContext);
+            mainMenuManager.UpdateMenuItem(MenuGroup.MenuGroup_Analysis, (int)MenuGroupItems.ItemAnalysis_CandlestickChart, _charterMenuContext);
         }
 
         public void RegisterTypes(IContainerRegistry containerRegistry)

@@ -1,5 +1,4 @@
 using Prism.Commands;
-using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Infrastructure.ExtendMethod;
 using Puzzle.Predefine.Domains;

@@ -1069,10 +1069,10 @@ namespace OptionSheets
                     case SymbolType.Stock:
                         StockQuoteDataHandler(quoteData);
                         break;
-                    case SymbolType.Future:
+                    case SymbolType.Futures:
                         FutureQuoteDataHandler(quoteData);
                         break;
-                    case SymbolType.Option:
+                    case SymbolType.Options:
                         OptionQuoteDataHandler(quoteData);
                         break;
                 }

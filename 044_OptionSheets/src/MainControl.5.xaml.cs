@@ -499,7 +499,7 @@ namespace OptionSheets
         ew.Args = GobalSetting.OrderBoxType;
         // SyncSymbol is false, so opening the box does not change the symbol of linked widgets.
         ew.SyncSymbol = false;
-        ew.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventSendMessage2Win);
+        ew.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.OpenWidget);
         EventPlatformFactory.FetchEventPlatform(ew.EventPlatformChannel).Publish(ew);
       }
       catch (Exception ex)

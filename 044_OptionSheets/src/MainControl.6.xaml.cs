@@ -1,6 +1,5 @@
 using Predefine.Domains;
 using Predefine.Domains.Events;
-using Prism.Events;
 using Puzzle.Helpers;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;

@@ -286,7 +286,7 @@ namespace OptionSheets
         /// discloseType 0 takes discloseQty as an absolute count, and 1 takes it as a percent of
         /// qty.
         /// </summary>
-        public void NewOrder(TradingAccount account, int qty, decimal chase, int orderType = (int)Puzzle.Predefine.Enum.Services.Order.OrderType.Limit, bool enableSliced = false, int discloseQty = 0, int discloseType = 0, int chaseType = 0)
+        public void NewOrder(TradingAccount account, int qty, decimal chase, int orderType = (int)Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT, bool enableSliced = false, int discloseQty = 0, int discloseType = 0, int chaseType = 0)
         {
             try
             {
@@ -305,8 +305,8 @@ namespace OptionSheets
                         foreach(string symbol in list_buy_symbol)
                         {
                             Puzzle.Predefine.Domains.Services.Order.OrderData order = new Puzzle.Predefine.Domains.Services.Order.OrderData();
-                            order.OpenClose = Puzzle.Predefine.Domains.Services.Order.OpenCloseType.AutoMatching;
-                            order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+                            order.OpenClose = Puzzle.Predefine.Domains.Services.Order.OpenCloseType.Auto;
+                            order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                             order.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.IOC;
                             order.AccountId = account.AccountId;
                             order.BrokerId = account.BrokerId;
@@ -418,8 +418,8 @@ namespace OptionSheets
                         foreach (string symbol in list_sell_symbol)
                         {
                             Puzzle.Predefine.Domains.Services.Order.OrderData order = new Puzzle.Predefine.Domains.Services.Order.OrderData();
-                            order.OpenClose = Puzzle.Predefine.Domains.Services.Order.OpenCloseType.AutoMatching;
-                            order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+                            order.OpenClose = Puzzle.Predefine.Domains.Services.Order.OpenCloseType.Auto;
+                            order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                             order.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.IOC;
                             order.AccountId = account.AccountId;
                             order.BrokerId = account.BrokerId;

@@ -130,7 +130,7 @@ namespace OptionSheets
             {
                 // This lookup always asks for the DragonCross symbol type, whereas
                 // ApplyLayoutSettingData passes the saved SymbolType.
-                this.classTypeInfo = this.symbolInfoService.GetClassTypeInfo(this.m_ExchangeInfo_code, this.m_ClassTypeInfo_code, SymbolType.DragonCross.ToString());
+                this.classTypeInfo = this.symbolInfoService.GetClassTypeInfo(this.m_ExchangeInfo_code, this.m_ClassTypeInfo_code, SymbolType.Options.ToString());
 
                 if (null != this.classTypeInfo)
                 {
@@ -288,7 +288,7 @@ namespace OptionSheets
                     {
                         // Filter keys have the form "BrokerId-AccountId". A merged account adds
                         // one key per sub-account; any other account adds just its own key.
-                        if (SelectTradingAccount.AccountGroupType == Puzzle.Predefine.Domains.Services.Order.AccountGroupType.Merge)
+                        if (SelectTradingAccount.AccountGroupType == Puzzle.Predefine.Domains.Services.Order.AccountGroupType.Group)
                         {
                             foreach (Puzzle.Predefine.Domains.Services.Order.SubAccount subAccount in SelectTradingAccount.SubAccounts)
                             {
@@ -323,7 +323,7 @@ namespace OptionSheets
                 switch (eventPlatformArgs.EventPlatformChannel)
                 {
 
-                    case EventPlatformChannelEnum.AccountSelect:
+                    case EventPlatformChannelEnum.TradingAccountSelected:
                         // Account selection is applied synchronously on the UI thread because
                         // SetAccount reads the filter checkbox. A null Args leaves the current
                         // account unchanged.
@@ -337,7 +337,7 @@ namespace OptionSheets
                             }
                         });
                         break;
-                    case EventPlatformChannelEnum.ProductSelect:
+                    case EventPlatformChannelEnum.AddNewTab:
                         // 顯示商品清單
                         if (this.classTypeInfo is Puzzle.Predefine.Domains.ClassTypeInfo classTypeInfo && eventPlatformArgs is AddNewTabEventPlatformArgs addNewTabEventPlatformArgs && addNewTabEventPlatformArgs.IsAddNewTab)
                         {

@@ -338,7 +338,7 @@ namespace OptionSheets
             {
                 if (MainControl.SelectTradingAccount != null)
                 {
-                    if (MainControl.SelectTradingAccount.AccountGroupType == AccountGroupType.Main)
+                    if (MainControl.SelectTradingAccount.AccountGroupType == AccountGroupType.Group)
                     {
                         foreach (SubAccount subAccount in MainControl.SelectTradingAccount.SubAccounts)
                         {

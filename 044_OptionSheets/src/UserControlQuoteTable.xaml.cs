@@ -171,10 +171,10 @@ namespace OptionSheets
                                 {
                                     Symbol = right_click_symbol,
                                     Lots = 1,
-                                    Args = MenuGroupItems.功能_外匯交易下單_OrderTicket,
+                                    Args = MenuGroupItems.ItemOrder_OrderTicketView,
                                     SyncSymbol = false
                                 };
-                                sendParam.SetChannel(EventPlatformChannelEnum.Default);
+                                sendParam.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                 MainControl.eventPlatformFactory.FetchEventPlatform(sendParam.EventPlatformChannel).Publish(sendParam);
                             }
                             break;
@@ -186,10 +186,10 @@ namespace OptionSheets
                                 {
                                     Symbol = right_click_symbol,
                                     Lots = 1,
-                                    Args = MenuGroupItems.功能_外匯交易下單_FlashOrder,
+                                    Args = MenuGroupItems.ItemOrder_FlashOrders,
                                     SyncSymbol = false
                                 };
-                                sendParam.SetChannel(EventPlatformChannelEnum.Default);
+                                sendParam.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                 MainControl.eventPlatformFactory.FetchEventPlatform(sendParam.EventPlatformChannel).Publish(sendParam);
                             }
                             break;
@@ -201,10 +201,10 @@ namespace OptionSheets
                                 {
                                     Symbol = right_click_symbol,
                                     Lots = 1,
-                                    Args = MenuGroupItems.分析_技術線圖_TrendChart,
+                                    Args = MenuGroupItems.ItemAnalysis_TrendChartView,
                                     SyncSymbol = false
                                 };
-                                sendParam.SetChannel(EventPlatformChannelEnum.Default);
+                                sendParam.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                 MainControl.eventPlatformFactory.FetchEventPlatform(sendParam.EventPlatformChannel).Publish(sendParam);
                             }
                             break;
@@ -216,10 +216,10 @@ namespace OptionSheets
                                 {
                                     Symbol = right_click_symbol,
                                     Lots = 1,
-                                    Args = MenuGroupItems.報價_分時走勢_Timeshare,
+                                    Args = MenuGroupItems.ItemQuote_TimeAndSales,
                                     SyncSymbol = false
                                 };
-                                sendParam.SetChannel(EventPlatformChannelEnum.Default);
+                                sendParam.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                 MainControl.eventPlatformFactory.FetchEventPlatform(sendParam.EventPlatformChannel).Publish(sendParam);
                             }
                             break;

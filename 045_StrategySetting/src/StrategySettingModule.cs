@@ -68,12 +68,12 @@ namespace StrategySetting
             // SingleInstance limits the window to one copy. MenuGroupItemIndex and WidgetType use
             // the same enum member that is passed as the item key.
             menuManagerFactory.FetchMenuManager(menuManagerFactory.GetMainMenuName()).
-                UpdateMenuItem(MenuGroup.Product_Information, (int)MenuGroupItems.MenuItemStrategySetting, new MenuContext()
+                UpdateMenuItem(MenuGroup.MenuGroup_Widget, (int)MenuGroupItems.ItemWidget_StrategySetting, new MenuContext()
                 {
                     WindowTitle = "StrategySetting",
-                    MenuGroupItemIndex = (int)MenuGroupItems.MenuItemStrategySetting,
-                    WidgetType = MenuGroupItems.MenuItemStrategySetting,
-                    Group = MenuGroup.Product_Information,
+                    MenuGroupItemIndex = (int)MenuGroupItems.ItemWidget_StrategySetting,
+                    WidgetType = MenuGroupItems.ItemWidget_StrategySetting,
+                    Group = MenuGroup.MenuGroup_Widget,
                     RegionName = "ContentRegionStrategySetting",
                     ControlName = "StrategySetting",
                     

@@ -37,14 +37,14 @@ namespace TimeAndSales
             IMenuManager menuManager = menuManagerFactory.FetchMenuManager(menuManagerFactory.GetMainMenuName());
             // The menu entry carries the default and minimum window size and uses the
             // symbol-select regions for the title and mask of the child window.
-            menuManager.UpdateMenuItem(MenuGroup.LTP_D,
-                (int)MenuGroupItems.TimeAndSale,
+            menuManager.UpdateMenuItem(MenuGroup.MenuGroup_Quote,
+                (int)MenuGroupItems.ItemQuote_TimeAndSales,
                 new MenuContext()
                 {
                     WindowTitle = nameof(TimeAndSalesView),
-                    Group = MenuGroup.LTP_D,
-                    WidgetType = MenuGroupItems.TimeAndSale,
-                    MenuGroupItemIndex = (int)MenuGroupItems.TimeAndSale,
+                    Group = MenuGroup.MenuGroup_Quote,
+                    WidgetType = MenuGroupItems.ItemQuote_TimeAndSales,
+                    MenuGroupItemIndex = (int)MenuGroupItems.ItemQuote_TimeAndSales,
                     ControlName = nameof(TimeAndSalesView),
                     Width = 370,
                     Height = 600,

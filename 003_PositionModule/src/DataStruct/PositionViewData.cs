@@ -98,7 +98,7 @@ namespace PositionModule.DataStruct
             }
         }
 
-        BSType bsType = BSType.BS;
+        BSType bsType = BSType.Undefined;
         /// <summary>买卖类型</summary>
         public BSType BSType
         {
@@ -1753,12 +1753,12 @@ namespace PositionModule.DataStruct
                 // like that.
                 if (symbol != this.Symbol || acct != this.BrokerID + "-" + this.AccountID) return;
 
-                if ((BSType) == (int)Puzzle.Predefine.Domains.Services.Order.BSType.B)
+                if ((BSType) == (int)Puzzle.Predefine.Domains.Services.Order.BSType.Buy)
                 {
                     WorkingLongString = workingQty.ToString();
                     WorkingLong = workingQty;
                 }
-                else if ((BSType) == (int)Puzzle.Predefine.Domains.Services.Order.BSType.S)
+                else if ((BSType) == (int)Puzzle.Predefine.Domains.Services.Order.BSType.Sell)
                 {
                     WorkingShortString = workingQty.ToString();
                     WorkingShort = workingQty;

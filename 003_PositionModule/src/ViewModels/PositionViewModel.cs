@@ -1,5 +1,4 @@
 using Prism.Commands;
-using Prism.Events;
 using Prism.Mvvm;
 using PS.Mobile.TCoreClient;
 using PS.Mobile.TCoreClient.Services;
@@ -344,7 +343,7 @@ namespace PositionModule.ViewModels
             foreach (var item in DefaultPositionView.ItemsSource)
             {
                 _orderService.CloseAllPosition(item.BrokerID, item.AccountID, item.Symbol,
-                        OrderType.Market, TimeInForce.Day, new Newtonsoft.Json.Linq.JObject
+                        OrderType.MARKET, TimeInForce.ROD, new Newtonsoft.Json.Linq.JObject
                         {
                             ["UserKey3"] = "PositionView",
                         }.ToString(Newtonsoft.Json.Formatting.None));
@@ -403,8 +402,8 @@ namespace PositionModule.ViewModels
             }
 
             var item = SelectedPosition;
-            _orderService.ReverseNetPosition(item.BrokerID, item.AccountID, item.Symbol, OrderType.Market,
-                TimeInForce.Day, new Newtonsoft.Json.Linq.JObject
+            _orderService.ReverseNetPosition(item.BrokerID, item.AccountID, item.Symbol, OrderType.MARKET,
+                TimeInForce.ROD, new Newtonsoft.Json.Linq.JObject
                 {
                     ["UserKey3"] = "PositionView",
                 }.ToString(Newtonsoft.Json.Formatting.None));
@@ -586,7 +585,7 @@ namespace PositionModule.ViewModels
             if (item != null)
             {
                 _orderService.CloseNetPositionByPercent(item.BrokerID, item.AccountID, item.Symbol, percent,
-                OrderType.Market, TimeInForce.Day, new Newtonsoft.Json.Linq.JObject
+                OrderType.MARKET, TimeInForce.ROD, new Newtonsoft.Json.Linq.JObject
                 {
                     ["UserKey3"] = "PositionView",
                 }.ToString(Newtonsoft.Json.Formatting.None));
@@ -626,7 +625,7 @@ namespace PositionModule.ViewModels
             if (item != null)
             {
                 _orderService.CloseNetPositionByQty(item.BrokerID, item.AccountID, item.Symbol, qty,
-                OrderType.Market, TimeInForce.Day, new Newtonsoft.Json.Linq.JObject
+                OrderType.MARKET, TimeInForce.ROD, new Newtonsoft.Json.Linq.JObject
                 {
                     ["UserKey3"] = "PositionView",
                 }.ToString(Newtonsoft.Json.Formatting.None));
@@ -651,7 +650,7 @@ namespace PositionModule.ViewModels
                 case SymbolType.Options:
                     TypeName = Func.GetResource("PositionModule.Options", "期权").ToString();
                     break;
-                case SymbolType.Unknown:
+                case SymbolType.Undefined:
                     TypeName = "";
                     break;
                 default:

@@ -150,7 +150,7 @@ namespace PositionModule.Views
                     {
                         Args = symbolinfo
                     };
-                    this.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SymbolInfoDataChannel).Publish(ep);
+                    this.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol).Publish(ep);
                 }
             }
         }
@@ -361,11 +361,11 @@ namespace PositionModule.Views
             // nothing opens when there is none.
             if (e.OriginalSource is FrameworkElement fe && fe.DataContext is PositionViewData data)
             {
-                this.SendOpenWidget(data.Symbol, MenuGroupItems.NiceOrderBox, "0", "1", data.BrokerID, data.AccountID, data.Exchange, data.SymbolType);
+                this.SendOpenWidget(data.Symbol, MenuGroupItems.ItemOrder_FlashOrders, "0", "1", data.BrokerID, data.AccountID, data.Exchange, data.SymbolType);
             }
             else if (this.viewModel.SelectedPosition != null)
             {
-                this.SendOpenWidget(this.viewModel.SelectedPosition.Symbol, MenuGroupItems.NiceOrderBox, "0", "1", this.viewModel.SelectedPosition.BrokerID, this.viewModel.SelectedPosition.AccountID, this.viewModel.SelectedPosition.Exchange, this.viewModel.SelectedPosition.SymbolType);
+                this.SendOpenWidget(this.viewModel.SelectedPosition.Symbol, MenuGroupItems.ItemOrder_FlashOrders, "0", "1", this.viewModel.SelectedPosition.BrokerID, this.viewModel.SelectedPosition.AccountID, this.viewModel.SelectedPosition.Exchange, this.viewModel.SelectedPosition.SymbolType);
             }
         }
 
@@ -373,11 +373,11 @@ namespace PositionModule.Views
         {
             if (e.OriginalSource is FrameworkElement fe && fe.DataContext is PositionViewData data)
             {
-                this.SendOpenWidget(data.Symbol, MenuGroupItems.OrderTickety, "0", "1", data.BrokerID, data.AccountID, data.Exchange, data.SymbolType);
+                this.SendOpenWidget(data.Symbol, MenuGroupItems.ItemOrder_OrderTicketView, "0", "1", data.BrokerID, data.AccountID, data.Exchange, data.SymbolType);
             }
             else if (this.viewModel.SelectedPosition != null)
             {
-                this.SendOpenWidget(this.viewModel.SelectedPosition.Symbol, MenuGroupItems.OrderTickety, "0", "1", this.viewModel.SelectedPosition.BrokerID, this.viewModel.SelectedPosition.AccountID, this.viewModel.SelectedPosition.Exchange, this.viewModel.SelectedPosition.SymbolType);
+                this.SendOpenWidget(this.viewModel.SelectedPosition.Symbol, MenuGroupItems.ItemOrder_OrderTicketView, "0", "1", this.viewModel.SelectedPosition.BrokerID, this.viewModel.SelectedPosition.AccountID, this.viewModel.SelectedPosition.Exchange, this.viewModel.SelectedPosition.SymbolType);
             }
         }
 
@@ -385,11 +385,11 @@ namespace PositionModule.Views
         {
             if (e.OriginalSource is FrameworkElement fe && fe.DataContext is PositionViewData data)
             {
-                this.SendOpenWidget(data.Symbol, MenuGroupItems.TrendChart);
+                this.SendOpenWidget(data.Symbol, MenuGroupItems.ItemAnalysis_TrendChartView);
             }
             else if (this.viewModel.SelectedPosition != null)
             {
-                this.SendOpenWidget(this.viewModel.SelectedPosition.Symbol, MenuGroupItems.TrendChart);
+                this.SendOpenWidget(this.viewModel.SelectedPosition.Symbol, MenuGroupItems.ItemAnalysis_TrendChartView);
             }
         }
 

@@ -152,7 +152,7 @@ namespace PositionMonitor.ViewModels
         {
             // N0 gives no decimals and N2 gives two, both with group separators. Example: 1234.567
             // shows as "1,235" or "1,234.57".
-            if (PositionMonitorModule.GobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.TYPE_YES_INT)
+            if (PositionMonitorModule.GobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.Integer)
                 return dval.ToString("N0");
 
             return dval.ToString("N2");

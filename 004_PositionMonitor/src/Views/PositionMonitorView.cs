@@ -172,14 +172,14 @@ namespace PositionMonitor.Views
             {
                 eventPlatformPositionService.Unsubscribe(SummaryPositionGreeksUpdate);
             }
-            eventPlatformPositionService = PositionMonitorModule.EventPlatform.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformPositionService);
+            eventPlatformPositionService = PositionMonitorModule.EventPlatform.FetchEventPlatform(EventPlatformChannelEnum.SummaryPositionGreeksUpdate);
             eventPlatformPositionService.Subscribe(SummaryPositionGreeksUpdate);
 
             if (eventPlatformFilterAccount != null)
             {
                 eventPlatformFilterAccount.Unsubscribe(FilterAccount);
             }
-            eventPlatformFilterAccount = PositionMonitorModule.EventPlatform.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformFilterAccountList);
+            eventPlatformFilterAccount = PositionMonitorModule.EventPlatform.FetchEventPlatform(EventPlatformChannelEnum.FilterAccount);
             eventPlatformFilterAccount.Subscribe(FilterAccount);
         }
 
@@ -262,7 +262,7 @@ namespace PositionMonitor.Views
                             }
                         }
                         break;
-                    case EventPlatformChannelEnum.EventPlatformFilterAccountList:
+                    case EventPlatformChannelEnum.FilterAccount:
                         FilterAccount(obj);
                         break;
                 }

@@ -73,7 +73,7 @@ namespace OptionSkew.Views
                 ClassTypeInfo objChangeInfo = m_objSymbolInfoService.GetClassTypeInfo(
                     m_objViewModel.Exchange,
                     m_objViewModel.VarietyNameCode,
-                    SymbolType.VIRTUAL.ToString());
+                    SymbolType.Options.ToString());
 
                 bool bChanged = false;
                 // Only months newly present in the service count as a change; months that
@@ -201,7 +201,7 @@ namespace OptionSkew.Views
             if (args != null && eventPlatformArgs.Guid == channel)
             {
                 EventPlatformChannelEnum message = eventPlatformArgs.EventPlatformChannel;
-                if (message == EventPlatformChannelEnum.ApplyVariety)
+                if (message == EventPlatformChannelEnum.AddNewTab)
                 {
                     // Assumes an ApplyVariety message is always an AddNewTabEventPlatformArgs;
                     // otherwise newTabArgs is null and reading IsAddNewTab throws.
@@ -312,7 +312,7 @@ namespace OptionSkew.Views
                         ClassTypeInfo info = m_objSymbolInfoService.GetClassTypeInfo(
                         Global.GetSafeMapData(dicInfo, "Exchange", ""),
                         Global.GetSafeMapData(dicInfo, "VarietyNameCode", ""),
-                        SymbolType.VIRTUAL.ToString());
+                        SymbolType.Options.ToString());
 
                         if (info != null)
                         {

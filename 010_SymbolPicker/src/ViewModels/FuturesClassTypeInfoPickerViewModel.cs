@@ -11,7 +11,7 @@ namespace SymbolPicker.ViewModels
     {
         #region Public Properties
 
-        public override SymbolType SymbolType => SymbolType.FuturesOfficial;
+        public override SymbolType SymbolType => SymbolType.Futures;
 
         #endregion Public Properties
 

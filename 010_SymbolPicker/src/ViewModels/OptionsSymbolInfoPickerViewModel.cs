@@ -141,7 +141,7 @@ namespace SymbolPicker.ViewModels
                 foreach (var item in classTypeInfo.SymbolInfoHashSet)
                 {
                     // Entries with an unknown call/put side are ignored.
-                    if (item is OptionSymbolInfo optionSymbolInfo && optionSymbolInfo.CallPutType != CallPutTypeEnum.UNKNOWN)
+                    if (item is OptionSymbolInfo optionSymbolInfo && optionSymbolInfo.CallPutType != CallPutTypeEnum.Undefined)
                     {
                         if (optionSymbolInfo.IsHot && !hotMonthHashset.Contains(optionSymbolInfo.Month))
                         {

@@ -34,7 +34,7 @@ namespace SymbolPicker.Views
 
             if (_Item != null)
             {
-                FireSymbolSelectedEvent(_Item, EventPlatformChannelEnum.EventPlatformChannel_SymbolInfoList, _viewModel.IsMerge);
+                FireSymbolSelectedEvent(_Item, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
             }
 
             MdiChildClose(false);
@@ -55,7 +55,7 @@ namespace SymbolPicker.Views
 
             if (_Item != null)
             {
-                FireSymbolSelectedEvent(_Item, EventPlatformChannelEnum.EventPlatformChannel_SymbolInfoList, _viewModel.IsMerge);
+                FireSymbolSelectedEvent(_Item, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
             }
         }
     }

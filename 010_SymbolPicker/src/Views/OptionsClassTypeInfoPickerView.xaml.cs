@@ -38,7 +38,7 @@ namespace SymbolPicker.Views
             if (optionClassInfo != null)
             {
                 //Publish Message
-                this.FireSymbolSelectedEvent(optionClassInfo, EventPlatformChannelEnum.OptionClassTypeInfoSelected, _viewModel.IsMerge);
+                this.FireSymbolSelectedEvent(optionClassInfo, EventPlatformChannelEnum.AddNewTab, _viewModel.IsMerge);
             }
             this.MdiChildClose();
         }

@@ -54,7 +54,7 @@ namespace SymbolPicker.Views
             {
                 switch (eventPlatformArgs.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.AddSymbol:
+                    case EventPlatformChannelEnum.EventPlatformChannel_SystemOrderStrategy:
                         // Only the visible picker reacts, so hidden pickers on the same channel do
                         // not add or send twice.
                         if (this.Visibility == Visibility.Visible)
@@ -163,7 +163,7 @@ namespace SymbolPicker.Views
                                 // Nothing selected means no event is sent.
                                 if (symbolInfo == null)
                                     break;
-                                FireSymbolSelectedEvent(symbolInfo, EventPlatformChannelEnum.StockSymbolSelected, false);
+                                FireSymbolSelectedEvent(symbolInfo, EventPlatformChannelEnum.AddNewTab, false);
                             }
 
                         }

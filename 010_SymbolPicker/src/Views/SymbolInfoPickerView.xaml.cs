@@ -112,15 +112,15 @@ namespace SymbolPicker.Views
                             {
                                 switch (classInfo.SymbolType)
                                 {
-                                    case SymbolType.SymbolType_Futures:
-                                    case SymbolType.SymbolType_Stock:
+                                    case SymbolType.Futures:
+                                    case SymbolType.Stock:
                                         {
                                             PART_Stock_Future.Visibility = Visibility.Visible;
                                             PART_Option.Visibility = Visibility.Collapsed;
                                             stackPanel_addType.Visibility = Visibility.Collapsed;
                                             break;
                                         }
-                                    case SymbolType.SymbolType_Options:
+                                    case SymbolType.Options:
                                         {
                                             PART_Stock_Future.Visibility = Visibility.Collapsed;
                                             PART_Option.Visibility = Visibility.Visible;
@@ -239,7 +239,7 @@ namespace SymbolPicker.Views
                     SaveStrategy(name);
 
                     AddNewTabEventPlatformArgs _AddNewTabEventPlatformArgs = new AddNewTabEventPlatformArgs(this, GetChannelId());
-                    _AddNewTabEventPlatformArgs.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_SystemOrderStrategyControllTab);
+                    _AddNewTabEventPlatformArgs.SetChannel(EventPlatformChannelEnum.AddNewTab);
                     JObject _JObject = new JObject();
                     _JObject["StrategyGuid"] = strategy_guid;
                     _AddNewTabEventPlatformArgs.Args = _JObject.ToString(Newtonsoft.Json.Formatting.None);

@@ -516,7 +516,7 @@ namespace StrategyMonitor.ViewModels
                     orderData.BSType = item.Side == 1 ? BSType.Buy : BSType.Sell;
                     // This is the default when the selected position-effect tag matches none of
                     // the cases.
-                    orderData.OpenClose = OpenCloseType.OpenClosePosition;
+                    orderData.OpenClose = OpenCloseType.Auto;
 
                     ComboBoxItem cbiPositionEffect = item.ListPositionEffect[item.PositionEffectIndex];                    // 開平倉
                     switch (cbiPositionEffect.Tag.ToString())
@@ -534,7 +534,7 @@ namespace StrategyMonitor.ViewModels
                             orderData.OpenClose = OpenCloseType.CloseYesterdayFirst;
                             break;
                         case "4":
-                            orderData.OpenClose = OpenCloseType.OpenClosePosition;
+                            orderData.OpenClose = OpenCloseType.Auto;
                             break;
                         case "5":
                             orderData.OpenClose = OpenCloseType.CloseTodayOnly;
@@ -575,12 +575,12 @@ namespace StrategyMonitor.ViewModels
 
                     // ordType is the order type stored in the history's OrderSetting entry, while
                     // orderData.OrderType is what goes to the service.
-                    Puzzle.Predefine.Enum.Services.Order.OrderType ordType = OrderType.Manual;
+                    Puzzle.Predefine.Enum.Services.Order.OrderType ordType = OrderType.Undefined;
                     switch (item.PriceType)
                     {
                         case 0:     // Ask
-                            ordType = OrderType.MKTOfferTick;
-                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LMT;
+                            ordType = OrderType.HIT;
+                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                             if (orderData.BSType == BSType.Buy)
                             {
                                 orderData.DisplayPrice = "ASK+0T";
@@ -591,8 +591,8 @@ namespace StrategyMonitor.ViewModels
                             }
                             break;
                         case 1:     // Bid
-                            ordType = OrderType.MKTBidTick;
-                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LMT;
+                            ordType = OrderType.JOIN;
+                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                             if (orderData.BSType == BSType.Buy)
                             {
                                 orderData.DisplayPrice = "BID+0T";
@@ -608,8 +608,8 @@ namespace StrategyMonitor.ViewModels
                         case 3:     // FV
                             return;
                         case 4:     // Market
-                            ordType = OrderType.Market;
-                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MKT;
+                            ordType = OrderType.MARKET;
+                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
                             break;
                     }
 
@@ -722,7 +722,7 @@ namespace StrategyMonitor.ViewModels
                 orderData.BrokerId = account.BrokerId;
                 orderData.AccountId = account.AccountId;
                 orderData.Symbol = item.Symbol;
-                orderData.OpenClose = OpenCloseType.OpenClosePosition;
+                orderData.OpenClose = OpenCloseType.Auto;
                 orderData.OrderQty = item.Qty;
 
                 ComboBoxItem cbiPositionEffect = item.ListPositionEffect[item.PositionEffectIndex];                    // 開平倉
@@ -741,7 +741,7 @@ namespace StrategyMonitor.ViewModels
                         orderData.OpenClose = OpenCloseType.CloseYesterdayFirst;
                         break;
                     case "4":
-                        orderData.OpenClose = OpenCloseType.OpenClosePosition;
+                        orderData.OpenClose = OpenCloseType.Auto;
                         break;
                     case "5":
                         orderData.OpenClose = OpenCloseType.CloseTodayOnly;
@@ -783,7 +783,7 @@ namespace StrategyMonitor.ViewModels
                 switch (item.PriceType)
                 {
                     case 0:     // Ask
-                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LMT;
+                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                         if (orderData.BSType == BSType.Buy)
                         {
                             orderData.DisplayPrice = "ASK+0T";
@@ -794,7 +794,7 @@ namespace StrategyMonitor.ViewModels
                         }
                         break;
                     case 1:     // Bid
-                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LMT;
+                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                         if (orderData.BSType == BSType.Buy)
                         {
                             orderData.DisplayPrice = "BID+0T";
@@ -808,7 +808,7 @@ namespace StrategyMonitor.ViewModels
                     case 3:     // FV
                         return;
                     case 4:     // Market
-                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MKT;
+                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
                         break;
                 }
 
@@ -914,15 +914,15 @@ namespace StrategyMonitor.ViewModels
             item.SendOrderTime = report.TransactDateTime;
             // Maps the reported order type back to the price types used by SendOrder (0, 1 and 4).
             // Other types leave PriceType unchanged.
-            if (report.OrderType == OrderType.MKTOfferTick)
+            if (report.OrderType == OrderType.HIT)
             {
                 item.PriceType = 0;
             }
-            else if (report.OrderType == OrderType.MKTBidTick)
+            else if (report.OrderType == OrderType.JOIN)
             {
                 item.PriceType = 1;
             }
-            else if (report.OrderType == OrderType.Market)
+            else if (report.OrderType == OrderType.MARKET)
             {
                 item.PriceType = 4;
             }

@@ -132,7 +132,7 @@ namespace SymbolSearch.Views
             var e = new AddNewTabEventPlatformArgs(this, this.channel) { Args = symbolInfoBase, IsAddNewTab = this.IsAddNewTab };
             // The pick goes both to the event platform and to the hosting MDI window, each only
             // when present, and the window closes afterwards.
-            e.SetChannel(EventPlatformChannelEnum.Existed);
+            e.SetChannel(EventPlatformChannelEnum.AddNewTab);
             if (eventPlatform != null) eventPlatform.Publish(e);
             if (mdiWindow != null)
                 mdiWindow.SendMessage(e);
@@ -180,8 +180,8 @@ namespace SymbolSearch.Views
             }
 
             var args = new OpenAddNewTabWidgetEventPlatformArgs(this, parentChannel);
-            args.SetChannel(EventPlatformChannelEnum.SM000000002);
-            args.Args = MenuGroupItems.SymbolSearchWindow;
+            args.SetChannel(EventPlatformChannelEnum.OpenWidget);
+            args.Args = MenuGroupItems.ItemWidget_SymbolSearch;
             args.IsAddNewTab = this.IsAddNewTab;
             args.IsTopmost = true;
             args.From = this.mdiWindow;
@@ -191,7 +191,7 @@ namespace SymbolSearch.Views
                 args.Symbol = viewModel.SelectedSymbolInfo.Symbol;
 
             // 發送當前value(symbol)
-            this.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SM000000002).Publish(args);
+            this.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OpenWidget).Publish(args);
         }
         public void ResetState()
         {

@@ -1,4 +1,3 @@
-using Prism.Events;
 using QuikVol.DataStructures;
 using QuikVol.Tools;
 using QuikVol.ViewModels;

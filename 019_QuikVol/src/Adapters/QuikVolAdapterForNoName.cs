@@ -1,4 +1,3 @@
-using Prism.Events;
 using QuikVol.DataStructures;
 using QuikVol.Tools;
 using QuikVol.ViewModels;
@@ -26,8 +25,8 @@ namespace QuikVol.Adapters
         public QuikVolAdapterForNoName(QuikVolViewModel vm, AutoResetEvent are)
             : base(vm, are)
         {
-            _QueryParityByRefEventPlatform = QuikVolModule.EventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.TcoreGetATM);//查询 发送请求是查询消息
-            _ReturnParityByRefEventPlatform = QuikVolModule.EventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.ParityByRef);
+            _QueryParityByRefEventPlatform = QuikVolModule.EventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.QueryParityByRef);//查询 发送请求是查询消息
+            _ReturnParityByRefEventPlatform = QuikVolModule.EventPlatformFactory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.ReturnParityByRef);
             // Subscribed in the constructor so replies published right after InitializeAdapter are
             // not missed.
             _ReturnParityByRefEventPlatform.Subscribe(ReturnParityByRef);

@@ -2116,7 +2116,7 @@ namespace QuikVol.ViewModels
                 symbol = symbol.Substring(0, symbol.Length - 2);
                 _ExchangeCode = exchangeCode;
                 _ClassTypeInfoCode = classTypeInfoCode;
-                _SymbolType = SymbolType.Option;
+                _SymbolType = SymbolType.Options;
 
                 /// Get the current adapter and the all wanted symbol
                 _Adapter = this.GetTheAdapter(this._Mode);
@@ -2294,7 +2294,7 @@ namespace QuikVol.ViewModels
                     string[] allSymbols = setting.GetData("AllSymbols").ToString().Split(',');
                     _ExchangeCode = setting.GetData("ExchangeCode").ToString();
                     _ClassTypeInfoCode = setting.GetData("ClassTypeInfoCode").ToString();
-                    _SymbolType = SymbolType.Option;
+                    _SymbolType = SymbolType.Options;
                     
                     if(currentSymbolNeedToBeShowed != string.Empty)
                     {

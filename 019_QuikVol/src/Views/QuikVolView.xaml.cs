@@ -181,7 +181,7 @@ namespace QuikVol.Views
             {
                 switch (tempArgs.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.新增指令區:
+                    case EventPlatformChannelEnum.AddNewTab:
                         #region ApplyClass區
                         AddNewTabEventPlatformArgs addNewTabEventPlatformArgs = obj as AddNewTabEventPlatformArgs;
                         string modeString = addNewTabEventPlatformArgs.StartUpParam;

@@ -695,7 +695,7 @@ namespace ReportModule.ViewModels
                     this.isFirstOnQueryExecutionReport = false;
                 }
 
-                if (report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupParent || report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.Standalone)
+                if (report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupHeader || report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.Normal)
                 {
                     // The child-to-parent map is filled before filtering so that children can find
                     // their parent even when the parent itself is filtered out.
@@ -738,7 +738,7 @@ namespace ReportModule.ViewModels
                         }
                     }
                 }
-                else if (report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSlave)
+                else if (report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSub)
                 {
                     // A child is only recorded and, when its parent is known and expanded,
                     // inserted under it. It is never added to list_all_report, so filter rebuilds
@@ -773,7 +773,7 @@ namespace ReportModule.ViewModels
                 {
                     foreach (ReportData data in reportDatas.Cast<ReportData>().ToList())
                     {
-                        if (data.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupParent && data.bIsExpanded == true)
+                        if (data.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupHeader && data.bIsExpanded == true)
                             ShowSubReport(true, data);
                     }
                     RaisePropertyChanged("VisibleOrderIDs");
@@ -924,7 +924,7 @@ namespace ReportModule.ViewModels
                                                 item.GroupOrderType = rd.GroupOrderType;
                                                 item.GroupMaster = rd.ReportID;
                                                 item.IsChanged = true;
-                                                rd.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSlave;
+                                                rd.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSub;
                                                 rd.GroupSymbol = item.GroupSymbol;
                                                 rd.GroupSlaver = item.ReportID;
                                                 item.GroupSymbol = "";
@@ -994,7 +994,7 @@ namespace ReportModule.ViewModels
                                                             sub.GroupOrderType = rd.GroupOrderType;
                                                             sub.GroupMaster = rd.ReportID;
                                                             sub.IsChanged = true;
-                                                            rd.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSlave;
+                                                            rd.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSub;
                                                             rd.GroupSymbol = sub.GroupSymbol;
                                                             rd.GroupSlaver = sub.ReportID;
                                                             sub.GroupSymbol = "";
@@ -1034,9 +1034,9 @@ namespace ReportModule.ViewModels
                                                         if (ii >= 0 && idx >= 0)
                                                         {
                                                             rd_old.IsChanged = false;
-                                                            rd_old.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSlave;
+                                                            rd_old.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSub;
                                                             rd_old.GroupSymbol = rd.GroupSymbol;
-                                                            rd.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupParent;
+                                                            rd.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupHeader;
                                                             rd.GroupSymbol = "";
                                                             // These two moves swap rd and the old head in the
                                                             // grid, so rd is the parent row again.
@@ -1084,7 +1084,7 @@ namespace ReportModule.ViewModels
                                                             sub.GroupOrderType = rd.GroupOrderType;
                                                             sub.GroupMaster = rd.ReportID;
                                                             sub.IsChanged = true;
-                                                            rd.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSlave;
+                                                            rd.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSub;
                                                             rd.GroupSymbol = sub.GroupSymbol;
                                                             rd.GroupSlaver = sub.ReportID;
                                                             sub.GroupSymbol = "";
@@ -1268,7 +1268,7 @@ namespace ReportModule.ViewModels
 
             try
 			{
-                if (report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupParent || report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.Standalone)
+                if (report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupHeader || report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.Normal)
                 {
                     foreach (string id in report.SubIds)
                     {
@@ -1499,7 +1499,7 @@ namespace ReportModule.ViewModels
                         }
                     }
                 }
-                else if (report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSlave)
+                else if (report.GroupOrderType == Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSub)
                 {
                     // A child that arrives before its parent is only stored. ShowSubReport places
                     // it once the parent shows up.
@@ -1535,7 +1535,7 @@ namespace ReportModule.ViewModels
         {
             // Only future contracts are queried. The GUID tags the replies for the check at the
             // top of OnQueryExecutionReport.
-            _orderService.QueryExecutionReport(string.Empty, Puzzle.Predefine.Domains.Services.Quote.SymbolType.Future, string.Empty, string.Empty, this._viewModelGUID);          
+            _orderService.QueryExecutionReport(string.Empty, Puzzle.Predefine.Domains.Services.Quote.SymbolType.Futures, string.Empty, string.Empty, this._viewModelGUID);          
         }
 
         protected void DoReportReset()
@@ -1697,11 +1697,11 @@ namespace ReportModule.ViewModels
                 bool result = false;
                 // A status not handled below leaves result false, so rows with such a status are
                 // never shown.
-                if (ReportFilterType == ReportFilterTypeEnum.AllType)
+                if (ReportFilterType == ReportFilterTypeEnum.All)
                 {
                     result = true;
                 }
-                else if (ReportFilterType == ReportFilterTypeEnum.Alive) //有效
+                else if (ReportFilterType == ReportFilterTypeEnum.Active) //有效
                 {
                     // For ReportData, "Alive" uses CancelBtnEnable, while for ExecutionReport it
                     // uses LeavesQty > 0. The two checks can disagree for the same order.
@@ -1760,11 +1760,11 @@ namespace ReportModule.ViewModels
             if (report != null)
             {
                 bool result = false;
-                if (ReportFilterType == ReportFilterTypeEnum.AllType)
+                if (ReportFilterType == ReportFilterTypeEnum.All)
                 {
                     result = true;
                 }
-                else if (ReportFilterType == ReportFilterTypeEnum.Alive) //有效
+                else if (ReportFilterType == ReportFilterTypeEnum.Active) //有效
                 {
                     if (report.LeavesQty > 0)
                     {

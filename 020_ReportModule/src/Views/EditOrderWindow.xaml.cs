@@ -71,7 +71,7 @@ namespace ReportModule.Views
                 #endregion
                 #region disable price when OrderType is 市價(M)
                 // Price input is disabled for M; for M the price row is also hidden below.
-                if (OrderType == OrderType.M)
+                if (OrderType == OrderType.MARKET)
                 {
                     this.buttonSpinner_price.IsEnabled = false;
                     this.text_price.IsEnabled = false;
@@ -98,12 +98,12 @@ namespace ReportModule.Views
                 #region stop price
                 // The stop price row is shown only for S and CS. For LS the stop price is still
                 // compared on OK even though the row is hidden here.
-                if (report.OrderType == OrderType.CS || report.OrderType == OrderType.S)
+                if (report.OrderType == OrderType.STOPLIMIT || report.OrderType == OrderType.STOP)
                 {
                     title_stopPrice.Visibility = System.Windows.Visibility.Visible;
                     buttonSpinner_stopPrice.Visibility = System.Windows.Visibility.Visible;
                     
-                    if(report.OrderType == OrderType.CS || report.OrderType == OrderType.S)
+                    if(report.OrderType == OrderType.STOPLIMIT || report.OrderType == OrderType.STOP)
                     {
                         title_stopPrice.Text = Func.GetResource("EditOrder.k10", "Stop Price").ToString();
                     }
@@ -121,7 +121,7 @@ namespace ReportModule.Views
                 #region price control visibility
                 // The price row is shown only for R, J and CS, so an S order can only change stop
                 // price and quantity.
-                if (report.OrderType == OrderType.R || report.OrderType == OrderType.J || report.OrderType == OrderType.CS)
+                if (report.OrderType == OrderType.LIMIT || report.OrderType == OrderType.LIT || report.OrderType == OrderType.STOPLIMIT)
                 {
                     title_price.Visibility = System.Windows.Visibility.Visible;
                     buttonSpinner_price.Visibility = System.Windows.Visibility.Visible;
@@ -471,13 +471,13 @@ namespace ReportModule.Views
                 switch (report.OrderType)
                 {
                     // For this type only a quantity change is sent; price edits are ignored.
-                    case OrderType.M:
+                    case OrderType.MARKET:
                         if (report.LeavesQty != Qty)
                         {
                             OAReplaceExecType = 1;
                         }
                         break;
-                    case OrderType.R:
+                    case OrderType.LIMIT:
                         // Changes are detected by comparing strings, so "100" and "100.0" count as
                         // a price change.
                         if (report.PriceString != Price && report.LeavesQty != Qty)
@@ -493,8 +493,8 @@ namespace ReportModule.Views
                             OAReplaceExecType = 0;
                         }
                         break;
-                    case OrderType.S:
-                    case OrderType.LS:
+                    case OrderType.STOP:
+                    case OrderType.MIT:
                         if (report.StopPriceString != StopPrice && report.LeavesQty != Qty)
                         {
                             OAReplaceExecType = 2;
@@ -508,8 +508,8 @@ namespace ReportModule.Views
                             OAReplaceExecType = 0;
                         }
                         break;
-                    case OrderType.CS:
-                    case OrderType.J:
+                    case OrderType.STOPLIMIT:
+                    case OrderType.LIT:
                         // Either price or stop price changing together with quantity gives 2; the
                         // break leaves the switch at once so the checks below cannot lower it to
                         // 1.

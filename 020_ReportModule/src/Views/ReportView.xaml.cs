@@ -545,7 +545,7 @@ namespace ReportModule.Views
                     foreach (ReportData data in viewModel.reportDatas)
                     {
                         // Only order rows can be expanded. Other group types are left as they are.
-                        if(data.GroupOrderType == GroupOrderType.Order)
+                        if(data.GroupOrderType == GroupOrderType.Normal)
                         {
                             data.bIsExpanded = viewModel.bIsExpandedAll;
                             if (data.bIsExpanded)

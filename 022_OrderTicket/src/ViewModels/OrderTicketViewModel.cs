@@ -773,8 +773,8 @@ namespace OrderTicket.ViewModels
 
 			// The request queue and the update topic are separate channels: requests are published
 			// to one and answers arrive on the other.
-			QueryCanOpenVolumeEventPlatform = OrderTicketModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.Puzzle_Queue_Order_CanOpenVolume);
-			CanOpenVolumeUpdateEventPlatform = OrderTicketModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.Puzzle_Topic_Order_CanOpenVolumeUpdate);
+			QueryCanOpenVolumeEventPlatform = OrderTicketModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.QueryCanOpenVolume);
+			CanOpenVolumeUpdateEventPlatform = OrderTicketModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.CanOpenVolumeUpdate);
 		}
 
 		/// <summary>
@@ -1619,7 +1619,7 @@ namespace OrderTicket.ViewModels
 				}
 				else if (PositionEffectTag == "4")//自動
 				{
-					order.OpenClose = OpenCloseType.Default;
+					order.OpenClose = OpenCloseType.None;
 				}
 				else if (PositionEffectTag == "5")
 				{
@@ -1638,51 +1638,51 @@ namespace OrderTicket.ViewModels
 				switch (OrderTypeTag)
 				{
 					case "1"://市價單(Market)
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Market;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
 						break;
 
 					case "2"://限價單 (Limit 限價)
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						// Limit orders send the display text of Price, not the scaled long.
 						order.DisplayPrice = PriceString;
 						break;
 
 					case "3"://停損單(STOP 限價否)
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Stop;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.STOP;
 						order.StopPrice = PriceString;
 						break;
 
 					case "4"://停損限價單(Stop Limit)
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.StopLimit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.STOPLIMIT;
 						order.StopPrice = PriceString;
 						order.DisplayPrice = PriceString2;
 						break;
 
 					case "5"://移動停損單
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TrailingStop;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TSTOP;
 						break;
 
 					case "6"://移動停損限價單
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TrailingStopLimit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TSTPLMT;
 						break;
 
 					case "7"://市價若觸及單
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MarketIfTouched;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MIT;
 						order.StopPrice = PriceString;
 						break;
 
 					case "8"://限價若觸及單
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LimitIfTouched;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIT;
 						order.StopPrice = PriceString;
 						order.DisplayPrice = PriceString2;
 						break;
 
 					case "9"://條件限價單
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TrailingLimit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TLMT;
 						break;
 
 					case "10"://HIT盤口掛單
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						if (order.BSType == BSType.Buy)
 						{
 							order.DisplayPrice = "ASK+0T";
@@ -1694,7 +1694,7 @@ namespace OrderTicket.ViewModels
 						break;
 
 					case "11"://JOIN盤口掛單
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						if (order.BSType == BSType.Buy)
 						{
 							order.DisplayPrice = "BID+0T";
@@ -1706,71 +1706,71 @@ namespace OrderTicket.ViewModels
 						break;
 
 					case "12"://移動停損單
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.DynamicTrailingStop;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.DTS;
 						break;
 
 					case "13"://移動停損限價單
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.DynamicTrailingStopLimit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.DTSL;
 						break;
 
 					case "14"://止損平倉
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BreakEven;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BE;
 						break;
 
 					case "15":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Mid;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MID;
 						break;
 
 					case "20":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BestTrade;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BST;
 						order.DisplayPrice = "0";
 						break;
 
 					case "21":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LimitOnBestTrade;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BSTL;
 						order.DisplayPrice = "0";
 						break;
 
 					case "22":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MarketWith5Protection;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LVL5MKT;
 						order.DisplayPrice = "0";
 						break;
 
 					case "23":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LimitWith5Protection;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LVL5MKTL;
 						order.DisplayPrice = "0";
 						break;
 
 					case "24":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MarketToLimit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MTL;
 						order.DisplayPrice = "0";
 						break;
 
 					case "25":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MarketWithProtection;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MWP;
 						break;
 
 					case "100"://LAST
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						order.DisplayPrice = "LAST+0T";
 						break;
 
 					case "300":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Stop;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.STOP;
 						break;
 
 					case "400":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.StopLimit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.STOPLIMIT;
 						order.StopPrice = PriceString;
 						order.DisplayPrice = PriceString2;
 						break;
 
 					case "1000":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						break;
 
 					case "1100":
-						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						order.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						break;
 				}
 
@@ -1794,7 +1794,7 @@ namespace OrderTicket.ViewModels
 				string strReserved = Symbol.Split('.')[2];
 				// Group accounts use a separate query, and their answers arrive through
 				// OnGrpAcctPosition.
-				if (SelectTradingAccount.AccountGroupType == AccountGroupType.ACCOUNT_GROUP)
+				if (SelectTradingAccount.AccountGroupType == AccountGroupType.Group)
 				{
 					TradeAPI.QueryGrpAcctPosition(strReserved, SelectTradingAccount.BrokerId, SelectTradingAccount.AccountId, new HashSet<string>() { Symbol }, string.Empty);
 				}
@@ -1844,110 +1844,110 @@ namespace OrderTicket.ViewModels
 				switch (this.OrderTypeTag)
 				{
 					case "1":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Market;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
 						break;
 
 					case "2":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						break;
 
 					case "3":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Stop;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.STOP;
 						break;
 
 					case "4":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.StopLimit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.STOPLIMIT;
 						break;
 
 					case "5":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TrailingStop;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TSTOP;
 						break;
 
 					case "6":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TrailingStopLimit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TSTPLMT;
 						break;
 
 					case "7":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MarketIfTouched;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MIT;
 						break;
 
 					case "8":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LimitIfTouched;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIT;
 						break;
 
 					case "9"://條件限價單
 
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TrailingLimit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.TLMT;
 						break;
 
 					// Unlike NewOrder, HIT and JOIN map to their own order types here, since no
 					// DisplayPrice is sent.
 					case "10":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.HitLimit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.HIT;
 						break;
 
 					case "11":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.JoinLimit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.JOIN;
 						break;
 
 					case "12":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.DynamicTrailingStop;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.DTS;
 						break;
 
 					case "13":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.DynamicTrailingStopLimit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.DTSL;
 						break;
 
 					case "14":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BreakEven;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BE;
 						break;
 
 					case "15":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Mid;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MID;
 						break;
 
 					case "20":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BestTrade;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BST;
 						break;
 
 					case "21":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LimitOnBestTrade;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.BSTL;
 						break;
 
 					case "22":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MarketWith5Protection;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LVL5MKT;
 						break;
 
 					case "23":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LimitWith5Protection;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LVL5MKTL;
 						break;
 
 					case "24":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MarketToLimit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MTL;
 						break;
 
 					case "25":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MarketWithProtection;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MWP;
 						break;
 
 					case "100":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						break;
 
 					case "300":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Stop;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.STOP;
 						break;
 
 					case "400":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.StopLimit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.STOPLIMIT;
 						break;
 
 					case "1000":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						break;
 
 					case "1100":
-						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Limit;
+						orderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
 						break;
 				}
 

@@ -45,8 +45,8 @@ namespace OrderTicket.Views
             this.DataContext = this.viewModel;
             this.viewModel.SetServiceEvents();
 
-            this.changeSymbolPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_ChangeSymbol);
-            this.orderTypeMatrixPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_OrderTypeMatrix);
+            this.changeSymbolPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol);
+            this.orderTypeMatrixPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OrderTypeMatrixUpdate);
             this.orderTypeMatrixPlatform.Subscribe(this.OnOrderTypeMatrixUpdate);
         }
        
@@ -111,7 +111,7 @@ namespace OrderTicket.Views
                     {
                         switch (eventPlatformArgs.EventPlatformChannel)
                         {
-                            case EventPlatformChannelEnum.EventPlatformChannel_AddNewSymbolMDI:
+                            case EventPlatformChannelEnum.AddNewTab:
                                 if (eventPlatformArgs is AddNewTabEventPlatformArgs addEventPlatformArgs)
                                 {
                                     if (addEventPlatformArgs.AddType == (int)AddTabTypeEnum.Symbol)
@@ -244,7 +244,7 @@ namespace OrderTicket.Views
                                     }
                                 }
                                 break;
-                            case EventPlatformChannelEnum.EventPlatformChannel_SelectAccount:
+                            case EventPlatformChannelEnum.TradingAccountSelected:
                                 // Account changes run synchronously on the UI thread: old account
                                 // data is cleared first, and a null Args leaves the ticket without
                                 // an account.
@@ -257,7 +257,7 @@ namespace OrderTicket.Views
                                     }
                                 }));
                                 break;
-                            case EventPlatformChannelEnum.EventPlatformChannel_SetSyncSymbol:
+                            case EventPlatformChannelEnum.SetSyncSymbol:
                                 if (eventPlatformArgs is SetSyncSymbolEventPlatformArgs setSyncSymbolEventPlatformArgs)
                                 {
                                     // Sync changes are applied only while loaded; Unsubscribe then

@@ -586,7 +586,7 @@ namespace FuturesMarketGrid.ViewModels
                 List<ClassTypeInfo> list = new List<ClassTypeInfo>();
                 foreach (var classTypeCode in classTypeList)
                 {
-                    var classTypeInfo = symbolInfoService.GetClassTypeInfo(exchange, classTypeCode, SymbolType.Future.ToString());
+                    var classTypeInfo = symbolInfoService.GetClassTypeInfo(exchange, classTypeCode, SymbolType.Futures.ToString());
                     if (classTypeInfo == null)
                     {
                         continue;

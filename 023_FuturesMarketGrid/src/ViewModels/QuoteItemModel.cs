@@ -644,14 +644,14 @@ namespace FuturesMarketGrid.ViewModels
             {
                 if (vnow > vold)
                 {
-                    return TickUpDownTypeEnum.Up;
+                    return TickUpDownTypeEnum.UpTick;
                 }
                 else if (vnow < vold)
                 {
-                    return TickUpDownTypeEnum.Down;
+                    return TickUpDownTypeEnum.DownTick;
                 }
             }
-            return TickUpDownTypeEnum.None;
+            return TickUpDownTypeEnum.SameTick;
 
         }
 

@@ -179,8 +179,8 @@ namespace FuturesMarketGrid.Views
             {
                 switch (e.EventPlatformChannel)
                 {
-                    case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_OnChangeAccountShow: FilterAccount(obj); ; break;
-                    case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_OnClassType:
+                    case Puzzle.Predefine.Enum.EventPlatformChannelEnum.FilterAccount: FilterAccount(obj); ; break;
+                    case Puzzle.Predefine.Enum.EventPlatformChannelEnum.AddNewTab:
                         {
                             var oo = e as Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs;
                             // Only AddNewTabEventPlatformArgs carry the new-tab flag; any other
@@ -516,7 +516,7 @@ namespace FuturesMarketGrid.Views
                             var symbol = this.viewModel.symbolInfoService.GetSymbolInfo(_qSelectposData.Symbol);
                             var args = new EventPlatformArgs(this);
                             args.Args = symbol;
-                            eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_OnSelectSymbol).Publish(args);
+                            eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol).Publish(args);
                         }
                     }
                 }
@@ -551,7 +551,7 @@ namespace FuturesMarketGrid.Views
         {
             if (quoteItemModel != null)
             {
-                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.menu_group_trade_flashOrderBox, "0", "1", "", "", "", SymbolType.Spot, true);
+                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.ItemOrder_FlashOrders, "0", "1", "", "", "", SymbolType.Spot, true);
             }
         }
 
@@ -565,7 +565,7 @@ namespace FuturesMarketGrid.Views
             if (quoteItemModel != null)
             {
 
-                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.MenuGroup_TechnologyChart);
+                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.ItemAnalysis_TechnologyChartView);
             }
         }
 
@@ -578,7 +578,7 @@ namespace FuturesMarketGrid.Views
         {
             if (quoteItemModel != null)
             {
-                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.menu_group_trade_orderTicket, "0", "1", "", "", "", SymbolType.Spot, true);
+                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.ItemOrder_OrderTicketView, "0", "1", "", "", "", SymbolType.Spot, true);
             }
         }
 
@@ -591,7 +591,7 @@ namespace FuturesMarketGrid.Views
         {
             if (quoteItemModel != null)
             {
-                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.MenuGroup_TimeAndSales, "0", "1", "", "", "", SymbolType.Spot, true);
+                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.ItemQuote_TimeAndSales, "0", "1", "", "", "", SymbolType.Spot, true);
             }
         }
 
@@ -628,7 +628,7 @@ namespace FuturesMarketGrid.Views
         {
             if (quoteItemModel != null)
             {
-                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.MenuGroup_MinuteChart, "0", "1", "", "", "", SymbolType.Spot, true);
+                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.ItemAnalysis_TrendChartView, "0", "1", "", "", "", SymbolType.Spot, true);
             }
         }
 

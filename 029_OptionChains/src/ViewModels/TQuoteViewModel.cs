@@ -240,7 +240,7 @@ namespace OptionChains.ViewModels
         {
             try
             {
-                ClassTypeInfo classTypeInfo = OptionChainsModule.SymbolInfoService.GetClassTypeInfo(view.parent.m_classTypeInfo.ExchangeInfo.Code, view.parent.m_classTypeInfo.Code, SymbolType.Option.ToString());
+                ClassTypeInfo classTypeInfo = OptionChainsModule.SymbolInfoService.GetClassTypeInfo(view.parent.m_classTypeInfo.ExchangeInfo.Code, view.parent.m_classTypeInfo.Code, SymbolType.Options.ToString());
                 if (classTypeInfo != null)
                 {
                     view.parent.m_classTypeInfo = classTypeInfo;

@@ -7,13 +7,11 @@ using OptionChains.Adapters;
 using OptionChains.EventTypes;
 using OptionChains.Objects;
 using OptionChains.Utils;
-using Prism.Events;
 using Prism.Mvvm;
 using System;
 using System.Runtime.Remoting.Contexts;
 using Microsoft.Practices.ServiceLocation;
 using OptionChains.Views;
-using Prism.Services;
 using TCoreAPI;
 using TCoreAPI.Sol;
 

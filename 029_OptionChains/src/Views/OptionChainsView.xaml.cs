@@ -308,7 +308,7 @@ namespace OptionChains.Views
 
                     foreach (SymbolInfoBase symbolInfoBase in this.m_classTypeInfo.SymbolInfoHashSet)
                     {
-                        if (symbolInfoBase.SymbolType == Puzzle.Predefine.Domains.Services.Quote.SymbolType.Stock_Options)
+                        if (symbolInfoBase.SymbolType == Puzzle.Predefine.Domains.Services.Quote.SymbolType.Options)
                         {
                             OptionSymbolInfo optionSymbolInfo;
                             if ((optionSymbolInfo = symbolInfoBase as OptionSymbolInfo) != null && optionSymbolInfo.Symbol.Contains(".C."))
@@ -725,7 +725,7 @@ namespace OptionChains.Views
                         }
 
                         //去缓存中取值
-                        ClassTypeInfo classTypeInfo = OptionChainsModule.SymbolInfoService.GetClassTypeInfo(ExchangeInfoCode, ClassTypeInfoCode, Puzzle.Predefine.Domains.Services.Quote.SymbolType.Stock_Options.ToString());
+                        ClassTypeInfo classTypeInfo = OptionChainsModule.SymbolInfoService.GetClassTypeInfo(ExchangeInfoCode, ClassTypeInfoCode, Puzzle.Predefine.Domains.Services.Quote.SymbolType.Options.ToString());
 
                         if (classTypeInfo != null)
                         {
@@ -827,7 +827,7 @@ namespace OptionChains.Views
                 eventPlatformPositionService.Unsubscribe(SummaryPositionGreeksUpdate);   //先取消原来的监听
             }
             // The position-greeks channel is fixed and does not depend on the channel Guid.
-            eventPlatformPositionService = this.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EPCEOptionPositionChange);
+            eventPlatformPositionService = this.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SummaryPositionGreeksUpdate);
             //在该平台中订阅希腊值消息
             eventPlatformPositionService.Subscribe(SummaryPositionGreeksUpdate);
         }
@@ -838,7 +838,7 @@ namespace OptionChains.Views
             if ((args = obj as EventPlatformArgs) != null)
             {
                 List<string> list_account;
-                if ((list_account = args.Args as List<string>) != null && args.EventPlatformChannel == EventPlatformChannelEnum.EPCEFilterAccount)
+                if ((list_account = args.Args as List<string>) != null && args.EventPlatformChannel == EventPlatformChannelEnum.FilterAccount)
                 {
                     list_filter_account = list_account.ToList<string>();
                     DoFilterAccount();
@@ -873,10 +873,10 @@ namespace OptionChains.Views
                 {
                     switch (args.EventPlatformChannel)
                     {
-                        case EventPlatformChannelEnum.EPCEOpenWidget:
+                        case EventPlatformChannelEnum.OpenWidget:
                             break;
 
-                        case EventPlatformChannelEnum.EPCEAddNewTab:
+                        case EventPlatformChannelEnum.AddNewTab:
                             {
                                 AddNewTabEventPlatformArgs addNewTabEventPlatformArgs;
                                 if ((addNewTabEventPlatformArgs = args as AddNewTabEventPlatformArgs) != null && addNewTabEventPlatformArgs.IsAddNewTab)
@@ -1002,7 +1002,7 @@ namespace OptionChains.Views
                                 break;
                             }
 
-                        case EventPlatformChannelEnum.EPCEFilterAccount:
+                        case EventPlatformChannelEnum.FilterAccount:
                             {
                                 FilterAccount(obj);
                                 break;
@@ -1251,7 +1251,7 @@ namespace OptionChains.Views
             {
                 if (!string.IsNullOrEmpty(m_ExchangeInfo_code) && !string.IsNullOrEmpty(m_ClassTypeInfo_code))
                 {
-                    ClassTypeInfo classTypeInfo = OptionChainsModule.SymbolInfoService.GetClassTypeInfo(m_ExchangeInfo_code, m_ClassTypeInfo_code, Puzzle.Predefine.Domains.Services.Quote.SymbolType.Stock_Options.ToString());
+                    ClassTypeInfo classTypeInfo = OptionChainsModule.SymbolInfoService.GetClassTypeInfo(m_ExchangeInfo_code, m_ClassTypeInfo_code, Puzzle.Predefine.Domains.Services.Quote.SymbolType.Options.ToString());
                     if (classTypeInfo != null)
                     {
                         m_classTypeInfo = classTypeInfo;
@@ -1271,7 +1271,7 @@ namespace OptionChains.Views
             }
             else if(!string.IsNullOrEmpty(m_classTypeInfo.ExchangeInfo.Code) && !string.IsNullOrEmpty(m_classTypeInfo.Code))
             {
-                ClassTypeInfo classTypeInfo = OptionChainsModule.SymbolInfoService.GetClassTypeInfo(m_classTypeInfo.ExchangeInfo.Code, m_classTypeInfo.Code, Puzzle.Predefine.Domains.Services.Quote.SymbolType.Stock_Options.ToString());
+                ClassTypeInfo classTypeInfo = OptionChainsModule.SymbolInfoService.GetClassTypeInfo(m_classTypeInfo.ExchangeInfo.Code, m_classTypeInfo.Code, Puzzle.Predefine.Domains.Services.Quote.SymbolType.Options.ToString());
                 if (classTypeInfo != null)
                 {
                     m_classTypeInfo = classTypeInfo;
@@ -1455,9 +1455,9 @@ namespace OptionChains.Views
             if (m_classTypeInfo != null)
             {
                 OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this);
-                args.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.tracking_volatility_analysis;
+                args.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.ItemAnalysis_OptionVolatilityAnalysis;
                 args.ClassTypeInfo = this.m_classTypeInfo;
-                args.SetChannel(EventPlatformChannelEnum.EPCEMenuBar);
+                args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                 eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
             }
         }
@@ -1467,9 +1467,9 @@ namespace OptionChains.Views
             if (m_classTypeInfo != null)
             {
                 OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this);
-                args.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.skew_chart;
+                args.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.ItemWidget_OptionSkew;
                 args.ClassTypeInfo = this.m_classTypeInfo;
-                args.SetChannel(EventPlatformChannelEnum.EPCEMenuBar);
+                args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                 eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
             }
         }
@@ -1479,9 +1479,9 @@ namespace OptionChains.Views
             if (m_classTypeInfo != null)
             {
                 OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this);
-                args.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.position_analyzer;
+                args.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.ItemAnalysis_PositionAnalyzer;
                 args.ClassTypeInfo = this.m_classTypeInfo;
-                args.SetChannel(EventPlatformChannelEnum.EPCEMenuBar);
+                args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                 eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
             }
         }

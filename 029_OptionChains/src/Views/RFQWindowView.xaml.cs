@@ -111,7 +111,7 @@ namespace OptionChains.Views
                 {
                     switch (e.EventPlatformChannel)
                     {
-                        case EventPlatformChannelEnum.TradingAccountApply:
+                        case EventPlatformChannelEnum.TradingAccountSelected:
 
                             // A non-account payload makes ta null and the log line throws; the
                             // catch below logs it and the account is then left unchanged.
@@ -119,14 +119,14 @@ namespace OptionChains.Views
                             commonLogs.Debug(this, "[OnEventPlatformMessage] TradingAccountSelected " + ta.BrokerId + " " + ta.AccountId);
                             viewModel.SetAccount(e.Args as TradingAccount, this.channel);
                             break;
-                        case EventPlatformChannelEnum.SymbolQueryApplyChannel:
+                        case EventPlatformChannelEnum.GetApplySymbol:
                             // Without a symbol there is nothing to report, so the query is ignored
                             // rather than answered with an account alone.
                             if (!String.IsNullOrEmpty(this.viewModel.Symbol))
                             {
                                 //通知商品改变
                                 var symbolEventArgs = new SymbolApplyEventPlatformArgs(this, this.channel);
-                                symbolEventArgs.SetChannel(EventPlatformChannelEnum.SymbolChanged);
+                                symbolEventArgs.SetChannel(EventPlatformChannelEnum.SymbolApply);
                                 var symbolInfo = OptionChainsModule.SymbolInfoService.GetSymbolInfo(this.viewModel.Symbol);
                                 symbolEventArgs.SymbolInfo = symbolInfo;
                                 this.eventPlatform.Publish(symbolEventArgs);

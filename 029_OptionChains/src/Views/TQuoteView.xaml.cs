@@ -2,7 +2,6 @@ using I4Framework;
 using static I4Framework.Define;
 using Xceed.Wpf.Toolkit;
 using OptionChains.ViewModels;
-using Prism.Events;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -431,9 +430,9 @@ namespace OptionChains.Views
                                     OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this);
                                     args.Symbol = temp_option_data.Symbol;
                                     args.Lots = 1;
-                                    args.Args = MenuGroupItems.WIDGET_ORDER;
+                                    args.Args = MenuGroupItems.ItemOrder_OrderTicketView;
                                     args.SyncSymbol = true;
-                                    args.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_ThirdApplication);
+                                    args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                     parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
                                 }
                                 break;
@@ -443,9 +442,9 @@ namespace OptionChains.Views
                                     OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this);
                                     args.Symbol = temp_option_data.Symbol;
                                     args.Lots = 1;
-                                    args.Args = MenuGroupItems.WIDGET_TRADE_TICKET;
+                                    args.Args = MenuGroupItems.ItemOrder_FlashOrders;
                                     args.SyncSymbol = true;
-                                    args.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_ThirdApplication);
+                                    args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                     parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
                                 }
                                 break;
@@ -455,9 +454,9 @@ namespace OptionChains.Views
                                     OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this);
                                     args.Symbol = temp_option_data.Symbol;
                                     args.Lots = 1;
-                                    args.Args = MenuGroupItems.WIDGET_ORDERBOOK_COMBO;
+                                    args.Args = MenuGroupItems.ItemAnalysis_TrendChartView;
                                     args.SyncSymbol = true;
-                                    args.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_ThirdApplication);
+                                    args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                     parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
                                 }
                                 break;
@@ -475,9 +474,9 @@ namespace OptionChains.Views
                                     OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this);
                                     args.Symbol = temp_option_data.Symbol;
                                     args.Lots = 1;
-                                    args.Args = MenuGroupItems.WIDGET_TIMESALES;
+                                    args.Args = MenuGroupItems.ItemQuote_TimeAndSales;
                                     args.SyncSymbol = true;
-                                    args.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_ThirdApplication);
+                                    args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                     parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
                                 }
                                 break;
@@ -987,7 +986,7 @@ namespace OptionChains.Views
                         // A double click opens the order box without syncing the symbol to other
                         // widgets. A single click on a price or volume cell does sync.
                         args.SyncSymbol = false;
-                        args.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_ThirdApplication);
+                        args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                         parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
                     }
                 }
@@ -1059,7 +1058,7 @@ namespace OptionChains.Views
                         args.Lots = 1;
                         args.Args = parent.gobalSetting.OrderBoxType;
                         args.SyncSymbol = false;
-                        args.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_ThirdApplication);
+                        args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                         parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
                     }
                 }
@@ -1934,7 +1933,7 @@ namespace OptionChains.Views
                                     args.Lots = 1;
                                     args.Args = parent.gobalSetting.OrderBoxType;
                                     args.SyncSymbol = true;
-                                    args.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_ThirdApplication);
+                                    args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                     parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
                                     return;
                                 }
@@ -1944,7 +1943,7 @@ namespace OptionChains.Views
                         var sb = OptionChainsModule.SymbolInfoService.GetSymbolInfo(rowObj.Symbol);
                         EventPlatformArgs args1 = new EventPlatformArgs(this);
                         args1.Args = sb;
-                        parent.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_113).Publish(args1);
+                        parent.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol).Publish(args1);
                     }
                 }
             }
@@ -2007,7 +2006,7 @@ namespace OptionChains.Views
                                     args.Lots = 1;
                                     args.Args = parent.gobalSetting.OrderBoxType;
                                     args.SyncSymbol = true;
-                                    args.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_ThirdApplication);
+                                    args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                     parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
                                     return;
                                 }
@@ -2017,7 +2016,7 @@ namespace OptionChains.Views
                         var sb = OptionChainsModule.SymbolInfoService.GetSymbolInfo(rowObj.Symbol);
                         EventPlatformArgs args1 = new EventPlatformArgs(this);
                         args1.Args = sb;
-                        parent.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_113).Publish(args1);
+                        parent.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol).Publish(args1);
                     }
                 }
             }

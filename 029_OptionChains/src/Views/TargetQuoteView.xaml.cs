@@ -719,7 +719,7 @@ namespace OptionChains.Views
                 // have been called before the user can click.
                 eventArgs.Args = parent.gobalSetting.OrderBoxType;
                 eventArgs.SyncSymbol = true;
-                eventArgs.SetChannel(EventPlatformChannelEnum.InspectVersionOrderBox);
+                eventArgs.SetChannel(EventPlatformChannelEnum.OpenWidget);
                 this.parent.eventPlatformFactory.FetchEventPlatform(eventArgs.EventPlatformChannel).Publish(eventArgs);
             }
             else
@@ -733,7 +733,7 @@ namespace OptionChains.Views
                     Args = symbolInfo
                 };
 
-                this.parent.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.InspectSV).Publish(eventArgs);
+                this.parent.eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol).Publish(eventArgs);
             }
         }
     }

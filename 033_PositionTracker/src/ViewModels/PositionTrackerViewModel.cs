@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Prism.Commands;
-using Prism.Events;
 using Prism.Interactivity.InteractionRequest;
 using Prism.Ioc;
 using Prism.Mvvm;
@@ -960,7 +959,7 @@ namespace PositionTracker.ViewModels
                 // For futures, a non-empty SetPRIADJ makes the code drop the last character of
                 // Security before building the "Exchange.Security" key that is matched against
                 // _mapSelect.
-                if (pos.SymbolType == SymbolType.FUTURES)
+                if (pos.SymbolType == SymbolType.Futures)
                 {
                     sProduct = TCoreAPI.Util.GetInstrumentInfo(pos.Symbol).SetPRIADJ;
                 }
@@ -2980,7 +2979,7 @@ namespace PositionTracker.ViewModels
             {
                 // A stock with no matching contract row still counts toward the ALL row. Other
                 // unmatched types are not counted anywhere.
-                if (pos.SymbolType == SymbolType.STOCK)
+                if (pos.SymbolType == SymbolType.Stock)
                 {
                     var sumRow = (from p in this._positionSummariesByContract
                                   where p.Security == "ALL"
@@ -3034,7 +3033,7 @@ namespace PositionTracker.ViewModels
             }
             else
             {
-                if (pos.SymbolType == SymbolType.STOCK)
+                if (pos.SymbolType == SymbolType.Stock)
                 {
                     var greekRow2 = (from p in _positionSummariesByContract
                                      where p.Security == "ALL"
@@ -3328,7 +3327,7 @@ namespace PositionTracker.ViewModels
         {
             // The global setting chooses whole numbers or two decimals. For example, 1234.5 shows
             // as "1,235" or "1,234.50".
-            if (PositionTrackerModule.GobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.TRUE)
+            if (PositionTrackerModule.GobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.Integer)
             {
                 return dval.ToString("N0");
             }

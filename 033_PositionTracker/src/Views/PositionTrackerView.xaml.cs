@@ -611,7 +611,7 @@ namespace PositionTracker.Views
 							Args = PositionTrackerModule.GobalSetting.OrderBoxType,
 							SyncSymbol = true,
 						};
-						args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_OpenWidget);
+						args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.OpenWidget);
 						args.AddNewWindow = false;
 						PositionTrackerModule.EventPlatform.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
 					}
@@ -1003,7 +1003,7 @@ namespace PositionTracker.Views
 						Args = PositionTrackerModule.GobalSetting.OrderBoxType,
 						SyncSymbol = true,
 					};
-					args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_OpenWidget);
+					args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.OpenWidget);
 					args.AddNewWindow = false;
 					PositionTrackerModule.EventPlatform.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
 				}
@@ -1384,10 +1384,10 @@ namespace PositionTracker.Views
 							{
 								Symbol = pData.Symbol,
 								Lots = 1,
-								Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.Quote_Menu_CandleStick_New,
+								Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.ItemAnalysis_CandlestickChart,
 								SyncSymbol = true,
 							};
-							args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_OpenWidget);
+							args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.OpenWidget);
 							args.AddNewWindow = false;
 							PositionTrackerModule.EventPlatform.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
 						}
@@ -1405,7 +1405,7 @@ namespace PositionTracker.Views
 								Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.Quote_Menu_Multi_Kbar,
 								SyncSymbol = true,
 							};
-							args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_OpenWidget);
+							args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.OpenWidget);
 							args.AddNewWindow = false;
 							PositionTrackerModule.EventPlatform.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
 						}
@@ -1423,7 +1423,7 @@ namespace PositionTracker.Views
                                 Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.Quote_Menu_WindowListenerSetting,
                                 SyncSymbol = true,
                             };
-                            args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_OpenWidget);
+                            args.SetChannel(Puzzle.Predefine.Enum.EventPlatformChannelEnum.OpenWidget);
                             args.AddNewWindow = false;
                             PositionTrackerModule.EventPlatform.FetchEventPlatform(args.EventPlatformChannel).Publish(args);
                         }
@@ -2410,7 +2410,7 @@ namespace PositionTracker.Views
             {
                 eventPlatformPositionService.Unsubscribe(SummaryPositionGreeksUpdate);
             }
-            eventPlatformPositionService = PositionTrackerModule.EventPlatform.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_PositionDataOnGreekChanged);
+            eventPlatformPositionService = PositionTrackerModule.EventPlatform.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SummaryPositionGreeksUpdate);
             eventPlatformPositionService.Subscribe(SummaryPositionGreeksUpdate);
 
             if (eventPlatformFilterAccount != null)
@@ -2418,7 +2418,7 @@ namespace PositionTracker.Views
                 eventPlatformFilterAccount.Unsubscribe(FilterAccount);
             }
 
-            eventPlatformFilterAccount = PositionTrackerModule.EventPlatform.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_LinkerDashBoard_FilterAccout);
+            eventPlatformFilterAccount = PositionTrackerModule.EventPlatform.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.FilterAccount);
             eventPlatformFilterAccount.Subscribe(FilterAccount);
         }
 
@@ -2432,7 +2432,7 @@ namespace PositionTracker.Views
 			{
 				switch(eventPlatformArgs.EventPlatformChannel)
                 {
-					case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_MainMenuAddNewTab:
+					case Puzzle.Predefine.Enum.EventPlatformChannelEnum.AddNewTab:
                         {
 							Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs addNeweventPlatformArgs = (obj as Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs);
 							bool newTab = (addNeweventPlatformArgs != null) && addNeweventPlatformArgs.IsAddNewTab;
@@ -2527,7 +2527,7 @@ namespace PositionTracker.Views
 						break;
 					// Account filters can also arrive on this view's own channel, not only on the
 					// filter platform subscribed in SetChannelId.
-					case Puzzle.Predefine.Enum.EventPlatformChannelEnum.EventPlatformChannel_LinkerDashBoard_FilterAccout:
+					case Puzzle.Predefine.Enum.EventPlatformChannelEnum.FilterAccount:
 						FilterAccount(obj);
 						break;
 				}

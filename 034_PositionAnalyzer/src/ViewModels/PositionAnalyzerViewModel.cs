@@ -754,7 +754,7 @@ namespace PositionAnalyzer.ViewModels
 
                 // Two decimal places are used whenever a rounding mode is set, and none when the
                 // mode is No. The underlying price is rounded to the tick size instead.
-                int accuracy = gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.No ? 0 : 2;
+                int accuracy = gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.Integer ? 0 : 2;
                 switch(gobalSetting.MarginIsIntegerType)
                 {
                     case MarginIsIntegerTypeEnum.Ceiling:

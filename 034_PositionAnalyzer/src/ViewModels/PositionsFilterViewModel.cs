@@ -391,7 +391,7 @@ namespace PositionAnalyzer.ViewModels
         /// </summary>
         public void SetClassTypeInfo(ClassTypeInfo classTypeInfo)
         {
-            if (classTypeInfo.SymbolType != SymbolType.Option)
+            if (classTypeInfo.SymbolType != SymbolType.Options)
                 return;
             ClassTypeInfo = classTypeInfo;
         }

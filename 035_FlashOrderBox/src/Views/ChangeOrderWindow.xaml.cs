@@ -94,7 +94,7 @@ namespace FlashOrderBox.Views
                     {
                         foreach (var rp in tmpReportMap.Values.ToList())
                         {
-                            if (rp.Side == m_side && m_synthetic == 0 && rp.OrderType == OrderType.Limit)
+                            if (rp.Side == m_side && m_synthetic == 0 && rp.OrderType == OrderType.LIMIT)
                             {
                                 m_qty += rp.LeavesQty;
                                 // Times are collected only to set the order; the orders themselves
@@ -114,7 +114,7 @@ namespace FlashOrderBox.Views
                     {
                         // Orders that share a transact time all match the same t. The Contains
                         // check keeps each order from being added once per duplicate time.
-                        if (rp.TransactDateTime.ToIntTime() == t && rp.Side == m_side && m_synthetic == 0 && rp.OrderType == OrderType.Limit && !list_report.Contains(rp))
+                        if (rp.TransactDateTime.ToIntTime() == t && rp.Side == m_side && m_synthetic == 0 && rp.OrderType == OrderType.LIMIT && !list_report.Contains(rp))
                         {
                             list_report.Add(rp);
                         }
@@ -241,7 +241,7 @@ namespace FlashOrderBox.Views
                         {
                             OrderData orderData = new OrderData();
                             orderData.UserKey3 = "FlashOrderBoxView";
-                            orderData.OrderAction = OrderAction.Amend;
+                            orderData.OrderAction = OrderAction.ReplacePriceAndQty;
                             orderData.ReportID = end_rp.ReportID;
                             orderData.OrderQty = -num;
                             orderService.SendOrder(orderData);
@@ -269,7 +269,7 @@ namespace FlashOrderBox.Views
                     {
                         // p starts at Count to mean "no match at this price"; the order is only
                         // placed if a report's price equals the ladder price.
-                        int p = list_report.Count, t_side = 0, otype = (int)OrderType.Limit, tif = 1, t_synthetic = 0,t_positionEffect = 4;
+                        int p = list_report.Count, t_side = 0, otype = (int)OrderType.LIMIT, tif = 1, t_synthetic = 0,t_positionEffect = 4;
                         // Converts the ladder's price string to the trade-side integer price, so
                         // it can be compared with report prices.
                         long the_price = TCoreAPI.Util.ConvertToTrade(parent.Symbol, parent.strRpWinPrice);
@@ -324,7 +324,7 @@ namespace FlashOrderBox.Views
                             // 減少部份剩餘委託量
                             OrderData orderData = new OrderData();
                             orderData.UserKey3 = "FlashOrderBoxView";
-                            orderData.OrderAction = OrderAction.Amend;
+                            orderData.OrderAction = OrderAction.ReplacePriceAndQty;
                             orderData.ReportID = rp.ReportID;
                             // A positive quantity on an amend reduces the order by this amount.
                             orderData.OrderQty = num;

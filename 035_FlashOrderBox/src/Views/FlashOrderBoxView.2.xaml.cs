@@ -1,5 +1,4 @@
 using Puzzle.Predefine.Domains;
-using Prism.Events;
 using Prism.Ioc;
 using System;
 using System.Collections.Concurrent;
@@ -559,7 +558,7 @@ namespace FlashOrderBox.Views
                         else if (positionEffect == (int)PositionEffect.Close)
                             order.OpenClose = OpenCloseType.Close;
                         else if (positionEffect == (int)PositionEffect.OpenClose)
-                            order.OpenClose = OpenCloseType.SmartOpenClose;
+                            order.OpenClose = OpenCloseType.Auto;
                         else if (positionEffect == (int)PositionEffect.CloseOpen)
                             order.OpenClose = OpenCloseType.CloseOpen;
                         else if (positionEffect == (int)PositionEffect.AutoOrManual)
@@ -573,11 +572,11 @@ namespace FlashOrderBox.Views
                                 if (side == 2)
                                     order.OpenClose = OpenCloseType.Open;
                                 else
-                                    order.OpenClose = OpenCloseType.SmartOpenClose;
+                                    order.OpenClose = OpenCloseType.Auto;
                             }
                             else
                             {
-                                order.OpenClose = OpenCloseType.SmartOpenClose;
+                                order.OpenClose = OpenCloseType.Auto;
                             }
                         }
                         else if (positionEffect == (int)PositionEffect.CloseToday)
@@ -778,7 +777,7 @@ namespace FlashOrderBox.Views
                     // For a group account, every row in accountDatas is attached to the order.
                     // Disabled rows are still included, with SendOrder false. A sell on a
                     // ShortShell sub-account is forced to open.
-                    if (m_tradingAccount.AccountGroupType == AccountGroupType.GroupAccount)
+                    if (m_tradingAccount.AccountGroupType == AccountGroupType.Group)
                     {
                         foreach (var subAccount in accountDatas)
                         {
@@ -914,13 +913,13 @@ namespace FlashOrderBox.Views
                         viewModel.QtyVisibility = Visibility.Visible;
                         viewModel.NumberSetterControlViewModel.CurrentNumber = IncrementQty;
                         accountDatas.Clear();
-                        if (tradingAccount.AccountGroupType == AccountGroupType.GroupAccount)
+                        if (tradingAccount.AccountGroupType == AccountGroupType.Group)
                         {
                             grid_group_account.Visibility = Visibility.Visible;
                             // BaseOrder shows the shared quantity box and hides the per-account
                             // multiplier column. Other group order types hide the quantity box,
                             // because quantities come from each row.
-                            if( tradingAccount.GrpAcctOrdType ==GrpAcctOrdTypeType.BaseOrder)
+                            if( tradingAccount.GrpAcctOrdType ==GrpAcctOrdTypeType.DefinedQty)
                             {
                                 viewModel.QtyVisibility = Visibility.Visible;
                                 for (int c = 0; c < grid_qtySetting.ColumnDefinitions.Count; c++)
@@ -953,7 +952,7 @@ namespace FlashOrderBox.Views
                             // For QtyOrder, column 3 is both collapsed and set to zero width.
                             // Column 4 then shows per-account quantities. Otherwise column 4 is
                             // labelled as a multiplier.
-                            if (tradingAccount.GrpAcctOrdType == GrpAcctOrdTypeType.QtyOrder)
+                            if (tradingAccount.GrpAcctOrdType == GrpAcctOrdTypeType.AssignQty)
                             {
                                 dataGrid_account.Columns[3].Width = new DataGridLength(0);
                                 dataGrid_account.Columns[3].Visibility = Visibility.Collapsed;

@@ -1,5 +1,4 @@
 using FlashOrderBox.DataModels;
-using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Controls;
 using Puzzle.Predefine.Domains;
@@ -74,7 +73,7 @@ namespace FlashOrderBox.Views
         /// </summary>
         void OnAccountUpdate()
         {
-            if (m_tradingAccount != null && m_tradingAccount.AccountGroupType == AccountGroupType.GroupAccount)
+            if (m_tradingAccount != null && m_tradingAccount.AccountGroupType == AccountGroupType.Group)
             {
                 List<TradingAccount> accounts = TradeAPI.GetTradingAccount().ToList();
                 foreach (TradingAccount account in accounts)
@@ -252,7 +251,7 @@ namespace FlashOrderBox.Views
             {
                 switch (eventPlatformArgs.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.WidgetAddNewTab:
+                    case EventPlatformChannelEnum.AddNewTab:
                         if (eventPlatformArgs is AddNewTabEventPlatformArgs args)
                         {
                             var addType = args.AddType;
@@ -353,7 +352,7 @@ namespace FlashOrderBox.Views
                             }
                         }
                         break;
-                    case EventPlatformChannelEnum.LinkAccount:
+                    case EventPlatformChannelEnum.TradingAccountSelected:
                         {
                             // Account data is cleared synchronously on the UI thread before the
                             // new account is applied, so old figures never show against the new
@@ -387,7 +386,7 @@ namespace FlashOrderBox.Views
                             }
                             break;
                         }
-                    case EventPlatformChannelEnum.SyncSymbol:
+                    case EventPlatformChannelEnum.SetSyncSymbol:
                         {
                             // Sync changes are only acted on after the panel has loaded.
                             if (eventPlatformArgs is SetSyncSymbolEventPlatformArgs setSyncSymbolEventPlatformArgs && isLoaded)

@@ -100,7 +100,7 @@ namespace FlashOrderBox.Views
 
         switch (quote.SymbolType)
         {
-          case SymbolType.EquitiesOption:
+          case SymbolType.Stock:
           {
             #region OptQuote
 
@@ -509,7 +509,7 @@ namespace FlashOrderBox.Views
             #endregion
           }
 
-          case SymbolType.FuturesOption:
+          case SymbolType.Options:
           {
             #region OptQuote
 

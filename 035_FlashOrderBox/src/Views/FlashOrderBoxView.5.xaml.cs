@@ -1,5 +1,4 @@
 using FlashOrderBox.DataModels;
-using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains;

@@ -526,7 +526,7 @@ namespace FlashOrderBox.Views
 
 			// For a merged account, reports are accepted only if they belong to one of its
 			// sub-accounts. Otherwise the broker and account must match exactly.
-			if (m_tradingAccount.AccountGroupType == AccountGroupType.合併帳號)
+			if (m_tradingAccount.AccountGroupType == AccountGroupType.Group)
             {
                 List<string> list_check = new List<string>();
                 foreach (var item in m_tradingAccount.SubAccounts)
@@ -581,7 +581,7 @@ namespace FlashOrderBox.Views
                 // The account's own broker-account key is always accepted here. A merged account
                 // also accepts each sub-account.
                 list_check.Add(m_tradingAccount.BrokerId + "-" + m_tradingAccount.AccountId);
-                if (m_tradingAccount.AccountGroupType == AccountGroupType.合併帳號)
+                if (m_tradingAccount.AccountGroupType == AccountGroupType.Group)
                 {
                     foreach (var item in m_tradingAccount.SubAccounts)
                     {
@@ -622,7 +622,7 @@ namespace FlashOrderBox.Views
             foreach (ExecutionReport report in hashSet)
             {
                 List<string> list_check = new List<string>();
-                if (m_tradingAccount.AccountGroupType == AccountGroupType.合併帳號)
+                if (m_tradingAccount.AccountGroupType == AccountGroupType.Group)
                 {
                     foreach (var item in m_tradingAccount.SubAccounts)
                     {
@@ -653,7 +653,7 @@ namespace FlashOrderBox.Views
                 return;
 
             List<string> list_check = new List<string>();
-            if (m_tradingAccount.AccountGroupType == AccountGroupType.合併帳號)
+            if (m_tradingAccount.AccountGroupType == AccountGroupType.Group)
             {
                 foreach (var item in m_tradingAccount.SubAccounts)
                 {

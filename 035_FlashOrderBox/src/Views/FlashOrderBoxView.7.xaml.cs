@@ -874,7 +874,7 @@ namespace FlashOrderBox.Views
                 switch (tif)
                 {
                     case "ROD":
-                        actiontif = TimeInForce.Day;
+                        actiontif = TimeInForce.ROD;
                         break;
                     case "IOC":
                         actiontif = TimeInForce.IOC;
@@ -892,7 +892,7 @@ namespace FlashOrderBox.Views
                         actiontif = TimeInForce.OPG;
                         break;
                     case "TFXQ":
-                        actiontif = TimeInForce.Fill_and_Kill;
+                        actiontif = TimeInForce.FillAndKill;
                         break;
                 }
                 var json = new JObject();
@@ -900,7 +900,7 @@ namespace FlashOrderBox.Views
                 json["UserKey3"] = "FlashOrderBoxView";
                 this.TradeAPI.ReverseNetPosition(this.SelectedAccount.BrokerID, this.SelectedAccount.Account,
                     Symbol,
-                OrderType.Market,
+                OrderType.MARKET,
                 actiontif, json.ToString(Newtonsoft.Json.Formatting.None));
             }
         }
@@ -919,7 +919,7 @@ namespace FlashOrderBox.Views
                     switch (tif)
                     {
                         case "ROD":
-                            actiontif = TimeInForce.Day;
+                            actiontif = TimeInForce.ROD;
                             break;
                         case "IOC":
                             actiontif = TimeInForce.IOC;
@@ -937,13 +937,13 @@ namespace FlashOrderBox.Views
                             actiontif = TimeInForce.OPG;
                             break;
                         case "TFXQ":
-                            actiontif = TimeInForce.Fill_and_Kill;
+                            actiontif = TimeInForce.FillAndKill;
                             break;
                     }
                     var json = new JObject();
                     json["UserKey3"] = "FlashOrderBoxView";
                     this.TradeAPI.CloseAllPosition(this.SelectedAccount.BrokerID, this.SelectedAccount.Account, Symbol,
-                        OrderType.Market, actiontif, json.ToString(Newtonsoft.Json.Formatting.None));
+                        OrderType.MARKET, actiontif, json.ToString(Newtonsoft.Json.Formatting.None));
                 }
             }
         }

@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Interfaces.Orchestration;
 using static I4Framework.Define;
-using Prism.Events;
 using Puzzle.Interfaces.Widget.Predefine;
 using Puzzle.Predefine.Static;
 using Puzzle.Predefine.Toolkit;
@@ -350,7 +349,7 @@ namespace FlashOrderBox.Views
                             nCount++;
                             // Only limit orders are compared with the book. Other order types
                             // count toward the group size but never trigger the confirmation.
-                            if(od.OrderType == PS_OrderType.Limit)
+                            if(od.OrderType == PS_OrderType.LIMIT)
                             {
 
                                 long lPrice = TCoreAPI.Util.ConvertToTrade(Symbol, od.DisplayPrice);

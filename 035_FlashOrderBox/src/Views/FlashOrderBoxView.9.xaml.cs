@@ -14,7 +14,6 @@ using Newtonsoft.Json;
 using static I4Framework.Define;
 using FlashOrderBox.DataModels;
 using Puzzle.Predefine.Domains;
-using Prism.Events;
 using I4Framework;
 using TCoreAPI.Library;
 using Puzzle.Predefine.Models;

@@ -24,7 +24,6 @@ using FlashOrderBox.CustomWindows;
 using Puzzle.Predefine.Infrastructure.Mefs.ExternalMefs;
 using FlashOrderBox.ViewModels.OrderModel;
 using Puzzle.Predefine.Interfaces.Services.Order.OrderPlugin;
-using Prism.Mef;
 using Puzzle.Predefine.Infrastructure;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.OrderPlugin;

@@ -1,7 +1,6 @@
 using FlashOrderBox.DataModels;
 using FlashOrderBox.Report;
 using I4Framework.Utilities;
-using Prism.Wpf;
 using Puzzle.Interfaces.DataStructures.Objects;
 using Puzzle.Interfaces.DataStructures.Protos.Generated;
 using Puzzle.Interfaces.Infrastructure.Services.Quotes;
@@ -25,7 +24,6 @@ using I4Framework.Utilities;
 using Puzzle.Interfaces.Services.Customs.GlobalConfigs;
 using Puzzle.Models.FlashOrderBox;
 using System.Windows.Media.TextFormatting;
-using Prism.Events;
 using Puzzle.Predefine.Domains.Services;
 using System.Threading;
 using Puzzle.Interfaces.Infrastructure;
@@ -400,7 +398,7 @@ namespace FlashOrderBox.Views
                 this.SetFirstPrice = false;
                 if (this.symbolInfo != null)
                 {
-                    if (this.symbolInfo.SymbolType == SymbolType.Option)
+                    if (this.symbolInfo.SymbolType == SymbolType.Options)
                     {
                         // Option and non-option symbols use different label pairs for the bid and
                         // offer headers. Both are set at ContextIdle so they apply after the

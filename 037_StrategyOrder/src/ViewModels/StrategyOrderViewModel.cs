@@ -575,7 +575,7 @@ namespace StrategyOrder.ViewModels
 
                     // StrategyType is only written to the history file. The order itself uses
                     // orderData.OrderType.
-                    Puzzle.Predefine.Enum.Services.Order.OrderType StrategyType = Puzzle.Predefine.Enum.Services.Order.OrderType.Order;
+                    Puzzle.Predefine.Enum.Services.Order.OrderType StrategyType = Puzzle.Predefine.Enum.Services.Order.OrderType.Undefined;
                     //0 ŔgŞˇ«Ý
                     switch (item.PriceType)
                     {
@@ -583,8 +583,8 @@ namespace StrategyOrder.ViewModels
                         // at zero ticks from ASK or BID. For a buy, 0 takes the ask and 1 joins
                         // the bid, and a sell mirrors this.
                         case 0://ˇ¸ żýŔJ łć żýŔJ
-                            StrategyType = Puzzle.Predefine.Enum.Services.Order.OrderType.AskOrder;
-                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Quote;
+                            StrategyType = Puzzle.Predefine.Enum.Services.Order.OrderType.HIT;
+                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                             if (orderData.BSType == Puzzle.Predefine.Domains.Services.Order.BSType.Buy)
                             {
                                 orderData.DisplayPrice = "ASK+0T";
@@ -595,8 +595,8 @@ namespace StrategyOrder.ViewModels
                             }
                             break;
                         case 1://ˇ¸ ż˛ŔJłć ż˛ŔJ
-                            StrategyType = Puzzle.Predefine.Enum.Services.Order.OrderType.BidOrder;
-                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Quote;
+                            StrategyType = Puzzle.Predefine.Enum.Services.Order.OrderType.JOIN;
+                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                             if (orderData.BSType == Puzzle.Predefine.Domains.Services.Order.BSType.Buy)
                             {
                                 orderData.DisplayPrice = "BID+0T";
@@ -615,8 +615,8 @@ namespace StrategyOrder.ViewModels
 
                             return;
                         case 4://ˇ¸ żâ©Ą
-                            StrategyType = Puzzle.Predefine.Enum.Services.Order.OrderType.Market;
-                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Market;
+                            StrategyType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
+                            orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
                             break;
                         default:
                             break;
@@ -776,7 +776,7 @@ namespace StrategyOrder.ViewModels
                 switch (item.PriceType)
                 {
                     case 0://ˇ¸ żýŔJ
-                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Quote;
+                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                         if (orderData.BSType == Puzzle.Predefine.Domains.Services.Order.BSType.Buy)
                         {
                             orderData.DisplayPrice = "ASK+0T";
@@ -787,7 +787,7 @@ namespace StrategyOrder.ViewModels
                         }
                         break;
                     case 1://ˇ¸ ż˛ŔJ
-                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Quote;
+                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.LIMIT;
                         if (orderData.BSType == Puzzle.Predefine.Domains.Services.Order.BSType.Buy)
                         {
                             orderData.DisplayPrice = "BID+0T";
@@ -804,7 +804,7 @@ namespace StrategyOrder.ViewModels
                     case 3://ˇ¸ ¦ÓłŻşĘ
                             return;
                     case 4://ˇ¸ żâ©Ą
-                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.Market;
+                        orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
                         break;
                     default:
                         break;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Prism.Events;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Common;
@@ -204,7 +203,7 @@ namespace StrategyOrder.Views
             {
                 switch (eventPlatformArgs.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.框体消息Channel:
+                    case EventPlatformChannelEnum.AddNewTab:
                         if (eventPlatformArgs is AddNewTabEventPlatformArgs args)
                         {
                             switch (args.Args)

@@ -573,14 +573,14 @@ namespace StockQuote.ViewModels
             {
                 if (newPrice > oldPrice)
                 {
-                    return TickUpDownTypeEnum.Up;
+                    return TickUpDownTypeEnum.UpTick;
                 }
                 else if (newPrice < oldPrice)
                 {
-                    return TickUpDownTypeEnum.Down;
+                    return TickUpDownTypeEnum.DownTick;
                 }
             }
-            return TickUpDownTypeEnum.Unchanged;
+            return TickUpDownTypeEnum.SameTick;
         }
         /// <summary>
         /// Prefixes the category name. Before Initial sets it, the prefix is "[]".

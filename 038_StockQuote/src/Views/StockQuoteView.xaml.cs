@@ -1,6 +1,5 @@
 using I4Framework;
 using static I4Framework.Define;
-using Prism.Events;
 using Prism.Modularity;
 using Prism.Mvvm;
 using Puzzle.I4ServiceLocator;
@@ -334,7 +333,7 @@ namespace StockQuote.Views
                 EventPlatformChannelEnum ethd = pArgs.EventPlatformChannel;
                 switch (ethd)
                 {
-                    case EventPlatformChannelEnum.EventPlatformChannel_SetDataSource:
+                    case EventPlatformChannelEnum.AddNewTab:
                         var addNewTabEventPlatformArgs = obj as AddNewTabEventPlatformArgs;
                         List<ClassTypeInfo> arrVariety_SetDataSource = pArgs.Args as List<ClassTypeInfo>;
                         if (arrVariety_SetDataSource != null)
@@ -343,7 +342,7 @@ namespace StockQuote.Views
                         }
                         break;
 
-                    case EventPlatformChannelEnum.EventPlatformChannel_RTDAccountDataChange:
+                    case EventPlatformChannelEnum.FilterAccount:
                         FilterAccount(obj);
                         break;
                 }
@@ -588,7 +587,7 @@ namespace StockQuote.Views
             {
                 WriteLog($"OpenFlashOrderBoxButton_Click() Contract:{objQuoteItemModel.Contract}");
                 
-                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemQuickOrderBoxSetting, "0", "1", "", "", "", SymbolType.Futures, true);
+                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemOrder_FlashOrders, "0", "1", "", "", "", SymbolType.Futures, true);
             }
             else
             {
@@ -602,7 +601,7 @@ namespace StockQuote.Views
             {
                 WriteLog($"OpenOrderTicketButton_Click() Contract:{objQuoteItemModel.Contract}");
 
-                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemOrderSetting, "0", "1", "", "", "", SymbolType.Futures, true);
+                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemOrder_OrderTicketView, "0", "1", "", "", "", SymbolType.Futures, true);
             }
             else
             {
@@ -616,7 +615,7 @@ namespace StockQuote.Views
             {
                 WriteLog($"OpenTrendChartButton_Click() Contract:{objQuoteItemModel.Contract}");
                 // 走勢圖(FreeStyle Chart)
-                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemPublicTrendWithKChart, "0", "1", "", "", "", SymbolType.Futures, true);
+                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemAnalysis_TrendChartView, "0", "1", "", "", "", SymbolType.Futures, true);
             }
             else
             {
@@ -630,7 +629,7 @@ namespace StockQuote.Views
             {
                 WriteLog($"OpenTimeAndSalesButton_Click() Contract:{objQuoteItemModel.Contract}");
 
-                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemTimeAndSales, "0", "1", "", "", "", SymbolType.Futures, true);
+                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemQuote_TimeAndSales, "0", "1", "", "", "", SymbolType.Futures, true);
             }
             else
             {
@@ -775,7 +774,7 @@ namespace StockQuote.Views
                         {
                             Args = symbolInfo
                         };
-                        m_objEventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_OpenTimeSalesPage).Publish(eventPlagformArgs);
+                        m_objEventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol).Publish(eventPlagformArgs);
                     }
                 }
             }

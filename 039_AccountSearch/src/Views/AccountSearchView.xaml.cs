@@ -75,7 +75,7 @@ namespace AccountSearch.Views
             if (isLoaded == false && this.eventPlatform != null)
             {
                 EventPlatformArgs args = new EventPlatformArgs(sender, this.channel);
-                args.SetChannel(EventPlatformChannelEnum.AccountSearchReady);
+                args.SetChannel(EventPlatformChannelEnum.AccountSearchInitialized);
                 this.eventPlatform.Publish(args);
                 isLoaded = true;
             }
@@ -183,7 +183,7 @@ namespace AccountSearch.Views
 
             var args = new EventPlatformArgs(this, this.channel)
             { Args = obj };
-            args.SetChannel(EventPlatformChannelEnum.OnAccountSelected);
+            args.SetChannel(EventPlatformChannelEnum.TradingAccountSelected);
 
             eventPlatform.Publish(args);
         }

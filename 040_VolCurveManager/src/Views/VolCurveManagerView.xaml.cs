@@ -43,7 +43,7 @@ namespace VolCurveManager.Views
                     return;
                 }
 
-                var objClassTypeInfo = m_objSymbolInfoService.GetClassTypeInfo(m_objViewModel.Exchange, m_objViewModel.VarietyNameCode, SymbolType.Option.ToString());
+                var objClassTypeInfo = m_objSymbolInfoService.GetClassTypeInfo(m_objViewModel.Exchange, m_objViewModel.VarietyNameCode, SymbolType.Options.ToString());
                 bool isCheckMonthList = false;
 
                 if (objClassTypeInfo != null)
@@ -173,7 +173,7 @@ namespace VolCurveManager.Views
                         // The exchange and variety code saved in the setting pick the option
                         // class; if it is no longer found, the search mask is shown and no
                         // sub-view is restored.
-                        var objInfo = m_objSymbolInfoService.GetClassTypeInfo(dicWidget.GetSafeMapData("Exchange"), dicWidget.GetSafeMapData("VarietyNameCode"), SymbolType.Option.ToString());
+                        var objInfo = m_objSymbolInfoService.GetClassTypeInfo(dicWidget.GetSafeMapData("Exchange"), dicWidget.GetSafeMapData("VarietyNameCode"), SymbolType.Options.ToString());
                         DataObject dataObject = new DataObject();
 
                         if (objInfo == null)

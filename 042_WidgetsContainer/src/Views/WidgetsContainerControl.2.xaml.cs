@@ -162,7 +162,7 @@ namespace WidgetsContainer.Views
                     openWidgetEventPlatform = WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OpenWidget);
                     openWidgetEventPlatform.Subscribe(OnOpenWidget);
 
-                    orderTypeMatrixUpdateEventPlatform = WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OnOrderTypeMatrixUpdate);
+                    orderTypeMatrixUpdateEventPlatform = WidgetsContainerModule.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OrderTypeMatrixUpdate);
 
                     // The menu clock timer fires immediately and then every 1000 ms on a
                     // thread-pool thread.

@@ -3,7 +3,6 @@ using IASP.Predefine.Folders;
 using IASP.Predefine.WidgetList;
 using Newtonsoft.Json;
 using Predefine.Utilities;
-using Prism.Events;
 using Puzzle.Interfaces.Core.Infrastructure;
 using Puzzle.Interfaces.Core.Infrastructure.Command;
 using Puzzle.Interfaces.DevelopKit;

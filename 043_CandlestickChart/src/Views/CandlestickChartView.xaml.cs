@@ -94,7 +94,7 @@ namespace CandlestickChart.Views
                 EventPlatformArgs eventPlatformArgs = obj as EventPlatformArgs;
                 // Only select-line messages on this widget's own channel are handled; everything
                 // else is ignored.
-                if (eventPlatformArgs != null && eventPlatformArgs.Guid == this.channel && eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.EventPlatformChannel_SelectLine)
+                if (eventPlatformArgs != null && eventPlatformArgs.Guid == this.channel && eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
                 {
                     SymbolInfoBase symbolInfoBase = eventPlatformArgs.Args as SymbolInfoBase;
                     if (symbolInfoBase != null)

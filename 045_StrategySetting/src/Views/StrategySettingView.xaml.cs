@@ -114,8 +114,8 @@ namespace StrategySetting.Views
             OpenAddNewTabWidgetEventPlatformArgs platformArgs = new OpenAddNewTabWidgetEventPlatformArgs(this, channel);
             // The request goes to the small-window container channel, not to this view's own
             // channel. The container then opens the strategy editor.
-            platformArgs.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_SmallWindowContainer); // 设置频道为小窗口容器频道
-            platformArgs.Args = MenuGroupItems.Menu_Tools_StrategyOrder;
+            platformArgs.SetChannel(EventPlatformChannelEnum.OpenWidget); // 设置频道为小窗口容器频道
+            platformArgs.Args = MenuGroupItems.ItemWidget_SymbolPicker;
             platformArgs.IsTopmost = true;
             platformArgs.From = mdiWindow;
 
@@ -125,7 +125,7 @@ namespace StrategySetting.Views
             obj["StrategyMode"] = "1"; //0:查看模式，1：新增模式，2：编辑模式
             platformArgs.Param = obj.ToString(Newtonsoft.Json.Formatting.None);
 
-            IEventPlatform eventPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_SmallWindowContainer);
+            IEventPlatform eventPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OpenWidget);
             eventPlatform.Publish(platformArgs);
         }
 
@@ -142,7 +142,7 @@ namespace StrategySetting.Views
                     EventPlatformChannelEnum channel = eventArgs.EventPlatformChannel;
                     switch (channel)
                     {
-                        case EventPlatformChannelEnum.EventPlatformChannel_NewTabClosed:    //添加smallwin关闭后消息
+                        case EventPlatformChannelEnum.AddNewTab:    //添加smallwin关闭后消息
                             if (eventArgs is Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs addNewTabEventArgs)
                             {
                                 // The closed editor reports the strategy it saved as a JSON
@@ -335,13 +335,13 @@ namespace StrategySetting.Views
                     JObject obj = new JObject();
                     obj["StrategyGuid"] = item.Guid;
                     platformArgs.Param = obj.ToString(Newtonsoft.Json.Formatting.None);
-                    platformArgs.Args = MenuGroupItems.Menu_Tools_StrategyOrderSubmit;
-                    platformArgs.SetChannel(EventPlatformChannelEnum.EventPlatformChannel_SmallWindowContainer);
+                    platformArgs.Args = MenuGroupItems.ItemWidget_StrategyOrder;
+                    platformArgs.SetChannel(EventPlatformChannelEnum.OpenWidget);
                     // AddNewWindow is false here, unlike the new-strategy request, which goes
                     // through OpenAddNewTabWidget.
                     platformArgs.AddNewWindow = false;
 
-                    IEventPlatform eventPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.EventPlatformChannel_SmallWindowContainer);
+                    IEventPlatform eventPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OpenWidget);
                     eventPlatform.Publish(platformArgs);
                 }
             }

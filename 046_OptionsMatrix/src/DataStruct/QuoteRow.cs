@@ -101,7 +101,7 @@ namespace OptionsMatrix.DataStruct
 		{
 			var strOldFutureSymbol = m_strFutureSymbol;
 			var oldSymbol = symbolInfo == null ? string.Empty : symbolInfo.Symbol;
-			var oldSymbolType = symbolInfo == null ? SymbolType.Common : symbolInfo.SymbolType;
+			var oldSymbolType = symbolInfo == null ? SymbolType.Undefined : symbolInfo.SymbolType;
 			symbolInfo = objSymbolInfo;
 			m_strFutureSymbol = strFutureSymbol;
 			// Subscription calls run off the caller's thread. The task reads symbolInfo and
@@ -117,8 +117,7 @@ namespace OptionsMatrix.DataStruct
 					// from greeks.
 					switch (oldSymbolType)
 					{
-						case SymbolType.OptionCall:
-						case SymbolType.OptionPut:
+						case SymbolType.Options:
 							service.QuoteService.UnSubGreeks(oldSymbol, "");
 							break;
 					}
@@ -148,8 +147,7 @@ namespace OptionsMatrix.DataStruct
 
 					switch (symbolInfo.SymbolType)
 					{
-						case SymbolType.OptionCall:
-						case SymbolType.OptionPut:
+						case SymbolType.Options:
 							service.QuoteService.SubGreeks(symbolInfo.Symbol, "");
 							break;
 					}

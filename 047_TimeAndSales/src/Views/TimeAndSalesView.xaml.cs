@@ -40,7 +40,7 @@ namespace TimeAndSales.Views
             viewModel.PropertyChanged += ViewModel_PropertyChanged;
             SymbolInfoService.ServiceReady += SymbolInfoService_ServiceReady;
             this.Loaded += TimeAndSalesView_Loaded;
-            changeSymbolPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.PublishSecureityMessage);
+            changeSymbolPlatform = eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol);
         }
 
         private void SymbolInfoService_ServiceReady()
@@ -112,7 +112,7 @@ namespace TimeAndSales.Views
         {
             if(obj is EventPlatformArgs eventPlatformArgs)
             {
-                if (eventPlatformArgs.Guid == channel && eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.OpenSymbolAndCloseSearchPanel)
+                if (eventPlatformArgs.Guid == channel && eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab)
                 {
                     // New tabs are added only when the panel already shows a symbol; an empty
                     // panel takes the symbol itself.
@@ -150,7 +150,7 @@ namespace TimeAndSales.Views
                         }
                     }
                 }
-                else if (eventPlatformArgs.Guid == channel && eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.ApplySyncSymbol)
+                else if (eventPlatformArgs.Guid == channel && eventPlatformArgs.EventPlatformChannel == EventPlatformChannelEnum.SetSyncSymbol)
                 {
                     if (obj is SetSyncSymbolEventPlatformArgs setSyncSymbolEventPlatformArgs)
                     {
