@@ -19,8 +19,9 @@ namespace MenuCenter
 
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
-            // Register is transient in Prism, so each resolve creates a new factory.
-            containerRegistry.Register<IMenuManagerFactory, MenuManagerFactory>();
+            // One factory for the program, so that every module that resolves it reaches the same
+            // menu managers and their entries reach the widgets container's menu.
+            containerRegistry.RegisterSingleton<IMenuManagerFactory, MenuManagerFactory>();
         }
     }
 }
