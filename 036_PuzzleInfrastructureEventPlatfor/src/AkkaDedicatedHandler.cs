@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using Puzzle.Interfaces.Diagnostic;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Infrastructure;
@@ -278,7 +277,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
 
         public IDedicatedEventService UnregisterStepTask(Action<string, Dictionary<string, object>, Dictionary<string, object>> stepTask)
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskRegister).UnregisterStepTask(stepTask);
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskUnRegister).UnregisterStepTask(stepTask);
             FeedAll(args);
            
             return this;
@@ -286,7 +285,7 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
 
         public IDedicatedEventService UnregisterAllStepTask()
         {
-            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskUnRegister).UnregisterAllStepTask();
+            EPDedicatedServiceRegArgs args = new EPDedicatedServiceRegArgs(EPDedicatedServiceRegActionType.StepTaskUnRegisterAll).UnregisterAllStepTask();
             FeedAll(args);
             return this;
         }

@@ -50,12 +50,16 @@ namespace Puzzle.Predefine.Domains
             public double Top { get; set; }
 
             /// <summary>
-            /// The view the container resolves; one entry per view type.
+            /// The view type the widget is resolved from; an MDI child keeps one per tab. One entry
+            /// per view type.
             /// </summary>
             public Type RegionType { get; set; }
 
             public string RegionName { get; set; }
 
+            /// <summary>
+            /// Widgets of one group share an MDI child's highlight in the opened-widget list.
+            /// </summary>
             public string RegionTypeGroup { get; set; }
 
             public bool SingleInstance { get; set; }
