@@ -9,6 +9,12 @@ namespace Puzzle.Predefine.Domains
     namespace Menu
     {
         /// <summary>
+        /// A delegate of its own rather than a Func, so that MenuContext names no WPF type in its
+        /// fields and loads where WPF does not (the menu manager's tests under Mono).
+        /// </summary>
+        public delegate List<FrameworkElement> ResolveWidgetsAction(int openedCount);
+
+        /// <summary>
         /// 菜单上下文: one widget's entry as a module registers it with the menu manager
         /// (IMenuManager.UpdateMenuItem) and as the widgets container opens it. The container looks
         /// an entry up by WidgetType (open requests) or RegionType (menu clicks, layouts), and
@@ -86,7 +92,7 @@ namespace Puzzle.Predefine.Domains
             /// <summary>
             /// Builds the views of one window, given how many the container holds already.
             /// </summary>
-            public Func<int, List<FrameworkElement>> ResolveAction { get; set; }
+            public ResolveWidgetsAction ResolveAction { get; set; }
 
             private bool isFavorite;
             public bool IsFavorite
