@@ -20,8 +20,16 @@ namespace OptionSheets
         /// load builds rows, and later rebuilds come from the product-change message.
         /// </summary>
         private bool firstLoaded = true;
-        public AlertSetting()
+        /// <summary>
+        /// The sheet whose alert thresholds the rows edit. Both sheets build this class; each
+        /// gives its month list (Months) and 001's its parameterless constructor in
+        /// AlertSetting.Sheet.cs.
+        /// </summary>
+        private readonly MainControl mainControl;
+
+        public AlertSetting(MainControl mainControl)
         {
+            this.mainControl = mainControl;
             InitializeComponent();
             dataGrid.ItemsSource = alertDatas;
             Loaded += AlertSetting_Loaded;
@@ -33,7 +41,7 @@ namespace OptionSheets
         /// The top boxes get whole-percent defaults from app properties, and unparseable text
         /// becomes 0.
         /// </summary>
-        private void ResetData()
+        public void ResetData()
         {
             try
             {
@@ -56,43 +64,43 @@ namespace OptionSheets
                 intUpDown_ivDown.Value = ivMin;
                 intUpDown_volume.Value = volume;
 
-                foreach (String month in MainControl.list_month)
+                foreach (String month in Months)
                 {
                     AlertData dataC = new AlertData(month, "C");
                     AlertData dataP = new AlertData(month, "P");
 
                     // A row is checked only when its key is in dict_alert_iv_up. ChangeSetting
                     // fills all three dictionaries together, so they hold the same keys.
-                    if (MainControl.self.dict_alert_iv_up.ContainsKey(month + ".C"))
+                    if (mainControl.dict_alert_iv_up.ContainsKey(month + ".C"))
                     {
                         dataC.IsChecked = true;
-                        dataC.IVUp = MainControl.self.dict_alert_iv_up[month + ".C"];
+                        dataC.IVUp = mainControl.dict_alert_iv_up[month + ".C"];
                     }
 
-                    if (MainControl.self.dict_alert_iv_up.ContainsKey(month + ".P"))
+                    if (mainControl.dict_alert_iv_up.ContainsKey(month + ".P"))
                     {
                         dataP.IsChecked = true;
-                        dataP.IVUp = MainControl.self.dict_alert_iv_up[month + ".P"];
+                        dataP.IVUp = mainControl.dict_alert_iv_up[month + ".P"];
                     }
 
-                    if (MainControl.self.dict_alert_iv_down.ContainsKey(month + ".C"))
+                    if (mainControl.dict_alert_iv_down.ContainsKey(month + ".C"))
                     {
-                        dataC.IVDown = MainControl.self.dict_alert_iv_down[month + ".C"];
+                        dataC.IVDown = mainControl.dict_alert_iv_down[month + ".C"];
                     }
 
-                    if (MainControl.self.dict_alert_iv_down.ContainsKey(month + ".P"))
+                    if (mainControl.dict_alert_iv_down.ContainsKey(month + ".P"))
                     {
-                        dataP.IVDown = MainControl.self.dict_alert_iv_down[month + ".P"];
+                        dataP.IVDown = mainControl.dict_alert_iv_down[month + ".P"];
                     }
 
-                    if (MainControl.self.dict_alert_volume.ContainsKey(month + ".C"))
+                    if (mainControl.dict_alert_volume.ContainsKey(month + ".C"))
                     {
-                        dataC.Volume = MainControl.self.dict_alert_volume[month + ".C"];
+                        dataC.Volume = mainControl.dict_alert_volume[month + ".C"];
                     }
 
-                    if (MainControl.self.dict_alert_volume.ContainsKey(month + ".P"))
+                    if (mainControl.dict_alert_volume.ContainsKey(month + ".P"))
                     {
-                        dataP.Volume = MainControl.self.dict_alert_volume[month + ".P"];
+                        dataP.Volume = mainControl.dict_alert_volume[month + ".P"];
                     }
 
                     alertDatas.Add(dataC);
@@ -264,24 +272,24 @@ namespace OptionSheets
 
         /// <summary>
         /// The dictionaries are rebuilt from scratch from the checked rows, so unchecking a row
-        /// removes its key. Without MainControl.self nothing is applied.
+        /// removes its key. Without a sheet nothing is applied.
         /// </summary>
         private void ChangeSetting()
         {
             try
             {
-                if (MainControl.self != null)
+                if (mainControl != null)
                 {
-                    MainControl.self.dict_alert_iv_up.Clear();
-                    MainControl.self.dict_alert_iv_down.Clear();
-                    MainControl.self.dict_alert_volume.Clear();
+                    mainControl.dict_alert_iv_up.Clear();
+                    mainControl.dict_alert_iv_down.Clear();
+                    mainControl.dict_alert_volume.Clear();
                     foreach (AlertData item in alertDatas)
                     {
                         if (item.IsChecked)
                         {
-                            MainControl.self.dict_alert_iv_up[item.Month + "." + item.CP] = item.IVUp;
-                            MainControl.self.dict_alert_iv_down[item.Month + "." + item.CP] = item.IVDown;
-                            MainControl.self.dict_alert_volume[item.Month + "." + item.CP] = item.Volume;
+                            mainControl.dict_alert_iv_up[item.Month + "." + item.CP] = item.IVUp;
+                            mainControl.dict_alert_iv_down[item.Month + "." + item.CP] = item.IVDown;
+                            mainControl.dict_alert_volume[item.Month + "." + item.CP] = item.Volume;
                         }
                     }
 
@@ -290,9 +298,9 @@ namespace OptionSheets
                     {
                         try
                         {
-                            MainControl.self.ResetIVAlert("");
-                            MainControl.self.ResetVolumeAlert("");
-                            MainControl.self.SaveAlertSetting();
+                            mainControl.ResetIVAlert("");
+                            mainControl.ResetVolumeAlert("");
+                            mainControl.SaveAlertSetting();
                         }
                         catch (Exception ex)
                         {

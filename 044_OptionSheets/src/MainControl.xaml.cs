@@ -124,7 +124,6 @@ namespace OptionSheets
             }
         }
 
-        private Dictionary<string, long> dict_symbol_tradingPrice = new Dictionary<string, long>();
         public string m_query_key = "";
         public Dictionary<string, ObservableCollection<QuoteTableData>> dict_quoteTableDatas = new Dictionary<string, ObservableCollection<QuoteTableData>>();//月，table
         public Dictionary<string, Dictionary<string, ObservableCollection<QuoteTableVerticalData>>> dict_quoteTableVerticalDatas = new Dictionary<string, Dictionary<string, ObservableCollection<QuoteTableVerticalData>>>();//月，strike,data
@@ -183,8 +182,6 @@ namespace OptionSheets
         public GeneralSetting generalSetting;
         public AlertSetting alertSetting;
         private bool isUnloaded;
-
-        public static IEventPlatformFactory eventPlatformFactory;
 
         private string m_ExchangeInfo_code = "";
         private string m_ClassTypeInfo_code = "";
