@@ -10,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using TCoreAPI;
-using TCoreAPI.QuoteAPI;
 
 namespace OptionSheets
 {

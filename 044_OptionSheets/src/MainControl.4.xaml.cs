@@ -8,8 +8,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
 using TCoreAPI;
-using TCoreAPI.View;
-using TCoreAPI.Common;
 using System.Windows.Controls;
 
 namespace OptionSheets
