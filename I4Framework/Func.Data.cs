@@ -6,7 +6,7 @@ namespace I4Framework
     /// <summary>
     /// The settings store. Every kind of data is a property file under Prop's folders and survives a
     /// restart:
-    ///   global permanent data   AppRootPath\I4Framework.PermanentData.xml (shared by the install)
+    ///   global permanent data   AppGlobalRootPath\I4Framework.PermanentData.xml (shared by the install)
     ///   app permanent data      AppUsersPath\I4Framework.PermanentData.xml
     ///   app property            AppUsersPath\I4Framework.Property.xml
     ///   common property         AppGlobalRootPath\Users\I4Framework.CommonProperty.xml (all apps)
@@ -17,7 +17,7 @@ namespace I4Framework
     {
         private static readonly Dictionary<string, PropertyFile> propertyFiles = new Dictionary<string, PropertyFile>();
 
-        private static PropertyFile GlobalPermanentFile => PropertyFileAt(Prop.AppRootPath, "I4Framework.PermanentData.xml");
+        private static PropertyFile GlobalPermanentFile => PropertyFileAt(Prop.AppGlobalRootPath, "I4Framework.PermanentData.xml");
         private static PropertyFile AppPermanentFile => PropertyFileAt(Prop.AppUsersPath, "I4Framework.PermanentData.xml");
         private static PropertyFile AppPropertyFile => PropertyFileAt(Prop.AppUsersPath, "I4Framework.Property.xml");
         private static PropertyFile CommonPropertyFile => PropertyFileAt(Path.Combine(Prop.AppGlobalRootPath, "Users"), "I4Framework.CommonProperty.xml");

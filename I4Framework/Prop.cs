@@ -9,7 +9,8 @@ namespace I4Framework
     /// The running app's properties. The host sets them at start (AppRootPath, AppID, AppCulture,
     /// CommandLineArguments, MainWindow, MainPage, ...); a folder that the host does not set is
     /// derived from AppRootPath:
-    ///   AppRootPath\I4Framework.PermanentData.xml      global permanent data
+    ///   AppGlobalRootPath\I4Framework.PermanentData.xml global permanent data (the install's: the
+    ///                                                    launcher's folder, AppRootPath when unset)
     ///   AppRootPath\CommonCom\                          CommonComPath (Config, Images, culture strings)
     ///   AppRootPath\Cultures\&lt;culture&gt;\              AppCulturePath (its Dictionaries\ hold the
     ///                                                    culture's resource dictionaries and images)

@@ -2,35 +2,28 @@
 using System.Windows;
 using Prism.Ioc;
 using Prism.Modularity;
-using Prism.Regions;
 
 namespace Prism.Unity
 {
     public abstract class PrismApplication : Application
     {
-        public IContainerExtension Container { get; private set; }
+        private Bootstrapper bootstrapper;
+
+        public IContainerExtension Container
+        {
+            get { return bootstrapper?.Container; }
+        }
 
         /// <summary>
-        /// Builds the container with the module catalog, module manager and region manager, lets
-        /// the start register its types and modules, creates the shell, loads the modules (their
-        /// views fill the shell's regions) and shows the shell.
+        /// Runs the start through PrismBootstrapper with this application's registrations, modules
+        /// and shell, the shell being the main window before the modules load, and shows the shell.
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            Container = new UnityContainerExtension();
-            ContainerLocator.SetContainer(Container);
-            var moduleCatalog = new ModuleCatalog();
-            Container.RegisterInstance<IModuleCatalog>(moduleCatalog);
-            Container.RegisterSingleton<IModuleManager, ModuleManager>();
-            Container.RegisterSingleton<IRegionManager, RegionManager>();
-            RegisterTypes(Container);
-            ConfigureModuleCatalog(moduleCatalog);
-
-            Window shell = CreateShell();
-            MainWindow = shell;
-            Container.Resolve<IModuleManager>().Run();
-            shell.Show();
+            bootstrapper = new Bootstrapper(this);
+            bootstrapper.Run();
+            MainWindow.Show();
         }
 
         protected abstract void RegisterTypes(IContainerRegistry containerRegistry);
@@ -40,5 +33,35 @@ namespace Prism.Unity
         }
 
         protected abstract Window CreateShell();
+
+        private sealed class Bootstrapper : PrismBootstrapper
+        {
+            private readonly PrismApplication application;
+
+            public Bootstrapper(PrismApplication application)
+            {
+                this.application = application;
+            }
+
+            protected override void RegisterTypes(IContainerRegistry containerRegistry)
+            {
+                application.RegisterTypes(containerRegistry);
+            }
+
+            protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
+            {
+                application.ConfigureModuleCatalog(moduleCatalog);
+            }
+
+            protected override DependencyObject CreateShell()
+            {
+                return application.CreateShell();
+            }
+
+            protected override void InitializeShell(DependencyObject shell)
+            {
+                application.MainWindow = (Window)shell;
+            }
+        }
     }
 }
