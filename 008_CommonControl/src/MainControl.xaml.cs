@@ -33,7 +33,15 @@ namespace CommonControl
 
         private static System.Threading.Timer gcTimer = null;
 
-        public static bool IsDoubleClickToMaximize = true;
+        /// <summary>
+        /// The framework's own switch (Prop.IsDoubleClickToMaximize), which the workspace turns off
+        /// in its mini mode; the apps set it here.
+        /// </summary>
+        public static bool IsDoubleClickToMaximize
+        {
+            get { return Prop.IsDoubleClickToMaximize; }
+            set { Prop.IsDoubleClickToMaximize = value; }
+        }
 
         /// <summary>
         /// Logged at construction; not otherwise read in this class.

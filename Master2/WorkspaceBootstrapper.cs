@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using CommonServiceLocator;
+using Predefine.Interfaces.Infrastructure.Config;
+using Prism.Ioc;
+using Prism.Modularity;
+using Prism.Unity;
+using Puzzle.Interfaces.Infrastructure;
+using Puzzle.Predefine.Interfaces;
+using Puzzle.Predefine.Interfaces.Culture;
+using Puzzle.Predefine.Interfaces.Infrastructure.Style;
+using Puzzle.Predefine.Interfaces.Services;
+using Unity;
+
+namespace Master2
+{
+    /// <summary>
+    /// The workspace's start: the container (with ServiceLocator.Current on it, as several parts
+    /// reach their services that way), the services that the modules resolve and no module
+    /// registers, and the module catalog. Services are singletons: every module shares one channel
+    /// map, one setting store, one log per kind.
+    /// </summary>
+    public class WorkspaceBootstrapper : PrismBootstrapper
+    {
+        private readonly DependencyObject shell;
+
+        public WorkspaceBootstrapper(DependencyObject shell)
+        {
+            this.shell = shell;
+        }
+
+        protected override DependencyObject CreateShell()
+        {
+            return shell;
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            var locator = new UnityServiceLocator(((UnityContainerExtension)Container).Instance);
+            ServiceLocator.SetLocatorProvider(() => locator);
+
+            // First: 011's static constructor reads it through the service locator.
+            containerRegistry.RegisterSingleton<IGobalSetting, Puzzle.Infrastructure.GobalSetting>();
+            containerRegistry.RegisterSingleton<IEventPlatformFactory, Puzzle.Infrastructure.EventPlatform.Akka.EventPlatformFactory>();
+            containerRegistry.RegisterSingleton<IDedicatedEventServiceFactory, Puzzle.Infrastructure.EventPlatform.Akka.AkkaDedicatedEventServiceFactory>();
+            containerRegistry.RegisterSingleton<ICommonLogsFactory, Puzzle.Infrastructure.CommonLogsFactory>();
+            containerRegistry.RegisterSingleton<ILanguageSupport, Puzzle.Infrastructure.LanguageSupport>();
+            containerRegistry.RegisterSingleton<II4FrameworkService, Puzzle.Infrastructure.I4FrameworkService>();
+            containerRegistry.RegisterSingleton<IConfigStore, Puzzle.Infrastructure.ConfigStore>();
+            containerRegistry.RegisterSingleton<IStyleManager, Puzzle.Infrastructure.StyleManager>();
+
+            // Services that parts implement and no module registers: a service part adds its line
+            // here as it comes into the build (and its project to Master2.csproj), e.g. 030's
+            // IOrderServiceFactory and IAccountService.
+        }
+
+        /// <summary>
+        /// Modules load in this order, each after those it depends on: the menu registry first,
+        /// then the service modules (011, 016, 021, 028), the widget modules (010, 018, 019, 020,
+        /// 022, 023, 029, 033, 035, 037, 039, 043, 045, 047), the widgets container (042) last.
+        /// A module part adds its line at its place as it comes into the build (and its project
+        /// to Master2.csproj).
+        /// </summary>
+        protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
+        {
+            moduleCatalog.AddModule<MenuCenter.MenuCenterModule>();
+        }
+
+        /// <summary>ServiceLocator.Current over the workspace's container.</summary>
+        private sealed class UnityServiceLocator : ServiceLocatorImplBase
+        {
+            private readonly IUnityContainer container;
+
+            public UnityServiceLocator(IUnityContainer container)
+            {
+                this.container = container;
+            }
+
+            protected override object DoGetInstance(Type serviceType, string key)
+            {
+                return container.Resolve(serviceType, key);
+            }
+
+            protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
+            {
+                return container.ResolveAll(serviceType);
+            }
+        }
+    }
+}
