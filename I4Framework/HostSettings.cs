@@ -9,8 +9,10 @@ namespace I4Framework
     /// <summary>
     /// What the host runs, read from the program's settings file (&lt;exe&gt;.config, whose
     /// &lt;setting name="..."&gt;&lt;value&gt;...&lt;/value&gt;&lt;/setting&gt; entries the launcher and the
-    /// updater also write) and its arguments. One program file runs every framework app: a copy
-    /// under another name (AppManager.exe, UpdateI4Framework.exe) reads its own settings file.
+    /// updater also write) and its arguments. One program file runs every framework app: each app
+    /// ships its settings file beside I4Framework.exe in its own folder, and the launcher and the
+    /// updater, which share the launcher's folder, run copies named AppManager.exe and
+    /// UpdateI4Framework.exe beside theirs.
     ///   MainControl         the app's main control, "Namespace.Class, Assembly" (a Page becomes the main page)
     ///   Components          further classes, ';'-separated, whose I4EventInitialize the host raises too;
     ///                       those with a parameterless constructor are created (006's MemberListener)
