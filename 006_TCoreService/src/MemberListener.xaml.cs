@@ -649,6 +649,24 @@ namespace TCoreService
         }
         #endregion
         #region TCore Methods
+        /// <summary>
+        /// Creates the member client once (a plain instance when the COM class cannot be created
+        /// through its CLSID), hooks its events, and connects while the counter counts down; the
+        /// connected message stops the counter and hides this window.
+        /// </summary>
+        private void ConnectToTCore()
+        {
+            if (memberAPI == null)
+            {
+                memberAPI = GetMemterAPI() ?? new TCMemberLoginAPILib.MemberLoginAPI();
+                memberAPI.OnCommandMsg += memberAPI_OnCommandMsg;
+                memberAPI.OnSetTopic += memberAPI_OnSetTopic;
+                memberAPI.OnMemberStatus += memberAPI_OnMemberStatus;
+            }
+            StartTimer();
+            Connect(memberAPI);
+        }
+
         public static TCMemberLoginAPILib.MemberLoginAPI GetMemterAPI()
         {
             try
