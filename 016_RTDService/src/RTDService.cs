@@ -422,6 +422,15 @@ namespace RTDService
             return "=RTD(\"IRTDQ\",,\"System\",\"" + servName + "\")";
         }
 
+        /// <summary>
+        /// Every copy ends here. WPF's clipboard needs an STA thread (the UI thread) and
+        /// PresentationCore, so tests take the text by overriding this.
+        /// </summary>
+        protected virtual void SetClipboard(string text)
+        {
+            Clipboard.SetDataObject(text);
+        }
+
         public void SetRTDToClipboard(string symbol)
         {
             SetRTDToClipboard(symbol, 1);
@@ -486,8 +495,7 @@ namespace RTDService
             sb.Append(GetRTD(symbolInfoBase, nType));
             if (sb.Length > 0)
             {
-                // The WPF Clipboard needs an STA thread, so call this from the UI thread.
-                Clipboard.SetDataObject(sb.ToString());
+                SetClipboard(sb.ToString());
             }
         }
 
@@ -552,7 +560,7 @@ namespace RTDService
             }
             if (sb.Length > 0)
             {
-                Clipboard.SetDataObject(sb.ToString());
+                SetClipboard(sb.ToString());
             }
         }
 
@@ -597,7 +605,7 @@ namespace RTDService
 
                 if (sb.Length > 0)
                 {
-                    Clipboard.SetDataObject(sb.ToString());
+                    SetClipboard(sb.ToString());
                 }
             }
         }
@@ -646,7 +654,7 @@ namespace RTDService
                 }
                 if (sb.Length > 0)
                 {
-                    Clipboard.SetDataObject(sb.ToString());
+                    SetClipboard(sb.ToString());
                 }
                 return;
             }

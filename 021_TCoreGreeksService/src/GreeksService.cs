@@ -6,7 +6,6 @@ using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Utility;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

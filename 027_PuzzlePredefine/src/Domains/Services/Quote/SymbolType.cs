@@ -8,6 +8,8 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         Undefined = 0,
         Stock = 1,
         Futures = 2,
-        Options = 3
+        Options = 3,
+        /// <summary>A benchmark (index) symbol: RTD copies lay it out as a future (016).</summary>
+        BenchMark = 4
     }
 }
