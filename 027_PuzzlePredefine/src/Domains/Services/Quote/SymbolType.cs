@@ -9,7 +9,11 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         Stock = 1,
         Futures = 2,
         Options = 3,
-        /// <summary>A benchmark (index) symbol: RTD copies lay it out as a future (016).</summary>
-        BenchMark = 4
+        BenchMark = 4,
+        Spot = 5,
+        BidAsk = 6,
+        DW = 7,
+        FutureCombination = 8,
+        StockTheDouble = 9
     }
 }
