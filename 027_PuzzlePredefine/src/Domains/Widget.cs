@@ -203,5 +203,13 @@ namespace Puzzle.Predefine.Domains
             // An empty quantity string falls back to 1 lot and an empty price leaves Price at 0.
             SendOpenWidget(symbol, menuGroupItem, string.Empty, string.Empty);
         }
+
+        /// <summary>
+        /// The widget's title, which it keeps in Tag. Read on the UI thread, so any thread may ask.
+        /// </summary>
+        protected string WidgetTitle
+        {
+            get { return Dispatcher.Invoke(() => Tag as string); }
+        }
     }
 }

@@ -5,7 +5,7 @@ using System.Windows.Media;
 
 namespace CandlestickChart.Tools
 {
-    internal static class GlobalFunction
+    public class GlobalFunction
     {
         /// <summary>
         /// 日期时间转换

@@ -1021,33 +1021,12 @@ namespace CandlestickChart.ViewModels
         }
 
         /// <summary>
-        /// Returns whether the time of day falls in any interval, ends included. Cross-day
-        /// intervals match times after the open or before the close.
+        /// Returns whether the time of day falls in any interval, ends included. The one copy of
+        /// the match is TradingInterval's, shared with 019.
         /// </summary>
         private bool CheckIsInTheTradingInterval(List<TradingInterval> tradingIntervals, DateTime dateTime)
         {
-            for (int x = 0; x < tradingIntervals.Count; x++)
-            {
-                int current = Convert.ToInt32(dateTime.ToString("HHmmss"));
-                int start = Convert.ToInt32(tradingIntervals[x].OpenTime + "00");
-                int end = Convert.ToInt32(tradingIntervals[x].CloseTime + "00");
-
-                if (tradingIntervals[x].IsCrossDay)
-                {
-                    if (current >= start || current <= end)
-                    {
-                        return true;
-                    }
-                }
-                else
-                {
-                    if (current >= start && current <= end)
-                    {
-                        return true;
-                    }
-                }
-            }
-            return false;
+            return TradingInterval.CheckIsInTheTradingInterval(tradingIntervals, dateTime);
         }
 
         /// <summary>
@@ -1056,28 +1035,7 @@ namespace CandlestickChart.ViewModels
         /// </summary>
         private int CheckIntervalIndex(List<TradingInterval> tradingIntervals, DateTime dateTime)
         {
-            for (int x = 0; x < tradingIntervals.Count; x++)
-            {
-                int current = Convert.ToInt32(dateTime.ToString("HHmmss"));
-                int start = Convert.ToInt32(tradingIntervals[x].OpenTime + "00");
-                int end = Convert.ToInt32(tradingIntervals[x].CloseTime + "00");
-
-                if (tradingIntervals[x].IsCrossDay)
-                {
-                    if (current >= start || current <= end)
-                    {
-                        return x;
-                    }
-                }
-                else
-                {
-                    if (current >= start && current <= end)
-                    {
-                        return x;
-                    }
-                }
-            }
-            return -1;
+            return TradingInterval.CheckIntervalIndex(tradingIntervals, dateTime);
         }
 
         /// <summary>
