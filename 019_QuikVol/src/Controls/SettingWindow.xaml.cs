@@ -22,7 +22,7 @@ namespace QuikVol.Controls
       _QuikVolViewModel = quikVolViewModel;
       // Exactly one box is checked to mirror the view model; any mode other than Raw shows as
       // Percentage.
-      if (_QuikVolViewModel.ValueMode == Enums.ValueModeEnum.Raw)
+      if (_QuikVolViewModel.ValueMode == Enums.ValueModeEnum.RawData)
       {
         ckb_Raw.IsChecked = true;
         ckb_Percentage.IsChecked = false;

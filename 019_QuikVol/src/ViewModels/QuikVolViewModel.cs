@@ -2883,59 +2883,18 @@ namespace QuikVol.ViewModels
         {
             return CheckIntervalIndex(this._TradingInterval, firstTime) == CheckIntervalIndex(this._TradingInterval, secondTime);
         }
+        /// <summary>
+        /// Returns the first matching session, or -1 when the time is outside all sessions; a
+        /// session over midnight holds the times after its open and before its close. The one
+        /// copy of the match is TradingInterval's, shared with 043.
+        /// </summary>
         private int CheckIntervalIndex(List<TradingInterval> tradingIntervals, DateTime dateTime)
         {
-            for(int i = 0; i < tradingIntervals.Count; i++)
-            {
-                // Returns the first matching session, or −1 when the time is outside all sessions.
-                int timeNumber = Convert.ToInt32(dateTime.ToString("HHmmss"));
-                int openTime = Convert.ToInt32(tradingIntervals[i].OpenTime + "00");
-                int closeTime = Convert.ToInt32(tradingIntervals[i].CloseTime + "00");
-
-                // A cross-day session matches times after its open or before its close. For
-                // example, 1500~0500 contains 23:00 and 02:00. The close is inclusive, so a point
-                // exactly at the close counts as in session.
-                if(tradingIntervals[i].IsCrossDay)
-                {
-                    if(timeNumber >= openTime || timeNumber <= closeTime)
-                    {
-                        return i;
-                    }
-                }
-                else
-                {
-                    if(timeNumber >= openTime && timeNumber <= closeTime)
-                    {
-                        return i;
-                    }
-                }
-            }
-            return -1;
+            return TradingInterval.CheckIntervalIndex(tradingIntervals, dateTime);
         }
         private bool CheckIsInTheTradingInterval(List<TradingInterval> tradingIntervals, DateTime dateTime)
         {
-            for(int i = 0; i < tradingIntervals.Count; i++)
-            {
-                int timeNumber = Convert.ToInt32(dateTime.ToString("HHmmss"));
-                int openTime = Convert.ToInt32(tradingIntervals[i].OpenTime + "00");
-                int closeTime = Convert.ToInt32(tradingIntervals[i].CloseTime + "00");
-
-                if(tradingIntervals[i].IsCrossDay)
-                {
-                    if(timeNumber >= openTime || timeNumber <= closeTime)
-                    {
-                        return true;
-                    }
-                }
-                else
-                {
-                    if(timeNumber >= openTime && timeNumber <= closeTime)
-                    {
-                        return true;
-                    }
-                }
-            }
-            return false;
+            return TradingInterval.CheckIsInTheTradingInterval(tradingIntervals, dateTime);
         }
         private void WriteLog(string strMsg, bool bIsException = false)
         {

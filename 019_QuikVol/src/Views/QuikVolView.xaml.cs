@@ -8,7 +8,6 @@ using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Annotations;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Enum.Trading;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Utilities;
