@@ -1,10 +1,9 @@
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 
 using System.Net;
 using System.IO;
-using I4Framework.Web;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using System.Net.Cache;

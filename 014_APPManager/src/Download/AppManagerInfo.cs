@@ -1,4 +1,4 @@
-using I4Framework.Define;
+using static I4Framework.Define;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,7 +8,6 @@ using System.Net;
 using System.Text;
 using Newtonsoft.Json;
 
-using I4Framework.Web;
 using Newtonsoft.Json.Linq;
 using System.Diagnostics;
 using I4Framework;
