@@ -8,5 +8,10 @@ namespace TCoreAPI
         {
             return null;
         }
+
+        public static string GetSymbolName(string symbol)
+        {
+            return "";
+        }
     }
 }
