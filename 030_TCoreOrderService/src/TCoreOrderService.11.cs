@@ -12,7 +12,6 @@ using Puzzle.Predefine.Enum;
 using Puzzle.QuoteCore.Domains;
 using Microsoft.Practices.ServiceLocation;
 using TCTradeAdvAPILib;
-using TCTradeAdvANY;
 using Puzzle.Predefine.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum.Services.Order;
@@ -413,7 +412,7 @@ namespace TCoreOrderService
                 {
                     // -3 is the margin format: 0 decimals when margin is set to integers, 2
                     // otherwise.
-                    if (_gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.保證金為整數)
+                    if (_gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.Integer)
                     {
                         digit = 0;
                     }
