@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using I4Framework;
 
 namespace TCoreAPI
@@ -33,6 +34,62 @@ namespace TCoreAPI
                 setting.CHANGE_QTY = value;
             }
             return setting;
+        }
+
+        /// <summary>
+        /// Fixed slicing of an order, as the launcher's slicing settings keep it (SlicedSetting.ini
+        /// over SlicedSetting_default.ini): "ENABLE:1,TYPE:0,QTY:100"; "" when nothing is set.
+        /// </summary>
+        public static string GetSlicedSetting(string brokerID, string account, string symbol)
+        {
+            return SlicingSetting("SlicedSetting", brokerID, account, symbol);
+        }
+
+        /// <summary>
+        /// Iceberg slicing of an order (IcebergSetting.ini over IcebergSetting_default.ini):
+        /// "ENABLE:1,TYPE:0,QTY:100,RATIO:10"; "" when nothing is set.
+        /// </summary>
+        public static string GetIcebergSetting(string brokerID, string account, string symbol)
+        {
+            return SlicingSetting("IcebergSetting", brokerID, account, symbol);
+        }
+
+        // Sections are "BrokerID-Account" and "ALL"; keys are a symbol, a product
+        // ("TC.F.CFFEX.IF"), a product group (FUTURE, OPTION, STOCK, BOND, repo prefix) or "ALL".
+        // The user's file wins over the defaults, the account over ALL, and the closest key.
+        static string SlicingSetting(string name, string brokerID, string account, string symbol)
+        {
+            List<string> keys = new List<string>();
+            if (!string.IsNullOrEmpty(symbol))
+            {
+                keys.Add(symbol);
+                string[] parts = symbol.Split('.');
+                if (parts.Length > 4)
+                {
+                    keys.Add(string.Join(".", parts, 0, 4));
+                }
+            }
+            string group = TradePreferenceGroup(symbol);
+            if (group != "")
+            {
+                keys.Add(group);
+            }
+            keys.Add("ALL");
+            foreach (string file in new[] { name + ".ini", name + "_default.ini" })
+            {
+                foreach (string section in new[] { brokerID + "-" + account, "ALL" })
+                {
+                    foreach (string key in keys)
+                    {
+                        string value = ReadValue(section, key, Prop.AppManagerPath + file, "");
+                        if (value != "")
+                        {
+                            return value;
+                        }
+                    }
+                }
+            }
+            return "";
         }
 
         static string TradePreferenceGroup(string symbol)

@@ -67,24 +67,32 @@ namespace TCoreAPI
             public string Future { get; set; }
         }
 
-        // Instrument fields per symbol, as the quote server sent them. Only symbols the server
-        // answered are kept, so a symbol asked for before the server is up is asked again later.
+        /// <summary>The quote server's keys of the InstrumentInfo fields (named as the fields).</summary>
+        internal static readonly string[] InstrumentKeys =
+        {
+            "Instrument", "TickSize", "Numerator", "Denominator", "PointValue", "SetPRIADJ", "Underlying",
+            "Underlying_F", "HotMonth", "HotMonth2", "TradableTime", "BUnit", "SUnit", "PositionEffect",
+            "Currency", "ClassKey", "Future"
+        };
+
+        // The server's answers per symbol and key ("" for a field it does not have), kept until
+        // the quote server announces changed instrument information.
         static readonly Dictionary<string, Dictionary<string, string>> instrumentFields = new Dictionary<string, Dictionary<string, string>>();
         static readonly object instrumentLock = new object();
 
         /// <summary>
-        /// Instrument information of a symbol from the quote server, kept after the first answer.
-        /// An unknown symbol, or one asked for while the server is not reachable, gives an
-        /// InstrumentInfo whose fields are all null.
+        /// Instrument information of a symbol from the quote server, asked once per symbol. A
+        /// field the server does not have is null; an unknown symbol gives an InstrumentInfo whose
+        /// fields are all null.
         /// </summary>
         public static InstrumentInfo GetInstrumentInfo(string symbol)
         {
-            Dictionary<string, string> fields = GetInstrumentFields(symbol);
             InstrumentInfo info = new InstrumentInfo();
-            if (fields == null)
+            if (string.IsNullOrEmpty(symbol))
             {
                 return info;
             }
+            Dictionary<string, string> fields = GetInstrumentFields(symbol, InstrumentKeys);
             info.Symbol = symbol;
             info.Instrument = Field(fields, "Instrument");
             info.TickSize = Field(fields, "TickSize");
@@ -112,52 +120,69 @@ namespace TCoreAPI
         /// </summary>
         public static string GetSingleInstrumentInfo(string key, string symbol)
         {
-            Dictionary<string, string> fields = GetInstrumentFields(symbol);
-            return (fields == null ? null : Field(fields, key)) ?? "";
+            if (string.IsNullOrEmpty(symbol) || key == null)
+            {
+                return "";
+            }
+            return Field(GetInstrumentFields(symbol, new[] { key }), key) ?? "";
         }
 
         static string Field(Dictionary<string, string> fields, string key)
         {
             string value;
-            return key != null && fields.TryGetValue(key, out value) ? value : null;
+            return fields.TryGetValue(key, out value) && value != "" ? value : null;
         }
 
-        static Dictionary<string, string> GetInstrumentFields(string symbol)
+        // The symbol's answers for the keys, asking the quote server for those not asked yet.
+        static Dictionary<string, string> GetInstrumentFields(string symbol, IEnumerable<string> keys)
         {
-            if (string.IsNullOrEmpty(symbol))
-            {
-                return null;
-            }
+            List<string> missing = new List<string>();
             lock (instrumentLock)
             {
-                Dictionary<string, string> fields;
-                if (instrumentFields.TryGetValue(symbol, out fields))
+                Dictionary<string, string> known;
+                if (!instrumentFields.TryGetValue(symbol, out known))
                 {
-                    return fields;
+                    instrumentFields[symbol] = known = new Dictionary<string, string>();
+                }
+                foreach (string key in keys)
+                {
+                    if (!known.ContainsKey(key))
+                    {
+                        missing.Add(key);
+                    }
+                }
+                if (missing.Count == 0)
+                {
+                    return new Dictionary<string, string>(known);
                 }
             }
-            Dictionary<string, string> loaded = QueryInstrumentFields(symbol);
-            if (loaded == null || loaded.Count == 0)
+            Dictionary<string, string> answers = QueryInstrumentFields(symbol, missing);
+            lock (instrumentLock)
             {
-                return null;
+                Dictionary<string, string> known = instrumentFields.ContainsKey(symbol) ? instrumentFields[symbol] : (instrumentFields[symbol] = new Dictionary<string, string>());
+                foreach (string key in missing)
+                {
+                    string value;
+                    known[key] = answers.TryGetValue(key, out value) ? value : "";
+                }
+                return new Dictionary<string, string>(known);
             }
-            SetInstrumentFields(symbol, loaded);
-            return loaded;
         }
 
         /// <summary>
-        /// Keeps the fields of a symbol (the quote server's answer).
+        /// Keeps answers of the quote server for a symbol (the fields given; keys not given are
+        /// still asked for).
         /// </summary>
         internal static void SetInstrumentFields(string symbol, Dictionary<string, string> fields)
         {
             lock (instrumentLock)
             {
-                instrumentFields[symbol] = fields;
+                instrumentFields[symbol] = new Dictionary<string, string>(fields);
             }
         }
 
         /// <summary>
-        /// Forgets every symbol, so the next request asks the server again (the quote server
+        /// Forgets every answer, so the next request asks the server again (the quote server
         /// announces changed instrument information).
         /// </summary>
         internal static void ClearInstrumentFields()

@@ -181,6 +181,10 @@ namespace TCQuoteWrapperAPILib
         public string GetExpirationDate(string symbol) => "";
         public string GetProductCurrency(string symbol) => "";
         public string GetCurrencyExchangeRate(string currency) => "";
+        /// <summary>One field of a symbol's instrument information (TCoreAPI.Util asks field by field).</summary>
+        public string GetInstrumentInfo(string symbol, string key) => "";
+        /// <summary>Symbol search: the server answers with items joined by '|' (TCoreAPI.Quote.SymbolLookup).</summary>
+        public string SymbolLookup(int lookupType, string param) => "";
 
         /// <summary>No holiday calendar here: 0, not a holiday.</summary>
         public int isHoliday(string date, string symbol) => 0;

@@ -24,7 +24,10 @@ namespace Client.Tests.TCoreAPI
 
         static void Seed(string symbol, string tick, string denominator)
         {
-            var fields = new Dictionary<string, string> { { "TickSize", tick } };
+            // The server's answers for every field, as the quote client would give them.
+            var fields = new Dictionary<string, string>();
+            foreach (var key in Util.InstrumentKeys) fields[key] = "";
+            fields["TickSize"] = tick;
             if (denominator != null) fields["Denominator"] = denominator;
             Util.SetInstrumentFields(symbol, fields);
         }
