@@ -30,6 +30,11 @@ namespace WidgetsContainer
     {
         #region 业务参数
 
+        /// <summary>
+        /// 页面名称
+        /// </summary>
+        public string FileName { get; set; }
+
         #region MDI 主窗口参数
         /// <summary>
         /// MDI 容器  窗口状态

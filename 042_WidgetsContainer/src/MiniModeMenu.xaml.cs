@@ -4,8 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
-using TraceCoreClient.Model;
-using Common;
 
 namespace WidgetsContainer
 {

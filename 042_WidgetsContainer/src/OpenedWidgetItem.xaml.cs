@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Common;
-using Puzzle.Predefine.Domains.Abstract.MDI;
 using WidgetsContainer.Views;
 
 namespace WidgetsContainer

@@ -6,12 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using WidgetsContainer.Views;
-using  Puzzle.Interfaces.Shell;
-using  Puzzle.Predefine.Entity.User;
 using  Puzzle.Predefine.Enum;
-using  Puzzle.Predefine.Event.Payload;
-using  Puzzle.Predefine.TCore;
-using  Puzzle.Predefine.Utils;
 using WPF.MDI;
 
 namespace WidgetsContainer

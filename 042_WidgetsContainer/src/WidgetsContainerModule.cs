@@ -1,11 +1,6 @@
 using  Puzzle.Interfaces.Infrastructure;
-using  Puzzle.Interfaces.Infrastructure.Log;
-using  Puzzle.Interfaces.Shell;
 using  Puzzle.Predefine.Enum;
-using  Puzzle.Predefine.Event.Payload;
-using  Puzzle.Predefine.Interface.Core;
 using  Puzzle.Predefine.Interfaces.Culture;
-using  Puzzle.Predefine.Utils;
 using WidgetsContainer.ViewModels;
 using Prism.Ioc;
 using Prism.Modularity;

@@ -1,5 +1,3 @@
-using Puzzle.Predefine.Entity;
-using Puzzle.Predefine.Utils;
 using System;
 using System.Diagnostics;
 using System.Windows;

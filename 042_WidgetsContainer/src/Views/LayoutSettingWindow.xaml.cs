@@ -256,9 +256,9 @@ namespace WidgetsContainer.Views
 
                     if (m_type == 1 || m_type == 2)
                     {
-                        if(WidgetsContainer.WidgetsContainerControl.workSpaceSettings.AllWorkSpace.Contains(name))
+                        if(WidgetsContainerControl.workSpaceSettings.AllWorkSpace.Contains(name))
                         {
-                            WidgetsContainer.WidgetsContainerControl.workSpaceSettings.AllWorkSpace.Remove(name);
+                            WidgetsContainerControl.workSpaceSettings.AllWorkSpace.Remove(name);
                         }
                         string layoutFile = workDir + "Layout.ini";
                         TCoreAPI.Util.WriteString(name, null, null, layoutFile, "utf-8");

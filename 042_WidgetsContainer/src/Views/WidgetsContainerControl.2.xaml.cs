@@ -14,7 +14,6 @@ using I4Framework;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using WidgetsContainerModule;
 using System.Xml.Linq;
 using WPF.MDI;
 using System.Windows.Input;
@@ -23,17 +22,14 @@ using Newtonsoft.Json;
 using TCoreAPI;
 using System.Windows.Threading;
 using static I4Framework.Define;
-using Puzzle.Predefine.Interfaces.Services.Basic;
 using CommonControl;
 using Microsoft.Win32;
 using System.Drawing.Imaging;
-using Puzzle.Predefine.Domains.AppCommon;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using System.ComponentModel;
 using System.Windows.Interop;
 using Predefine.Interfaces.Infrastructure.Config;
-using Puzzle.Predefine.Sharing;
 
 namespace WidgetsContainer.Views
 {

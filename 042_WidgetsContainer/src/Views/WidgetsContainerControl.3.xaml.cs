@@ -3,7 +3,6 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Tools.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -576,7 +575,7 @@ namespace WidgetsContainer.Views
                     case "ReloadPage":
                         // Reload does nothing until a page has been opened and pageName set.
                         if (!String.IsNullOrEmpty(this.pageName))
-                            this.OpenPage(this.pageName, openLast: true);
+                            this.OpenPage(this.pageName, isReloadPage: true);
                         return;
                     case "RestoreDefaultPage":
                         this.RestoreDefaultPage();
@@ -621,7 +620,7 @@ namespace WidgetsContainer.Views
                 string defaultPath = fileInfo.Directory.FullName + "\\page_default";
                 if (File.Exists(defaultPath))
                     File.Copy(defaultPath, filePath, true);
-                this.OpenPage("last", openLast: true);
+                this.OpenPage("last", isReloadPage: true);
             }
             catch (Exception ex)
             {

@@ -10,22 +10,14 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using WPF.MDI;
-using Puzzle.Interfaces.Predefine.Infrastructure;
-using Puzzle.Interfaces.Predefine.Infrastructure.Config;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Domains.Widget;
 using System.Threading;
-using WPF.MDI.Interface;
 using System.ComponentModel;
-using Puzzle.Predefine.Domains.Logs;
-using Puzzle.Predefine.Domains.Quote;
 using Puzzle.Predefine.Domains.Services.Quote;
 using WidgetsContainer.ViewModels;
 using Puzzle.Predefine.Interfaces;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using TCoreService.Enums;
-using TCoreService;
 using DCoreConnector;
 using Prism.Regions;
 using Puzzle.Predefine.Domains;
@@ -513,7 +505,7 @@ namespace WidgetsContainer.Views
             // choice with a non-empty output name goes any further.
             if (string.IsNullOrEmpty(name))
             {
-                pageSettingWin = new LayoutSettingWindow(LayoutSettingWindow.LayoutSettingWindowMode.PageLayout)
+                pageSettingWin = new LayoutSettingWindow((int)LayoutSettingWindow.LayoutSettingWindowMode.PageLayout)
                 {
                     Owner = Window.GetWindow(this)
                 };

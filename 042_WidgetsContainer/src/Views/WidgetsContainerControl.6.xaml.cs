@@ -15,7 +15,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using TCoreAPI;
-using WidgetsContainer.Common;
 using WidgetsContainer.ViewModels;
 using WPF.MDI;
 
@@ -944,7 +943,7 @@ namespace WidgetsContainer.Views
         /// <param name="window_name"></param>
         /// <param name="regionType"></param>
         /// <param name="silentMode"></param>
-        private void StartChildProcess(string layoutSettingFileName, string pageFileName, string window_name, string regionType, int silentMode = 0)
+        private void StartChildProcess(string layoutSettingFileName, string pageFileName, string window_name, string regionType = "", int silentMode = 0)
         {
             try
             {

@@ -1,19 +1,8 @@
 using I4Framework;
-using IASP.Predefine.Folders;
-using IASP.Predefine.WidgetList;
 using Newtonsoft.Json;
 using Predefine.Utilities;
-using Puzzle.Interfaces.Core.Infrastructure;
-using Puzzle.Interfaces.Core.Infrastructure.Command;
-using Puzzle.Interfaces.DevelopKit;
-using Puzzle.Interfaces.DevelopKit.Events;
-using Puzzle.Interfaces.DevelopKit.Regions;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Core;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Events.DevelopKit;
-using Puzzle.Predefine.Interfaces.DevelopKit;
-using Puzzle.Predefine.Interfaces.Services.Messages;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
 using System.Collections.Generic;
@@ -28,7 +17,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TCoreAPI;
-using WidgetsContainer.Resources;
 using WidgetsContainer.ViewModels;
 using WPF.MDI;
 
@@ -559,7 +547,7 @@ namespace WidgetsContainer.Views
 
         private void CreateChildWindow_Click(object sender, RoutedEventArgs e)
         {
-            AddNewWindow addNewWindow = new AddNewWindow();
+            AddNewWindow addNewWindow = new AddNewWindow(dict_child_window_name.Count + 1);
             addNewWindow.ShowDialog();
             if (addNewWindow.DialogResult == true)
             {
@@ -586,14 +574,16 @@ namespace WidgetsContainer.Views
 
         private void PART_MdiContainer_Splitted(MdiChild arg1, MdiChild arg2)
         {
-            if (arg1.Tag is MenuContext menuContext)
+            // Tag holds the source window's menu contexts, one per tab.
+            if (arg1.Tag is List<MenuContext> menuContexts && menuContexts.Count > 0)
             {
-                MenuContext menuContext2 = menuContext.GetClone();
+                MenuContext menuContext2 = menuContexts[0].GetClone();
                 // The split pane gets a clone of the menu context so that the two panes do not
                 // share one mutable instance.
                 SetMdiChildProperty(arg2, new[] { menuContext2 }.ToList(), null, true);
                 arg2.Height = arg1.Height;
                 arg2.Width = arg1.Width;
+                arg2.Closing += MdiChild_Closing;
             }
         }
 
@@ -777,7 +767,7 @@ namespace WidgetsContainer.Views
         /// <param name="MdiChildTitle">人工視窗的名稱(ex:PageA)</param>
         /// <param name="RegionType">Region名稱(ex:MiniWidgetA)</param>
         /// <param name="widget">元件本身，非必要參數，用來判斷元件是否為人工視窗(ex:TempWidget)，是的話就把Region移到Mdi再執行</param>
-        public void UpdateOpenedWidgetItem(string MdiChildTitle, string RegionType, FrameworkElement widget, string WidgetTitle = "")
+        public void UpdateOpenedWidgetItem(string MdiChildTitle, string RegionType, FrameworkElement widget = null, string WidgetTitle = "")
         {
             // Excluded region types never show up in the opened-widget list.
             if (ExcludeRegionTypes.Contains(RegionType))

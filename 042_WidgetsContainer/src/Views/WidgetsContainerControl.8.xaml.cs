@@ -9,25 +9,13 @@ using WPF.MDI;
 using Puzzle.Predefine.Domains.Menu;
 using WidgetsContainer.ViewModels;
 using Puzzle.Interfaces.Infrastructure;
-using WidgetsContainer.HorizontalRadioButton;
-using Puzzle.Viewer.Domains.RTDsetting;
-using WidgetsContainer.Definitions;
 using System.Windows.Controls.Primitives;
 using System.Linq;
-using Puzzle.Predefine.Domains.MyApp;
-using Puzzle.Viewer.Domains.MessageCenter;
 using System.Xml.Linq;
 using System.Windows.Controls.Ribbon;
-using Puzzle.Viewer.Domains.Setting;
-using StartUp;
-using Puzzle.Viewer.Domains.MarketData;
-using Puzzle.Viewer.Domains.MarketDataSetting;
 using System.Timers;
-using DCoreConnector.Predefine;
 
-using TCoreConnector;
 using TCoreAPI;
-using Puzzle.Viewer.Domains.About;
 using System.Diagnostics;
 
 namespace WidgetsContainer.Views

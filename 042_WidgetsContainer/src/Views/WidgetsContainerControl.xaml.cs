@@ -5,15 +5,10 @@ using Prism.Ioc;
 using Prism.Regions;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Config;
 using Puzzle.Predefine.Domains.Menu;
-using Puzzle.Predefine.Domains.Message;
-using Puzzle.Predefine.Domains.Quote;
-using Puzzle.Predefine.EventPlatformActions;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Statistics.Interfaces.Infrastructure;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
@@ -32,7 +27,6 @@ using WidgetsContainer.ViewModels;
 using WPF.MDI;
 using DCoreConnector.TComm;
 using System.Security.Policy;
-using Puzzle.Predefine.EventPlatformActions.IndicatorTimer;
 
 namespace WidgetsContainer.Views
 {
@@ -918,7 +912,8 @@ namespace WidgetsContainer.Views
         private void TopicPublish(string strParam)
         {
             //傳給主程式
-            DCoreConnector.Prop.TCOMM.QuoteAPI.TopicPublish(ProcessMessageTopic, 0, strParam, out object content);
+            object content = null;
+            DCoreConnector.Prop.TCOMM.QuoteAPI.TopicPublish(ProcessMessageTopic, 0, strParam, ref content);
         }
 
         /// <summary>
