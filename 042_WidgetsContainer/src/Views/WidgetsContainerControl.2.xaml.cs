@@ -128,6 +128,7 @@ namespace WidgetsContainer.Views
                         // When no Layout.ini exists yet, a shipped Layout_default.ini is copied in
                         // so the first start has a layout; an existing file is never overwritten.
                         string iniPath = currentDir.Directory.FullName + $"\\WorkSpace\\Layout.ini";
+                        Directory.CreateDirectory(currentDir.Directory.FullName + "\\WorkSpace");
                         if (!File.Exists(iniPath))
                         {
                             string defaultIniPath = currentDir.Directory.FullName + $"\\Layout_default.ini";

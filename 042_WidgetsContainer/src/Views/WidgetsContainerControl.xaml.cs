@@ -121,7 +121,7 @@ namespace WidgetsContainer.Views
 
         private HashSet<string> childGuidHashSet = new HashSet<string>();
         private Process parent_process;
-        private string workSpaceName_last;
+        private string workSpaceName_last = "last";
         /// <summary>
         /// 一週看板 W2 用
         /// </summary>
