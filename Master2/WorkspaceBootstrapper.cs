@@ -65,6 +65,8 @@ namespace Master2
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
             moduleCatalog.AddModule<MenuCenter.MenuCenterModule>();
+            moduleCatalog.AddModule<RTDService.RTDServiceModule>();
+            moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
