@@ -65,6 +65,7 @@ namespace Master2
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
             moduleCatalog.AddModule<MenuCenter.MenuCenterModule>();
+            moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
         }
 
         /// <summary>ServiceLocator.Current over the workspace's container.</summary>
