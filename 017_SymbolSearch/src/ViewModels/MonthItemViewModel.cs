@@ -7,11 +7,9 @@ using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Notification;
 using System;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static Puzzle.Predefine.Notification.WindowNotification;
 
 namespace SymbolSearch.ViewModels
 {

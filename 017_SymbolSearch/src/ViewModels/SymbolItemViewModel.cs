@@ -7,10 +7,8 @@ using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Notification;
 using System;
 using System.Windows.Threading;
-using static Puzzle.Predefine.Notification.WindowNotification;
 
 namespace SymbolSearch.ViewModels
 {

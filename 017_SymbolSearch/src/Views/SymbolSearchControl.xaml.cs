@@ -5,8 +5,6 @@ using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Views;
-using Puzzle.Predefine.Notification;
 using SymbolSearch.ViewModels;
 using System;
 using System.Linq;
@@ -17,14 +15,13 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static Puzzle.Predefine.Notification.WindowNotification;
 
 namespace SymbolSearch.Views
 {
     /// <summary>
     /// SymbolSearchControl.xaml 的交互逻辑
     /// </summary>
-    public partial class SymbolSearchControl : Domains.Widget, IMdiChildAppendContent
+    public partial class SymbolSearchControl : Widget, IMdiChildAppendContent
     {
 
         /// <summary>
@@ -181,7 +178,7 @@ namespace SymbolSearch.Views
 
             var args = new OpenAddNewTabWidgetEventPlatformArgs(this, parentChannel);
             args.SetChannel(EventPlatformChannelEnum.OpenWidget);
-            args.Args = MenuGroupItems.ItemWidget_SymbolSearch;
+            args.Args = MenuGroupItems.ItemWidget_SymbolPicker;
             args.IsAddNewTab = this.IsAddNewTab;
             args.IsTopmost = true;
             args.From = this.mdiWindow;

@@ -15,7 +15,7 @@ namespace Puzzle.Predefine.Interfaces
         void   CloseMdiWindow();
         void   CloseCurrentTab();
         void   CloseTab(object obj);
-        void   CloseMask(bool isCancel);
+        void   CloseMask(bool isCancel = false);
         void   SizeToContent();
 
         /// <summary>
