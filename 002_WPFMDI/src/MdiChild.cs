@@ -658,7 +658,8 @@ namespace WPF.MDI
         }
 
         /// <summary>
-        /// A message is not sent again on the channel its sender published it on.
+        /// A message is not sent again on the channel its sender published it on. It goes out
+        /// stamped with the target's channel, as receivers take only messages of their own channel.
         /// </summary>
         private static void SendTo(Guid channel, EventPlatformArgs eventPlatformArgs)
         {
@@ -666,6 +667,7 @@ namespace WPF.MDI
             {
                 return;
             }
+            eventPlatformArgs.Guid = channel;
             MdiContainer.EventPlatformFactory?.FetchEventPlatform(channel.ToString()).Publish(eventPlatformArgs);
         }
 

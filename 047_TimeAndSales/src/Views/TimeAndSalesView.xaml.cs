@@ -83,7 +83,7 @@ namespace TimeAndSales.Views
 
                 if (mdiWindow!=null)
                 {
-                    mdiWindow.SendMessage(setSyncSymbolEventPlatformArgs);
+                    mdiWindow.SendMessageToTitleContent(setSyncSymbolEventPlatformArgs);
                 }
             }));
         }
