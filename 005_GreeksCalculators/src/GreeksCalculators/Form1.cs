@@ -5,9 +5,7 @@ using System.CodeDom;
 using System.ComponentModel;
 using System.Windows.Forms;
 using TCoreAPI;
-using TCoreAPI.TCoreService;
 using TCQuoteWrapperAPILib;
-using static TCoreAPI.TCoreService.TCore;
 
 namespace GreeksCalculators
 {

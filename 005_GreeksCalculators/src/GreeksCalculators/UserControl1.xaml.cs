@@ -1487,6 +1487,63 @@ namespace GreeksCalculators
         }
 
         /// <summary>
+        /// 連線狀態
+        /// </summary>
+        void QuoteAPI_OnCommandMsg(int MsgType, int MsgCode, string MsgString)
+        {
+            try
+            {
+                if (MsgType == 2)
+                {
+                    switch (MsgCode)
+                    {
+                        case 1:
+
+                            Func.SystemLogger(Define.LogStatus.Log, this, "QuoteAPI_OnCommandMsg_CONNECT_STATUS_CONNECTED");
+
+                            // On connection the option and its underlying are subscribed again,
+                            // as SetGreeksData does, and the strike list is built if it is still
+                            // empty, since both are skipped while QuoteAPI is not there yet.
+                            SubQuote(requestData.strSymbol, 1);
+                            SubQuote(requestData.strTargetSymbol, QuoteAdvAPI.GreekEngineStatus() == 1 ? 1 : 0);
+                            if (dic_StrikePrice.Count <= 0)
+                            {
+                                SetStrikePrice(requestData.strSymbol);
+                            }
+
+                            break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.Exception, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// 取得QuoteAPI (called through reflection by InitGetAPI)
+        /// </summary>
+        public static TCQuoteWrapperAPILib.TCQuoteAPIEx GetQuoteAPIFromCLSID()
+        {
+            TCQuoteWrapperAPILib.TCQuoteAPIEx result = null;
+            try
+            {
+                result = (TCQuoteWrapperAPILib.TCQuoteAPIEx)Activator.CreateInstance(Marshal.GetTypeFromCLSID(typeof(TCQuoteWrapperAPILib.TCQuoteAPIEx).GUID));
+            }
+            catch (Exception ex)
+            {
+                // No COM class answers to the CLSID (the client library here is a plain class):
+                // the client is created directly.
+                Func.SystemLogger(Define.LogStatus.Log, "Common", "[GetQuoteAPIFromCLSID] " + ex.Message);
+                result = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+            }
+            Func.SystemLogger(Define.LogStatus.Log, "Common", "[GetQuoteAPIFromCLSID] new api");
+
+            return result;
+        }
+
+        /// <summary>
         /// 取得QuoteAdvAPI
         /// </summary>        
         public static TCQuoteAdvAPILib.QuoteAdvAPI GetQuoteAdvAPI()
@@ -1495,7 +1552,16 @@ namespace GreeksCalculators
             TCQuoteAdvAPILib.QuoteAdvAPI result = null;
             if (result == null)
             {
-                result = (TCQuoteAdvAPILib.QuoteAdvAPI)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DD72C177-CF3C-4D8C-A1E4-5552BF1B9688")));
+                try
+                {
+                    result = (TCQuoteAdvAPILib.QuoteAdvAPI)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DD72C177-CF3C-4D8C-A1E4-5552BF1B9688")));
+                }
+                catch (Exception ex)
+                {
+                    // As in GetQuoteAPIFromCLSID: with no COM class for the CLSID, a plain instance.
+                    Func.SystemLogger(Define.LogStatus.Log, "Common", "[GetQuoteAdvAPI] " + ex.Message);
+                    result = new TCQuoteAdvAPILib.QuoteAdvAPI();
+                }
                 Func.SystemLogger(Define.LogStatus.Log, "Common", "[GetQuoteAdvAPI] new api");
             }
             
