@@ -5,8 +5,6 @@ using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Interfaces.Views;
-using Puzzle.Predefine.Notification;
 using SymbolSearch.ViewModels;
 using System;
 using System.Linq;
@@ -17,14 +15,13 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
-using static Puzzle.Predefine.Notification.WindowNotification;
 
 namespace SymbolSearch.Views
 {
     /// <summary>
     /// SymbolSearchControl.xaml 的交互逻辑
     /// </summary>
-    public partial class SymbolSearchControl : Domains.Widget, IMdiChildAppendContent
+    public partial class SymbolSearchControl : Widget, IMdiChildAppendContent
     {
 
         /// <summary>
@@ -132,7 +129,7 @@ namespace SymbolSearch.Views
             var e = new AddNewTabEventPlatformArgs(this, this.channel) { Args = symbolInfoBase, IsAddNewTab = this.IsAddNewTab };
             // The pick goes both to the event platform and to the hosting MDI window, each only
             // when present, and the window closes afterwards.
-            e.SetChannel(EventPlatformChannelEnum.Existed);
+            e.SetChannel(EventPlatformChannelEnum.AddNewTab);
             if (eventPlatform != null) eventPlatform.Publish(e);
             if (mdiWindow != null)
                 mdiWindow.SendMessage(e);
@@ -180,8 +177,8 @@ namespace SymbolSearch.Views
             }
 
             var args = new OpenAddNewTabWidgetEventPlatformArgs(this, parentChannel);
-            args.SetChannel(EventPlatformChannelEnum.SM000000002);
-            args.Args = MenuGroupItems.SymbolSearchWindow;
+            args.SetChannel(EventPlatformChannelEnum.OpenWidget);
+            args.Args = MenuGroupItems.ItemWidget_SymbolPicker;
             args.IsAddNewTab = this.IsAddNewTab;
             args.IsTopmost = true;
             args.From = this.mdiWindow;
@@ -191,7 +188,7 @@ namespace SymbolSearch.Views
                 args.Symbol = viewModel.SelectedSymbolInfo.Symbol;
 
             // 發送當前value(symbol)
-            this.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SM000000002).Publish(args);
+            this.EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.OpenWidget).Publish(args);
         }
         public void ResetState()
         {

@@ -8,7 +8,6 @@ using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Annotations;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
-using Puzzle.Predefine.Enum.Trading;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Utilities;
@@ -181,7 +180,7 @@ namespace QuikVol.Views
             {
                 switch (tempArgs.EventPlatformChannel)
                 {
-                    case EventPlatformChannelEnum.新增指令區:
+                    case EventPlatformChannelEnum.AddNewTab:
                         #region ApplyClass區
                         AddNewTabEventPlatformArgs addNewTabEventPlatformArgs = obj as AddNewTabEventPlatformArgs;
                         string modeString = addNewTabEventPlatformArgs.StartUpParam;
