@@ -15,7 +15,8 @@ namespace I4Framework
     ///   Start            Prop is set; the culture's dictionaries are merged
     ///   (built)          the main window (Prop.MainWindow), the app's main control in the main page
     ///                    (Prop.MainPage) and the components
-    ///   ComponentsReady, LOADED_AGAIN, LOADED_COMMON_AGAIN, MainWindowReady
+    ///   ComponentsReady, LOADED_AGAIN, LOADED_COMMON_AGAIN, MainWindowReady, then the framework
+    ///                    message "I4_SystemReady"
     ///   (shown)          when Prop.IsShowMainWindow is still set
     ///   MainWindowActived at each activation of the main window
     /// Each is raised on the static I4EventInitialize(I4EventArgs) of the main control's class and
@@ -80,6 +81,8 @@ namespace I4Framework
             Raise(Status.LOADED_AGAIN);
             Raise(Status.LOADED_COMMON_AGAIN);
             Raise(Status.MainWindowReady);
+            // The services that connect once the system is up (quote, order, Greeks) wait for this.
+            Func.SendMessage(typeof(Host), MessageType.Framework, null, "I4_SystemReady");
             window.Activated += (sender, e) => Raise(Status.MainWindowActived);
             if (Prop.IsShowMainWindow) window.Show();
             return application.Run();

@@ -61,6 +61,13 @@ namespace GreeksCalculators
             InitSetStyle();
             InitSetFontSize();
             InitSetEvent();
+
+            // The host hands the app's first symbol as its last argument (the launcher's
+            // "appid?symbol" exec parameter): an option symbol opens the calculator on it.
+            string[] args = Prop.CommandLineArguments;
+            string first = args.Length > 0 ? args[args.Length - 1] : "";
+            if (first.Contains(".C.") || first.Contains(".P."))
+                Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new Action(() => SetGreeksData(first)));
         }
 
         /// <summary>
