@@ -607,6 +607,7 @@ namespace TCoreService
             {
                 // The static ID is set only on a connected status and is never cleared.
                 MemberListener.MemberID = MemberID;
+                TCoreAPI.Member.MemberID = MemberID; // read by the apps' orders (UserKey1)
             }
         }
 
