@@ -13,11 +13,11 @@ namespace OptionSheets
         QuoteData quote = new QuoteData();
 
         /// <summary>
-        /// Runs on its own thread from MainControl_Loaded: takes the program's shared quote and
-        /// trade clients (TCoreAPI.APIManage, connected by the launcher), subscribes the sheet's
-        /// handlers, then starts the sheet. The server reports its product classes once, when it
-        /// connects, which may be before this app started; so the classes are loaded here, and
-        /// QuoteAPI_OnSymbolClassificationsUpdate ignores every call after the first.
+        /// Runs on its own thread from MainControl_Loaded: takes the process's shared quote and
+        /// trade clients (TCoreAPI.APIManage connects them on the first request), subscribes the
+        /// sheet's handlers, then starts the sheet. The server reports its product classes once,
+        /// when it connects, which may be before the handlers are on; so the classes are loaded
+        /// here, and QuoteAPI_OnSymbolClassificationsUpdate ignores every call after the first.
         /// </summary>
         private void AWXThread()
         {
