@@ -1,6 +1,5 @@
 using CommonControl;
 using I4Framework;
-using Order.Model.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +14,6 @@ using TCoreAPI;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
-using Xceed.Wpf.Toolkit.PropertyGrid.Converters;
 using System.Windows.Markup;
 
 namespace Order

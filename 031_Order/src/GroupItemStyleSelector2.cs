@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Reflection;
-using I4CommonControl;
 using FastOrderBox;
 
 namespace Order

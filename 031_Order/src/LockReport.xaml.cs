@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using System.Drawing.Imaging;
 
 using I4Framework;
-using Res = Order.Properties.Resources;
 using CommonControl;
 using NewOrderBox;
 using TCoreAPI;

@@ -1,12 +1,8 @@
 using CommonControl;
 using FastOrderBox;
 using I4Framework;
-using I4Layout;
-using LangInclude;
-using MessageBox.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Order.Properties;
 using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Linq;
@@ -18,10 +14,8 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreSocketAPI;
 using TCTradeWrapperAPILib;
 using Xceed.Wpf.Toolkit;
-using static Order.GetPartAccount;
 using Newtonsoft.Json.Converters;
 
 namespace Order

@@ -1,7 +1,6 @@
 using I4Framework;
 using NewOrderBox;
 using Newtonsoft.Json;
-using Order.PreInfo;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -12,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using static I4Framework.Define;
 using static NewOrderBox.Dic;
-using MessageBox = FastOrderBox.MessageBox;
 
 namespace Order
 {

@@ -1,5 +1,3 @@
-using Maticsoft.BLL;
-using Maticsoft.Model;
 using NewOrderBox;
 using Newtonsoft.Json;
 using System;

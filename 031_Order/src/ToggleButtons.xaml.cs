@@ -16,7 +16,6 @@ using System.Windows.Controls.Primitives;
 using System.Threading;
 using System.Runtime.Serialization.Json;
 using Newtonsoft.Json;
-using I4Order.Define;
 using FastOrderBox;
 using Microsoft.Win32;
 using NewOrderBox;

@@ -18,7 +18,8 @@ using static I4Framework.Define;
 using TCoreAPI.StructData;
 using TCQuoteWrapperAPILib;
 using static I4Framework.Define;
-using static ToggleButtons;
+using static Order.ToggleButtons;
+using logger_type = I4Framework.Define.LogStatus;
 using Window = System.Windows.Window;
 
 namespace Order
@@ -71,7 +72,7 @@ namespace Order
 
                 switch (SecurityType)
                 {
-                    case (int)MdType.Stock:
+                    case (int)CodeInfo.SECURITY_STOCK:
                         try
                         {
                             QuoteDataStock stock_data = (QuoteDataStock)QuoteData;
@@ -125,7 +126,7 @@ namespace Order
                                         + Environment.NewLine + ex.StackTrace);
                         }
                         break;
-                    case (int)MdType.Future:
+                    case (int)CodeInfo.SECURITY_FUTURE:
                         try
                         {
                             QuoteDataFuture future_data = (QuoteDataFuture)QuoteData;
@@ -168,7 +169,7 @@ namespace Order
                                         + Environment.NewLine + ex.StackTrace);
                         }
                         break;
-                    case (int)MdType.Option:
+                    case (int)CodeInfo.SECURITY_OPTION:
                         try
                         {
                             QuoteDataOption option_data = (QuoteDataOption)QuoteData;
@@ -914,7 +915,7 @@ namespace Order
                     {
                         //1: 多頭部位送出賣出平倉單 2: 空頭部位送出買進平倉單
 
-                        CloseStockPositionNetQty(pdata, Math.Abs(qty), (int)BuySellType.Sell, orderTypeMatrix, tick, cancelCloseWorking);
+                        CloseStockPositionNetQty(pdata, Math.Abs(qty), (int)OP_SIDE.SELL, orderTypeMatrix, tick, cancelCloseWorking);
                     }
 
                 }
@@ -937,7 +938,7 @@ namespace Order
 
                         string cancelCloseWorking = "CancelCloseWorking=2";//0:無，1:全部，2:僅同一商品
                         //1: 多頭部位送出賣出平倉單 2: 空頭部位送出買進平倉單
-                        CloseFutureOptionPositionNetQty(pdata, Math.Abs(qty), (int)BuySellType.Sell, orderTypeMatrix, tick, cancelCloseWorking);
+                        CloseFutureOptionPositionNetQty(pdata, Math.Abs(qty), (int)OP_SIDE.SELL, orderTypeMatrix, tick, cancelCloseWorking);
                     }
                     else if (isBuy)
                     {
@@ -945,7 +946,7 @@ namespace Order
                         string cancelCloseWorking = "CancelCloseWorking=2";//0:無，1:全部，2:僅同一商品
 
                         //1: 多頭部位送出賣出平倉單 2: 空頭部位送出買進平倉單
-                        CloseFutureOptionPositionNetQty(pdata, Math.Abs(qty), (int)BuySellType.Buy, orderTypeMatrix, tick, cancelCloseWorking);
+                        CloseFutureOptionPositionNetQty(pdata, Math.Abs(qty), (int)OP_SIDE.BUY, orderTypeMatrix, tick, cancelCloseWorking);
                     }
 
                 }

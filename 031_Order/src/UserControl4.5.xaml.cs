@@ -13,6 +13,7 @@ using I4Framework;
 using TCoreAPI;
 using TCoreAPI.OSI;
 using TCQuoteWrapperAPILib;
+using static Order.ToggleButtons;
 
 namespace Order
 {
@@ -502,7 +503,7 @@ namespace Order
                             }
 
                             string appid = Func.GetAppCommonProperty("AppID_DomTrader", "A00026").ToString();
-                            Func.SendMessage(App.Current, Define.MessageType.TCPlusProc, appid + "?" + tempStr, "I4_ExecApp");
+                            Func.SendMessage(Application.Current, Define.MessageType.TCPlusProc, appid + "?" + tempStr, "I4_ExecApp");
                             Func.SystemLogger(Define.LogStatus.INF, this, "[subitem_Click] " + appid + "?" + tempStr);
                             break;
 

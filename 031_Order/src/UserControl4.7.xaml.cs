@@ -1,26 +1,16 @@
-using I4CommonControl;
 using Newtonsoft.Json;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using TCoreAPI;
-using static Order.Define;
 using static I4Framework.Func;
 using static I4Framework.Define;
-using static Order.OrderSetting;
-using static Order.Code;
 using Microsoft.Win32;
-using static Order.Setting;
-using static Order.Func;
 using Xceed.Wpf.Toolkit;
 using System.Windows.Threading;
 using I4Framework;
-using Xceed.Wpf.AvalonDock.Controls;
 using FastOrderBox;
-using Xceed.Wpf.AvalonDock;
 using System.Data.OleDb;
-using FastOrderBox.Class;
-using FastOrderBox.Modules;
 
 namespace Order
 {

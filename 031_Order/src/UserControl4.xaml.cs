@@ -13,7 +13,6 @@ using I4Framework;
 using static I4Framework.Define;
 using NewOrderBox;
 using Newtonsoft.Json.Linq;
-using Order.Define;
 using Order.Converter;
 using FastOrderBox;
 using TCoreAPI;

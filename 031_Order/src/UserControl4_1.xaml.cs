@@ -525,7 +525,7 @@ namespace Order
 
                 switch (SecurityType)
                 {
-                    case (int)SecurityTypeEnum.STOCK:   //股票
+                    case (int)CodeInfo.SECURITY_STOCK:   //股票
                         try
                         {
                             var data = (QuoteDataStock)QuoteData;
@@ -562,7 +562,7 @@ namespace Order
                         // for this packet instead of writing partial data.
                         break;
 
-                    case (int)SecurityTypeEnum.FUTURE:  //期貨
+                    case (int)CodeInfo.SECURITY_FUTURE:  //期貨
                         try
                         {
                             var data = (QuoteDataFuture)QuoteData;
@@ -605,7 +605,7 @@ namespace Order
                             
                         break;
 
-                    case (int)SecurityTypeEnum.OPTION:  //選擇權               
+                    case (int)CodeInfo.SECURITY_OPTION:  //選擇權               
                         try
                         {
                             var data = (QuoteDataOption)QuoteData;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using CommonControls;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;
