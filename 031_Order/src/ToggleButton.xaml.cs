@@ -10,7 +10,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using static I4Framework.Define;
-using static NewOrderBox.Dic;
 
 namespace Order
 {

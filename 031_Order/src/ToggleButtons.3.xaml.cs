@@ -817,7 +817,7 @@ namespace Order
                                         {
                                             myData = new MarginData(margin.AccountName, margin.LoginID, margin.BrokerID, margin.Account, long.MinValue, long.MinValue, long.MinValue, long.MinValue,
                                                 long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue,
-                                                long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, "-", long.MinValue,
+                                                long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, long.MinValue, "-", long.MinValue,
                                                 long.MinValue);
                                             Common.list_all_margin.Add(myData);
                                             myData.CurrencyToClient = margin.CurrencyToClient;
@@ -1514,17 +1514,17 @@ namespace Order
                                                 // stays in the list.
                                                 if (pos.SumLongQty <= 0 && pos.SumShortQty <= 0 && pos.Quantity <= 0) // 沒部位
                                                 {
-                                                    foreach (PositionData myData in Common.list_all_position2.ToList())
+                                                    foreach (PositionData heldData in Common.list_all_position2.ToList())
                                                     {
-                                                        if (myData.Account == pos.Account && myData.Symbol == pos.Symbol && myData.OptCombID == pos.GetItemData("OptCombID") && myData.SpreadTypeString == pos.GetItemData("SpreadTypeString"))
+                                                        if (heldData.Account == pos.Account && heldData.Symbol == pos.Symbol && heldData.OptCombID == pos.GetItemData("OptCombID") && heldData.SpreadTypeString == pos.GetItemData("SpreadTypeString"))
                                                         {
-                                                            myData.IsShow = false;
-                                                            myData.Qty = 0;
-                                                            myData.SumLongQty = 0;
-                                                            myData.SumShortQty = 0;
-                                                            myData.CalcMarketValue();
-                                                            myData.TQty = 0;
-                                                            myData.YQty = 0;
+                                                            heldData.IsShow = false;
+                                                            heldData.Qty = 0;
+                                                            heldData.SumLongQty = 0;
+                                                            heldData.SumShortQty = 0;
+                                                            heldData.CalcMarketValue();
+                                                            heldData.TQty = 0;
+                                                            heldData.YQty = 0;
 
                                                             break;
                                                         }

@@ -70,9 +70,11 @@ namespace Order
             wrapPanel_Group = new WrapPanel();
 
             test_btn = new Button();
+            test_btn.Visibility = Visibility.Collapsed;
             test_btn.Click += Test_btn_Click;
 
             test_btn2 = new Button();
+            test_btn2.Visibility = Visibility.Collapsed;
             test_btn2.Click += Test_btn2_Click;
 
             StackPanel root = new StackPanel();

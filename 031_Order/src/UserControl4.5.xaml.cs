@@ -486,7 +486,7 @@ namespace Order
                             if (pd == null)
                                 break;
 
-                            ShowOrderBox(pd, 1);
+                            ShowOrderBox(pd, 1, 1);
 
                             break;
 

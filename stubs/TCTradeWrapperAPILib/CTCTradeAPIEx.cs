@@ -260,9 +260,11 @@ namespace TCTradeWrapperAPILib
 
         // The server's trading rules are not here: no order types, no waiting time, and the
         // calendar date is the trading date.
-        public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int type) => "";
+        public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int type = 0) => "";
         public string GetNoMarketTrans(string brokerAccount, string symbol) => "";
         public int GetTradeDate(string symbol, int date, int time, int n) => date;
+        // The server's general services (its broker mode, ...) are not here: none is set.
+        public string GetGeneralService(string name) => "";
 
         public void TopicSub(string topic)
         {
