@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 
 namespace TCoreAPI
 {
@@ -17,6 +18,26 @@ namespace TCoreAPI
                 checkBox.Visibility = Visibility.Visible;
             }
         }
+
+        /// <summary>
+        /// A coded notice (the order manager's): its text is the client's resource
+        /// "TCoreAPI.Dialog.k&lt;type&gt;", which callers add to or replace through text1; it has
+        /// an OK button only, none when showButton is false. appName and param1 are the
+        /// launcher dialog's fill-ins, which these callers leave empty.
+        /// </summary>
+        public DialogWindow(int type, bool showButton, string appName = "", string param1 = "") : this(false)
+        {
+            txtBlock1.Text = Util.Text("Dialog", type.ToString(), "");
+            btn_no.Visibility = Visibility.Collapsed;
+            btn_ok.Margin = new Thickness(0);
+            if (!showButton)
+            {
+                btn_ok.Visibility = Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>The text of a coded notice (the same block as txtBlock1).</summary>
+        public TextBlock text1 => txtBlock1;
 
         private void btn_ok_Click(object sender, RoutedEventArgs e)
         {

@@ -1,6 +1,7 @@
 using TCTradeWrapperAPILib;
 using CommonControl;
 using I4Framework;
+using TCoreAPI;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using System;

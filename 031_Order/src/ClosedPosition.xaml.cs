@@ -9,6 +9,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using I4Framework;
+using TCoreAPI;
 using Newtonsoft.Json.Linq;
 using NewOrderBox;
 using Newtonsoft.Json;

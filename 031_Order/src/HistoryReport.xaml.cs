@@ -1,4 +1,5 @@
 using I4Framework;
+using TCoreAPI;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

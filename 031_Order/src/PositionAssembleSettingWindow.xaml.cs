@@ -11,6 +11,7 @@ namespace Order
     using System.Collections.Generic;
     using System.Linq;
     using TCoreAPI;
+    using InstrumentInfo = TCoreAPI.Util.InstrumentInfo;
     using static I4Framework.Define;
 
     /// <summary>

@@ -15,6 +15,7 @@ using DataGridLength = System.Windows.Controls.DataGridLength;
 using DataGridLengthUnitType = System.Windows.Controls.DataGridLengthUnitType;
 
 using I4Framework;
+using TCoreAPI;
 using Define = I4Framework.Define;
 
 using System.Windows.Threading;

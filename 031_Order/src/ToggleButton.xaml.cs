@@ -1,4 +1,5 @@
 using I4Framework;
+using TCoreAPI;
 using NewOrderBox;
 using Newtonsoft.Json;
 using System;

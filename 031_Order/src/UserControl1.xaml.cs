@@ -12,6 +12,7 @@ using System.Threading;
 using System.Windows.Threading;
 using static I4Framework.Define;
 using I4Framework;
+using TCoreAPI;
 using I4Framework.Utilities;
 using TCTradeWrapperAPILib;
 using CommonControl;

@@ -15,7 +15,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using TCoreAPI;
 using static I4Framework.Define;
-using TCoreAPI.StructData;
 using TCQuoteWrapperAPILib;
 using static I4Framework.Define;
 using static Order.ToggleButtons;

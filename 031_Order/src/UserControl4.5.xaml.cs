@@ -11,7 +11,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using I4Framework;
 using TCoreAPI;
-using TCoreAPI.OSI;
 using TCQuoteWrapperAPILib;
 using static Order.ToggleButtons;
 

@@ -6,8 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using TCoreAPI.DataCore;
 using I4Framework;
+using TCoreAPI;
 
 namespace Order
 {

@@ -1618,7 +1618,7 @@ namespace Order
 
                             if (A01003_symbol != "")
                             {
-                                TCoreAPI.DataObject obj = new TCoreAPI.DataObject();
+                                TCoreService.DataObject obj = new TCoreService.DataObject();
                                 obj.Symbol = A01003_symbol;
 
                                 Func.SendMessage(this, MessageType.SEND_TO_ALL, obj, "I4_AddSymbol");

@@ -1,6 +1,7 @@
 namespace Order {
     using CommonControl;
     using I4Framework;
+    using TCoreAPI;
     using static I4Framework.Define;
     using System;
     using System.Collections.Generic;

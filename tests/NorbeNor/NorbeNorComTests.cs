@@ -77,7 +77,7 @@ namespace Client.Tests.NorbeNor
             var status = new List<string>();
             var reported = new ManualResetEventSlim();
             bridge.OnConnectionStatus += (name, s) => { lock (status) status.Add(name + "=" + s); };
-            bridge.OnExecutionReport += (Order order, bool isReportReset) =>
+            bridge.OnExecutionReport += (global::NorbeNor.Model.Order order, bool isReportReset) =>
             {
                 if (order.ReportID == "R1" && !isReportReset) reported.Set();
             };
