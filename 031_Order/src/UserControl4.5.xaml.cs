@@ -11,8 +11,8 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using I4Framework;
 using TCoreAPI;
-using TCoreAPI.OSI;
 using TCQuoteWrapperAPILib;
+using static Order.ToggleButtons;
 
 namespace Order
 {
@@ -485,7 +485,7 @@ namespace Order
                             if (pd == null)
                                 break;
 
-                            ShowOrderBox(pd, 1);
+                            ShowOrderBox(pd, 1, 1);
 
                             break;
 
@@ -502,7 +502,7 @@ namespace Order
                             }
 
                             string appid = Func.GetAppCommonProperty("AppID_DomTrader", "A00026").ToString();
-                            Func.SendMessage(App.Current, Define.MessageType.TCPlusProc, appid + "?" + tempStr, "I4_ExecApp");
+                            Func.SendMessage(Application.Current, Define.MessageType.TCPlusProc, appid + "?" + tempStr, "I4_ExecApp");
                             Func.SystemLogger(Define.LogStatus.INF, this, "[subitem_Click] " + appid + "?" + tempStr);
                             break;
 
