@@ -16,6 +16,7 @@ namespace I4Framework
     ///   (built)          the main window (Prop.MainWindow), the app's main control in the main page
     ///                    (Prop.MainPage) and the components
     ///   ComponentsReady, LOADED_AGAIN, LOADED_COMMON_AGAIN, MainWindowReady
+    ///   I4_SystemReady   the framework message on which the services connect to the trading core
     ///   (shown)          when Prop.IsShowMainWindow is still set
     ///   MainWindowActived at each activation of the main window
     /// Each is raised on the static I4EventInitialize(I4EventArgs) of the main control's class and
@@ -80,6 +81,7 @@ namespace I4Framework
             Raise(Status.LOADED_AGAIN);
             Raise(Status.LOADED_COMMON_AGAIN);
             Raise(Status.MainWindowReady);
+            Func.SendMessage(typeof(Host), MessageType.Framework, null, "I4_SystemReady");
             window.Activated += (sender, e) => Raise(Status.MainWindowActived);
             if (Prop.IsShowMainWindow) window.Show();
             return application.Run();

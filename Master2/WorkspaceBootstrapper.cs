@@ -65,6 +65,7 @@ namespace Master2
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
             moduleCatalog.AddModule<MenuCenter.MenuCenterModule>();
+            moduleCatalog.AddModule<TCoreQuoteService.TCoreQuoteServiceModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 

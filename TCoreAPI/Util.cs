@@ -65,6 +65,8 @@ namespace TCoreAPI
             public string ClassKey { get; set; }
             /// <summary>Future of the same product and month.</summary>
             public string Future { get; set; }
+            /// <summary>Trading sessions by weekday, for markets whose TradableTime is empty.</summary>
+            public string NewFormatOCT { get; set; }
         }
 
         /// <summary>The quote server's keys of the InstrumentInfo fields (named as the fields).</summary>
@@ -72,7 +74,7 @@ namespace TCoreAPI
         {
             "Instrument", "TickSize", "Numerator", "Denominator", "PointValue", "SetPRIADJ", "Underlying",
             "Underlying_F", "HotMonth", "HotMonth2", "TradableTime", "BUnit", "SUnit", "PositionEffect",
-            "Currency", "ClassKey", "Future"
+            "Currency", "ClassKey", "Future", "NewFormatOCT"
         };
 
         // The server's answers per symbol and key ("" for a field it does not have), kept until
@@ -111,6 +113,7 @@ namespace TCoreAPI
             info.Currency = Field(fields, "Currency");
             info.ClassKey = Field(fields, "ClassKey");
             info.Future = Field(fields, "Future");
+            info.NewFormatOCT = Field(fields, "NewFormatOCT");
             return info;
         }
 

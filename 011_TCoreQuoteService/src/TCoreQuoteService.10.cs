@@ -6,15 +6,13 @@ using Puzzle.Predefine.Interfaces.Services.Quote;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using TCoreQuoteService.Implements;
 using System.Linq;
 using TCoreAPI;
-using Puzzle.Predefine.Domains.Services.Quote.V2;
 using System.Threading;
-using Predefine = Puzzle.Predefine;
 
 namespace TCoreQuoteService
 {
+    using Predefine = Puzzle.Predefine;
     public partial class TCoreQuoteService : Predefine.Interfaces.Services.Quote.ISymbolInfoService, Predefine.Interfaces.Services.Quote.IQuoteService
     {
         private struct QueueObject
@@ -209,130 +207,6 @@ namespace TCoreQuoteService
                 // lower limit on time between drains if a loop calls it.
                 Thread.Sleep(100);
             }
-        }
-
-        /// <summary>
-        /// Gets one page of instrument search results and caches any instrument not seen before in
-        /// allSymbolMap. Errors are logged and a partial result is returned.
-        /// </summary>
-        public SymbolLookupStruct SymbolLookup(int pageIndex, int getCount, string filterString)
-        {
-            SymbolLookupStruct rtnSymbolLookupStruct = new SymbolLookupStruct();
-            rtnSymbolLookupStruct.PageIndex = pageIndex;
-
-            // The request is sent as "page||count||filter". For example, page 2, 50 rows and
-            // filter "TX" give "2||50||TX".
-            string param = $"{pageIndex.ToString()}||{getCount.ToString()}||{filterString}";
-
-            try
-            {
-                List<string> rList = TCoreAPI.Quote.SymbolLookup(_quoteApi, 0, param);
-                if (rList.Count == 0)
-                {
-                    _logManager.Debug($"ISymbolInfoServiceSymbolLookup() count is 0, parameters = {param}");
-                }
-
-                // The first element is the total match count. Each later element is expected to be
-                // "symbol,name". If the count fails to parse, the whole page is dropped through
-                // the outer catch.
-                if (int.TryParse(rList[0], out var totalCount))
-                {
-                    rtnSymbolLookupStruct.TotalCount = totalCount;
-                }
-                else
-                {
-                    throw new Exception("totalCount parse fail");
-                }
-
-                // Rows are read until getCount symbols have been collected, so skipped rows do not
-                // use up the page size.
-                for (int i = 1; i < rList.Count && (rtnSymbolLookupStruct.SymbolList.Count < getCount); i++)
-                {
-                    var data = rList[i];
-                    // A row without a comma is ignored.
-                    if (data.Contains(","))
-                    {
-                        var items = data.Split(',');
-                        var symbol = items[0];
-
-                        _logManager.Debug($"ISymbolInfoServiceSymbolLookup() symbol = {items[0]}, name = {items[1]}");
-
-                        /* 判斷是否為虛擬結算商品 */
-                        bool isVirtualSymbol = false;
-                        // A symbol containing any of the virtual keywords gets its name from
-                        // _quoteApi.GetSymbolName instead of the name in the search row.
-                        foreach (string keyword in virtualKeywords)
-                        {
-                            if (symbol.Contains(keyword))
-                            {
-                                isVirtualSymbol = true;
-                                break;
-                            }
-                        }
-
-                        // A cached entry is reused as is. Cached entries with an empty name stay
-                        // out of the result but are not replaced.
-                        if (allSymbolMap.ContainsKey(symbol))
-                        {
-                            if (!string.IsNullOrEmpty(allSymbolMap[symbol].Name))
-                            {
-                                rtnSymbolLookupStruct.SymbolList.Add(allSymbolMap[symbol]);
-                            }
-                        }
-                        else
-                        {
-                            VirtualSettlementSymbolInfo sInfo = null;
-
-                            string symbolName = isVirtualSymbol ? _quoteApi.GetSymbolName(symbol) : items[1];
-
-                            SymbolInfoBase sInfo1 = MakeSymbolInfo(symbol, out var exchangeCode, out var classTypeCode);
-                            // The name falls back to the symbol itself when the row has no name
-                            // field.
-                            sInfo1.Name = items.Length > 1 ? symbolName : symbol;
-                            sInfo1.ExchangeInfo = new ExchangeInfo() { Code = exchangeCode };
-                            sInfo1.ClassTypeInfo = new ClassTypeInfo() { Code = classTypeCode };
-
-                            // Instruments with no name are cached but not returned.
-                            if (!string.IsNullOrEmpty(sInfo1.Name))
-                            {
-                                rtnSymbolLookupStruct.SymbolList.Add(sInfo1);
-                            }
-
-                            try
-                            {
-                                // ReaderWriterLockSlim does not let a thread holding the read lock
-                                // take the write lock (it throws LockRecursionException), so any
-                                // read lock held is released first.
-                                if (readerWriterLockSlim.IsReadLockHeld)
-                                    readerWriterLockSlim.ExitReadLock();
-
-                                readerWriterLockSlim.EnterWriteLock();
-                                // Add throws if the symbol was inserted between the ContainsKey
-                                // check and here. The catch only logs, and sInfo1 is already in
-                                // the returned list either way.
-                                allSymbolMap.Add(sInfo1.Symbol, sInfo1);
-                                if (sInfo != null) allSymbolMap.Add(sInfo.Symbol, sInfo);
-                            }
-                            catch (Exception e)
-                            {
-                                _logManager.Error(this, e);
-                            }
-                            finally
-                            {
-                                readerWriterLockSlim.ExitWriteLock();
-                            }
-                        }
-                    }
-                }
-            }
-            catch (Exception e)
-            {
-                _logManager.Error($"[{_shortID}] {"TCoreQuoteService"} {"SymbolLookup"}[{0} {param}] Exception[{e.ToString()}]");
-            }
-
-            // PageIndex is always set, and TotalCount stays at its default when the count could
-            // not be read.
-            return rtnSymbolLookupStruct;
         }
     }
 

@@ -478,6 +478,27 @@ namespace TCoreQuoteService
             Init();
         }
 
+        /// <summary>
+        /// Creates the quote client on first use and hooks this service to its events; the client
+        /// is connected once the framework sends I4_SystemReady (OnFrameworkMessageEx).
+        /// </summary>
+        private void Init()
+        {
+            if (_quoteApi == null)
+            {
+                _quoteApi = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+            }
+            _quoteApi.OnCommandMsg += QuoteAPI_OnCommandMsg;
+            _quoteApi.OnQuoteData += QuoteAPI_OnQuoteData;
+            _quoteApi.OnSetTopic += QuoteAPI_OnSetTopic;
+            _quoteApi.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+            _quoteApi.OnUserAppConfig += QuoteAPI_OnUserAppConfig;
+            _quoteApi.OnSymbolLookupUpdate += QuoteAPI_OnSymbolLookupUpdate;
+            _quoteApi.OnInstrumentInfoUpdate += QuoteAPI_OnInstrumentInfoUpdate;
+            _quoteApi.OnProductCurrencyUpdate += QuoteAPI_OnProductCurrencyUpdate;
+            I4Framework.Func.RegisterMessage(this, "I4_SystemReady");
+        }
+
         public void OnFrameworkMessageEx(object sender, I4Framework.Define.MessageType MsgType, object MsgData, object Group)
         {
             // Connecting waits until the framework signals that the system is ready, and then a

@@ -7,13 +7,10 @@ using System.Xml.Linq;
 using TCQuoteWrapperAPILib;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Enums;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Interfaces.Infrastructure;
-using Microsoft.Practices.ServiceLocation;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.Enums.Services;
 using TCoreAPI;
 
 namespace TCoreQuoteService

@@ -1,23 +1,11 @@
 using System;
-using Puzzle.QuoteService.Backend.Adapter;
-using Puzzle.QuoteService.Backend.Adapter.Model;
-using TCoreQuoteServiceAdapters;
-using Puzzle.QuoteService.Backend.Model;
 using TCoreAPI;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Infrastructure.Framework;
 using Infra = Puzzle.Interfaces.Infrastructure;
-using Puzzle.Infrastructure.Framework.Service;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Infrastructure.Framework.Caching.Manager;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Interfaces.Data;
-using Puzzle.Predefine.Interfaces.Services.Quote.TCore;
-using Puzzle.NewFramework.Synchronization;
-using FutureOption.Addins.TCorePriceLine.Commons;
-using Microsoft.Practices.ServiceLocation;
 using TCQuoteWrapperAPILib;
 
 namespace TCoreQuoteService

@@ -1,8 +1,5 @@
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Structures.S2C;
-using Puzzle.Predefine.Structures.S2C.EventParm;
-using Puzzle.Predefine.Structures.Service;
 using System;
 using System.Collections.Concurrent;
 using TCQuoteWrapperAPILib;

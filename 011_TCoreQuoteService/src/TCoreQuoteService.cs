@@ -1,6 +1,3 @@
-using I5_APISERVICE;
-using Puzzle.Configurations.Toolkit.Domains;
-using Puzzle.Configurations.Toolkit.Interfaces;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services;
@@ -20,7 +17,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media.TextFormatting;
 using TCQuoteWrapperAPILib;
-using TCoreAPI.Util;
 
 namespace TCoreQuoteService
 {
@@ -97,27 +93,27 @@ namespace TCoreQuoteService
         /// <summary>
         /// 台股所有商品訊息
         /// </summary>
-        private static readonly Dictionary<string, TCoreAPI.Util.InstrumentInfo> infoDictionary;
+        private static readonly Dictionary<string, TCoreAPI.Util.InstrumentInfo> infoDictionary = new Dictionary<string, TCoreAPI.Util.InstrumentInfo>();
 
         /// <summary>
         /// 調整型的美股訂閱字串校正
         /// </summary>
-        private static readonly Dictionary<string, string> adjDictionary;
+        private static readonly Dictionary<string, string> adjDictionary = new Dictionary<string, string>();
 
         /// <summary>
         /// 新接口列分隔字符
         /// </summary>
-        private static readonly string TCORE_ROWS_SPLIT_CHAR = string.Empty;
+        private static readonly string TCORE_ROWS_SPLIT_CHAR = "|";
 
         /// <summary>
         /// 新接口欄分隔字符
         /// </summary>
-        private static readonly string TCORE_COLUMNS_SPLIT_CHAR = string.Empty;
+        private static readonly string TCORE_COLUMNS_SPLIT_CHAR = ",";
 
         /// <summary>
         /// 新接口商品字串分隔字符
         /// </summary>
-        private static readonly string TCORE_SYMBOL_SPLIT_CHAR = string.Empty;
+        private static readonly string TCORE_SYMBOL_SPLIT_CHAR = ".";
 
         /// <summary>
         /// Option

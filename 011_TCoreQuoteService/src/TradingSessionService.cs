@@ -1,7 +1,7 @@
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Utilities;
+using Predefine.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,8 @@
 // Stands in for the trading server's client library TCQuoteWrapperAPILib (a COM library not served here):
 // written from this program's callers; it connects nowhere and invents no market data.
+using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TCQuoteWrapperAPILib
 {
@@ -16,9 +18,11 @@ namespace TCQuoteWrapperAPILib
 
     /// <summary>
     /// The quote client. It keeps the subscriptions, topics and user settings it is handed and
-    /// answers from them: a connect reports itself connected, a history request is answered with
-    /// an empty series for the symbol and range asked, a published topic reaches every quote
-    /// client in the process that subscribed it. Live quotes and Greeks come only through <see cref="PushQuoteData"/>.
+    /// answers from them: a connect reports itself connected and its symbol classifications ready,
+    /// a history request is answered with an empty series for the symbol and range asked, a
+    /// published topic reaches every quote client in the process that subscribed it. Live quotes
+    /// and Greeks come only through <see cref="PushQuoteData"/>, the symbols a search finds only
+    /// through <see cref="PushSymbols"/>.
     /// </summary>
     public class TCQuoteAPIEx
     {
@@ -40,18 +44,24 @@ namespace TCQuoteWrapperAPILib
         private static readonly Dictionary<string, HashSet<TCQuoteAPIEx>> TopicSubscribers = new Dictionary<string, HashSet<TCQuoteAPIEx>>();
         private readonly Dictionary<string, string> _userConfig = new Dictionary<string, string>();
         private readonly HashSet<string> _userConfigSubs = new HashSet<string>();
+        // The server's symbol list as "symbol,name" rows, searched by SymbolLookup.
+        private readonly List<string> _symbols = new List<string>();
 
         private string _hostAddress;
         private string _systemName;
         private bool _isConnected;
 
-        /// <summary>Records where the code would connect and reports the connection (type 2, code 1).</summary>
+        /// <summary>
+        /// Records where the code would connect, reports the connection (type 2, code 1), then that
+        /// the symbol classifications are there to be read (they are empty here).
+        /// </summary>
         public int Connect(string hostAddress, string systemName, string serviceKey, int connectType)
         {
             _hostAddress = hostAddress;
             _systemName = systemName;
             _isConnected = true;
             OnCommandMsg?.Invoke((int)eSYSTEM_MESSAGE_TYPE.STM_CONNECTION, (int)eSYSTEM_MESSAGE_CONNECTION.STE_CONNECTION, "");
+            OnSymbolClassificationsUpdate?.Invoke();
             return 0;
         }
 
@@ -106,10 +116,26 @@ namespace TCQuoteWrapperAPILib
         /// <summary>
         /// Hands a quote, Greeks or user-defined item to the subscribers as the server would
         /// (for tests, and for a feed that a machine may have); the stand-in makes none itself.
+        /// A quote (data type 1) reaches them only for a symbol subscribed on this client, as the
+        /// server sends quotes only of those.
         /// </summary>
         public void PushQuoteData(int symbolType, int dataType, object quoteData)
         {
+            if (dataType == (int)OnQuoteDataType.LAPI_QUOTE_DATA_TYPE_QUOTE && quoteData is QuoteDataBase quote)
+            {
+                lock (_lock)
+                {
+                    if (!_subscriptions.TryGetValue(dataType, out var bySymbol) || !bySymbol.ContainsKey(quote.Symbol ?? ""))
+                        return;
+                }
+            }
             OnQuoteData?.Invoke(symbolType, dataType, quoteData);
+        }
+
+        /// <summary>Hands over symbols of the server's list as "symbol,name" rows (for tests, and a feed a machine may have).</summary>
+        public void PushSymbols(params string[] rows)
+        {
+            lock (_lock) _symbols.AddRange(rows);
         }
 
         public void TopicSub(string topic)
@@ -183,8 +209,25 @@ namespace TCQuoteWrapperAPILib
         public string GetCurrencyExchangeRate(string currency) => "";
         /// <summary>One field of a symbol's instrument information (TCoreAPI.Util asks field by field).</summary>
         public string GetInstrumentInfo(string symbol, string key) => "";
-        /// <summary>Symbol search: the server answers with items joined by '|' (TCoreAPI.Quote.SymbolLookup).</summary>
-        public string SymbolLookup(int lookupType, string param) => "";
+        /// <summary>
+        /// Symbol search: the server answers with items joined by '|' (TCoreAPI.Quote.SymbolLookup).
+        /// The paged search (lookup type 0, "page||count||filter", pages from 0) answers the number
+        /// of rows whose symbol or name holds the filter (any case), then that page's rows. With no
+        /// symbols handed over, or another kind of search, there is no answer ("").
+        /// </summary>
+        public string SymbolLookup(int lookupType, string param)
+        {
+            string[] parts = (param ?? "").Split(new[] { "||" }, StringSplitOptions.None);
+            int page, count;
+            List<string> found;
+            lock (_lock)
+            {
+                if (_symbols.Count == 0 || lookupType != 0 || parts.Length != 3 || !int.TryParse(parts[0], out page) || !int.TryParse(parts[1], out count))
+                    return "";
+                found = _symbols.FindAll(row => row.IndexOf(parts[2], StringComparison.OrdinalIgnoreCase) >= 0);
+            }
+            return string.Join("|", new[] { found.Count.ToString() }.Concat(found.Skip(page * count).Take(count)));
+        }
 
         /// <summary>No holiday calendar here: 0, not a holiday.</summary>
         public int isHoliday(string date, string symbol) => 0;
