@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using Client.Tests.I4Framework;
+using Master2;
+using Prism.Ioc;
+using Prism.Modularity;
+using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Domains.Services.Quote;
+using Puzzle.Predefine.Interfaces;
+using Puzzle.Predefine.Interfaces.Services.Quote;
+using TCQuoteWrapperAPILib;
+using Xunit;
+using Util = global::TCoreAPI.Util;
+
+namespace Client.Tests.TCoreQuoteService
+{
+    /// <summary>
+    /// The workspace start with 011's module alone, connected as the host connects it: the quote
+    /// service, the symbol service and the trading sessions the module registers.
+    /// </summary>
+    public sealed class QuoteServiceStart : IDisposable
+    {
+        private readonly FrameworkTestFolder folder = new FrameworkTestFolder();
+
+        public QuoteServiceStart()
+        {
+            var start = new ServiceOnlyStart();
+            start.Run();
+            Quotes = start.Container.Resolve<IQuoteService>();
+            Symbols = start.Container.Resolve<ISymbolInfoService>();
+            Sessions = start.Container.Resolve<BrabeZoSessionService>();
+
+            // The host's message after MainWindowReady: the service connects its quote client,
+            // whose symbol classifications are then read (empty here).
+            global::I4Framework.Func.SendMessage(this, global::I4Framework.Define.MessageType.Framework, null, "I4_SystemReady");
+            Assert.True(SpinWait.SpinUntil(() => Symbols.IsSymbolInfoServiceReady, 10000));
+            // The quote client the service holds; the tests play the server on it.
+            Server = (TCQuoteAPIEx)Quotes.GetType().GetField("_quoteApi", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        public IQuoteService Quotes { get; }
+        public ISymbolInfoService Symbols { get; }
+        public BrabeZoSessionService Sessions { get; }
+        public TCQuoteAPIEx Server { get; }
+
+        public void Dispose()
+        {
+            folder.Dispose();
+        }
+
+        private sealed class ServiceOnlyStart : WorkspaceBootstrapper
+        {
+            public ServiceOnlyStart() : base(null)
+            {
+            }
+
+            protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
+            {
+                moduleCatalog.AddModule<global::TCoreQuoteService.TCoreQuoteServiceModule>();
+            }
+        }
+    }
+
+    [Collection("I4Framework")]
+    public class QuoteServiceTests : IClassFixture<QuoteServiceStart>
+    {
+        private readonly QuoteServiceStart start;
+
+        public QuoteServiceTests(QuoteServiceStart start)
+        {
+            this.start = start;
+        }
+
+        [Fact]
+        public void TheModuleRegistersOneServiceForQuotesAndSymbols()
+        {
+            Assert.Same(start.Quotes, start.Symbols);
+        }
+
+        [Fact]
+        public void SymbolLookupGivesThePageAskedOfTheSymbolsTheFilterFinds()
+        {
+            start.Server.PushSymbols("TC.F.SIMX.NQ.202412,NQ Dec", "TC.F.SIMX.NQ.202503,NQ Mar", "TC.F.SIMX.NQ.202506,NQ Jun",
+                "TC.O.SIMX.NQO.202412.C.21000,NQ Dec 21000 Call", "TC.S.SIMX.ACME,Acme");
+
+            SymbolLookupStruct first = start.Symbols.SymbolLookup(0, 2, "nq.2");
+            SymbolLookupStruct second = start.Symbols.SymbolLookup(1, 2, "nq.2");
+
+            Assert.Equal(3, first.TotalCount);
+            Assert.Equal(new[] { "TC.F.SIMX.NQ.202412", "TC.F.SIMX.NQ.202503" }, first.SymbolList.ConvertAll(s => s.Symbol));
+            Assert.Equal(1, second.PageIndex);
+            Assert.Equal(3, second.TotalCount);
+            FutureSymbolInfo june = Assert.IsType<FutureSymbolInfo>(Assert.Single(second.SymbolList));
+            Assert.Equal("TC.F.SIMX.NQ.202506", june.Symbol);
+            Assert.Equal("NQ Jun", june.Name);
+            Assert.Equal("SIMX", june.ExchangeInfo.Code);
+            Assert.Equal("NQ", june.ClassTypeInfo.Code);
+            Assert.Equal("202506", june.Month);
+
+            // The symbol code tells the kind; an option carries its side and strike.
+            OptionSymbolInfo call = Assert.IsType<OptionSymbolInfo>(Assert.Single(start.Symbols.SymbolLookup(0, 10, "call").SymbolList));
+            Assert.Equal(CallPutTypeEnum.Call, call.CallPutType);
+            Assert.Equal("21000", call.Strike);
+            // A symbol found once is the same object on every later page and lookup.
+            Assert.Same(june, start.Symbols.GetSymbolInfo("TC.F.SIMX.NQ.202506"));
+        }
+
+        [Fact]
+        public void AFilterThatFindsNothingGivesAnEmptyPage()
+        {
+            start.Server.PushSymbols("TC.S.SIMY.WIDGET,Widget Corp");
+
+            SymbolLookupStruct page = start.Symbols.SymbolLookup(0, 20, "no such symbol");
+
+            Assert.Equal(0, page.TotalCount);
+            Assert.Empty(page.SymbolList);
+            Assert.Null(start.Symbols.GetSymbolInfo("TC.S.SIMY.NOSUCH"));
+        }
+
+        [Fact]
+        public void ASubscribedSymbolsQuotesReachTheSubscriberUntilItUnsubscribes()
+        {
+            const string subscribed = "TC.F.SIMZ.ES.202412", other = "TC.F.SIMZ.NQ.202412", later = "TC.F.SIMZ.YM.202412";
+            var received = new BlockingCollection<QuoteData>();
+            Action<string, QuoteData> subscriber = (symbol, quote) => received.Add(quote);
+            start.Quotes.OnQuoteData += subscriber;
+            try
+            {
+                start.Quotes.SubSymbol(subscribed);
+                QuoteData first = PushUntilReceived(subscribed, 60250000000000L, received);
+                Assert.Equal(SymbolType.Futures, first.SymbolType);
+                Assert.Equal(60250000000000L, first.TradingPrice);
+
+                // Another symbol's quote does not come; the subscribed one's next quote does.
+                Push(other, 21000);
+                Push(subscribed, 60260000000000L);
+                QuoteData next = Take(received);
+                Assert.Equal(subscribed, next.Symbol);
+                Assert.Equal(60260000000000L, next.TradingPrice);
+
+                // After unsubscribing, its quotes stop; a symbol subscribed after it gets its quotes.
+                start.Quotes.UnSubSymbol(subscribed);
+                start.Quotes.SubSymbol(later);
+                PushUntilReceived(later, 1, received);
+                Push(subscribed, 60270000000000L);
+                Push(later, 2);
+                Assert.Equal(later, Take(received).Symbol);
+                Assert.Equal(0, received.Count);
+            }
+            finally
+            {
+                start.Quotes.OnQuoteData -= subscriber;
+                start.Quotes.UnSubSymbol(later);
+            }
+        }
+
+        private void Push(string symbol, long price)
+        {
+            start.Server.PushQuoteData(2, 1, new QuoteDataFuture { Symbol = symbol, TradingPrice = price });
+        }
+
+        /// <summary>The subscription reaches the client on the service's worker: quotes are sent until one arrives.</summary>
+        private QuoteData PushUntilReceived(string symbol, long price, BlockingCollection<QuoteData> received)
+        {
+            QuoteData quote;
+            DateTime until = DateTime.Now.AddSeconds(10);
+            do
+            {
+                Push(symbol, price);
+            }
+            while (!received.TryTake(out quote, 50) && DateTime.Now < until);
+            Assert.NotNull(quote);
+            Assert.Equal(symbol, quote.Symbol);
+            // Quotes sent before the first arrived may still be on their way.
+            Thread.Sleep(300);
+            while (received.TryTake(out _)) { }
+            return quote;
+        }
+
+        private static QuoteData Take(BlockingCollection<QuoteData> received)
+        {
+            Assert.True(received.TryTake(out QuoteData quote, 10000));
+            return quote;
+        }
+
+        [Fact]
+        public void ASymbolsSessionsComeFromItsTradableTimeIncludingOneOverMidnight()
+        {
+            // The server gives the sessions in UTC; the service adds the local offset in whole hours.
+            int offset = (int)TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).TotalHours;
+            Func<int, int, string> utc = (hour, minute) => (hour - offset).ToString("00") + ":" + minute.ToString("00");
+            Seed("TC.F.SIMW.CL.202412", utc(8, 45) + "~" + utc(13, 45) + ";" + utc(21, 0) + "~" + utc(3, 0));
+            Seed("TC.F.SIMW.GC.202412", "");
+            DateTime monday = DateTime.Today.AddDays(((int)DayOfWeek.Monday - (int)DateTime.Today.DayOfWeek + 7) % 7);
+
+            WeekTradingSession week = start.Sessions.GetTradingSession("TC.F.SIMW.CL.202412", monday);
+
+            Assert.Equal(7, week.Count);
+            Assert.True(week.InSession(monday.AddHours(10)));
+            Assert.False(week.InSession(monday.AddHours(15)));
+            Assert.True(week.InSession(monday.AddHours(23).AddMinutes(30)));
+            Assert.True(week[DayOfWeek.Monday].OverDay);
+            // Beyond a year from today the table no longer holds.
+            Assert.False(week.InSession(monday.AddYears(2).AddHours(10)));
+            // The table is built once per symbol.
+            Assert.Same(week, start.Sessions.GetTradingSession("TC.F.SIMW.CL.202412"));
+            // A symbol without trading hours is never in session.
+            Assert.False(start.Sessions.GetTradingSession("TC.F.SIMW.GC.202412", monday).InSession(monday.AddHours(10)));
+        }
+
+        /// <summary>The server's instrument information of a symbol: its trading hours and nothing else.</summary>
+        private static void Seed(string symbol, string tradableTime)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (string key in Util.InstrumentKeys) fields[key] = "";
+            fields["TradableTime"] = tradableTime;
+            Util.SetInstrumentFields(symbol, fields);
+        }
+    }
+}
