@@ -57,7 +57,7 @@ namespace Master2
 
         /// <summary>
         /// Modules load in this order, each after those it depends on: the menu registry first,
-        /// then the service modules (011, 016, 021, 028), the widget modules (010, 018, 019, 020,
+        /// then the service modules (011, 016, 021, 028), the widget modules (010, 017, 018, 019, 020,
         /// 022, 023, 029, 033, 035, 037, 039, 043, 045, 047), the widgets container (042) last.
         /// A module part adds its line at its place as it comes into the build (and its project
         /// to Master2.csproj).
@@ -66,6 +66,12 @@ namespace Master2
         {
             moduleCatalog.AddModule<MenuCenter.MenuCenterModule>();
             moduleCatalog.AddModule<TCoreQuoteService.TCoreQuoteServiceModule>();
+            moduleCatalog.AddModule<RTDService.RTDServiceModule>();
+            moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
+            moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
+            moduleCatalog.AddModule<QuikVol.QuikVolModule>();
+            moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
+            moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 
