@@ -201,7 +201,8 @@ namespace TCQuoteWrapperAPILib
         {
         }
 
-        // Symbol lookups: the stand-in holds no symbol database, so every answer is empty.
+        // Symbol lookups: the stand-in holds no symbol database, so every answer is empty but the
+        // paged search over the rows PushSymbols hands it.
         public string GetSymbolClassifications(string classify, string exchange, string symbol, string month, string callPut) => "";
         public string GetSymbolName(string symbol) => "";
         public string GetExpirationDate(string symbol) => "";
