@@ -15,7 +15,6 @@ using System.IO;
 using I4Framework;
 using System.Windows.Threading;
 using APPManager.Download;
-using APPManager.Install;
 
 namespace APPManager
 {

@@ -20,7 +20,6 @@ using System.Net;
 using System.Globalization;
 using System.Windows.Threading;
 using System.Windows.Controls.Primitives;
-using APPManager.Class;
  
 namespace APPManager
 {

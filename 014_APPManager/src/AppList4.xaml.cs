@@ -6,7 +6,6 @@ using I4Framework.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Windows.Threading;
-using APPManager.Class;
 
 namespace APPManager
 {

@@ -9,7 +9,6 @@ using I4Framework;
 using System.Windows.Input;
 using System.Windows.Media;
 using WebModules;
-using WebModules.AppAPI;
 using System.Threading;
 using System.Linq;
 using TCoreAPI;

@@ -1,5 +1,4 @@
 using I4Framework;
-using ReadINISpace;
 using System;
 using System.Windows;
 

@@ -1,5 +1,3 @@
-using CefSharp;
-using CefSharp.Wpf;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;

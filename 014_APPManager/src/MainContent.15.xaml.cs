@@ -1,4 +1,3 @@
-using CefSharp.Wpf;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;

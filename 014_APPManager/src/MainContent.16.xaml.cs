@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Forms;
 using System.Windows.Media;
 using System.Xml.Linq;
-using CefSharp;
 using I4Framework;
 using Newtonsoft.Json.Linq;
 using TCMemberLoginAPILib;

@@ -28,8 +28,6 @@ using Newtonsoft.Json.Linq;
 using System.Xml.Linq;
 using System.Windows.Media.Effects;
 using System.Text.RegularExpressions;
-using CefSharp;
-using CefSharp.Wpf;
 using TCoreAPI;
 
 namespace APPManager

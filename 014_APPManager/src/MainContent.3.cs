@@ -20,7 +20,6 @@ using I4Framework;
 using static I4Framework.Define;
 using Microsoft.Win32;
 using TCoreAPI;
-using APPManager.APITools;
 
 namespace APPManager
 {

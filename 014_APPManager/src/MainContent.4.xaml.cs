@@ -15,13 +15,10 @@ using System.Net.NetworkInformation;
 using Microsoft.Win32;
 using System.Windows.Threading;
 
-using TCore;
 
 
-using I4Extended;
 using System.ComponentModel;
 
-using NewDM.Protocol.Web.Scale;
 using Newtonsoft.Json;
 
 using System.Security.Cryptography;

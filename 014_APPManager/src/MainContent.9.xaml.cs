@@ -11,8 +11,6 @@ using APPManager.Download;
 using APPManager.SystemManager;
 using I4Framework;
 using Microsoft.Win32;
-using CefSharp.Wpf;
-using CefSharp;
 using Newtonsoft.Json;
 using System.Threading;
 using System.Windows.Threading;
@@ -20,10 +18,8 @@ using System.Xml.Linq;
 using System.Resources;
 using System.Windows.Media.Animation;
 using System.Xml.Serialization;
-using APPManager.Main;
 using System.Windows.Interop;
 using System.Security.Policy;
-using APPManager.Common;
 
 namespace APPManager
 {

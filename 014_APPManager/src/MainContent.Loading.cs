@@ -1,5 +1,3 @@
-using CefSharp;
-using CefSharp.Wpf;
 using I4Framework;
 using I4Framework.Serializable;
 using System;

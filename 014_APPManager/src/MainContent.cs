@@ -1,5 +1,4 @@
 using APPManager.Helper;
-using APPManager.Settings.Option;
 using APPManager.SystemManager;
 using I4Framework;
 using Newtonsoft.Json;

@@ -9,8 +9,6 @@ using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using System.Net;
 using System.Xml.Linq;
-using CefSharp.Wpf;
-using CefSharp;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
 

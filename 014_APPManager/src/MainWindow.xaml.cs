@@ -19,8 +19,6 @@ using Newtonsoft.Json;
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.Runtime.CompilerServices;
-using CefSharp;
-using CefSharp.Wpf;
 using System.Net.NetworkInformation;
 using I4Framework;
 using static I4Framework.Define;

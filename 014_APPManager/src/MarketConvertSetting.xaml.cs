@@ -9,11 +9,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using static APPManager.URLAPI;
 using static APPManager.MainContent;
 using System.Data;
 using APPManager.SystemManager;
-using TradeUI;
 using I4Framework;
 
 namespace APPManager

@@ -1,5 +1,4 @@
 using APPManager.Helper;
-using APPManager.SystemManager.Common;
 using I4Framework;
 using System;
 using System.Windows;

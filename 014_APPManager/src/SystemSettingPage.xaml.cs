@@ -1,6 +1,5 @@
 using APPManager.Helper;
 using APPManager.SystemManager;
-using APPManager.SystemManager.Common;
 using I4Framework;
 using System;
 using System.Windows;

@@ -1,7 +1,4 @@
 using APPManager.Helper;
-using APPManager.Phone;
-using CefSharp;
-using CefSharp.Wpf;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;
@@ -22,7 +19,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using BrokerList = ReadINI.BrokerList;
-using Configuration = ReadINI.Configuration;
 
 namespace APPManager
 {

@@ -15,7 +15,6 @@ using System.Text;
 using System.Xml;
 using System.Windows;
 using System.Windows.Controls;
-using ICSharpCode.AvalonEdit.CodeCompletion;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Threading;

@@ -21,8 +21,6 @@ namespace APPManager.SystemManager
     using global::System.Windows.Navigation;
     using global::System.Windows.Shapes;
     using I4Framework;
-    using MemberModules;
-    using ItgClient;
     
     public partial class AccountInfoPage : UserControl
     {

@@ -1,4 +1,3 @@
-using CoreAPI;
 using I4Framework;
 using System;
 using System.Collections.Generic;

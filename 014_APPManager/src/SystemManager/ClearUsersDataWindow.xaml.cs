@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using I4Framework;
-using APPManager.ViewApp;
 using System.IO;
 using System.Threading;
 using APPManager.Download;

@@ -1,8 +1,6 @@
 using Gma.QrCodeNet.Encoding;
-using Gma.QrCodeNet.Encoding.DataEncodation;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
-using iTools.ModuleAPI;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -13,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using TCore;
 using PopupKeyboard;
 
 namespace APPManager.SystemManager

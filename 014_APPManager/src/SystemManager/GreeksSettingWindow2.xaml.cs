@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using TCoreAPI;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Primitives;
 using static I4Framework.Define;
 
 namespace APPManager.SystemManager

@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Navigation;
 using I4Framework;
 using System.Diagnostics;
-using I4Utils;
 using System.Net;
 using System.IO;
 using System.Management;

@@ -1,7 +1,5 @@
 using APPManager.Monitor;
 using APPManager.TWSE3;
-using CefSharp;
-using CefSharp.Wpf;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;

@@ -1,5 +1,3 @@
-using CefSharp.DevTools.Debugger;
-using FirmOrder;
 using I4Framework;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,5 +1,3 @@
-using CefSharp;
-using CefSharp.Wpf;
 using I4Framework;
 using static I4Framework.Define;
 using Microsoft.Win32;

@@ -1,5 +1,4 @@
 using I4Framework;
-using Model;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

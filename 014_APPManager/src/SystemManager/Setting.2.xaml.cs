@@ -1,4 +1,3 @@
-using ICSharpCode.AvalonEdit.Rendering;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Timers;

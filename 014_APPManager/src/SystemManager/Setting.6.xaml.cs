@@ -1,6 +1,5 @@
 using I4Framework;
 using static I4Framework.Define;
-using I4Utility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
