@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using APPManager.Download;
-using APPManager.Properties;
 using I4Framework;
 using I4Framework.Utilities;
 using Newtonsoft.Json;

@@ -8,12 +8,10 @@ using static I4Framework.Define;
 using System.Windows.Media.Effects;
 using System.Threading;
 using System.Diagnostics;
-using APPManager.Properties;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO;
-using APPManager.MCAppContainer;
 using TCMemberLoginAPILib;
 using APPManager.ModuleSystem;
 using System.Security.AccessControl;
@@ -28,7 +26,6 @@ using System.Windows.Controls.Primitives;
 using System.Threading;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
-using APPManager.Module;
 using System.Windows.Threading;
 namespace APPManager
 {

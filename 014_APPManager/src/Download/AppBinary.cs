@@ -19,7 +19,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using APPManager.Net;
 using static I4Framework.Define;
 using I4Framework.Serializable;
 

@@ -11,7 +11,6 @@ using I4Framework;
 using I4Framework.Serializable;
 using System.Windows;
 using System.Windows.Controls;
-using APPManager.Page;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using System.Xml.Serialization;

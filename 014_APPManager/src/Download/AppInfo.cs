@@ -12,7 +12,6 @@ using System.Net.Cache;
 using I4Framework;
 using System.Windows;
 using System.Windows.Controls;
-using APPManager.Page;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using System.IO.Compression;

@@ -13,7 +13,6 @@ using I4Framework.Serializable;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using APPManager.Page;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using System.Globalization;

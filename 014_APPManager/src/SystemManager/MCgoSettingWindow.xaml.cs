@@ -1,5 +1,4 @@
 using APPManager.Monitor;
-using APPManager.TWSE3;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;
