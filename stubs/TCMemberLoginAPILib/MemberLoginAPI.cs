@@ -39,6 +39,13 @@ namespace TCMemberLoginAPILib
             MEMBER_CONNECTED = 1,
         }
 
+        /// <summary>Codes of the service messages that answer a sign-in.</summary>
+        public enum ServiceMessage
+        {
+            LOGIN_FAILED = 0,
+            LOGIN_SUCCESSFUL = 1,
+        }
+
         public enum ReturnCodeDef
         {
             TCORE_NO_ERROR = 0,
@@ -60,14 +67,17 @@ namespace TCMemberLoginAPILib
         private string _systemName;
         private bool _isConnected;
 
-        /// <summary>Records where the code would connect and reports the connection.</summary>
+        /// <summary>
+        /// Records where the code would connect and reports the connection. The result is
+        /// positive on success (the launcher takes 0 and below as a failed connect).
+        /// </summary>
         public int Connect(string hostAddress, string systemName)
         {
             _hostAddress = hostAddress;
             _systemName = systemName;
             _isConnected = true;
             OnCommandMsg?.Invoke((int)MsgTypeDef.MSG_CONNECT_MESSAGE, (int)ConnectMessage.CONNECT_STATUS_CONNECTED, "");
-            return (int)ReturnCodeDef.TCORE_NO_ERROR;
+            return 1;
         }
 
         public void Disconnect()
@@ -90,6 +100,16 @@ namespace TCMemberLoginAPILib
         public void SignIn(string memberID)
         {
             OnMemberStatus?.Invoke(memberID, (int)MemberStatus.MEMBER_CONNECTED);
+        }
+
+        /// <summary>
+        /// A member's sign-in with the password's MD5 and encoding. No member service is here and
+        /// no password is checked or kept: the answer is always a failed sign-in (a service
+        /// message LOGIN_FAILED), so nobody is signed in through it.
+        /// </summary>
+        public void MemberLogin(string memberID, string passwordMD5, string passwordIce, int loginType, bool force, bool onlyLoginDCore)
+        {
+            OnCommandMsg?.Invoke((int)MsgTypeDef.MSG_SERVICE_MESSAGE, (int)ServiceMessage.LOGIN_FAILED, "");
         }
 
         /// <summary>Keeps a trade account for the member; the password is neither checked nor kept.</summary>
