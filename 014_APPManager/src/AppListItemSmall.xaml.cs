@@ -900,7 +900,7 @@ namespace APPManager {
 
                 // An app whose executable is running cannot be replaced. The row goes back to its
                 // idle buttons and the update is dropped.
-                if (MainContent.ProcessRunning(ExeFileName, appId, appName, true, force_to_close, AlertMode.Update)) {
+                if (MainContent.ProcessRunning(ExeFileName, appId, appName, true, force_to_close, (int)AlertMode.Update)) {
                     Func.SystemLogger(LogStatus.DEBUG, this, "[DoUpdate] appid=" + appId + " this app is running, cancel update");
 					btn_install.Visibility = Visibility.Hidden;
 					if (MainContent.CompareVersion(appVersion, appNewVersion)) {

@@ -25,7 +25,7 @@ namespace APPManager
         /// when none were found or all were closed. The caller uses true to mean "do not proceed".
         /// With actionType 1, a confirmed close also queues appId for launch.
         /// </summary>
-        public static bool ProcessRunning(string exeFullName, string appId, string appName, bool isAlert, bool isForce = false, int actionType = 1) // 1: start ; 2: stop
+        public static bool ProcessRunning(string exeFullName, string appId, string appName, bool isAlert = true, bool isForce = false, int actionType = 1) // 1: start ; 2: stop
         {
             try
             {

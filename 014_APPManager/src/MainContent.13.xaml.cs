@@ -253,6 +253,9 @@ namespace APPManager
                 }
                 switch (Group.ToString())
                 {
+                    case "I4_ShowAppStore":
+                        ShowAppStoreFromApp(MsgData.ToString());
+                        break;
                     case "UpdateAppCountText":
                         {
                             this.SetOverLayIcon((this.hash_update_app.Count + this.hash_update_system.Count).ToString());

@@ -20,7 +20,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.TConst;
 using WebModules;
 using PopupKeyboard;
 using System.Windows.Media;

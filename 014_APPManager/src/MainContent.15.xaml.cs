@@ -468,6 +468,8 @@ namespace APPManager
             switch (strTopic)
             {
                 case "TRADE.FIRSTNEEDCHANGE":
+                case "TRADE.WEAKEXPIRENEEDCHANGE":
+                case "TRADE.EXPIRENEEDCHANGE":
                     {
                         Action action = delegate()
                         {

@@ -138,7 +138,7 @@ namespace APPManager
         /// Resets the broker account password for the selected broker and investor. Failures are
         /// only logged.
         /// </summary>
-        private void ConnectionRedirectDo(ConnectionData connData)
+        private void ConnectionRedirectDo(SystemManager.ConnectionData connData)
         {
             try
             {

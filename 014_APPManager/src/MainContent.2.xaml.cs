@@ -21,7 +21,6 @@ using System.Xml.Linq;
 using ReadINI;
 using System.Windows.Controls;
 using System.Management;
-using TCoreAPI.Util;
 using System.Windows.Controls.Primitives;
 using System.Threading;
 using Gma.QrCodeNet.Encoding;

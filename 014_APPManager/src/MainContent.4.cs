@@ -664,7 +664,7 @@ namespace APPManager {
         /// Logs a notification to SystemMessageLog.txt, records pending app and system updates, and
         /// then, depending on the alert settings and the message type, shows a tray popup.
         /// </summary>
-        public void ShowSystemTrayMessage(string title, string info, string url, string appid, string appver,
+        public void ShowSystemTrayMessage(string title, string info, string url = "", string appid = "", string appver = "",
             bool newOnSale = false, int type = 0, int code = 0, string brokerName = "", string account = "", string msgDate = "", string msgTime = "", bool showPopMessage = true) {
             try {
                 System.Diagnostics.Trace.WriteLine("[ShowSystemTrayMessage] title=" + title + " info=" + info +

@@ -426,7 +426,7 @@ namespace APPManager
             }
         }
 
-        public void ShowWebPage(Window owner, string url, bool needRedirect, bool openInBrowser)
+        public void ShowWebPage(Window owner, string url, bool needRedirect = false, bool openInBrowser = false)
         {
             try
             {

@@ -61,7 +61,7 @@ namespace APPManager
                             }
                             if (DoNotShowMainWindow == "1")
                             {
-                                App.Current.MainWindow.Hide();
+                                Application.Current.MainWindow.Hide();
                             }
                         }
                         else
@@ -160,7 +160,7 @@ namespace APPManager
                                 LayoutSetting.self.LoadLayout(layout_name);
                                 if (DoNotShowMainWindow == "1")
                                 {
-                                    App.Current.MainWindow.Hide();
+                                    Application.Current.MainWindow.Hide();
                                 }
                             }
                         }
@@ -221,7 +221,7 @@ namespace APPManager
                         // can throw, so the window falls back to centering on screen.
                         if (MainContent.DoNotShowMainWindow != "1")
                         {
-                            downloadingWindow.Owner = App.Current.MainWindow;
+                            downloadingWindow.Owner = Application.Current.MainWindow;
                         }
                     }
                     catch (Exception)

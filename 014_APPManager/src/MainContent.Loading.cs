@@ -39,7 +39,7 @@ partial class MainContent : UserControl
 
         #region UpdateAppListFromJsonString
 
-        private void UpdateAppListFromJsonString(string data, bool isCache, string appListUrl)
+        private void UpdateAppListFromJsonString(string data, bool isCache, string appListUrl = "")
         {
             try
             {
@@ -198,10 +198,10 @@ partial class MainContent : UserControl
                             // "1.2" and beta "1.3" give "1.3" whenever CompareVersion2("1.3",
                             // "1.2") returns true.
                             string forceupdateVersion = forceReleaseVersion;
-                            if ((this.isReviewVersion)&&(!string.IsNullOrEmpty(forceBetaVersion)))
+                            if ((isReviewVersion)&&(!string.IsNullOrEmpty(forceBetaVersion)))
                             {
                                 if (string.IsNullOrEmpty(forceReleaseVersion)) forceupdateVersion = forceBetaVersion;
-                                if ((!string.IsNullOrEmpty(forceReleaseVersion)) && (this.CompareVersion2(forceBetaVersion, forceReleaseVersion)))
+                                if ((!string.IsNullOrEmpty(forceReleaseVersion)) && (CompareVersion2(forceBetaVersion, forceReleaseVersion)))
                                 {
                                     forceupdateVersion = forceBetaVersion;
                                 }
@@ -519,7 +519,7 @@ partial class MainContent : UserControl
 
                     // Category descriptions are rebuilt from this reply, so categories the server
                     // drops lose their text.
-                    if (this.hash_cate_des != null) this.hash_cate_des.Clear();
+                    if (hash_cate_des != null) hash_cate_des.Clear();
                     if (rootdict.ContainsKey("CATE"))
                     {
                         foreach (JToken item in rootdict["CATE"])
@@ -537,15 +537,15 @@ partial class MainContent : UserControl
                             // server text for all three cultures.
                             if (tmpret != "")
                             {
-                                this.hash_cate_des[cate + "en-US"] = tmpret;
-                                this.hash_cate_des[cate + "zh-CHT"] = tmpret;
-                                this.hash_cate_des[cate + "zh-CHS"] = tmpret;
+                                hash_cate_des[cate + "en-US"] = tmpret;
+                                hash_cate_des[cate + "zh-CHT"] = tmpret;
+                                hash_cate_des[cate + "zh-CHS"] = tmpret;
                             }
                             else
                             {
-                                this.hash_cate_des[cate + "en-US"] = desArray[0];
-                                this.hash_cate_des[cate + "zh-CHT"] = (desArray[1] == "") ? desArray[0] : desArray[1];
-                                this.hash_cate_des[cate + "zh-CHS"] = (desArray[2] == "") ? desArray[0] : desArray[2];
+                                hash_cate_des[cate + "en-US"] = desArray[0];
+                                hash_cate_des[cate + "zh-CHT"] = (desArray[1] == "") ? desArray[0] : desArray[1];
+                                hash_cate_des[cate + "zh-CHS"] = (desArray[2] == "") ? desArray[0] : desArray[2];
                             }
                         }
                         this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
@@ -787,7 +787,7 @@ partial class MainContent : UserControl
 
                                         string controllerVersion = this.hash_controllerVersion[appid].ToString();
                                         string localVersion = "";
-                                        string controllerFolderPath = this.controllerPath + appid + "\\";
+                                        string controllerFolderPath = controllerPath + appid + "\\";
 
                                         // A missing controller folder always triggers a download,
                                         // with the version check on.
@@ -808,7 +808,7 @@ partial class MainContent : UserControl
 
                                             // When an installed controller needs an update, the
                                             // download runs with CheckVersion off.
-                                            if (this.CompareVersion(controllerVersion, localVersion))
+                                            if (CompareVersion(controllerVersion, localVersion))
                                             {
                                                 needUpdate = true;
                                                 CheckVersion = false;

@@ -15,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
-using TCoreAPI.DLL;
 
 namespace APPManager
 {
@@ -902,7 +901,7 @@ namespace APPManager
                 {
                     try
                     {
-                        this.messageBoxContainer.msg_stackPanel.Children.Clear();
+                        messageBoxContainer.msg_stackPanel.Children.Clear();
 
                         if (announceWin != null)
                         {

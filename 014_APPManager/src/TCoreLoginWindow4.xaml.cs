@@ -1959,7 +1959,7 @@ namespace APPManager
 
                         string login_window_title = Func.GetResource("App.LoginWindowTitle", "").ToString();
                         if (login_window_title == "")
-                            MainContent.loginWin.Title = App.Current.MainWindow.Title;
+                            MainContent.loginWin.Title = Application.Current.MainWindow.Title;
                         else
                             MainContent.loginWin.Title = login_window_title + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "");
                         if (Common.SessionType == "SIM")
@@ -2011,7 +2011,7 @@ namespace APPManager
                         }
                         string login_window_title = Func.GetResource("App.LoginWindowTitle", "").ToString();
                         if (login_window_title == "")
-                            MainContent.loginWin.Title = App.Current.MainWindow.Title;
+                            MainContent.loginWin.Title = Application.Current.MainWindow.Title;
                         else
                             MainContent.loginWin.Title = login_window_title + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "");
                         MainContent.loginWin.Title += Func.GetResource("TCoreLogin.k048", "(SIM)").ToString();
