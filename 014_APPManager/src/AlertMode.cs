@@ -5,4 +5,28 @@ namespace APPManager
     {
         Update = 2,
     }
+
+    /// <summary>The kinds of RiskSettingProductSelectWindow (its showType).</summary>
+    public static class AccountWin_Type
+    {
+        public const int ChasingSetting = 3;
+    }
+
+    /// <summary>The command-message kinds of the quote client.</summary>
+    public enum CmdMsgType
+    {
+        COMMAND_TYPE_NETWORK_CONNECT_STATUS = 1,
+    }
+
+    /// <summary>The connection states a network-status message reports.</summary>
+    public enum ConnectStatus
+    {
+        CONNECT_STATUS_DISCONNECTED = 0,
+        CONNECT_STATUS_CONNECTED = 1,
+    }
+
+    /// <summary>The view model of the web-page window (it binds nothing).</summary>
+    public class MainViewModel
+    {
+    }
 }

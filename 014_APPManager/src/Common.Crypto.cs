@@ -16,6 +16,14 @@ namespace APPManager
         /// <summary>The file-encryption key of update.xml and the data files (hidden: empty).</summary>
         public static string cryptoKey = "";
 
+        /// <summary>
+        /// Would derive the file-encryption key from the program's folder; the key material is
+        /// hidden and not here, so no key is made and cryptoKey stays empty.
+        /// </summary>
+        public static void SetInit(string path)
+        {
+        }
+
         /// <summary>The launcher's pass code to the member server (hidden: empty).</summary>
         public static string pass_code = "";
 

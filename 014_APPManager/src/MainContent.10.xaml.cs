@@ -13,6 +13,7 @@ using System.Xml;
 
 using Xceed.Wpf.Toolkit;
 
+using APPManager.Helper;
 using I4Framework;
 
 namespace APPManager

@@ -348,7 +348,7 @@ namespace APPManager
         /// Layout entry for one app window. Defaults are position and size zero, status 1, and
         /// empty ids.
         /// </summary>
-        public class layout_appid
+        public partial class layout_appid
         {
             int _x = 0;
             int _y = 0;

@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
+using APPManager.Helper;
 using I4Framework;
 using System.Net;
 using System.Net.NetworkInformation;

@@ -515,7 +515,7 @@ partial class MainContent : UserControl
                 }
                 else
                 {
-                    rootdict = JsonConvert.DeserializeObject<Dictionary<string, JArray>>(json_appIdList);
+                    Dictionary<string, JArray> rootdict = JsonConvert.DeserializeObject<Dictionary<string, JArray>>(json_appIdList);
 
                     // Category descriptions are rebuilt from this reply, so categories the server
                     // drops lose their text.

@@ -61,11 +61,11 @@ namespace APPManager
 
         /// <summary>Apps whose processes count messages: 1 flag only, 2 flag with the count.</summary>
         private static Hashtable dict_appid_event = new Hashtable();
-        private static Dictionary<int, string> dict_pid_appid = new Dictionary<int, string>();
+        internal static Dictionary<int, string> dict_pid_appid = new Dictionary<int, string>();
         private static Dictionary<int, List<int>> dict_parent_child_process_id = new Dictionary<int, List<int>>();
         private static Dictionary<string, int> dict_appid_instance_limit = new Dictionary<string, int>();
         private static Dictionary<string, IntPtr> dict_app_uid_hwnd = new Dictionary<string, IntPtr>();
-        private static Dictionary<string, long> dict_symbol_tickSize = new Dictionary<string, long>();
+        private static Dictionary<string, string> dict_symbol_tickSize = new Dictionary<string, string>();
 
         private List<string> list_controller = new List<string>();
         private static List<string> list_applist_error_server = new List<string>();
@@ -97,6 +97,7 @@ namespace APPManager
         private static bool isFirstTimeLoadDefaultAppLayout = true;
         private static bool needLoadDefaultLayout = false;
         private static bool m_hasLoadedAppId = false;
+        private bool isFirstLoad = true;
 
         /// <summary>Signalled when the app list read from the cache or the server is applied.</summary>
         private static ManualResetEvent Done = new ManualResetEvent(false);
@@ -299,6 +300,22 @@ namespace APPManager
             page10 = new SystemManager.TradeAccountGroup();
             page11 = new SystemManager.WorkSpace();
             appStoreWin = new AppStoreWindow();
+
+            riskSetting = new SystemManager.RiskSetting();
+            slicedSetting = new SlicedSetting();
+            investGropuSetting = new InvestGroupSetting();
+            tradePreference = new TradePreference();
+            generalSetting = new SystemManager.GeneralSetting();
+            marketConvertSetting = new MarketConvertSetting();
+            positionTransfer = new SystemManager.PositionTransfer();
+            chasingSetting = new SystemManager.ChasingSetting();
+        }
+
+        /// <summary>What the launched app's environment is told about its own server.</summary>
+        public partial class layout_appid
+        {
+            public bool use_rest_api = false;
+            public string server_ip = "";
         }
     }
 }

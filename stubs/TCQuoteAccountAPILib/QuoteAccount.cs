@@ -92,7 +92,7 @@ namespace TCQuoteAccountAPILib
         public string QuoteGroup { get; set; }
         public string BrokerGroupName { get; set; }
         public string LoginID { get; set; }
-        public string MemoCode { get; set; }
+        public int MemoCode { get; set; }
         public int NeedPassword { get; set; }
         public int IsDefault { get; set; }
         public int IsBackup { get; set; }
