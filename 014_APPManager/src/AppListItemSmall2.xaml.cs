@@ -67,7 +67,7 @@ namespace APPManager
         /// Builds one list entry. The arguments describe the offered version; the installed
         /// version, if any, is read from AppInfo.xml in the app's folder.
         /// </summary>
-        public AppListItemSmall2(string appid, string appname, string appnewversion, string status_code, string cate, string force_update, string descrip, string updatedAt, string updateInfo)
+        public AppListItemSmall2(string appid, string appname, string appnewversion, string status_code, string cate, string force_update, string descrip = "", string updatedAt = "", string updateInfo = "")
         {
             InitializeComponent();
       

@@ -18,6 +18,16 @@ namespace APPManager
         }
     }
 
+    public partial class DialogWindow
+    {
+        /// <summary>DialogWindow types named after their layout.</summary>
+        public static class WindowType
+        {
+            /// <summary>A message (text3) with OK and Cancel.</summary>
+            public const int Three = 3;
+        }
+    }
+
     /// <summary>DialogWindow types named after the text they show.</summary>
     public static class DialogWindowResourceString
     {

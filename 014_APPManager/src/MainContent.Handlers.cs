@@ -130,12 +130,16 @@ namespace APPManager
             {
                 QuoteAPI.Connect(host, TCSystemName, "", 0);
                 TradeAPI.Connect(host, TCSystemName, "", 0);
-                QuoteAdvAPI.Connect(host, TCSystemName);
                 SystemManager.Setting.TradeAdvAPIConnect();
+                SystemManager.Setting.HookTradeAdvAPI();
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    page3?.HookClients();
+                    page10?.HookClients();
+                    positionTransfer?.TradeAPIConnect();
                     page3?.TradeAccountAPIConnect();
                     page4?.QuoteAccountAPIConnect();
+                    page4?.QuoteAdvAPIConnect();
                 }));
             }
             catch (Exception ex)

@@ -302,7 +302,7 @@ namespace APPManager
             appStoreWin = new AppStoreWindow();
 
             riskSetting = new SystemManager.RiskSetting();
-            slicedSetting = new SlicedSetting();
+            slicedSetting = new SlicedSetting(1);
             investGropuSetting = new InvestGroupSetting();
             tradePreference = new TradePreference();
             generalSetting = new SystemManager.GeneralSetting();

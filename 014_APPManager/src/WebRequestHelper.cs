@@ -90,6 +90,23 @@ namespace APPManager
             }
         }
 
+        /// <summary>The same request, handing the caller the response itself (a failure raises OnRequestFailedEvent).</summary>
+        public void Servlet(string data, string function, Action<HttpWebResponse> onResponse, bool checkTimeout = true)
+        {
+            Servlet(data, function, result =>
+            {
+                try
+                {
+                    onResponse((HttpWebResponse)((WebRequestState)result.AsyncState).request.EndGetResponse(result));
+                }
+                catch (Exception ex)
+                {
+                    Func.SystemLogger(LogStatus.ERROR, this, "[Servlet] " + function + " " + ex.Message);
+                    OnRequestFailedEvent?.Invoke(this, EventArgs.Empty);
+                }
+            }, checkTimeout);
+        }
+
         /// <summary>Stops the request under way, if any.</summary>
         public void AbortDownloading()
         {

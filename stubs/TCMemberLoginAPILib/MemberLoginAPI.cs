@@ -169,17 +169,17 @@ namespace TCMemberLoginAPILib
         }
 
         /// <summary>A published topic reaches every object that subscribed it.</summary>
-        public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
+        public void TopicPublish(string topic, int dest, string message, ref object log)
         {
             MemberLoginAPI[] subscribers;
             lock (TopicSubscribers)
                 subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<MemberLoginAPI>(set).ToArray() : new MemberLoginAPI[0];
             foreach (var subscriber in subscribers)
-                subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+                subscriber.OnSetTopic?.Invoke(topic, dest, message, ref log);
         }
 
         // COM lets a caller leave out "ref" on the last parameter; these take such calls.
-        public void TopicPublish(string topic, int lParam, string strParam, object pvParam) => TopicPublish(topic, lParam, strParam, ref pvParam);
+        public void TopicPublish(string topic, int dest, string message, object log) => TopicPublish(topic, dest, message, ref log);
         public void DoSomething(int funcType, int param1, string param2, object param3) => DoSomething(funcType, param1, param2, ref param3);
 
         /// <summary>Commands to the trading core (lock screen, explorer, DRM query, ...); none is answered here.</summary>

@@ -24,6 +24,12 @@ namespace TCQuoteAccountAPILib
         private readonly object _lock = new object();
         private readonly List<QuoteItem> _quotes = new List<QuoteItem>();
 
+        /// <summary>Starts the quote account agent on the pipe named; reports itself connected (type 2, code 1).</summary>
+        public void StartAP(string pipeName, string agentName)
+        {
+            OnCommandMsg?.Invoke(2, 1, "");
+        }
+
         public void Disconnect()
         {
             OnCommandMsg?.Invoke(2, 0, "");

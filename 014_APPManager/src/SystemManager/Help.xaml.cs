@@ -403,7 +403,7 @@ namespace APPManager.SystemManager
                     string inventorId = "";
                     string accountW = "";
 
-                    foreach (ConnectionWindow.ConnectionData connData in ConnectionWindow.connDatas_login)
+                    foreach (ConnectionData connData in ConnectionWindow.connDatas_login)
                     {
                         string xbroker = connData.SelectBrokerID;
                         if (string.IsNullOrEmpty(connData.SelectBrokerID)) xbroker = connData.BrokerID;
@@ -433,7 +433,7 @@ namespace APPManager.SystemManager
 
                     if (inventorId == "")
                     {
-                        foreach (ConnectionWindow.ConnectionData connData in ConnectionWindow.connDatas)
+                        foreach (ConnectionData connData in ConnectionWindow.connDatas)
                         {
                             string xbroker = connData.SelectBrokerID;
                             if (string.IsNullOrEmpty(connData.SelectBrokerID)) xbroker = connData.BrokerID;

@@ -259,8 +259,8 @@ namespace APPManager.SystemManager
             }
             // The panel is a shared instance. Because Closing is cancelled, this window and its
             // hold on that panel persist between shows.
-            border.Child = Main.MainContent.positionTransfer;
-            if (Main.MainContent.AppExtendedResources == "Dark")
+            border.Child = MainContent.positionTransfer;
+            if (MainContent.AppExtendedResources == "Dark")
             {
                 this.Style = I4Framework.Func.GetResource("BlackWindow") as Style;
             }

@@ -14,6 +14,7 @@ using TCoreAPI;
 using TCTradeAccountAPILib;
 using TCTradeAdvAPILib;
 using Newtonsoft.Json;
+using Formatting = Newtonsoft.Json.Formatting;
 using Newtonsoft.Json.Linq;
 
 
