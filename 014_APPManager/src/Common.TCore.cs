@@ -27,7 +27,7 @@ namespace APPManager
 
         /// <summary>The system names of the charting-suite editions (the AllMCSystemName setting, comma separated).</summary>
         public static List<string> all_mc_system_name => Func.GetAppGlobalPermanentData("AllMCSystemName", "")
-            .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
+            .Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
 
         public static TCTradeAccountAPILib.AccountItem Get_TCTradeAccountAPILib_AccountItem() => new TCTradeAccountAPILib.AccountItem();
         public static TCTradeAccountAPILib.BrokerItem Get_TCTradeAccountAPILib_BrokerItem() => new TCTradeAccountAPILib.BrokerItem();
@@ -57,7 +57,7 @@ namespace APPManager
         public static List<string> GetAppServiceKeyList()
         {
             string list = MainContent.memberAPI == null ? "" : MainContent.memberAPI.GetAppServiceKeyList("");
-            return (list ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).ToList();
+            return (list ?? "").Split(',').Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
         }
 
         /// <summary>Connects the trade settings client to the trading core.</summary>
