@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Navigation;
 using I4Framework;
 using System.Diagnostics;
-using I4Utils;
 using System.Net;
 using System.IO;
 using System.Management;
@@ -404,7 +403,7 @@ namespace APPManager.SystemManager
                     string inventorId = "";
                     string accountW = "";
 
-                    foreach (ConnectionWindow.ConnectionData connData in ConnectionWindow.connDatas_login)
+                    foreach (ConnectionData connData in ConnectionWindow.connDatas_login)
                     {
                         string xbroker = connData.SelectBrokerID;
                         if (string.IsNullOrEmpty(connData.SelectBrokerID)) xbroker = connData.BrokerID;
@@ -434,7 +433,7 @@ namespace APPManager.SystemManager
 
                     if (inventorId == "")
                     {
-                        foreach (ConnectionWindow.ConnectionData connData in ConnectionWindow.connDatas)
+                        foreach (ConnectionData connData in ConnectionWindow.connDatas)
                         {
                             string xbroker = connData.SelectBrokerID;
                             if (string.IsNullOrEmpty(connData.SelectBrokerID)) xbroker = connData.BrokerID;
