@@ -103,13 +103,15 @@ namespace TCMemberLoginAPILib
         }
 
         /// <summary>
-        /// A member's sign-in with the password's MD5 and encoding. No member service is here and
-        /// no password is checked or kept: the answer is always a failed sign-in (a service
-        /// message LOGIN_FAILED), so nobody is signed in through it.
+        /// A member's sign-in with the password's MD5 and encoding. No member service is here: the
+        /// member is signed in as the ID handed, with no password checked or kept (a service
+        /// message LOGIN_SUCCESSFUL, then MEMBER_CONNECTED). It grants no app service key and no
+        /// membership, so every key and expiry check behind the sign-in stays in force.
         /// </summary>
         public void MemberLogin(string memberID, string passwordMD5, string passwordIce, int loginType, bool force, bool onlyLoginDCore)
         {
-            OnCommandMsg?.Invoke((int)MsgTypeDef.MSG_SERVICE_MESSAGE, (int)ServiceMessage.LOGIN_FAILED, "");
+            OnCommandMsg?.Invoke((int)MsgTypeDef.MSG_SERVICE_MESSAGE, (int)ServiceMessage.LOGIN_SUCCESSFUL, "");
+            SignIn(memberID);
         }
 
         /// <summary>Keeps a trade account for the member; the password is neither checked nor kept.</summary>
