@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using OrderTicket.Views;
 using Prism.Commands;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Define;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;

@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using OrderTicket.ViewModels;
-using Puzzle.Framework.Config;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Constant;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
@@ -122,14 +120,14 @@ namespace OrderTicket.Views
                                             if (eventPlatformArgs.Args is SymbolInfoBase symbolInfo)
                                             {
                                                 //Отправляем в np окно 
-                                                var results = this.mdiWindow.AddTab(symbolInfo, "", true);
+                                                this.mdiWindow.AddTab(symbolInfo, "", true);
                                             }
                                             else if (eventPlatformArgs.Args is List<SymbolInfoBase> symbolInfos)
                                             {
                                                 for (int i = 0; i < symbolInfos.Count; i++)
                                                 {
                                                     //Отправляем в np окно 
-                                                    var results = this.mdiWindow.AddTab(symbolInfos[i], "", true);
+                                                    this.mdiWindow.AddTab(symbolInfos[i], "", true);
                                                 }
                                             }
                                         }
@@ -174,7 +172,7 @@ namespace OrderTicket.Views
                                                     else
                                                     {
                                                         //Отправляем в nonepage окно 
-                                                        var results = this.mdiWindow.AddTab(symbolInfos[i], "", true);
+                                                        this.mdiWindow.AddTab(symbolInfos[i], "", true);
                                                     }
                                                 }
                                             }
@@ -206,7 +204,7 @@ namespace OrderTicket.Views
                                             {
                                                 try
                                                 {
-                                                    var results = this.mdiWindow.AddMdiChild(symbolLookupData, "");
+                                                    this.mdiWindow.AddMdiChild(symbolLookupData, "");
                                                 }
                                                 catch (Exception ex)
                                                 {
@@ -237,7 +235,7 @@ namespace OrderTicket.Views
                                                 }
                                                 else
                                                 {
-                                                    var results = this.mdiWindow.AddMdiChild(symbolInfos[i], "");
+                                                    this.mdiWindow.AddMdiChild(symbolInfos[i], "");
                                                 }
                                             }
                                         }
