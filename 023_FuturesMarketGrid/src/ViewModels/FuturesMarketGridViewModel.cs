@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Constant;
 using System.Diagnostics;
 using System.Windows.Data;
 using System.Threading;
@@ -163,7 +162,7 @@ namespace FuturesMarketGrid.ViewModels
                 if (string.IsNullOrEmpty(acct)) return;
                 if (!string.IsNullOrEmpty(symbol))
                 {
-                    if (BSType == (int)OrderConst.BuySellType.Buy)
+                    if (BSType == (int)Puzzle.Predefine.Domains.Services.Order.BSType.Buy)
                     {
                         if (!dict_workingBuyQty.ContainsKey(acct))
                         {
@@ -172,7 +171,7 @@ namespace FuturesMarketGrid.ViewModels
                         }
                         dict_workingBuyQty[acct][symbol] = workingQty;
                     }
-                    else if (BSType == (int)OrderConst.BuySellType.Sell)
+                    else if (BSType == (int)Puzzle.Predefine.Domains.Services.Order.BSType.Sell)
                     {
                         if (!dict_workingSellQty.ContainsKey(acct))
                         {

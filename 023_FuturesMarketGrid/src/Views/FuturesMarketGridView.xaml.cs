@@ -10,10 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Common.Service.Quote;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Env;
-using Puzzle.Predefine.Domains.Events;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
@@ -514,7 +511,7 @@ namespace FuturesMarketGrid.Views
                             // Any other column publishes the symbol on the select-symbol channel,
                             // so linked widgets can follow it.
                             var symbol = this.viewModel.symbolInfoService.GetSymbolInfo(_qSelectposData.Symbol);
-                            var args = new EventPlatformArgs(this);
+                            var args = new EventPlatformArgs(this, Guid.Empty);
                             args.Args = symbol;
                             eventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.ChangeSymbol).Publish(args);
                         }
