@@ -2,14 +2,12 @@ using I4Framework;
 using static I4Framework.Define;
 using Prism.Modularity;
 using Prism.Mvvm;
-using Puzzle.I4ServiceLocator;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Interfaces.Services.Keyboard;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Risk;
 using Puzzle.Predefine.Enum;
+using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
@@ -57,7 +55,7 @@ namespace StockQuote.Views
 
             m_objOrderService.OnPosition += OrderService_OnPosition;
 
-            m_objOrderService.OnPositionRemove -= OnPositionRemove;
+            m_objOrderService.OnPositionRemove += OnPositionRemove;
 
             // 初始死料
             m_objOrderService.QueryWorkingOrderQty("");
@@ -80,8 +78,13 @@ namespace StockQuote.Views
             try
             {
                 // Each line of the file is "current header,new header". Lines without a comma are
-                // ignored, and only the first menu item whose header matches is renamed.
+                // ignored, and only the first menu item whose header matches is renamed. The file is
+                // the workspace menu's ("ControlName,title" lines): the items that open a widget carry
+                // that widget's ControlName and take the menu's title for it. As 024 and 042 do, the
+                // culture's copy is preferred and the one beside the program is the fallback.
                 string strFilePath = Prop.AppCulturePath  +  "widget_menu.txt";
+                if (!System.IO.File.Exists(strFilePath))
+                    strFilePath = Prop.AppRootPath + "widget_menu.txt";
                 if (System.IO.File.Exists(strFilePath))
                 {
                     ContextMenu menu = Resources["DataGridRightButtonMenu"] as ContextMenu;
@@ -770,7 +773,7 @@ namespace StockQuote.Views
                     {
                         //显示时间与成交
                         SymbolInfoBase symbolInfo = m_objSymbolInfoService.GetSymbolInfo(model.Contract);
-                        EventPlatformArgs eventPlagformArgs = new EventPlatformArgs(this)
+                        EventPlatformArgs eventPlagformArgs = new EventPlatformArgs(this, Guid.Empty)
                         {
                             Args = symbolInfo
                         };
