@@ -67,6 +67,9 @@ namespace Master2
             moduleCatalog.AddModule<MenuCenter.MenuCenterModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
+            moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
+            moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
+            moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
