@@ -1,5 +1,3 @@
-using CefSharp;
-using CefSharp.Wpf;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using I4Framework;
@@ -22,7 +20,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.TConst;
 using WebModules;
 using PopupKeyboard;
 using System.Windows.Media;

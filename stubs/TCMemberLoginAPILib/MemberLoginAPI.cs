@@ -39,6 +39,13 @@ namespace TCMemberLoginAPILib
             MEMBER_CONNECTED = 1,
         }
 
+        /// <summary>Codes of the service messages that answer a sign-in.</summary>
+        public enum ServiceMessage
+        {
+            LOGIN_FAILED = 0,
+            LOGIN_SUCCESSFUL = 1,
+        }
+
         public enum ReturnCodeDef
         {
             TCORE_NO_ERROR = 0,
@@ -60,14 +67,17 @@ namespace TCMemberLoginAPILib
         private string _systemName;
         private bool _isConnected;
 
-        /// <summary>Records where the code would connect and reports the connection.</summary>
+        /// <summary>
+        /// Records where the code would connect and reports the connection. The result is
+        /// positive on success (the launcher takes 0 and below as a failed connect).
+        /// </summary>
         public int Connect(string hostAddress, string systemName)
         {
             _hostAddress = hostAddress;
             _systemName = systemName;
             _isConnected = true;
             OnCommandMsg?.Invoke((int)MsgTypeDef.MSG_CONNECT_MESSAGE, (int)ConnectMessage.CONNECT_STATUS_CONNECTED, "");
-            return (int)ReturnCodeDef.TCORE_NO_ERROR;
+            return 1;
         }
 
         public void Disconnect()
@@ -90,6 +100,18 @@ namespace TCMemberLoginAPILib
         public void SignIn(string memberID)
         {
             OnMemberStatus?.Invoke(memberID, (int)MemberStatus.MEMBER_CONNECTED);
+        }
+
+        /// <summary>
+        /// A member's sign-in with the password's MD5 and encoding. No member service is here: the
+        /// member is signed in as the ID handed, with no password checked or kept (a service
+        /// message LOGIN_SUCCESSFUL, then MEMBER_CONNECTED). It grants no app service key and no
+        /// membership, so every key and expiry check behind the sign-in stays in force.
+        /// </summary>
+        public void MemberLogin(string memberID, string passwordMD5, string passwordIce, int loginType, bool force, bool onlyLoginDCore)
+        {
+            OnCommandMsg?.Invoke((int)MsgTypeDef.MSG_SERVICE_MESSAGE, (int)ServiceMessage.LOGIN_SUCCESSFUL, "");
+            SignIn(memberID);
         }
 
         /// <summary>Keeps a trade account for the member; the password is neither checked nor kept.</summary>
@@ -149,17 +171,17 @@ namespace TCMemberLoginAPILib
         }
 
         /// <summary>A published topic reaches every object that subscribed it.</summary>
-        public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
+        public void TopicPublish(string topic, int dest, string message, ref object log)
         {
             MemberLoginAPI[] subscribers;
             lock (TopicSubscribers)
                 subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<MemberLoginAPI>(set).ToArray() : new MemberLoginAPI[0];
             foreach (var subscriber in subscribers)
-                subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+                subscriber.OnSetTopic?.Invoke(topic, dest, message, ref log);
         }
 
         // COM lets a caller leave out "ref" on the last parameter; these take such calls.
-        public void TopicPublish(string topic, int lParam, string strParam, object pvParam) => TopicPublish(topic, lParam, strParam, ref pvParam);
+        public void TopicPublish(string topic, int dest, string message, object log) => TopicPublish(topic, dest, message, ref log);
         public void DoSomething(int funcType, int param1, string param2, object param3) => DoSomething(funcType, param1, param2, ref param3);
 
         /// <summary>Commands to the trading core (lock screen, explorer, DRM query, ...); none is answered here.</summary>

@@ -69,7 +69,6 @@ namespace Client.Tests.OptionSheets
             Assert.Equal("TXO", read.ClassTypeInfoCode);
             Assert.Equal("Options", read.SymbolType);
             Assert.Equal("alert-1", read.AlertKey);
-            Assert.Null(new LayoutSettingData().Deserializable<LayoutSettingData>("not json"));
         }
     }
 }

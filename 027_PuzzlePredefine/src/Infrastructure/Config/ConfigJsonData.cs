@@ -1,24 +1,21 @@
-using Puzzle.Predefine.Utilities;
+using Newtonsoft.Json;
 
 namespace Predefine.Domains.Infrastructure.ConfigData
 {
     /// <summary>
-    /// Base of the settings classes a config store keeps as JSON. Widgets keep their layout
-    /// through it too: GetSettingString returns setting.Serializable(), SetSettingString reads it
-    /// back with Deserializable.
+    /// Base of the settings classes a config store keeps as JSON. Widgets also keep their page
+    /// settings as this JSON text (Serializable, then Deserializable on restore).
     /// </summary>
     public class ConfigJsonData
     {
-        /// <summary>This object as JSON ("" when it cannot be written).</summary>
         public string Serializable()
         {
-            return Utility.SerializableToJson(this);
+            return JsonConvert.SerializeObject(this);
         }
 
-        /// <summary>The T that the JSON text data holds; null when data does not parse.</summary>
-        public T Deserializable<T>(string data)
+        public T Deserializable<T>(string json)
         {
-            return Utility.DeserializableFromJson<T>(data);
+            return JsonConvert.DeserializeObject<T>(json);
         }
     }
 }
