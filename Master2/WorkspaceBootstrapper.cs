@@ -11,6 +11,7 @@ using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Culture;
 using Puzzle.Predefine.Interfaces.Infrastructure.Style;
 using Puzzle.Predefine.Interfaces.Services;
+using Puzzle.Predefine.Interfaces.Services.Order;
 using Unity;
 
 namespace Master2
@@ -51,8 +52,14 @@ namespace Master2
             containerRegistry.RegisterSingleton<IStyleManager, Puzzle.Infrastructure.StyleManager>();
 
             // Services that parts implement and no module registers: a service part adds its line
-            // here as it comes into the build (and its project to Master2.csproj), e.g. 030's
-            // IOrderServiceFactory and IAccountService.
+            // here as it comes into the build (and its project to Master2.csproj).
+            // 030: the factory's default order service is also the account service; Initialize
+            // creates its trade clients, which connect on I4_SystemReady.
+            var orderServiceFactory = new TCoreOrderService.TCoreOrderServiceFactory();
+            var orderService = orderServiceFactory.FetchOrderService();
+            orderService.Initialize();
+            containerRegistry.RegisterInstance<IOrderServiceFactory>(orderServiceFactory);
+            containerRegistry.RegisterInstance((IAccountService)orderService);
         }
 
         /// <summary>

@@ -8,13 +8,9 @@ using System.Windows;
 
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Interfaces;
-using Puzzle.Predefine.DeviceInterfaces;
-using Puzzle.Predefine.Domains.Services.Setting;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum.Services.Order;
-using Puzzle.Predefine.Domains.Configuration;
-using Puzzle.Predefine.Domains.Services.User;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Quote;
 using TCoreAPI;

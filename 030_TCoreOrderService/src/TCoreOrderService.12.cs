@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Events.HsvcOrder;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Utilities;
 using System;

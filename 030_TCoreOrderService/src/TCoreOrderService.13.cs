@@ -1,9 +1,7 @@
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Constants;
 using I4Framework;
-using Puzzle.Predefine.Domains.Events;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Risk;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces;

@@ -13,8 +13,6 @@ using System.Threading.Tasks;
 using TCoreAPI;
 using I4Framework;
 using static I4Framework.Define;
-using PrismFramework.Services.Model;
-using PrismFramework.Prism.Common.Constants;
 
 namespace TCoreOrderService
 {

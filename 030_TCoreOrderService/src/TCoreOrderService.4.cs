@@ -5,16 +5,12 @@ using System.Linq;
 using System.Threading;
 using TCoreAPI;
 using TCTradeWrapperAPILib;
-using Puzzle.Predefine.Definitions;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.I4FrameworkLib;
-using Puzzle.Predefine.Converters;
-using Puzzle.Predefine.Infrastructures;
 
 namespace TCoreOrderService
 {

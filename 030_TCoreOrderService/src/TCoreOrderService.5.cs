@@ -14,8 +14,8 @@ using System.Windows.Threading;
 using System.Linq;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Domains.TradeAccount;
 using Puzzle.Predefine.Enum;
+using IniFile = TCoreAPI.Util;
 
 namespace TCoreOrderService
 {

@@ -1,30 +1,10 @@
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
-using Puzzle.Predefine.Domains.Common;
-using Puzzle.Predefine.Domains.Components.Virtual;
-using Puzzle.Predefine.Domains.Core;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.Services.Order.Base;
-using Puzzle.Predefine.Domains.Services.Order.Extend;
-using Puzzle.Predefine.Domains.Services.TradeReport;
-using Puzzle.Predefine.Domains.Services.Trends;
-using Puzzle.Predefine.Domains.Trade.Centrum;
-using Puzzle.Predefine.Event.Bus;
-using Puzzle.Predefine.Event.Connectivity;
-using Puzzle.Predefine.Event.MarketData;
-using Puzzle.Predefine.Event.Order;
-using Puzzle.Predefine.Event.TradeReport;
-using Puzzle.Predefine.Extensions.Application;
-using Puzzle.Predefine.Helpers.Basic;
-using Puzzle.Predefine.Helpers.Download;
-using Puzzle.Predefine.Interfaces.Network;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Interfaces.Services.TradeReport;
-using Puzzle.Predefine.Interfaces.Services.Trends;
+using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Utilities;
-using Puzzle.Predefine.Validation;
-using Puzzle.Predefine.Validation.Extension;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -751,7 +731,7 @@ namespace TCoreOrderService
                                     {
                                         // A value that does not parse as a 64-bit integer throws
                                         // here, and the outer catch then drops the whole batch.
-                                        long marketPrice = (long)Convert.ToInt64(strMarketPrice);
+                                        long marketPrice = (long)System.Convert.ToInt64(strMarketPrice);
                                         if (marketPrice == long.MinValue)
                                         {
                                             position.MarketPriceString = "-";
@@ -1057,7 +1037,7 @@ namespace TCoreOrderService
             {
                 // The exception is logged with the service's short id. Whatever was read before
                 // the failure is not queued.
-                this._logManager.Error($"[{this._shortID}] TCoreOrderService OnPositionUpdate exception {ex.ToString()}");
+                _logManager.Error($"[{this._shortID}] TCoreOrderService OnPositionUpdate exception {ex.ToString()}");
             }
         }
     }

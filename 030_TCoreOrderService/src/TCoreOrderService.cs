@@ -25,7 +25,7 @@ using CommonServiceLocator;
 using Puzzle.Interfaces.Infrastructure;
 
 using TCoreAPI;
-using TCoreAPI.Util;
+using static TCoreAPI.Util;
 
 using Puzzle.Predefine.Enum;
 
@@ -606,6 +606,8 @@ namespace TCoreOrderService
 
             platform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.CanOpenVolumeUpdate);
             eventPlatformDictionary.Add(EventPlatformChannelEnum.CanOpenVolumeUpdate, platform);
+            platform = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SummaryPositionGreeksUpdate);
+            eventPlatformDictionary.Add(EventPlatformChannelEnum.SummaryPositionGreeksUpdate, platform);
 
             var silentMode = EventPlatformFactory.FetchEventPlatform(EventPlatformChannelEnum.SilentMode);
             eventPlatformDictionary.Add(EventPlatformChannelEnum.SilentMode, silentMode);

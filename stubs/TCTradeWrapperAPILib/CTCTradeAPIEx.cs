@@ -73,8 +73,9 @@ namespace TCTradeWrapperAPILib
         }
 
         /// <summary>
-        /// Takes a NOPStock or NOPFutOpt, keeps it as a placed report and returns 0; anything
-        /// else is refused with -1.
+        /// Takes a NOPStock or NOPFutOpt, keeps it as a placed report and returns 1 (the callers
+        /// take 1 as sent and a negative code as refused). Refused: a quantity below 1 (-24), an
+        /// account that no account data handed in names (-13); anything else with -1.
         /// </summary>
         public int NewOrder2(int funcCode, object order)
         {
@@ -99,8 +100,11 @@ namespace TCTradeWrapperAPILib
             {
                 return -1;
             }
+            if (report.OrderQty < 1) return -24;
+            if (!HasAccount(report.BrokerID, report.Account)) return -13;
             report.OriginalQty = report.OrderQty;
             report.LeavesQty = report.OrderQty;
+            report.Items["SendQty"] = report.OrderQty.ToString(CultureInfo.InvariantCulture);
             lock (_lock)
             {
                 report.ReportID = (++_nextReportId).ToString(CultureInfo.InvariantCulture);
@@ -110,7 +114,20 @@ namespace TCTradeWrapperAPILib
                 _reportById[report.ReportID] = report;
             }
             OnExecutionReport?.Invoke(report.ReportID);
-            return 0;
+            return 1;
+        }
+
+        /// <summary>Whether an account or account group handed in (types 1 and 0x1f) is the broker's account.</summary>
+        private bool HasAccount(string brokerID, string account)
+        {
+            lock (_lock)
+            {
+                foreach (int type in new[] { (int)ADI_ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT, (int)ADI_ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT_GROUP })
+                    if (_accountData.TryGetValue(type, out var items))
+                        foreach (var kv in items)
+                            if (kv.Value is ADIAccount a && a.BrokerID == brokerID && a.Account == account) return true;
+            }
+            return false;
         }
 
         /// <summary>Cancels a report that still has quantity left; -1 for one unknown or done.</summary>

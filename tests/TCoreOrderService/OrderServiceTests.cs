@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Client.Tests.I4Framework;
+using CommonServiceLocator;
+using Puzzle.Infrastructure;
+using Puzzle.Infrastructure.EventPlatform.Akka;
+using Puzzle.Interfaces.Infrastructure;
+using Puzzle.Predefine.Domains.Services.Order;
+using Puzzle.Predefine.Enum.Services.Order;
+using Puzzle.Predefine.Interfaces;
+using Puzzle.Predefine.Interfaces.Services;
+using Puzzle.Predefine.Interfaces.Services.Order;
+using TCoreOrderService;
+using TCTradeWrapperAPILib;
+using Xunit;
+
+namespace Client.Tests.TCoreOrderService
+{
+    /// <summary>
+    /// The order service as the workspace start makes it (the factory's default service,
+    /// initialized, connected on I4_SystemReady) over the trade client stand-in, which the tests
+    /// feed with an account as the server would.
+    /// SendOrder's own steps (DoSendOrder's market-order prompt, NewOrder's error dialog) and the
+    /// account list (FetchTradingAccount's resource lookup) name System.Windows.Application in
+    /// their bodies, which Mono cannot compile: the order tests build the request with the
+    /// service's GenTCoreNOPFutOpt and hand it to the client as NewOrder does.
+    /// </summary>
+    [Collection("I4Framework")]
+    public class OrderServiceTests
+    {
+        private const string Future = "TC.F.TWF.FITX.202406";
+
+        private static readonly object Gate = new object();
+        private static IOrderService service;
+        private static CTCTradeAPIEx tradeApi;
+
+        /// <summary>The service, connected, with account B1-A1; made once, as the factory keeps one per name.</summary>
+        private static IOrderService Service()
+        {
+            lock (Gate)
+            {
+                if (service == null)
+                {
+                    var services = new Dictionary<Type, object>
+                    {
+                        { typeof(IGobalSetting), new GobalSetting() },
+                        { typeof(ICommonLogsFactory), new CommonLogsFactory() },
+                        { typeof(IEventPlatformFactory), new EventPlatformFactory() },
+                        { typeof(IDedicatedEventServiceFactory), new AkkaDedicatedEventServiceFactory() },
+                    };
+                    ServiceLocator.SetLocatorProvider(() => new Locator(services));
+                    var connected = new ManualResetEventSlim();
+                    service = new TCoreOrderServiceFactory().FetchOrderService();
+                    service.OnInitialized = ok => connected.Set();
+                    service.Initialize();
+                    tradeApi = (CTCTradeAPIEx)Member("_tradeApi").GetValue(service);
+                    global::I4Framework.Func.SendMessage(typeof(OrderServiceTests), global::I4Framework.Define.MessageType.Framework, null, "I4_SystemReady");
+                    Assert.True(connected.Wait(10000), "not connected");
+                    tradeApi.PushAccountData(1, "", new ADIAccount { BrokerID = "B1", Account = "A1", AccountName = "Lin", AccountType = "F", OrderExchange = "TWF" });
+                }
+                return service;
+            }
+        }
+
+        private static FieldInfo Member(string name)
+        {
+            return typeof(global::TCoreOrderService.TCoreOrderService).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+        }
+
+        /// <summary>The request the service makes of an order and its answer from the trade client.</summary>
+        private static int Send(OrderData order)
+        {
+            object request = typeof(global::TCoreOrderService.TCoreOrderService)
+                .GetMethod("GenTCoreNOPFutOpt", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(Service(), new object[] { order, "" });
+            return tradeApi.NewOrder2(9, request);
+        }
+
+        private static OrderData Order(string account, int qty)
+        {
+            return new OrderData
+            {
+                OrderAction = OrderAction.NewOrder,
+                BrokerId = "B1",
+                AccountId = account,
+                Exchange = "TWF",
+                Symbol = Future,
+                BSType = BSType.Sell,
+                OrderType = OrderType.LIMIT,
+                TimeInForce = TimeInForce.IOC,
+                DisplayPrice = "17250.5",
+                OrderQty = qty,
+            };
+        }
+
+        [Fact]
+        public void AnOrderReachesTheTradeClientAsGivenAndItsReportComesBackToTheSubscriber()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                var reported = new ManualResetEventSlim();
+                ExecutionReport got = null;
+                orders.OnExecutionReport = (report, txid, isLast) => { got = report; reported.Set(); };
+
+                Assert.Equal(1, Send(Order("A1", 3)));
+
+                Assert.True(reported.Wait(10000), "no report");
+                var sent = new RPTExecutionReport();
+                Assert.Equal(1, tradeApi.GetReportData(0, got.ReportID, sent));
+                Assert.Equal(2, sent.Side);
+                Assert.Equal(172505000000000L, sent.Price);
+                Assert.Equal(3, sent.OrderQty);
+                Assert.Equal((int)OrderType.LIMIT, sent.OrderType);
+                Assert.Equal(1, sent.TimeInForce);
+                Assert.Equal(Future, got.Symbol);
+                Assert.Equal(BSType.Sell, got.BSType);
+                Assert.Equal(3, got.LeavesQty);
+                Assert.Equal(OrderState.Pending, got.OrderState);
+            }
+        }
+
+        [Fact]
+        public void AnOrderForAnUnknownAccountOrOfNoQuantityIsRefusedAndNothingIsReported()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                var reports = new List<ExecutionReport>();
+                orders.OnExecutionReport = (report, txid, isLast) => { lock (reports) reports.Add(report); };
+
+                // NewOrder takes 1 as sent; any other answer is logged and shown as the text of
+                // its code (Util.GetNewOrderErrorMsg), and no report follows.
+                Assert.Equal(-13, Send(Order("Z9", 3)));
+                Assert.Equal(-24, Send(Order("A1", 0)));
+
+                Thread.Sleep(500);
+                lock (reports) Assert.Empty(reports);
+            }
+        }
+
+        [Fact]
+        public void PortfoliosReadBackFromTheIniFileTheyWereSavedTo()
+        {
+            using (var folder = new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                string saved = folder.Root + Path.DirectorySeparatorChar;
+                global::I4Framework.Prop.AppManagerPath = saved;
+                try
+                {
+                    // As the launcher's investment-group window saves a group and tells of it.
+                    string file = saved + "InvestGroupSetting.ini";
+                    global::TCoreAPI.Util.WriteString("ALL", "Name", "ALL", file);
+                    global::TCoreAPI.Util.WriteString("g1", "Name", "Hedge", file);
+                    global::TCoreAPI.Util.WriteString("g1", "Description", "index hedge", file);
+                    global::TCoreAPI.Util.WriteString("g1", "Account", "B1-A1;B1-Z9;", file);
+                    global::TCoreAPI.Util.WriteString("g1", "ProductSymbol", "TC.F.TWF.FITX.HOT;TC.O.TWF.TXO;", file);
+                    var updated = new ManualResetEventSlim();
+                    orders.OnPortfolioUpdate = list => updated.Set();
+                    object none = null;
+                    new CTCTradeAPIEx().TopicPublish("InvestGroupSettingChange", 0, "", ref none);
+                    Assert.True(updated.Wait(10000), "no portfolio update");
+
+                    List<Portfolio> portfolios = null;
+                    orders.QueryPortfolio("t1", list => portfolios = list);
+
+                    Assert.Equal(new[] { Portfolio.ALLSection, "g1" }, portfolios.Select(p => p.Section));
+                    Portfolio group = portfolios[1];
+                    Assert.Equal("index hedge", group.Description);
+                    Assert.Equal(new[] { "A1" }, group.Accounts.Select(a => a.AccountId));
+                    Assert.Equal(new[] { "TC.F.TWF.FITX.HOT", "TC.O.TWF.TXO" }, group.Products);
+                }
+                finally
+                {
+                    global::I4Framework.Prop.AppManagerPath = null;
+                }
+            }
+        }
+    }
+
+    /// <summary>ServiceLocator.Current over a fixed set of services.</summary>
+    internal sealed class Locator : ServiceLocatorImplBase
+    {
+        private readonly Dictionary<Type, object> services;
+
+        public Locator(Dictionary<Type, object> services)
+        {
+            this.services = services;
+        }
+
+        protected override object DoGetInstance(Type serviceType, string key)
+        {
+            return services[serviceType];
+        }
+
+        protected override IEnumerable<object> DoGetAllInstances(Type serviceType)
+        {
+            return new[] { services[serviceType] };
+        }
+    }
+}
