@@ -72,8 +72,14 @@ namespace Master2
         protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
         {
             moduleCatalog.AddModule<MenuCenter.MenuCenterModule>();
+            moduleCatalog.AddModule<TCoreQuoteService.TCoreQuoteServiceModule>();
+            moduleCatalog.AddModule<RTDService.RTDServiceModule>();
+            moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
+            moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
+            moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
+            moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();

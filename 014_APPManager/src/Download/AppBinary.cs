@@ -15,12 +15,10 @@ using System.Text;
 using System.Xml;
 using System.Windows;
 using System.Windows.Controls;
-using ICSharpCode.AvalonEdit.CodeCompletion;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using APPManager.Net;
 using static I4Framework.Define;
 using I4Framework.Serializable;
 
