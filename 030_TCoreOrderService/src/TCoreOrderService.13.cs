@@ -624,7 +624,7 @@ namespace TCoreOrderService
                                         // would lose that final zero update.
                                         removedKeys.Add(symbol); //約定：退單交易中true + LeavesQty=0 的回報，要在WorkingOrderQty事件也會update鍵值為0的symbol，讓上層拿掉持倉(之後若有改動，需要測試此回報的處理)
                                     }
-                                    p.OnWorgingOrderQty?.Invoke(symbol, exchange, accountID, side, qty);
+                                    p.OnWorgingOrderQty?.Invoke(accountID, exchange, symbol, side, qty);
                                 }
                             }
                             else
@@ -632,7 +632,7 @@ namespace TCoreOrderService
                                 isAccountChanged = true;
                                 var qty = dicSymbol2LeavesQty[symbol];
                                 p._dctFireLeavesQty[key].Add(symbol, qty);
-                                p.OnWorgingOrderQty?.Invoke(symbol, exchange, accountID, side, qty);
+                                p.OnWorgingOrderQty?.Invoke(accountID, exchange, symbol, side, qty);
                             }
                         }
                     }
@@ -646,7 +646,7 @@ namespace TCoreOrderService
                         {
                             var qty = dicSymbol2LeavesQty[symbol];
                             newDct.Add(symbol, qty);
-                            p.OnWorgingOrderQty?.Invoke(symbol, exchange, accountID, side, qty);
+                            p.OnWorgingOrderQty?.Invoke(accountID, exchange, symbol, side, qty);
                         }
                     }
 
@@ -665,7 +665,7 @@ namespace TCoreOrderService
                         }
                         // An empty symbol carries the account-level total for this key, for
                         // example symbols with 3 and 2 working lots give ttl_sum 5.
-                        p.OnWorgingOrderQty?.Invoke("", exchange, accountID, side, ttl_sum);
+                        p.OnWorgingOrderQty?.Invoke(accountID, exchange, "", side, ttl_sum);
                     }
 
                     for (int i = removedKeys.Count - 1; i >= 0; i--)
