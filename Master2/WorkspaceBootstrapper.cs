@@ -60,6 +60,8 @@ namespace Master2
             orderService.Initialize();
             containerRegistry.RegisterInstance<IOrderServiceFactory>(orderServiceFactory);
             containerRegistry.RegisterInstance((IAccountService)orderService);
+            // The views that take the order service in their constructor (039's, 044's sheet) get it.
+            containerRegistry.RegisterInstance(orderService);
         }
 
         /// <summary>
