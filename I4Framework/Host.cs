@@ -70,6 +70,9 @@ namespace I4Framework
             application.MainWindow = window;
             object control = Activator.CreateInstance(mainControl);
             Page page = control as Page ?? new Page { Content = control };
+            // The apps look their named parts up on the main page (MainGrid, splitter2, ...): a
+            // control wrapped in a page lends the page its names.
+            if (!(control is Page) && NameScope.GetNameScope((DependencyObject)control) is System.Windows.Markup.INameScope names) NameScope.SetNameScope(page, names);
             Prop.MainPage = page;
             window.main_frame.Content = page;
             foreach (Type component in receivers.GetRange(1, receivers.Count - 1))
