@@ -4,8 +4,6 @@ using Puzzle.Predefine.Domains;
 using System.Windows;
 using SymbolPicker.Views;
 using Puzzle.Predefine.Domains.Services.Quote;
-using SymbolPicker.Domains;
-using SymbolPicker.Managers;
 using Newtonsoft.Json;
 
 namespace SymbolPicker.ViewModels

@@ -1,4 +1,3 @@
-using SymbolPicker.Managers;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using System.Collections.Generic;
 using Puzzle.Predefine.Domains.Services.Quote;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using SymbolPicker.Managers;
 using System.Collections.Concurrent;
 using System.Windows.Data;
 using System.Threading;

@@ -104,46 +104,67 @@ namespace SymbolPicker.Views
                         }
                         break;
 
+                    case EventPlatformChannelEnum.RequestClassInfo:
+                        // The symbol lists ask for their class as they load: they get the class of
+                        // the symbol the picker was opened on, which is shown at once.
+                        if (openWidgetClassTypeInfo != null)
+                        {
+                            EventPlatformArgs response = new EventPlatformArgs(this, GetChannelId());
+                            response.SetChannel(EventPlatformChannelEnum.ClassInfoResponse);
+                            response.Args = openWidgetClassTypeInfo;
+                            eventPlatform.Publish(response);
+                            ShowSymbolList(openWidgetClassTypeInfo);
+                        }
+                        break;
+
                     case EventPlatformChannelEnum.EventPlatformChannel_SymbolInfoList:
                         //當收到消息為ClassTypeInfo時，顯示border
                         if (_EventPlatformArgs.Args is ClassTypeInfo classInfo)
                         {
-                            Dispatcher.Invoke(new Action(() =>
-                            {
-                                switch (classInfo.SymbolType)
-                                {
-                                    case SymbolType.Futures:
-                                    case SymbolType.Stock:
-                                        {
-                                            PART_Stock_Future.Visibility = Visibility.Visible;
-                                            PART_Option.Visibility = Visibility.Collapsed;
-                                            stackPanel_addType.Visibility = Visibility.Collapsed;
-                                            break;
-                                        }
-                                    case SymbolType.Options:
-                                        {
-                                            PART_Stock_Future.Visibility = Visibility.Collapsed;
-                                            PART_Option.Visibility = Visibility.Visible;
-                                            // Add-type choices are shown for options only when
-                                            // StrategyMode is not "1".
-                                            if (StrategyMode != "1")
-                                                stackPanel_addType.Visibility = Visibility.Visible;
-                                            break;
-                                        }
-                                    default:
-                                        {
-                                            PART_Option.Visibility = Visibility.Collapsed;
-                                            PART_Stock_Future.Visibility = Visibility.Collapsed;
-                                            stackPanel_addType.Visibility = Visibility.Collapsed;
-                                            break;
-                                        }
-                                }
-                            }));
+                            ShowSymbolList(classInfo);
 
                         }
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows the symbol list for stocks and futures or the option grid for options.
+        /// </summary>
+        private void ShowSymbolList(ClassTypeInfo classInfo)
+        {
+            Dispatcher.Invoke(new Action(() =>
+            {
+                switch (classInfo.SymbolType)
+                {
+                    case SymbolType.Futures:
+                    case SymbolType.Stock:
+                        {
+                            PART_Stock_Future.Visibility = Visibility.Visible;
+                            PART_Option.Visibility = Visibility.Collapsed;
+                            stackPanel_addType.Visibility = Visibility.Collapsed;
+                            break;
+                        }
+                    case SymbolType.Options:
+                        {
+                            PART_Stock_Future.Visibility = Visibility.Collapsed;
+                            PART_Option.Visibility = Visibility.Visible;
+                            // Add-type choices are shown for options only when
+                            // StrategyMode is not "1".
+                            if (StrategyMode != "1")
+                                stackPanel_addType.Visibility = Visibility.Visible;
+                            break;
+                        }
+                    default:
+                        {
+                            PART_Option.Visibility = Visibility.Collapsed;
+                            PART_Stock_Future.Visibility = Visibility.Collapsed;
+                            stackPanel_addType.Visibility = Visibility.Collapsed;
+                            break;
+                        }
+                }
+            }));
         }
 
         /// <summary>
