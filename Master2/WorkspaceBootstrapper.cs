@@ -72,6 +72,7 @@ namespace Master2
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
+            moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 

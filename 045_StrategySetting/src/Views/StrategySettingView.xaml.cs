@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Puzzle.Interfaces.Commands;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
@@ -112,9 +111,9 @@ namespace StrategySetting.Views
         private void btn_newStrategy_Click(object sender, RoutedEventArgs e)
         {
             OpenAddNewTabWidgetEventPlatformArgs platformArgs = new OpenAddNewTabWidgetEventPlatformArgs(this, channel);
-            // The request goes to the small-window container channel, not to this view's own
-            // channel. The container then opens the strategy editor.
-            platformArgs.SetChannel(EventPlatformChannelEnum.OpenWidget); // 设置频道为小窗口容器频道
+            // The request goes to the OpenWidget channel, on which 042 opens 010's symbol picker
+            // on this view's channel; the picker's saved basket comes back as AddNewTab below.
+            platformArgs.SetChannel(EventPlatformChannelEnum.OpenWidget);
             platformArgs.Args = MenuGroupItems.ItemWidget_SymbolPicker;
             platformArgs.IsTopmost = true;
             platformArgs.From = mdiWindow;
