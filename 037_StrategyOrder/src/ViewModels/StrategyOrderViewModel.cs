@@ -1,7 +1,6 @@
 using I4Framework;
 using Newtonsoft.Json;
 using Prism.Mvvm;
-using Puzzle.Common;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Order;
@@ -560,16 +559,16 @@ namespace StrategyOrder.ViewModels
                             orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.FOK;
                             break;
                         case "4": //ĽŇ±N
-                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GFD;
-                            break;
-                        case "5": //Ľď¤Ń
                             orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
                             break;
-                        case "6": //˛×°˛·|
+                        case "5": //Ľď¤Ń
                             orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTD;
                             break;
+                        case "6": //˛×°˛·|
+                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
+                            break;
                         case "8": //ĽŇ±N©ŔŞńłŃ°Č
-                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GFA;
+                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.TFXQ;
                             break;
                     }
 
@@ -760,16 +759,16 @@ namespace StrategyOrder.ViewModels
                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.FOK;
                         break;
                     case "4"://ĽŇ±N
-                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GFD;
-                        break;
-                    case "5"://Ľď¤Ń
                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
                         break;
-                    case "6"://˛×°˛·|
+                    case "5"://Ľď¤Ń
                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTD;
                         break;
+                    case "6"://˛×°˛·|
+                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
+                        break;
                     case "8"://ĽŇ±N©ŔŞńłŃ°Č
-                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GFA;
+                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.TFXQ;
                         break;
                 }
 

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Common;
-using Puzzle.Predefine.Definitions;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces;
@@ -517,7 +516,7 @@ namespace StrategyOrder.Views
             }
 
             var btn = sender as Button;
-            // The button's Tag gives the action name (SendOrder, CancelOrder or ChaseOrder) passed
+            // The button's Tag gives the action name (Send, Cancel or Chase) passed
             // to the view model.
             viewModel.SendOrder(btn.Tag.ToString());
         }
