@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using APPManager.Download;
-using APPManager.Properties;
 using I4Framework;
 using I4Framework.Utilities;
 using Newtonsoft.Json;
@@ -13,7 +12,6 @@ using System.Windows;
 using System.Threading;
 using System.Windows.Threading;
 using System.Diagnostics.Eventing.Reader;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
 using System.Windows.Media.Effects;
@@ -23,12 +21,9 @@ using Gma.QrCodeNet.Encoding;
 using ReadINI;
 using System.Drawing.Imaging;
 using System.Windows.Media.Media3D;
-using CefSharp.Wpf;
 using System.Windows.Media;
 using System.IO.Packaging;
 using I4Framework.Serializable;
-using CefSharp;
-using CefSharp.Web;
 using System.Diagnostics.Eventing;
 using System.Windows.Interop;
 using System.Management;
@@ -72,7 +67,7 @@ namespace APPManager
         /// Builds one list entry. The arguments describe the offered version; the installed
         /// version, if any, is read from AppInfo.xml in the app's folder.
         /// </summary>
-        public AppListItemSmall2(string appid, string appname, string appnewversion, string status_code, string cate, string force_update, string descrip, string updatedAt, string updateInfo)
+        public AppListItemSmall2(string appid, string appname, string appnewversion, string status_code, string cate, string force_update, string descrip = "", string updatedAt = "", string updateInfo = "")
         {
             InitializeComponent();
       

@@ -28,8 +28,6 @@ using Newtonsoft.Json.Linq;
 using System.Xml.Linq;
 using System.Windows.Media.Effects;
 using System.Text.RegularExpressions;
-using CefSharp;
-using CefSharp.Wpf;
 using TCoreAPI;
 
 namespace APPManager
@@ -140,7 +138,7 @@ namespace APPManager
         /// Resets the broker account password for the selected broker and investor. Failures are
         /// only logged.
         /// </summary>
-        private void ConnectionRedirectDo(ConnectionData connData)
+        private void ConnectionRedirectDo(SystemManager.ConnectionData connData)
         {
             try
             {

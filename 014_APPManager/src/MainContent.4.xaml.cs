@@ -9,19 +9,17 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
+using APPManager.Helper;
 using I4Framework;
 using System.Net;
 using System.Net.NetworkInformation;
 using Microsoft.Win32;
 using System.Windows.Threading;
 
-using TCore;
 
 
-using I4Extended;
 using System.ComponentModel;
 
-using NewDM.Protocol.Web.Scale;
 using Newtonsoft.Json;
 
 using System.Security.Cryptography;

@@ -1,7 +1,7 @@
 using I4Framework;
+using TCoreAPI;
 using NewOrderBox;
 using Newtonsoft.Json;
-using Order.PreInfo;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -11,8 +11,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using static I4Framework.Define;
-using static NewOrderBox.Dic;
-using MessageBox = FastOrderBox.MessageBox;
 
 namespace Order
 {
