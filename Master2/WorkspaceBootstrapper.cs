@@ -71,10 +71,10 @@ namespace Master2
             moduleCatalog.AddModule<SymbolPicker.SymbolPickerModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
-            moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
+            moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();
