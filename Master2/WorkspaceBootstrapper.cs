@@ -69,6 +69,7 @@ namespace Master2
             moduleCatalog.AddModule<RTDService.RTDServiceModule>();
             moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
             moduleCatalog.AddModule<SymbolPicker.SymbolPickerModule>();
+            moduleCatalog.AddModule<StrategyMonitor.StrategyMonitorModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();

@@ -10,13 +10,13 @@ using static I4Framework.Define;
 
 using StrategyMonitor.Models;
 using StrategyMonitor.Views;
+using Common = StrategyOrder.Common;
 
 using TCoreAPI;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using System.Windows.Controls;
 using Puzzle.Predefine.Enum.Services.Order;
-using Puzzle.Predefine.Interfaces.Services.General;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using System.Windows;
 using Puzzle.Predefine.Interfaces.Services.Quote;
@@ -551,25 +551,25 @@ namespace StrategyMonitor.ViewModels
                     switch (cbiTimeInForce.Tag.ToString())
                     {
                         case "1":
-                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
+                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.ROD;
                             break;
                         case "2":
-                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
-                            break;
-                        case "3":
                             orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.IOC;
                             break;
-                        case "4":
+                        case "3":
                             orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.FOK;
                             break;
-                        case "5":
-                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTX;
+                        case "4":
+                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
                             break;
-                        case "6":
+                        case "5":
                             orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTD;
                             break;
+                        case "6":
+                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
+                            break;
                         case "8":
-                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.ATC;
+                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.TFXQ;
                             break;
                     }
 
@@ -758,25 +758,25 @@ namespace StrategyMonitor.ViewModels
                 switch (cbiTimeInForce.Tag.ToString())
                 {
                     case "1":
-                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
+                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.ROD;
                         break;
                     case "2":
-                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
-                        break;
-                    case "3":
                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.IOC;
                         break;
-                    case "4":
+                    case "3":
                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.FOK;
                         break;
-                    case "5":
-                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTX;
+                    case "4":
+                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
                         break;
-                    case "6":
+                    case "5":
                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTD;
                         break;
+                    case "6":
+                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
+                        break;
                     case "8":
-                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.ATC;
+                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.TFXQ;
                         break;
                 }
 

@@ -7,6 +7,7 @@ using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Predefine.Utilities;
+using StrategyMonitor.Models;
 using StrategyMonitor.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -17,28 +18,11 @@ using System.IO;
 using System.Reflection;
 using TCoreAPI;
 using System.Threading;
+using Common = StrategyOrder.Common;
+using HistoryReportItem = StrategyOrder.Views.HistoryReportItem;
 
 namespace StrategyMonitor.Views
 {
-    public partial class HistoryReportItem : UserControl
-    {
-        public string guid = "";
-        public string time = "";
-        public string name = "";
-        public HistoryReportItem(string guid, string time, string name)
-        {
-            InitializeComponent();
-
-            this.guid = guid;
-            this.time = time;
-            this.name = name;
-
-            text_time.Text = time;
-            text_name.Text = name;
-        }
-    }
-
-
     public partial class StrategyMonitorView : UserControl, IMasterWidget, IDisposable, IChannelObject, IWidget, IAddNewTabWidget, IMasterOpenWidget
     {
 
