@@ -77,14 +77,18 @@ namespace Master2
             moduleCatalog.AddModule<TCoreQuoteService.TCoreQuoteServiceModule>();
             moduleCatalog.AddModule<RTDService.RTDServiceModule>();
             moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
+            moduleCatalog.AddModule<SymbolPicker.SymbolPickerModule>();
+            moduleCatalog.AddModule<StrategyMonitor.StrategyMonitorModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
+            moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();
+            moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 
