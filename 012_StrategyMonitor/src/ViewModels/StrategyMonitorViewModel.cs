@@ -722,6 +722,7 @@ namespace StrategyMonitor.ViewModels
                 orderData.BrokerId = account.BrokerId;
                 orderData.AccountId = account.AccountId;
                 orderData.Symbol = item.Symbol;
+                orderData.BSType = item.Side == 1 ? BSType.Buy : BSType.Sell;
                 orderData.OpenClose = OpenCloseType.Auto;
                 orderData.OrderQty = item.Qty;
 

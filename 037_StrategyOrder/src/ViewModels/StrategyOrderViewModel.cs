@@ -711,8 +711,7 @@ namespace StrategyOrder.ViewModels
                 orderData.BrokerId = account.BrokerId;
                 orderData.AccountId = account.AccountId;
                 orderData.Symbol = item.Symbol;
-                // BSType is never assigned in this method. The DisplayPrice branches below compare
-                // against the OrderData default, not the leg's Side.
+                orderData.BSType = (item.Side == 1 ? Puzzle.Predefine.Domains.Services.Order.BSType.Buy : BSType.Sell);
                 orderData.OpenClose = OpenCloseType.Auto;
                 orderData.OrderQty = item.Qty;
 
