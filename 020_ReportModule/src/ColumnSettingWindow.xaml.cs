@@ -194,7 +194,7 @@ namespace ReportModule
             {
                 DialogWindow wa_pop = new DialogWindow(false)
                 {
-                    Owner = App.Current.MainWindow,
+                    Owner = Application.Current.MainWindow,
                     txtBlock1 = { Text = Func.GetResource("NewOrderBox.k513", "重启软件后生效!").ToString().Replace("\\n", "\r\n") },
                     btn_no = { Visibility = Visibility.Collapsed }
                 };
@@ -210,7 +210,7 @@ namespace ReportModule
 
             DialogWindow WindowAlert = new DialogWindow(false)
             {
-                Owner = App.Current.MainWindow,
+                Owner = Application.Current.MainWindow,
                 txtBlock1 = { Text = Func.GetResource("NewOrderBox.k514", "重启软件后整数 / 小数设定生效!").ToString().Replace("\\n", "\r\n") },
                 btn_no = { Visibility = Visibility.Collapsed }
             };

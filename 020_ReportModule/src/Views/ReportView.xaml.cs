@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using Prism.Interactivity;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Define;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Services;

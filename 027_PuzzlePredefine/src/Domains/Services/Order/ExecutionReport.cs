@@ -363,7 +363,7 @@ namespace Puzzle.Predefine.Domains.Services.Order
             // Buy text gets a trailing ideographic space and Sell text a leading one, which
             // offsets the two labels within the column. Any other BSType shows empty.
             // Application.Current must be set, and FindResource throws if the key is missing.
-            get { return (BSType == BSType.Buy) ? Application.Current.FindResource("TradeReport.k30").ToString() + "　" : (BSType == BSType.Sell) ? "　" + Application.Current.FindResource("TradeReport.k31").ToString() : ""; }
+            get { return (BSType == BSType.Buy) ? FindText("TradeReport.k30") + "　" : (BSType == BSType.Sell) ? "　" + FindText("TradeReport.k31") : ""; }
         }
 
         public string PositionEffectString
@@ -372,7 +372,17 @@ namespace Puzzle.Predefine.Domains.Services.Order
             // nothing, and a negative OpenClose shows a dash. Otherwise the text comes from the
             // resource key PositionEffect.k plus the number; for example, PositionEffect 2 reads
             // PositionEffect.k2.
-            get { return _Symbol.StartsWith("TC.S.") ? "" : (OpenClose >= 0) ? Application.Current.FindResource("PositionEffect.k" + PositionEffect).ToString() : "-"; }
+            get { return _Symbol.StartsWith("TC.S.") ? "" : (OpenClose >= 0) ? FindText("PositionEffect.k" + PositionEffect) : "-"; }
+        }
+
+        /// <summary>
+        /// The application's resource text for a key (Application.Current.FindResource). Kept in
+        /// its own method so that the getters above reach WPF only on the paths that read a text.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static string FindText(string key)
+        {
+            return Application.Current.FindResource(key).ToString();
         }
 
 
