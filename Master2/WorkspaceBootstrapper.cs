@@ -67,6 +67,7 @@ namespace Master2
             moduleCatalog.AddModule<MenuCenter.MenuCenterModule>();
             moduleCatalog.AddModule<RTDService.RTDServiceModule>();
             moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
+            moduleCatalog.AddModule<FilledReportModule.FilledReportModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<ReportModule.ReportModule>();
