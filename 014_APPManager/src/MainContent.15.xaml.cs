@@ -1,4 +1,3 @@
-using CefSharp.Wpf;
 using I4Framework;
 using static I4Framework.Define;
 using Newtonsoft.Json;
@@ -349,7 +348,7 @@ namespace APPManager
         /// Layout entry for one app window. Defaults are position and size zero, status 1, and
         /// empty ids.
         /// </summary>
-        public class layout_appid
+        public partial class layout_appid
         {
             int _x = 0;
             int _y = 0;
@@ -469,6 +468,8 @@ namespace APPManager
             switch (strTopic)
             {
                 case "TRADE.FIRSTNEEDCHANGE":
+                case "TRADE.WEAKEXPIRENEEDCHANGE":
+                case "TRADE.EXPIRENEEDCHANGE":
                     {
                         Action action = delegate()
                         {
