@@ -1,6 +1,3 @@
-using I4LSubModule.Global.Command;
-using PositionModule.ViewModel;
-using Predefine.Common;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;

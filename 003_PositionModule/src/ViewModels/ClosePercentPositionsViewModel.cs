@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using static PositionModule.PositionModuleModule;
 
 namespace PositionModule.ViewModels
 {

@@ -1,4 +1,5 @@
 using PositionModule.DataStruct;
+using FuturesMarketGrid.Model;
 using Prism.Mvvm;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Command;

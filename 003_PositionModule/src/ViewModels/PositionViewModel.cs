@@ -1,7 +1,5 @@
 using Prism.Commands;
 using Prism.Mvvm;
-using PS.Mobile.TCoreClient;
-using PS.Mobile.TCoreClient.Services;
 using Puzzle.Predefine.Command;
 using Puzzle.Predefine.Common;
 using Puzzle.Predefine.Domains.Services.Order;
@@ -10,10 +8,8 @@ using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Modules;
 using Puzzle.Predefine.Notifications;
 using Puzzle.Predefine.Services;
-using Puzzle.Predefine.Services.Message;
 using PositionModule.DataStruct;
 using PositionModule.Models;
 using Puzzle.Predefine.Enum.Services.Order;
@@ -32,7 +28,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Diagnostics;
-using PositionModule.Properties;
+using static PositionModule.PositionModuleModule;
 using I4Framework;
 using TCoreAPI;
 

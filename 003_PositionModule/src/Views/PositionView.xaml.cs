@@ -23,9 +23,8 @@ namespace PositionModule.Views
     using Puzzle.Predefine.Domains;
     using Puzzle.Predefine.Enum;
     using Puzzle.Predefine.Enum.Menu;
-    using Puzzle.Predefine.Enum.Algo;
     using Puzzle.Predefine.AttachedProp;
-    using Puzzle.Predefine.Interfaces.Infrastructure.Linkers;
+    using static PositionModule.PositionModuleModule;
     using System.Threading.Tasks;
     using Predefine.Interfaces.Infrastructure.Config;
     using Predefine.Domains;
@@ -277,10 +276,10 @@ namespace PositionModule.Views
                                 case nameof(data.SumShortQty):
                                     strOpenBuySell = data.SumShortQty.ToString();
                                     break;
-                                case nameof(data.Bid):
+                                case nameof(data.BidString):
                                     strPrice = data.BidString;
                                     break;
-                                case nameof(data.Ask):
+                                case nameof(data.AskString):
                                     strPrice = data.AskString;
                                     break;
                                 case nameof(data.BidVolume):

@@ -9,7 +9,7 @@ namespace FuturesMarketGrid.Model
     /// Wraps one grid column so its width, display order and visibility can be bound, and keeps the
     /// values it had at construction as defaults for RestoreDefault.
     /// </summary>
-    internal class DataGridColumnSetting : BindableBase, IDisposable
+    public class DataGridColumnSetting : BindableBase, IDisposable
     {
         private DataGridColumn dataGridColumn;
         private DataGrid dataGrid;

@@ -2,11 +2,11 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 
-namespace ReportModule.Converters
+namespace Puzzle.Predefine.Converters
 {
     /// <summary>
-    /// Hands a MultiBinding's values on as one object array: the filter buttons pass
-    /// {button, column name} to ReportViewModel.FilterColumnCommand.
+    /// Hands a MultiBinding's values on as one object array: the grids' filter buttons pass
+    /// {button, column name} to their view model's FilterColumnCommand (020, 003).
     /// </summary>
     public class ObjectArrayConverter : IMultiValueConverter
     {
