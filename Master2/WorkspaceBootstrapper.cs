@@ -11,6 +11,7 @@ using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Culture;
 using Puzzle.Predefine.Interfaces.Infrastructure.Style;
 using Puzzle.Predefine.Interfaces.Services;
+using Puzzle.Predefine.Interfaces.Services.Order;
 using Unity;
 
 namespace Master2
@@ -51,14 +52,22 @@ namespace Master2
             containerRegistry.RegisterSingleton<IStyleManager, Puzzle.Infrastructure.StyleManager>();
 
             // Services that parts implement and no module registers: a service part adds its line
-            // here as it comes into the build (and its project to Master2.csproj), e.g. 030's
-            // IOrderServiceFactory and IAccountService.
+            // here as it comes into the build (and its project to Master2.csproj).
+            // 030: the factory's default order service is also the account service; Initialize
+            // creates its trade clients, which connect on I4_SystemReady.
+            var orderServiceFactory = new TCoreOrderService.TCoreOrderServiceFactory();
+            var orderService = orderServiceFactory.FetchOrderService();
+            orderService.Initialize();
+            containerRegistry.RegisterInstance<IOrderServiceFactory>(orderServiceFactory);
+            containerRegistry.RegisterInstance((IAccountService)orderService);
+            // The views that take the order service in their constructor (039's, 044's sheet) get it.
+            containerRegistry.RegisterInstance(orderService);
         }
 
         /// <summary>
         /// Modules load in this order, each after those it depends on: the menu registry first,
         /// then the service modules (011, 016, 021, 028), the widget modules (010, 017, 018, 019, 020,
-        /// 022, 023, 029, 033, 035, 037, 039, 043, 045, 047), the widgets container (042) last.
+        /// 022, 023, 029, 033, 035, 037, 039, 043, 044, 045, 047), the widgets container (042) last.
         /// A module part adds its line at its place as it comes into the build (and its project
         /// to Master2.csproj).
         /// </summary>
@@ -78,6 +87,7 @@ namespace Master2
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
+            moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 

@@ -6,13 +6,8 @@ using System.Windows;
 using System.Windows.Threading;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Common;
-using Puzzle.Predefine.Domains.Enums.Common;
-using Puzzle.Predefine.Domains.Internal;
 using Puzzle.Predefine.Domains.Services.Quote;
 using TCoreAPI;
-using TCoreAPI.View;
-using TCoreAPI.Common;
 using System.Windows.Controls;
 
 namespace OptionSheets
