@@ -66,7 +66,7 @@ namespace Master2
 
         /// <summary>
         /// Modules load in this order, each after those it depends on: the menu registry first,
-        /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 010, 017, 018, 019, 020,
+        /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 009, 010, 017, 018, 019, 020,
         /// 022, 023, 029, 033, 035, 037, 039, 043, 044, 045, 047), the widgets container (042) last.
         /// A module part adds its line at its place as it comes into the build (and its project
         /// to Master2.csproj).
@@ -81,6 +81,7 @@ namespace Master2
             moduleCatalog.AddModule<StrategyMonitor.StrategyMonitorModule>();
             moduleCatalog.AddModule<PositionModule.PositionModuleModule>();
             moduleCatalog.AddModule<FilledReportModule.FilledReportModule>();
+            moduleCatalog.AddModule<OptionSkew.OptionSkewModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<ReportModule.ReportModule>();

@@ -101,7 +101,7 @@ namespace TCoreAPI
             info.Numerator = Field(fields, "Numerator");
             info.Denominator = Field(fields, "Denominator");
             info.PointValue = Field(fields, "PointValue");
-            info.SetPRIADJ = Field(fields, "SetPRIADJ");
+            info.SetPRIADJ = Field(fields, "SetPRIADJ") ?? "";
             info.Underlying = Field(fields, "Underlying");
             info.Underlying_F = Field(fields, "Underlying_F");
             info.HotMonth = Field(fields, "HotMonth");

@@ -6,6 +6,7 @@ using OptionSkew.ViewModels;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
+using CallPutType = Puzzle.Predefine.Domains.Services.Quote.CallPutTypeEnum;
 using SciChart.Charting;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.PointMarkers;

@@ -4,7 +4,6 @@ using OptionSkew.Enum;
 using OptionSkew.Provider;
 using Puzzle.Predefine;
 using Puzzle.Predefine.Command;
-using Puzzle.Predefine.DataType;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using SciChart.Data.Model;

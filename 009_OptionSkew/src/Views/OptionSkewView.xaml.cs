@@ -1,4 +1,3 @@
-using ColorPickerLib;
 using I4Framework;
 using Newtonsoft.Json;
 using OptionSkew.Enum;
@@ -15,9 +14,7 @@ using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Utilities;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services;
-using static Puzzle.Predefine.Domains.Enums;
 using SciChart.Charting.Visuals.Annotations;
-using Puzzle.Predefine.Domains.Objects.Quote;
 using System.Threading.Tasks;
 using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Charting.Visuals;
