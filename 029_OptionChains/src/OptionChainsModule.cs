@@ -10,7 +10,6 @@ using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Interfaces.Services.Image;
 using CommonServiceLocator;
 
 namespace OptionChains

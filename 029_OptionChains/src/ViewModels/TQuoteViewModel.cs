@@ -17,7 +17,6 @@ using Puzzle.Predefine.Domains;
 using System.Security.Policy;
 using System.Windows;
 using System.Windows.Threading;
-using Puzzle.Predefine.Domains.Quote;
 
 namespace OptionChains.ViewModels
 {

@@ -1,19 +1,11 @@
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Enums;
-using Puzzle.Predefine.Interfaces.Services.Market;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Objects.Services.Market;
-using OptionChains.Adapters;
-using OptionChains.EventTypes;
-using OptionChains.Objects;
-using OptionChains.Utils;
 using Prism.Mvvm;
 using System;
 using System.Runtime.Remoting.Contexts;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using OptionChains.Views;
 using TCoreAPI;
-using TCoreAPI.Sol;
 
 namespace OptionChains.ViewModels
 {
