@@ -61,7 +61,7 @@ namespace Puzzle.Predefine.Domains
 
         /// <param name="sender">訊息發送者</param>
         /// <param name="guid">訊息所屬通道</param>
-        public EventPlatformArgs(object sender, Guid guid)
+        public EventPlatformArgs(object sender, Guid guid = default(Guid))
         {
             this.sender = sender;
             this.guid = guid;

@@ -889,7 +889,8 @@ namespace OptionChains.Views
                                             ClassTypeInfo classTypeInfo = classTypeInfoList[i];
                                             // An empty widget takes the first product itself.
                                             // Every other product opens in its own tab, and the
-                                            // first of them replaces the current tab.
+                                            // first of them becomes the current tab (IMdiWindow
+                                            // has no replacing AddTab).
                                             if (list_month.Count == 0 && this.m_classTypeInfo == null)
                                             {
                                                 if (classTypeInfoList.IndexOf(classTypeInfo) == 0)
@@ -929,7 +930,7 @@ namespace OptionChains.Views
                                                 {
                                                     if (i == 0)
                                                     {
-                                                        mdiWindow.AddTab(classTypeInfo, classTypeInfo.Name, replace_current_tab: true);
+                                                        mdiWindow.AddTab(classTypeInfo, classTypeInfo.Name, isSelect: true);
                                                     }
                                                     else
                                                     {
@@ -939,7 +940,7 @@ namespace OptionChains.Views
                                             }
                                             else if (i == 0)
                                             {
-                                                mdiWindow.AddTab(classTypeInfo, classTypeInfo.Name, replace_current_tab: true);
+                                                mdiWindow.AddTab(classTypeInfo, classTypeInfo.Name, isSelect: true);
                                             }
                                             else
                                             {
