@@ -25,7 +25,16 @@ namespace OptionChains.ViewModels
         private const string GREEKS_RETURN = "GREEKS.RETURN";
         private const string EMPTY_RESULT = "--";
 
-        public GreeksCalculatorWindowView view;
+        /// <summary>
+        /// The window, set by it; told which input is wrong. Kept as object, so that the view
+        /// model loads without the window's assembly (PresentationFramework) until it is told.
+        /// </summary>
+        public GreeksCalculatorWindowView view
+        {
+            get { return (GreeksCalculatorWindowView)_view; }
+            set { _view = value; }
+        }
+        private object _view;
 
         public int frac_Greeks = 4;
         public int frac_RF = 5;
@@ -204,7 +213,7 @@ namespace OptionChains.ViewModels
                 long check = CheckDataCorrect();
                 if (check != 0)
                 {
-                    view.ShowErrorMsg(check);
+                    ShowErrorMsg(check);
                     return;
                 }
                 SendRequest(true);
@@ -214,6 +223,11 @@ namespace OptionChains.ViewModels
             {
                 OptionChainsModule.CommonLogs.Error(ex.Message + Environment.NewLine + ex.StackTrace);
             }
+        }
+
+        private void ShowErrorMsg(long check)
+        {
+            view.ShowErrorMsg(check);
         }
 
         /// <summary>
