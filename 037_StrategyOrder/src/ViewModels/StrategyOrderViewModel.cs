@@ -1,7 +1,6 @@
 using I4Framework;
 using Newtonsoft.Json;
 using Prism.Mvvm;
-using Puzzle.Common;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Order;
@@ -560,16 +559,16 @@ namespace StrategyOrder.ViewModels
                             orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.FOK;
                             break;
                         case "4": //ĽŇ±N
-                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GFD;
-                            break;
-                        case "5": //Ľď¤Ń
                             orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
                             break;
-                        case "6": //˛×°˛·|
+                        case "5": //Ľď¤Ń
                             orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTD;
                             break;
+                        case "6": //˛×°˛·|
+                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
+                            break;
                         case "8": //ĽŇ±N©ŔŞńłŃ°Č
-                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GFA;
+                            orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.TFXQ;
                             break;
                     }
 
@@ -712,8 +711,7 @@ namespace StrategyOrder.ViewModels
                 orderData.BrokerId = account.BrokerId;
                 orderData.AccountId = account.AccountId;
                 orderData.Symbol = item.Symbol;
-                // BSType is never assigned in this method. The DisplayPrice branches below compare
-                // against the OrderData default, not the leg's Side.
+                orderData.BSType = (item.Side == 1 ? Puzzle.Predefine.Domains.Services.Order.BSType.Buy : BSType.Sell);
                 orderData.OpenClose = OpenCloseType.Auto;
                 orderData.OrderQty = item.Qty;
 
@@ -760,16 +758,16 @@ namespace StrategyOrder.ViewModels
                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.FOK;
                         break;
                     case "4"://ĽŇ±N
-                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GFD;
-                        break;
-                    case "5"://Ľď¤Ń
                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTC;
                         break;
-                    case "6"://˛×°˛·|
+                    case "5"://Ľď¤Ń
                         orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GTD;
                         break;
+                    case "6"://˛×°˛·|
+                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.OPG;
+                        break;
                     case "8"://ĽŇ±N©ŔŞńłŃ°Č
-                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.GFA;
+                        orderData.TimeInForce = Puzzle.Predefine.Enum.Services.Order.TimeInForce.TFXQ;
                         break;
                 }
 
