@@ -7,14 +7,12 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using Puzzle.Predefine.Domains.Services.Quote;
-using TCoreAPI.Domains.Params;
 using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Utilities;
 using TCoreAPI;
 using System.Windows.Controls;
 using Newtonsoft.Json;
 using FlashOrderBox.DataModels;
-using Puzzle.Predefine.Enum.Services.Quote;
 
 namespace FlashOrderBox.Views
 {

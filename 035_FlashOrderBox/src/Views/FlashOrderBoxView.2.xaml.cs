@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using Xceed.Wpf.Toolkit;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.S820019MFCT.Domains;
 using FlashOrderBox.DataModels;
 using Puzzle.Predefine.Enum.Services.Order;
 using TCoreAPI;

@@ -13,7 +13,7 @@ using Puzzle.Predefine.Domains.Services.Order;
 
 namespace FlashOrderBox.Views
 {
-    public partial class FlashOrderBoxView : SimpleSymbolWidget, IComponentConnector, IStyleConnector
+    public partial class FlashOrderBoxView : SimpleSymbolWidget
     {
         #region 下單報價與成交區處理事件 Grid_MouseLeftButtonDown_ReportSell
 

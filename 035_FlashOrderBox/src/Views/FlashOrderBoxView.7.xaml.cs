@@ -1,29 +1,14 @@
 using FlashOrderBox.DataModels;
 using FlashOrderBox.Models;
-using FlashOrderBox.Views.SubView;
 using I4Framework;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine;
-using Puzzle.Predefine.Attributes;
-using Puzzle.Predefine.Commands;
-using Puzzle.Predefine.Converter;
-using Puzzle.Predefine.Docking;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Infrastructure.ConfigData;
-using Puzzle.Predefine.Domains.Infrastructure.UserRights;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Domains.Services.Symbol;
-using Puzzle.Predefine.Enum.Market;
 using Puzzle.Predefine.Enum.Services.Order;
-using Puzzle.Predefine.Event;
-using Puzzle.Predefine.Fonts;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Order;
-using Puzzle.Predefine.Keyboard;
-using Puzzle.Predefine.Misc;
-using Puzzle.Predefine.Validation;
-using Puzzle.Predefine.Views;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
@@ -42,11 +27,9 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.Chromes;
 using Color = System.Windows.Media.Color;
 using ComboBox = System.Windows.Controls.ComboBox;
 using MenuItem = System.Windows.Controls.MenuItem;
-using ToolTip = Puzzle.Predefine.Tooltip.ToolTip;
 
 namespace FlashOrderBox.Views
 {

@@ -15,8 +15,6 @@ using static I4Framework.Define;
 using FlashOrderBox.DataModels;
 using Puzzle.Predefine.Domains;
 using I4Framework;
-using TCoreAPI.Library;
-using Puzzle.Predefine.Models;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 

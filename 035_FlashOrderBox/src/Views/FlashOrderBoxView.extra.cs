@@ -5,11 +5,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
 using System.Threading;
-using FlashOrderBox.CustomControls;
 using System.Windows.Documents;
 using FlashOrderBox.ViewModels;
 using FlashOrderBox.DataModels;
-using FlashOrderBox.Providers;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Xml.Serialization;
@@ -20,22 +18,9 @@ using Puzzle.Predefine.Domains.Services.Quote;
 using System.Windows.Input;
 using TCoreAPI;
 using Puzzle.Predefine.Domains;
-using FlashOrderBox.CustomWindows;
-using Puzzle.Predefine.Infrastructure.Mefs.ExternalMefs;
-using FlashOrderBox.ViewModels.OrderModel;
-using Puzzle.Predefine.Interfaces.Services.Order.OrderPlugin;
-using Puzzle.Predefine.Infrastructure;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Interfaces.OrderPlugin;
-using Puzzle.Predefine.Interfaces.OrderPluginEx;
-using Puzzle.Predefine.Infrastructure.Providers.Settings;
 using Puzzle.Predefine.Interfaces.Services;
 using Newtonsoft.Json.Linq;
-using Puzzle.Predefine.Infrastructure.Helpers;
-using Puzzle.Predefine.Domains.Global;
-using Puzzle.Predefine.Infrastructure.Managers;
-using FlashOrderBox.ViewModels.Portfolio;
-using Puzzle.Predefine.Interfaces.Services.Portfolio;
 
 namespace FlashOrderBox.Views
 {

@@ -1,6 +1,5 @@
 using FlashOrderBox.DataModels;
 using FlashOrderBox.Models;
-using Microsoft.Practices.ServiceLocation;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Utilities;
@@ -13,7 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
-using TCoreAPI.DataBean;
 
 namespace FlashOrderBox.Views
 {

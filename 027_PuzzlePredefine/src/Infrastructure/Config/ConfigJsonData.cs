@@ -1,3 +1,5 @@
+using Puzzle.Predefine.Utilities;
+
 namespace Predefine.Domains.Infrastructure.ConfigData
 {
     /// <summary>
@@ -5,5 +7,19 @@ namespace Predefine.Domains.Infrastructure.ConfigData
     /// </summary>
     public class ConfigJsonData
     {
+        /// <summary>This object as JSON ("" when it cannot be written).</summary>
+        public string Serializable()
+        {
+            return Utility.SerializableToJson(this);
+        }
+
+        /// <summary>
+        /// The settings that the JSON text holds; this object when the text holds none (empty,
+        /// null or unreadable), so a widget without saved settings keeps its defaults.
+        /// </summary>
+        public T Deserializable<T>(string data) where T : ConfigJsonData
+        {
+            return Utility.DeserializableFromJson<T>(data) ?? this as T;
+        }
     }
 }

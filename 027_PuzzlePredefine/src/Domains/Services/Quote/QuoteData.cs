@@ -40,15 +40,15 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         public long AskSize { get; set; }
         public string AskString { get; set; }
         public int AskVolume { get; set; }
-        public long AskVolume1 { get; set; }
-        public long AskVolume2 { get; set; }
-        public long AskVolume3 { get; set; }
-        public long AskVolume4 { get; set; }
-        public long AskVolume5 { get; set; }
-        public long AskVolume6 { get; set; }
-        public long AskVolume7 { get; set; }
-        public long AskVolume8 { get; set; }
-        public long AskVolume9 { get; set; }
+        public int AskVolume1 { get; set; }
+        public int AskVolume2 { get; set; }
+        public int AskVolume3 { get; set; }
+        public int AskVolume4 { get; set; }
+        public int AskVolume5 { get; set; }
+        public int AskVolume6 { get; set; }
+        public int AskVolume7 { get; set; }
+        public int AskVolume8 { get; set; }
+        public int AskVolume9 { get; set; }
         public int BeginDate { get; set; }
         public long BestAsk { get; set; }
         public string BestAskString { get; set; }
@@ -79,15 +79,15 @@ namespace Puzzle.Predefine.Domains.Services.Quote
         public long BidSize { get; set; }
         public string BidString { get; set; }
         public int BidVolume { get; set; }
-        public long BidVolume1 { get; set; }
-        public long BidVolume2 { get; set; }
-        public long BidVolume3 { get; set; }
-        public long BidVolume4 { get; set; }
-        public long BidVolume5 { get; set; }
-        public long BidVolume6 { get; set; }
-        public long BidVolume7 { get; set; }
-        public long BidVolume8 { get; set; }
-        public long BidVolume9 { get; set; }
+        public int BidVolume1 { get; set; }
+        public int BidVolume2 { get; set; }
+        public int BidVolume3 { get; set; }
+        public int BidVolume4 { get; set; }
+        public int BidVolume5 { get; set; }
+        public int BidVolume6 { get; set; }
+        public int BidVolume7 { get; set; }
+        public int BidVolume8 { get; set; }
+        public int BidVolume9 { get; set; }
         public long BuyCount { get; set; }
         public string CallPut { get; set; }
         public long Change { get; set; }
