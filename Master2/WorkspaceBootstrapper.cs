@@ -70,6 +70,7 @@ namespace Master2
             moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
+            moduleCatalog.AddModule<FlashOrderBox.FlashOrderBoxModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();

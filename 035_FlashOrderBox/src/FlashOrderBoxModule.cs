@@ -86,8 +86,8 @@ namespace FlashOrderBox
                 MinHeight = 320,
                 MinWidth = 300,
                 RegionType = typeof(FlashOrderBoxView),
-                MdiChildTitleRegionType = MenuGroupItems.MdiChildLogoTitle.ToString(),
-                MdiChildMaskRegionType = MenuGroupItems.MdiChildLogoMask.ToString(),
+                MdiChildTitleRegionType = MenuGroupItems.MdiChildTitle.ToString(),
+                MdiChildMaskRegionType = MenuGroupItems.MdiChildTitle.ToString(),
                 EnableMaximize = false,
                 Topmost = true
             });

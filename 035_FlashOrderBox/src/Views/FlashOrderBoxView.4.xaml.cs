@@ -81,7 +81,7 @@ namespace FlashOrderBox.Views
           QuoteSummary.TradeVolume = quote.TradeVolumeString;
           QuoteSummary.lReference = quote.ReferencePrice;
           QuoteSummary.lUpper = quote.UpperLimitPrice;
-          QuoteSummary.lLow = quote.LowerLimitPrice;          
+          QuoteSummary.lLower = quote.LowerLimitPrice;          
           QuoteSummary.Bid = quote.BidString;          
           QuoteSummary.Ask = quote.AskString;
           QuoteSummary.lBid = quote.Bid;
