@@ -1,25 +1,21 @@
-using Puzzle.Predefine.Utilities;
+using Newtonsoft.Json;
 
 namespace Predefine.Domains.Infrastructure.ConfigData
 {
     /// <summary>
-    /// Base of the settings classes a config store keeps as JSON.
+    /// Base of the settings classes a config store keeps as JSON. Widgets also keep their page
+    /// settings as this JSON text (Serializable, then Deserializable on restore).
     /// </summary>
     public class ConfigJsonData
     {
-        /// <summary>This object as JSON ("" when it cannot be written).</summary>
         public string Serializable()
         {
-            return Utility.SerializableToJson(this);
+            return JsonConvert.SerializeObject(this);
         }
 
-        /// <summary>
-        /// The settings that the JSON text holds; this object when the text holds none (empty,
-        /// null or unreadable), so a widget without saved settings keeps its defaults.
-        /// </summary>
-        public T Deserializable<T>(string data) where T : ConfigJsonData
+        public T Deserializable<T>(string json)
         {
-            return Utility.DeserializableFromJson<T>(data) ?? this as T;
+            return JsonConvert.DeserializeObject<T>(json);
         }
     }
 }
