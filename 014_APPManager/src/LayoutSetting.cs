@@ -64,11 +64,29 @@ namespace APPManager
 
         private static string LayoutFile(string name) => Prop.AppRootPath + "AppLayout_" + name + ".txt";
 
+        /// <summary>
+        /// The layout started after sign-in. The launcher reads the common property first and the
+        /// global permanent data after it (the restart reads only the latter), so both hold it.
+        /// </summary>
+        private static string DefaultLayout
+        {
+            get
+            {
+                string name = Func.GetAppCommonProperty("DefaultLayout", "").ToString();
+                return name != "" ? name : Func.GetAppGlobalPermanentData("DefaultLayout", "");
+            }
+            set
+            {
+                Func.SetAppCommonProperty("DefaultLayout", value);
+                Func.SetAppGlobalPermanentData("DefaultLayout", value);
+            }
+        }
+
         /// <summary>Lists the saved layouts with their save, default and delete controls.</summary>
         public void ReloadList()
         {
             stackPanel.Children.Clear();
-            string defaultLayout = Func.GetAppCommonProperty("DefaultLayout", "").ToString();
+            string defaultLayout = DefaultLayout;
             foreach (FileInfo file in new DirectoryInfo(Prop.AppRootPath).GetFiles("AppLayout_*.txt"))
             {
                 string name = Path.GetFileNameWithoutExtension(file.Name).Substring("AppLayout_".Length);
@@ -82,16 +100,16 @@ namespace APPManager
                 item.btn_delete.Click += (s, e) =>
                 {
                     File.Delete(LayoutFile(name));
-                    if (Func.GetAppCommonProperty("DefaultLayout", "").ToString() == name)
+                    if (DefaultLayout == name)
                     {
-                        Func.SetAppCommonProperty("DefaultLayout", "");
+                        DefaultLayout = "";
                     }
                     ReloadList();
                     MainContent.self.ImportLayouts();
                 };
                 item.checkBox_default.Click += (s, e) =>
                 {
-                    Func.SetAppCommonProperty("DefaultLayout", item.checkBox_default.IsChecked == true ? name : "");
+                    DefaultLayout = item.checkBox_default.IsChecked == true ? name : "";
                     ReloadList();
                 };
                 stackPanel.Children.Add(item);
@@ -142,17 +160,13 @@ namespace APPManager
             }
         }
 
-        /// <summary>Starts the named layout's apps at their saved places.</summary>
-        public void LoadLayout(string layoutName)
-        {
-            ExecuteLayoutApps(null, layoutName);
-        }
-
         /// <summary>
-        /// Starts every app of a layout that is installed, each with its saved window placement
-        /// (MainContent.hash_layout_appid keeps the placement for the app's start).
+        /// Reads the named layout into MainContent.hash_layout_appid and layout_list_app (one
+        /// entry per app, with its placement), then has the app list update the layout's apps
+        /// that have an update (CheckIfAppNeedUpdate2), which starts the layout through
+        /// ExecuteLayoutApps once none is left.
         /// </summary>
-        public void ExecuteLayoutApps(object sender, string layoutName)
+        public void LoadLayout(string layoutName)
         {
             try
             {
@@ -160,6 +174,8 @@ namespace APPManager
                 {
                     return;
                 }
+                MainContent.hash_layout_appid.Clear();
+                MainContent.layout_list_app.Clear();
                 foreach (string line in File.ReadAllLines(LayoutFile(layoutName)))
                 {
                     string[] seg = line.Split(',');
@@ -176,7 +192,34 @@ namespace APPManager
                     app.status = ToInt(seg[5]);
                     app.layout_name = layoutName;
                     MainContent.hash_layout_appid[app.appid] = app;
+                    MainContent.layout_list_app.Add(app);
+                }
+                if (MainContent.NewAppManager == "1" || MainContent.NewAppManager == "2" || MainContent.MainWindowPostfix == "4")
+                {
+                    AppManagement.self.CheckIfAppNeedUpdate2(layoutName);
+                }
+                else
+                {
+                    AppList.self.CheckIfAppNeedUpdate2(layoutName);
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
 
+        /// <summary>
+        /// Starts every installed app of the layout LoadLayout read (MainContent.layout_list_app),
+        /// each with its saved window placement. After a chain of updates the name comes back
+        /// empty, so each app carries its layout's name.
+        /// </summary>
+        public void ExecuteLayoutApps(object sender, string layoutName)
+        {
+            try
+            {
+                foreach (MainContent.layout_appid app in MainContent.layout_list_app.ToList())
+                {
                     string dir = MainContent.appPath + app.appid + "\\";
                     I4Framework.Serializable.Property<string, string> info = Download.AppInfo.GetAppInfoMap(dir + "AppInfo.xml", this, true);
                     if (info == null || !info.ContainsKey("APPDIR") || !info.ContainsKey("APPEXE"))
@@ -186,7 +229,7 @@ namespace APPManager
                     string name = info.ContainsKey("APPNAME") ? info["APPNAME"] : app.appid;
                     string cate = info.ContainsKey("CATE") ? info["CATE"] : "";
                     string force = info.ContainsKey("FORCE") ? info["FORCE"] : "0";
-                    MainContent.self.ExecuteApp(dir + info["APPDIR"] + "\\" + info["APPEXE"], app.appid, cate, "", name, false, force, true, app, null, "", "", true, false, layoutName);
+                    MainContent.self.ExecuteApp(dir + info["APPDIR"] + "\\" + info["APPEXE"], app.appid, cate, "", name, false, force, true, app, null, "", "", true, false, app.layout_name);
                 }
             }
             catch (Exception ex)
