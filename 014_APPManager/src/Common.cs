@@ -81,9 +81,6 @@ namespace APPManager
         public static double workingArea_right = 0;
         public static double workingArea_bottom = 0;
 
-        private static string UpdateXmlPath => Prop.AppRootPath + "update.xml";
-        private static string UpdateXmlDecryptPath => Prop.AppRootPath + "update_decrypt.xml";
-
         /// <summary>Reads the session type the launcher runs in.</summary>
         public static void GetSessionType()
         {
@@ -123,67 +120,16 @@ namespace APPManager
         #endregion
 
         #region update.xml
-        /// <summary>
-        /// The property list of update.xml (the launcher's record of the installed core, data,
-        /// files and launcher versions). A file that is not plain XML is decrypted first.
-        /// </summary>
+        /// <summary>The property list of update.xml (UpdateXmlFile).</summary>
         public static I4Framework.Serializable.Property<string, string> ReadUpdateXml()
         {
-            I4Framework.Serializable.Property<string, string> property = new I4Framework.Serializable.Property<string, string>();
-            try
-            {
-                if (File.Exists(UpdateXmlPath))
-                {
-                    string file = UpdateXmlPath;
-                    if (!File.ReadLines(UpdateXmlPath).First().Trim().ToLower().Contains("<root>"))
-                    {
-                        AesDecryptFile(UpdateXmlPath, UpdateXmlDecryptPath, cryptoKey);
-                        file = UpdateXmlDecryptPath;
-                    }
-                    using (XmlTextReader reader = new XmlTextReader(file))
-                    {
-                        property.ReadXml(reader);
-                    }
-                    if (File.Exists(UpdateXmlDecryptPath))
-                    {
-                        File.Delete(UpdateXmlDecryptPath);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Func.SystemLogger(LogStatus.ERROR, null, ex.Message + Environment.NewLine + ex.StackTrace);
-            }
-            return property;
+            return UpdateXmlFile.Read(Prop.AppRootPath, cryptoKey);
         }
 
-        /// <summary>Writes the property list back to update.xml (encrypted when the file was).</summary>
+        /// <summary>Writes the property list back to update.xml (UpdateXmlFile).</summary>
         public static void WriteUpdateXml(Dictionary<string, string> values)
         {
-            try
-            {
-                bool encrypted = File.Exists(UpdateXmlPath) && !File.ReadLines(UpdateXmlPath).First().Trim().ToLower().Contains("<root>");
-                I4Framework.Serializable.Property<string, string> property = new I4Framework.Serializable.Property<string, string>();
-                foreach (KeyValuePair<string, string> pair in values)
-                {
-                    property[pair.Key] = pair.Value;
-                }
-                string file = encrypted ? UpdateXmlDecryptPath : UpdateXmlPath;
-                using (XmlTextWriter writer = new XmlTextWriter(file, Encoding.UTF8))
-                {
-                    writer.Formatting = Formatting.Indented;
-                    property.WriteXml(writer);
-                }
-                if (encrypted)
-                {
-                    AesEncryptFile(UpdateXmlDecryptPath, UpdateXmlPath, cryptoKey);
-                    File.Delete(UpdateXmlDecryptPath);
-                }
-            }
-            catch (Exception ex)
-            {
-                Func.SystemLogger(LogStatus.ERROR, null, ex.Message + Environment.NewLine + ex.StackTrace);
-            }
+            UpdateXmlFile.Write(Prop.AppRootPath, values, cryptoKey);
         }
 
         /// <summary>
