@@ -14,7 +14,8 @@ namespace I4Framework
     /// The apps are found by name, so the program depends on none of them. In order:
     ///   Start            Prop is set; the culture's dictionaries are merged
     ///   (built)          the main window (Prop.MainWindow), the app's main control in the main page
-    ///                    (Prop.MainPage) and the components
+    ///                    (Prop.MainPage), the favourites popup when FavoriteApps.dll is there, and
+    ///                    the components
     ///   ComponentsReady, LOADED_AGAIN, LOADED_COMMON_AGAIN, MainWindowReady, then the framework
     ///                    message "I4_SystemReady"
     ///   (shown)          when Prop.IsShowMainWindow is still set
@@ -72,6 +73,9 @@ namespace I4Framework
             Page page = control as Page ?? new Page { Content = control };
             Prop.MainPage = page;
             window.main_frame.Content = page;
+            // The favourites popup (FavoriteApps.dll beside the program) sits before the title-bar buttons.
+            Type favorites = Type.GetType("FavoriteApps.UserControl1, FavoriteApps", false);
+            if (favorites != null) window.stackPanel_buttons.Children.Insert(0, (UIElement)Activator.CreateInstance(favorites));
             foreach (Type component in receivers.GetRange(1, receivers.Count - 1))
             {
                 if (component.GetConstructor(Type.EmptyTypes) != null) components.Add(Activator.CreateInstance(component));

@@ -231,6 +231,7 @@ namespace TCoreService
                             Func.RegisterMessage(this, "I4_DeleteSymbol");
                             Func.RegisterMessage(this, "I4_ShowSettlement");
                             Func.RegisterMessage(this, "I4_ShowMainWindow");
+                            Func.RegisterMessage(this, "I4_ShowAppStore");
                             Func.RegisterMessage(this, "I4_ExecApp");
                             Func.RegisterMessage(this, "I4_ExecMCApp");
                             Func.RegisterMessage(this, "I4_AppManagerConsole");
@@ -408,6 +409,9 @@ namespace TCoreService
                             memberAPI.TopicPublish("App_ShowMainWindow", 0, strData, Prop.AppID);
                             Func.SystemLogger(LogStatus.Enter, this, "TopicPublish App_ShowMainWindow " + strData);
                         }
+                        break;
+                    case "I4_ShowAppStore":
+                        memberAPI.TopicPublish("App_ShowAppStore", 0, MsgData.ToString(), Prop.AppID);
                         break;
                     case "I4_AppManagerConsole":
                         {

@@ -254,7 +254,10 @@ namespace APPManager
                 switch (Group.ToString())
                 {
                     case "I4_ShowAppStore":
-                        ShowAppStoreFromApp(MsgData.ToString());
+                        UpdateApp_ShowAppStore(Group.ToString(), MsgData.ToString());
+                        break;
+                    case "I4_ExecApp":
+                        App_ExecAppFirstTime(Group.ToString(), MsgData.ToString());
                         break;
                     case "UpdateAppCountText":
                         {

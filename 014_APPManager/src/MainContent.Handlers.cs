@@ -324,35 +324,6 @@ namespace APPManager
             }
         }
 
-        /// <summary>
-        /// The favourites popup's request for the app store (the framework message
-        /// I4_ShowAppStore, "page x,y"): as App_ShowAppStore, except that in layout "4" a bare
-        /// "x,y" only brings the main window up where it was.
-        /// </summary>
-        void ShowAppStoreFromApp(string strParam)
-        {
-            try
-            {
-                double x, y;
-                ShowAppStorePage(strParam, out x, out y);
-                if (MainWindowPostfix == "4")
-                {
-                    if (strParam.Split(' ').Length == 1)
-                    {
-                        ShowMainWindow(true, -1.0, -1.0, -1, false);
-                    }
-                }
-                else
-                {
-                    ShowMainWindow(true, x, y);
-                }
-            }
-            catch (Exception e)
-            {
-                Func.SystemLogger(LogStatus.ERROR, this, e.Message + Environment.NewLine + e.StackTrace);
-            }
-        }
-
         /// <summary>Shows the page or app an app-store request names and reads its x,y (-1 when none, 0 when unreadable).</summary>
         private void ShowAppStorePage(string strParam, out double x, out double y)
         {

@@ -243,7 +243,7 @@ namespace APPManager
             CreateTradingCoreClients();
             CreatePages();
 
-            foreach (string group in new[] { "ShowTCoreGreeksSetting", "UpdateAppCountText", "TCWebSocket_SystemTrayMessage", "TCWebSocket_ExecApp", "I4_APP_RUN", "I4_ShowAppStore" })
+            foreach (string group in new[] { "ShowTCoreGreeksSetting", "UpdateAppCountText", "TCWebSocket_SystemTrayMessage", "TCWebSocket_ExecApp", "I4_APP_RUN", "I4_ShowAppStore", "I4_ExecApp" })
             {
                 Func.RegisterMessage(this, group);
             }
