@@ -12,6 +12,7 @@ using System.IO;
 using System.Collections.ObjectModel;
 using System.Windows.Media.Imaging;
 using ReadINI;
+using Order;
 namespace APPManager
 {    
     /// <summary>
