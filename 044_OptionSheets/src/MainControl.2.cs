@@ -1,11 +1,7 @@
 using Prism.Commands;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Infrastructure.ExtendMethod;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.Services.Auth;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Services.Events;
-using Puzzle.Predefine.Services.Windows;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using TCoreAPI;
-using TCoreAPI.QuoteAPI;
 
 namespace OptionSheets
 {
