@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -90,12 +89,10 @@ namespace APPManager
             }
         }
 
-        /// <summary>File encryption through the program's native EncryptInterface.dll (as the updater does).</summary>
-        [DllImport("EncryptInterface.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void AesEncryptFile(string sourceFile, string encryptFile, string CryptoKey);
+        /// <summary>File encryption through the program's native EncryptInterface.dll (UpdateXmlFile declares it).</summary>
+        public static void AesEncryptFile(string sourceFile, string encryptFile, string CryptoKey) => UpdateXmlFile.AesEncryptFile(sourceFile, encryptFile, CryptoKey);
 
-        [DllImport("EncryptInterface.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void AesDecryptFile(string encryptFile, string decryptFile, string CryptoKey);
+        public static void AesDecryptFile(string encryptFile, string decryptFile, string CryptoKey) => UpdateXmlFile.AesDecryptFile(encryptFile, decryptFile, CryptoKey);
 
         /// <summary>
         /// Whether a new password breaks the password rule (true = too weak). Rule 1: at least

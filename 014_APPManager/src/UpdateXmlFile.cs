@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml;
 using I4Framework;
@@ -13,8 +14,9 @@ namespace APPManager
     /// <summary>
     /// update.xml, the launcher's record of the installed core, data, files and launcher versions
     /// (Common.ReadUpdateXml, Common.WriteUpdateXml): a property list, plain XML or encrypted
-    /// with the file key through the native EncryptInterface.dll. Kept apart from Common, whose
-    /// fields hold windows, so that it loads without WPF.
+    /// with the file key through the native EncryptInterface.dll (declared here; Common hands its
+    /// AesEncryptFile/AesDecryptFile on). Kept apart from Common, whose fields hold windows, so
+    /// that it loads without WPF.
     /// </summary>
     public static class UpdateXmlFile
     {
@@ -31,7 +33,7 @@ namespace APPManager
                     string file = path;
                     if (!IsPlain(path))
                     {
-                        Common.AesDecryptFile(path, decryptPath, cryptoKey);
+                        AesDecryptFile(path, decryptPath, cryptoKey);
                         file = decryptPath;
                     }
                     using (XmlTextReader reader = new XmlTextReader(file))
@@ -72,7 +74,7 @@ namespace APPManager
                 }
                 if (encrypted)
                 {
-                    Common.AesEncryptFile(decryptPath, path, cryptoKey);
+                    AesEncryptFile(decryptPath, path, cryptoKey);
                     File.Delete(decryptPath);
                 }
             }
@@ -81,6 +83,13 @@ namespace APPManager
                 Func.SystemLogger(LogStatus.ERROR, null, ex.Message + Environment.NewLine + ex.StackTrace);
             }
         }
+
+        /// <summary>File encryption through the program's native EncryptInterface.dll (as the updater does).</summary>
+        [DllImport("EncryptInterface.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void AesEncryptFile(string sourceFile, string encryptFile, string CryptoKey);
+
+        [DllImport("EncryptInterface.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void AesDecryptFile(string encryptFile, string decryptFile, string CryptoKey);
 
         private static bool IsPlain(string path)
         {
