@@ -82,6 +82,7 @@ namespace Master2
             moduleCatalog.AddModule<PositionModule.PositionModuleModule>();
             moduleCatalog.AddModule<FilledReportModule.FilledReportModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
+            moduleCatalog.AddModule<RealtimeFund.RealtimeFundModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<ReportModule.ReportModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();

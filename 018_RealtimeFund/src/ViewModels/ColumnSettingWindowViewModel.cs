@@ -5,12 +5,9 @@ using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Domains.Services.Order;
 
 using System.Collections.ObjectModel;
-using Puzzle.Predefine.Interfaces.FactoryTools;
 using Puzzle.Predefine.Interfaces.Services;
 using TCoreAPI;
 
-using TCoreAPI.Net;
-using TCoreAPI.Func.Account;
 
 namespace RealtimeFund.ViewModels
 {

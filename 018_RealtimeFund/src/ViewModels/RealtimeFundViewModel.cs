@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Prism.Commands;
 using Prism.Mvvm;
-using Puzzle.Predefine.Interfaces.FactoryTools;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using I4Framework;
@@ -17,16 +16,6 @@ using System.Windows;
 
 namespace RealtimeFund.ViewModels
 {
-    /// <summary>
-    /// RealTime is 0 and Query is 1, the same values _Mode uses.
-    /// </summary>
-    public enum MarginDataType
-    {
-        RealTime,
-        Query
-    }
-
-
     public class RealtimeFundViewModel : BindableBase
     {
         /// <summary>

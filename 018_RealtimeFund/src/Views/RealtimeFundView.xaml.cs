@@ -838,8 +838,7 @@ namespace RealtimeFund.Views
                         }
                         break;
                     case "GrossPL":
-                        // This case changes only the visibility and leaves setting_GrossPL as it
-                        // was.
+                        setting_GrossPL = setting_value;
                         if (mi.IsChecked)
                         {
                             this.GrossPL.Visibility = Visibility.Visible;
