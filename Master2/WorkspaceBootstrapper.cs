@@ -93,6 +93,7 @@ namespace Master2
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();
             moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();
+            moduleCatalog.AddModule<TimeAndSales.TimeAndSalesModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 

@@ -10,7 +10,6 @@ using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum.Menu;
-using Puzzle.Predefine.Interfaces.Infrastructure.ConfigData;
 using Puzzle.Interfaces.Infrastructure;
 
 namespace TimeAndSales

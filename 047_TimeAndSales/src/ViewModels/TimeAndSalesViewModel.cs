@@ -142,15 +142,14 @@ namespace TimeAndSales.ViewModels
         }
 
         /// <summary>
-        /// Setting the symbol to empty and then back forces SetSymbol to run again, which clears
-        /// and reloads the list after the feed resets.
+        /// SetSymbol runs again for the same symbol, which clears and reloads the list after the
+        /// feed resets.
         /// </summary>
         private void QuoteService_OnSubSecurityClear(string symbol)
         {
             if (symbol == Symbol)
             {
-                Symbol = string.Empty;
-                Symbol = symbol;
+                SetSymbol(symbol);
             }
         }
         private void QuoteService_OnMatchListData(string symbol, int startTime, int endTime, int count)

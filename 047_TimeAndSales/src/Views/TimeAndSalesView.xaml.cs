@@ -8,8 +8,6 @@ using TimeAndSales.DataStruct;
 using TimeAndSales.ViewModels;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Service;
-using Puzzle.Predefine.Delegates;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using Puzzle.Interfaces.Infrastructure;
