@@ -87,6 +87,7 @@ namespace Master2
             moduleCatalog.AddModule<ReportModule.ReportModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
+            moduleCatalog.AddModule<OptionChains.OptionChainsModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
