@@ -83,16 +83,20 @@ namespace Master2
             moduleCatalog.AddModule<FilledReportModule.FilledReportModule>();
             moduleCatalog.AddModule<OptionSkew.OptionSkewModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
+            moduleCatalog.AddModule<RealtimeFund.RealtimeFundModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<ReportModule.ReportModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
+            moduleCatalog.AddModule<OptionChains.OptionChainsModule>();
+            moduleCatalog.AddModule<FlashOrderBox.FlashOrderBoxModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();
             moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();
+            moduleCatalog.AddModule<TimeAndSales.TimeAndSalesModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 
