@@ -119,7 +119,7 @@ namespace TCoreAPI
         /// <summary>
         /// Underlying symbol of an option as the quote server names it; "" when it has none.
         /// </summary>
-        public static string GetUnderlying(string symbol)
+        public static string GetUnderlying(this string symbol)
         {
             return GetInstrumentInfo(symbol).Underlying ?? "";
         }
@@ -127,7 +127,7 @@ namespace TCoreAPI
         /// <summary>
         /// Future that an option's greeks are priced against; "" when it has none.
         /// </summary>
-        public static string GetUnderlying_F(string symbol)
+        public static string GetUnderlying_F(this string symbol)
         {
             return GetInstrumentInfo(symbol).Underlying_F ?? "";
         }

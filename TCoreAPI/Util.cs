@@ -69,6 +69,8 @@ namespace TCoreAPI
             public string NewFormatOCT { get; set; }
             /// <summary>Daily settlement time "HH:mm" (UTC, as TradableTime), null when the server has none.</summary>
             public string SettlementTime { get; set; }
+            /// <summary>Time the trading day rolls over to the next, "HH:mm" (UTC, as TradableTime).</summary>
+            public string ResetTime { get; set; }
         }
 
         /// <summary>The quote server's keys of the InstrumentInfo fields (named as the fields).</summary>
@@ -76,7 +78,7 @@ namespace TCoreAPI
         {
             "Instrument", "TickSize", "Numerator", "Denominator", "PointValue", "SetPRIADJ", "Underlying",
             "Underlying_F", "HotMonth", "HotMonth2", "TradableTime", "BUnit", "SUnit", "PositionEffect",
-            "Currency", "ClassKey", "Future", "NewFormatOCT", "SettlementTime"
+            "Currency", "ClassKey", "Future", "NewFormatOCT", "SettlementTime", "ResetTime"
         };
 
         // The server's answers per symbol and key ("" for a field it does not have), kept until
@@ -89,7 +91,7 @@ namespace TCoreAPI
         /// field the server does not have is null; an unknown symbol gives an InstrumentInfo whose
         /// fields are all null.
         /// </summary>
-        public static InstrumentInfo GetInstrumentInfo(string symbol)
+        public static InstrumentInfo GetInstrumentInfo(this string symbol)
         {
             InstrumentInfo info = new InstrumentInfo();
             if (string.IsNullOrEmpty(symbol))
@@ -117,6 +119,7 @@ namespace TCoreAPI
             info.Future = Field(fields, "Future");
             info.NewFormatOCT = Field(fields, "NewFormatOCT");
             info.SettlementTime = Field(fields, "SettlementTime");
+            info.ResetTime = Field(fields, "ResetTime");
             return info;
         }
 

@@ -9,7 +9,7 @@ namespace OptionSkew
     /// Index to colour table: the first 14 entries are defaults and the table grows when a higher
     /// index is asked for.
     /// </summary>
-    class ColorManager
+    public class ColorManager
     {
         private List<Color> m_arrColor = new List<Color>();
         /// <summary>

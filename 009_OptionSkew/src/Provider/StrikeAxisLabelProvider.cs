@@ -11,7 +11,7 @@ namespace OptionSkew.Provider
     {
         private Dictionary<decimal, string> m_mapStrikeSuffix = new Dictionary<decimal, string>();
         private string m_strDisplayFormat = "#";
-        public StrikeAxisLabelProvider(Dictionary<decimal, string> mapStrikeSuffix, string strDisplayFormat)
+        public StrikeAxisLabelProvider(Dictionary<decimal, string> mapStrikeSuffix, string strDisplayFormat = "#")
         {
             m_mapStrikeSuffix = mapStrikeSuffix;
             m_strDisplayFormat = strDisplayFormat;

@@ -566,7 +566,7 @@ namespace Puzzle.Predefine.Utilities
             return writer.GetStringBuilder().ToString();
         }
 
-        public static T DeserializableFromJson<T>(string data)
+        public static T DeserializableFromJson<T>(this string data)
         {
             object obj = null;
             try
@@ -584,7 +584,7 @@ namespace Puzzle.Predefine.Utilities
         }
 
 
-        public static string SerializableToJson(object obj)
+        public static string SerializableToJson(this object obj)
         {
             // Returns an empty string when serialization fails.
             string result = "";

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using VolCurveManager.Models;
-using Puzzle.Predefine.Persistence;
 using VolCurveManager.Enum;
-using Puzzle.Predefine.Converters;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using TCoreAPI;
 using System.Reflection;
@@ -31,7 +29,7 @@ namespace VolCurveManager.Utility
             return null;
         }
 
-        public static string GetSafeMapData(Dictionary<string, string> mapSetting, string strKey, string strDefault)
+        public static string GetSafeMapData(this Dictionary<string, string> mapSetting, string strKey, string strDefault = "")
         {
             if (mapSetting.ContainsKey(strKey))
             {
@@ -110,7 +108,7 @@ namespace VolCurveManager.Utility
             {
                 int iDire;
 
-                if (enumDirection == DayDirection.Forward)
+                if (enumDirection == DayDirection.Add)
                 {
                     iDire = 1;
                 }

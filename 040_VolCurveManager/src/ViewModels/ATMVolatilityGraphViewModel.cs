@@ -1,4 +1,4 @@
-using Microsoft.Practices.ServiceLocation;
+using OptionSkew;
 using Prism.Mvvm;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Command;
@@ -20,6 +20,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using TCoreAPI;
+using static TCoreAPI.Util;
 using VolCurveManager.Enum;
 using VolCurveManager.Models;
 using VolCurveManager.Provider;

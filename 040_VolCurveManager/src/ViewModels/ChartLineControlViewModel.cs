@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Media;
 using System.Windows.Input;
+using OptionSkew;
 using Prism.Mvvm;
 using Puzzle.Predefine.Command;
 using ColorDialog;

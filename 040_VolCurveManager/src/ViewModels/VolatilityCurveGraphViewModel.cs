@@ -1,9 +1,9 @@
+using OptionSkew;
+using OptionSkew.Provider;
 using Prism.Mvvm;
-using Puzzle.Infrastructure;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Global;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using SciChart.Charting.Model.ChartSeries;
@@ -18,7 +18,6 @@ using System.Windows;
 using System.Windows.Media;
 using VolCurveManager.Enum;
 using VolCurveManager.Models;
-using VolCurveManager.Provider;
 using VolCurveManager.Utility;
 using VolCurveManager.Views;
 
