@@ -94,12 +94,12 @@ namespace Client.Tests.OptionChains
                 // inputs the user gives.
                 calculator.SetGreeksData(Put);
                 Assert.Equal(new[] { "P", "", "" }, new[] { calculator.strCP, calculator.strIV, calculator.strRate });
-                Assert.Equal(Put, (string)QuoteUntilAsked(calculator, 1000000000000, 31000000000)["Symbol"]);
+                Assert.Equal(Put, (string)QuoteUntilAsked(calculator, 1012500000000, 31000000000)["Symbol"]);
                 calculator.strIV = "0.25";
                 calculator.strRate = "0.01";
                 calculator.StartCalc();
                 request = Take();
-                Assert.Equal(new object[] { Put, 100.0, 3.1, 0.25, 0.01 },
+                Assert.Equal(new object[] { Put, 101.25, 3.1, 0.25, 0.01 },
                     new object[] { (string)request["Symbol"], (double)request["TargetPrice"], (double)request["TradingPrice"], (double)request["IV"], (double)request["RF"] });
                 Assert.Equal(0, engine.Sent.Count);
             }
