@@ -1,5 +1,3 @@
-using PositionAnalyzerModule;
-
 namespace PositionAnalyzer.Model
 {
     /// <summary>

@@ -1,4 +1,4 @@
-using PositionAnalyzerModule;
+using static PositionAnalyzer.PositionAnalyzerModule;
 using System.Collections.Generic;
 
 namespace PositionAnalyzer.Model

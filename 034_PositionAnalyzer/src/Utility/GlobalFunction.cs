@@ -4,9 +4,10 @@ using System;
 namespace PositionAnalyzer.Utility
 {
     /// <summary>
-    /// Static helpers shared across the analyzer.
+    /// Static helpers shared across the analyzer; 046 (OptionsMatrix) and 040 (VolCurveManager)
+    /// parse their symbols with this ParseTCoreSymbol too.
     /// </summary>
-    class GlobalFunction
+    public class GlobalFunction
     {
         /// <summary>
         /// Splits a dot-separated code by position: field 1 is Type, 2 Exchange, 3 Variety, 4
