@@ -14,7 +14,8 @@ namespace Client.Tests.PositionAnalyzer
     /// <summary>
     /// Services for the position and option views (034, 046), kept to what they ask: the order
     /// service records position queries and simulated positions, whose answers the tests fire on
-    /// its events as the server would; the symbol service answers from the symbols it is given.
+    /// its events as the server would; the quote service takes subscriptions; the symbol service
+    /// answers from the symbols it is given.
     /// </summary>
     internal static class Fakes
     {
@@ -87,6 +88,62 @@ namespace Client.Tests.PositionAnalyzer
             public void CancelStrategyOrder(string strategyGuid, string orderGuid, string symbol) => throw new NotSupportedException();
             public void ChaseStrategyOrder(string strategyGuid, string orderGuid, string symbol, int tick) => throw new NotSupportedException();
             public void ResendStrategyOrder(string strategyGuid, string orderGuid, string symbol, OrderData od = null) => throw new NotSupportedException();
+        }
+
+        /// <summary>Subscriptions are taken; the tests push no quotes.</summary>
+        internal sealed class QuoteService : IQuoteService
+        {
+            public Action<string, QuoteData> OnQuoteData { get; set; }
+            public Action<string, GreeksData> OnGreeksData { get; set; }
+            public Action<string, UserDefineData> OnUserDefineData { get; set; }
+            public Action<string, int, int, int> On1SecData { get; set; }
+            public Action<string, int, int, int> OnMatchListData { get; set; }
+            public Action<string, int, int, int> OnPriceListData { get; set; }
+            public Action<string, int, int, int> OnMinKData { get; set; }
+            public Action<string,int,int,int> OnDayKData { get; set; }
+            public Action<string, int, int, int> OnVolData { get; set; }
+            public Action<string, int, int, int> OnHistoryTickData { get; set; }
+            public Action OnInitialized { get; set; }
+            public Action<string> OnSubSecurityClear { get; set; }
+            public Action<string, int, string, object> OnSetTopic { get; set; }
+            public void Initialize() => throw new NotSupportedException();
+            public void SubSymbol(string Symbol) { }
+            public void UnSubSymbol(string Symbol) { }
+            public void SubUserDefine(string Symbol, string ExtParam) => throw new NotSupportedException();
+            public void UnSubUserDefine(string Symbol, string ExtParam) => throw new NotSupportedException();
+            public void SubGreeks(string Symbol, string GreeksType = "") { }
+            public void UnSubGreeks(string Symbol, string GreeksType = "") { }
+            public void Sub1Sec(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void UnSub1Sec(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void SubMatchList(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void UnSubMatchList(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void SubPriceList(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void UnSubPriceList(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void SubMinK(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void UnSubMinK(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void SubDayK(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void UnSubDayK(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void SubVolK(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void UnSubVolK(string Symbol, int StartTime, int EndTime) => throw new NotSupportedException();
+            public void SubHistoryTick(string Symbol, int StartTime, int EndTime, string strGreeksType = "") => throw new NotSupportedException();
+            public void UnSubHistoryTick(string Symbol, int StartTime, int EndTime, string strGreeksType = "") => throw new NotSupportedException();
+            public bool IsHoliday(string strDate, string strSymbol) => throw new NotSupportedException();
+            public string GetSymbolClassifications(string Classify, string Exchange, string Symbol, string Month, string CallPut) => throw new NotSupportedException();
+            public string GetProductCurrency(string Symbol) => throw new NotSupportedException();
+            public string GetCurrencyExchangeRate(string Currency) => throw new NotSupportedException();
+            public string GetExpirationDate(string Symbol) => throw new NotSupportedException();
+            public void DoSomething(int FuncType, int Param1, string Param2, object Param3) => throw new NotSupportedException();
+            public SecData Get1SecData(string Symbol, int StartTime, int EndTime, int Index) => throw new NotSupportedException();
+            public MatchListData GetMatchListData(string Symbol, int StartTime, int EndTime, int Index) => throw new NotSupportedException();
+            public PriceListData GetPriceListData(string Symbol, int StartTime, int EndTime, int Index1, int Index2) => throw new NotSupportedException();
+            public MinKData GetMinKData(string Symbol, int StartTime, int EndTime, int Index) => throw new NotSupportedException();
+            public DayKData GetDayKData(string Symbol, int StartTime, int EndTime, int Index) => throw new NotSupportedException();
+            public VolData GetVolData(string Symbol, int StartTime, int EndTime, int Index) => throw new NotSupportedException();
+            public HistoryTickData GetHistoryTickData(string Symbol, int StartTime, int EndTime, int Index) => throw new NotSupportedException();
+            public string TCoreConvertToDisplay(string Symbol, long Price) => throw new NotSupportedException();
+            public void TopicSub(string Topic) => throw new NotSupportedException();
+            public void TopicUnsub(string Topic) => throw new NotSupportedException();
+            public void TopicPublish(string Topic, int Param1, string Param2) => throw new NotSupportedException();
         }
 
         internal sealed class SymbolInfoService : ISymbolInfoService

@@ -4,8 +4,8 @@ using System;
 namespace PositionAnalyzer.Utility
 {
     /// <summary>
-    /// Static helpers shared across the analyzer; 046 (OptionsMatrix) and 040 (VolCurveManager)
-    /// parse their symbols with this ParseTCoreSymbol too.
+    /// Static helpers shared across the analyzer. Public: the parts that repeat ParseTCoreSymbol
+    /// and TCoreSymbolInfo (046, 040) use this copy.
     /// </summary>
     public class GlobalFunction
     {

@@ -2,7 +2,6 @@ using OptionsMatrix.Interface;
 using Prism.Commands;
 using Puzzle.Predefine.Command;
 using Puzzle.Predefine.Interfaces.Culture;
-using Puzzle.Predefine.Persistable;
 using System;
 
 namespace OptionsMatrix.DataStruct
