@@ -60,12 +60,14 @@ namespace Master2
             orderService.Initialize();
             containerRegistry.RegisterInstance<IOrderServiceFactory>(orderServiceFactory);
             containerRegistry.RegisterInstance((IAccountService)orderService);
+            // The views that take the order service in their constructor (039's, 044's sheet) get it.
+            containerRegistry.RegisterInstance(orderService);
         }
 
         /// <summary>
         /// Modules load in this order, each after those it depends on: the menu registry first,
-        /// then the service modules (011, 016, 021, 028), the widget modules (010, 017, 018, 019, 020,
-        /// 022, 023, 029, 033, 035, 037, 039, 043, 045, 047), the widgets container (042) last.
+        /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 010, 017, 018, 019, 020,
+        /// 022, 023, 029, 033, 035, 037, 039, 043, 044, 045, 047), the widgets container (042) last.
         /// A module part adds its line at its place as it comes into the build (and its project
         /// to Master2.csproj).
         /// </summary>
@@ -75,15 +77,25 @@ namespace Master2
             moduleCatalog.AddModule<TCoreQuoteService.TCoreQuoteServiceModule>();
             moduleCatalog.AddModule<RTDService.RTDServiceModule>();
             moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
+            moduleCatalog.AddModule<SymbolPicker.SymbolPickerModule>();
+            moduleCatalog.AddModule<StrategyMonitor.StrategyMonitorModule>();
+            moduleCatalog.AddModule<PositionModule.PositionModuleModule>();
+            moduleCatalog.AddModule<FilledReportModule.FilledReportModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
+            moduleCatalog.AddModule<ReportModule.ReportModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
             moduleCatalog.AddModule<PositionAnalyzer.PositionAnalyzerModule>();
+            moduleCatalog.AddModule<OptionChains.OptionChainsModule>();
+            moduleCatalog.AddModule<FlashOrderBox.FlashOrderBoxModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
+            moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<OptionsMatrix.OptionsMatrixModule>();
+            moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();
+            moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 
