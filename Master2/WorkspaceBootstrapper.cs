@@ -67,7 +67,7 @@ namespace Master2
         /// <summary>
         /// Modules load in this order, each after those it depends on: the menu registry first,
         /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 010, 017, 018, 019, 020,
-        /// 022, 023, 029, 033, 035, 037, 039, 043, 044, 045, 047), the widgets container (042) last.
+        /// 022, 023, 029, 033, 034, 035, 037, 039, 043, 044, 045, 046, 047), the widgets container (042) last.
         /// A module part adds its line at its place as it comes into the build (and its project
         /// to Master2.csproj).
         /// </summary>
@@ -86,16 +86,16 @@ namespace Master2
             moduleCatalog.AddModule<ReportModule.ReportModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
-            moduleCatalog.AddModule<PositionAnalyzer.PositionAnalyzerModule>();
             moduleCatalog.AddModule<OptionChains.OptionChainsModule>();
+            moduleCatalog.AddModule<PositionAnalyzer.PositionAnalyzerModule>();
             moduleCatalog.AddModule<FlashOrderBox.FlashOrderBoxModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
-            moduleCatalog.AddModule<OptionsMatrix.OptionsMatrixModule>();
             moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();
             moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();
+            moduleCatalog.AddModule<OptionsMatrix.OptionsMatrixModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 
