@@ -67,7 +67,7 @@ namespace Master2
         /// <summary>
         /// Modules load in this order, each after those it depends on: the menu registry first,
         /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 010, 017, 018, 019, 020,
-        /// 022, 023, 029, 033, 035, 037, 039, 043, 044, 045, 047), the widgets container (042) last.
+        /// 022, 023, 029, 033, 035, 037, 039, 041, 043, 044, 045, 047), the widgets container (042) last.
         /// A module part adds its line at its place as it comes into the build (and its project
         /// to Master2.csproj).
         /// </summary>
@@ -89,6 +89,7 @@ namespace Master2
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
+            moduleCatalog.AddModule<VolatilityTrend.VolatilityTrendModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();
             moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();

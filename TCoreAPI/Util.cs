@@ -67,6 +67,8 @@ namespace TCoreAPI
             public string Future { get; set; }
             /// <summary>Trading sessions by weekday, for markets whose TradableTime is empty.</summary>
             public string NewFormatOCT { get; set; }
+            /// <summary>Time the trading day rolls over to the next, "HH:mm".</summary>
+            public string ResetTime { get; set; }
         }
 
         /// <summary>The quote server's keys of the InstrumentInfo fields (named as the fields).</summary>
@@ -74,7 +76,7 @@ namespace TCoreAPI
         {
             "Instrument", "TickSize", "Numerator", "Denominator", "PointValue", "SetPRIADJ", "Underlying",
             "Underlying_F", "HotMonth", "HotMonth2", "TradableTime", "BUnit", "SUnit", "PositionEffect",
-            "Currency", "ClassKey", "Future", "NewFormatOCT"
+            "Currency", "ClassKey", "Future", "NewFormatOCT", "ResetTime"
         };
 
         // The server's answers per symbol and key ("" for a field it does not have), kept until
@@ -114,6 +116,7 @@ namespace TCoreAPI
             info.ClassKey = Field(fields, "ClassKey");
             info.Future = Field(fields, "Future");
             info.NewFormatOCT = Field(fields, "NewFormatOCT");
+            info.ResetTime = Field(fields, "ResetTime");
             return info;
         }
 

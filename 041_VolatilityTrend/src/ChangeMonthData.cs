@@ -1,4 +1,4 @@
-using TCoreAPI;
+using TCoreService;
 
 namespace VolatilityTrend
 {

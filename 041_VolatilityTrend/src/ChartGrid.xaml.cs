@@ -1,4 +1,5 @@
 using I4Framework;
+using Puzzle.Predefine.Domains;
 using SciChart.Charting.Model;
 using SciChart.Charting.Model.ChartData;
 using SciChart.Charting.Model.ChartSeries;
@@ -795,14 +796,55 @@ namespace VolatilityTrend
             SetALLXAxes();
         }
 
+        /// <summary>
+        /// Gives each surface of the group that has no axes yet its pane's axes and series: the
+        /// pane at its Tag in ChartPaneViewModels (the order the surfaces are made in). The X axis
+        /// is a category time axis labelled by CustomCategoryDateTimeAxisLabelProvider, showing and
+        /// limited to the model's visible range and shown where the pane's IsShowXaxis says; the
+        /// Y axes are SetYAxes'; the series show the pane's data series, so that MouseTimer_Tick
+        /// can read their values.
+        /// </summary>
+        private void SetALLXAxes()
+        {
+            try
+            {
+                foreach (SciChartSurface surface in List_SciChartSurface)
+                {
+                    int iIndex = (int)surface.Tag;
+                    if (surface.XAxes.Count > 0 || iIndex >= createMultiPane.ChartPaneViewModels.Count)
+                    {
+                        continue;
+                    }
+                    BaseChartPaneViewModel objPane = createMultiPane.ChartPaneViewModels[iIndex];
+
+                    CategoryDateTimeAxis xAxis = new CategoryDateTimeAxis() { LabelProvider = new CustomCategoryDateTimeAxisLabelProvider() };
+                    xAxis.SetBinding(VisibilityProperty, new Binding("IsShowXaxis") { Source = objPane, Mode = BindingMode.OneWay });
+                    xAxis.SetBinding(AxisCore.VisibleRangeProperty, new Binding("XVisibleRange") { Source = createMultiPane });
+                    xAxis.SetBinding(AxisCore.VisibleRangeLimitProperty, new Binding("XVisibleRangeLimit") { Source = createMultiPane, Mode = BindingMode.OneWay });
+                    surface.XAxis = xAxis;
+
+                    SetYAxes(surface);
+
+                    foreach (IRenderableSeriesViewModel objSeries in objPane.ChartSeriesViewModels)
+                    {
+                        surface.RenderableSeries.Add(new FastLineRenderableSeries() { DataSeries = objSeries.DataSeries, IsVisible = objSeries.IsVisible });
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
+            }
+        }
+
         private void SetYAxes(SciChartSurface sciChartSurface)
         {
             try
             {
                 sciChartSurface.YAxes = new AxisCollection();
                 // Type 1 uses linear axes. Any other value uses base-10 logarithmic axes. In both,
-                // three Y axes are created whose visibility is bound to IsShowXaxis1, IsShowXaxis2
-                // and IsShowXaxis3.
+                // three Y axes are created whose visibility is bound to IsShowYaxis1, IsShowYaxis2
+                // and IsShowYaxis3.
                 if (type == 1)
                 {
 
@@ -821,7 +863,7 @@ namespace VolatilityTrend
 
                     Binding bindingVisibility = new Binding()
                     {
-                        Path = new PropertyPath("IsShowXaxis1"),
+                        Path = new PropertyPath("IsShowYaxis1"),
                         Mode = BindingMode.OneWay
                     };
 
@@ -850,7 +892,7 @@ namespace VolatilityTrend
 
                     Binding bindingVisibility1_1 = new Binding()
                     {
-                        Path = new PropertyPath("IsShowXaxis2"),
+                        Path = new PropertyPath("IsShowYaxis2"),
                         Mode = BindingMode.OneWay
                     };
 
@@ -871,7 +913,7 @@ namespace VolatilityTrend
 
                     Binding bindingVisibility1 = new Binding()
                     {
-                        Path = new PropertyPath("IsShowXaxis3"),
+                        Path = new PropertyPath("IsShowYaxis3"),
                         Mode = BindingMode.OneWay
                     };
 
@@ -911,7 +953,7 @@ namespace VolatilityTrend
 
                     Binding bindingVisibility12 = new Binding()
                     {
-                        Path = new PropertyPath("IsShowXaxis1"),
+                        Path = new PropertyPath("IsShowYaxis1"),
                         Mode = BindingMode.OneWay
                     };
 
@@ -941,7 +983,7 @@ namespace VolatilityTrend
 
                     Binding bindingVisibility1_12 = new Binding()
                     {
-                        Path = new PropertyPath("IsShowXaxis2"),
+                        Path = new PropertyPath("IsShowYaxis2"),
                         Mode = BindingMode.OneWay
                     };
                     newNum1_12.SetBinding(VisibilityProperty, bindingVisibility1_12);
@@ -959,7 +1001,7 @@ namespace VolatilityTrend
 
                     Binding bindingVisibility1q = new Binding()
                     {
-                        Path = new PropertyPath("IsShowXaxis3"),
+                        Path = new PropertyPath("IsShowYaxis3"),
                         Mode = BindingMode.OneWay
                     };
 
@@ -1513,14 +1555,14 @@ namespace VolatilityTrend
             // passes a month pair joined with "-".
             if (this.m_objParent.iSelectType == 1)
             {
-                TCoreAPI.DataObject dataObject = new TCoreAPI.DataObject();
+                TCoreService.DataObject dataObject = new TCoreService.DataObject();
                 dataObject.Month = this.m_objParent.m_strMonth;
                 this.m_objParent.VolatilityTrend_ChangeMonth(dataObject, 3);
                 return;
             }
             if (this.m_objParent.iSelectType == 2)
             {
-                TCoreAPI.DataObject dataObject = new TCoreAPI.DataObject();
+                TCoreService.DataObject dataObject = new TCoreService.DataObject();
                 dataObject.Month = this.m_objParent.m_strMonth + "-" + this.m_objParent.m_strMonth2;
                 this.m_objParent.VolatilityTrend_ChangeMonth(dataObject, 4);
             }

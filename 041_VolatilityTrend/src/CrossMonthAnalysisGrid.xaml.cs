@@ -1,4 +1,3 @@
-using Predefine.I4Framework;
 using I4Framework;
 using System.Collections.ObjectModel;
 using TCoreAPI;
@@ -63,7 +62,7 @@ namespace VolatilityTrend
             if (index >= 0)
             {
                 CrossMonthData data = this.Collection_CrossMonthData[index];
-                TCoreAPI.DataObject postValue = new TCoreAPI.DataObject();
+                TCoreService.DataObject postValue = new TCoreService.DataObject();
                 // The pair is sent as "front-behind", for example "201812-201901" from the front
                 // month "201812" and the behind month "201901".
                 postValue.Month = data.strForntMonth + "-" + data.strBehindMonth;

@@ -409,7 +409,7 @@ namespace VolatilityTrend
         /// here; the actual reload happens later on the timer tick. Rapid clicks therefore collapse
         /// into one reload, and lastcmd always holds the most recent request.
         /// </summary>
-        public void VolatilityTrend_ChangeMonth(TCoreAPI.DataObject MsgData, int nUserControlIndex)
+        public void VolatilityTrend_ChangeMonth(TCoreService.DataObject MsgData, int nUserControlIndex)
         {
             ChangeMonthData ChangeMonthData_Temp = new ChangeMonthData() { MsgData = MsgData, index = nUserControlIndex };
             lastcmd = ChangeMonthData_Temp;

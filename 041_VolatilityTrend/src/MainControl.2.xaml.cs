@@ -25,41 +25,6 @@ namespace VolatilityTrend
     {
 
         #region 各種物件宣告
-
-        private Puzzle.Predefine.Interfaces.Services.Quote.IQuoteService _quoteServices = GetService<Puzzle.Predefine.Interfaces.Services.Quote.IQuoteService>();
-        public ConcurrentBag<string> list_month = new ConcurrentBag<string>();
-        List<string> list_tmpMonth;
-        Stack<ChangeMonthData> Stack_ChangeMonthData = new Stack<ChangeMonthData>();
-
-        string strBuy = "";
-        string strSell = "";
-        SolidColorBrush BackRedsolidColorBrush = new SolidColorBrush();
-        SolidColorBrush BackGreensolidColorBrush = new SolidColorBrush();
-        SolidColorBrush BackTrensolidColorBrush = new SolidColorBrush();
-        SolidColorBrush ForeWhitesolidColorBrush = new SolidColorBrush();
-        SolidColorBrush ForeNormalsolidColorBrush = new SolidColorBrush();
-        DispatcherTimer ChamgeMonthDataTimer = new DispatcherTimer();
-
-        List<string> list_SubVolatility = new List<string>();
-        ConcurrentDictionary<string, ConcurrentBag<string>> dic_Month2CallSymbolList = new ConcurrentDictionary<string, ConcurrentBag<string>>();
-        ConcurrentDictionary<string, ConcurrentBag<string>> dic_Month2PutSymbolList = new ConcurrentDictionary<string, ConcurrentBag<string>>();
-        ConcurrentDictionary<string, string> dic_Symbol2Month = new ConcurrentDictionary<string, string>();
-        ConcurrentDictionary<string, string> dic_Symbol2ShowMonth = new ConcurrentDictionary<string, string>();
-        ConcurrentDictionary<string, string> dic_Symbol2Exchange = new ConcurrentDictionary<string, string>();
-        ConcurrentDictionary<string, string> dic_UnderlyingNMonth2F2Symbol = new ConcurrentDictionary<string, string>();
-        ConcurrentDictionary<string, MonthSettingData> dic_Month2MonthSettingData = new ConcurrentDictionary<string, MonthSettingData>();
-        ConcurrentDictionary<string, CrossMonthSettingData> dic_Month2CrossMonthSettingData = new ConcurrentDictionary<string, CrossMonthSettingData>();
-        CrossMonthSettingWindow crossMonthSettingWindow = new CrossMonthSettingWindow();
-        MonthSettingWindow monthSettingWindow = new MonthSettingWindow();
-        /// <summary>
-        /// 登出前合約月
-        /// </summary>
-        private string _SelectionMonth;
-        string query_key;
-        string strIVThreshold;
-        string strCallDefault;
-        string strPutDefault;
-        Dictionary<string, string> dic_Param2Param = new Dictionary<string, string>();
         #region MonthSettingDataUpdate
         /// <summary>
         /// MonthSettingDataUpdate

@@ -10,15 +10,12 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using I4Framework;
 using Puzzle.Predefine.Domains;
-using Puzzle.Predefine.Domains.BarRelated;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.TCoreAPI.OTC;
 using TCoreAPI;
 using IQuoteService = Puzzle.Predefine.Interfaces.Services.Quote.IQuoteService;
 using static I4Framework.Define;
-using Puzzle.Predefine.Modals;
 namespace VolatilityTrend
 {
     /// <summary>

@@ -3,7 +3,6 @@ using static I4Framework.Define;
 using Newtonsoft.Json;
 using Prism.Commands;
 using Prism.Mvvm;
-using Puzzle.Predefine.Domains.Manager;
 using Puzzle.Predefine.Domains.Services.Quote;
 using System;
 using System.Collections.Concurrent;
@@ -14,11 +13,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using TCoreAPI.AppData.Model.ConnectionModel;
-using TCoreAPI.AppData.Model.QuoteModel;
-using TCoreAPI.Model;
-using TCoreAPI.Utility;
-using TCoreAPI.WSE.Model;
 
 
 namespace VolatilityTrend

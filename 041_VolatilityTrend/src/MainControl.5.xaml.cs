@@ -1,11 +1,9 @@
 using I4Framework;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Newtonsoft.Json;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Interfaces.Services;
-using Puzzle.Predefine.Interfaces.Services.Option;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using Puzzle.Predefine.Structs;
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
@@ -231,7 +229,7 @@ namespace VolatilityTrend
                 {
                     monthAnalysisGrid.Month_DataGrid.SelectedIndex = -1;
                     iSelectType = 2;
-                    TCoreAPI.DataObject msg = msgData.MsgData;
+                    TCoreService.DataObject msg = msgData.MsgData;
                     // The month text must hold two months joined by "-". Otherwise the [1] index
                     // throws.
                     string strMonth = msg.Month.Split('-')[0];

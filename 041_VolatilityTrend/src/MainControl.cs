@@ -2,7 +2,6 @@ using I4Framework;
 using Prism.Commands;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.UI.Controls;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
@@ -16,7 +15,7 @@ using VolatilityTrend.DataStruct;
 
 namespace VolatilityTrend
 {
-    public partial class MainControl : System.Windows.Controls.UserControl, INotifyPropertyChanged, IComponentConnector
+    public partial class MainControl : System.Windows.Controls.UserControl, INotifyPropertyChanged
     {
         #region Subscribe GreeksData
 

@@ -2,14 +2,9 @@ using CommonServiceLocator;
 using I4Framework;
 using Newtonsoft.Json.Linq;
 using Puzzle.Predefine.Command;
-using Puzzle.Predefine.Define;
-using Puzzle.Predefine.Define.QuoteSetting;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Extensions;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Events;
-using Puzzle.Predefine.Interfaces.Events.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Order;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using SciChart.Charting.Model.DataSeries;
@@ -28,7 +23,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using TCoreAPI;
 using VolatilityTrend.Views;
-using static Puzzle.Predefine.Define.OSS.OSSEnum;
 using static TCoreAPI.Util;
 
 namespace VolatilityTrend

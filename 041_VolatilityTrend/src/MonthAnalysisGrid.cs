@@ -69,7 +69,7 @@ namespace VolatilityTrend
             if (index >= 0)
             {
                 MonthData md = Collection_MonthData[index];
-                TCoreAPI.DataObject dataobject = new TCoreAPI.DataObject();
+                TCoreService.DataObject dataobject = new TCoreService.DataObject();
                 dataobject.Month = md.strMonth;
                 if (m_parent != null)
                 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Media;
-using Predefine.I4Framework;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.PaletteProviders;
 using SciChart.Charting.Visuals.RenderableSeries;
