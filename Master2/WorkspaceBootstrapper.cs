@@ -82,10 +82,13 @@ namespace Master2
             moduleCatalog.AddModule<PositionModule.PositionModuleModule>();
             moduleCatalog.AddModule<FilledReportModule.FilledReportModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
+            moduleCatalog.AddModule<RealtimeFund.RealtimeFundModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<ReportModule.ReportModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
+            moduleCatalog.AddModule<OptionChains.OptionChainsModule>();
+            moduleCatalog.AddModule<FlashOrderBox.FlashOrderBoxModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
@@ -93,6 +96,7 @@ namespace Master2
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();
             moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();
+            moduleCatalog.AddModule<TimeAndSales.TimeAndSalesModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
 
