@@ -63,7 +63,7 @@ namespace TCoreAPI
             for (int i = 0; ; i++)
             {
                 ADIAccount account = new ADIAccount();
-                if (tradeAPI.GetAccountData(1, i, "", account) != 0)
+                if (tradeAPI.GetAccountData(1, i, "", account) != 1)
                 {
                     return brokerID;
                 }

@@ -6,17 +6,17 @@ using System.Threading.Tasks;
 using Puzzle.Predefine.Interfaces.Services.PositionService;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using Puzzle.Predefine.Interfaces.Services.Order;
+using Puzzle.Predefine.Interfaces.Services;
 using CommonServiceLocator;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Domains.Services.Order;
-using Puzzle.Predefine.Domains.SymbolGroup;
 using Puzzle.Predefine.Constants;
 using System.Threading;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Interfaces.Infrastructure;
 using System.Collections.Concurrent;
-using DaltaRio.Command;
-using DaltaRio.Context;
+using TCoreOrderService;
+using TCoreQuoteService;
 using System.Net.NetworkInformation;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Domains;
@@ -68,20 +68,26 @@ namespace DaltaRio
 			//step 1. process dev command work set
 			this.SetWorkSetAndStore(_serviceGUID);
 
-			_logManager.Info(string.Format("[{0}] DaltaRio Created _serviceGUID[{1}]", this._shortID, this._serviceGUID), 106, ".ctor", "D:\\GitLab-Runner\\builds\\ZR6tUx9o\\0\\winapp\\i5\\MDIPrismFramework\\05.Services\\TCorePositionServices\\DaltaRio.cs");
-			// LongRunning gives the summing loop its own thread, because the loop never returns.
-			Task.Factory.StartNew(SumGreeksPositionByUnderlying, TaskCreationOptions.LongRunning);
+			_logManager.Info(string.Format("[{0}] DaltaRio Created _serviceGUID[{1}]", this._shortID, this._serviceGUID));
+			// SumGreeksPositionByUnderlying is not started: it sums nothing (the month Greeks that
+			// 033 and 004 show come from the order service's position tracker on
+			// SummaryPositionGreeksUpdate), and its loop never ended, spinning one thread per service.
 		}
 		
 		public void Initialize()
 		{
-			_logManager.Info(string.Format("[{0}] DaltaRio Initialize", this._shortID), 118, "Initialize", "D:\\GitLab-Runner\\builds\\ZR6tUx9o\\0\\winapp\\i5\\MDIPrismFramework\\05.Services\\TCorePositionServices\\DaltaRio.cs");
+			_logManager.Info(string.Format("[{0}] DaltaRio Initialize", this._shortID));
 			var orderServiceFactory = ServiceLocator.Current.GetInstance<IOrderServiceFactory>();
 			// Called by the module right after construction.
 			this._orderService = orderServiceFactory.FetchOrderService();
 
 			var quoteServiceFactory = ServiceLocator.Current.GetInstance<IQuoteServiceFactory>();
 			this._quoteService = quoteServiceFactory.FetchQuoteService();
+
+			// The order service's account and position reports fill this service's store.
+			this._orderService.OnAccountUpdate += OnAPIAccountUpdate;
+			this._orderService.OnPosition += OnAPIPosition;
+			this._orderService.OnGrpAcctPosition += OnAPIGrpAcctPosition;
 		}
 		
 		//1. Collaboration Rule => Every thread group belongs to one object instance only.
@@ -103,8 +109,8 @@ namespace DaltaRio
 				this._positionWorkSet = this._dsFactor.FetchDedicatedEventService(this._orderWorkSetID);
 				// All three context types go to one handler, and it acts only on
 				// AddAccountPositionCommand values.
-				this._positionWorkSet.AddTask("OnPositionWorkSetTask1", typeof(global::DaltaRio.Context.PositionCommandWorkSetContext), OnPositionWorkSetTask)
-									.AddTask("OnPositionWorkSetTask2", typeof(global::DaltaRio.Context.QuoteStoreDataContext), OnPositionWorkSetTask)
+				this._positionWorkSet.AddTask("OnPositionWorkSetTask1", typeof(global::TCoreOrderService.PositionCommandWorkSetContext), OnPositionWorkSetTask)
+									.AddTask("OnPositionWorkSetTask2", typeof(global::TCoreQuoteService.QuoteStoreDataContext), OnPositionWorkSetTask)
 									.AddTask("OnPositionWorkSetTask3", typeof(GreeksStoreDataContext), OnPositionWorkSetTask);
 
 				if (!string.IsNullOrEmpty(this._reportStoreID)) {
@@ -114,8 +120,8 @@ namespace DaltaRio
 				this._positionStore = this._dsFactor.FetchDedicatedEventService(this._reportStoreID, 1);
 				// Every change to the position maps happens in OnReportStoreTask on this store, so
 				// writes are applied in feed order.
-				this._positionStore.AddTask("OnPositionStoreTask1", typeof(global::DaltaRio.Context.PositionCommandStoreContext), OnReportStoreTask)
-									.AddTask("OnPositionStoreTask2", typeof(global::DaltaRio.Context.QuoteStoreDataContext), OnReportStoreTask)
+				this._positionStore.AddTask("OnPositionStoreTask1", typeof(global::TCoreOrderService.PositionCommandStoreContext), OnReportStoreTask)
+									.AddTask("OnPositionStoreTask2", typeof(global::TCoreQuoteService.QuoteStoreDataContext), OnReportStoreTask)
 									.AddTask("OnPositionStoreTask3", typeof(GreeksStoreDataContext), OnReportStoreTask);
 
 			} catch (Exception) {
@@ -144,17 +150,17 @@ namespace DaltaRio
 			// Account and group-account feeds build the same command. StorePosition picks the map
 			// from iUpdateType, not from which callback was used.
 			this._positionWorkSet.Feed(
-			new global::DaltaRio.Context.PositionCommandWorkSetContext() {
+			new global::TCoreOrderService.PositionCommandWorkSetContext() {
 				Key = pos.ToChannelKey(),//0
-				Value = new global::DaltaRio.Command.AddAccountPositionCommand() { Position = pos, isLast = isLast }
+				Value = new global::TCoreOrderService.AddAccountPositionCommand() { Position = pos, isLast = isLast }
 			});
 		}
 
 		private void OnAPIGrpAcctPosition(Position pos, string arg2, bool isLast) {
 			this._positionWorkSet.Feed(
-			new global::DaltaRio.Context.PositionCommandWorkSetContext() {
+			new global::TCoreOrderService.PositionCommandWorkSetContext() {
 				Key = pos.ToChannelKey(),//0
-				Value = new global::DaltaRio.Command.AddAccountPositionCommand() { Position = pos, isLast = isLast }
+				Value = new global::TCoreOrderService.AddAccountPositionCommand() { Position = pos, isLast = isLast }
 			});
 		}
 
@@ -180,10 +186,10 @@ namespace DaltaRio
 		/// </summary>
 		public void QueryGrpAcctPositionTrack(string exchange, string brokerId, string accountId, HashSet<string> symbols, string txid) {
 			if (this._positionStore == null) {
-				_logManager.Warn(string.Format("[{0}] DaltaRio QueryGrpAcctPositionTrack[{1},{2},{3}] txid[{4}] fail, _reportStore is null", _shortID, exchange, brokerId, accountId, txid), 215, "QueryGrpAcctPositionTrack", "D:\\GitLab-Runner\\builds\\ZR6tUx9o\\0\\winapp\\i5\\MDIPrismFramework\\05.Services\\TCorePositionServices\\DaltaRio.cs");
+				_logManager.Warn(string.Format("[{0}] DaltaRio QueryGrpAcctPositionTrack[{1},{2},{3}] txid[{4}] fail, _reportStore is null", _shortID, exchange, brokerId, accountId, txid));
 				return;
 			}
-			_logManager.Info(string.Format("[{0}] DaltaRio QueryGrpAcctPositionTrack[{1},{2},{3}] txid[{4}]", this._shortID, exchange, brokerId, accountId, txid), 219, "QueryGrpAcctPositionTrack", "D:\\GitLab-Runner\\builds\\ZR6tUx9o\\0\\winapp\\i5\\MDIPrismFramework\\05.Services\\TCorePositionServices\\DaltaRio.cs");
+			_logManager.Info(string.Format("[{0}] DaltaRio QueryGrpAcctPositionTrack[{1},{2},{3}] txid[{4}]", this._shortID, exchange, brokerId, accountId, txid));
 
 			// IsGroupAccount is the only field that differs from QueryPositionTrack.
 			PositionRequestCommand request = new PositionRequestCommand {
@@ -195,7 +201,7 @@ namespace DaltaRio
 				TxID = txid
 			};
 
-			var eventStruct = new global::DaltaRio.Context.PositionCommandStoreContext() {
+			var eventStruct = new global::TCoreOrderService.PositionCommandStoreContext() {
 				Key = request.ToChannelKey(),
 				Value = request
 			};
@@ -204,10 +210,10 @@ namespace DaltaRio
 
 		public void QueryPositionTrack(string exchange, string brokerId, string accountId, HashSet<string> symbols, string txid) {
 			if (this._positionStore == null) {
-				_logManager.Warn(string.Format("[{0}] DaltaRio QueryPosition[{1},{2},{3}] txid[{4}] fail, _reportStore is null", this._shortID, exchange, brokerId, accountId, txid), 245, "QueryPositionTrack", "D:\\GitLab-Runner\\builds\\ZR6tUx9o\\0\\winapp\\i5\\MDIPrismFramework\\05.Services\\TCorePositionServices\\DaltaRio.cs");
+				_logManager.Warn(string.Format("[{0}] DaltaRio QueryPosition[{1},{2},{3}] txid[{4}] fail, _reportStore is null", this._shortID, exchange, brokerId, accountId, txid));
 				return;
 			}
-			_logManager.Info(string.Format("[{0}] DaltaRio QueryPosition[{1},{2},{3}] txid[{4}]", this._shortID, exchange, brokerId, accountId, txid), 249, "QueryPositionTrack", "D:\\GitLab-Runner\\builds\\ZR6tUx9o\\0\\winapp\\i5\\MDIPrismFramework\\05.Services\\TCorePositionServices\\DaltaRio.cs");
+			_logManager.Info(string.Format("[{0}] DaltaRio QueryPosition[{1},{2},{3}] txid[{4}]", this._shortID, exchange, brokerId, accountId, txid));
 			
 			PositionRequestCommand request = new PositionRequestCommand {
 				Exchange = exchange,
@@ -218,7 +224,7 @@ namespace DaltaRio
 				TxID = txid
 			};
 
-			var eventStruct = new global::DaltaRio.Context.PositionCommandStoreContext() {
+			var eventStruct = new global::TCoreOrderService.PositionCommandStoreContext() {
 				Key = request.ToChannelKey(),
 				Value = request
 			};
@@ -232,7 +238,7 @@ namespace DaltaRio
 			// other value is dropped here.
 			var cmd = value as AddAccountPositionCommand;
 			if (cmd != null) {
-				var eventStruct = new global::DaltaRio.Context.PositionCommandStoreContext() {
+				var eventStruct = new global::TCoreOrderService.PositionCommandStoreContext() {
 					Key = cmd.Position.ToChannelKey(),
 					Value = cmd
 				};
@@ -252,6 +258,16 @@ namespace DaltaRio
 				// Set after every stored position, so the summing loop runs after each batch.
 				this.bCalSum = true;
 
+			}
+			// A query is answered by the order service, which holds the same positions: its answers,
+			// with the query's TxID, reach its OnPosition (or OnGrpAcctPosition) subscribers and this store.
+			var request = value as PositionRequestCommand;
+			if (request != null) {
+				if (request.IsGroupAccount) {
+					this._orderService.QueryGrpAcctPosition(request.Exchange, request.BrokerID, request.AccountID, request.Symbols, request.TxID);
+				} else {
+					this._orderService.QueryPosition(request.Exchange, request.BrokerID, request.AccountID, request.Symbols, request.TxID);
+				}
 			}
 		}
 

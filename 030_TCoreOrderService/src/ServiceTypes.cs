@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using Puzzle.Predefine.Domains.Infrastructure;
 using Puzzle.Predefine.Domains.Services.Order;
 
+// 028 (DaltaRio) queues its positions with this service's position commands and contexts.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DaltaRio")]
+
 namespace TCoreOrderService
 {
     // The commands the service's queues carry (OrderService.cs derives the margin and position

@@ -220,7 +220,8 @@ namespace TCTradeWrapperAPILib
 
         /// <summary>
         /// Copies the index-th item of a data type (for a mask, or all when the mask is empty) into
-        /// the object given; 0 when copied, -1 when there is no such item.
+        /// the object given; 1 when copied, 0 when there is no such item (its callers read 1 as filled,
+        /// 0 as the end of the data).
         /// </summary>
         public int GetAccountData(int dataType, int index, string accountMask, object target)
         {
@@ -228,7 +229,7 @@ namespace TCTradeWrapperAPILib
             lock (_lock)
             {
                 var items = Matching(dataType, accountMask);
-                if (index < 0 || index >= items.Count || target == null || items[index].GetType() != target.GetType()) return -1;
+                if (index < 0 || index >= items.Count || target == null || items[index].GetType() != target.GetType()) return 0;
                 item = items[index];
             }
             foreach (var p in item.GetType().GetProperties())
@@ -247,7 +248,7 @@ namespace TCTradeWrapperAPILib
                     foreach (var e in fromList) toList.Add(e);
                 }
             }
-            return 0;
+            return 1;
         }
 
         private List<object> Matching(int dataType, string accountMask)
