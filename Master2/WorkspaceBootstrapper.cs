@@ -80,6 +80,7 @@ namespace Master2
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
+            moduleCatalog.AddModule<PositionTracker.PositionTrackerModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();

@@ -16,8 +16,7 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using I4Framework;
 using TCoreAPI;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using static Predefine.Define;
+using static I4Framework.Define;
 
 namespace PositionTracker
 {

@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
 using PositionTracker.Views;
-using Puzzle.Predefine.Domains.Enums;
-using Puzzle.Predefine.Domains.SeedWork;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Utilities;

@@ -1,12 +1,9 @@
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.DataSource;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces;
-using Puzzle.Predefine.Interfaces.Instrument;
 using Puzzle.Predefine.Interfaces.Menu;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Quote;
-using PositionTracker.Manager;
 using PositionTracker.Views;
 using System;
 using System.Diagnostics;

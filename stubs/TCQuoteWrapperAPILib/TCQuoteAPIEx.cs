@@ -46,6 +46,8 @@ namespace TCQuoteWrapperAPILib
         private readonly HashSet<string> _userConfigSubs = new HashSet<string>();
         // The server's symbol list as "symbol,name" rows, searched by SymbolLookup.
         private readonly List<string> _symbols = new List<string>();
+        // The server's expiration dates by symbol, answered by GetExpirationDate.
+        private readonly Dictionary<string, string> _expirationDates = new Dictionary<string, string>();
 
         private string _hostAddress;
         private string _systemName;
@@ -138,6 +140,12 @@ namespace TCQuoteWrapperAPILib
             lock (_lock) _symbols.AddRange(rows);
         }
 
+        /// <summary>Hands over a symbol's expiration date as the server holds it (for tests, and a feed a machine may have).</summary>
+        public void PushExpirationDate(string symbol, string date)
+        {
+            lock (_lock) _expirationDates[symbol ?? ""] = date;
+        }
+
         public void TopicSub(string topic)
         {
             lock (TopicSubscribers)
@@ -202,10 +210,13 @@ namespace TCQuoteWrapperAPILib
         }
 
         // Symbol lookups: the stand-in holds no symbol database, so every answer is empty but the
-        // paged search over the rows PushSymbols hands it.
+        // paged search over the rows PushSymbols hands it and the dates PushExpirationDate hands it.
         public string GetSymbolClassifications(string classify, string exchange, string symbol, string month, string callPut) => "";
         public string GetSymbolName(string symbol) => "";
-        public string GetExpirationDate(string symbol) => "";
+        public string GetExpirationDate(string symbol)
+        {
+            lock (_lock) return _expirationDates.TryGetValue(symbol ?? "", out string date) ? date : "";
+        }
         public string GetProductCurrency(string symbol) => "";
         public string GetCurrencyExchangeRate(string currency) => "";
         /// <summary>One field of a symbol's instrument information (TCoreAPI.Util asks field by field).</summary>

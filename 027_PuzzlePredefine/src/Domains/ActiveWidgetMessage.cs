@@ -69,7 +69,7 @@ namespace Puzzle.Predefine.Domains
         /// </summary>
         public bool AddNewWindow { get; set; } = true;
 
-        public OpenWidgetEventPlatformArgs(object sender, Guid guid)
+        public OpenWidgetEventPlatformArgs(object sender, Guid guid = default(Guid))
             : base(sender, guid)
         {
 

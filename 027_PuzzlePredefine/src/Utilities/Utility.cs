@@ -599,6 +599,17 @@ namespace Puzzle.Predefine.Utilities
 
             return result;
         }
+
+        /// <summary>
+        /// Runs the action on each item in order (the grids' row collections).
+        /// </summary>
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (T item in source)
+            {
+                action(item);
+            }
+        }
     }
 }
 #pragma warning restore 1591

@@ -28,8 +28,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Puzzle.Predefine.Domains.Services.PositionService;
-using Puzzle.Predefine.Interfaces.Services.Settings;
 using I4Framework;
 using CommonServiceLocator;
 

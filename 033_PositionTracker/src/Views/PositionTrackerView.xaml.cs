@@ -208,7 +208,8 @@ namespace PositionTracker.Views
 			{
 				InitializeComponent();
                 
-                // The view model comes from the DataContext declared in XAML, so
+                // The view model comes from the DataContext that ViewModelLocator sets in XAML (the
+                // container builds it with the position service), so
                 // InitializeComponent must run first. Any failure here is logged and leaves the
                 // view partly set up.
                 this.viewModel = this.DataContext as PositionTracker.ViewModels.PositionTrackerViewModel;

@@ -140,6 +140,18 @@ namespace CandlestickChart.Views
         }
 
         /// <summary>
+        /// A symbol handed with OpenWidget (SetOpenParameter) is charted as a picked one is.
+        /// </summary>
+        protected override void ApplySymbol(SymbolInfoBase symbolInfoBase)
+        {
+            base.ApplySymbol(symbolInfoBase);
+            if (symbolInfoBase != null)
+            {
+                this.Initialize(symbolInfoBase);
+            }
+        }
+
+        /// <summary>
         /// The tab shows the symbol name while the view model subscribes by symbol code.
         /// </summary>
         private void Initialize(SymbolInfoBase symbolInfoBase)
