@@ -65,7 +65,8 @@ namespace Master2
         /// <summary>
         /// Modules load in this order, each after those it depends on: the menu registry first,
         /// then the service modules (011, 016, 021, 028), the widget modules (010, 017, 018, 019, 020,
-        /// 022, 023, 029, 033, 035, 037, 039, 043, 045, 047), the widgets container (042) last.
+        /// 022, 023, 029, 033, 004 (after 033, whose symbol helpers it shares), 035, 037, 039, 043,
+        /// 045, 047), the widgets container (042) last.
         /// A module part adds its line at its place as it comes into the build (and its project
         /// to Master2.csproj).
         /// </summary>
@@ -81,6 +82,7 @@ namespace Master2
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
             moduleCatalog.AddModule<PositionTracker.PositionTrackerModule>();
+            moduleCatalog.AddModule<PositionMonitor.PositionMonitorModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();

@@ -1,5 +1,5 @@
 using I4Framework;
-using PositionMonitor.DataModels;
+using PositionTracker.DataModels;
 using Prism.Mvvm;
 using Puzzle.Predefine.Domains.Services.Order;
 using Puzzle.Predefine.Enum;
@@ -32,8 +32,8 @@ namespace PositionMonitor.ViewModels
         private Dictionary<string, List<string>> _mapMonList = new Dictionary<string, List<string>>();
 
         private Dictionary<string, Dictionary<string, SumPosGreeks>> _mapAccToMonthGreeks = new Dictionary<string, Dictionary<string, SumPosGreeks>>();
-        private Dictionary<string, DataModels.PositionSummary> _mapGreeksBinding = new Dictionary<string, DataModels.PositionSummary>();
-        private ObservableCollection<DataModels.PositionSummary> _positionSummariesByRow = new ObservableCollection<DataModels.PositionSummary>();
+        private Dictionary<string, PositionSummary> _mapGreeksBinding = new Dictionary<string, PositionSummary>();
+        private ObservableCollection<PositionSummary> _positionSummariesByRow = new ObservableCollection<PositionSummary>();
         private int _nGridType = (int) EnumList.GridType.Column;
         private bool _isShowMonth = true;
         private bool _isShowToday = true;
@@ -225,8 +225,8 @@ namespace PositionMonitor.ViewModels
         {
             String strRowPos = I4Framework.Func.GetResource("PositionMonitor.TotalPos", "Position").ToString();
             String strRowToday = I4Framework.Func.GetResource("PositionMonitor.TodayPos", "Day").ToString();
-            List<PositionMonitor.DataModels.PositionSummary> posList = new List<PositionMonitor.DataModels.PositionSummary>();
-            List<PositionMonitor.DataModels.PositionSummary> tdList = new List<PositionMonitor.DataModels.PositionSummary>();
+            List<PositionSummary> posList = new List<PositionSummary>();
+            List<PositionSummary> tdList = new List<PositionSummary>();
 
             if (_isShowMonth)
             {
@@ -234,9 +234,9 @@ namespace PositionMonitor.ViewModels
                 {
                     foreach (string item in _mapMonList[_strSection])
                     {
-                        Position objPos = new Position();
+                        PositionTracker.PositionData objPos = new PositionTracker.PositionData();
 
-                        // Day and Position rows for one month share the same Position object.
+                        // Day and Position rows for one month share the same PositionData object.
                         // Item.Substring(2) assumes each month string has at least two characters.
                         PositionSummary tmpTodayPS = new PositionSummary(objPos, 0, item.Substring(2));
                         tmpTodayPS.Security = item;
@@ -253,13 +253,13 @@ namespace PositionMonitor.ViewModels
 
                     // The Sum rows are appended after all months, so they always sit last in each
                     // list.
-                    PositionSummary objPosTotal1 = new PositionSummary(new Position(), 0, I4Framework.Func.GetResource("PositionTracker.TGrid00", "Sum").ToString());
+                    PositionSummary objPosTotal1 = new PositionSummary(new PositionTracker.PositionData(), 0, I4Framework.Func.GetResource("PositionTracker.TGrid00", "Sum").ToString());
                     objPosTotal1.Security = "Total";
                     objPosTotal1.Section = "Position";
                     objPosTotal1.isBlock = false;
                     posList.Add(objPosTotal1);
 
-                    PositionSummary objPosTotal2 = new PositionSummary(new Position(), 0, I4Framework.Func.GetResource("PositionTracker.TGrid00", "Sum").ToString());
+                    PositionSummary objPosTotal2 = new PositionSummary(new PositionTracker.PositionData(), 0, I4Framework.Func.GetResource("PositionTracker.TGrid00", "Sum").ToString());
                     objPosTotal2.Security = "Total";
                     objPosTotal2.Section = "Day";
                     objPosTotal2.isBlock = false;
@@ -271,7 +271,7 @@ namespace PositionMonitor.ViewModels
             }
             else
             {
-                PositionSummary objPosTotal = new PositionSummary(new Position(), 0, strRowPos);
+                PositionSummary objPosTotal = new PositionSummary(new PositionTracker.PositionData(), 0, strRowPos);
                 objPosTotal.Security = "Total";
                 objPosTotal.Section = "Position";
                 objPosTotal.isBlock = false;
@@ -281,7 +281,7 @@ namespace PositionMonitor.ViewModels
                 // mode always builds the Day rows.
                 if (IsShowToday)
                 {
-                    var objPosTodayTotal = new PositionSummary(new Position(), 0, strRowToday);
+                    var objPosTodayTotal = new PositionSummary(new PositionTracker.PositionData(), 0, strRowToday);
                     objPosTodayTotal.Security = "Total";
                     objPosTodayTotal.Section = "Day";
                     objPosTodayTotal.isBlock = true;
@@ -629,7 +629,7 @@ namespace PositionMonitor.ViewModels
             }
         }
 
-        public DataModels.PositionSummary getColumnSummary(string key)
+        public PositionSummary getColumnSummary(string key)
         {
             if (_mapGreeksBinding.ContainsKey(key))
                 return _mapGreeksBinding[key];
@@ -985,7 +985,7 @@ namespace PositionMonitor.ViewModels
         /// <summary>
         /// Observable collection for row grid
         /// </summary>
-        public ObservableCollection<DataModels.PositionSummary> RowGreekSummaries
+        public ObservableCollection<PositionSummary> RowGreekSummaries
         {
             get
             {

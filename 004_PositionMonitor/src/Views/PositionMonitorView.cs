@@ -18,7 +18,7 @@ using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Enum;
 
 using PositionMonitor.ViewModels;
-using PositionMonitor.DataModels;
+using PositionTracker.DataModels;
 using PositionMonitor.Converter;
 
 using Define = I4Framework.Define;

@@ -1042,6 +1042,12 @@ namespace PositionTracker.DataModels
         private string _title;
         public string Title { get { return _title; } set { SetProperty(ref this._title, value); } }
 
+        /// <summary>
+        /// Separate from bIsVisible, which drives the tree: the position monitor (004) marks its
+        /// Sum row with it. This auto-property raises no notification when assigned.
+        /// </summary>
+        public bool IsVisibility { get; set; }
+
         public bool bHasChildren
         {
             get

@@ -151,5 +151,8 @@ namespace Puzzle.Predefine.Enum.Menu
         StrategyOrderMask = 99007,
         SymbolSelect = 99008,
         未分類項目 = 99009,
+
+        // Part 004's position monitor (PositionMonitorModule registers it).
+        ItemWidget_PositionMonitor = 90020,
     }
 }
