@@ -2,9 +2,7 @@ using FlashOrderBox.Views;
 using Prism.Ioc;
 using Prism.Modularity;
 using Prism.Regions;
-using Puzzle.Predefine.Domains.Log;
 using Puzzle.Interfaces.Infrastructure;
-using Puzzle.Predefine.Culture;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum.Menu;
 using Puzzle.Predefine.Interfaces.Culture;
@@ -88,8 +86,8 @@ namespace FlashOrderBox
                 MinHeight = 320,
                 MinWidth = 300,
                 RegionType = typeof(FlashOrderBoxView),
-                MdiChildTitleRegionType = MenuGroupItems.MdiChildLogoTitle.ToString(),
-                MdiChildMaskRegionType = MenuGroupItems.MdiChildLogoMask.ToString(),
+                MdiChildTitleRegionType = MenuGroupItems.MdiChildTitle.ToString(),
+                MdiChildMaskRegionType = MenuGroupItems.MdiChildTitle.ToString(),
                 EnableMaximize = false,
                 Topmost = true
             });

@@ -46,7 +46,7 @@ namespace TCQuoteWrapperAPILib
         private readonly HashSet<string> _userConfigSubs = new HashSet<string>();
         // The server's symbol list as "symbol,name" rows, searched by SymbolLookup.
         private readonly List<string> _symbols = new List<string>();
-        // The server's expiration dates by symbol, answered by GetExpirationDate.
+        // Expiration dates (yyyyMMdd) by symbol, answered by GetExpirationDate.
         private readonly Dictionary<string, string> _expirationDates = new Dictionary<string, string>();
 
         private string _hostAddress;
@@ -140,7 +140,7 @@ namespace TCQuoteWrapperAPILib
             lock (_lock) _symbols.AddRange(rows);
         }
 
-        /// <summary>Hands over a symbol's expiration date as the server holds it (for tests, and a feed a machine may have).</summary>
+        /// <summary>Hands over a symbol's expiration date (yyyyMMdd) as the server knows it (for tests, and a feed a machine may have).</summary>
         public void PushExpirationDate(string symbol, string date)
         {
             lock (_lock) _expirationDates[symbol ?? ""] = date;
@@ -215,7 +215,7 @@ namespace TCQuoteWrapperAPILib
         public string GetSymbolName(string symbol) => "";
         public string GetExpirationDate(string symbol)
         {
-            lock (_lock) return _expirationDates.TryGetValue(symbol ?? "", out string date) ? date : "";
+            lock (_lock) return _expirationDates.TryGetValue(symbol ?? "", out var date) ? date : "";
         }
         public string GetProductCurrency(string symbol) => "";
         public string GetCurrencyExchangeRate(string currency) => "";
