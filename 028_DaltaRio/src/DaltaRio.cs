@@ -365,10 +365,10 @@ namespace DaltaRio
 						_instrumentLock_.ReleaseReaderLock();
 					}
 					// A default InstrumentInfo has a null Future. That is taken as not cached, so
-					// the info is fetched and added.
+					// the info is fetched and stored (again on each call for a symbol without a future).
 					if (instrumentInfo.Future == null) {
 						instrumentInfo = TCoreAPI.Util.GetInstrumentInfo(symbolkey);
-						_instrumentDict_.Add(symbolkey, instrumentInfo);
+						_instrumentDict_[symbolkey] = instrumentInfo;
 					}
 					if (!(instrumentInfo.TickSize == null) && !(instrumentInfo.TickSize == "")) {
 						if (instrumentInfo.TickSize.Contains(".")) {
@@ -522,7 +522,7 @@ namespace DaltaRio
 					}
 					if (instrumentInfo.Future == null) {
 						instrumentInfo = global::TCoreAPI.Util.GetInstrumentInfo(symbolkey);
-						_instrumentDict_.Add(symbolkey, instrumentInfo);
+						_instrumentDict_[symbolkey] = instrumentInfo;
 					}
 					if (digit == -1 || digit == -2) {
 						int num = 0;

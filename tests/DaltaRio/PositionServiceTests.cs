@@ -104,7 +104,9 @@ namespace Client.Tests.DaltaRio
 
                 // No value is shown as "-".
                 Assert.Equal("-", start.Positions.TCoreConvertToDisplay("TC.F.SIMP.CENT.202406", long.MinValue, -1));
-                // Digit -1: as many decimals as the tick size has, with group separators.
+                // Digit -1: as many decimals as the tick size has, with group separators; the
+                // symbol's information is asked again while it names no future.
+                Assert.Equal("1,234.50", start.Positions.TCoreConvertToDisplay("TC.F.SIMP.CENT.202406", 12345000000000L, -1));
                 Assert.Equal("1,234.50", start.Positions.TCoreConvertToDisplay("TC.F.SIMP.CENT.202406", 12345000000000L, -1));
                 // The decimal value, and the tick size's decimals handed back.
                 Assert.Equal(1234.5m, start.Positions.TCoreConvertToDecimal("TC.F.SIMP.QUART.202406", 12345000000000L, out int digit));
@@ -201,13 +203,12 @@ namespace Client.Tests.DaltaRio
             return typeof(global::DaltaRio.DaltaRio).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(start.Positions);
         }
 
-        /// <summary>The server's instrument information of a symbol: its tick size and its future.</summary>
+        /// <summary>The server's instrument information of a symbol: its tick size and nothing else.</summary>
         private static void Seed(string symbol, string tickSize)
         {
             var fields = new Dictionary<string, string>();
             foreach (string key in Util.InstrumentKeys) fields[key] = "";
             fields["TickSize"] = tickSize;
-            fields["Future"] = symbol;
             Util.SetInstrumentFields(symbol, fields);
         }
     }
