@@ -66,6 +66,9 @@ namespace Master2
 
         /// <summary>
         /// Modules load in this order, each after those it depends on: the menu registry first,
+        /// then the service modules (011, 016, 021, 028), the widget modules (010, 017, 018, 019, 020,
+        /// 022, 023, 029, 033, 004 (after 033, whose symbol helpers it shares), 035, 037, 039, 043,
+        /// 045, 047), the widgets container (042) last.
         /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 010, 017, 018, 019, 020,
         /// 022, 023, 029, 033, 034, 035, 037, 039, 043, 044, 045, 046, 047), the widgets container (042) last.
         /// 022, 023, 029, 033, 035, 037, 039, 041, 043, 044, 045, 047), the widgets container (042) last.
@@ -78,6 +81,7 @@ namespace Master2
             moduleCatalog.AddModule<TCoreQuoteService.TCoreQuoteServiceModule>();
             moduleCatalog.AddModule<RTDService.RTDServiceModule>();
             moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
+            moduleCatalog.AddModule<DaltaRio.DaltaRioModule>();
             moduleCatalog.AddModule<SymbolPicker.SymbolPickerModule>();
             moduleCatalog.AddModule<StrategyMonitor.StrategyMonitorModule>();
             moduleCatalog.AddModule<PositionModule.PositionModuleModule>();
@@ -88,6 +92,8 @@ namespace Master2
             moduleCatalog.AddModule<ReportModule.ReportModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
+            moduleCatalog.AddModule<PositionTracker.PositionTrackerModule>();
+            moduleCatalog.AddModule<PositionMonitor.PositionMonitorModule>();
             moduleCatalog.AddModule<OptionChains.OptionChainsModule>();
             moduleCatalog.AddModule<PositionAnalyzer.PositionAnalyzerModule>();
             moduleCatalog.AddModule<FlashOrderBox.FlashOrderBoxModule>();
