@@ -92,7 +92,10 @@ namespace I4Framework
             Func.SendMessage(typeof(Host), MessageType.Framework, null, "I4_SystemReady");
             window.Activated += (sender, e) => Raise(Status.MainWindowActived);
             if (Prop.IsShowMainWindow) window.Show();
-            return application.Run();
+            // The program ends with its main window, whatever worker threads the apps still run.
+            int exitCode = application.Run();
+            Environment.Exit(exitCode);
+            return exitCode;
         }
 
         private static void Raise(Status status)
