@@ -68,6 +68,12 @@ namespace Master2
         /// Modules load in this order, each after those it depends on: the menu registry first,
         /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 009, 010, 017, 018, 019, 020,
         /// 022, 023, 029, 033, 035, 037, 039, 040, 043, 044, 045, 047), the widgets container (042) last.
+        /// then the service modules (011, 016, 021, 028), the widget modules (010, 017, 018, 019, 020,
+        /// 022, 023, 029, 033, 004 (after 033, whose symbol helpers it shares), 035, 037, 039, 043,
+        /// 045, 047), the widgets container (042) last.
+        /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 010, 017, 018, 019, 020,
+        /// 022, 023, 029, 033, 034, 035, 037, 039, 043, 044, 045, 046, 047), the widgets container (042) last.
+        /// 022, 023, 029, 033, 035, 037, 039, 041, 043, 044, 045, 047), the widgets container (042) last.
         /// A module part adds its line at its place as it comes into the build (and its project
         /// to Master2.csproj).
         /// </summary>
@@ -77,6 +83,7 @@ namespace Master2
             moduleCatalog.AddModule<TCoreQuoteService.TCoreQuoteServiceModule>();
             moduleCatalog.AddModule<RTDService.RTDServiceModule>();
             moduleCatalog.AddModule<TCoreGreeksService.TCoreGreeksServiceModule>();
+            moduleCatalog.AddModule<DaltaRio.DaltaRioModule>();
             moduleCatalog.AddModule<SymbolPicker.SymbolPickerModule>();
             moduleCatalog.AddModule<StrategyMonitor.StrategyMonitorModule>();
             moduleCatalog.AddModule<PositionModule.PositionModuleModule>();
@@ -88,15 +95,20 @@ namespace Master2
             moduleCatalog.AddModule<ReportModule.ReportModule>();
             moduleCatalog.AddModule<OrderTicket.OrderTicketModule>();
             moduleCatalog.AddModule<FuturesMarketGrid.FuturesMarketGridModule>();
+            moduleCatalog.AddModule<PositionTracker.PositionTrackerModule>();
+            moduleCatalog.AddModule<PositionMonitor.PositionMonitorModule>();
             moduleCatalog.AddModule<OptionChains.OptionChainsModule>();
+            moduleCatalog.AddModule<PositionAnalyzer.PositionAnalyzerModule>();
             moduleCatalog.AddModule<FlashOrderBox.FlashOrderBoxModule>();
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
             moduleCatalog.AddModule<VolCurveManager.VolCurveManagerModule>();
+            moduleCatalog.AddModule<VolatilityTrend.VolatilityTrendModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();
             moduleCatalog.AddModule<StrategySetting.StrategySettingModule>();
+            moduleCatalog.AddModule<OptionsMatrix.OptionsMatrixModule>();
             moduleCatalog.AddModule<TimeAndSales.TimeAndSalesModule>();
             moduleCatalog.AddModule<WidgetsContainer.WidgetsContainerModule>();
         }
