@@ -7,6 +7,7 @@ using TCoreAPI;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Media;
+using TCoreSymbolInfo = PositionAnalyzer.DataStruct.TCoreSymbolInfo;
 
 namespace VolCurveManager.Utility
 {
@@ -40,62 +41,11 @@ namespace VolCurveManager.Utility
         }
 
         /// <summary>
-        /// Fields are taken by position after splitting on '.'. Missing positions are left unset,
-        /// and a null or empty symbol returns null.
+        /// 034's (PositionAnalyzer) ParseTCoreSymbol, which holds the one copy.
         /// </summary>
         public static TCoreSymbolInfo ParseTCoreSymbol(string strSymbol)
         {
-            if (string.IsNullOrEmpty(strSymbol))
-            {
-                return null;
-            }
-
-            TCoreSymbolInfo objData = new TCoreSymbolInfo();
-            string[] arrSymbol = strSymbol.Split('.');
-
-            if (arrSymbol.Length > 1)
-            {
-                objData.Type = arrSymbol[1];
-            }
-
-            if (arrSymbol.Length > 2)
-            {
-                objData.Exchange = arrSymbol[2];
-            }
-
-            if (arrSymbol.Length > 3)
-            {
-                objData.Variety = arrSymbol[3];
-            }
-
-            if (arrSymbol.Length > 4)
-            {
-                objData.Month = arrSymbol[4];
-            }
-
-            if (arrSymbol.Length > 5)
-            {
-                objData.CallPut = arrSymbol[5];
-            }
-
-            // A strike may itself contain '.', so it is cut from the raw string after the ".C." or
-            // ".P." marker rather than taken from the split parts.
-            if (arrSymbol.Length > 6)
-            {
-                int iIndex = strSymbol.IndexOf(string.Format(".C.{0}", arrSymbol[6]));
-
-                // 找不到 Call 就找Put
-                if (iIndex == -1)
-                {
-                    iIndex = strSymbol.IndexOf(string.Format(".P.{0}", arrSymbol[6]));
-                }
-
-                // +3來略過(.P.) or (.C.)三個字元
-                iIndex = iIndex + 3;
-                objData.Strike = strSymbol.Substring(iIndex);
-            }
-
-            return objData;
+            return PositionAnalyzer.Utility.GlobalFunction.ParseTCoreSymbol(strSymbol);
         }
 
         /// <summary>

@@ -25,6 +25,7 @@ using VolCurveManager.Enum;
 using VolCurveManager.Models;
 using VolCurveManager.Provider;
 using VolCurveManager.Utility;
+using TCoreSymbolInfo = PositionAnalyzer.DataStruct.TCoreSymbolInfo;
 
 namespace VolCurveManager.ViewModels
 {

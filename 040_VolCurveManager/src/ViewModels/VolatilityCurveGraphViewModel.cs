@@ -19,6 +19,7 @@ using System.Windows.Media;
 using VolCurveManager.Enum;
 using VolCurveManager.Models;
 using VolCurveManager.Utility;
+using TCoreSymbolInfo = PositionAnalyzer.DataStruct.TCoreSymbolInfo;
 using VolCurveManager.Views;
 
 namespace VolCurveManager.ViewModels
