@@ -66,6 +66,8 @@ namespace Master2
 
         /// <summary>
         /// Modules load in this order, each after those it depends on: the menu registry first,
+        /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 009, 010, 017, 018, 019, 020,
+        /// 022, 023, 029, 033, 035, 037, 039, 040, 043, 044, 045, 047), the widgets container (042) last.
         /// then the service modules (011, 016, 021, 028), the widget modules (010, 017, 018, 019, 020,
         /// 022, 023, 029, 033, 004 (after 033, whose symbol helpers it shares), 035, 037, 039, 043,
         /// 045, 047), the widgets container (042) last.
@@ -86,6 +88,7 @@ namespace Master2
             moduleCatalog.AddModule<StrategyMonitor.StrategyMonitorModule>();
             moduleCatalog.AddModule<PositionModule.PositionModuleModule>();
             moduleCatalog.AddModule<FilledReportModule.FilledReportModule>();
+            moduleCatalog.AddModule<OptionSkew.OptionSkewModule>();
             moduleCatalog.AddModule<SymbolSearch.SymbolSearchModule>();
             moduleCatalog.AddModule<RealtimeFund.RealtimeFundModule>();
             moduleCatalog.AddModule<QuikVol.QuikVolModule>();
@@ -100,6 +103,7 @@ namespace Master2
             moduleCatalog.AddModule<StockQuote.StockQuoteModule>();
             moduleCatalog.AddModule<StrategyOrder.StrategyOrderModule>();
             moduleCatalog.AddModule<AccountSearch.AccountSearchModule>();
+            moduleCatalog.AddModule<VolCurveManager.VolCurveManagerModule>();
             moduleCatalog.AddModule<VolatilityTrend.VolatilityTrendModule>();
             moduleCatalog.AddModule<CandlestickChart.CandlestickChartModule>();
             moduleCatalog.AddModule<OptionQuoteSheets.OptionQuoteSheetsModule>();

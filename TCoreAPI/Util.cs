@@ -91,7 +91,7 @@ namespace TCoreAPI
         /// field the server does not have is null; an unknown symbol gives an InstrumentInfo whose
         /// fields are all null.
         /// </summary>
-        public static InstrumentInfo GetInstrumentInfo(string symbol)
+        public static InstrumentInfo GetInstrumentInfo(this string symbol)
         {
             InstrumentInfo info = new InstrumentInfo();
             if (string.IsNullOrEmpty(symbol))
@@ -105,7 +105,7 @@ namespace TCoreAPI
             info.Numerator = Field(fields, "Numerator");
             info.Denominator = Field(fields, "Denominator");
             info.PointValue = Field(fields, "PointValue");
-            info.SetPRIADJ = Field(fields, "SetPRIADJ");
+            info.SetPRIADJ = Field(fields, "SetPRIADJ") ?? "";
             info.Underlying = Field(fields, "Underlying");
             info.Underlying_F = Field(fields, "Underlying_F");
             info.HotMonth = Field(fields, "HotMonth");

@@ -1,9 +1,9 @@
+using OptionSkew;
+using OptionSkew.Provider;
 using Prism.Mvvm;
-using Puzzle.Infrastructure;
 using Puzzle.Interfaces.Infrastructure;
 using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
-using Puzzle.Predefine.Global;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services.Quote;
 using SciChart.Charting.Model.ChartSeries;
@@ -18,8 +18,8 @@ using System.Windows;
 using System.Windows.Media;
 using VolCurveManager.Enum;
 using VolCurveManager.Models;
-using VolCurveManager.Provider;
 using VolCurveManager.Utility;
+using TCoreSymbolInfo = PositionAnalyzer.DataStruct.TCoreSymbolInfo;
 using VolCurveManager.Views;
 
 namespace VolCurveManager.ViewModels
