@@ -2,14 +2,12 @@ using System.Collections.Generic;
 
 namespace OptionSheets
 {
-    public partial class AlertSetting
+    /// <summary>The sheet whose alert thresholds AlertSetting (built in 044) edits.</summary>
+    public partial class MainControl : IAlertSheet
     {
-        /// <summary>Edits the thresholds of the app's one sheet.</summary>
-        public AlertSetting() : this(MainControl.self)
-        {
-        }
-
-        /// <summary>The sheet's months, in column order.</summary>
-        private List<string> Months => MainControl.list_month;
+        List<string> IAlertSheet.list_month => list_month;
+        Dictionary<string, decimal> IAlertSheet.dict_alert_iv_up => dict_alert_iv_up;
+        Dictionary<string, decimal> IAlertSheet.dict_alert_iv_down => dict_alert_iv_down;
+        Dictionary<string, int> IAlertSheet.dict_alert_volume => dict_alert_volume;
     }
 }

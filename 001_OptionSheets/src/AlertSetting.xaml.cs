@@ -21,13 +21,12 @@ namespace OptionSheets
         /// </summary>
         private bool firstLoaded = true;
         /// <summary>
-        /// The sheet whose alert thresholds the rows edit. Both sheets build this class; each
-        /// gives its month list (Months) and 001's its parameterless constructor in
-        /// AlertSetting.Sheet.cs.
+        /// The sheet whose alert thresholds the rows edit: 001's or 044's MainControl (this class
+        /// builds in 044, which declares IAlertSheet in AlertSetting.Sheet.cs).
         /// </summary>
-        private readonly MainControl mainControl;
+        private readonly IAlertSheet mainControl;
 
-        public AlertSetting(MainControl mainControl)
+        public AlertSetting(IAlertSheet mainControl)
         {
             this.mainControl = mainControl;
             InitializeComponent();
@@ -64,7 +63,7 @@ namespace OptionSheets
                 intUpDown_ivDown.Value = ivMin;
                 intUpDown_volume.Value = volume;
 
-                foreach (String month in Months)
+                foreach (String month in mainControl.list_month)
                 {
                     AlertData dataC = new AlertData(month, "C");
                     AlertData dataP = new AlertData(month, "P");

@@ -119,7 +119,7 @@ namespace OptionSheets
                         btn_setting1.Style = Func.GetResource("APPM.SystemSettingItem_Selected", null) as System.Windows.Style;
                         break;
                     case 2:
-                        if (MainControl.self.alertSetting == null) MainControl.self.alertSetting = new AlertSetting();
+                        if (MainControl.self.alertSetting == null) MainControl.self.alertSetting = new AlertSetting(MainControl.self);
                         Context.Content = MainControl.self.alertSetting;
                         btn_setting2.Style = Func.GetResource("APPM.SystemSettingItem_Selected", null) as System.Windows.Style;
                         break;

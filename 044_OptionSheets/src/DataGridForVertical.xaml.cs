@@ -3,6 +3,9 @@ using I4Framework;
 using System.Windows;
 using System.Windows.Controls;
 
+// 001's sheet (OptionSheets.dll) builds on this class and sets its named parts.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("OptionSheets")]
+
 
 
 namespace OptionSheets

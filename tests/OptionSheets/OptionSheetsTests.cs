@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using OptionSheets;
 using Xunit;
+using AlertData = sheets044::OptionSheets.AlertData;
 using LayoutSettingData = sheets044::OptionQuoteSheets.LayoutSettingData;
 
 namespace Client.Tests.OptionSheets
