@@ -65,15 +65,10 @@ namespace Master2
         }
 
         /// <summary>
-        /// Modules load in this order, each after those it depends on: the menu registry first,
-        /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 009, 010, 017, 018, 019, 020,
-        /// 022, 023, 029, 033, 035, 037, 039, 040, 043, 044, 045, 047), the widgets container (042) last.
-        /// then the service modules (011, 016, 021, 028), the widget modules (010, 017, 018, 019, 020,
-        /// 022, 023, 029, 033, 004 (after 033, whose symbol helpers it shares), 035, 037, 039, 043,
-        /// 045, 047), the widgets container (042) last.
-        /// then the service modules (011, 016, 021, 028), the widget modules (003, 007, 010, 017, 018, 019, 020,
-        /// 022, 023, 029, 033, 034, 035, 037, 039, 043, 044, 045, 046, 047), the widgets container (042) last.
-        /// 022, 023, 029, 033, 035, 037, 039, 041, 043, 044, 045, 047), the widgets container (042) last.
+        /// Modules load in this order, each after those it depends on: the menu registry (024) first,
+        /// then the service modules (011, 016, 021, 028), the widget modules (010, 012, 003, 007, 009,
+        /// 017, 018, 019, 020, 022, 023, 033, 004 (after 033, whose symbol helpers it shares), 029, 034,
+        /// 035, 038, 037, 039, 040, 041, 043, 044, 045, 046, 047), the widgets container (042) last.
         /// A module part adds its line at its place as it comes into the build (and its project
         /// to Master2.csproj).
         /// </summary>
