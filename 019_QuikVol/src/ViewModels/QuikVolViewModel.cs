@@ -32,6 +32,9 @@ namespace QuikVol.ViewModels
     using Enums;
 
     using QuikVol.Adapters;
+    // 043 (CandlestickChart) holds the one copy of these, under the names this file uses.
+    using TradingInterval = CandlestickChart.DataStructures.TradingInterval;
+    using YAxisLabelProviderRaw = CandlestickChart.LabelProviders.YAxisLabelProviderRaw;
 
     public class QuikVolViewModel : BindableBase
     {
