@@ -384,11 +384,11 @@ namespace PositionModule.Views
         {
             if (e.OriginalSource is FrameworkElement fe && fe.DataContext is PositionViewData data)
             {
-                this.SendOpenWidget(data.Symbol, MenuGroupItems.ItemAnalysis_TrendChartView);
+                this.SendOpenWidget(data.Symbol, MenuGroupItems.ItemAnalysis_CandlestickChart);
             }
             else if (this.viewModel.SelectedPosition != null)
             {
-                this.SendOpenWidget(this.viewModel.SelectedPosition.Symbol, MenuGroupItems.ItemAnalysis_TrendChartView);
+                this.SendOpenWidget(this.viewModel.SelectedPosition.Symbol, MenuGroupItems.ItemAnalysis_CandlestickChart);
             }
         }
 

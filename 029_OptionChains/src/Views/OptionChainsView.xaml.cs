@@ -1456,7 +1456,7 @@ namespace OptionChains.Views
             if (m_classTypeInfo != null)
             {
                 OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this);
-                args.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.ItemAnalysis_OptionVolatilityAnalysis;
+                args.Args = Puzzle.Predefine.Enum.Menu.MenuGroupItems.ItemAnalysis_VolatilityTrendView;
                 args.ClassTypeInfo = this.m_classTypeInfo;
                 args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                 eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);

@@ -452,7 +452,7 @@ namespace OptionChains.Views
                                     OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this);
                                     args.Symbol = temp_option_data.Symbol;
                                     args.Lots = 1;
-                                    args.Args = MenuGroupItems.ItemAnalysis_TrendChartView;
+                                    args.Args = MenuGroupItems.ItemAnalysis_CandlestickChart;
                                     args.SyncSymbol = true;
                                     args.SetChannel(EventPlatformChannelEnum.OpenWidget);
                                     parent.eventPlatformFactory.FetchEventPlatform(args.EventPlatformChannel).Publish(args);

@@ -12,9 +12,10 @@ namespace VolatilityTrend.Views
     /// <summary>
     /// The workspace widget of the volatility trend: hosts MainControl for one option class. The
     /// class comes from the options class picker (the window's mask, on this widget's channel), a
-    /// new tab's parameter, or the saved layout; more than one picked class opens more tabs.
+    /// new tab's parameter, the saved layout, or the widget that opens it (OpenWidget with a
+    /// class); more than one picked class opens more tabs.
     /// </summary>
-    public partial class VolatilityTrendView : Widget
+    public partial class VolatilityTrendView : Widget, IMasterOpenWidget
     {
         public VolatilityTrendViewModel m_objViewModel = new VolatilityTrendViewModel();
 
@@ -57,6 +58,14 @@ namespace VolatilityTrend.Views
                 {
                     MdiWindow.AddTab(arrClass[i], arrClass[i].Name, i == 0);
                 }
+            }
+        }
+
+        public void SetOpenParameter(OpenWidgetEventPlatformArgs openWidgetEventPlatformArgs)
+        {
+            if (openWidgetEventPlatformArgs.ClassTypeInfo != null)
+            {
+                Initial(openWidgetEventPlatformArgs.ClassTypeInfo);
             }
         }
 
