@@ -31,6 +31,9 @@ namespace OptionChains.Views
         {
             InitializeComponent();
             parent = optionChainsView;
+            // A window of its own has no widget above it to take a channel from, so it gets a
+            // new one here, before the account chooser inside it looks for it.
+            SetChannelId(Guid.NewGuid());
             // The view model comes from the XAML DataContext, so the symbol is set on that
             // instance.
             viewModel = this.DataContext as RFQWindowViewModel;
@@ -63,9 +66,6 @@ namespace OptionChains.Views
             // 获取Channel等事件平台相关的信息
             if (channel == Guid.Empty)
             {
-                // The channel is resolved only once the window is loaded; before that a null
-                // eventPlatform means nothing is subscribed, which Closed and SetChannelId both
-                // check for.
                 this.SetChannelId(this.TryGetChannel());
             }
         }
