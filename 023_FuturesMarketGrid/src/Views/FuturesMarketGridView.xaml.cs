@@ -194,9 +194,9 @@ namespace FuturesMarketGrid.Views
                                 {
                                     if (this.mdiWindow != null)
                                     {
-                                        // The tabs are added on a background task, so AddTab must
-                                        // cope with being called off the UI thread.
-                                        Task.Run(() =>
+                                        // The tabs are added after this message, on the
+                                        // window's own thread, where AddTab reads its tab state.
+                                        this.Dispatcher.BeginInvoke(new Action(() =>
                                         {
                                             int index = 0;
                                             foreach (var item in exchangeGroup)
@@ -205,7 +205,7 @@ namespace FuturesMarketGrid.Views
                                                 ++index;
 
                                             }
-                                        });
+                                        }));
                                     }
                                 }
                                 else
