@@ -60,6 +60,7 @@ namespace OptionSkew
         private Dictionary<string, SymbolData> m_mapExpireDateSymbol = new Dictionary<string, SymbolData>();
 
         private bool m_bIsLineVisible;
+        private volatile bool m_bIsStopped;
 
         public ChartManager(IRenderableSeries objFastLineCall, IRenderableSeries objFastLinePut, OptionSkewViewModel objViewModel, ClassTypeInfo objInfo, string strSkewData)
         {
@@ -67,8 +68,7 @@ namespace OptionSkew
             m_objFastLinePut = objFastLinePut;
             m_objViewModel = objViewModel;
             m_objClassInfo = objInfo;
-            // The handler is attached here and never detached, so this instance keeps receiving
-            // quotes for as long as the quote service lives.
+            // The handler is attached here and detached by Stop.
             m_objQuoteAPI.OnGreeksData += QuoteService_OnGreeksData;
             m_strSkewData = strSkewData;
             for (int i = 0; i < objInfo.MonthList.Count; ++i)
@@ -96,8 +96,7 @@ namespace OptionSkew
                 // Add throws on a repeated month, so MonthList must not hold duplicates.
                 m_mapExpireDateSymbol.Add(objMonth, objSymbolData);
             }
-            // The worker loops forever with no exit condition; one long-running task is started
-            // per ChartManager.
+            // One long-running task per ChartManager, looping until Stop.
             Task.Factory.StartNew(new Action(ThreadGreeksQuote), TaskCreationOptions.LongRunning);
 
             Func.RegisterMessage(this, "OptionSkew.UpdateGreeks");
@@ -109,7 +108,7 @@ namespace OptionSkew
         /// </summary>
         private void ThreadGreeksQuote()
         {
-            while (true)
+            while (!m_bIsStopped)
             {
                 if (m_eveGreeksQuote.WaitOne())
                 {
@@ -566,6 +565,18 @@ namespace OptionSkew
                 m_bIsLineVisible = bVisible;
                 UpdateChart();
             }
+        }
+
+        /// <summary>
+        /// Ends this manager when its line list is rebuilt: no more Greeks or messages reach it,
+        /// and its worker leaves its loop.
+        /// </summary>
+        public void Stop()
+        {
+            m_objQuoteAPI.OnGreeksData -= QuoteService_OnGreeksData;
+            Func.UnRegisterMessage(this, "OptionSkew.UpdateGreeks");
+            m_bIsStopped = true;
+            m_eveGreeksQuote.Set();
         }
 
         public void ChangeColor(System.Windows.Media.Color objColor)

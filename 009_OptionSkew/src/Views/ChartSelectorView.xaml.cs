@@ -50,13 +50,14 @@ namespace OptionSkew.Views
 
         /// <summary>
         /// Rebuilds the lines for the current class and SkewType; the first line is shown. The
-        /// lines of the previous list are hidden, which hands their symbols to the delayed
-        /// unsubscribe.
+        /// managers of the previous list are stopped and their lines hidden, which hands their
+        /// symbols to the delayed unsubscribe.
         /// </summary>
         public void UpdateSelector()
         {
             foreach (ChartManager objOldManager in m_mapChartManager.Values)
             {
+                objOldManager.Stop();
                 RunChartWork(() => objOldManager.SetLineVisible(false));
             }
             m_mapChartManager.Clear();
