@@ -201,7 +201,7 @@ namespace OptionSheets
                                 {
                                     Symbol = right_click_symbol,
                                     Lots = 1,
-                                    Args = MenuGroupItems.ItemAnalysis_TrendChartView,
+                                    Args = MenuGroupItems.ItemAnalysis_CandlestickChart,
                                     SyncSymbol = false
                                 };
                                 sendParam.SetChannel(EventPlatformChannelEnum.OpenWidget);

@@ -625,7 +625,7 @@ namespace FuturesMarketGrid.Views
         {
             if (quoteItemModel != null)
             {
-                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.ItemAnalysis_TrendChartView, "0", "1", "", "", "", SymbolType.Spot, true);
+                SendOpenWidget(quoteItemModel.Symbol, MenuGroupItems.ItemAnalysis_CandlestickChart, "0", "1", "", "", "", SymbolType.Spot, true);
             }
         }
 

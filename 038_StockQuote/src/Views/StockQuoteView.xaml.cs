@@ -618,7 +618,7 @@ namespace StockQuote.Views
             {
                 WriteLog($"OpenTrendChartButton_Click() Contract:{objQuoteItemModel.Contract}");
                 // 走勢圖(FreeStyle Chart)
-                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemAnalysis_TrendChartView, "0", "1", "", "", "", SymbolType.Futures, true);
+                SendOpenWidget(objQuoteItemModel.Contract, MenuGroupItems.ItemAnalysis_CandlestickChart, "0", "1", "", "", "", SymbolType.Futures, true);
             }
             else
             {
