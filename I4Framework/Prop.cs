@@ -12,7 +12,7 @@ namespace I4Framework
     ///   AppGlobalRootPath\I4Framework.PermanentData.xml global permanent data (the install's: the
     ///                                                    launcher's folder, AppRootPath when unset)
     ///   AppRootPath\CommonCom\                          CommonComPath (Config, Images, culture strings)
-    ///   AppRootPath\Cultures\&lt;culture&gt;\              AppCulturePath (its Dictionaries\ hold the
+    ///   AppRootPath\&lt;culture&gt;\                       AppCulturePath (its Dictionaries\ hold the
     ///                                                    culture's resource dictionaries and images)
     ///   AppRootPath\Users\&lt;AppID&gt;\                   AppUsersRootPath = AppUsersPath (the app's data)
     /// Every folder ends with a separator, so callers append file names.
@@ -89,7 +89,7 @@ namespace I4Framework
 
         public static string AppCulturePath
         {
-            get { return appCulturePath ?? Folder(Path.Combine(AppRootPath, "Cultures", AppCulture)); }
+            get { return appCulturePath ?? Folder(Path.Combine(AppRootPath, AppCulture)); }
             set { appCulturePath = Folder(value); }
         }
 

@@ -18,7 +18,7 @@ namespace Client.Tests.I4Framework
             global::I4Framework.Prop.AppID = "TestApp";
             global::I4Framework.Prop.AppUsersRootPath = Path.Combine(Root, "Users", "TestApp");
             global::I4Framework.Prop.AppUsersPath = Path.Combine(Root, "Users", "TestApp");
-            global::I4Framework.Prop.AppDictionariesAPath = Path.Combine(Root, "Cultures", "en-US", "Dictionaries");
+            global::I4Framework.Prop.AppDictionariesAPath = null;
         }
 
         public string Root { get; }

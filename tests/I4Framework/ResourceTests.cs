@@ -12,8 +12,11 @@ namespace Client.Tests.I4Framework
         {
             using (FrameworkTestFolder folder = new FrameworkTestFolder())
             {
-                Directory.CreateDirectory(Prop.AppDictionariesAPath);
-                File.WriteAllText(Path.Combine(Prop.AppDictionariesAPath, "Strings.xaml"),
+                // Where the install keeps them, as the launcher and the updater read them:
+                // <root>\<culture>\Dictionaries.
+                string dictionaries = Path.Combine(folder.Root, Prop.AppCulture, "Dictionaries");
+                Directory.CreateDirectory(dictionaries);
+                File.WriteAllText(Path.Combine(dictionaries, "Strings.xaml"),
                     "<ResourceDictionary xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\"" +
                     " xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\" xmlns:sys=\"clr-namespace:System;assembly=mscorlib\">" +
                     "<sys:String x:Key=\"APPM.k001\">App List</sys:String><sys:String x:Key=\"APPM.k002\">Update</sys:String>" +
