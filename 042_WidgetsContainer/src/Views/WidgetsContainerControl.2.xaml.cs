@@ -70,19 +70,6 @@ namespace WidgetsContainer.Views
                         }
                     }
 
-                    // Handlers are attached only when the factory yields a quote service; without
-                    // one, topic replies and the RTD setup never run.
-                    var quoteServiceFactory = CommonServiceLocator.ServiceLocator.Current.GetInstance<IQuoteServiceFactory>();
-                    this._quoteService = quoteServiceFactory.FetchQuoteService();
-                    if (this._quoteService != null)
-                    {
-                        // OnInitialized is hooked before any topic is requested, because
-                        // subscriptions and publishes are sent only once the quote service reports
-                        // it is ready.
-                        this._quoteService.OnSetTopic += this.OnSetTopic;
-                        this._quoteService.OnInitialized += QuoteService_OnInitialized;
-                    }
-
                     _symbolInfoService = CommonServiceLocator.ServiceLocator.Current.GetInstance<ISymbolInfoService>();
 
                     thisWindow.Closing += ThisWindow_Closing;

@@ -2,6 +2,7 @@ using Prism.Ioc;
 using Puzzle.Predefine.Domains.Menu;
 using Puzzle.Predefine.Enum;
 using Puzzle.Predefine.Interfaces.Menu;
+using Puzzle.Predefine.Interfaces.Services.Quote;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -126,6 +127,20 @@ namespace WidgetsContainer.Views
             addWidgetToMdiEventPlatform = factory.FetchEventPlatform(EventPlatformChannelEnum.AddWidgetToMdi);
             closeMdiChildByWidgetContainerEventPlatform = factory.FetchEventPlatform(EventPlatformChannelEnum.CloseMdiChildByWidgetContainer);
             SilentModePlatform = factory.FetchEventPlatform(EventPlatformChannelEnum.SilentMode);
+
+            // Handlers are attached only when the factory yields a quote service; without
+            // one, topic replies and the RTD setup never run.
+            var quoteServiceFactory = CommonServiceLocator.ServiceLocator.Current.GetInstance<IQuoteServiceFactory>();
+            this._quoteService = quoteServiceFactory.FetchQuoteService();
+            if (this._quoteService != null)
+            {
+                // Hooked here, not in Loaded: the host creates this control before it sends
+                // I4_SystemReady, on which the quote service connects and raises OnInitialized
+                // once, and that may come before or after Loaded. Subscriptions and publishes are
+                // sent only once the quote service reports it is ready.
+                this._quoteService.OnSetTopic += this.OnSetTopic;
+                this._quoteService.OnInitialized += QuoteService_OnInitialized;
+            }
 
             // Messages between the workspace and its child-window processes.
             DCoreConnector.Prop.TCOMM.QuoteAPI.OnSetTopic += QuoteAPI_OnSetTopic;
