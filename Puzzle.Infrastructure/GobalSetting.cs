@@ -48,9 +48,9 @@ namespace Puzzle.Infrastructure
                     {
                         value = Func.GetAppCommonProperty("OrderManager_IsDecimal", "1").ToString();
                     }
-                    marginIsIntegerType = int.TryParse(value, out int number) && System.Enum.IsDefined(typeof(MarginIsIntegerTypeEnum), number)
-                        ? (MarginIsIntegerTypeEnum)number
-                        : MarginIsIntegerTypeEnum.None;
+                    // The launcher's "margin as integer" box writes "1" (whole numbers) or "0".
+                    marginIsIntegerType = value == "1" ? MarginIsIntegerTypeEnum.Integer
+                        : value == "0" ? MarginIsIntegerTypeEnum.N2 : MarginIsIntegerTypeEnum.None;
                 }
                 return marginIsIntegerType.Value;
             }

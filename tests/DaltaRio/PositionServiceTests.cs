@@ -112,8 +112,9 @@ namespace Client.Tests.DaltaRio
                 Assert.Equal(1234.5m, start.Positions.TCoreConvertToDecimal("TC.F.SIMP.QUART.202406", 12345000000000L, out int digit));
                 Assert.Equal(2, digit);
 
-                // Digit -3 follows the margin setting: whole numbers when it says Integer.
-                global::I4Framework.Func.SetAppGlobalPermanentData("MarginIsInteger", ((int)global::Puzzle.Predefine.Enum.MarginIsIntegerTypeEnum.Integer).ToString());
+                // Digit -3 follows the margin setting: whole numbers when the launcher's "margin as
+                // integer" box is ticked ("1").
+                global::I4Framework.Func.SetAppGlobalPermanentData("MarginIsInteger", "1");
                 start.Container.Resolve<IGobalSetting>().ClearMarginIsIntegerType();
                 Assert.Equal("1,235", start.Positions.TCoreConvertToDisplay("TC.F.SIMP.MARGIN.202406", 12345000000000L, -3));
             }

@@ -48,7 +48,8 @@ namespace Client.Tests.Infrastructure
                 Assert.Equal(MenuGroupItems.ItemOrder_OrderTicketView, setting.OrderBoxType);
                 Assert.Equal(600000, setting.TimeToUnSub);
                 Assert.Equal(0, setting.AvgPriceShowDigitLength);
-                Assert.Equal(MarginIsIntegerTypeEnum.N2, setting.MarginIsIntegerType);
+                // Unset: the order manager's OrderManager_IsDecimal, "1" by default, whole numbers.
+                Assert.Equal(MarginIsIntegerTypeEnum.Integer, setting.MarginIsIntegerType);
                 Assert.Equal("1", setting.MarginLevelCal);
                 Assert.Equal(new List<int> { 3, 5, 10, 30 }, setting.TechnologyChartAutoRefreshSeconds);
                 Assert.Empty(setting.GetHistoryOpenCloseTimeData());
@@ -67,6 +68,10 @@ namespace Client.Tests.Infrastructure
                 setting.ClearAvgPriceShowDigitLength();
                 Assert.Equal(2, setting.AvgPriceShowDigitLength);
                 Assert.Equal(new[] { nameof(GobalSetting.AvgPriceShowDigitLength) }, changed);
+                // The launcher's "margin as integer" box unticked.
+                Func.SetAppGlobalPermanentData("MarginIsInteger", "0");
+                setting.ClearMarginIsIntegerType();
+                Assert.Equal(MarginIsIntegerTypeEnum.N2, setting.MarginIsIntegerType);
             }
         }
 
