@@ -375,6 +375,9 @@ namespace TCoreService
                     case "I4_ExecApp":
                         memberAPI.TopicPublish("App_ExecApp", 0, MsgData.ToString(), Prop.AppID);
                         break;
+                    case "I4_ExecMCApp":
+                        memberAPI.TopicPublish("App_ExecMCApp", 0, MsgData.ToString(), Prop.AppID);
+                        break;
                     case "I4_UpdateApp":
                         memberAPI.TopicPublish("App_UpdateApp", 0, MsgData.ToString(), Prop.AppID);
                         break;
@@ -411,7 +414,8 @@ namespace TCoreService
                         }
                         break;
                     case "I4_ShowAppStore":
-                        memberAPI.TopicPublish("App_ShowAppStore", 0, MsgData.ToString(), Prop.AppID);
+                        // The launcher reads the page from the topic's parameter.
+                        memberAPI.TopicPublish("App_ShowAppStore", 0, Prop.AppID, MsgData.ToString());
                         break;
                     case "I4_AppManagerConsole":
                         {
