@@ -17,7 +17,10 @@ namespace DCoreConnector.TComm
     /// <summary>The connection to the trading core.</summary>
     public class TCOMM
     {
-        /// <summary>The quote client; its topics reach every subscriber the core serves.</summary>
-        public TCQuoteAPIEx QuoteAPI { get; } = new TCQuoteAPIEx();
+        /// <summary>
+        /// The quote client, the process's shared one (TCoreAPI.APIManage), connected to the
+        /// trading core; its topics reach every subscriber the core serves.
+        /// </summary>
+        public TCQuoteAPIEx QuoteAPI { get; } = TCoreAPI.APIManage.GetQuoteAPI();
     }
 }
