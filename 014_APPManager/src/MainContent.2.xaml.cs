@@ -137,8 +137,11 @@ namespace APPManager
                                             () =>
                                             {
                                                 // Mode 1 shows only the flag, mode 2 shows the flag
-                                                // with the count. Any other mode or a missing entry
-                                                // shows nothing.
+                                                // with the count; any other mode shows nothing. An
+                                                // app with no entry asks whether to keep (Action=1)
+                                                // or delete (Action=0) its earlier orders, and the
+                                                // answer goes back on MANAGER_MSG; a dialog closed
+                                                // without one sends nothing.
                                                 if (dict_appid_event.ContainsKey(appid))
                                                 {
                                                     // system event 事件只加上粉紅色旗子
@@ -150,6 +153,28 @@ namespace APPManager
                                                     else if ((int)dict_appid_event[appid] == 2)
                                                     {
                                                         AddAppListItemSmallShowMsg(appid, eventAppShowMsg.haveMsgWithCount, Count);
+                                                    }
+                                                }
+                                                else
+                                                {
+                                                    try
+                                                    {
+                                                        DialogWindow dialogWindow = new DialogWindow(72, true, "", "");
+                                                        PlaceDialog(dialogWindow);
+                                                        string appName = list_appListItemSmall.Where(i => i.appId == appid).Select(i => i.appName).FirstOrDefault() ?? appid;
+                                                        dialogWindow.text3.Text = dialogWindow.text3.Text.Replace("[APPNAME]", appName).Replace("[COUNT]", Count.ToString());
+                                                        dialogWindow.ShowDialog();
+                                                        if (dialogWindow.DialogResult.HasValue)
+                                                        {
+                                                            string reply = "ProcessID=" + ProcessID + ";Action=" + (dialogWindow.DialogResult.Value ? "1" : "0");
+                                                            Func.SystemLogger(LogStatus.MSG, this, "send topic MANAGER_MSG " + 2 + " " + reply);
+                                                            object result = "";
+                                                            memberAPI.TopicPublish("MANAGER_MSG", 2, reply, ref result);
+                                                        }
+                                                    }
+                                                    catch (Exception ex)
+                                                    {
+                                                        Func.SystemLogger(LogStatus.FAIL, this, ex.Message + Environment.NewLine + ex.StackTrace);
                                                     }
                                                 }
                                             }
@@ -538,11 +563,34 @@ namespace APPManager
                             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(
                                 () =>
                                 {
-                                    // Only this exact parameter text forces the main window to
-                                    // show. Any other value does nothing.
+                                    // This exact parameter text forces the main window to show.
+                                    // Any other is an app's "page[,subpage] x,y", "page appId x,y"
+                                    // or "x,y" (001's account box sends "3 x,y"): the page is
+                                    // shown and the main window comes up at x,y; in layout "4"
+                                    // only a bare "x,y" shows it, at its default placement.
                                     if (strParam == "强制显示主窗口")
                                     {
                                         ShowMainWindow(true);
+                                    }
+                                    else
+                                    {
+                                        try
+                                        {
+                                            double x, y;
+                                            ShowAppStorePage(strParam, out x, out y);
+                                            if (MainWindowPostfix != "4")
+                                            {
+                                                ShowMainWindow(true, x, y);
+                                            }
+                                            else if (strParam.Split(' ').Length == 1)
+                                            {
+                                                ShowMainWindow(true, -1.0, -1.0, -1, false);
+                                            }
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            Func.SystemLogger(LogStatus.FAIL, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                                        }
                                     }
                                 }
                             ));

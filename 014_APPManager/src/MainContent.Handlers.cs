@@ -324,7 +324,7 @@ namespace APPManager
             }
         }
 
-        /// <summary>Shows the page or app an app-store request names and reads its x,y (-1 when none, 0 when unreadable).</summary>
+        /// <summary>Shows the page or app an app-store or show-main-window request names and reads its x,y (-1 when none, 0 when unreadable).</summary>
         private void ShowAppStorePage(string strParam, out double x, out double y)
         {
             x = -1.0;

@@ -282,7 +282,7 @@ namespace APPManager
             TradeAccountAPI = new TradeAccount();
         }
 
-        /// <summary>Builds the launcher's pages and the app-store window.</summary>
+        /// <summary>Builds the launcher's pages, the app-store window and the connections window.</summary>
         private void CreatePages()
         {
             page1 = new AppList();
@@ -300,6 +300,7 @@ namespace APPManager
             page10 = new SystemManager.TradeAccountGroup();
             page11 = new SystemManager.WorkSpace();
             appStoreWin = new AppStoreWindow();
+            connWin = new SystemManager.ConnectionWindow();
 
             riskSetting = new SystemManager.RiskSetting();
             slicedSetting = new SlicedSetting(1);
