@@ -49,7 +49,7 @@ namespace WPF.MDI
         public static readonly DependencyProperty MaskContentProperty =
             DependencyProperty.Register("MaskContent", typeof(object), typeof(MdiChild), new PropertyMetadata(null, OnAppendContentChanged));
         public static readonly DependencyProperty IsMaskProperty =
-            DependencyProperty.Register("IsMask", typeof(bool), typeof(MdiChild), new PropertyMetadata(false, OnIsMaskChanged));
+            DependencyProperty.Register("IsMask", typeof(bool), typeof(MdiChild), new PropertyMetadata(false, OnIsMaskChanged, CoerceIsMask));
         public static readonly DependencyProperty WindowStateProperty =
             DependencyProperty.Register("WindowState", typeof(WindowState), typeof(MdiChild), new PropertyMetadata(WindowState.Normal, OnWindowStateChanged));
         public static readonly DependencyProperty TopmostProperty =
@@ -702,6 +702,15 @@ namespace WPF.MDI
             child.UpdateButtons();
         }
 
+        /// <summary>
+        /// A mask region that no module fills holds no view: it never covers the tabs, as nothing
+        /// in it could lift the cover again.
+        /// </summary>
+        private static object CoerceIsMask(DependencyObject d, object value)
+        {
+            return (bool)value && AppendView(((MdiChild)d).MaskContent) != null;
+        }
+
         private static void OnIsMaskChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if ((bool)e.NewValue)
@@ -783,7 +792,7 @@ namespace WPF.MDI
             minimizeButton.Visibility = windowButtons ? Visibility.Visible : Visibility.Collapsed;
             maximizeButton.Visibility = windowButtons ? Visibility.Visible : Visibility.Collapsed;
             detachButton.Visibility = isToolWindow ? Visibility.Collapsed : Visibility.Visible;
-            addTabButton.Visibility = !isToolWindow && MaskContent != null ? Visibility.Visible : Visibility.Collapsed;
+            addTabButton.Visibility = !isToolWindow && AppendView(MaskContent) != null ? Visibility.Visible : Visibility.Collapsed;
             settingButton.Visibility = settingMenu.Items.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 

@@ -66,6 +66,10 @@ namespace SymbolPicker
                     SingleInstance = true,
                     RegionType = typeof(FuturesClassTypeInfoPickerView)
                 });
+            // The masks that the futures boards (023, 038) and the position tracker and monitor
+            // (033, 004) name: their widgets take the futures classes picked there.
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.NewOrderMask.ToString(), typeof(FuturesClassTypeInfoPickerView));
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.PositionMarquee.ToString(), typeof(FuturesClassTypeInfoPickerView));
 
             //Stock  Futures  andOption Symbol List
 
@@ -87,6 +91,10 @@ namespace SymbolPicker
                     SingleInstance = true,
                     RegionType = typeof(OptionsClassTypeInfoPickerView)
                 });
+            // The masks that the option chains (029) and QuikVol (019) name: they take the option
+            // classes picked there.
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.Functions.ToString(), typeof(OptionsClassTypeInfoPickerView));
+            containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion(MenuGroupItems.未分類項目.ToString(), typeof(OptionsClassTypeInfoPickerView));
 
             //Stock Futures  Need  OptionView
             containerProvider.Resolve<IRegionManager>().RegisterViewWithRegion("OptionsSymbolInfoPickerView", typeof(OptionsSymbolInfoPickerView));

@@ -8,8 +8,8 @@ namespace SymbolSearch
 {
     /// <summary>
     /// Registers the symbol search box for the title and mask regions that widgets name in their
-    /// menu entries (MdiChildTitle for the order ticket, SymbolSelect for time and sales); each
-    /// window gets its own box there.
+    /// menu entries (MdiChildTitle for the order ticket, SymbolSelect for time and sales, DailyBars
+    /// for the candle chart); each window gets its own box there.
     /// </summary>
     public class SymbolSearchModule : IModule
     {
@@ -18,6 +18,7 @@ namespace SymbolSearch
             var regionManager = containerProvider.Resolve<IRegionManager>();
             regionManager.RegisterViewWithRegion(MenuGroupItems.MdiChildTitle.ToString(), typeof(SymbolSearchControl));
             regionManager.RegisterViewWithRegion(MenuGroupItems.SymbolSelect.ToString(), typeof(SymbolSearchControl));
+            regionManager.RegisterViewWithRegion(MenuGroupItems.DailyBars.ToString(), typeof(SymbolSearchControl));
         }
 
         public void RegisterTypes(IContainerRegistry containerRegistry)

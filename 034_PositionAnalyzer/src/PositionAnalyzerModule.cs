@@ -11,7 +11,8 @@ namespace PositionAnalyzer
 {
     /// <summary>
     /// Holds the log and the texts the analyzer reaches statically, and registers its menu entry
-    /// (ItemAnalysis_PositionAnalyzer); 042 resolves PositionAnalyzerView from the container.
+    /// (ItemAnalysis_PositionAnalyzer, with the options class picker as mask, whose class the view
+    /// takes when opened from the menu); 042 resolves PositionAnalyzerView from the container.
     /// </summary>
     public class PositionAnalyzerModule : IModule
     {
@@ -35,7 +36,8 @@ namespace PositionAnalyzer
                 Height = 600,
                 MinWidth = 480,
                 MinHeight = 320,
-                RegionType = typeof(PositionAnalyzerView)
+                RegionType = typeof(PositionAnalyzerView),
+                MdiChildMaskRegionType = MenuGroupItems.ItemWidget_OptionsSymbolPicker.ToString()
             });
         }
 

@@ -15,7 +15,8 @@ namespace OptionsMatrix
 {
     /// <summary>
     /// Holds the texts and the event platform the matrix reaches statically, and registers its
-    /// menu entry (ItemQuote_OptionsMatrix); 042 resolves OptionsMatrixView from the container.
+    /// menu entry (ItemQuote_OptionsMatrix, with the options class picker as mask, whose class the
+    /// view takes when opened from the menu); 042 resolves OptionsMatrixView from the container.
     /// </summary>
     public class OptionsMatrixModule : IModule
     {
@@ -42,6 +43,7 @@ namespace OptionsMatrix
                 MinWidth = 480,
                 MinHeight = 320,
                 RegionType = typeof(OptionsMatrixView),
+                MdiChildMaskRegionType = MenuGroupItems.ItemWidget_OptionsSymbolPicker.ToString(),
                 EnableFilterAccount = true
             });
         }

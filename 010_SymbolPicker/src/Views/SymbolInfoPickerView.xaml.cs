@@ -6,6 +6,7 @@ using Puzzle.Predefine.Domains;
 using Puzzle.Predefine.Domains.Services.Quote;
 using Puzzle.Predefine.Enum;
 using SymbolPicker.DataStruct;
+using SymbolPicker.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -29,6 +30,11 @@ namespace SymbolPicker.Views
         /// which drops items added in any other open picker.
         /// </summary>
         public static ObservableCollection<StrategyItem> strategyItems = new ObservableCollection<StrategyItem>();
+        /// <summary>
+        /// The class pane's tabs: the stock, futures and option class pickers' view models, made
+        /// by the first picker and shared by all, like the basket, so they stay subscribed once.
+        /// </summary>
+        private static ClassTypePickerBaseViewModel[] classTypePickers;
         private ExchangeInfo openWidgetExchangeInfo = null;
         private ClassTypeInfo openWidgetClassTypeInfo = null;
         /// <summary>
@@ -45,6 +51,14 @@ namespace SymbolPicker.Views
             strategy_guid = Guid.NewGuid().ToString();
             strategyItems.Clear();
             dataGrid_strategy.ItemsSource = strategyItems;
+
+            classTypePickers = classTypePickers ?? new ClassTypePickerBaseViewModel[]
+            {
+                new StocksClassTypeInfoPickerViewModel(SymbolPickerModule.SymbolInfoService),
+                new FuturesClassTypeInfoPickerViewModel(SymbolPickerModule.SymbolInfoService),
+                new OptionsClassTypeInfoPickerViewModel(SymbolPickerModule.SymbolInfoService)
+            };
+            PART_ClassType.ItemsSource = classTypePickers;
         }
 
         protected override void OnEventPlatformMessage(object message)
@@ -107,14 +121,7 @@ namespace SymbolPicker.Views
                     case EventPlatformChannelEnum.RequestClassInfo:
                         // The symbol lists ask for their class as they load: they get the class of
                         // the symbol the picker was opened on, which is shown at once.
-                        if (openWidgetClassTypeInfo != null)
-                        {
-                            EventPlatformArgs response = new EventPlatformArgs(this, GetChannelId());
-                            response.SetChannel(EventPlatformChannelEnum.ClassInfoResponse);
-                            response.Args = openWidgetClassTypeInfo;
-                            eventPlatform.Publish(response);
-                            ShowSymbolList(openWidgetClassTypeInfo);
-                        }
+                        AnswerClassInfo();
                         break;
 
                     case EventPlatformChannelEnum.EventPlatformChannel_SymbolInfoList:
@@ -126,6 +133,35 @@ namespace SymbolPicker.Views
                         }
                         break;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Hands the symbol lists the picker's class, when it has one, and shows the list for its
+        /// type.
+        /// </summary>
+        private void AnswerClassInfo()
+        {
+            if (openWidgetClassTypeInfo != null)
+            {
+                EventPlatformArgs response = new EventPlatformArgs(this, GetChannelId());
+                response.SetChannel(EventPlatformChannelEnum.ClassInfoResponse);
+                response.Args = openWidgetClassTypeInfo;
+                eventPlatform.Publish(response);
+                ShowSymbolList(openWidgetClassTypeInfo);
+            }
+        }
+
+        /// <summary>
+        /// A class chosen in the class pane becomes the picker's class; an exchange node chooses
+        /// none.
+        /// </summary>
+        private void ClassType_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if ((e.NewValue as SymbolInfoTreeViewItemModel)?.Info is ClassTypeInfo classInfo)
+            {
+                openWidgetClassTypeInfo = classInfo;
+                AnswerClassInfo();
             }
         }
 
