@@ -492,8 +492,9 @@ namespace TCoreOrderService
         }
 
         /// <summary>
-        /// Aggregates working (leaves) quantities per exchange and account, prunes zero entries and
-        /// raises OnWorgingOrderQty for changes plus one total per account.
+        /// Aggregates working (leaves) quantities per symbol and account, prunes zero entries and
+        /// raises OnWorgingOrderQty (account, exchange, symbol, side, qty) for changes plus one
+        /// total per symbol.
         /// </summary>
         public static void FireLeavesQty(TCoreOrderService p)
         {
@@ -579,9 +580,10 @@ namespace TCoreOrderService
                     int side = 0;
 
 
-                    // Keys of dct are exchange names built above, so splitting on '-' assumes the
-                    // exchange text contains a dash. With fewer than two parts, fullKeys[1]
-                    // throws. Side stays 0 (Buy) unless a third part names Sell.
+                    // Keys of dct are "exchange-symbol-side" (the part after ':' of the leaves
+                    // key), and their maps go by broker-account: below, accountID holds the
+                    // symbol and symbol walks the accounts. Side stays 0 (Buy) unless the third
+                    // part names Sell.
                     var fullKeys = key.Split('-');
                     var exchange = fullKeys[0];
                     var accountID = fullKeys[1];
@@ -624,7 +626,7 @@ namespace TCoreOrderService
                                         // would lose that final zero update.
                                         removedKeys.Add(symbol); //約定：退單交易中true + LeavesQty=0 的回報，要在WorkingOrderQty事件也會update鍵值為0的symbol，讓上層拿掉持倉(之後若有改動，需要測試此回報的處理)
                                     }
-                                    p.OnWorgingOrderQty?.Invoke(accountID, exchange, symbol, side, qty);
+                                    p.OnWorgingOrderQty?.Invoke(symbol, exchange, accountID, side, qty);
                                 }
                             }
                             else
@@ -632,7 +634,7 @@ namespace TCoreOrderService
                                 isAccountChanged = true;
                                 var qty = dicSymbol2LeavesQty[symbol];
                                 p._dctFireLeavesQty[key].Add(symbol, qty);
-                                p.OnWorgingOrderQty?.Invoke(accountID, exchange, symbol, side, qty);
+                                p.OnWorgingOrderQty?.Invoke(symbol, exchange, accountID, side, qty);
                             }
                         }
                     }
@@ -646,7 +648,7 @@ namespace TCoreOrderService
                         {
                             var qty = dicSymbol2LeavesQty[symbol];
                             newDct.Add(symbol, qty);
-                            p.OnWorgingOrderQty?.Invoke(accountID, exchange, symbol, side, qty);
+                            p.OnWorgingOrderQty?.Invoke(symbol, exchange, accountID, side, qty);
                         }
                     }
 
@@ -663,9 +665,9 @@ namespace TCoreOrderService
                         {
                             ttl_sum += dicSymbol2LeavesQty[symbol];
                         }
-                        // An empty symbol carries the account-level total for this key, for
-                        // example symbols with 3 and 2 working lots give ttl_sum 5.
-                        p.OnWorgingOrderQty?.Invoke(accountID, exchange, "", side, ttl_sum);
+                        // An empty account carries the total of all accounts for this symbol and
+                        // side, for example accounts with 3 and 2 working lots give ttl_sum 5.
+                        p.OnWorgingOrderQty?.Invoke("", exchange, accountID, side, ttl_sum);
                     }
 
                     for (int i = removedKeys.Count - 1; i >= 0; i--)

@@ -66,8 +66,8 @@ namespace Puzzle.Predefine.Interfaces.Services.Order
         Action                                                            OnReportReset { get; set; }
 
         /// <summary>
-        /// (account, exchange, symbol, side, quantity): the working order quantity of a symbol in an
-        /// account; an empty symbol carries the account's total.
+        /// The two ints carry working order quantities for the account and symbol given in the
+        /// strings.
         /// </summary>
         Action<string, string, string, int, int>                          OnWorgingOrderQty { get; set; }
 
