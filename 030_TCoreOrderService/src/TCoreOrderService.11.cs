@@ -204,8 +204,8 @@ namespace TCoreOrderService
 
         public void ChangeMarketOrder(OrderData ord)
         {
-            // A new replace object is created through its COM class id for each request.
-            NOPReplaceOrder order = (NOPReplaceOrder)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0F9B6537-B2A4-4888-A2CD-70914309773F")));
+            // A new replace object is created for each request.
+            NOPReplaceOrder order = new NOPReplaceOrder();
 
             // This replace type is sent with only ReportID and TimeInForce set.
             order.ReplaceExecType = 6;
@@ -283,7 +283,7 @@ namespace TCoreOrderService
         /// <param name="ordData"></param>
         protected void ReplaceQtyOrder(OrderData ordData)
         {
-            NOPReplaceOrder order = (NOPReplaceOrder)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0F9B6537-B2A4-4888-A2CD-70914309773F")));
+            NOPReplaceOrder order = new NOPReplaceOrder();
             // This replace type carries only the report id and the new quantity.
             order.ReplaceExecType = 1;
             order.ReportID = ordData.ReportID;
@@ -297,6 +297,10 @@ namespace TCoreOrderService
         /// <param name="ordData"></param>
         protected void ReplacePriceAndQtyOrder(OrderData ordData)
         {
+            // 035's change-order window sends only the report and the quantity to take off what is
+            // left (below 0 it adds): a quantity replace, whose quantity is that reduction as 020's
+            // and 031's edit windows send it.
+            ReplaceOrder(1, ordData.ReportID, ordData.OrderQty, ordData.Symbol, 0, 0);
         }
         #endregion
 
@@ -627,7 +631,7 @@ namespace TCoreOrderService
             try
             {
                 _logManager.Debug(this, $"[ReplaceOrder] replaceExecType={replaceExecType} report_id={report_id} qty={qty} symbol={symbol} price={price} stop_price={stop_price}");
-                NOPReplaceOrder nopReplaceOrder = (NOPReplaceOrder)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0F9B6537-B2A4-4888-A2CD-70914309773F")));
+                NOPReplaceOrder nopReplaceOrder = new NOPReplaceOrder();
                 nopReplaceOrder.ReplaceExecType = replaceExecType;
                 nopReplaceOrder.ReportID = report_id;
                 // Quantity is only sent for replace types 1 and 2, and price only for 0 and 2.
@@ -892,7 +896,7 @@ namespace TCoreOrderService
             {
                 // Report query type 4 is used here, while CancelAllOrders uses type 5. Each report
                 // found gets its own cancel request.
-                RPTReports readerReports = (RPTReports)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("597B9AE7-55D3-48B4-92F0-12840541C8C7")));
+                RPTReports readerReports = new RPTReports();
                 string key = string.Format("{0}@{1}@{2}", brokerID, account, symbol);
                 _tradeApi.GetReportData(4, key, readerReports);
 
@@ -912,7 +916,7 @@ namespace TCoreOrderService
         {
             try
             {
-                RPTReports readerReports = (RPTReports)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("597B9AE7-55D3-48B4-92F0-12840541C8C7")));
+                RPTReports readerReports = new RPTReports();
                 // The same key format is used as in CancelLastOne. Each cancel failure is caught
                 // inside CancelOrder, so the loop continues.
                 string key = string.Format("{0}@{1}@{2}", brokerID, account, symbol);

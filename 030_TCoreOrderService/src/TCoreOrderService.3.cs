@@ -554,8 +554,8 @@ namespace TCoreOrderService
                 BalanceMargin margin;
                 if ((addMarginCMD = (value as AddAccountMarginCommand)) != null)
                 {
-                    // Real-time margins are stored and broadcast. Response margins go only to the
-                    // one caller waiting on that account key.
+                    // Real-time margins are stored and broadcast. Query answers (account data type
+                    // 5) go only to the one caller waiting on that account key.
                     if (addMarginCMD.Margin.MarginDataType == MarginDataType.RealTime)
                     {
                         margin = this.StoreMargin(addMarginCMD.Margin);
@@ -567,7 +567,7 @@ namespace TCoreOrderService
                             }
                         }
                     }
-                    else if (addMarginCMD.Margin.MarginDataType == MarginDataType.Response)
+                    else if (addMarginCMD.Margin.MarginDataType == MarginDataType.Query)
                     {
                         Action<object> responseAction = null;
                         // The callback is taken out under the lock and called after it. This makes

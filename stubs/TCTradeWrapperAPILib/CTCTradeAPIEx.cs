@@ -152,10 +152,12 @@ namespace TCTradeWrapperAPILib
             {
                 if (!_reportById.TryGetValue(order.ReportID ?? "", out var report) || report.LeavesQty <= 0) return -1;
                 int type = order.ReplaceExecType;
-                if ((type == 1 || type == 2) && order.OrderQty > 0)
+                // The quantity is what comes off the quantity left (the callers send left less
+                // wanted; below 0 it adds); it leaves some working.
+                if ((type == 1 || type == 2) && order.OrderQty != 0 && order.OrderQty < report.LeavesQty)
                 {
-                    report.OrderQty = report.CumQty + order.OrderQty;
-                    report.LeavesQty = order.OrderQty;
+                    report.OrderQty -= order.OrderQty;
+                    report.LeavesQty -= order.OrderQty;
                 }
                 if (type == 0 || type == 2) report.Price = order.Price;
                 if (order.StopPrice != 0) report.StopPrice = order.StopPrice;
@@ -179,7 +181,9 @@ namespace TCTradeWrapperAPILib
 
         /// <summary>
         /// Type 0 copies the report with the given ID into an RPTExecutionReport (1 found, 0 not);
-        /// type 3 lists the report IDs into an RPTReports. No fills are kept, so type 1 finds none.
+        /// type 3 lists the report IDs into an RPTReports, type 5 those still working for a
+        /// "broker@account@symbol" key and type 4 the last of them. No fills are kept, so type 1
+        /// finds none.
         /// </summary>
         public int GetReportData(int type, string reportID, object target)
         {
@@ -190,10 +194,13 @@ namespace TCTradeWrapperAPILib
                     report.CopyTo(to);
                     return 1;
                 }
-                if (type == 3 && target is RPTReports list)
+                if (type >= 3 && type <= 5 && target is RPTReports list)
                 {
                     list.ReportIDs.Clear();
-                    foreach (var r in _reports) list.ReportIDs.Add(r.ReportID);
+                    foreach (var r in _reports)
+                        if (type == 3 || r.LeavesQty > 0 && reportID == r.BrokerID + "@" + r.Account + "@" + r.Symbol)
+                            list.ReportIDs.Add(r.ReportID);
+                    if (type == 4 && list.Count > 1) list.ReportIDs.RemoveRange(0, list.Count - 1);
                     return list.Count;
                 }
             }

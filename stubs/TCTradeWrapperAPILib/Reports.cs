@@ -101,7 +101,7 @@ namespace TCTradeWrapperAPILib
         public string GetItemData(string name) => Items.TryGetValue(name, out var v) ? v : "";
     }
 
-    /// <summary>The report IDs that GetReportData type 3 lists.</summary>
+    /// <summary>The report IDs that GetReportData types 3 to 5 list.</summary>
     public class RPTReports
     {
         public List<string> ReportIDs { get; } = new List<string>();
