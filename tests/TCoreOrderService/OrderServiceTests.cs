@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -80,6 +81,21 @@ namespace Client.Tests.TCoreOrderService
             return tradeApi.NewOrder2(9, request);
         }
 
+        /// <summary>The ID of the report the trade client keeps for the order it took last.</summary>
+        private static string LastReportID()
+        {
+            var all = new RPTReports();
+            tradeApi.GetReportData(3, "", all);
+            return all.GetReportID(all.Count - 1);
+        }
+
+        private static int LeavesQty(string reportID)
+        {
+            var report = new RPTExecutionReport();
+            tradeApi.GetReportData(0, reportID, report);
+            return report.LeavesQty;
+        }
+
         private static OrderData Order(string account, int qty)
         {
             return new OrderData
@@ -140,6 +156,97 @@ namespace Client.Tests.TCoreOrderService
 
                 Thread.Sleep(500);
                 lock (reports) Assert.Empty(reports);
+            }
+        }
+
+        [Fact]
+        public void WorkingQuantitiesFireUnderAccountAndSymbolAndTheSymbolsTotalUnderNoAccount()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                const string symbol = "TC.F.TWF.FITX.202409";
+                var fired = new HashSet<string>();
+                // As 023, 029, 038 and 044 take them: (account, exchange, symbol, side, quantity).
+                orders.OnWorgingOrderQty = (account, exchange, sym, side, qty) => { lock (fired) fired.Add($"{account}|{sym}|{side}|{qty}"); };
+                var order = Order("A1", 3);
+                order.Symbol = symbol;
+
+                Assert.Equal(1, Send(order));
+
+                var expected = new HashSet<string> { "B1-A1|" + symbol + "|1|3", "|" + symbol + "|1|3" };
+                var watch = Stopwatch.StartNew();
+                while (watch.ElapsedMilliseconds < 10000 && !expected.All(e => { lock (fired) return fired.Contains(e); }))
+                    Thread.Sleep(20);
+                lock (fired) Assert.Subset(fired, expected);
+            }
+        }
+
+        [Fact]
+        public void CancelLastCancelsTheNewestWorkingOrderOfTheSymbolAndCancelAllTheRest()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                const string symbol = "TC.F.TWF.FITX.202412";
+                var ids = new List<string>();
+                foreach (int qty in new[] { 1, 2, 3, 4 })
+                {
+                    var order = Order("A1", qty);
+                    order.Symbol = qty < 4 ? symbol : Future;
+                    Assert.Equal(1, Send(order));
+                    ids.Add(LastReportID());
+                }
+
+                // As 022's Cancel Last and Cancel All send them for the ticket's account and symbol.
+                orders.CancelLastOne("B1", "A1", symbol);
+                Assert.Equal(new[] { 1, 2, 0, 4 }, ids.Select(LeavesQty));
+
+                orders.CancelAllOrders("B1", "A1", symbol);
+                Assert.Equal(new[] { 0, 0, 0, 4 }, ids.Select(LeavesQty));
+            }
+        }
+
+        [Fact]
+        public void AReduceFromTheChangeOrderWindowLeavesTheRestOfTheOrderWorking()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                var order = Order("A1", 5);
+                order.Symbol = "TC.F.TWF.FITX.202503";
+                Assert.Equal(1, Send(order));
+                string id = LastReportID();
+                var replaced = new ManualResetEventSlim();
+                ExecutionReport got = null;
+                orders.OnExecutionReport = (report, txid, isLast) =>
+                {
+                    if (report.ReportID == id && report.LeavesQty != 5) { got = report; replaced.Set(); }
+                };
+
+                // As 035's change-order window takes 2 off an order with 5 left.
+                orders.SendOrder(new OrderData { UserKey3 = "FlashOrderBoxView", OrderAction = OrderAction.ReplacePriceAndQty, ReportID = id, OrderQty = 2 });
+
+                Assert.True(replaced.Wait(10000), "no replace report");
+                Assert.Equal(3, got.LeavesQty);
+            }
+        }
+
+        [Fact]
+        public void AMarginQueryIsAnsweredWithTheMarginTheServerSendsBack()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                var answered = new ManualResetEventSlim();
+                BalanceMargin got = null;
+
+                // As 018 loads an account's funds; the server answers with account data type 5.
+                orders.QueryMargin("B1", "A1", "", margin => { got = margin; answered.Set(); });
+                tradeApi.PushAccountData(5, "B1-A1", new ADIMargin { BrokerID = "B1", Account = "A1", TransactDate = 20240603, TransactTime = 93000, TotalEquity = 1250000000 });
+
+                Assert.True(answered.Wait(10000), "no answer");
+                Assert.Equal("1250", got.TotalEquity);
             }
         }
 
