@@ -464,7 +464,7 @@ namespace Order
                         // With an empty mask, no record can be fetched for any account, so every
                         // index is skipped. The summary and refresh messages below still run.
                         if (AccMask == "") continue;
-                        ADIFutureClosedPosition adi = (ADIFutureClosedPosition)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("968D1177-66B6-4115-9272-B140B4B41537")));
+                        ADIFutureClosedPosition adi = new ADIFutureClosedPosition();
                         // The read result is not checked here, so a failed read still builds two
                         // rows from whatever the object holds.
                         int readret = TradeAPI.GetAccountData(dataType, i, AccMask, adi);

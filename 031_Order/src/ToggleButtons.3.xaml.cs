@@ -54,9 +54,9 @@ namespace Order
                             dict_rt_position_log_string.Clear();
                             for (int i = 0; i < itemCount; i++)
                             {
-                                // The account object is created from a COM class id and filled by
-                                // GetAccountData with the record at index i.
-                                ADIAccount account = (ADIAccount)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("758B63D4-D8C9-492B-AB2B-A1014AAC1FA3")));
+                                // A new account object is filled by GetAccountData with the
+                                // record at index i.
+                                ADIAccount account = new ADIAccount();
 
                                 if (account == null)
                                 {
@@ -620,7 +620,7 @@ namespace Order
                                 {
                                     // Unlike the account case, group records are not checked for
                                     // null. A failed create or fetch throws and ends the drain.
-                                    ADIAccount groupAccount = (ADIAccount)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("758B63D4-D8C9-492B-AB2B-A1014AAC1FA3")));
+                                    ADIAccount groupAccount = new ADIAccount();
                                     TradeAPI.GetAccountData(dataType, i, "", groupAccount);
                                     Common.accountGroupMap[groupAccount.BrokerID + "-" + groupAccount.Account] = groupAccount;
                                     Common.dict_accountName[groupAccount.BrokerID + "-" + groupAccount.Account] = groupAccount.AccountName;
@@ -748,7 +748,7 @@ namespace Order
                             bool hasBaseCurrency = false;
                             for (int i = 0; i < itemCount; i++)
                             {
-                                ADIMargin margin = (ADIMargin)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("000F4D92-9D84-4B59-AFEF-8EBCDE144D36")));
+                                ADIMargin margin = new ADIMargin();
 
                                 TradeAPI.GetAccountData(dataType, i, AccMask, margin);
                                 strLog_3 += "|" + margin.ExcessEquity + "," + margin.GetItemData("DynamicEquity");
@@ -1481,7 +1481,7 @@ namespace Order
                                     {
                                         try
                                         {
-                                            ADIPosition pos = (ADIPosition)Activator.CreateInstance(System.Type.GetTypeFromCLSID(new System.Guid("D5F1627F-0150-45C4-86EB-6FAAC952775C")));
+                                            ADIPosition pos = new ADIPosition();
 
                                             // A return value other than 1 means the record at i
                                             // was not filled, so it is skipped.
@@ -1810,7 +1810,7 @@ namespace Order
                                     try
                                     {
                                         if (AccMask == "") continue;
-                                        ADIExerciseStatus exercise = (ADIExerciseStatus)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("8823D1F7-95BF-47C2-B576-F3C9AB38F610")));
+                                        ADIExerciseStatus exercise = new ADIExerciseStatus();
 
                                         int ret1 = TradeAPI.GetAccountData(dataType, i, AccMask, exercise);
 
@@ -2060,7 +2060,7 @@ namespace Order
                                             try
                                             {
                                                 if (AccMask == "") continue;
-                                                ADIFutureClosedPosition closedPos = (ADIFutureClosedPosition)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("968D1177-66B6-4115-9272-B140B4B41537")));
+                                                ADIFutureClosedPosition closedPos = new ADIFutureClosedPosition();
                                                 int ret1 = TradeAPI.GetAccountData(dataType, i, AccMask, closedPos);
 
                                                 string Account = closedPos.Account;
@@ -2364,7 +2364,7 @@ namespace Order
                                                 // Lock records are read into an ADIExerciseStatus
                                                 // object and then use their own fields, such as
                                                 // LockStatus.
-                                                ADIExerciseStatus exercise = (ADIExerciseStatus)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("8823D1F7-95BF-47C2-B576-F3C9AB38F610")));
+                                                ADIExerciseStatus exercise = new ADIExerciseStatus();
                                                 if (exercise == null)
                                                 {
                                                     Func.SystemLogger(Define.LogStatus.TIP, this, "new ADIExerciseStatus failed, exercise is null");
@@ -2562,7 +2562,7 @@ namespace Order
                                         {
                                             try
                                             {
-                                                adiCombinationOrderItem combOrder = (adiCombinationOrderItem)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("461286A0-EC62-47C9-B93D-9CBED37194ED")));
+                                                adiCombinationOrderItem combOrder = new adiCombinationOrderItem();
                                                 if (combOrder == null)
                                                 {
                                                     Func.SystemLogger(Define.LogStatus.TIP, this, "new adiCombinationOrderItem failed, combOrder is null");

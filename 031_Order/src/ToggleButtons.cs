@@ -65,9 +65,9 @@ namespace Order
                         {
                             try
                             {
-                                // A new COM position object is created for every item, because
+                                // A new position object is created for every item, because
                                 // GetAccountData fills the object that is passed to it.
-                                ADIPosition position = (ADIPosition)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("D5F1627F-0150-45C4-86EB-6FAAC952775C")));
+                                ADIPosition position = new ADIPosition();
                                 if (position == null)
                                 {
                                     Func.SystemLogger(Define.LogStatus.Message, this, "new ADIPosition failed, position is null");
