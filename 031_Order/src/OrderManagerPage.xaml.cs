@@ -28,6 +28,7 @@ namespace Order
         {
             InitializeComponent();
             components["OM_UC2"] = OM_UC2;
+            components["OM_UC3"] = OM_UC3;
             components["OM_UC4"] = OM_UC4;
             Func.RegisterMessage(this, "ChangeComponent");
         }
