@@ -117,7 +117,8 @@ namespace Order
     {
         /// <summary>
         /// Takes this window's quote client and hooks its handlers; the limit prices come once the
-        /// connection reports in and the symbols are subscribed.
+        /// symbols are subscribed. The shared client is connected before it is handed out, so its
+        /// connect message has gone by: the symbols are subscribed here, and again on a reconnect.
         /// </summary>
         private void cc()
         {
@@ -126,6 +127,7 @@ namespace Order
                 QuoteAPI = TCoreAPI.APIManage.GetQuoteAPI();
                 QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
                 QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                SubSymbol();
             }
             catch (Exception ex)
             {
