@@ -45,6 +45,9 @@ namespace Order
                     QuoteAPI = TCoreAPI.APIManage.GetQuoteAPI();
                     QuoteAPI.OnQuoteData += QuoteAPI_OnQuoteData;
                     QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                    // The shared client is connected before it is handed out: subscribe now, as
+                    // on a reconnect.
+                    TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, data.Symbol);
                 });
                 threadInit.Start();
             }
