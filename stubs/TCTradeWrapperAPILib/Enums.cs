@@ -58,11 +58,16 @@ namespace TCTradeWrapperAPILib
         yes = 1,
     }
 
+    /// <summary>
+    /// Position data types of OnAccountUpdate as the order service (030) routes and reads them: 6 the
+    /// account's positions (the detail with quantities, which 030's QueryPosition asks to refill its
+    /// store), 7 the intraday summary, 14 the closed positions.
+    /// </summary>
     public enum ADITransactionType
     {
-        ADI_UPD_POSITION = 1,
-        ADI_UPD_POSITION_DETAIL = 2,
-        ADI_UPD_POSITION_DETAIL_CLSOED = 3,
+        ADI_UPD_POSITION = 7,
+        ADI_UPD_POSITION_DETAIL = 6,
+        ADI_UPD_POSITION_DETAIL_CLSOED = 14,
     }
 
     /// <summary>ExecType codes of a report, as the order service (030) reads them.</summary>
