@@ -19,10 +19,11 @@ namespace TCQuoteWrapperAPILib
     /// <summary>
     /// The quote client. It keeps the subscriptions, topics and user settings it is handed and
     /// answers from them: a connect reports itself connected and its symbol classifications ready,
-    /// a history request is answered with an empty series for the symbol and range asked, a
-    /// published topic reaches every quote client in the process that subscribed it. Live quotes
-    /// and Greeks come only through <see cref="PushQuoteData"/>, the symbols a search finds only
-    /// through <see cref="PushSymbols"/>.
+    /// a history request is answered with the series of the symbol and range asked, a published
+    /// topic reaches every quote client in the process that subscribed it. Live quotes and Greeks
+    /// come only through <see cref="PushQuoteData"/>, the symbols a search finds only through
+    /// <see cref="PushSymbols"/>, the classifications only through
+    /// <see cref="PushSymbolClassifications"/>, the history only through <see cref="PushHistory"/>.
     /// </summary>
     public class TCQuoteAPIEx
     {
@@ -48,6 +49,10 @@ namespace TCQuoteWrapperAPILib
         private readonly List<string> _symbols = new List<string>();
         // Expiration dates (yyyyMMdd) by symbol, answered by GetExpirationDate.
         private readonly Dictionary<string, string> _expirationDates = new Dictionary<string, string>();
+        // The classification tree: the "code,name" rows under each path of codes ("FUT|TWF|FITX").
+        private readonly Dictionary<string, List<string>> _classifications = new Dictionary<string, List<string>>();
+        // History items (bars or ticks) by data type and symbol ("4|TC.F.TWF.FITX.202406").
+        private readonly Dictionary<string, List<object>> _history = new Dictionary<string, List<object>>();
 
         private string _hostAddress;
         private string _systemName;
@@ -55,7 +60,7 @@ namespace TCQuoteWrapperAPILib
 
         /// <summary>
         /// Records where the code would connect, reports the connection (type 2, code 1), then that
-        /// the symbol classifications are there to be read (they are empty here).
+        /// the symbol classifications are there to be read (those handed in so far).
         /// </summary>
         public int Connect(string hostAddress, string systemName, string serviceKey, int connectType)
         {
@@ -77,7 +82,8 @@ namespace TCQuoteWrapperAPILib
 
         /// <summary>
         /// Keeps the subscription. A history request (types 2 to 5, 9, 10, 700) is answered at once
-        /// with an empty series for the symbol and range asked; live data types wait for a push.
+        /// with a series for the symbol and range asked, holding the items handed in for that data
+        /// type and symbol (the range is not applied to them); live data types wait for a push.
         /// </summary>
         public void SubQuote(int dataType, DataParameters param)
         {
@@ -92,17 +98,25 @@ namespace TCQuoteWrapperAPILib
             switch (dataType)
             {
                 case 2: case 10: case 700:
-                    series = new TimeAndSales { Symbol = param.Symbol, StartTime = param.StartTime, EndTime = param.EndTime };
+                    series = Fill(new TimeAndSales { Symbol = param.Symbol, StartTime = param.StartTime, EndTime = param.EndTime }, dataType);
                     break;
                 case 3:
-                    series = new PriceByVolume { Symbol = param.Symbol, StartTime = param.StartTime, EndTime = param.EndTime };
+                    series = Fill(new PriceByVolume { Symbol = param.Symbol, StartTime = param.StartTime, EndTime = param.EndTime }, dataType);
                     break;
                 case 4: case 5: case 9:
-                    series = new TechanicalAnalysis { Symbol = param.Symbol, StartTime = param.StartTime, EndTime = param.EndTime };
+                    series = Fill(new TechanicalAnalysis { Symbol = param.Symbol, StartTime = param.StartTime, EndTime = param.EndTime }, dataType);
                     break;
             }
             if (series != null)
                 OnQuoteData?.Invoke(param.SecurityType, dataType, series);
+        }
+
+        private QuoteSeries<TItem> Fill<TItem>(QuoteSeries<TItem> series, int dataType) where TItem : class
+        {
+            lock (_lock)
+                if (_history.TryGetValue(dataType + "|" + series.Symbol, out var items))
+                    series.Items.AddRange(items.OfType<TItem>());
+            return series;
         }
 
         public void UnsubQuote(int dataType, DataParameters param)
@@ -138,6 +152,44 @@ namespace TCQuoteWrapperAPILib
         public void PushSymbols(params string[] rows)
         {
             lock (_lock) _symbols.AddRange(rows);
+        }
+
+        /// <summary>
+        /// Hands over one path of the server's symbol classifications as "code,name" rows from the
+        /// top down: <paramref name="classify"/> ("FUT", "OPT", "STK", ...), then an exchange, a
+        /// class, and so on to a symbol (for tests, and a feed a machine may have). Each row becomes
+        /// a child of the rows before it, and the clients are told the classifications changed.
+        /// </summary>
+        public void PushSymbolClassifications(string classify, params string[] rows)
+        {
+            lock (_lock)
+            {
+                string path = classify ?? "";
+                foreach (string row in rows)
+                {
+                    if (!_classifications.TryGetValue(path, out var children))
+                        _classifications[path] = children = new List<string>();
+                    if (!children.Contains(row)) children.Add(row);
+                    path += "|" + row.Split(',')[0];
+                }
+            }
+            OnSymbolClassificationsUpdate?.Invoke();
+        }
+
+        /// <summary>
+        /// Hands over the server's history of a symbol for a data type: bars
+        /// (<see cref="TechanicalAnalysisItem"/>, types 4, 5, 9) or ticks (<see cref="TimeAndSalesItem"/>,
+        /// types 2, 10, 700), in time order, which later history requests are answered with (for
+        /// tests, and a feed a machine may have).
+        /// </summary>
+        public void PushHistory(int dataType, string symbol, params object[] items)
+        {
+            lock (_lock)
+            {
+                if (!_history.TryGetValue(dataType + "|" + symbol, out var kept))
+                    _history[dataType + "|" + symbol] = kept = new List<object>();
+                kept.AddRange(items);
+            }
         }
 
         /// <summary>Hands over a symbol's expiration date (yyyyMMdd) as the server knows it (for tests, and a feed a machine may have).</summary>
@@ -210,8 +262,22 @@ namespace TCQuoteWrapperAPILib
         }
 
         // Symbol lookups: the stand-in holds no symbol database, so every answer is empty but the
-        // paged search over the rows PushSymbols hands it and the dates PushExpirationDate hands it.
-        public string GetSymbolClassifications(string classify, string exchange, string symbol, string month, string callPut) => "";
+        // classifications, the paged search and the dates that the Push calls hand it.
+
+        /// <summary>
+        /// The "code,name" rows under the path of codes given (the arguments up to the first empty
+        /// one), joined by '|'; "" for a path with nothing handed in under it.
+        /// </summary>
+        public string GetSymbolClassifications(string classify, string exchange, string symbol, string month, string callPut)
+        {
+            string path = classify ?? "";
+            foreach (string code in new[] { exchange, symbol, month, callPut })
+            {
+                if (string.IsNullOrEmpty(code)) break;
+                path += "|" + code;
+            }
+            lock (_lock) return _classifications.TryGetValue(path, out var rows) ? string.Join("|", rows) : "";
+        }
         public string GetSymbolName(string symbol) => "";
         public string GetExpirationDate(string symbol)
         {

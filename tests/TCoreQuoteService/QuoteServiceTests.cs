@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Client.Tests.I4Framework;
@@ -121,6 +122,77 @@ namespace Client.Tests.TCoreQuoteService
         }
 
         [Fact]
+        public void TheExchangesClassesAndContractsAreTheClassificationsTheServerHolds()
+        {
+            // Each path the server holds: exchange, class, contract; every change reloads the catalogue.
+            int reloads = 0;
+            Action reloaded = () => Interlocked.Increment(ref reloads);
+            start.Symbols.SymbolInfoUpdate += reloaded;
+            try
+            {
+                start.Server.PushSymbolClassifications("FUT", "SIMC,Sim Exchange", "IDX,Index futures", "TC.F.SIMC.IDX.202406,Index Jun");
+                start.Server.PushSymbolClassifications("FUT", "SIMC,Sim Exchange", "IDX,Index futures", "TC.F.SIMC.IDX.202409,Index Sep");
+                start.Server.PushSymbolClassifications("FUT", "SIMC,Sim Exchange", "MINI,Mini index", "TC.F.SIMC.MINI.202406,Mini Jun");
+                start.Server.PushSymbolClassifications("OPT", "SIMC,Sim Exchange", "IDXO,Index options", "TC.O.SIMC.IDXO.202406.C.100,Index Jun 100 Call");
+                Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref reloads) >= 4
+                    && start.Symbols.GetClassInfos(SymbolType.Futures)?.Sum(c => c.MonthList.Count) == 3
+                    && start.Symbols.GetClassInfos(SymbolType.Options)?.Count == 1, 10000), "not loaded");
+            }
+            finally
+            {
+                start.Symbols.SymbolInfoUpdate -= reloaded;
+            }
+
+            List<ClassTypeInfo> futures = start.Symbols.GetClassInfos(SymbolType.Futures);
+            Assert.Equal(new[] { "IDX", "MINI" }, futures.Select(c => c.Code).OrderBy(c => c));
+            ClassTypeInfo index = futures.Single(c => c.Code == "IDX");
+            Assert.Equal("Index futures", index.Name);
+            Assert.Equal(new[] { "202406", "202409" }, index.MonthList);
+            Assert.Equal("SIMC", index.ExchangeInfo.Code);
+            Assert.Contains(index, index.ExchangeInfo.ClassTypeInfoHashSet);
+            Assert.Same(index, index.SymbolInfoHashSet.Single(s => s.Symbol == "TC.F.SIMC.IDX.202409").ClassTypeInfo);
+            ClassTypeInfo options = Assert.Single(start.Symbols.GetClassInfos(SymbolType.Options));
+            Assert.Equal("IDXO", options.Code);
+            Assert.Equal(new[] { "100" }, options.StrikeList);
+        }
+
+        [Fact]
+        public void TheMinuteBarsAChartAsksForComeOneByOneInTheSymbolsPrices()
+        {
+            const string symbol = "TC.F.SIMK.IDX.202406";
+            Seed(symbol, "", "0.25");
+            start.Server.PushHistory(4, symbol,
+                new TechanicalAnalysisItem { ItemIndex = 0, Date = 20240603, Time = 10100, Open = 172500000000000L, High = 172525000000000L, Low = 172475000000000L, Close = 172525000000000L, Volume = 12 },
+                new TechanicalAnalysisItem { ItemIndex = 1, Date = 20240603, Time = 10200, Open = 172525000000000L, High = 172550000000000L, Low = 172500000000000L, Close = 172550000000000L, Volume = 7 });
+            var counts = new BlockingCollection<Tuple<string, int, int, int>>();
+            Action<string, int, int, int> onMinK = (s, startTime, endTime, count) => counts.Add(Tuple.Create(s, startTime, endTime, count));
+            start.Quotes.OnMinKData += onMinK;
+            try
+            {
+                // As the candle chart (043) asks: four days, then each bar by index.
+                start.Quotes.SubMinK(symbol, 4, 4);
+                Assert.True(counts.TryTake(out var answer, 10000), "no answer");
+                Assert.Equal(Tuple.Create(symbol, 4, 4, 2), answer);
+
+                MinKData first = start.Quotes.GetMinKData(symbol, 4, 4, 0);
+                MinKData last = start.Quotes.GetMinKData(symbol, 4, 4, 1);
+                Assert.Equal(new[] { 17250.0, 17252.5, 17247.5, 17252.5 },
+                    new[] { first.OpenString, first.HighString, first.LowString, first.CloseString }.Select(Convert.ToDouble));
+                Assert.Equal(20240603, first.Date);
+                Assert.Equal(10100, first.Time);
+                Assert.Equal(12L, first.Volume);
+                Assert.False(first.IsLast);
+                Assert.Equal(17255.0, Convert.ToDouble(last.CloseString));
+                Assert.True(last.IsLast);
+            }
+            finally
+            {
+                start.Quotes.OnMinKData -= onMinK;
+                start.Quotes.UnSubMinK(symbol, 4, 4);
+            }
+        }
+
+        [Fact]
         public void ASubscribedSymbolsQuotesReachTheSubscriberUntilItUnsubscribes()
         {
             const string subscribed = "TC.F.SIMZ.ES.202412", other = "TC.F.SIMZ.NQ.202412", later = "TC.F.SIMZ.YM.202412";
@@ -211,12 +283,13 @@ namespace Client.Tests.TCoreQuoteService
             Assert.False(start.Sessions.GetTradingSession("TC.F.SIMW.GC.202412", monday).InSession(monday.AddHours(10)));
         }
 
-        /// <summary>The server's instrument information of a symbol: its trading hours and nothing else.</summary>
-        private static void Seed(string symbol, string tradableTime)
+        /// <summary>The server's instrument information of a symbol: its trading hours, its tick size and nothing else.</summary>
+        private static void Seed(string symbol, string tradableTime, string tickSize = "")
         {
             var fields = new Dictionary<string, string>();
             foreach (string key in Util.InstrumentKeys) fields[key] = "";
             fields["TradableTime"] = tradableTime;
+            fields["TickSize"] = tickSize;
             Util.SetInstrumentFields(symbol, fields);
         }
     }
