@@ -117,17 +117,19 @@ namespace TCTradeWrapperAPILib
             return 1;
         }
 
-        /// <summary>Whether an account or account group handed in (types 1 and 0x1f) is the broker's account.</summary>
-        private bool HasAccount(string brokerID, string account)
+        private bool HasAccount(string brokerID, string account) => FindAccount(brokerID, account) != null;
+
+        /// <summary>The account or account group handed in (types 1 and 0x1f) that is the broker's account; null when none is.</summary>
+        private ADIAccount FindAccount(string brokerID, string account)
         {
             lock (_lock)
             {
                 foreach (int type in new[] { (int)ADI_ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT, (int)ADI_ACCOUNT_DATA_TYPE.ACCOUNT_DATA_TYPE_ACCOUNT_GROUP })
                     if (_accountData.TryGetValue(type, out var items))
                         foreach (var kv in items)
-                            if (kv.Value is ADIAccount a && a.BrokerID == brokerID && a.Account == account) return true;
+                            if (kv.Value is ADIAccount a && a.BrokerID == brokerID && a.Account == account) return a;
             }
-            return false;
+            return null;
         }
 
         /// <summary>Cancels a report that still has quantity left; -1 for one unknown or done.</summary>
@@ -276,9 +278,17 @@ namespace TCTradeWrapperAPILib
         {
         }
 
-        // The server's trading rules are not here: no order types, no waiting time, and the
-        // calendar date is the trading date.
-        public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int type = 0) => "";
+        /// <summary>
+        /// The order types an account takes, each with its times in force ("LIMIT:ROD,IOC;MARKET:IOC"),
+        /// as handed in with the account (PushAccountData, type 1 or 0x1f): its string item
+        /// "OrderTypeMatrix", or "SyntheticOrderTypeMatrix" for the synthetic orders (type 1).
+        /// The same for every symbol; "" for an account not handed in.
+        /// </summary>
+        public string GetOrderTypeMatrix(string brokerID, string account, string symbol, int type = 0)
+            => FindAccount(brokerID, account)?.GetStringItem(type == (int)Synthetic.yes ? "SyntheticOrderTypeMatrix" : "OrderTypeMatrix") ?? "";
+
+        // The server's other trading rules are not here: no waiting time, and the calendar date
+        // is the trading date.
         public string GetNoMarketTrans(string brokerAccount, string symbol) => "";
         public int GetTradeDate(string symbol, int date, int time, int n) => date;
         // The server's general services (its broker mode, ...) are not here: none is set.

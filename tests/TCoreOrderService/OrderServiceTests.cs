@@ -144,6 +144,25 @@ namespace Client.Tests.TCoreOrderService
         }
 
         [Fact]
+        public void AnAccountsOrderTypesAreTheOnesTheServerHandedInWithIt()
+        {
+            using (new FrameworkTestFolder())
+            {
+                var accounts = (IAccountService)Service();
+                var account = new ADIAccount { BrokerID = "B1", Account = "A7", AccountName = "Wu", AccountType = "F", OrderExchange = "TWF" };
+                account.StringItems["OrderTypeMatrix"] = "LIMIT:ROD,IOC;MARKET:IOC";
+                account.StringItems["SyntheticOrderTypeMatrix"] = "STOP:ROD";
+                tradeApi.PushAccountData(1, "", account);
+
+                // What the order ticket (022), the strategy order (037) and the price ladder (035) read
+                // their order types and times in force from; an account handed in without any has none.
+                Assert.Equal("LIMIT:ROD,IOC;MARKET:IOC", accounts.GetTimeInForce("B1", "A7", Future));
+                Assert.Equal("STOP:ROD", accounts.GetTimeInForce("B1", "A7", Future, 1));
+                Assert.Equal("", accounts.GetTimeInForce("B1", "A1", Future));
+            }
+        }
+
+        [Fact]
         public void PortfoliosReadBackFromTheIniFileTheyWereSavedTo()
         {
             using (var folder = new FrameworkTestFolder())
