@@ -1,6 +1,7 @@
 // Stands in for the trading server's client library TCQuoteAdvAPILib (a COM library not served here):
-// written from this program's callers; it connects nowhere and computes no Greeks.
+// written from this program's callers; it connects nowhere. Its Greeks engine is GreeksEngine.
 using System.Collections.Generic;
+using TCQuoteWrapperAPILib;
 
 namespace TCQuoteAdvAPILib
 {
@@ -26,10 +27,16 @@ namespace TCQuoteAdvAPILib
     /// <summary>
     /// The advanced quote client (the Greeks engine). It keeps the Greeks options, spreads and
     /// settings it is handed and the engine state it is told; a connect reports the sign-in
-    /// event (CMD_MSG_SDK_EVENT, SDK_EVENT_LOGIN_SUCCESS).
+    /// event (CMD_MSG_SDK_EVENT, SDK_EVENT_LOGIN_SUCCESS). A custom Greeks setting goes to the
+    /// core's Greeks engine, which answers it (GreeksEngine).
     /// </summary>
     public class QuoteAdvAPI
     {
+        static QuoteAdvAPI()
+        {
+            TCQuoteAPIEx.GreeksSubscribed += GreeksEngine.Answer;
+        }
+
         public event _IQuoteAdvAPIEvents_OnCommandMsgEventHandler OnCommandMsg;
         public event _IQuoteAdvAPIEvents_OnStatusInfoUpdateEventHandler OnStatusInfoUpdate;
 
@@ -93,6 +100,7 @@ namespace TCQuoteAdvAPILib
         public void SetCustomGreeksSetting(string setting)
         {
             _customGreeksSetting = setting;
+            GreeksEngine.Request(setting);
         }
 
         /// <summary>Keeps a spread under its symbol.</summary>

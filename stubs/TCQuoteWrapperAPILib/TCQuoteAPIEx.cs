@@ -36,6 +36,11 @@ namespace TCQuoteWrapperAPILib
         public event _ITCQuoteAPIExEvents_OnSymbolLookupUpdateEventHandler OnSymbolLookupUpdate;
         public event _ITCQuoteAPIExEvents_OnInstrumentInfoUpdateEventHandler OnInstrumentInfoUpdate;
         public event _ITCQuoteAPIExEvents_OnProductCurrencyUpdateEventHandler OnProductCurrencyUpdate;
+        /// <summary>
+        /// A Greeks subscription (data type 6) as the trading core hands it to its Greeks engine
+        /// (TCQuoteAdvAPILib), which answers the Greeks types it was set up for on the client asked.
+        /// </summary>
+        public static event Action<TCQuoteAPIEx, DataParameters> GreeksSubscribed;
 
         private readonly object _lock = new object();
         private readonly Dictionary<int, Dictionary<string, DataParameters>> _subscriptions = new Dictionary<int, Dictionary<string, DataParameters>>();
@@ -88,6 +93,8 @@ namespace TCQuoteWrapperAPILib
                     _subscriptions[dataType] = bySymbol = new Dictionary<string, DataParameters>();
                 bySymbol[param.Symbol ?? ""] = param;
             }
+            if (dataType == (int)OnQuoteDataType.LAPI_QUOTE_DATA_TYPE_GREEKS)
+                GreeksSubscribed?.Invoke(this, param);
             object series = null;
             switch (dataType)
             {

@@ -1,7 +1,12 @@
 using System;
-using System.Threading;
-using System.Threading.Tasks;
+using System.Linq;
+using System.Reflection;
+using Client.Tests.I4Framework;
+using Master2;
+using Prism.Ioc;
+using Prism.Modularity;
 using Puzzle.Predefine.Domains;
+using Puzzle.Predefine.Interfaces;
 using TCoreGreeksService;
 using TCQuoteWrapperAPILib;
 using Xunit;
@@ -9,95 +14,102 @@ using Xunit;
 namespace Client.Tests.TCoreGreeksService
 {
     /// <summary>
-    /// 021 computes no Greeks: the trading core's Greeks engine does, and 021 sends it the query
-    /// (a custom Greeks setting under the query's GreeksType), subscribes that type for a symbol and
-    /// reads the reply, whose values are scaled longs (delta by 10^12, the rest by 10^10). Here the
-    /// engine's reply is pushed through the quote client stand-in, as the engine would send it.
+    /// The workspace start with 021's module alone: the Greeks service it registers and the quote
+    /// client that service holds, on which the tests play the server (the options' expiry dates).
     /// </summary>
-    public class GreeksTests
+    public sealed class GreeksServiceStart : IDisposable
     {
-        // Black-Scholes worked out by hand for S = K = 100, r = 5 %, sigma = 20 %, T = 1 year:
-        //   d1 = (ln(S/K) + (r + sigma^2/2) T) / (sigma sqrt T) = 0.07 / 0.2 = 0.35,  d2 = d1 - 0.2 = 0.15
-        //   N(0.35) = 0.636831, N(0.15) = 0.559618, n(0.35) = 0.375240, K e^-rT = 95.122942
-        //   call delta N(d1) = 0.636831                 put delta N(d1) - 1 = -0.363169
-        //   gamma n(d1) / (S sigma sqrt T) = 0.375240 / 20 = 0.018762 (both)
-        //   vega per 1 % S n(d1) sqrt T / 100 = 0.375240 (both)
-        //   theta per day (-S n(d1) sigma / (2 sqrt T) -/+ r K e^-rT N(+/-d2)) / 365:
-        //     call (-3.752403 - 2.661624) / 365 = -0.017573    put (-3.752403 + 2.094523) / 365 = -0.004542
-        //   rho per 1 % (+/-) K T e^-rT N(+/-d2) / 100: call 0.532325, put -0.418905
-        [Fact]
-        public void AQueryGivesTheEnginesGreeksForACallAndAPutRowByRowAroundTheTargetPrice()
-        {
-            var call = Ask("TC.O.CME.ES.202512.C.100", 5, "call", g =>
-            {
-                Row(g, 0, 636831000000, 187620000, 3752400000, -175730000, 5323250000, 1000000000000);
-                Row(g, 10, 700000000000, 180000000, 3700000000, -170000000, 5500000000, 1020000000000);
-            }, out var parameters);
-            var put = Ask("TC.O.CME.ES.202512.P.100", 0, "put", g =>
-                Row(g, 0, -363169000000, 187620000, 3752400000, -45420000, -4189050000, 1000000000000), out _);
+        private readonly FrameworkTestFolder folder = new FrameworkTestFolder();
 
-            Assert.Equal(new decimal[] { 0, 2 }, call.Keys);
-            Assert.Equal(new[] { 0.636831m, 0.018762m, 0.375240m, -0.017573m, 0.532325m, 100m },
-                new[] { call[0].Delta, call[0].Gamma, call[0].Vega, call[0].Theta, call[0].Rho, call[0].UnderlyingPrice });
-            Assert.Equal(102m, call[2].UnderlyingPrice);
-            Assert.Equal(new[] { -0.363169m, 0.018762m, 0.375240m, -0.004542m, -0.418905m, 100m },
-                new[] { put[0].Delta, put[0].Gamma, put[0].Vega, put[0].Theta, put[0].Rho, put[0].UnderlyingPrice });
-            Assert.Equal(new object[] { 5, "call", 0, "put" }, new object[] { call.Shock, call.State, put.Shock, put.State });
-            Assert.Equal("TC.O.CME.ES.202512.P.100", put[0].Symbol);
-            Assert.Equal("20250102", parameters.CurrentDate);
+        public GreeksServiceStart()
+        {
+            var start = new ServiceOnlyStart();
+            start.Run();
+            Greeks = start.Container.Resolve<IGreeksService>();
+            Server = (TCQuoteAPIEx)typeof(GreeksService).GetField("GS_quoteAPIEx", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
-        [Fact]
-        public void AReplyWithoutAnUnderlyingPriceGivesNoRows()
-        {
-            var rows = Ask("TC.O.CME.ES.202512.C.100", 0, "no price", g => g.Values[1] = 1000000000000, out _);
+        public IGreeksService Greeks { get; }
+        public TCQuoteAPIEx Server { get; }
 
-            Assert.Empty(rows);
-            Assert.Equal("no price", rows.State);
+        public void Dispose()
+        {
+            folder.Dispose();
         }
 
-        private static void Row(OptionGreeks g, int at, long delta, long gamma, long vega, long theta, long rho, long underlying)
+        private sealed class ServiceOnlyStart : WorkspaceBootstrapper
         {
-            g.Values[at + 1] = delta; g.Values[at + 2] = gamma; g.Values[at + 3] = vega;
-            g.Values[at + 4] = theta; g.Values[at + 5] = rho; g.Values[at + 8] = underlying;
-        }
-
-        /// <summary>
-        /// One query as GreeksDataProvider makes it; the engine answers the subscription for the
-        /// query's GreeksType until the query returns.
-        /// </summary>
-        private static PositionAnalyzerDataCollection Ask(string symbol, int shock, object state, Action<OptionGreeks> fill, out PositionAnalyzerParameterData parameters)
-        {
-            var quoteAPI = new TCQuoteAPIEx();
-            parameters = new PositionAnalyzerParameterData(new TCQuoteAdvAPILib.QuoteAdvAPI(), quoteAPI)
+            public ServiceOnlyStart() : base(null)
             {
-                ChgIV = shock, IV = 0.2, TargetPrice = 100, Count = 5, Interval = 2,
-            };
-            parameters.CurrentDate = parameters.GetDate(new DateTime(2025, 1, 2));
-            parameters.SetState(state);
-            parameters.Initialized();
-
-            var reply = new OptionGreeks { Symbol = symbol, GreeksType = parameters.GreeksType };
-            fill(reply);
-            var answered = new CancellationTokenSource();
-            var engine = Task.Run(() =>
-            {
-                while (!answered.IsCancellationRequested)
-                {
-                    quoteAPI.PushQuoteData(3, (int)ENUM_StorageDataType.SDT_API_WARP_GREEKS_DATA, reply);
-                    Thread.Sleep(5);
-                }
-            });
-            try
-            {
-                return parameters.GetGreeks(symbol);
             }
-            finally
+
+            protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
             {
-                answered.Cancel();
-                engine.Wait();
-                parameters.Dispose();
+                moduleCatalog.AddModule<TCoreGreeksServiceModule>();
             }
+        }
+    }
+
+    /// <summary>
+    /// 021 sends each query to the trading core's Greeks engine (a custom Greeks setting under the
+    /// query's GreeksType), subscribes that type for the symbol and reads the scaled reply into rows
+    /// keyed by their gap (in percent) from the target price. The engine stand-in prices them with
+    /// Black-Scholes at no rate, worked out by hand for S = K, sigma = 20 %, T = 1 year:
+    ///   d1 = sigma / 2 = 0.1, d2 = -0.1, N(0.1) = 0.539828
+    ///   delta: call N(d1) = 0.5398, put N(d1) - 1 = -0.4602
+    ///   theoretical price S (N(d1) - N(d2)) = S (2 N(0.1) - 1): 7.9656 for S = 100, 8.7621 for S = 110
+    /// </summary>
+    [Collection("I4Framework")]
+    public class GreeksTests : IClassFixture<GreeksServiceStart>
+    {
+        private const string Call = "TC.O.SIMO.ACME.202712.C.100", Put = "TC.O.SIMO.ACME.202712.P.110";
+
+        private readonly GreeksServiceStart start;
+
+        public GreeksTests(GreeksServiceStart start)
+        {
+            this.start = start;
+            string expiry = DateTime.Today.AddDays(365).ToString("yyyyMMdd");
+            start.Server.PushExpirationDate(Call, expiry);
+            start.Server.PushExpirationDate(Put, expiry);
+        }
+
+        [Fact]
+        public void AQueryForACallAndAPutGivesRowsPricedFromTheInputsAroundTheTargetPrice()
+        {
+            var provider = start.Greeks.GetGreeksDataProvider(100, DateTime.Today, 1, 10);
+            provider.AddQuery(Call, 0, 0.2, "call");
+            provider.AddQuery(Put, 0, 0.2, "put");
+
+            var results = provider.GetGreeksAndPnlAsync();
+
+            var call = results[0].Single(r => (string)r.State == "call");
+            var put = results[0].Single(r => (string)r.State == "put");
+            Assert.Equal(new decimal[] { 0, 10, -10 }, call.Keys);
+            Assert.Equal(new decimal[] { 100, 110, 90 }, call.Values.Select(r => r.UnderlyingPrice));
+            Assert.Equal(0.5398m, call[0].Delta, 4);
+            Assert.Equal(7.9656m, call[0].CurrentPNL, 4);
+            Assert.Equal(-0.4602m, put[10].Delta, 4);
+            Assert.Equal(8.7621m, put[10].CurrentPNL, 4);
+            // the further in the money, the nearer delta comes to 1 (call) or -1 (put)
+            Assert.True(0 < call[-10].Delta && call[-10].Delta < call[0].Delta && call[0].Delta < call[10].Delta && call[10].Delta < 1);
+            Assert.True(-1 < put[-10].Delta && put[-10].Delta < put[0].Delta && put[0].Delta < put[10].Delta && put[10].Delta < 0);
+            // at expiry only the value in the money is left: 20 for the put at 90
+            Assert.Equal(new decimal[] { 10, 0, 20 }, put.Values.Select(r => r.ForwardPNL));
+        }
+
+        [Fact]
+        public void AQueryTheEngineCannotPriceGivesNoRows()
+        {
+            // no volatility (a static skew passes -1), and an option whose expiry the server does not know
+            var provider = start.Greeks.GetGreeksDataProvider(100, DateTime.Today, 1, 10);
+            provider.AddQuery(Call, 0, -1, "no volatility");
+            provider.AddQuery("TC.O.SIMO.ACME.202712.C.120", 0, 0.2, "no expiry");
+
+            var results = provider.GetGreeksAndPnlAsync()[0];
+
+            Assert.Equal(new object[] { "no volatility", "no expiry" }, results.Select(r => r.State));
+            Assert.All(results, Assert.Empty);
         }
     }
 }

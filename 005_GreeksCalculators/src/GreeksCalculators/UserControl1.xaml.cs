@@ -466,7 +466,7 @@ namespace GreeksCalculators
 
                 // The user-defined quote has to be described with the same symbol, type and
                 // parameters as in SubUserDefQuote to cancel it.
-                TCQuoteWrapperAPILib.DataParameters dataParameters = (TCQuoteWrapperAPILib.DataParameters)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+                TCQuoteWrapperAPILib.DataParameters dataParameters = new TCQuoteWrapperAPILib.DataParameters();
                 dataParameters.Symbol = "UD.AEQ." + strSymbol;
                 dataParameters.SecurityType = 9;
                 dataParameters.ExtParam = "TargetSymbol=" + strSymbol + ";RTHV=1,20";
@@ -534,7 +534,7 @@ namespace GreeksCalculators
                     return;
                 }
 
-                TCQuoteWrapperAPILib.DataParameters dataParameters = (TCQuoteWrapperAPILib.DataParameters)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("DD6AF848-6BA8-4F05-8570-059A3FDC962A")));
+                TCQuoteWrapperAPILib.DataParameters dataParameters = new TCQuoteWrapperAPILib.DataParameters();
                 dataParameters.Symbol = "UD.AEQ." + strSymbol;
                 dataParameters.SecurityType = 9;
                 dataParameters.ExtParam = "TargetSymbol=" + strSymbol + ";RTHV=1,20";
