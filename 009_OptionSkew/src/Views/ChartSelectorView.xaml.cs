@@ -48,6 +48,14 @@ namespace OptionSkew.Views
             m_objSciChart = objSciChart;
         }
 
+        /// <summary>Stops every line's manager, when the widget closes.</summary>
+        public void Close()
+        {
+            foreach (ChartManager objManager in m_mapChartManager.Values)
+                objManager.Stop();
+            m_mapChartManager.Clear();
+        }
+
         /// <summary>
         /// Rebuilds the lines for the current class and SkewType; the first line is shown. The
         /// managers of the previous list are stopped and their lines hidden, which hands their

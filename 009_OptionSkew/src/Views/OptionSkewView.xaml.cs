@@ -358,6 +358,7 @@ namespace OptionSkew.Views
         public override void Dispose()
         {
             WriteLog($"Dispose()");
+            chartSelectorView.Close();
             m_objViewModel.Close();
         }
 
