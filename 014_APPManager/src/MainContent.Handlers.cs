@@ -329,7 +329,7 @@ namespace APPManager
         {
             x = -1.0;
             y = -1.0;
-            string[] array = strParam.Split(' ');
+            string[] array = (strParam ?? "").Split(' ');
             string position = null;
             if (array.Length > 2)
             {
