@@ -8,7 +8,8 @@ namespace Client.Tests.APPManager
     /// <summary>
     /// The launcher's build output as DoSystemUpdate finds it: the updater, UpdateI4Framework.exe
     /// (a host copy), beside AppManager.exe, with the settings file that names 015's control and
-    /// the program to start again, and 015's assembly that holds it.
+    /// the program to start again, and 015's assembly that holds it; the default culture's
+    /// dictionary with the logo that the updater copies into its folder UpdateAppManager\.
     /// </summary>
     public class LauncherOutputTests
     {
@@ -26,6 +27,9 @@ namespace Client.Tests.APPManager
                 .ToDictionary(e => (string)e.Attribute("name"), e => (string)e.Element("value"));
             Assert.Equal("UpdateAppManager.UserControl1, UpdateAppManager", settings["MainControl"]);
             Assert.Equal("AppManager.exe", settings["FinalExeName"]);
+            Assert.True(File.Exists(Path.Combine(launcher, "zh-CHT", "Dictionaries", "Dictionary.xaml")));
+            Assert.True(File.Exists(Path.Combine(launcher, "zh-CHT", "Dictionaries", "Images", "AppLogo.ico")));
+            Assert.True(Directory.Exists(Path.Combine(launcher, "UpdateAppManager")));
         }
     }
 }
