@@ -8,24 +8,24 @@ namespace TCTradeWrapperAPILib
     /// <summary>An order's report (GetReportData type 0).</summary>
     public class RPTExecutionReport
     {
-        public string ReportID { get; set; }
-        public string OrderID { get; set; }
-        public string BrokerID { get; set; }
-        public string Account { get; set; }
-        public string Group { get; set; }
-        public string Exchange { get; set; }
-        public string Symbol { get; set; }
-        public string SymbolA { get; set; }
-        public string SymbolB { get; set; }
-        public string SecurityType { get; set; }
-        public string CallPut { get; set; }
-        public string Strategy { get; set; }
-        public string TouchCondition { get; set; }
-        public string ExecTypeText { get; set; }
-        public string OrderResult { get; set; }
-        public string UserKey1 { get; set; }
-        public string UserKey2 { get; set; }
-        public string UserKey3 { get; set; }
+        public string ReportID { get; set; } = "";
+        public string OrderID { get; set; } = "";
+        public string BrokerID { get; set; } = "";
+        public string Account { get; set; } = "";
+        public string Group { get; set; } = "";
+        public string Exchange { get; set; } = "";
+        public string Symbol { get; set; } = "";
+        public string SymbolA { get; set; } = "";
+        public string SymbolB { get; set; } = "";
+        public string SecurityType { get; set; } = "";
+        public string CallPut { get; set; } = "";
+        public string Strategy { get; set; } = "";
+        public string TouchCondition { get; set; } = "";
+        public string ExecTypeText { get; set; } = "";
+        public string OrderResult { get; set; } = "";
+        public string UserKey1 { get; set; } = "";
+        public string UserKey2 { get; set; } = "";
+        public string UserKey3 { get; set; } = "";
         public int TrailingAmount { get; set; }
         public int ExecType { get; set; }
         public int ErrorCode { get; set; }

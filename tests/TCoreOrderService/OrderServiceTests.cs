@@ -270,6 +270,33 @@ namespace Client.Tests.TCoreOrderService
         }
 
         [Fact]
+        public void ASecondRecordOfAStoredPositionChangesItsQuantity()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                const string symbol = "TC.F.TWF.FITX.202506";
+                var batches = new SemaphoreSlim(0);
+                Position got = null;
+                orders.OnGrpAcctPosition = (position, txid, isLast) =>
+                {
+                    if (position.Symbol == symbol) { got = position; if (isLast) batches.Release(); }
+                };
+
+                // The server's exchange totals (account data type 33), which OnGrpAcctPositionUpdate
+                // reads; the open detail and summary (6, 7) go through OnPositionUpdate, whose side
+                // labels name System.Windows.Application, which Mono cannot compile.
+                foreach (int qty in new[] { 5, 8 })
+                {
+                    tradeApi.PushAccountData(33, "B1-A1", new ADIPosition { BrokerID = "B1", Account = "A1", Exchange = "TWF", Symbol = symbol, SecurityType = "F", Quantity = qty });
+                    Assert.True(batches.Wait(10000), "no position");
+                }
+
+                Assert.Equal(8, got.Quantity);
+            }
+        }
+
+        [Fact]
         public void PortfoliosReadBackFromTheIniFileTheyWereSavedTo()
         {
             using (var folder = new FrameworkTestFolder())
