@@ -284,7 +284,9 @@ namespace WPF.MDI
 
         /// <summary>
         /// Adds a widget as a new tab, with its menu context, and selects it unless it is a
-        /// TempWidget (those become the real widget when their tab is selected).
+        /// TempWidget (those become the real widget when their tab is selected). A context that
+        /// enables the symbol picker's merge tells the picker in this child's mask (registered
+        /// when the mask was set) to show it.
         /// </summary>
         public void AddContent(FrameworkElement content, MenuContext menuContext)
         {
@@ -306,6 +308,10 @@ namespace WPF.MDI
             if (string.IsNullOrEmpty(RegionTypeGroup))
             {
                 RegionTypeGroup = menuContext?.RegionTypeGroup;
+            }
+            if (menuContext != null && menuContext.EnableSymbolPickerMerge)
+            {
+                Func.SendMessage(this, MessageType.DEFAULT, true, $"EnableSymbolPickerMerge_{GetHashCode()}");
             }
             if (content is ITempWidget)
             {
