@@ -55,7 +55,11 @@ namespace PositionAnalyzer.Views
             if (obj is EventPlatformArgs e && e.Guid == channel && e.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab
                 && e.Args is IList<ClassTypeInfo> list && list.Count > 0)
             {
-                ApplyClass(list[0]);
+                // The pick fills this tab while it shows no class; otherwise it gets a tab ('+').
+                if (positionsFilterViewModel.ClassTypeInfo == null)
+                    ApplyClass(list[0]);
+                else
+                    mdiWindow?.AddTab(list[0], list[0].Name);
             }
         }
 

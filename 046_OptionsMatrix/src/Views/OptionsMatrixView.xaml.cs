@@ -62,7 +62,11 @@ namespace OptionsMatrix.Views
                 return;
             if (e.EventPlatformChannel == EventPlatformChannelEnum.AddNewTab && e.Args is IList<ClassTypeInfo> list && list.Count > 0)
             {
-                ApplyClass(list[0]);
+                // The pick fills this tab while it shows no class; otherwise it gets a tab ('+').
+                if (viewModel.ClassTypeInfo == null)
+                    ApplyClass(list[0]);
+                else
+                    mdiWindow?.AddTab(list[0], list[0].Name);
             }
             else if (e.EventPlatformChannel == EventPlatformChannelEnum.FilterAccount && e.Args is List<string> accounts)
             {
