@@ -285,7 +285,7 @@ namespace Client.Tests.TCoreOrderService
 
                 // The server's exchange totals (account data type 33), which OnGrpAcctPositionUpdate
                 // reads; the open detail and summary (6, 7) go through OnPositionUpdate, whose side
-                // labels name System.Windows.Application, which Mono cannot compile.
+                // labels name System.Windows.Application, which Mono cannot load.
                 foreach (int qty in new[] { 5, 8 })
                 {
                     tradeApi.PushAccountData(33, "B1-A1", new ADIPosition { BrokerID = "B1", Account = "A1", Exchange = "TWF", Symbol = symbol, SecurityType = "F", Quantity = qty });
