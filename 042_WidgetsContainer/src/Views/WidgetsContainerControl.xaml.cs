@@ -766,7 +766,7 @@ namespace WidgetsContainer.Views
                 {
                     // Only a process started with a WINTYPE argument is treated as a child window;
                     // its comma-separated parts carry the start argument, the start region type,
-                    // the window name, the page name and the parent process id.
+                    // the window name, the silent mode, the page name and the parent process id.
                     if (arg.StartsWith(WINTYPE))
                     {
                         isChildWindow = true;
@@ -789,6 +789,10 @@ namespace WidgetsContainer.Views
                                 {
                                     windowName = tmp_s.Replace(WINNAME, string.Empty);
                                     CommonLogs.Debug(this, "[GetWorkSpaceName] windowName=" + windowName);
+                                }
+                                else if (tmp_s.StartsWith(SILENT_MODE))
+                                {
+                                    int.TryParse(tmp_s.Replace(SILENT_MODE, string.Empty), out m_silent_mode);
                                 }
                                 else if (tmp_s.StartsWith(PAGENAME))
                                 {
