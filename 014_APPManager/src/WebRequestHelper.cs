@@ -70,6 +70,8 @@ namespace APPManager
                 }
 
                 WebRequestState state = new WebRequestState(request);
+                // The download's percent goes to the app's progress bars, as its unzip's does.
+                state.progCB = (read, percent, speed) => Func.SendMessage(this, MessageType.INVOKE, percent, "UpdateDownloadProgressBarValue" + appid);
                 IAsyncResult result = request.BeginGetResponse(callback, state);
                 if (checkTimeout)
                 {
