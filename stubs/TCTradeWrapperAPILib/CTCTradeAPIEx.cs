@@ -87,6 +87,7 @@ namespace TCTradeWrapperAPILib
                 report.Price = ParsePrice(s.Price); report.StopPrice = ParsePrice(s.StopPrice); report.TouchCondition = s.TouchCondition;
                 report.Strategy = s.Strategy; report.TrailingAmount = s.TrailingAmount;
                 report.UserKey1 = s.UserKey1; report.UserKey2 = s.UserKey2; report.UserKey3 = s.UserKey3;
+                KeepItems(report, s.TouchPrice, s.Synthetic, s.SlicedType, s.DiscloseQty);
             }
             else if (order is NOPFutOpt f)
             {
@@ -95,6 +96,7 @@ namespace TCTradeWrapperAPILib
                 report.PositionEffect = f.PositionEffect; report.Price = ParsePrice(f.Price); report.StopPrice = ParsePrice(f.StopPrice);
                 report.TouchCondition = f.TouchCondition; report.Strategy = f.Strategy; report.TrailingAmount = f.TrailingAmount;
                 report.UserKey1 = f.UserKey1; report.UserKey2 = f.UserKey2; report.UserKey3 = f.UserKey3;
+                KeepItems(report, f.TouchPrice, f.Synthetic, f.SlicedType, f.DiscloseQty);
             }
             else
             {
@@ -115,6 +117,16 @@ namespace TCTradeWrapperAPILib
             }
             OnExecutionReport?.Invoke(report.ReportID);
             return 1;
+        }
+
+        // The order's fields that a report has no property for, kept under the names its readers
+        // ask for (GetItemData: 030's FetchExecutionReport, 031's report rows).
+        private static void KeepItems(RPTExecutionReport report, string touchPrice, int synthetic, int slicedType, int discloseQty)
+        {
+            report.Items["TouchPrice"] = touchPrice ?? "";
+            report.Items["Synthetic"] = synthetic.ToString(CultureInfo.InvariantCulture);
+            report.Items["SlicedType"] = slicedType.ToString(CultureInfo.InvariantCulture);
+            report.Items["DiscloseQty"] = discloseQty.ToString(CultureInfo.InvariantCulture);
         }
 
         private bool HasAccount(string brokerID, string account) => FindAccount(brokerID, account) != null;

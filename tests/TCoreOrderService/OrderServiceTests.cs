@@ -123,7 +123,10 @@ namespace Client.Tests.TCoreOrderService
                 ExecutionReport got = null;
                 orders.OnExecutionReport = (report, txid, isLast) => { got = report; reported.Set(); };
 
-                Assert.Equal(1, Send(Order("A1", 3)));
+                var order = Order("A1", 3);
+                order.TouchPrice = "17200";
+                order.SlicedType = 1;
+                Assert.Equal(1, Send(order));
 
                 Assert.True(reported.Wait(10000), "no report");
                 var sent = new RPTExecutionReport();
@@ -137,6 +140,9 @@ namespace Client.Tests.TCoreOrderService
                 Assert.Equal(BSType.Sell, got.BSType);
                 Assert.Equal(3, got.LeavesQty);
                 Assert.Equal(OrderState.Pending, got.OrderState);
+                // The fields the report reads by name come back as the order gave them.
+                Assert.Equal(172000000000000L, got.TouchPrice);
+                Assert.Equal("1", got.SlicedType);
             }
         }
 
