@@ -289,6 +289,8 @@ namespace ReportModule.ViewModels
                 {
                     var d = new OrderData();
                     d.ReportID = execData.ReportID;
+                    // The service picks the market time in force from this account's order types for the symbol.
+                    d.BrokerId = execData.BrokerID; d.AccountId = execData.Account; d.Symbol = execData.Symbol;
                     _orderService.ChangeMarketOrder(d);
                 }
             }
