@@ -258,7 +258,9 @@ namespace FlashOrderBox.Views
                             orderData.OrderType = end_rp.OrderType;
                             orderData.TimeInForce = (TimeInForce)end_rp.TimeInForce;
                             orderData.Price = end_rp.Price;
-                            orderData.StopPrice = end_rp.StopPrice.ToString();
+                            // The order service sends the price and stop price as written (display text).
+                            orderData.DisplayPrice = end_rp.PriceString;
+                            orderData.StopPrice = end_rp.StopPriceString;
                             orderData.SymbolType = SymbolType.BidAsk;
                             orderService.SendOrder(orderData);
                         }
