@@ -903,9 +903,11 @@ namespace GreeksCalculators
         /// </summary>      
         void QuoteAPI_OnSymbolClassificationsUpdate()
         {
-            // New classifications clear the strike dictionary before it is rebuilt for the current
-            // symbol.
+            // New classifications clear the strike dictionary and the sorted strike list made from
+            // it before both are rebuilt for the current symbol (SetStrikePrice adds every key to
+            // the list again, and a repeated strike would hold the spinner on the same strike).
             dic_StrikePrice.Clear();
+            list_StrikePrice.Clear();
             SetStrikePrice(requestData.strSymbol);
         }
 
