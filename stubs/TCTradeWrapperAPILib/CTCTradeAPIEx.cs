@@ -158,7 +158,10 @@ namespace TCTradeWrapperAPILib
             return 0;
         }
 
-        /// <summary>Replaces quantity, price, stop price or time in force of a working report.</summary>
+        /// <summary>
+        /// Replaces quantity, price, stop price or time in force of a working report; type 6 makes
+        /// it a market order with the time in force sent (030's ChangeMarketOrder, 031's market button).
+        /// </summary>
         public int ReplaceOrder(NOPReplaceOrder order)
         {
             if (order == null) return -1;
@@ -175,6 +178,7 @@ namespace TCTradeWrapperAPILib
                 }
                 if (type == 0 || type == 2) report.Price = order.Price;
                 if (order.StopPrice != 0) report.StopPrice = order.StopPrice;
+                if (type == 6) report.OrderType = (int)TCOrderType.Market;
                 if (type == 6 && order.TimeInForce != 0) report.TimeInForce = order.TimeInForce;
                 Stamp(report);
             }
