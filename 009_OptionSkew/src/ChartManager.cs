@@ -264,8 +264,10 @@ namespace OptionSkew
                         }
                     }
 
-                    // A symbol that is already in the Greeks cache is drawn straight away; the
-                    // others appear when their first quote arrives.
+                    // A symbol that is already in the Greeks cache is drawn straight away (here,
+                    // or by the cached resend of SubGreeks); the others appear when their first
+                    // quote arrives. DrawData draws only the symbols of this list.
+                    m_arrDrawSymbol = arrLegalSymbol;
                     for (int i = 0; i < arrLegalSymbol.Count; ++i)
                     {
                         if (!m_arrSubGreeks.Contains(arrLegalSymbol[i]))
@@ -279,10 +281,6 @@ namespace OptionSkew
                             DrawData(objGreeks);
                         }
                     }
-                    // Assigned last, so the DrawData calls in the loop above see the previous
-                    // list, which RemoveData has emptied, and draw nothing. Cached points only
-                    // appear on the next quote for that symbol.
-                    m_arrDrawSymbol = arrLegalSymbol;
                 }
                 else
                 {
