@@ -2,6 +2,7 @@
 // written from this program's callers. Prices and amounts are scaled integers as the server sends
 // them; long.MinValue stands for "no value", which the callers test for.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace TCTradeWrapperAPILib
 {
@@ -212,16 +213,19 @@ namespace TCTradeWrapperAPILib
         public string GetItemData(string name) => Items.TryGetValue(name, out var v) ? v : "";
     }
 
-    /// <summary>Position tracker: keys, sub-keys and values by item and sub-key.</summary>
+    /// <summary>
+    /// Position tracker: keys, sub-keys and values by item and sub-key. Values holds, per item,
+    /// each value under "sub-key.value name" (a value name has no '.').
+    /// </summary>
     public class adiPositionTracker
     {
         public Dictionary<string, Dictionary<string, long>> Values { get; } = new Dictionary<string, Dictionary<string, long>>();
 
-        /// <summary>The item keys, joined by commas.</summary>
-        public string GetItemKeys() => string.Join(",", Values.Keys);
+        /// <summary>The item keys, joined by ';' (as 030's SendPositionTracker splits them).</summary>
+        public string GetItemKeys() => string.Join(";", Values.Keys);
 
-        /// <summary>The sub-keys of an item, joined by commas.</summary>
-        public string GetSubKeys(string itemKey) => Values.TryGetValue(itemKey, out var sub) ? string.Join(",", sub.Keys) : "";
+        /// <summary>The sub-keys of an item (each once, without its value names), joined by ';'.</summary>
+        public string GetSubKeys(string itemKey) => Values.TryGetValue(itemKey, out var sub) ? string.Join(";", sub.Keys.Select(k => k.Substring(0, k.LastIndexOf('.'))).Distinct()) : "";
 
         public long GetSubItemValue(string itemKey, string subKey, string valueName)
             => Values.TryGetValue(itemKey, out var sub) && sub.TryGetValue(subKey + "." + valueName, out var v) ? v : long.MinValue;

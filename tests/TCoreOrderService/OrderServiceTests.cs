@@ -303,6 +303,37 @@ namespace Client.Tests.TCoreOrderService
         }
 
         [Fact]
+        public void APositionTrackersMonthSumsReachTheMonthGreeksChannelPerAccountAndUnderlying()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                var factory = (IEventPlatformFactory)Member("_eventPlatformFactory").GetValue(orders);
+                var published = new ManualResetEventSlim();
+                Tuple<string, string, UnderlyingSumPosGreeks> got = null;
+                Action<object> onSum = o => { got = o as Tuple<string, string, UnderlyingSumPosGreeks>; published.Set(); };
+                factory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SummaryPositionGreeksUpdate).Subscribe(onSum);
+
+                // The server's tracker: an "account:underlying" item with a month and a total,
+                // each value scaled by 10^10, as 033 and 004 read them ("underlying-month").
+                var tracker = new adiPositionTracker();
+                tracker.Values["B1-A1:TC.F.TWF.FITX"] = new Dictionary<string, long>
+                {
+                    { "TC.F.TWF.FITX-202406.$Delta", 25000000000000 },
+                    { "TC.F.TWF.FITX-Total.$Delta", 30000000000000 },
+                };
+                ((global::TCoreOrderService.TCoreOrderService)orders).SendPositionTracker(tracker);
+
+                Assert.True(published.Wait(10000), "nothing published");
+                Assert.Equal("B1-A1", got.Item1);
+                Assert.Equal("TC.F.TWF.FITX", got.Item2);
+                Assert.Equal(2500m, got.Item3.dctSummmary["TC.F.TWF.FITX-202406"].D_Delta);
+                Assert.Equal(3000m, got.Item3.dctSummmary["TC.F.TWF.FITX-Total"].D_Delta);
+                factory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SummaryPositionGreeksUpdate).Unsubscribe(onSum);
+            }
+        }
+
+        [Fact]
         public void PortfoliosReadBackFromTheIniFileTheyWereSavedTo()
         {
             using (var folder = new FrameworkTestFolder())
