@@ -17,10 +17,11 @@ namespace TCQuoteWrapperAPILib
     public delegate void _ITCQuoteAPIExEvents_OnProductCurrencyUpdateEventHandler();
 
     /// <summary>
-    /// The quote client. It keeps the subscriptions, topics and user settings it is handed and
-    /// answers from them: a connect reports itself connected and its symbol classifications ready,
-    /// a history request is answered with the series of the symbol and range asked, a published
-    /// topic reaches every quote client in the process that subscribed it. Live quotes and Greeks
+    /// The quote client. It keeps the subscriptions (a symbol until it is unsubscribed as often as
+    /// it was subscribed), topics and user settings it is handed and answers from them: a connect
+    /// reports itself connected and its symbol classifications ready, a history request is
+    /// answered with the series of the symbol and range asked, a published topic reaches every
+    /// quote client in the process that subscribed it. Live quotes and Greeks
     /// come only through <see cref="PushQuoteData"/>, the symbols a search finds only through
     /// <see cref="PushSymbols"/>, the classifications only through
     /// <see cref="PushSymbolClassifications"/>, the history only through <see cref="PushHistory"/>.
@@ -45,6 +46,10 @@ namespace TCQuoteWrapperAPILib
 
         private readonly object _lock = new object();
         private readonly Dictionary<int, Dictionary<string, DataParameters>> _subscriptions = new Dictionary<int, Dictionary<string, DataParameters>>();
+        // How many times each data type and symbol ("1|TC.F.TWF.FITX.202406") is subscribed on this
+        // client: the program's widgets share one client, so a symbol stays subscribed until each
+        // subscription is withdrawn.
+        private readonly Dictionary<string, int> _subscriptionCounts = new Dictionary<string, int>();
         // Topics go to every object of this class in the process that subscribed them, as the
         // trading core carries them between programs.
         private static readonly Dictionary<string, HashSet<TCQuoteAPIEx>> TopicSubscribers = new Dictionary<string, HashSet<TCQuoteAPIEx>>();
@@ -81,7 +86,7 @@ namespace TCQuoteWrapperAPILib
         {
             if (!_isConnected) return;
             _isConnected = false;
-            lock (_lock) _subscriptions.Clear();
+            lock (_lock) { _subscriptions.Clear(); _subscriptionCounts.Clear(); }
             OnCommandMsg?.Invoke((int)eSYSTEM_MESSAGE_TYPE.STM_CONNECTION, (int)eSYSTEM_MESSAGE_CONNECTION.STE_DISCONNECT, "");
         }
 
@@ -98,6 +103,8 @@ namespace TCQuoteWrapperAPILib
                 if (!_subscriptions.TryGetValue(dataType, out var bySymbol))
                     _subscriptions[dataType] = bySymbol = new Dictionary<string, DataParameters>();
                 bySymbol[param.Symbol ?? ""] = param;
+                _subscriptionCounts.TryGetValue(dataType + "|" + param.Symbol, out int count);
+                _subscriptionCounts[dataType + "|" + param.Symbol] = count + 1;
             }
             if (dataType == (int)OnQuoteDataType.LAPI_QUOTE_DATA_TYPE_GREEKS)
                 GreeksSubscribed?.Invoke(this, param);
@@ -131,6 +138,12 @@ namespace TCQuoteWrapperAPILib
             if (param == null) return;
             lock (_lock)
             {
+                if (_subscriptionCounts.TryGetValue(dataType + "|" + param.Symbol, out int count) && count > 1)
+                {
+                    _subscriptionCounts[dataType + "|" + param.Symbol] = count - 1;
+                    return;
+                }
+                _subscriptionCounts.Remove(dataType + "|" + param.Symbol);
                 if (_subscriptions.TryGetValue(dataType, out var bySymbol))
                     bySymbol.Remove(param.Symbol ?? "");
             }

@@ -229,6 +229,35 @@ namespace Client.Tests.TCoreQuoteService
             }
         }
 
+        [Fact]
+        public void ASymbolTwoWidgetsShowKeepsItsQuotesWhenOneOfThemUnsubscribes()
+        {
+            const string shared = "TC.F.SIMZ.RTY.202412", marker = "TC.F.SIMZ.CL.202412";
+            var received = new BlockingCollection<QuoteData>();
+            Action<string, QuoteData> subscriber = (symbol, quote) => received.Add(quote);
+            start.Quotes.OnQuoteData += subscriber;
+            try
+            {
+                // A futures grid and a candle chart on the same symbol, through the one service;
+                // the chart closes.
+                start.Quotes.SubSymbol(shared);
+                start.Quotes.SubSymbol(shared);
+                PushUntilReceived(shared, 1, received);
+                start.Quotes.UnSubSymbol(shared);
+                start.Quotes.SubSymbol(marker);
+                PushUntilReceived(marker, 1, received);
+
+                Push(shared, 2);
+                Assert.Equal(shared, Take(received).Symbol);
+            }
+            finally
+            {
+                start.Quotes.OnQuoteData -= subscriber;
+                start.Quotes.UnSubSymbol(shared);
+                start.Quotes.UnSubSymbol(marker);
+            }
+        }
+
         private void Push(string symbol, long price)
         {
             start.Server.PushQuoteData(2, 1, new QuoteDataFuture { Symbol = symbol, TradingPrice = price });
