@@ -64,7 +64,7 @@ namespace FuturesMarketGrid.Views
         {
             try
             {
-                Func.SendMessage(this, MessageType.MsgUserDefine, null, "FuturesMarketGrid_ChangeColumnShowHide" + this.GetHashCode().ToString());
+                Func.SendMessage(this, MessageType.MsgUserDefine, null, "FuturesMarketGrid_ChangeColumnShowHide" + this.parent.GetHashCode().ToString());
                 
                 // Column index 0 is left out of the list, so it can never be hidden from this
                 // dialog.
