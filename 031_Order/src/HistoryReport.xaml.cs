@@ -1101,8 +1101,8 @@ namespace Order
                                         }
 
                                         // The first constructor argument is always null here. The
-                                        // fifty cells follow in column order R1 to R50, matching
-                                        // the bindings in the XAML.
+                                        // fifty cells r1 to r50 fill Col0 to Col49, the paths
+                                        // the XAML's columns bind.
                                         historyDatas.Add(new CommonGenerayQueryData(null, r1, r2, r3, r4, r5, r6, r7, r8, r9, r10,
                                                                                      r11, r12, r13, r14, r15, r16, r17, r18, r19, r20,
                                                                                      r21, r22, r23, r24, r25, r26, r27, r28, r29, r30,
