@@ -23,6 +23,8 @@ namespace TCoreAPI
                     quoteAPI = new TCQuoteAPIEx();
                     // Instrument information the server changed is asked for again.
                     quoteAPI.OnInstrumentInfoUpdate += Util.ClearInstrumentFields;
+                    // A changed symbol list tells the apps, which fill the product names they lack.
+                    quoteAPI.OnSymbolLookupUpdate += () => I4Framework.Func.SendMessage(quoteAPI, I4Framework.Define.MessageType.DEFAULT, null, "TCoreAPI_OnSymbolLookupUpdate");
                     Quote.Connect(quoteAPI, 0);
                 }
                 return quoteAPI;

@@ -172,6 +172,7 @@ namespace TCQuoteWrapperAPILib
         public void PushSymbols(params string[] rows)
         {
             lock (_lock) _symbols.AddRange(rows);
+            OnSymbolLookupUpdate?.Invoke();
         }
 
         /// <summary>
@@ -298,7 +299,12 @@ namespace TCQuoteWrapperAPILib
             }
             lock (_lock) return _classifications.TryGetValue(path, out var rows) ? string.Join("|", rows) : "";
         }
-        public string GetSymbolName(string symbol) => "";
+        /// <summary>The name of a symbol in the server's list ("symbol,name" rows); "" when none.</summary>
+        public string GetSymbolName(string symbol)
+        {
+            string prefix = (symbol ?? "") + ",";
+            lock (_lock) return _symbols.Find(row => row.StartsWith(prefix, StringComparison.Ordinal))?.Substring(prefix.Length) ?? "";
+        }
         public string GetExpirationDate(string symbol)
         {
             lock (_lock) return _expirationDates.TryGetValue(symbol ?? "", out var date) ? date : "";

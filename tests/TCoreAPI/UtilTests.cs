@@ -107,6 +107,33 @@ namespace Client.Tests.TCoreAPI
             Assert.Equal(("", 0), (change, color));
         }
 
+        /// <summary>A position view as 031's write them: names the rows lack are filled on the update.</summary>
+        private class ProductNameFiller
+        {
+            public string Symbol = "TC.F.SHFE.cu.202412", ProductName = "";
+
+            public void OnFrameworkMessageEx(object sender, global::I4Framework.Define.MessageType MsgType, object MsgData, object Group)
+            {
+                if (Group.ToString() == "TCoreAPI_OnSymbolLookupUpdate" && ProductName == "") ProductName = Util.GetSymbolName(Symbol);
+            }
+        }
+
+        [Fact]
+        public void ANewSymbolListTellsTheAppsWhichFillTheProductNamesTheyLack()
+        {
+            var view = new ProductNameFiller();
+            global::I4Framework.Func.RegisterMessage(view, "TCoreAPI_OnSymbolLookupUpdate");
+            try
+            {
+                global::TCoreAPI.APIManage.GetQuoteAPI().PushSymbols("TC.F.SHFE.cu.2024,Copper", view.Symbol + ",Copper 2412");
+                Assert.Equal("Copper 2412", view.ProductName);
+            }
+            finally
+            {
+                global::I4Framework.Func.UnRegisterMessage(view, "TCoreAPI_OnSymbolLookupUpdate");
+            }
+        }
+
         [Fact]
         public void IniValuesAreWrittenAndReadBackByTheProfileRules()
         {
