@@ -399,7 +399,7 @@ namespace OptionSkew.ViewModels
                             // The delay is in milliseconds and is read on every pass. The default
                             // 600000 is 10 minutes. A non-numeric setting makes int.Parse throw;
                             // the catch below logs it and the loop retries a second later.
-                            TimeSpan timeSpan = new TimeSpan(0, 0, 0, 0, int.Parse(Func.GetAppPermanentData("TimeToUnSub", "600000")));
+                            TimeSpan timeSpan = new TimeSpan(0, 0, 0, 0, int.Parse(Func.GetAppGlobalPermanentData("TimeToUnSub", "600000")));
                             if (elapsedTime > timeSpan)
                             {
                                 UnsubSymbol(m_arrSubscribeInfo[i].Symbol);
