@@ -285,8 +285,23 @@ namespace TCTradeWrapperAPILib
             return found;
         }
 
-        /// <summary>Asks the server for account data; none here, so nothing comes back.</summary>
-        public int QueryAccountData(int dataType, string brokerID, string account) => 0;
+        /// <summary>
+        /// Asks the server for an account's data of a type (every account's when both are empty);
+        /// it comes back through OnAccountUpdate under the mask "broker-account", as 031 and 030
+        /// read the answer. Here that is the data handed in for the type; with none, nothing comes back.
+        /// </summary>
+        public int QueryAccountData(int dataType, string brokerID, string account)
+        {
+            var answers = new Dictionary<string, int>();
+            lock (_lock)
+                if (_accountData.TryGetValue(dataType, out var items))
+                    foreach (var kv in items)
+                        if (string.IsNullOrEmpty(brokerID) && string.IsNullOrEmpty(account) || kv.Key == brokerID + "-" + account)
+                            answers[kv.Key] = Matching(dataType, kv.Key).Count;
+            foreach (var answer in answers)
+                OnAccountUpdate?.Invoke(dataType, answer.Key, answer.Value);
+            return 0;
+        }
 
         public void GetPositionTracker(adiPositionTracker tracker)
         {

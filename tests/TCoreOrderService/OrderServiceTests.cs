@@ -257,6 +257,27 @@ namespace Client.Tests.TCoreOrderService
         }
 
         [Fact]
+        public void AMarginAskedForAgainIsAnsweredWithTheMarginTheServerHolds()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                var first = new ManualResetEventSlim();
+                orders.QueryMargin("B1", "A8", "", margin => first.Set());
+                tradeApi.PushAccountData(5, "B1-A8", new ADIMargin { BrokerID = "B1", Account = "A8", TransactDate = 20240603, TransactTime = 93000, TotalEquity = 980000000 });
+                Assert.True(first.Wait(10000), "no first answer");
+
+                // As 018 loads the account's funds again: the server sends the margin it holds.
+                var answered = new ManualResetEventSlim();
+                BalanceMargin got = null;
+                orders.QueryMargin("B1", "A8", "", margin => { got = margin; answered.Set(); });
+
+                Assert.True(answered.Wait(10000), "no answer");
+                Assert.Equal("980", got.TotalEquity);
+            }
+        }
+
+        [Fact]
         public void AnAccountsOrderTypesAreTheOnesTheServerHandedInWithIt()
         {
             using (new FrameworkTestFolder())
