@@ -119,9 +119,10 @@ namespace OptionChains.Views
                             commonLogs.Debug(this, "[OnEventPlatformMessage] TradingAccountSelected " + ta.BrokerId + " " + ta.AccountId);
                             viewModel.SetAccount(e.Args as TradingAccount, this.channel);
                             break;
-                        case EventPlatformChannelEnum.GetApplySymbol:
-                            // Without a symbol there is nothing to report, so the query is ignored
-                            // rather than answered with an account alone.
+                        case EventPlatformChannelEnum.AccountSearchInitialized:
+                            // The account chooser inside this window asks, once loaded, for the
+                            // symbol and account. Without a symbol there is nothing to report, so
+                            // the query is ignored rather than answered with an account alone.
                             if (!String.IsNullOrEmpty(this.viewModel.Symbol))
                             {
                                 //通知商品改变
