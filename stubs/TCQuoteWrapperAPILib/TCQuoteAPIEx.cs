@@ -24,7 +24,8 @@ namespace TCQuoteWrapperAPILib
     /// quote client in the process that subscribed it. Live quotes and Greeks
     /// come only through <see cref="PushQuoteData"/>, the symbols a search finds only through
     /// <see cref="PushSymbols"/>, the classifications only through
-    /// <see cref="PushSymbolClassifications"/>, the history only through <see cref="PushHistory"/>.
+    /// <see cref="PushSymbolClassifications"/>, the history only through <see cref="PushHistory"/>,
+    /// the results of general queries only through <see cref="PushGeneralQueryResult"/>.
     /// </summary>
     public class TCQuoteAPIEx
     {
@@ -63,6 +64,8 @@ namespace TCQuoteWrapperAPILib
         private readonly Dictionary<string, List<string>> _classifications = new Dictionary<string, List<string>>();
         // History items (bars or ticks) by data type and symbol ("4|TC.F.TWF.FITX.202406").
         private readonly Dictionary<string, List<object>> _history = new Dictionary<string, List<object>>();
+        // The results of general queries by query name, answered by GeneralQuery.
+        private readonly Dictionary<string, object> _queryResults = new Dictionary<string, object>();
 
         private string _hostAddress;
         private string _systemName;
@@ -272,9 +275,27 @@ namespace TCQuoteWrapperAPILib
             OnUserConfigUpdate?.Invoke(queryName, data);
         }
 
-        /// <summary>A query goes to the server; with none here it is not answered.</summary>
+        /// <summary>
+        /// Hands in the server's result of a general query (the path of its result file or an
+        /// "ERROR..." text) under the query's name, and raises it at once with index 0, as the server
+        /// sends some results unasked, such as RiskNotification (for tests, and a feed a machine may have).
+        /// </summary>
+        public void PushGeneralQueryResult(string queryName, object result)
+        {
+            lock (_lock) _queryResults[queryName ?? ""] = result;
+            OnGeneralQueryReturn?.Invoke(0, queryName, ref result);
+        }
+
+        /// <summary>
+        /// A query goes to the server; here it is answered with the result handed in for its name,
+        /// under the index and name asked. With none handed in, it is not answered.
+        /// </summary>
         public int GeneralQuery(int index, string queryName, string queryParam, int contentEncodeType, string accountMask)
         {
+            object result;
+            lock (_lock)
+                if (!_queryResults.TryGetValue(queryName ?? "", out result)) return 0;
+            OnGeneralQueryReturn?.Invoke(index, queryName, ref result);
             return 0;
         }
 

@@ -24,7 +24,8 @@ namespace TCTradeWrapperAPILib
     /// The order client. It keeps the orders it is handed as reports and tells of each change
     /// through OnExecutionReport: a new order stands placed (ExecType 0) with its whole quantity
     /// left, a cancel cancels it (ExecType 2), a replace changes it. It makes no fill. Account,
-    /// position and margin data come only through <see cref="PushAccountData"/>.
+    /// position and margin data come only through <see cref="PushAccountData"/>, the results of
+    /// general queries only through <see cref="PushGeneralQueryResult"/>.
     /// </summary>
     public class CTCTradeAPIEx
     {
@@ -46,6 +47,7 @@ namespace TCTradeWrapperAPILib
         private readonly Dictionary<string, RPTExecutionReport> _reportById = new Dictionary<string, RPTExecutionReport>();
         private readonly Dictionary<string, int> _orderActions = new Dictionary<string, int>();
         private readonly Dictionary<int, List<KeyValuePair<string, object>>> _accountData = new Dictionary<int, List<KeyValuePair<string, object>>>();
+        private readonly Dictionary<string, object> _queryResults = new Dictionary<string, object>();
         // Topics go to every object of this class in the process that subscribed them, as the
         // trading core carries them between programs.
         private static readonly Dictionary<string, HashSet<CTCTradeAPIEx>> TopicSubscribers = new Dictionary<string, HashSet<CTCTradeAPIEx>>();
@@ -307,8 +309,29 @@ namespace TCTradeWrapperAPILib
         {
         }
 
-        /// <summary>A query goes to the server; with none here it is not answered.</summary>
-        public int GeneralQuery(int index, string queryName, string queryParam, int contentEncodeType, string accountMask) => 0;
+        /// <summary>
+        /// Hands in the server's result of a general query (the path of its result file or an
+        /// "ERROR..." text) under the query's name, and raises it at once with index 0, as the server
+        /// sends some results unasked (for tests, and for a source that a machine may have).
+        /// </summary>
+        public void PushGeneralQueryResult(string queryName, object result)
+        {
+            lock (_lock) _queryResults[queryName ?? ""] = result;
+            OnGeneralQueryReturn?.Invoke(0, queryName, ref result);
+        }
+
+        /// <summary>
+        /// A query goes to the server; here it is answered with the result handed in for its name,
+        /// under the index and name asked. With none handed in, it is not answered.
+        /// </summary>
+        public int GeneralQuery(int index, string queryName, string queryParam, int contentEncodeType, string accountMask)
+        {
+            object result;
+            lock (_lock)
+                if (!_queryResults.TryGetValue(queryName ?? "", out result)) return 0;
+            OnGeneralQueryReturn?.Invoke(index, queryName, ref result);
+            return 0;
+        }
 
         public int ExtendOrder(int type, int action, string orderData) => 0;
 
