@@ -43,7 +43,7 @@ namespace Order
         public UserControl2 parent_report;
         /// <summary>
         /// At most one parent source is read when the dialog is shown. The report takes precedence
-        /// over the position view, and parent_position2 is not read here.
+        /// over the position view, and the position view over parent_position2.
         /// </summary>
         public UserControl4 parent_position;
         public UserControl4_1 parent_position2;
@@ -186,6 +186,14 @@ namespace Order
                     {
                         SetGroupList(parent_position.group_list[i]);
                         grouplist.Add(parent_position.group_list[i]);
+                    }
+                }
+                else if(parent_position2 != null)
+                {
+                    for (int i = 0; i < parent_position2.group_list.Count; i++)
+                    {
+                        SetGroupList(parent_position2.group_list[i]);
+                        grouplist.Add(parent_position2.group_list[i]);
                     }
                 }
             }
@@ -362,6 +370,12 @@ namespace Order
                         break;
                     }
                 }
+            }
+            // Only UserControl4_1 has SetGroup; its button clears parent_report, while the
+            // report's button leaves parent_position2 set.
+            if (parent_report == null && parent_position2 != null)
+            {
+                parent_position2.SetGroup(keys, grouplist);
             }
             Hide();
         }

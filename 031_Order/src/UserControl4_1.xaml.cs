@@ -140,9 +140,10 @@ namespace Order
             myDataGrid.FontSize = font_size;
             myDataGrid.RowHeight = row_height;
 
-            // The grid binds directly to the shared Common.positionDatas2, so every insert and
-            // removal in SetFilter shows up at once on every bound view.
-            myDataGrid.ItemsSource = Common.positionDatas2;
+            // The grid shows a view over the shared Common.positionDatas2, so every insert and
+            // removal in SetFilter shows up at once, grouped as SetGroup sets the view.
+            view = new ListCollectionView(Common.positionDatas2);
+            myDataGrid.ItemsSource = view;
           
             Func.RegisterMessage(this, "OrderManager_EnableAnalysisAll");
             Func.RegisterMessage(this, "OrderManager_RefreshPositionData2");
@@ -2925,8 +2926,6 @@ namespace Order
         {
             try
             {
-                // view is never assigned in this class, so grouping is applied only when another
-                // part sets it; otherwise this call does nothing.
                 if (view == null)
                 {
                     return;
