@@ -2390,7 +2390,7 @@ namespace PositionTracker.ViewModels
             if (mapMonth == null)
             {
                 mapMonth = new Dictionary<string, string>();
-                if (_mapMonList.ContainsKey(SubTitleSelectedSummary.Section))
+                if (SubTitleSelectedSummary != null && _mapMonList.ContainsKey(SubTitleSelectedSummary.Section))
                 {
                     foreach (var Mon in _mapMonList[SubTitleSelectedSummary.Section])
                     {

@@ -2629,7 +2629,7 @@ namespace PositionTracker.Views
 					return;
 				}
 				bool showsub = false;
-				if (viewModel.MonthTabSelected)
+				if (viewModel.MonthTabSelected && viewModel.SubTitleSelectedSummary != null)
 				{
 					// The sub-rows are shown only when the month tab is selected and this update
 					// is for the underlying behind the selected summary.
