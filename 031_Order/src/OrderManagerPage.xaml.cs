@@ -31,6 +31,15 @@ namespace Order
             components["OM_UC3"] = OM_UC3;
             components["OM_UC4"] = OM_UC4;
             Func.RegisterMessage(this, "ChangeComponent");
+            // A query view shows its collapsed tab in its Loaded, which a TabControl raises only
+            // for the selected tab's view: the page raises it on them once it is loaded.
+            Loaded += delegate
+            {
+                foreach (TabItem tab in OM_Tabs.Items.OfType<TabItem>().Where(t => t.Visibility == Visibility.Collapsed))
+                {
+                    ((UIElement)tab.Content).RaiseEvent(new RoutedEventArgs(FrameworkElement.LoadedEvent));
+                }
+            };
         }
 
         public void OnFrameworkMessageEx(object sender, MessageType MsgType, object MsgData, object Group)
