@@ -291,9 +291,7 @@ namespace FlashOrderBox.Views
                             $"synthetic{t_synthetic}");
                         if (flag > 0 && p < list_report.Count)
                         {
-                            // This passes the full box value flag, not the difference num.
-                            // Example: resting 5, entered 8, so 8 is sent.
-                            parent.NewOrderStockFutureOption(flag, t_side, t_positionEffect, otype, tif
+                            parent.NewOrderStockFutureOption(num, t_side, t_positionEffect, otype, tif
                            , parent.strRpWinPrice, t_synthetic, -1, -1, -1);
                         }
                     }
