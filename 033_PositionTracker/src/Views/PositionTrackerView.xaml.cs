@@ -216,6 +216,7 @@ namespace PositionTracker.Views
 				this.viewModel.view = this;
 				this.viewModel.SetService();
 				// The saved layouts are restored before ItemsSource is set.
+				RestoreRTColumnSetting();
 				RestoreTColumnSetting();
 				RestoreColumnSetting();
                 RestoreMColumnSetting();
@@ -2144,6 +2145,8 @@ namespace PositionTracker.Views
                         }
                     }
                 }
+                // Attached after the restore, as for the other grids.
+                RTotalGrid.ColumnDisplayIndexChanged += RTotalGrid_ColumnDisplayIndexChanged;
             }
 			catch (System.Exception ex)
 			{
