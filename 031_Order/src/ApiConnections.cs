@@ -25,6 +25,10 @@ namespace Order
                 TradeAPI.OnGeneralQueryReturn += TradeAPI_OnGeneralQueryReturn;
                 TradeAPI.OnSetTopic += TradeAPI_OnSetTopic;
                 TradeAPI.OnInstrumentInfoUpdate += TradeAPI_OnInstrumentInfoUpdate;
+                // The settings topics TradeAPI_OnSetTopic takes; the launcher's general settings
+                // publish them when the user changes them.
+                TradeAPI.TopicSub("App_AvgPriceShowDigitLength");
+                TradeAPI.TopicSub("App_MarginIsInteger");
             }
             catch (Exception ex)
             {

@@ -22,6 +22,7 @@ namespace Order
         /// replaced. Changes must run on the UI thread.
         /// </summary>
         private ObservableCollection<ClosedPositionData> DetailData = new ObservableCollection<ClosedPositionData> { };
+        private string winID = "";
         
         public ClosedPositionDetail()
         {
@@ -130,11 +131,14 @@ namespace Order
         /// <summary>
         /// These registrations happen on Loaded, so messages sent before the panel is first shown
         /// are not received. The show message is scoped by ToggleButtons.groupID so that only the
-        /// matching group reacts.
+        /// matching group reacts, or, with no group, by the winID of the ClosedPosition that opened
+        /// this window, as ClosedPosition sends it.
         /// </summary>
         void ClosedPositionDetail_Loaded(object sender, RoutedEventArgs e)
         {
+            winID = ((ClosedPositionDetailWindow)Window.GetWindow(this)).parent.winID;
             Func.RegisterMessage(this, "OrderManager_ShowClosedPositionDetail" + ToggleButtons.groupID, false);
+            Func.RegisterMessage(this, "OrderManager_ShowClosedPositionDetail" + winID, false);
             Func.RegisterMessage(this, "OrderManager_ClearClosedPositionDetail", false);
             Func.RegisterMessage(this, "OrderManager_SizeChange", false);
         }
@@ -149,7 +153,7 @@ namespace Order
                 {
                     DetailData.Clear();
                 }
-                else if (Group.ToString() == "OrderManager_ShowClosedPositionDetail" + ToggleButtons.groupID)
+                else if (Group.ToString() == "OrderManager_ShowClosedPositionDetail" + ToggleButtons.groupID || Group.ToString() == "OrderManager_ShowClosedPositionDetail" + winID)
                 {
                     // The list is cleared even when MsgData is not a ClosedPositionData, so an
                     // unexpected payload leaves the panel empty.

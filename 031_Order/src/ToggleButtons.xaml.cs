@@ -742,7 +742,7 @@ namespace Order
                         for (int i = 0; i < Common.positionDatas2.Count; i++)
                         {
 
-                            Common.positionDatas[i].NotifyAvgPrice();
+                            Common.positionDatas2[i].NotifyAvgPrice();
                         }
                     }
                 }
