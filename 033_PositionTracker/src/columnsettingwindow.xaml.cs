@@ -120,10 +120,9 @@ namespace PositionTracker
                 if (datagrid == winDetail.MonthGrid)
                     bIsMonth = true;
 
-                // The casts truncate, so a row height of 22.6 is stored and pushed back to the
-                // view as 22.
-                this.RowHeight = (int)this.UDataGrid.RowHeight;
-                this.FrontSize = (int)this.UDataGrid.FontSize;
+                // The view holds the row height and font size that its grids' styles read.
+                this.RowHeight = winDetail.RowHeight;
+                this.FrontSize = winDetail.FrontSize;
 
                 this.Loaded += ColumnSettingWindow_Loaded;
 
