@@ -1567,7 +1567,7 @@ namespace Order
                                         {
                                             col0 = (Common.Normalize(d0)).ToString();
                                         }
-                                        myDataGrid.Columns[0].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[1].CellStyle = rightAlignedStyle;
                                     }
                                     if (col1.IndexOf('.') > 0 && col1.EndsWith("00"))
                                     {
@@ -1576,7 +1576,7 @@ namespace Order
                                         {
                                             col1 = (Common.Normalize(d1)).ToString();
                                         }
-                                        myDataGrid.Columns[1].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[2].CellStyle = rightAlignedStyle;
                                     }
                                     if (col2.IndexOf('.') > 0 && col2.EndsWith("00"))
                                     {
@@ -1585,7 +1585,7 @@ namespace Order
                                         {
                                             col2 = (Common.Normalize(d2)).ToString();
                                         }
-                                        myDataGrid.Columns[2].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[3].CellStyle = rightAlignedStyle;
                                     }
                                     if (col3.IndexOf('.') > 0 && col3.EndsWith("00"))
                                     {
@@ -1594,7 +1594,7 @@ namespace Order
                                         {
                                             col3 = (Common.Normalize(d3)).ToString();
                                         }
-                                        myDataGrid.Columns[3].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[4].CellStyle = rightAlignedStyle;
                                     }
                                     if (col4.IndexOf('.') > 0 && col4.EndsWith("00"))
                                     {
@@ -1603,7 +1603,7 @@ namespace Order
                                         {
                                             col4 = (Common.Normalize(d4)).ToString();
                                         }
-                                        myDataGrid.Columns[4].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[5].CellStyle = rightAlignedStyle;
                                     }
                                     if (col5.IndexOf('.') > 0 && col5.EndsWith("00"))
                                     {
@@ -1612,7 +1612,7 @@ namespace Order
                                         {
                                             col5 = (Common.Normalize(d5)).ToString();
                                         }
-                                        myDataGrid.Columns[5].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[6].CellStyle = rightAlignedStyle;
                                     }
                                     if (col6.IndexOf('.') > 0 && col6.EndsWith("00"))
                                     {
@@ -1621,7 +1621,7 @@ namespace Order
                                         {
                                             col6 = (Common.Normalize(d6)).ToString();
                                         }
-                                        myDataGrid.Columns[6].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[7].CellStyle = rightAlignedStyle;
                                     }
                                     if (col7.IndexOf('.') > 0 && col7.EndsWith("00"))
                                     {
@@ -1630,7 +1630,7 @@ namespace Order
                                         {
                                             col7 = (Common.Normalize(d7)).ToString();
                                         }
-                                        myDataGrid.Columns[7].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[8].CellStyle = rightAlignedStyle;
                                     }
                                     if (col8.IndexOf('.') > 0 && col8.EndsWith("00"))
                                     {
@@ -1639,7 +1639,7 @@ namespace Order
                                         {
                                             col8 = (Common.Normalize(d8)).ToString();
                                         }
-                                        myDataGrid.Columns[8].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[9].CellStyle = rightAlignedStyle;
                                     }
                                     if (col9.IndexOf('.') > 0 && col9.EndsWith("00"))
                                     {
@@ -1648,7 +1648,7 @@ namespace Order
                                         {
                                             col9 = (Common.Normalize(d9)).ToString();
                                         }
-                                        myDataGrid.Columns[9].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[10].CellStyle = rightAlignedStyle;
                                     }
                                     if (col10.IndexOf('.') > 0 && col10.EndsWith("00"))
                                     {
@@ -1657,7 +1657,7 @@ namespace Order
                                         {
                                             col10 = (Common.Normalize(d10)).ToString();
                                         }
-                                        myDataGrid.Columns[10].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[11].CellStyle = rightAlignedStyle;
                                     }
                                     if (col11.IndexOf('.') > 0 && col11.EndsWith("00"))
                                     {
@@ -1666,7 +1666,7 @@ namespace Order
                                         {
                                             col11 = (Common.Normalize(d11)).ToString();
                                         }
-                                        myDataGrid.Columns[11].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[12].CellStyle = rightAlignedStyle;
                                     }
                                     if (col12.IndexOf('.') > 0 && col12.EndsWith("00"))
                                     {
@@ -1675,7 +1675,7 @@ namespace Order
                                         {
                                             col12 = (Common.Normalize(d12)).ToString();
                                         }
-                                        myDataGrid.Columns[12].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[13].CellStyle = rightAlignedStyle;
                                     }
                                     if (col13.IndexOf('.') > 0 && col13.EndsWith("00"))
                                     {
@@ -1684,7 +1684,7 @@ namespace Order
                                         {
                                             col13 = (Common.Normalize(d13)).ToString();
                                         }
-                                        myDataGrid.Columns[13].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[14].CellStyle = rightAlignedStyle;
                                     }
                                     if (col14.IndexOf('.') > 0 && col14.EndsWith("00"))
                                     {
@@ -1693,7 +1693,7 @@ namespace Order
                                         {
                                             col14 = (Common.Normalize(d14)).ToString();
                                         }
-                                        myDataGrid.Columns[14].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[15].CellStyle = rightAlignedStyle;
                                     }
                                     if (col15.IndexOf('.') > 0 && col15.EndsWith("00"))
                                     {
@@ -1702,7 +1702,7 @@ namespace Order
                                         {
                                             col15 = (Common.Normalize(d15)).ToString();
                                         }
-                                        myDataGrid.Columns[15].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[16].CellStyle = rightAlignedStyle;
                                     }
                                     if (col16.IndexOf('.') > 0 && col16.EndsWith("00"))
                                     {
@@ -1711,7 +1711,7 @@ namespace Order
                                         {
                                             col16 = (Common.Normalize(d16)).ToString();
                                         }
-                                        myDataGrid.Columns[16].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[17].CellStyle = rightAlignedStyle;
                                     }
                                     if (col17.IndexOf('.') > 0 && col17.EndsWith("00"))
                                     {
@@ -1720,7 +1720,7 @@ namespace Order
                                         {
                                             col17 = (Common.Normalize(d17)).ToString();
                                         }
-                                        myDataGrid.Columns[17].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[18].CellStyle = rightAlignedStyle;
                                     }
                                     if (col18.IndexOf('.') > 0 && col18.EndsWith("00"))
                                     {
@@ -1729,7 +1729,7 @@ namespace Order
                                         {
                                             col18 = (Common.Normalize(d18)).ToString();
                                         }
-                                        myDataGrid.Columns[18].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[19].CellStyle = rightAlignedStyle;
                                     }
                                     if (col19.IndexOf('.') > 0 && col19.EndsWith("00"))
                                     {
@@ -1738,7 +1738,7 @@ namespace Order
                                         {
                                             col19 = (Common.Normalize(d19)).ToString();
                                         }
-                                        myDataGrid.Columns[19].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[20].CellStyle = rightAlignedStyle;
                                     }
                                     if (col20.IndexOf('.') > 0 && col20.EndsWith("00"))
                                     {
@@ -1747,7 +1747,7 @@ namespace Order
                                         {
                                             col20 = (Common.Normalize(d20)).ToString();
                                         }
-                                        myDataGrid.Columns[20].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[21].CellStyle = rightAlignedStyle;
                                     }
                                     if (col21.IndexOf('.') > 0 && col21.EndsWith("00"))
                                     {
@@ -1756,7 +1756,7 @@ namespace Order
                                         {
                                             col21 = (Common.Normalize(d21)).ToString();
                                         }
-                                        myDataGrid.Columns[21].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[22].CellStyle = rightAlignedStyle;
                                     }
                                     if (col22.IndexOf('.') > 0 && col22.EndsWith("00"))
                                     {
@@ -1765,7 +1765,7 @@ namespace Order
                                         {
                                             col22 = (Common.Normalize(d22)).ToString();
                                         }
-                                        myDataGrid.Columns[22].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[23].CellStyle = rightAlignedStyle;
                                     }
                                     if (col23.IndexOf('.') > 0 && col23.EndsWith("00"))
                                     {
@@ -1774,7 +1774,7 @@ namespace Order
                                         {
                                             col23 = (Common.Normalize(d23)).ToString();
                                         }
-                                        myDataGrid.Columns[23].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[24].CellStyle = rightAlignedStyle;
                                     }
                                     if (col24.IndexOf('.') > 0 && col24.EndsWith("00"))
                                     {
@@ -1783,7 +1783,7 @@ namespace Order
                                         {
                                             col24 = (Common.Normalize(d24)).ToString();
                                         }
-                                        myDataGrid.Columns[24].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[25].CellStyle = rightAlignedStyle;
                                     }
                                     if (col25.IndexOf('.') > 0 && col25.EndsWith("00"))
                                     {
@@ -1792,7 +1792,7 @@ namespace Order
                                         {
                                             col25 = (Common.Normalize(d25)).ToString();
                                         }
-                                        myDataGrid.Columns[25].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[26].CellStyle = rightAlignedStyle;
                                     }
                                     if (col26.IndexOf('.') > 0 && col26.EndsWith("00"))
                                     {
@@ -1801,7 +1801,7 @@ namespace Order
                                         {
                                             col26 = (Common.Normalize(d26)).ToString();
                                         }
-                                        myDataGrid.Columns[26].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[27].CellStyle = rightAlignedStyle;
                                     }
                                     if (col27.IndexOf('.') > 0 && col27.EndsWith("00"))
                                     {
@@ -1810,7 +1810,7 @@ namespace Order
                                         {
                                             col27 = (Common.Normalize(d27)).ToString();
                                         }
-                                        myDataGrid.Columns[27].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[28].CellStyle = rightAlignedStyle;
                                     }
                                     if (col28.IndexOf('.') > 0 && col28.EndsWith("00"))
                                     {
@@ -1819,7 +1819,7 @@ namespace Order
                                         {
                                             col28 = (Common.Normalize(d28)).ToString();
                                         }
-                                        myDataGrid.Columns[28].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[29].CellStyle = rightAlignedStyle;
                                     }
                                     if (col29.IndexOf('.') > 0 && col29.EndsWith("00"))
                                     {
@@ -1828,7 +1828,7 @@ namespace Order
                                         {
                                             col29 = (Common.Normalize(d29)).ToString();
                                         }
-                                        myDataGrid.Columns[29].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[30].CellStyle = rightAlignedStyle;
                                     }
                                     if (col30.IndexOf('.') > 0 && col30.EndsWith("00"))
                                     {
@@ -1837,7 +1837,7 @@ namespace Order
                                         {
                                             col30 = (Common.Normalize(d30)).ToString();
                                         }
-                                        myDataGrid.Columns[30].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[31].CellStyle = rightAlignedStyle;
                                     }
                                     if (col31.IndexOf('.') > 0 && col31.EndsWith("00"))
                                     {
@@ -1846,7 +1846,7 @@ namespace Order
                                         {
                                             col31 = (Common.Normalize(d31)).ToString();
                                         }
-                                        myDataGrid.Columns[31].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[32].CellStyle = rightAlignedStyle;
                                     }
                                     if (col32.IndexOf('.') > 0 && col32.EndsWith("00"))
                                     {
@@ -1855,7 +1855,7 @@ namespace Order
                                         {
                                             col32 = (Common.Normalize(d32)).ToString();
                                         }
-                                        myDataGrid.Columns[32].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[33].CellStyle = rightAlignedStyle;
                                     }
                                     if (col33.IndexOf('.') > 0 && col33.EndsWith("00"))
                                     {
@@ -1864,7 +1864,7 @@ namespace Order
                                         {
                                             col33 = (Common.Normalize(d33)).ToString();
                                         }
-                                        myDataGrid.Columns[33].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[34].CellStyle = rightAlignedStyle;
                                     }
                                     if (col34.IndexOf('.') > 0 && col34.EndsWith("00"))
                                     {
@@ -1873,7 +1873,7 @@ namespace Order
                                         {
                                             col34 = (Common.Normalize(d34)).ToString();
                                         }
-                                        myDataGrid.Columns[34].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[35].CellStyle = rightAlignedStyle;
                                     }
                                     if (col35.IndexOf('.') > 0 && col35.EndsWith("00"))
                                     {
@@ -1882,7 +1882,7 @@ namespace Order
                                         {
                                             col35 = (Common.Normalize(d35)).ToString();
                                         }
-                                        myDataGrid.Columns[35].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[36].CellStyle = rightAlignedStyle;
                                     }
                                     if (col36.IndexOf('.') > 0 && col36.EndsWith("00"))
                                     {
@@ -1891,7 +1891,7 @@ namespace Order
                                         {
                                             col36 = (Common.Normalize(d36)).ToString();
                                         }
-                                        myDataGrid.Columns[36].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[37].CellStyle = rightAlignedStyle;
                                     }
                                     if (col37.IndexOf('.') > 0 && col37.EndsWith("00"))
                                     {
@@ -1900,7 +1900,7 @@ namespace Order
                                         {
                                             col37 = (Common.Normalize(d37)).ToString();
                                         }
-                                        myDataGrid.Columns[37].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[38].CellStyle = rightAlignedStyle;
                                     }
                                     if (col38.IndexOf('.') > 0 && col38.EndsWith("00"))
                                     {
@@ -1909,7 +1909,7 @@ namespace Order
                                         {
                                             col38 = (Common.Normalize(d38)).ToString();
                                         }
-                                        myDataGrid.Columns[38].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[39].CellStyle = rightAlignedStyle;
                                     }
                                     if (col39.IndexOf('.') > 0 && col39.EndsWith("00"))
                                     {
@@ -1918,7 +1918,7 @@ namespace Order
                                         {
                                             col39 = (Common.Normalize(d39)).ToString();
                                         }
-                                        myDataGrid.Columns[39].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[40].CellStyle = rightAlignedStyle;
                                     }
                                     if (col40.IndexOf('.') > 0 && col40.EndsWith("00"))
                                     {
@@ -1927,7 +1927,7 @@ namespace Order
                                         {
                                             col40 = (Common.Normalize(d40)).ToString();
                                         }
-                                        myDataGrid.Columns[40].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[41].CellStyle = rightAlignedStyle;
                                     }
                                     if (col41.IndexOf('.') > 0 && col41.EndsWith("00"))
                                     {
@@ -1936,7 +1936,7 @@ namespace Order
                                         {
                                             col41 = (Common.Normalize(d41)).ToString();
                                         }
-                                        myDataGrid.Columns[41].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[42].CellStyle = rightAlignedStyle;
                                     }
                                     if (col42.IndexOf('.') > 0 && col42.EndsWith("00"))
                                     {
@@ -1945,7 +1945,7 @@ namespace Order
                                         {
                                             col42 = (Common.Normalize(d42)).ToString();
                                         }
-                                        myDataGrid.Columns[42].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[43].CellStyle = rightAlignedStyle;
                                     }
                                     if (col43.IndexOf('.') > 0 && col43.EndsWith("00"))
                                     {
@@ -1954,7 +1954,7 @@ namespace Order
                                         {
                                             col43 = (Common.Normalize(d43)).ToString();
                                         }
-                                        myDataGrid.Columns[43].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[44].CellStyle = rightAlignedStyle;
                                     }
                                     if (col44.IndexOf('.') > 0 && col44.EndsWith("00"))
                                     {
@@ -1963,7 +1963,7 @@ namespace Order
                                         {
                                             col44 = (Common.Normalize(d44)).ToString();
                                         }
-                                        myDataGrid.Columns[44].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[45].CellStyle = rightAlignedStyle;
                                     }
                                     if (col45.IndexOf('.') > 0 && col45.EndsWith("00"))
                                     {
@@ -1972,7 +1972,7 @@ namespace Order
                                         {
                                             col45 = (Common.Normalize(d45)).ToString();
                                         }
-                                        myDataGrid.Columns[45].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[46].CellStyle = rightAlignedStyle;
                                     }
                                     if (col46.IndexOf('.') > 0 && col46.EndsWith("00"))
                                     {
@@ -1981,7 +1981,7 @@ namespace Order
                                         {
                                             col46 = (Common.Normalize(d46)).ToString();
                                         }
-                                        myDataGrid.Columns[46].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[47].CellStyle = rightAlignedStyle;
                                     }
                                     if (col47.IndexOf('.') > 0 && col47.EndsWith("00"))
                                     {
@@ -1990,7 +1990,7 @@ namespace Order
                                         {
                                             col47 = (Common.Normalize(d47)).ToString();
                                         }
-                                        myDataGrid.Columns[47].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[48].CellStyle = rightAlignedStyle;
                                     }
                                     if (col48.IndexOf('.') > 0 && col48.EndsWith("00"))
                                     {
@@ -1999,7 +1999,7 @@ namespace Order
                                         {
                                             col48 = (Common.Normalize(d48)).ToString();
                                         }
-                                        myDataGrid.Columns[48].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[49].CellStyle = rightAlignedStyle;
                                     }
                                     if (col49.IndexOf('.') > 0 && col49.EndsWith("00"))
                                     {
@@ -2008,7 +2008,7 @@ namespace Order
                                         {
                                             col49 = (Common.Normalize(d49)).ToString();
                                         }
-                                        myDataGrid.Columns[49].CellStyle = rightAlignedStyle;
+                                        myDataGrid.Columns[50].CellStyle = rightAlignedStyle;
                                     }
 
                                     Common.autoExerciseDatas.Add(new CommonGenerayQueryData(broker_acc, col0, col1, col2, col3, col4, col5, col6, col7
