@@ -102,6 +102,14 @@ namespace APPManager
                         checkUpdateWaitTcore.SetApartmentState(ApartmentState.STA);
                         checkUpdateWaitTcore.Start();
 
+                        // The status bar sits in the main window's border_status, from which the
+                        // TW layout (UserControl_Loaded) moves it into myGrid2.
+                        Border border_status = Prop.MainWindow.FindName("border_status") as Border;
+                        if (border_status != null)
+                        {
+                            border_status.Child = new StatusBar();
+                        }
+
                         ConnectTCore(true);
 
                         Thumb ResizeLeft = Prop.MainWindow.FindName("ResizeLeft") as Thumb;
