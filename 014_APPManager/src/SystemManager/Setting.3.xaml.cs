@@ -168,6 +168,7 @@ namespace APPManager.SystemManager
                     int_alertMessage_time.ValueChanged += Int_alertTime_ValueChanged;
                     checkBox_alertMessage.Click += CheckBox_alert_Click;
                     checkBox_alertMessage_sound.Click += CheckBox_alertMessage_sound_Click;
+                    text_alertMessage_sound_file.MouseLeftButtonUp += Text_alertMessage_sound_file_MouseLeftButtonUp;
                     grid_alertTime.Visibility = Visibility.Visible;
                     text_alert.Visibility = Visibility.Visible;
                     border_alert.Visibility = Visibility.Visible;
@@ -271,6 +272,7 @@ namespace APPManager.SystemManager
 
             checkBox_noSuspend.Click += checkBox_noSuspend_Click;
             checkBox_noScreenSaver.Click += checkBox_noScreenSaver_Click;
+            checkBox_lockWorkStation.Click += checkBox_lockWorkStation_Click;
 
             checkBox_tradeReconnect.Click += CheckBox_tradeReconnect_Click;
 
