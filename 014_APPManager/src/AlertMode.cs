@@ -15,7 +15,7 @@ namespace APPManager
     /// <summary>The command-message kinds of the quote client.</summary>
     public enum CmdMsgType
     {
-        COMMAND_TYPE_NETWORK_CONNECT_STATUS = 1,
+        COMMAND_TYPE_NETWORK_CONNECT_STATUS = 2,
     }
 
     /// <summary>The connection states a network-status message reports.</summary>

@@ -45,6 +45,35 @@ namespace APPManager.SystemManager
         private DataView _rootNodes;
         public DataView RootNodes { get { return _rootNodes; } }
 
+        /// <summary>
+        /// Reads the saved exchange and class path, creates the windows' shared quote client once
+        /// and hooks its handlers to it (Loaded connects it), and starts the exchange-list timer.
+        /// </summary>
+        public PriceDisplayWindow()
+        {
+            InitializeComponent();
+            if (MainContent.AppExtendedResources == "Dark")
+            {
+                this.Style = Func.GetResource("BlackWindow") as Style;
+            }
+            this.Loaded += new RoutedEventHandler(PriceDisplayWindow_Loaded);
+            this.Closing += new System.ComponentModel.CancelEventHandler(QuoteAccountWindow_Closing);
+            comboBox_exchange.SelectionChanged += new SelectionChangedEventHandler(comboBox_exchange_SelectionChanged);
+
+            dict_classID = new Dictionary<string, string>();
+            list_class = new List<string>();
+            defaultClassID = Func.GetAppProperty("DefaultClassID", "").ToString();
+            DefaultSymbolClassType = Func.GetAppProperty("DefaultSymbolClassType", "").ToString();
+
+            if (QuoteAPI == null)
+            {
+                QuoteAPI = new TCQuoteWrapperAPILib.TCQuoteAPIEx();
+                QuoteAPI.OnCommandMsg += QuoteAPI_OnCommandMsg;
+                QuoteAPI.OnSymbolClassificationsUpdate += QuoteAPI_OnSymbolClassificationsUpdate;
+            }
+            SetGetGroupListTimer(GetGroupListTimeInterval);
+        }
+
         private void QuoteAccountWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Hiding keeps the instance for reuse, since a closed Window cannot be shown again.
