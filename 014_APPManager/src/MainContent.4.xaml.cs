@@ -112,6 +112,13 @@ namespace APPManager
 
                         ConnectTCore(true);
 
+                        // The tray icon, hidden until the login window shows it (ConnectTCore's
+                        // callback, queued to the dispatcher) or its balloon does.
+                        m_notifyIcon = new System.Windows.Forms.NotifyIcon();
+                        m_notifyIcon.Icon = new System.Drawing.Icon(Prop.AppDictionariesAPath + @"Images\AppLogo.ico");
+                        m_notifyIcon.MouseDoubleClick += self.m_notifyIcon_MouseDoubleClick;
+                        self.CreateSystemTrayMenu2();
+
                         Thumb ResizeLeft = Prop.MainWindow.FindName("ResizeLeft") as Thumb;
                         Thumb ResizeRight = Prop.MainWindow.FindName("ResizeRight") as Thumb;
 

@@ -686,9 +686,8 @@ namespace APPManager
                            }
                        }
 
-                       // This loop does not check m_notifyIcon for null the way the loop above
-                       // does; a null icon throws into the catch and skips the shortcut and RTD
-                       // steps.
+                       // The tray menu's page entries (Tags "1"-"5"), disabled while logged out,
+                       // are enabled.
                        foreach (var item in m_notifyIcon.ContextMenuStrip.Items)
                        {
                            var menu = item as System.Windows.Forms.ToolStripMenuItem;

@@ -471,7 +471,7 @@ namespace APPManager
             }
 
             // Page entries (Tags "1"-"5") start disabled and are expected to be enabled elsewhere
-            // once a login completes. This loop dereferences m_notifyIcon without a null check.
+            // once a login completes.
             foreach (var item in m_notifyIcon.ContextMenuStrip.Items)
             {
                 System.Windows.Forms.ToolStripMenuItem tsmi = item as System.Windows.Forms.ToolStripMenuItem;

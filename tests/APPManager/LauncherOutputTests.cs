@@ -9,7 +9,8 @@ namespace Client.Tests.APPManager
     /// The launcher's build output as DoSystemUpdate finds it: the updater, UpdateI4Framework.exe
     /// (a host copy), beside AppManager.exe, with the settings file that names 015's control and
     /// the program to start again, and 015's assembly that holds it; the default culture's
-    /// dictionary with the logo that the updater copies into its folder UpdateAppManager\.
+    /// dictionary with the logo that the updater copies into its folder UpdateAppManager\ (and the
+    /// tray icon shows), and the images the tray menu loads beside it.
     /// </summary>
     public class LauncherOutputTests
     {
@@ -29,6 +30,8 @@ namespace Client.Tests.APPManager
             Assert.Equal("AppManager.exe", settings["FinalExeName"]);
             Assert.True(File.Exists(Path.Combine(launcher, "zh-CHT", "Dictionaries", "Dictionary.xaml")));
             Assert.True(File.Exists(Path.Combine(launcher, "zh-CHT", "Dictionaries", "Images", "AppLogo.ico")));
+            foreach (string item in new[] { "account", "quote", "apps", "setting", "web", "help", "unlock", "log", "exit" })
+                Assert.True(File.Exists(Path.Combine(launcher, "zh-CHT", "Dictionaries", "Images", "systemtray_" + item + ".png")), item);
             Assert.True(Directory.Exists(Path.Combine(launcher, "UpdateAppManager")));
         }
     }
