@@ -3,6 +3,8 @@
 // password and keeps none, and grants no app service key, permission or membership: every
 // licence, service-key and expiry check of the program stays in force.
 using System.Collections.Generic;
+using System.Threading;
+using TCoreTopics;
 
 namespace TCMemberLoginAPILib
 {
@@ -14,7 +16,9 @@ namespace TCMemberLoginAPILib
     /// <summary>
     /// The member client. A connect reports itself connected; trade accounts handed to it are
     /// kept (without their passwords); general-service values set on it are kept and read back;
-    /// a topic published on it reaches every member client in the process that subscribed it.
+    /// a topic published on it reaches every member client in the process that subscribed it, and
+    /// through the topic bus (TopicBus.cs) its subscribers in the other programs and on the other
+    /// client types.
     /// </summary>
     public class MemberLoginAPI
     {
@@ -57,9 +61,18 @@ namespace TCMemberLoginAPILib
         public event _IMemberLoginAPIEvents_OnGeneralServiceUpdateEventHandler OnGeneralServiceUpdate;
 
         private readonly object _lock = new object();
-        // Topics go to every object of this class in the process that subscribed them, as the
+        // Topics go at once to every object of this class in the process that subscribed them; the
+        // topic bus (TopicBus.cs) carries them to the other programs and client types, as the
         // trading core carries them between programs.
         private static readonly Dictionary<string, HashSet<MemberLoginAPI>> TopicSubscribers = new Dictionary<string, HashSet<MemberLoginAPI>>();
+        // The thread a topic the bus brings is raised on: the SynchronizationContext of the last TopicSub.
+        private SynchronizationContext _topicContext;
+
+        static MemberLoginAPI()
+        {
+            TopicBus.Received = (topic, dest, message, log) => Raise(topic, dest, message, ref log, true);
+        }
+
         private readonly Dictionary<string, string> _services = new Dictionary<string, string>();
         private readonly List<KeyValuePair<string, string>> _tradeAccounts = new List<KeyValuePair<string, string>>();
 
@@ -162,22 +175,42 @@ namespace TCMemberLoginAPILib
 
         public void TopicSub(string topic)
         {
+            _topicContext = SynchronizationContext.Current;
             lock (TopicSubscribers)
             {
                 if (!TopicSubscribers.TryGetValue(topic ?? "", out var subscribers))
                     TopicSubscribers[topic ?? ""] = subscribers = new HashSet<MemberLoginAPI>();
                 subscribers.Add(this);
             }
+            TopicBus.Subscribe(topic ?? "");
         }
 
-        /// <summary>A published topic reaches every object that subscribed it.</summary>
+        /// <summary>
+        /// A published topic reaches every object in the process that subscribed it at once, and
+        /// through the topic bus the subscribers in the other programs and client types.
+        /// </summary>
         public void TopicPublish(string topic, int dest, string message, ref object log)
+        {
+            Raise(topic, dest, message, ref log, false);
+            TopicBus.Publish(topic ?? "", dest, message, log);
+        }
+
+        // Raises a topic on its subscribers: on the publisher's thread when it was published here,
+        // on each subscriber's own thread (TopicBus.Post) when the bus brought it.
+        private static void Raise(string topic, int dest, string message, ref object log, bool carried)
         {
             MemberLoginAPI[] subscribers;
             lock (TopicSubscribers)
                 subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<MemberLoginAPI>(set).ToArray() : new MemberLoginAPI[0];
             foreach (var subscriber in subscribers)
-                subscriber.OnSetTopic?.Invoke(topic, dest, message, ref log);
+            {
+                if (!carried) subscriber.OnSetTopic?.Invoke(topic, dest, message, ref log);
+                else
+                {
+                    object value = log;
+                    TopicBus.Post(subscriber._topicContext, () => subscriber.OnSetTopic?.Invoke(topic, dest, message, ref value));
+                }
+            }
         }
 
         // COM lets a caller leave out "ref" on the last parameter; these take such calls.

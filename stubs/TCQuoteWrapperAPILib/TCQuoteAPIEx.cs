@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using TCoreTopics;
 
 namespace TCQuoteWrapperAPILib
 {
@@ -21,7 +23,8 @@ namespace TCQuoteWrapperAPILib
     /// it was subscribed), topics and user settings it is handed and answers from them: a connect
     /// reports itself connected and its symbol classifications ready, a history request is
     /// answered with the series of the symbol and range asked, a published topic reaches every
-    /// quote client in the process that subscribed it. Live quotes and Greeks
+    /// quote client in the process that subscribed it, and through the topic bus (TopicBus.cs) its
+    /// subscribers in the other programs and on the other client types. Live quotes and Greeks
     /// come only through <see cref="PushQuoteData"/>, the symbols a search finds only through
     /// <see cref="PushSymbols"/>, the classifications only through
     /// <see cref="PushSymbolClassifications"/>, the history only through <see cref="PushHistory"/>,
@@ -51,9 +54,18 @@ namespace TCQuoteWrapperAPILib
         // client: the program's widgets share one client, so a symbol stays subscribed until each
         // subscription is withdrawn.
         private readonly Dictionary<string, int> _subscriptionCounts = new Dictionary<string, int>();
-        // Topics go to every object of this class in the process that subscribed them, as the
+        // Topics go at once to every object of this class in the process that subscribed them; the
+        // topic bus (TopicBus.cs) carries them to the other programs and client types, as the
         // trading core carries them between programs.
         private static readonly Dictionary<string, HashSet<TCQuoteAPIEx>> TopicSubscribers = new Dictionary<string, HashSet<TCQuoteAPIEx>>();
+        // The thread a topic the bus brings is raised on: the SynchronizationContext of the last TopicSub.
+        private SynchronizationContext _topicContext;
+
+        static TCQuoteAPIEx()
+        {
+            TopicBus.Received = (topic, lParam, strParam, pvParam) => Raise(topic, lParam, strParam, ref pvParam, true);
+        }
+
         private readonly Dictionary<string, string> _userConfig = new Dictionary<string, string>();
         private readonly HashSet<string> _userConfigSubs = new HashSet<string>();
         // The server's symbol list as "symbol,name" rows, searched by SymbolLookup.
@@ -224,12 +236,14 @@ namespace TCQuoteWrapperAPILib
 
         public void TopicSub(string topic)
         {
+            _topicContext = SynchronizationContext.Current;
             lock (TopicSubscribers)
             {
                 if (!TopicSubscribers.TryGetValue(topic ?? "", out var subscribers))
                     TopicSubscribers[topic ?? ""] = subscribers = new HashSet<TCQuoteAPIEx>();
                 subscribers.Add(this);
             }
+            TopicBus.Subscribe(topic ?? "");
         }
 
         public void TopicUnsub(string topic)
@@ -238,14 +252,32 @@ namespace TCQuoteWrapperAPILib
                 if (TopicSubscribers.TryGetValue(topic ?? "", out var subscribers)) subscribers.Remove(this);
         }
 
-        /// <summary>A published topic reaches every object that subscribed it.</summary>
+        /// <summary>
+        /// A published topic reaches every object in the process that subscribed it at once, and
+        /// through the topic bus the subscribers in the other programs and client types.
+        /// </summary>
         public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
+        {
+            Raise(topic, lParam, strParam, ref pvParam, false);
+            TopicBus.Publish(topic ?? "", lParam, strParam, pvParam);
+        }
+
+        // Raises a topic on its subscribers: on the publisher's thread when it was published here,
+        // on each subscriber's own thread (TopicBus.Post) when the bus brought it.
+        private static void Raise(string topic, int lParam, string strParam, ref object pvParam, bool carried)
         {
             TCQuoteAPIEx[] subscribers;
             lock (TopicSubscribers)
                 subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<TCQuoteAPIEx>(set).ToArray() : new TCQuoteAPIEx[0];
             foreach (var subscriber in subscribers)
-                subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+            {
+                if (!carried) subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+                else
+                {
+                    object value = pvParam;
+                    TopicBus.Post(subscriber._topicContext, () => subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref value));
+                }
+            }
         }
 
         /// <summary>Keeps a user setting and tells the subscribers of its query name.</summary>

@@ -4,6 +4,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Threading;
+using TCoreTopics;
 
 namespace TCTradeWrapperAPILib
 {
@@ -48,9 +50,18 @@ namespace TCTradeWrapperAPILib
         private readonly Dictionary<string, int> _orderActions = new Dictionary<string, int>();
         private readonly Dictionary<int, List<KeyValuePair<string, object>>> _accountData = new Dictionary<int, List<KeyValuePair<string, object>>>();
         private readonly Dictionary<string, object> _queryResults = new Dictionary<string, object>();
-        // Topics go to every object of this class in the process that subscribed them, as the
+        // Topics go at once to every object of this class in the process that subscribed them; the
+        // topic bus (TopicBus.cs) carries them to the other programs and client types, as the
         // trading core carries them between programs.
         private static readonly Dictionary<string, HashSet<CTCTradeAPIEx>> TopicSubscribers = new Dictionary<string, HashSet<CTCTradeAPIEx>>();
+        // The thread a topic the bus brings is raised on: the SynchronizationContext of the last TopicSub.
+        private SynchronizationContext _topicContext;
+
+        static CTCTradeAPIEx()
+        {
+            TopicBus.Received = (topic, lParam, strParam, pvParam) => Raise(topic, lParam, strParam, ref pvParam, true);
+        }
+
         private int _nextReportId;
 
         private string _hostAddress;
@@ -357,22 +368,42 @@ namespace TCTradeWrapperAPILib
 
         public void TopicSub(string topic)
         {
+            _topicContext = SynchronizationContext.Current;
             lock (TopicSubscribers)
             {
                 if (!TopicSubscribers.TryGetValue(topic ?? "", out var subscribers))
                     TopicSubscribers[topic ?? ""] = subscribers = new HashSet<CTCTradeAPIEx>();
                 subscribers.Add(this);
             }
+            TopicBus.Subscribe(topic ?? "");
         }
 
-        /// <summary>A published topic reaches every object that subscribed it.</summary>
+        /// <summary>
+        /// A published topic reaches every object in the process that subscribed it at once, and
+        /// through the topic bus the subscribers in the other programs and client types.
+        /// </summary>
         public void TopicPublish(string topic, int lParam, string strParam, ref object pvParam)
+        {
+            Raise(topic, lParam, strParam, ref pvParam, false);
+            TopicBus.Publish(topic ?? "", lParam, strParam, pvParam);
+        }
+
+        // Raises a topic on its subscribers: on the publisher's thread when it was published here,
+        // on each subscriber's own thread (TopicBus.Post) when the bus brought it.
+        private static void Raise(string topic, int lParam, string strParam, ref object pvParam, bool carried)
         {
             CTCTradeAPIEx[] subscribers;
             lock (TopicSubscribers)
                 subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<CTCTradeAPIEx>(set).ToArray() : new CTCTradeAPIEx[0];
             foreach (var subscriber in subscribers)
-                subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+            {
+                if (!carried) subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
+                else
+                {
+                    object value = pvParam;
+                    TopicBus.Post(subscriber._topicContext, () => subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref value));
+                }
+            }
         }
 
         private static long ParsePrice(string price)

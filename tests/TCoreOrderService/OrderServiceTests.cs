@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Client.Tests.I4Framework;
 using CommonServiceLocator;
 using Puzzle.Infrastructure;
@@ -15,6 +17,7 @@ using Puzzle.Predefine.Enum.Services.Order;
 using Puzzle.Predefine.Interfaces;
 using Puzzle.Predefine.Interfaces.Services;
 using Puzzle.Predefine.Interfaces.Services.Order;
+using TCMemberLoginAPILib;
 using TCoreOrderService;
 using TCTradeWrapperAPILib;
 using Xunit;
@@ -390,6 +393,35 @@ namespace Client.Tests.TCoreOrderService
                 {
                     global::I4Framework.Prop.AppManagerPath = null;
                 }
+            }
+        }
+
+        [Fact]
+        public void TheLaunchersMarginSettingOnTheMemberClientReachesTheServiceOnTheTradeClient()
+        {
+            IOrderService orders = Service();
+            var setting = (IGobalSetting)Member("_gobalSetting").GetValue(orders);
+            var heard = new ManualResetEventSlim();
+            PropertyChangedEventHandler onChange = (s, e) => { if (e.PropertyName == nameof(IGobalSetting.MarginIsIntegerType)) heard.Set(); };
+            string folder = Path.Combine(Path.GetTempPath(), "topics-" + Guid.NewGuid().ToString("N"));
+            setting.PropertyChanged += onChange;
+            Environment.SetEnvironmentVariable("TCORE_TOPIC_FOLDER", folder);
+            try
+            {
+                // The service subscribes its topics each time the trade client connects; from a worker,
+                // which has no dispatcher, the bus raises them on its own thread.
+                Task.Run(() => tradeApi.Connect(".", "", "", 0)).Wait();
+                // As the launcher's general settings tell the apps that margins show as whole numbers.
+                object response = "";
+                new MemberLoginAPI().TopicPublish("App_MarginIsInteger", 0, "1", ref response);
+
+                Assert.True(heard.Wait(5000), "the service never heard the launcher's setting");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TCORE_TOPIC_FOLDER", null);
+                setting.PropertyChanged -= onChange;
+                Directory.Delete(folder, true);
             }
         }
     }
