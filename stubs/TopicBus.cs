@@ -63,17 +63,27 @@ namespace TCoreTopics
             else safe(null);
         }
 
+        /// <summary>
+        /// The shared folder (made if missing), or null with none set; it does not start the bus.
+        /// The Greeks engine's state (TCQuoteAdvAPILib) is kept there too.
+        /// </summary>
+        public static string Folder()
+        {
+            string setting = Environment.GetEnvironmentVariable("TCORE_TOPIC_FOLDER") ?? ConfigurationManager.AppSettings["TopicFolder"];
+            if (string.IsNullOrEmpty(setting)) return null;
+            return Directory.CreateDirectory(Path.GetFullPath(Environment.ExpandEnvironmentVariables(setting))).FullName;
+        }
+
         // The bus starts with the first topic call that finds a folder set.
         private static bool Started()
         {
             if (timer != null) return true;
-            string setting = Environment.GetEnvironmentVariable("TCORE_TOPIC_FOLDER") ?? ConfigurationManager.AppSettings["TopicFolder"];
-            if (string.IsNullOrEmpty(setting)) return false;
+            string shared = Folder();
+            if (shared == null) return false;
             lock (Gate)
             {
                 if (timer != null) return true;
-                folder = Path.GetFullPath(Environment.ExpandEnvironmentVariables(setting));
-                Directory.CreateDirectory(folder);
+                folder = shared;
                 own = Path.Combine(folder, Process.GetCurrentProcess().Id + "." + typeof(TopicBus).Assembly.GetName().Name);
                 foreach (string file in Directory.GetFiles(folder, "*.topics")) Offsets[file] = new FileInfo(file).Length;
                 foreach (string file in Directory.GetFiles(folder, "*.subs"))

@@ -1,6 +1,8 @@
 // Stands in for the trading server's client library TCQuoteAdvAPILib (a COM library not served here):
 // written from this program's callers; it connects nowhere. Its Greeks engine is GreeksEngine.
 using System.Collections.Generic;
+using System.IO;
+using TCoreTopics;
 using TCQuoteWrapperAPILib;
 
 namespace TCQuoteAdvAPILib
@@ -26,9 +28,12 @@ namespace TCQuoteAdvAPILib
 
     /// <summary>
     /// The advanced quote client (the Greeks engine). It keeps the Greeks options, spreads and
-    /// settings it is handed and the engine state it is told; a connect reports the sign-in
-    /// event (CMD_MSG_SDK_EVENT, SDK_EVENT_LOGIN_SUCCESS). A custom Greeks setting goes to the
-    /// core's Greeks engine, which answers it (GreeksEngine).
+    /// settings it is handed; a connect reports the sign-in event (CMD_MSG_SDK_EVENT,
+    /// SDK_EVENT_LOGIN_SUCCESS). The engine state is the core's, one for every program on the
+    /// machine (the launcher starts the engine, the apps read it): the file GreeksEngine.status in
+    /// the topic bus's folder (TopicBus.cs) while started; with no folder, one for the process. A
+    /// file left by a launcher that ended stays, as the core's engine runs on after the launcher.
+    /// A custom Greeks setting goes to the core's Greeks engine, which answers it (GreeksEngine).
     /// </summary>
     public class QuoteAdvAPI
     {
@@ -43,7 +48,8 @@ namespace TCQuoteAdvAPILib
         private readonly object _lock = new object();
         private readonly Dictionary<string, GreeksParameters> _greeksOptions = new Dictionary<string, GreeksParameters>();
         private readonly Dictionary<string, Spread> _spreads = new Dictionary<string, Spread>();
-        private int _engineStatus;
+        // The engine state when there is no shared folder: only what this process started.
+        private static volatile int _engineStatus;
 
         private string _hostAddress;
         private string _systemName;
@@ -65,20 +71,32 @@ namespace TCQuoteAdvAPILib
             _isConnected = false;
         }
 
-        /// <summary>0 while the engine is stopped (TCGES_DISABLED), 1 once started.</summary>
+        /// <summary>0 while the core's engine is stopped (TCGES_DISABLED), 1 once a program started it.</summary>
         public int GreekEngineStatus()
         {
-            lock (_lock) return _engineStatus;
+            string file = EngineFile();
+            return file == null ? _engineStatus : File.Exists(file) ? 1 : 0;
         }
 
         public void StartGreekEngine()
         {
-            lock (_lock) _engineStatus = 1;
+            string file = EngineFile();
+            if (file == null) _engineStatus = 1;
+            else File.WriteAllText(file, "1");
         }
 
         public void StopGreekEngine()
         {
-            lock (_lock) _engineStatus = 0;
+            string file = EngineFile();
+            if (file == null) _engineStatus = 0;
+            else File.Delete(file);
+        }
+
+        // The core's engine state in the shared folder; null when there is none.
+        private static string EngineFile()
+        {
+            string folder = TopicBus.Folder();
+            return folder == null ? null : Path.Combine(folder, "GreeksEngine.status");
         }
 
         /// <summary>Keeps a copy of the options for a Greeks setting and symbol type.</summary>
