@@ -679,7 +679,7 @@ namespace WidgetsContainer.Views
                                     // Each list is filled twice with separate MenuItem instances,
                                     // because one element cannot sit in two menus at once; the
                                     // second copy uses font size 13 for the logo menu.
-                                    if (item.Tag.ToString() == "MC:" + exe)
+                                    if (item.Tag.ToString() == "MC:" + tag)
                                     {
                                         isFind = true;
                                         break;
@@ -702,7 +702,7 @@ namespace WidgetsContainer.Views
                                 isFind = false;
                                 foreach (MenuItem item in list_menu_apps_mc2)
                                 {
-                                    if (item.Tag.ToString() == "MC:" + exe)
+                                    if (item.Tag.ToString() == "MC:" + tag)
                                     {
                                         isFind = true;
                                         break;
