@@ -1,15 +1,16 @@
 namespace I4Framework.SelfManage
 {
     /// <summary>
-    /// The lParam of the launcher's "AppManager_Command" topic to a running app: 1 carries
-    /// {"appid", "ver"} of an app with an update; its other codes (2 forced update, 3 language,
-    /// 4, 6 system update, 7 close) are handed on as framework messages. The launcher in this
-    /// source sends no RESTORE or MINIMIZE, so they take codes it does not use.
+    /// The lParam of the launcher's "AppManager_Command" topic to a running app. FOCUS_APP is its
+    /// forced update (2), which carries {"appid", "ver"}: the app it names is covered until it is
+    /// replaced. Its other codes (1 an update notice, 3 language, 4, 6 system update, 7 close) are
+    /// handed on as framework messages. The launcher in this source sends no RESTORE or MINIMIZE,
+    /// so they take codes it does not use.
     /// </summary>
     public enum LocalAppActionType
     {
         OPEN_APP = 0,
-        FOCUS_APP = 1,
+        FOCUS_APP = 2,
         RESTORE = 8,
         MINIMIZE = 9
     }

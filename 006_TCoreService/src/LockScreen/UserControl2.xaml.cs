@@ -1,4 +1,4 @@
-// Written for part 006 (no file holds namespace LockScreen): the overlay MemberListener lays over the main window when the launcher focuses this app (AppManager_Command FOCUS_APP).
+// Written for part 006 (no file holds namespace LockScreen): the overlay MemberListener lays over the main window when the launcher force-updates this app (AppManager_Command FOCUS_APP).
 using I4Framework;
 using System.Windows.Controls;
 
