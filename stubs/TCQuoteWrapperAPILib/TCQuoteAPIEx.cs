@@ -56,8 +56,9 @@ namespace TCQuoteWrapperAPILib
         private readonly Dictionary<string, int> _subscriptionCounts = new Dictionary<string, int>();
         // Topics go at once to every object of this class in the process that subscribed them; the
         // topic bus (TopicBus.cs) carries them to the other programs and client types, as the
-        // trading core carries them between programs.
-        private static readonly Dictionary<string, HashSet<TCQuoteAPIEx>> TopicSubscribers = new Dictionary<string, HashSet<TCQuoteAPIEx>>();
+        // trading core carries them between programs. As with symbols, a topic stays subscribed on a
+        // client until it is unsubscribed as often as it was subscribed.
+        private static readonly Dictionary<string, Dictionary<TCQuoteAPIEx, int>> TopicSubscribers = new Dictionary<string, Dictionary<TCQuoteAPIEx, int>>();
         // The thread a topic the bus brings is raised on: the SynchronizationContext of the last TopicSub.
         private SynchronizationContext _topicContext;
 
@@ -240,8 +241,8 @@ namespace TCQuoteWrapperAPILib
             lock (TopicSubscribers)
             {
                 if (!TopicSubscribers.TryGetValue(topic ?? "", out var subscribers))
-                    TopicSubscribers[topic ?? ""] = subscribers = new HashSet<TCQuoteAPIEx>();
-                subscribers.Add(this);
+                    TopicSubscribers[topic ?? ""] = subscribers = new Dictionary<TCQuoteAPIEx, int>();
+                subscribers[this] = subscribers.TryGetValue(this, out int count) ? count + 1 : 1;
             }
             TopicBus.Subscribe(topic ?? "");
         }
@@ -249,7 +250,8 @@ namespace TCQuoteWrapperAPILib
         public void TopicUnsub(string topic)
         {
             lock (TopicSubscribers)
-                if (TopicSubscribers.TryGetValue(topic ?? "", out var subscribers)) subscribers.Remove(this);
+                if (TopicSubscribers.TryGetValue(topic ?? "", out var subscribers) && subscribers.TryGetValue(this, out int count))
+                    if (count > 1) subscribers[this] = count - 1; else subscribers.Remove(this);
         }
 
         /// <summary>
@@ -268,7 +270,7 @@ namespace TCQuoteWrapperAPILib
         {
             TCQuoteAPIEx[] subscribers;
             lock (TopicSubscribers)
-                subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<TCQuoteAPIEx>(set).ToArray() : new TCQuoteAPIEx[0];
+                subscribers = TopicSubscribers.TryGetValue(topic ?? "", out var set) ? new List<TCQuoteAPIEx>(set.Keys).ToArray() : new TCQuoteAPIEx[0];
             foreach (var subscriber in subscribers)
             {
                 if (!carried) subscriber.OnSetTopic?.Invoke(topic, lParam, strParam, ref pvParam);
