@@ -102,7 +102,7 @@ namespace TCoreTopics
         {
             string[] files;
             try { files = Directory.GetFiles(folder); }
-            catch (IOException) { files = new string[0]; }
+            catch (Exception) { files = new string[0]; }
             foreach (string file in files.OrderBy(f => f.EndsWith(".topics")))
             {
                 bool topics = file.EndsWith(".topics");
@@ -137,9 +137,9 @@ namespace TCoreTopics
                     return Encoding.UTF8.GetString(bytes, 0, end).Split('\n');
                 }
             }
-            catch (IOException)
+            catch (Exception)
             {
-                return new string[0]; // a program that ended took its file with it
+                return new string[0]; // a program that ended took its file with it (or is deleting it)
             }
         }
 
@@ -152,7 +152,7 @@ namespace TCoreTopics
                     using (var stream = new FileStream(file, FileMode.Append, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete))
                         stream.Write(bytes, 0, bytes.Length);
                 }
-                catch (IOException) { } // the folder is gone: the topic stays in this program
+                catch (Exception) { } // the folder is gone: the topic stays in this program
         }
 
         // Strings as base64 of their UTF-8, null as "-".
