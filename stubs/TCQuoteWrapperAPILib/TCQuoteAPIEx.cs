@@ -282,31 +282,37 @@ namespace TCQuoteWrapperAPILib
             }
         }
 
-        /// <summary>Keeps a user setting and tells the subscribers of its query name.</summary>
+        /// <summary>
+        /// Keeps a user setting under its query name and item (014's risk settings: 1 the user's,
+        /// 2 the default) and tells the subscribers of that item, in the form a query is answered.
+        /// </summary>
         public void SetUserConfig(string queryName, int type, string data)
         {
             bool subscribed;
             lock (_lock)
             {
-                _userConfig[queryName] = data;
-                subscribed = _userConfigSubs.Contains(queryName);
+                _userConfig[queryName + "|" + type] = data;
+                subscribed = _userConfigSubs.Contains(queryName + "|" + type);
             }
             if (subscribed)
-                OnUserConfigUpdate?.Invoke(queryName, data);
+                OnUserConfigUpdate?.Invoke(queryName, type + "|" + data);
         }
 
         public void SubUserConfig(string queryName, int funcCode)
         {
-            lock (_lock) _userConfigSubs.Add(queryName);
+            lock (_lock) _userConfigSubs.Add(queryName + "|" + funcCode);
         }
 
-        /// <summary>Answers with the setting kept under the query name, if there is one.</summary>
+        /// <summary>
+        /// Answers with the setting kept under the query name and item, if there is one, as
+        /// "item|data" under the query name (RiskSetting's QuoteAPI_OnUserConfigUpdate reads it so).
+        /// </summary>
         public void QueryUserConfig(string queryName, int funcCode)
         {
             string data;
             lock (_lock)
-                if (!_userConfig.TryGetValue(queryName, out data)) return;
-            OnUserConfigUpdate?.Invoke(queryName, data);
+                if (!_userConfig.TryGetValue(queryName + "|" + funcCode, out data)) return;
+            OnUserConfigUpdate?.Invoke(queryName, funcCode + "|" + data);
         }
 
         /// <summary>
@@ -338,7 +344,7 @@ namespace TCQuoteWrapperAPILib
         }
 
         // Symbol lookups: the stand-in holds no symbol database, so every answer is empty but the
-        // classifications, the paged search and the dates that the Push calls hand it.
+        // classifications, the names and searches of the symbols and the dates that the Push calls hand it.
 
         /// <summary>
         /// The "code,name" rows under the path of codes given (the arguments up to the first empty
@@ -371,8 +377,10 @@ namespace TCQuoteWrapperAPILib
         /// <summary>
         /// Symbol search: the server answers with items joined by '|' (TCoreAPI.Quote.SymbolLookup).
         /// The paged search (lookup type 0, "page||count||filter", pages from 0) answers the number
-        /// of rows whose symbol or name holds the filter (any case), then that page's rows. With no
-        /// symbols handed over, or another kind of search, there is no answer ("").
+        /// of rows whose symbol or name holds the filter (any case), then that page's rows. A search
+        /// for a text alone (lookup type 0, or the count of rows wanted: 031's and 014's lookups of a
+        /// symbol) answers those rows themselves. With no symbols handed over, or another kind of
+        /// search (types below 0), there is no answer ("").
         /// </summary>
         public string SymbolLookup(int lookupType, string param)
         {
@@ -381,6 +389,8 @@ namespace TCQuoteWrapperAPILib
             List<string> found;
             lock (_lock)
             {
+                if (_symbols.Count > 0 && lookupType >= 0 && parts.Length == 1 && parts[0] != "")
+                    return string.Join("|", _symbols.FindAll(row => row.IndexOf(parts[0], StringComparison.OrdinalIgnoreCase) >= 0));
                 if (_symbols.Count == 0 || lookupType != 0 || parts.Length != 3 || !int.TryParse(parts[0], out page) || !int.TryParse(parts[1], out count))
                     return "";
                 found = _symbols.FindAll(row => row.IndexOf(parts[2], StringComparison.OrdinalIgnoreCase) >= 0);

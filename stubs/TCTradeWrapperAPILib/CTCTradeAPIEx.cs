@@ -27,7 +27,8 @@ namespace TCTradeWrapperAPILib
     /// through OnExecutionReport: a new order stands placed (ExecType 0) with its whole quantity
     /// left, a cancel cancels it (ExecType 2), a replace changes it. It makes no fill. Account,
     /// position and margin data come only through <see cref="PushAccountData"/>, the results of
-    /// general queries only through <see cref="PushGeneralQueryResult"/>.
+    /// general queries only through <see cref="PushGeneralQueryResult"/>, the position tracker only
+    /// through <see cref="PushPositionTracker"/>.
     /// </summary>
     public class CTCTradeAPIEx
     {
@@ -50,6 +51,7 @@ namespace TCTradeWrapperAPILib
         private readonly Dictionary<string, int> _orderActions = new Dictionary<string, int>();
         private readonly Dictionary<int, List<KeyValuePair<string, object>>> _accountData = new Dictionary<int, List<KeyValuePair<string, object>>>();
         private readonly Dictionary<string, object> _queryResults = new Dictionary<string, object>();
+        private readonly adiPositionTracker _positionTracker = new adiPositionTracker();
         // Topics go at once to every object of this class in the process that subscribed them; the
         // topic bus (TopicBus.cs) carries them to the other programs and client types, as the
         // trading core carries them between programs.
@@ -316,8 +318,29 @@ namespace TCTradeWrapperAPILib
             return 0;
         }
 
+        /// <summary>
+        /// Hands in the server's position tracker (its sums by item and sub-key), which later
+        /// GetPositionTracker calls copy out, and raises OnPositionTracker, as the server tells of a
+        /// changed tracker (for tests, and for a source that a machine may have); the stand-in sums none.
+        /// </summary>
+        public void PushPositionTracker(adiPositionTracker tracker)
+        {
+            lock (_lock)
+            {
+                _positionTracker.Values.Clear();
+                foreach (var item in tracker.Values) _positionTracker.Values[item.Key] = new Dictionary<string, long>(item.Value);
+            }
+            OnPositionTracker?.Invoke();
+        }
+
+        /// <summary>Copies the tracker handed in last into the one given; with none, it stays empty.</summary>
         public void GetPositionTracker(adiPositionTracker tracker)
         {
+            lock (_lock)
+            {
+                tracker.Values.Clear();
+                foreach (var item in _positionTracker.Values) tracker.Values[item.Key] = new Dictionary<string, long>(item.Value);
+            }
         }
 
         /// <summary>

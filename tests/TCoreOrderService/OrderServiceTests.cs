@@ -339,14 +339,15 @@ namespace Client.Tests.TCoreOrderService
                 factory.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.SummaryPositionGreeksUpdate).Subscribe(onSum);
 
                 // The server's tracker: an "account:underlying" item with a month and a total,
-                // each value scaled by 10^10, as 033 and 004 read them ("underlying-month").
+                // each value scaled by 10^10, as 033 and 004 read them ("underlying-month"); the
+                // service reads it when the trade client tells of it (OnPositionTracker).
                 var tracker = new adiPositionTracker();
                 tracker.Values["B1-A1:TC.F.TWF.FITX"] = new Dictionary<string, long>
                 {
                     { "TC.F.TWF.FITX-202406.$Delta", 25000000000000 },
                     { "TC.F.TWF.FITX-Total.$Delta", 30000000000000 },
                 };
-                ((global::TCoreOrderService.TCoreOrderService)orders).SendPositionTracker(tracker);
+                tradeApi.PushPositionTracker(tracker);
 
                 Assert.True(published.Wait(10000), "nothing published");
                 Assert.Equal("B1-A1", got.Item1);
