@@ -533,6 +533,7 @@ namespace APPManager
         {
             try
             {
+                new Thread(DownloadAppImage).Start();
             }
             catch (Exception ex)
             {

@@ -284,6 +284,8 @@ namespace APPManager
                             Common.GetNETVersionFromRegistry();
                             
                             LoadProperties();
+                            self.ReadFavoriteApps();
+                            self.ReadCustomMenu();
                             
                             WebRequestHelper.InitWebRequestHelper();
                             
@@ -307,6 +309,8 @@ namespace APPManager
                             CheckSystemUpdateSync.self.CheckAvailableUpdate();
 
                             PreLoadAppsIdFromServer();
+                            self.SetGetAppIdListTimer(1000, self.appIdListTimerStartTime);
+                            self.SetUpdateTimer(Common.GetSystemUpdateTimerTime(), Common.GetSystemUpdateTimerTime());
                         }
 
                         //啟用驗證碼強制關閉AutoLogin
