@@ -200,23 +200,27 @@ namespace PositionTracker.ViewModels
 
         private void setsubtitlelist()
         {
-            _subtitleList.Add(I4Framework.Func.GetResource("PositionSubtitle.k01", "ByUnderlying").ToString());
-            _mapDefault.Add("SSE.510050", "510050");
-            _mapDefault.Add("SSE.510300", "510300");
-            _mapDefault.Add("SZSE.159919", "159919");
-            _mapDefault.Add("DCE.m", "m");
-            _mapDefault.Add("DCE.c", "c");
-            _mapDefault.Add("DCE.i", "i");
-            _mapDefault.Add("DCE.pg", "pg");
-            _mapDefault.Add("CZCE.SR", "SR");
-            _mapDefault.Add("CZCE.CF", "CF");
-            _mapDefault.Add("CZCE.MA", "MA");
-            _mapDefault.Add("CZCE.TA", "TA");
-            _mapDefault.Add("CZCE.RM", "RM");
-            _mapDefault.Add("SHFE.cu", "cu");
-            _mapDefault.Add("SHFE.ru", "ru");
-            _mapDefault.Add("SHFE.au", "au");
-            _mapDefault.Add("CFFEX.IO", "IO");
+            // The list and the defaults are built once: a merge into a loaded view runs InitUI again.
+            if (_mapDefault.Count == 0)
+            {
+                _subtitleList.Add(I4Framework.Func.GetResource("PositionSubtitle.k01", "ByUnderlying").ToString());
+                _mapDefault.Add("SSE.510050", "510050");
+                _mapDefault.Add("SSE.510300", "510300");
+                _mapDefault.Add("SZSE.159919", "159919");
+                _mapDefault.Add("DCE.m", "m");
+                _mapDefault.Add("DCE.c", "c");
+                _mapDefault.Add("DCE.i", "i");
+                _mapDefault.Add("DCE.pg", "pg");
+                _mapDefault.Add("CZCE.SR", "SR");
+                _mapDefault.Add("CZCE.CF", "CF");
+                _mapDefault.Add("CZCE.MA", "MA");
+                _mapDefault.Add("CZCE.TA", "TA");
+                _mapDefault.Add("CZCE.RM", "RM");
+                _mapDefault.Add("SHFE.cu", "cu");
+                _mapDefault.Add("SHFE.ru", "ru");
+                _mapDefault.Add("SHFE.au", "au");
+                _mapDefault.Add("CFFEX.IO", "IO");
+            }
 
             // Month lists are cached only for the default underlyings that return months.
             // OnAccountUpdate repeats this when the cache is still empty.
