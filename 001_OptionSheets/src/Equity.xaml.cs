@@ -54,13 +54,13 @@ namespace OptionSheets
                         #region 算出擁有Excess Liquidity & Floating Profit/Loss & Margin Level Setting (起始)
 
                         #region 算出幣值種類
-                        // Counts margin entries whose key begins with "BrokerID-Account". More
+                        // Counts margin entries whose key is "BrokerID-Account" or begins with it and "-". More
                         // than one means the entries are split per currency, and lookups then use
                         // only the base-currency entry.
                         var accountCurrencyCount = 0;
                         foreach (var key in MainControl.dict_accountMargin.Keys.ToList())
                         {
-                            if (key.StartsWith(MainControl.m_trade_account.BrokerID + "-" + MainControl.m_trade_account.Account))
+                            if (key == MainControl.m_trade_account.BrokerID + "-" + MainControl.m_trade_account.Account || key.StartsWith(MainControl.m_trade_account.BrokerID + "-" + MainControl.m_trade_account.Account + "-"))
                             {
                                 accountCurrencyCount++;
                             }
