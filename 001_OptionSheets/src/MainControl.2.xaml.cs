@@ -195,15 +195,15 @@ namespace OptionSheets
                     string param2 = s3[0];      //交易所
                     string name2 = s3[1];
 
-                    // One blocking call per exchange; the loop never reaches later exchanges once
-                    // one of them returns an empty string.
+                    // One blocking call per exchange; an exchange that returns an empty string is
+                    // skipped and the loop moves on to the next one.
                     string s4 = QuoteAPI.GetSymbolClassifications(param1, param2, "", "", "");
                     if (s4 == "")
                     {
                         // s3_is_empty starts out unchanged by this method and is cleared only
                         // after a non-empty reply, so the failure banner shows only if no exchange
-                        // has answered yet. The return still runs either way and skips the
-                        // remaining exchanges.
+                        // has answered yet. The loop still moves on to the remaining exchanges
+                        // either way.
                         if (s3_is_empty)  //只在一開始判斷一次(其餘由下方TBtn_Click功能判斷)
                         {
                             Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
@@ -220,7 +220,7 @@ namespace OptionSheets
                                 }
                             }));  //開啟產品選擇器        
                         }
-                        return;
+                        continue;
                     }
 
                     s3_is_empty = false;
@@ -240,7 +240,7 @@ namespace OptionSheets
                     // Clearing SelectProduct here affects this and every later exchange, because
                     // it is reused across iterations; afterwards the first-button rule below
                     // selects the default.
-                    if (!s4.Contains(SelectProduct))
+                    if (SelectExchange == param2 && !s4.Contains(SelectProduct))
                     {
                         SelectProduct = "";
                         Func.SetAppCommonProperty("SelectProduct", SelectProduct);
