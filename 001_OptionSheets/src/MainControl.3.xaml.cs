@@ -118,6 +118,7 @@ namespace OptionSheets
                     {
                         param1 = class_key;
                     }
+                    query_key = param1 + "," + param2 + "," + param3;
                     // This flags the next table display to scroll to the at-the-money strike for
                     // the new product.
                     needJumpToATM = true;
