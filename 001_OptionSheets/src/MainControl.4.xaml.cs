@@ -570,7 +570,7 @@ namespace OptionSheets
                                 if (chaseType == 0)
                                 {
                                     decimal decPrice = 0;
-                                    decimal.TryParse(price, out decPrice);
+                                    if (!decimal.TryParse(price, out decPrice)) continue;
                                     // Moves the price up by chase whole ticks; the cast drops any
                                     // fraction, so 2.7 becomes 2 ticks.
                                     decPrice = Util.GetPriceByTick(symbol, decPrice, (int)chase);
@@ -597,7 +597,7 @@ namespace OptionSheets
                                 else if (chaseType == 1)
                                 {
                                     decimal decBegin = 0;
-                                    decimal.TryParse(price, out decBegin);
+                                    if (!decimal.TryParse(price, out decBegin)) continue;
                                     decimal decAsk = 0;
                                     if (dict_ask.ContainsKey(symbol))
                                     {
@@ -694,7 +694,7 @@ namespace OptionSheets
                                 if (chaseType == 0)
                                 {
                                     decimal decPrice = 0;
-                                    decimal.TryParse(price, out decPrice);
+                                    if (!decimal.TryParse(price, out decPrice)) continue;
                                     // Negates chase, so the sell price goes down by the same
                                     // number of ticks that a buy would go up.
                                     decPrice = Util.GetPriceByTick(symbol, decPrice, (int)-chase);
@@ -716,7 +716,7 @@ namespace OptionSheets
                                 else if (chaseType == 1)
                                 {
                                     decimal decBegin = 0;
-                                    decimal.TryParse(price, out decBegin);
+                                    if (!decimal.TryParse(price, out decBegin)) continue;
                                     decimal decBid = 0;
                                     if (dict_bid.ContainsKey(symbol))
                                     {

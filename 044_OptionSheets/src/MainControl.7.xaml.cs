@@ -341,7 +341,7 @@ namespace OptionSheets
                             order.Symbol = symbol;
                             order.BSType = Puzzle.Predefine.Domains.Services.Order.BSType.Buy;
                             // If PriceType matches neither branch or no quote is present, the
-                            // price stays empty, and any chase then starts from 0.
+                            // price stays empty, and a chased leg is then not sent.
                             string price_s = "";
                             if (PriceType == 0)
                             {
@@ -365,7 +365,7 @@ namespace OptionSheets
                                 if (chaseType == 0)
                                 {
                                     decimal iPrice = 0;
-                                    decimal.TryParse(price_s, out iPrice);
+                                    if (!decimal.TryParse(price_s, out iPrice)) continue;
                                     // chase is cast to int here, so fractional tick counts are
                                     // truncated.
                                     iPrice = Util.GetPriceByTick(symbol, iPrice, (int)chase);
@@ -379,7 +379,7 @@ namespace OptionSheets
                                 else if (chaseType == 1)
                                 {
                                     decimal iPrice = 0;
-                                    decimal.TryParse(price_s, out iPrice);
+                                    if (!decimal.TryParse(price_s, out iPrice)) continue;
                                     decimal aPrice = 0;
                                     if (dict_ask.ContainsKey(symbol))
                                     {
@@ -469,7 +469,7 @@ namespace OptionSheets
                                 if (chaseType == 0)
                                 {
                                     decimal iPrice = 0;
-                                    decimal.TryParse(price_s, out iPrice);
+                                    if (!decimal.TryParse(price_s, out iPrice)) continue;
                                     iPrice = Util.GetPriceByTick(symbol, iPrice, (int)(-chase));
                                     long price = Util.ConvertToTrade(symbol, iPrice.ToString());
                                     if (dict_lowerLimitPrice_long.ContainsKey(symbol) && (dict_lowerLimitPrice_long[symbol] != 0) && (dict_lowerLimitPrice_long[symbol] > price))
@@ -481,7 +481,7 @@ namespace OptionSheets
                                 else if (chaseType == 1)
                                 {
                                     decimal iPrice = 0;
-                                    decimal.TryParse(price_s, out iPrice);
+                                    if (!decimal.TryParse(price_s, out iPrice)) continue;
                                     decimal aPrice = 0;
                                     if (dict_bid.ContainsKey(symbol))
                                     {
