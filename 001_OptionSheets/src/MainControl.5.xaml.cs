@@ -27,10 +27,10 @@ namespace OptionSheets
                 TCTradeWrapperAPILib.RPTReports reports = new TCTradeWrapperAPILib.RPTReports();
                 TradeAPI.GetReportData(3, "", reports);
                 Func.SystemLogger(LogStatus.INFO, this, "[TradeAPI_OnReportReset] reports.Count = " + reports.Count);
-                // Only reportMap and list_all_report are cleared here. dict_reportData keeps its
-                // rows, so a report ID seen before the reset updates its existing row instead of
-                // creating a new one.
+                // reportMap, dict_reportData and list_all_report are cleared here, so every report
+                // reloaded below creates a new row in the rebuilt list.
                 reportMap.Clear();
+                dict_reportData.Clear();
                 list_all_report.Clear();
                 // Wait blocks until the loading and delete views have been sent on the UI thread,
                 // so the rows that follow are never added while the old view is still showing.
@@ -412,9 +412,9 @@ namespace OptionSheets
                             if (tmpProdName != "")
                                 rd.ProductName = tmpProdName;
 
-                            // The dictionary keeps each ReportID's row between resets, so a later
-                            // report with the same ID updates the existing row in place instead of
-                            // adding a new one.
+                            // The dictionary keeps each ReportID's row until the next reset, so a
+                            // later report with the same ID updates the existing row in place
+                            // instead of adding a new one.
                             dict_reportData[report.ReportID] = rd;
 
                     }
