@@ -315,12 +315,10 @@ namespace OptionSheets
                                                         foreach (string uuid in dict_quoteTableVerticalDatas.Keys.ToList())
                                                         {
                                                             /// 上 = 買  下 = 賣
-                                                            if (dict_quoteTableVerticalDatas.ContainsKey(uuid))
+                                                            if (dict_quoteTableVerticalDatas.ContainsKey(uuid) && dict_quoteTableVerticalDatas[uuid].ContainsKey(monthCode))
                                                             {
-                                                                // The vertical-table path indexes the month and the
-                                                                // column without checking them, so a table missing
-                                                                // this month throws. In the background pass, that
-                                                                // exception ends the pass.
+                                                                // A vertical table that does not show this month is
+                                                                // skipped.
                                                                 dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3, flag);
                                                                 dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3 + 1, flag);
                                                             }
@@ -481,6 +479,7 @@ namespace OptionSheets
                                     {
                                         rowIndex1 = monthIndex * 5 + 3;
                                         rowIndex2 = monthIndex * 5 + 4;
+                                        rowIndex3 = 3;
                                     }
 
                                     int flag = 0;
@@ -515,8 +514,8 @@ namespace OptionSheets
                                         /// 上 = 買  下 = 賣
                                         if (dict_quoteTableVerticalDatas.ContainsKey(uuid) && dict_quoteTableVerticalDatas[uuid].ContainsKey(monthCode))
                                         {
-                                            // Here rowIndex3 is always 0, so both calls and puts
-                                            // mark vertical cells 0 and 1.
+                                            // Calls mark vertical cells 0 and 1, and puts mark
+                                            // cells 3 and 4.
                                             dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3, flag);
                                             dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3 + 1, flag);
                                         }
@@ -565,6 +564,7 @@ namespace OptionSheets
                         {
                             rowIndex1 = monthIndex * 5 + 3;
                             rowIndex2 = monthIndex * 5 + 4;
+                            rowIndex3 = 3;
                         }
 
                         int flag = 0;
@@ -683,7 +683,7 @@ namespace OptionSheets
                 }
                 else
                 {
-                    NewOrderBox.MutilControl.ShowOrderBox(0, acc, broker, m_symbol, UserControl1.self.greeksData.OrderQty, side, "", null, 0, "", true);
+                    NewOrderBox.MutilControl.ShowOrderBox(0, acc, broker, symbol, UserControl1.self.greeksData.OrderQty, side, "", null, 0, "", true);
                 }
             }
             catch (System.Exception ex)

@@ -193,8 +193,8 @@ namespace OptionSheets
           int c_index = 0;
           int p_index = 0;
 
-          // index stays 0, so the vertical tables always receive the two alerts at positions 0 and
-          // 1 of the row for this strike.
+          // The vertical tables receive the two alerts at positions 0 and 1 of the row for this
+          // strike for a call, and at 3 and 4 for a put.
           int index = 0;
           if (strikeIndex >= 0 && monthIndex >= 0)
           {
@@ -207,6 +207,7 @@ namespace OptionSheets
             {
               c_index = monthIndex * 5 + 3;
               p_index = monthIndex * 5 + 4;
+              index = 3;
             }
 
             int cAlert = 0;
@@ -327,6 +328,7 @@ namespace OptionSheets
                   {
                     c_index = monthIndex * 5 + 3;
                     p_index = monthIndex * 5 + 4;
+                    index = 3;
                   }
 
                   // The same flag is written to both the call and put columns of the month. A
@@ -419,6 +421,7 @@ namespace OptionSheets
             {
               c_index = monthIndex * 5 + 3;
               p_index = monthIndex * 5 + 4;
+              index = 3;
             }
 
             int relevantPriceAlert = 0;
