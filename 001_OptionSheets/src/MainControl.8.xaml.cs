@@ -104,7 +104,7 @@ namespace OptionSheets
 											// volume, whatever the table's own value is.
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][biv_iCons].SetData(i, biv + " (" + dict_bidVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][biv_iCons].SetData(i, biv + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -115,7 +115,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][siv_iCons].SetData(i, siv + " (" + dict_askVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][siv_iCons].SetData(i, siv + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -152,7 +152,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][biv_iCons].SetData(i, biv + " (" + dict_bidVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][biv_iCons].SetData(i, biv + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -163,7 +163,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][siv_iCons].SetData(i, siv + " (" + dict_askVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][siv_iCons].SetData(i, siv + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -220,7 +220,7 @@ namespace OptionSheets
 									// never touched here.
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(0, biv + " (" + dict_bidVolume[key][0] + ")");
+										verticalData.SetData(0, biv + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -228,7 +228,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(1, siv + " (" + dict_askVolume[key][0] + ")");
+										verticalData.SetData(1, siv + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -255,7 +255,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(3, biv + " (" + dict_bidVolume[key][0] + ")");
+										verticalData.SetData(3, biv + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -263,7 +263,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(4, siv + " (" + dict_askVolume[key][0] + ")");
+										verticalData.SetData(4, siv + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -363,7 +363,7 @@ namespace OptionSheets
 										}
 										if (ShowBidAskVolume == 1)
 										{
-											verticalData.SetData(0, bivchange + " (" + dict_bidVolume[key][0] + ")");
+											verticalData.SetData(0, bivchange + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 										}
 										else
 										{
@@ -371,7 +371,7 @@ namespace OptionSheets
 										}
 										if (ShowBidAskVolume == 1)
 										{
-											verticalData.SetData(1, sivchange + " (" + dict_askVolume[key][0] + ")");
+											verticalData.SetData(1, sivchange + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 										}
 										else
 										{
@@ -400,7 +400,7 @@ namespace OptionSheets
 										}
 										if (ShowBidAskVolume == 1)
 										{
-											verticalData.SetData(3, bivchange + " (" + dict_bidVolume[key][0] + ")");
+											verticalData.SetData(3, bivchange + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 										}
 										else
 										{
@@ -408,7 +408,7 @@ namespace OptionSheets
 										}
 										if (ShowBidAskVolume == 1)
 										{
-											verticalData.SetData(4, sivchange + " (" + dict_askVolume[key][0] + ")");
+											verticalData.SetData(4, sivchange + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 										}
 										else
 										{
@@ -457,7 +457,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][bid_iCons].SetData(i, bid + " (" + dict_bidVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][bid_iCons].SetData(i, bid + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -468,7 +468,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][ask_iCons].SetData(i, ask + " (" + dict_askVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][ask_iCons].SetData(i, ask + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -501,7 +501,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][bid_iCons].SetData(i, bid + " (" + dict_bidVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][bid_iCons].SetData(i, bid + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -512,7 +512,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][ask_iCons].SetData(i, ask + " (" + dict_askVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][ask_iCons].SetData(i, ask + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -559,7 +559,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(0, bid + " (" + dict_bidVolume[key][0] + ")");
+										verticalData.SetData(0, bid + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -567,7 +567,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(1, ask + " (" + dict_askVolume[key][0] + ")");
+										verticalData.SetData(1, ask + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -598,7 +598,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(3, bid + " (" + dict_bidVolume[key][0] + ")");
+										verticalData.SetData(3, bid + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -606,7 +606,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(4, ask + " (" + dict_askVolume[key][0] + ")");
+										verticalData.SetData(4, ask + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -654,7 +654,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][timevaluebuy_iCons].SetData(i, timevaluebuy + " (" + dict_bidVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][timevaluebuy_iCons].SetData(i, timevaluebuy + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -665,7 +665,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][timevaluesell_iCons].SetData(i, timevaluesell + " (" + dict_askVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][timevaluesell_iCons].SetData(i, timevaluesell + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -698,7 +698,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][timevaluebuy_iCons].SetData(i, timevaluebuy + " (" + dict_bidVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][timevaluebuy_iCons].SetData(i, timevaluebuy + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -709,7 +709,7 @@ namespace OptionSheets
 										{
 											if (ShowBidAskVolume == 1)
 											{
-												dict_quoteTableDatas[tableKey][timevaluesell_iCons].SetData(i, timevaluesell + " (" + dict_askVolume[key][0] + ")");
+												dict_quoteTableDatas[tableKey][timevaluesell_iCons].SetData(i, timevaluesell + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 											}
 											else
 											{
@@ -756,7 +756,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(0, timevaluebuy + " (" + dict_bidVolume[key][0] + ")");
+										verticalData.SetData(0, timevaluebuy + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -764,7 +764,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(1, timevaluesell + " (" + dict_askVolume[key][0] + ")");
+										verticalData.SetData(1, timevaluesell + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -790,7 +790,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(3, timevaluebuy + " (" + dict_bidVolume[key][0] + ")");
+										verticalData.SetData(3, timevaluebuy + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
@@ -798,7 +798,7 @@ namespace OptionSheets
 									}
 									if (ShowBidAskVolume == 1)
 									{
-										verticalData.SetData(4, timevaluesell + " (" + dict_askVolume[key][0] + ")");
+										verticalData.SetData(4, timevaluesell + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
 									}
 									else
 									{
