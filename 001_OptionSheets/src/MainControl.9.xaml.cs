@@ -214,8 +214,12 @@ namespace OptionSheets
                 // snapping and uses strikePrice and strikePrice2 exactly as given.
                 if (month == "")
                 {
+                    decimal givenStrike = strikePrice;
+                    decimal givenStrike2 = strikePrice2;
                     foreach (var i in list_month)
                     {
+                        strikePrice = givenStrike;
+                        strikePrice2 = givenStrike2;
                         // Only the first entry, the first call key, is kept for comparison. A
                         // change to the second strike alone does not trigger a refresh.
                         string oldATM = "";
@@ -313,10 +317,9 @@ namespace OptionSheets
                   
                         // This is where the underlying price sits between the two strikes. With an
                         // underlying of 103 and strikes 100 and 105, the ratio is (103 − 100) /
-                        // (105 − 100) = 0.6. Equal strikes make the denominator zero, and the
-                        // division throws. The handler logs it, and the month's rows are not
-                        // updated.
-                        decimal ratio = (UnderlyingTradingPrice - strikePrice) / (strikePrice2 - strikePrice);
+                        // (105 − 100) = 0.6. Equal strikes would make the denominator zero, so
+                        // the ratio is then left at zero, which means no ratio is given.
+                        decimal ratio = strikePrice2 != strikePrice ? (UnderlyingTradingPrice - strikePrice) / (strikePrice2 - strikePrice) : 0;
                         // The rows are only refreshed when the first at-the-money call key has
                         // changed. An unchanged key leaves the earlier IV and ratio on the rows.
                         if (dic_Month2ATM.ContainsKey(i) && dic_Month2ATM[i].Count > 0 && oldATM != dic_Month2ATM[i][0])
@@ -358,7 +361,7 @@ namespace OptionSheets
 
                     // This is the same ratio as in the all-month branch. Here the strikes are
                     // taken as given and are not snapped to listed strikes.
-                    decimal ratio = (UnderlyingTradingPrice - strikePrice) / (strikePrice2 - strikePrice);
+                    decimal ratio = strikePrice2 != strikePrice ? (UnderlyingTradingPrice - strikePrice) / (strikePrice2 - strikePrice) : 0;
                     // This branch has just added four keys, so index 0 always exists here.
                     if (oldATM != dic_Month2ATM[month][0])
                     {
@@ -462,7 +465,7 @@ namespace OptionSheets
                     for (int i = 0; i <= VisualTreeHelper.GetChildrenCount(obj) - 1; i++)
                     {
                         var child = VisualTreeHelper.GetChild(obj, i);
-                        if (child != null && child is childItem && (child as TextBox).Name == theName)
+                        if (child != null && child is childItem && child is FrameworkElement && ((FrameworkElement)child).Name == theName)
                         {
                             return (childItem)child;
                         }

@@ -929,10 +929,9 @@ namespace OptionSheets
                         dic_Month2ATM[m].Add("." + m + ".C." + sp2);
                         dic_Month2ATM[m].Add("." + m + ".P." + sp2);
                         // Gives the underlying's position between the two strikes: (3.55 - 3.5) /
-                        // (3.6 - 3.5) = 0.5. Equal strikes throw DivideByZeroException, which is
-                        // logged. The ATM list has already been replaced by then, and the IVs are
-                        // not refreshed.
-                        decimal ratio = (UnderlyingTradingPrice - strikePrice) / (strikePrice2 - strikePrice);
+                        // (3.6 - 3.5) = 0.5. Equal strikes would make the denominator zero, so
+                        // the ratio is then left at zero, which means no ratio is given.
+                        decimal ratio = strikePrice2 != strikePrice ? (UnderlyingTradingPrice - strikePrice) / (strikePrice2 - strikePrice) : 0;
                         // The ratio is only passed on when the ATM call symbol changes, so a
                         // moving underlying with unchanged strikes does not update it.
                         if (oldATM != dic_Month2ATM[m][0])
@@ -969,7 +968,7 @@ namespace OptionSheets
                     dic_Month2ATM[month].Add("." + month + ".P." + sp);
                     dic_Month2ATM[month].Add("." + month + ".C." + sp2);
                     dic_Month2ATM[month].Add("." + month + ".P." + sp2);
-                    decimal ratio = (UnderlyingTradingPrice - strikePrice) / (strikePrice2 - strikePrice);
+                    decimal ratio = strikePrice2 != strikePrice ? (UnderlyingTradingPrice - strikePrice) / (strikePrice2 - strikePrice) : 0;
                     if (oldATM != dic_Month2ATM[month][0])
                     {
                         UpdateMonthIV(month, ratio);
