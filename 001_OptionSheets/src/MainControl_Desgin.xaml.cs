@@ -1058,14 +1058,14 @@ namespace OptionSheets
                                     }
                                     
                                     // If the saved account is not in the list, the first item is
-                                    // selected. The trading account is set to the first map entry,
-                                    // which need not be the first sorted item.
+                                    // selected. The trading account is set to the account of the
+                                    // first sorted item.
                                     if (cbx_acct.SelectedIndex == -1)
                                     {
                                         cbx_acct.SelectedIndex = 0;
-                                        if (accountMap.Count > 0)
+                                        if (list_broker_acc.Count > 0 && accountMap.ContainsKey(list_broker_acc[0]))
                                         {
-                                            m_trade_account = accountMap.Values.ToList()[0];
+                                            m_trade_account = accountMap[list_broker_acc[0]];
                                         }
                                     }
                                     UpdateAccounts2(list_broker_acc);
