@@ -295,6 +295,7 @@ namespace OptionSheets
                 {
                     // focus the order button after pressing Enter or Escape
                     btn_newOrder.Focus();
+                    e.Handled = e.Key == Key.Return;
                 }
             }
             catch (Exception ex)

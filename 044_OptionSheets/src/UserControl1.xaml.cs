@@ -289,6 +289,7 @@ namespace OptionSheets
                 if (e.Key == Key.Enter || e.Key == Key.Escape)
                 {
                     btn_newOrder.Focus();
+                    e.Handled = e.Key == Key.Enter;
                 }
             }
             catch (Exception ex)
