@@ -371,17 +371,16 @@ namespace OptionSheets
                 if (this._EndDate == value) return;
                 this._EndDate = value;
                 var now = DateTime.Now;
-                // Convert.ToDateTime parses with the current culture and throws on text it cannot
-                // read, including an empty string. The new text is already stored by this point,
-                // so a failed parse leaves EndDate changed while LeftDay and the notices keep
-                // their old state.
-                var dt = Convert.ToDateTime(_EndDate);
+                // The text is parsed with the current culture. Text that cannot be read, including
+                // an empty string, resets LeftDay to 0 and still raises the notices below.
+                DateTime dt;
+                bool parsed = DateTime.TryParse(_EndDate, out dt);
                 // Days truncates toward zero and the added 1 counts today. Take an end date at
                 // midnight three days ahead and a clock at 10:00. The span is 2 days 14 hours,
                 // which gives 3. An end date of today, once past midnight, gives 1, and yesterday
                 // gives 0. LeftDay is only recomputed here, so it stays fixed as time passes until
                 // a different EndDate is set.
-                this.LeftDay = (dt.Subtract(now).Days + 1);
+                this.LeftDay = parsed ? (dt.Subtract(now).Days + 1) : 0;
                 // LeftDay is updated before these notices so EndDaynLeftDayString is read with the
                 // new day count. The LeftDay setter alone does not refresh that string.
                 Notify("EndDate");
