@@ -583,8 +583,8 @@ namespace OptionSheets
                 }
                 // Parallel.ForEach gives no ordering guarantee, so putting sliced rows first only
                 // affects when they are handed to the loop, not when their cancels finish.
-                // CancelReport may open a modal dialog from a worker thread when a cancel returns
-                // an error code.
+                // CancelReport posts a modal dialog to the UI thread when a cancel returns an
+                // error code.
                 Parallel.ForEach(cancel_list, reportID =>
                 {
                     CancelReport(reportID);
@@ -611,12 +611,24 @@ namespace OptionSheets
                         string errorStr = I4Framework.Func.GetResource("CancelOrder.k" + ret, "").ToString();
                         if (errorStr != "")
                         {
-                            TCoreAPI.DialogWindow w_dialog = new TCoreAPI.DialogWindow(false);
-                            w_dialog.Owner = System.Windows.Application.Current.MainWindow;
-                            w_dialog.txtBlock1.Text = errorStr;
-                            w_dialog.btn_no.Visibility = System.Windows.Visibility.Hidden;
-                            w_dialog.btn_ok.Margin = new Thickness(0);
-                            w_dialog.ShowDialog();
+                            this.Dispatcher.BeginInvoke(
+                                System.Windows.Threading.DispatcherPriority.Normal,
+                                (ThreadStart)(() =>
+                                {
+                                    try
+                                    {
+                                        TCoreAPI.DialogWindow w_dialog = new TCoreAPI.DialogWindow(false);
+                                        w_dialog.Owner = System.Windows.Application.Current.MainWindow;
+                                        w_dialog.txtBlock1.Text = errorStr;
+                                        w_dialog.btn_no.Visibility = System.Windows.Visibility.Hidden;
+                                        w_dialog.btn_ok.Margin = new Thickness(0);
+                                        w_dialog.ShowDialog();
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.LOG_ERROR, this, new string[] { e.Message + Environment.NewLine + e.StackTrace });
+                                    }
+                                }));
                         }
                     }
                 }
