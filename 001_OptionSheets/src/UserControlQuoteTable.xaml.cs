@@ -252,9 +252,11 @@ namespace OptionSheets
                     // m_symbol is kept for double-click. With no symbol, the report filter is
                     // refreshed instead.
                     m_symbol = "";
+                    m_side = 0;
                     if (final_symbol != "")
                     {
                         m_symbol = final_symbol;
+                        m_side = sell_buy;
                         if (sell_buy == 1)
                         {
                             MainControl.self.SetBuySymbol(final_symbol);
@@ -677,7 +679,7 @@ namespace OptionSheets
                     {
                         for (int col_idx = 0; col_idx < 50; col_idx++)
                         {
-                            data.SetData(0, "");
+                            data.SetData(col_idx, "");
                         }
                     }
                 }

@@ -712,7 +712,7 @@ namespace OptionSheets
                     {
                         for (int i = 0; i < 50; i++)
                         {
-                            data.SetData(0, "");
+                            data.SetData(i, "");
                         }
                     }
                 }
