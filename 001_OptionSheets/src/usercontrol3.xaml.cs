@@ -433,13 +433,16 @@ namespace OptionSheets
                         string errorMsg = Func.GetResource("CancelOrder.k" + ret, "").ToString();
                         if (errorMsg != "")
                         {
-                            DialogWindow dialogOrder = new DialogWindow(false) { Owner = System.Windows.Application.Current.MainWindow };
-                            dialogOrder.txtBlock1.Text = errorMsg;
+                            Dispatcher.BeginInvoke(new Action(delegate
+                            {
+                                DialogWindow dialogOrder = new DialogWindow(false) { Owner = System.Windows.Application.Current.MainWindow };
+                                dialogOrder.txtBlock1.Text = errorMsg;
 
-                            dialogOrder.btn_no.Visibility = Visibility.Collapsed;
-                            dialogOrder.btn_ok.Margin = new Thickness(0);
+                                dialogOrder.btn_no.Visibility = Visibility.Collapsed;
+                                dialogOrder.btn_ok.Margin = new Thickness(0);
 
-                            dialogOrder.ShowDialog();
+                                dialogOrder.ShowDialog();
+                            }));
                         }
                     }
                 }

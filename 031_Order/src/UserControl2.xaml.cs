@@ -2255,12 +2255,15 @@ namespace Order
                     string errorMsg = Func.GetResource("OrderError.k" + ret, "").ToString();
                     if (errorMsg != "")
                     {
-                        DialogWindow msgWin = new DialogWindow(false);
-                        msgWin.Owner = Application.Current.MainWindow;
-                        msgWin.txtBlock1.Text = errorMsg;
-                        msgWin.btn_no.Visibility = Visibility.Collapsed;
-                        msgWin.btn_ok.Margin = new Thickness(0);
-                        msgWin.ShowDialog();
+                        Dispatcher.BeginInvoke(new Action(delegate
+                        {
+                            DialogWindow msgWin = new DialogWindow(false);
+                            msgWin.Owner = Application.Current.MainWindow;
+                            msgWin.txtBlock1.Text = errorMsg;
+                            msgWin.btn_no.Visibility = Visibility.Collapsed;
+                            msgWin.btn_ok.Margin = new Thickness(0);
+                            msgWin.ShowDialog();
+                        }));
                     }
                 }
             }
