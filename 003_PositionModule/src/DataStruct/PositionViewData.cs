@@ -1591,7 +1591,7 @@ namespace PositionModule.DataStruct
         /// </summary>
         private void OnQuoteData(string symbol, QuoteData quoteData)
         {
-            Task.Run(() =>
+            lock (_updateLock) _updateChain = _updateChain.ContinueWith(_ =>
             {
                 if (symbol != this.Symbol)
                     return;
@@ -1614,7 +1614,7 @@ namespace PositionModule.DataStruct
 
                 GetTradingPriceStyle(quoteData);
                 GetMidPriceStyle(quoteData);
-            });
+            }, TaskScheduler.Default);
         }
 
         /// <summary>
@@ -1623,13 +1623,13 @@ namespace PositionModule.DataStruct
         /// </summary>
         private void OnPosition(Position position, string txid, bool isLast)
         {
-            Task.Run(() =>
+            lock (_updateLock) _updateChain = _updateChain.ContinueWith(_ =>
             {
                 if (position.Key != this.Key)
                     return;
 
                 Update(position);
-            });
+            }, TaskScheduler.Default);
         }
 
         /// <summary>数据更新</summary>
@@ -2010,6 +2010,9 @@ namespace PositionModule.DataStruct
         /// </summary>
         long _midPrice_old = 0;
         long _tradePrice_old = 0;
+        // Quote and position work for this row runs one task at a time, in arrival order.
+        private readonly object _updateLock = new object();
+        private Task _updateChain = Task.FromResult(0);
         string _SortString;
         /// <summary>
         /// SortString is set without raising PropertyChanged, so a bound view does not refresh when
