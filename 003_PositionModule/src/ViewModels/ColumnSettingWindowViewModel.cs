@@ -129,8 +129,8 @@ namespace PositionModule.ViewModels
                 {
                     if (item is DataGridColumnSetting viewDataGridColumnSetting)
                     {
-                        // Removed settings are disposed here, which also happens for all of them
-                        // when Dispose clears the list.
+                        // Removed settings are disposed here; Dispose disposes all of them itself
+                        // because clearing the list reports no removed items.
                         viewDataGridColumnSetting.Dispose();
                     }
                 }
@@ -140,6 +140,10 @@ namespace PositionModule.ViewModels
         public void Dispose()
         {
             dataGrid.ColumnReordered -= DataGrid_ColumnReordered;
+            foreach (var c in defaultIndexMap.Values)
+            {
+                c.Dispose();
+            }
             ItemsSource.Clear();
             ItemsSource.CollectionChanged -= ItemsSource_CollectionChanged;
             eventPlatform.Unsubscribe(OnEventPlatformMessage);
@@ -184,7 +188,7 @@ namespace PositionModule.ViewModels
                 return;
             }
 
-            var dictory = new Dictionary<int, DataGridColumnSave>();
+            var dictory = new SortedDictionary<int, DataGridColumnSave>();
 
             var columnSaves = Utility.DeserializableFromJson<DataGridColumnSave[]>(jsonStr);
             foreach (var columnSave in columnSaves)
@@ -195,12 +199,11 @@ namespace PositionModule.ViewModels
             }
 
             // Settings are applied in ascending display index so each column moves into its slot
-            // in order; indexes at or beyond the entry count are skipped.
-            for (int i = 0; i < dictory.Count; i++)
+            // in order.
+            foreach (var columnSave in dictory.Values)
             {
-                if (dictory.ContainsKey(i))
                 {
-                    ApplyDataGridColumnSetting(dictory[i]);
+                    ApplyDataGridColumnSetting(columnSave);
                 }
             }
         }

@@ -100,6 +100,10 @@ namespace FuturesMarketGrid.Model
         public void Dispose()
         {
             dataGrid.ColumnReordered -= DataGrid_ColumnReordered;
+            foreach (var item in defaultIndexMap.Values)
+            {
+                item.Dispose();
+            }
             ItemsSource.Clear();
             ItemsSource.CollectionChanged -= ItemsSource_CollectionChanged;
         }
