@@ -66,13 +66,13 @@ namespace PositionModule.Views
                 // Rows flagged IsTopMost always sort ahead of every other row, in either
                 // direction, so they stay pinned at the top.
                 if (tempX.IsTopMost)
-                    return -1;
+                    return tempY.IsTopMost ? 0 : -1;
                 if (tempY.IsTopMost)
                     return 1;
                 // A null cell sorts ahead of a non-null one in both directions, because this check
                 // ignores _direction.
                 if (tempX[_colName] == null)
-                    return -1;
+                    return tempY[_colName] == null ? 0 : -1;
                 if (tempY[_colName] == null)
                     return 1;
                 string strX = tempX[_colName].ToString();
@@ -468,7 +468,14 @@ namespace PositionModule.Views
             if (saveFileDialog.ShowDialog() == true)
             {
                 // The file is written as UTF-8 so that localised headers survive.
-                File.WriteAllText(saveFileDialog.FileName, strBuilder.ToString(), System.Text.Encoding.UTF8);
+                try
+                {
+                    File.WriteAllText(saveFileDialog.FileName, strBuilder.ToString(), System.Text.Encoding.UTF8);
+                }
+                catch (Exception ee)
+                {
+                    CommonLogs.Error(ee.Message + Environment.NewLine + ee.StackTrace);
+                }
             }
         }
 

@@ -222,16 +222,23 @@ namespace ReportModule.Views
             if (sfd.ShowDialog() != true)
                 return;
 
-            FileStream fs = new FileStream(sfd.FileName, FileMode.Create, FileAccess.ReadWrite);
-            //BOM UTF8 編碼
-            StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
-
-            sw.WriteLine(title);
-            for (int Idx = 0; Idx < datalist.Count; Idx++)
+            try
             {
-                sw.WriteLine(datalist[Idx]);
+                FileStream fs = new FileStream(sfd.FileName, FileMode.Create, FileAccess.ReadWrite);
+                //BOM UTF8 編碼
+                StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
+
+                sw.WriteLine(title);
+                for (int Idx = 0; Idx < datalist.Count; Idx++)
+                {
+                    sw.WriteLine(datalist[Idx]);
+                }
+                sw.Close();
             }
-            sw.Close();
+            catch (Exception ex)
+            {
+                Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + System.Environment.NewLine + ex.StackTrace);
+            }
         }
 
         //匯出後量報表時需使用下列函式修正欄位顯示
