@@ -361,7 +361,11 @@ namespace PositionMonitor.DataModels
         public decimal OpenPrice
         {
             get { return _openPrice; }
-            set { SetProperty(ref _openPrice, value); }
+            set
+            {
+                SetProperty(ref _openPrice, value);
+                RaisePropertyChanged(nameof(OpenPriceString));
+            }
         }
 
         /// <summary>
@@ -441,14 +445,22 @@ namespace PositionMonitor.DataModels
         public int SumLongQty
         {
             get { return _sumLognQty; }
-            set { SetProperty(ref _sumLognQty, value); }
+            set
+            {
+                SetProperty(ref _sumLognQty, value);
+                RaisePropertyChanged(nameof(QtyString));
+            }
         }
 
         private int _sumShortQty;
         public int SumShortQty
         {
             get { return _sumShortQty; }
-            set { SetProperty(ref _sumShortQty, value); }
+            set
+            {
+                SetProperty(ref _sumShortQty, value);
+                RaisePropertyChanged(nameof(QtyString));
+            }
         }
 
         private int _todayLongQty;

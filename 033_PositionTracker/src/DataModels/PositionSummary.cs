@@ -749,7 +749,7 @@ namespace PositionTracker.DataModels
 
         public int Quantity { get => this._quantity; set { this.SetProperty(ref this._quantity, value); this.RaisePropertyChanged("QtyString"); } }
 
-        public decimal OpenPrice { get { return this._openPrice; } set { SetProperty(ref this._openPrice, value); } }
+        public decimal OpenPrice { get { return this._openPrice; } set { SetProperty(ref this._openPrice, value); this.RaisePropertyChanged("OpenPriceString"); } }
 
         /// <summary>
         /// Group rows always show "-" for prices, and a zero price also shows "-". The "N" format
