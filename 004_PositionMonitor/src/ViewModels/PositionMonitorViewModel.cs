@@ -111,7 +111,7 @@ namespace PositionMonitor.ViewModels
                         }));
                     }
                 }
-                if (view.RowDataGrid.ItemsSource != null)
+                if (view.Dispatcher.Invoke(() => view.RowDataGrid.ItemsSource != null))
                 {
                     view.Dispatcher.BeginInvoke(DispatcherPriority.Background, new ThreadStart(() =>
                     {
@@ -310,10 +310,10 @@ namespace PositionMonitor.ViewModels
 
                 if (_isShowMonth)
                 {
-                    // This indexes _mapMonList without a ContainsKey check. It throws when month
-                    // display is on but the section has no months, although the row lists above
-                    // were built under that check.
-                    colNames = _mapMonList[_strSection].ToList();
+                    // A section with no months gives no month columns, matching the row lists
+                    // built above under the same check.
+                    if (_mapMonList.ContainsKey(_strSection))
+                        colNames = _mapMonList[_strSection].ToList();
                 }
                 else
                 {
