@@ -48,7 +48,7 @@ namespace PositionMonitor.Views
         private IEventPlatform eventPlatform;
         private IEventPlatform eventPlatformPositionService;
         private IEventPlatform eventPlatformFilterAccount;
-        private static bool _FirstLoaded = false;
+        private bool _FirstLoaded = false;
 
         #endregion
 
@@ -224,8 +224,8 @@ namespace PositionMonitor.Views
                             else
                             {
                                 // On the first message, item 0 becomes this view's symbol and the
-                                // remaining items open as extra tabs. _FirstLoaded is static, so
-                                // it is shared by every instance of this view.
+                                // remaining items open as extra tabs. _FirstLoaded belongs to
+                                // this instance only.
                                 if (objSub1.Args is List<ClassTypeInfo> argList)
                                 {
                                     _FirstLoaded = true;
@@ -1356,6 +1356,8 @@ namespace PositionMonitor.Views
                     {
                         if (Values[i] == "0")
                             item.Height = new GridLength(0);
+                        else if (item.Height.Value == 0)
+                            item.Height = new GridLength(22);
                     }
                 }
             }
