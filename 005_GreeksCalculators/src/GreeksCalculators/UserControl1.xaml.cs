@@ -670,7 +670,7 @@ namespace GreeksCalculators
                                 TCQuoteWrapperAPILib.QuoteDataOption quoteDataOption2 = (TCQuoteWrapperAPILib.QuoteDataOption)QuoteData;
                                 if (quoteDataOption2.Symbol != requestData.strSymbol)
                                 {
-                                    UnSubQuote(requestData.strSymbol, 1);
+                                    UnSubQuote(quoteDataOption2.Symbol, 1);
                                     break;
                                 }
 
@@ -1106,7 +1106,7 @@ namespace GreeksCalculators
                         param2 = str[1];
                         param3 = str[2];
                         param4 = str[3];
-                        param5 = strPath.Replace(str[0] + "|" + str[1] + "|" + str[2] + "|" + str[3] + "|", "");
+                        param5 = strPath.Replace(str[0] + "." + str[1] + "." + str[2] + "." + str[3] + ".", "");
                     }
                     else if (count == 5)
                     {
@@ -1185,14 +1185,15 @@ namespace GreeksCalculators
                         dic_StrikePrice2Symbol[strstrval] = strsym;
                     }
 
+                    list_StrikePrice.Clear();
                     foreach (string ss in dic_StrikePrice.Keys.ToList())
                     {
                         list_StrikePrice.Add(ss);
                     }
 
-                    // This is a string sort, so the order follows the text of the strike, not its
-                    // numeric value.
-                    list_StrikePrice.Sort();
+                    // Strikes are ordered by numeric value when both parse as numbers, and by
+                    // text otherwise.
+                    list_StrikePrice.Sort(CompareStrike);
                 }
                 catch (Exception ex)
                 {
@@ -1207,6 +1208,14 @@ namespace GreeksCalculators
                 Func.SystemLogger(Define.LogStatus.Exception, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
 
+        }
+
+        private static int CompareStrike(string a, string b)
+        {
+            decimal da, db;
+            if (decimal.TryParse(a, out da) && decimal.TryParse(b, out db))
+                return da.CompareTo(db);
+            return string.CompareOrdinal(a, b);
         }
 
         /// <summary>
@@ -1260,7 +1269,10 @@ namespace GreeksCalculators
 
                 // The request is sent before the results are blanked. A reply arrives through
                 // OnSetTopic and fills them in again.
+                strjobjparam = "";
                 SetCustomGreeksSetting(0);
+                if (strjobjparam == "")
+                    return;
 
                 string empty = "--";
                 // "--" marks results as pending until the reply arrives.
@@ -1349,7 +1361,7 @@ namespace GreeksCalculators
 
                 string param = jobjPara.ToString(Formatting.None);
                 QuoteAdvAPI.SetCustomGreeksSetting(param);
-                // strjobjparam keeps the last JSON payload that was sent.
+                // strjobjparam keeps the JSON payload of the latest send.
                 strjobjparam = param;
                 Func.SystemLogger(Define.LogStatus.Log, this, "SetCustomGreeksSetting jobjparam = " + param);
 

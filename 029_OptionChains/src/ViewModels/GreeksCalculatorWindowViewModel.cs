@@ -462,7 +462,7 @@ namespace OptionChains.ViewModels
             }
             list_StrikePrice.Clear();
             list_StrikePrice.AddRange(dic_StrikePrice2Symbol.Keys);
-            list_StrikePrice.Sort();
+            list_StrikePrice.Sort((a, b) => decimal.TryParse(a, out decimal da) && decimal.TryParse(b, out decimal db) ? da.CompareTo(db) : string.CompareOrdinal(a, b));
         }
 
         private void UnSubQuotes()
