@@ -109,10 +109,12 @@ namespace TCoreService
                                                 // before it is hidden, so the unlock branch can put
                                                 // it back. A window that was already hidden is
                                                 // stored as hidden and stays hidden after unlock. A
-                                                // repeated lock message overwrites the entry with
-                                                // Hidden, so a second lock before an unlock loses
-                                                // the visibility from before the first lock.
-                                                dict_win_state[window] = window.Visibility;
+                                                // repeated lock message keeps the entry saved by
+                                                // the first lock until an unlock restores it.
+                                                if (!dict_win_state.ContainsKey(window))
+                                                {
+                                                    dict_win_state[window] = window.Visibility;
+                                                }
                                                 window.IsEnabled = false;
                                                 window.Visibility = Visibility.Hidden;
                                             }
@@ -167,12 +169,13 @@ namespace TCoreService
                                                 // Only windows recorded at lock time get their
                                                 // visibility restored. Windows opened while locked
                                                 // are re-enabled but keep whatever visibility they
-                                                // have. Entries are never removed from the
-                                                // dictionary, so closed windows stay referenced
+                                                // have. Entries are removed once restored, but
+                                                // windows closed while locked stay referenced
                                                 // here.
                                                 if (dict_win_state.ContainsKey(window))
                                                 {
                                                     window.Visibility = dict_win_state[window];
+                                                    dict_win_state.Remove(window);
                                                 }
                                             }
                                             catch (Exception ex)
