@@ -419,7 +419,15 @@ namespace CommonControl
                     {
                         // Only the horizontal position is checked against the combined working
                         // area; top is restored unchanged in both branches.
-                        if (left>=workingArea_left && left < workingArea_right)
+                        double scaleX = 1.0;
+                        PresentationSource source = PresentationSource.FromVisual(Application.Current.MainWindow);
+                        if (source != null && source.CompositionTarget != null)
+                        {
+                            scaleX = source.CompositionTarget.TransformFromDevice.M11;
+                        }
+                        double areaLeft = workingArea_left * scaleX;
+                        double areaRight = workingArea_right * scaleX;
+                        if (left>=areaLeft && left < areaRight)
                         {
                             Application.Current.MainWindow.Left = left;
                             Application.Current.MainWindow.Top = top;
@@ -427,15 +435,15 @@ namespace CommonControl
                         }
                         else
                         {
-                            if (left < workingArea_left)
+                            if (left < areaLeft)
                             {
-                                Application.Current.MainWindow.Left = workingArea_left;
+                                Application.Current.MainWindow.Left = areaLeft;
                             }
-                            else if (left >= workingArea_right)
+                            else if (left >= areaRight)
                             {
                                 // Puts the window's right edge on the rightmost working-area edge.
                                 // Example: right 3840, ActualWidth 1200 gives Left 2640.
-                                Application.Current.MainWindow.Left = workingArea_right-Application.Current.MainWindow.ActualWidth;
+                                Application.Current.MainWindow.Left = areaRight-Application.Current.MainWindow.ActualWidth;
                             }
                             
                             Application.Current.MainWindow.Top = top;
