@@ -480,7 +480,10 @@ namespace OptionSkew.ViewModels
                 // entry once TimeToUnSub has passed since it was created.
                 SubscribeInfo objInfo = new SubscribeInfo();
                 objInfo.Symbol = strTCoreSymbol;
-                m_arrSubscribeInfo.Add(objInfo);
+                lock (m_mapSubQuoteInfo)
+                {
+                    m_arrSubscribeInfo.Add(objInfo);
+                }
             }
             catch (Exception ex)
             {
@@ -550,6 +553,9 @@ namespace OptionSkew.ViewModels
                 // Pending entries in m_arrSubscribeInfo are not processed after this point. Close
                 // releases everything directly below instead.
                 m_bIsExitThreadMonitorSubscribe = true;
+                m_objQuoteAPI.OnQuoteData -= QuoteService_OnQuoteData;
+                m_objQuoteAPI.OnUserDefineData -= QuoteService_OnUserDefineData;
+                m_objQuoteAPI.OnGreeksData -= QuoteService_OnGreeksData;
                 lock (m_mapSubQuoteInfo)
                 {
                     // Iterates over a snapshot because UnsubSymbol removes entries from the map.
@@ -605,6 +611,8 @@ namespace OptionSkew.ViewModels
                 UpdateOptionTypeIndexItemName();
                 CheckStockSplit(objInfo.SymbolInfoHashSet);
                 m_mapStrikeSuffix.Clear();
+                string strOldUnderlyingSymbol = m_strUnderlyingSymbol;
+                m_strUnderlyingSymbol = null;
 
                 foreach (SymbolInfoBase objTemp in objInfo.SymbolInfoHashSet)
                 {
@@ -648,14 +656,14 @@ namespace OptionSkew.ViewModels
                 m_objSubUserDefine.SetData("Symbol", strTCoreUserDefineSymbol);
                 m_objSubUserDefine.SetData("ExtParam", strTCoreUserDefineExt);
                 WriteLog(string.Format("Initial() : UnderlyingSymbol:{0}, UserDefineSymbol:{1}, ExtParam:{2}", m_strUnderlyingSymbol, strTCoreUserDefineSymbol, strTCoreUserDefineExt), false);
-                // Releases one reference on each of the four keys before SubSymbol adds one back,
-                // so re-initialising the same underlying does not stack counts. Each entry
+                // Releases one reference on each of the previous underlying's four keys before
+                // SubSymbol adds one for the current one, so re-initialising does not stack counts. Each entry
                 // releases the symbol it stored, which for ".1" is the previous user-define
                 // symbol.
-                UnsubSymbol(string.Format("{0}.0", m_strUnderlyingSymbol));
-                UnsubSymbol(string.Format("{0}.1", m_strUnderlyingSymbol));
-                UnsubSymbol(string.Format("{0}.2", m_strUnderlyingSymbol));
-                UnsubSymbol(string.Format("{0}.3", m_strUnderlyingSymbol));
+                UnsubSymbol(string.Format("{0}.0", strOldUnderlyingSymbol));
+                UnsubSymbol(string.Format("{0}.1", strOldUnderlyingSymbol));
+                UnsubSymbol(string.Format("{0}.2", strOldUnderlyingSymbol));
+                UnsubSymbol(string.Format("{0}.3", strOldUnderlyingSymbol));
                 SubSymbol();
             }
             catch (Exception ex)
@@ -807,33 +815,36 @@ namespace OptionSkew.ViewModels
             {
                 // Option greeks are keyed by their bare symbol, which matches the key used by
                 // SubGreeks. Only symbols containing ".O." are cached.
-                if (m_mapSubQuoteInfo.ContainsKey(quoteData.Symbol))
+                lock (m_mapSubQuoteInfo)
                 {
-                    if (quoteData.Symbol.Contains(".O."))
+                    if (m_mapSubQuoteInfo.ContainsKey(quoteData.Symbol))
                     {
-                        if (!Global.g_mapGreeksInfo.ContainsKey(quoteData.Symbol))
+                        if (quoteData.Symbol.Contains(".O."))
                         {
-                            Global.g_mapGreeksInfo.Add(quoteData.Symbol, new GreeksInfo());
-                        }
+                            if (!Global.g_mapGreeksInfo.ContainsKey(quoteData.Symbol))
+                            {
+                                Global.g_mapGreeksInfo.Add(quoteData.Symbol, new GreeksInfo());
+                            }
 
-                        GreeksInfo objInfo = Global.g_mapGreeksInfo[quoteData.Symbol];
-                        objInfo.Delta = quoteData.DeltaString;
-                        objInfo.Theta = quoteData.ThetaString;
-                        objInfo.CPIV = quoteData.CPIVString;
-                        objInfo.Symbol = quoteData.Symbol;
+                            GreeksInfo objInfo = Global.g_mapGreeksInfo[quoteData.Symbol];
+                            objInfo.Delta = quoteData.DeltaString;
+                            objInfo.Theta = quoteData.ThetaString;
+                            objInfo.CPIV = quoteData.CPIVString;
+                            objInfo.Symbol = quoteData.Symbol;
+                        }
                     }
-                }
-                else if (m_strUnderlyingSymbol_F == quoteData.Symbol && quoteData.GreeksType == "Volatility") //標的物的波動度
-                {
-                    if (quoteData.Volatility != long.MinValue)
+                    else if (m_strUnderlyingSymbol_F == quoteData.Symbol && quoteData.GreeksType == "Volatility") //標的物的波動度
                     {
-                        // Volatility arrives scaled by 1e8. For example, 2,345,000,000 /
-                        // 100,000,000 = 23.45, shown as "23.45".
-                        VariousValueForLine = (decimal)quoteData.Volatility / (decimal)100000000.0;
-                        IV = VariousValueForLine.ToString("#.##");
+                        if (quoteData.Volatility != long.MinValue)
+                        {
+                            // Volatility arrives scaled by 1e8. For example, 2,345,000,000 /
+                            // 100,000,000 = 23.45, shown as "23.45".
+                            VariousValueForLine = (decimal)quoteData.Volatility / (decimal)100000000.0;
+                            IV = VariousValueForLine.ToString("#.##");
+                        }
+                        else
+                            IV = quoteData.VolatilityString;
                     }
-                    else
-                        IV = quoteData.VolatilityString;
                 }
             }
             catch (Exception ex)
