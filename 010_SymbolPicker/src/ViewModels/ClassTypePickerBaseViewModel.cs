@@ -50,8 +50,11 @@ namespace SymbolPicker.ViewModels
                 list[i].ParentViewModel = this;
             }
 
-            ItemsSource.Clear();
-            ItemsSource.AddRange(list);
+            lock (uiThreadLockObject)
+            {
+                ItemsSource.Clear();
+                ItemsSource.AddRange(list);
+            }
             IsLoading = false;
             IsReady = true;
         }
