@@ -44,7 +44,7 @@ namespace SymbolPicker.ViewModels
         /// </summary>
         static Dictionary<string, Dictionary<string, WeakReference<Tuple<List<Month2DArrayViewItemModel>, List<DataStruct.StrikeItem>, List<Month2DArrayViewItemModel>>>>> WeakReferenceDictionary { get; } = new Dictionary<string, Dictionary<string, WeakReference<Tuple<List<Month2DArrayViewItemModel>, List<DataStruct.StrikeItem>, List<Month2DArrayViewItemModel>>>>>();
 
-        ReaderWriterLockSlim readerWriterLockSlim = new ReaderWriterLockSlim();
+        static ReaderWriterLockSlim readerWriterLockSlim = new ReaderWriterLockSlim();
 
         protected override void InitializeItemsSource()
         {
@@ -66,7 +66,7 @@ namespace SymbolPicker.ViewModels
             Tuple<List<Month2DArrayViewItemModel>, List<DataStruct.StrikeItem>, List<Month2DArrayViewItemModel>> current = null;
             try
             {
-                readerWriterLockSlim.EnterReadLock();
+                readerWriterLockSlim.EnterWriteLock();
                 if (!WeakReferenceDictionary.ContainsKey(ClassInfo.ExchangeInfo.Code))
                 {
                     WeakReferenceDictionary.Add(ClassInfo.ExchangeInfo.Code, new Dictionary<string, WeakReference<Tuple<List<Month2DArrayViewItemModel>, List<DataStruct.StrikeItem>, List<Month2DArrayViewItemModel>>>>());
@@ -81,7 +81,7 @@ namespace SymbolPicker.ViewModels
             }
             finally
             {
-                readerWriterLockSlim.ExitReadLock();
+                readerWriterLockSlim.ExitWriteLock();
             }
 
 
