@@ -50,9 +50,9 @@ namespace SymbolPicker.ViewModels
         {
             IsReady = false;
             // The grids are emptied first, so a null ClassInfo leaves them empty.
-            CallItemsSource.Clear();
-            StrikeItemsSource.Clear();
-            PutItemsSource.Clear();
+            lock (callUiThreadLockObject) CallItemsSource.Clear();
+            lock (strikeUiThreadLockObject) StrikeItemsSource.Clear();
+            lock (putUiThreadLockObject) PutItemsSource.Clear();
 
             if (ClassInfo == null)
             {
@@ -333,9 +333,9 @@ namespace SymbolPicker.ViewModels
 
             }
 
-            CallItemsSource.AddRange(tuple.Item1);
-            StrikeItemsSource.AddRange(tuple.Item2);
-            PutItemsSource.AddRange(tuple.Item3);
+            lock (callUiThreadLockObject) CallItemsSource.AddRange(tuple.Item1);
+            lock (strikeUiThreadLockObject) StrikeItemsSource.AddRange(tuple.Item2);
+            lock (putUiThreadLockObject) PutItemsSource.AddRange(tuple.Item3);
 
             IsLoading = false;
             IsReady = true;

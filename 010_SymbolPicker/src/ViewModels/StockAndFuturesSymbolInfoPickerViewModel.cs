@@ -80,14 +80,20 @@ namespace SymbolPicker.ViewModels
         protected override void InitializeItemsSource()
         {
             IsReady = false;
-            this.ItemsSource.Clear();
+            lock (this.uiThreadLockObject)
+            {
+                this.ItemsSource.Clear();
+            }
 
             if (ClassInfo == null)
             {
                 return;
             }
             IsLoading = true;
-            this.ItemsSource.AddRange(ClassInfo.SymbolInfoHashSet);
+            lock (this.uiThreadLockObject)
+            {
+                this.ItemsSource.AddRange(ClassInfo.SymbolInfoHashSet);
+            }
             IsLoading = false;
             IsReady = true;
         }
