@@ -420,8 +420,9 @@ namespace SymbolPicker.Views
                 StrategyItem item = dataGrid_strategy.SelectedItem as StrategyItem;
                 int index = strategyItems.IndexOf(item);
 
-                // The last row cannot move down.
-                if (index < strategyItems.Count - 1)
+                // The last row cannot move down, and an item not in the list (index -1) is skipped
+                // too.
+                if (index >= 0 && index < strategyItems.Count - 1)
                 {
                     strategyItems.Move(index, index + 1);
                 }
