@@ -197,10 +197,10 @@ namespace TCoreQuoteService
             if (AtmC1_RefPrice > 0 && AtmP1_RefPrice > 0 && AtmC2_RefPrice > 0 && AtmP2_RefPrice > 0)
             {
 
-                // Picks the pair whose call and put prices are further apart, and a tie goes to
+                // Picks the pair whose call and put prices are closer together, and a tie goes to
                 // pair 1. Example: C1 5, P1 3 (gap 2) against C2 4, P2 3.5 (gap 0.5) returns
-                // AtmC1_Symbol.
-                if (Math.Abs(AtmC1_RefPrice - AtmP1_RefPrice) >= Math.Abs(AtmC2_RefPrice - AtmP2_RefPrice))
+                // AtmC2_Symbol.
+                if (Math.Abs(AtmC1_RefPrice - AtmP1_RefPrice) <= Math.Abs(AtmC2_RefPrice - AtmP2_RefPrice))
                     strATM = AtmC1_Symbol;
                 else
                     strATM = AtmC2_Symbol;
@@ -212,12 +212,12 @@ namespace TCoreQuoteService
 
     /// <summary>
     /// Keeps one quote service per channel name. The map is static, so every factory instance
-    /// shares it, while each instance has its own lock.
+    /// shares it, along with a single shared lock.
     /// </summary>
     public class TCoreQuoteServiceFactory : IQuoteServiceFactory
     {
         private static Dictionary<string, IQuoteService> _mapBackGroundServices = new Dictionary<string, IQuoteService>();
-        private ReaderWriterLock _osfLock = new ReaderWriterLock();
+        private static ReaderWriterLock _osfLock = new ReaderWriterLock();
 
         public IQuoteService FetchQuoteService<T>(string channel) where T : IQuoteService
         {
@@ -248,15 +248,15 @@ namespace TCoreQuoteService
                     IQuoteService service = (IQuoteService)typeof(T).GetConstructor(new Type[] { }).Invoke(new object[] { });
                     _mapBackGroundServices.Add(channel, service);
                 }
+
+                // Read while the writer lock is held. This class only ever adds entries and never
+                // removes them.
+                return _mapBackGroundServices[channel];
             }
             finally
             {
                 _osfLock.ReleaseWriterLock();
             }
-
-            // Read after the lock is released. This class only ever adds entries and never removes
-            // them.
-            return _mapBackGroundServices[channel];
         }
 
         public IQuoteService FetchQuoteService(string service)
