@@ -117,9 +117,9 @@ namespace TCoreQuoteService
                                         // The lookup runs inside UseReadLock, and
                                         // ReaderWriterLockSlim will not upgrade a read lock to a
                                         // write lock, so the read lock is released before
-                                        // EnterWriteLock. From here on the lambda no longer holds
-                                        // the read lock, and UseReadLock's finally only exits it
-                                        // when IsReadLockHeld is still true.
+                                        // EnterWriteLock. The read lock is taken again once the
+                                        // write lock is released, and UseReadLock's finally only
+                                        // exits it when IsReadLockHeld is still true.
                                         readerWriterLockSlim.ExitReadLock();
                                     }
                                     readerWriterLockSlim.EnterWriteLock();
@@ -138,6 +138,7 @@ namespace TCoreQuoteService
                                     // that case ExitWriteLock throws; that throw reaches the outer
                                     // catch and ends the page early.
                                     readerWriterLockSlim.ExitWriteLock();
+                                    readerWriterLockSlim.EnterReadLock();
                                 }
                             }
                         }
@@ -555,6 +556,8 @@ namespace TCoreQuoteService
             // requests can both reach here. The ContainsKey checks then keep the work from being
             // repeated.
             _QryPrtByRefLock.AcquireWriterLock(Timeout.Infinite);
+            try
+            {
             if (!_dctSubQuotePrtRef.ContainsKey(underlying))
             {
                 strikesByKey = new Dictionary<string, List<decimal>>();
@@ -578,12 +581,16 @@ namespace TCoreQuoteService
                 foreach (var strike in strikeList)
                 {
                     // decimal.Parse throws on a non-numeric strike, and the writer lock is then
-                    // never released.
+                    // released by the finally block.
                     strikes.Add(decimal.Parse(strike));
                 }
                 strikesByKey[parityKey] = strikes;
             }
-            _QryPrtByRefLock.ReleaseWriterLock();
+            }
+            finally
+            {
+                _QryPrtByRefLock.ReleaseWriterLock();
+            }
 
             // The subscription is made after the lock is released, so quote callbacks can take the
             // lock without deadlocking.
