@@ -449,9 +449,9 @@ namespace TCoreQuoteService
                                 string new_qry_prt = atm.UpdateQuote(atm_symbol, dec_Ref_Price);
                                 if (!Utility.IsNullOrEmpty(new_qry_prt))
                                 {
-                                    atm_symbol = atm.OrgSymbol;
-                                    _dctQryPrtSym[atm_symbol] = new_qry_prt;
-                                    UpdateQryPrtByRef(atm_symbol, new_qry_prt);
+                                    string org_par = atm.OrgSymbol;
+                                    _dctQryPrtSym[org_par] = new_qry_prt;
+                                    UpdateQryPrtByRef(org_par, new_qry_prt);
                                 }
                             }
                         }
