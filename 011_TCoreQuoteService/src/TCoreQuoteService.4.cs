@@ -332,7 +332,7 @@ namespace TCoreQuoteService
                             flag = true;
                         }
                     }
-                    else if (TCoreAPI.Util.GetInstrumentInfo(symbolkey).Denominator != null)
+                    if (TCoreAPI.Util.GetInstrumentInfo(symbolkey).Denominator != null)
                     {
                         decimal dr;
                         decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(symbolkey).Denominator, out dr);
