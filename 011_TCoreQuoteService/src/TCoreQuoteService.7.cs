@@ -88,10 +88,12 @@ namespace TCoreQuoteService
       {
         try
         {
-          // This runs before the Int64.MinValue checks further down. A missing straddle therefore
-          // gets multiplied too and will no longer match the "-" sentinel.
-          q.Straddle = q.Straddle * q.StraddleWeight;
-          q.YStraddle = q.YStraddle * q.StraddleWeight;
+          // This runs before the Int64.MinValue checks further down. A missing straddle is therefore
+          // left unmultiplied so it still matches the "-" sentinel.
+          if (q.Straddle != Int64.MinValue)
+            q.Straddle = q.Straddle * q.StraddleWeight;
+          if (q.YStraddle != Int64.MinValue)
+            q.YStraddle = q.YStraddle * q.StraddleWeight;
         }
         catch (Exception ex)
         {
