@@ -84,9 +84,9 @@ namespace TCoreQuoteService
                 string[] oCTArray = instrumentInfo.NewFormatOCT.Contains("|") ? instrumentInfo.NewFormatOCT.Split('|') : new string[] { instrumentInfo.NewFormatOCT };
                 for (int q = 0; q < oCTArray.Length; q++)
                 {
-                    if (instrumentInfo.NewFormatOCT.Contains(":"))
+                    if (oCTArray[q].Contains(":"))
                     {
-                        string[] oCTContent = instrumentInfo.NewFormatOCT.Split(':');
+                        string[] oCTContent = oCTArray[q].Split(':');
                         if (int.TryParse(oCTContent[1], out int dayOfWeek))
                         {
                             // Day number 7 is mapped to 0, which is DayOfWeek.Sunday.
