@@ -54,7 +54,10 @@ namespace ReadINI
                         string name = arr[0].Trim();
                         string value = arr[1].Trim();
                         if (name == "BrokerName")
-                            dict_BrokerList[key] = value;
+                        {
+                            if (dict_BrokerList.ContainsKey(key))
+                                dict_BrokerList[key] = value;
+                        }
                         else if (name == "SessionKey")
                         {
                             string[] arr_value = value.Split('|');
