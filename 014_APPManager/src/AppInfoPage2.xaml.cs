@@ -432,6 +432,12 @@ namespace APPManager
                             
                         }
                     }
+                    // The block still open after the last line is saved as well, even when the
+                    // message ends with a line break or blank lines.
+                    if (versionCurr != "")
+                    {
+                        dict_updateInfo[versionCurr] = content;
+                    }
                 }
                 // The "show all" control is only shown when there is more than one version entry.
                 if(dict_updateInfo.Count > 1)
