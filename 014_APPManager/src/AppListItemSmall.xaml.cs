@@ -123,6 +123,7 @@ namespace APPManager {
             this.Loaded += new RoutedEventHandler(AppListItemSmall_Loaded);
 
             if (File.Exists(MainContent.AppFilesPath + appid + "\\AppInfo.xml")) {
+				bool infoRead = false;
 				try {
                     try {
                         string appInfoFilePath = MainContent.AppFilesPath + appid + "\\AppInfo.xml";
@@ -179,6 +180,7 @@ namespace APPManager {
 
                         ExeFileName = MainContent.AppFilesPath + appid + "\\" + AppInfoMap["APPDIR"] + "\\" + AppInfoMap["APPEXE"];
                         appWorkingPath = MainContent.AppFilesPath + appId + "\\" + AppInfoMap["APPDIR"] + "\\";
+                        infoRead = true;
                         IconFileName = MainContent.AppFilesPath + appid + "\\AppImg.ico";
                         // Drag and drop is allowed only once the app is installed.
                         dragDropEffect = DragDropEffects.Copy;
@@ -295,23 +297,26 @@ namespace APPManager {
 						}
 					}
 				} catch (Exception ex) {
-					this.btn_install.Visibility = Visibility.Visible;
-					this.btn_update.Visibility = Visibility.Hidden;
-					this.btn_delete.Visibility = Visibility.Hidden;
-					this.border_new.Visibility = Visibility.Hidden;
 					Func.SystemLogger(LogStatus.ERROR, this, ex.Message + System.Environment.NewLine + ex.StackTrace);
-					Func.SystemLogger(LogStatus.DEBUG, this, "讀取AppInfo.xml發生錯誤，移除App " + appId);
-					// The install is retried only when the folder was actually deleted.
-					bool deleteResult = MainContent.DeleteDirectory(MainContent.AppFilesPath + appId, this);
-                    appVersion = "";
-                    appTimeStamp = "";
-                    StartDownloadImage(true);
-					if (deleteResult) {
-						Func.SystemLogger(LogStatus.DEBUG, this, "App移除完畢，自動下載App " + appid);
-						if (MainContent.ShowApps == "0") {
-							MainContent.self.ReDownloadErrorApp(appId);
-						} else {
-							DoUpdate(null, 1);
+					// An install whose info was read stays; only an unreadable one is removed.
+					if (!infoRead) {
+						this.btn_install.Visibility = Visibility.Visible;
+						this.btn_update.Visibility = Visibility.Hidden;
+						this.btn_delete.Visibility = Visibility.Hidden;
+						this.border_new.Visibility = Visibility.Hidden;
+						Func.SystemLogger(LogStatus.DEBUG, this, "讀取AppInfo.xml發生錯誤，移除App " + appId);
+						// The install is retried only when the folder was actually deleted.
+						bool deleteResult = MainContent.DeleteDirectory(MainContent.AppFilesPath + appId, this);
+                        appVersion = "";
+                        appTimeStamp = "";
+                        StartDownloadImage(true);
+						if (deleteResult) {
+							Func.SystemLogger(LogStatus.DEBUG, this, "App移除完畢，自動下載App " + appid);
+							if (MainContent.ShowApps == "0") {
+								MainContent.self.ReDownloadErrorApp(appId);
+							} else {
+								DoUpdate(null, 1);
+							}
 						}
 					}
 				}

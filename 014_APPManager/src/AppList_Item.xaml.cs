@@ -82,6 +82,7 @@ namespace APPManager
             // installed, with empty version and timestamp.
             if (System.IO.File.Exists(MainContent.AppFilesPath + appid + "\\AppInfo.xml"))
             {
+                bool infoRead = false;
                 try
                 {
                     Func.SystemLogger(LogStatus.Debug, this, "[AppListItem] GetAppInfoMap 1 " + appId);
@@ -112,6 +113,7 @@ namespace APPManager
                         // "...A1\bin\x.exe".
                         ExeFileName = MainContent.AppFilesPath + appid + "\\" + appInfo["APPDIR"] + "\\" + appInfo["APPEXE"];
                         appWorkingPath = MainContent.AppFilesPath + appid + "\\" + appInfo["APPDIR"] + "\\";
+                        infoRead = true;
                         IconFileName = MainContent.AppFilesPath + appid + "\\AppImg.ico";
                         // Only installed apps get a Copy drag effect. The default stays None.
                         this.dragDropEffect = DragDropEffects.Copy;
@@ -146,10 +148,13 @@ namespace APPManager
                     Func.SystemLogger(LogStatus.Exception, this, exp.Message + System.Environment.NewLine + exp.StackTrace);
                     // An unreadable install is removed and its version cleared, so the tile falls
                     // back to the not-installed state.
-                    MainContent.DeleteDirectory(MainContent.AppFilesPath + appid, this);
-                    appVersion = "";
-                    appTimeStamp = "";
-                    StartLoadImage();
+                    if (!infoRead)
+                    {
+                        MainContent.DeleteDirectory(MainContent.AppFilesPath + appid, this);
+                        appVersion = "";
+                        appTimeStamp = "";
+                        StartLoadImage();
+                    }
                 }
             }
             else
