@@ -34,6 +34,7 @@ namespace APPManager
         bool isDragging = false;
 
         bool updateAll_applayout = false;
+        string updateAll_layoutName = "";
         public AppList()
         {
             InitializeComponent();
@@ -268,7 +269,7 @@ namespace APPManager
                         // the next layout app. Otherwise the shared update queue is drained.
                         if (updateAll_applayout == true)
                         {
-                            CheckIfAppNeedUpdate2();
+                            CheckIfAppNeedUpdate2(updateAll_layoutName);
                         }
                         else
                         {
@@ -445,6 +446,7 @@ namespace APPManager
                 else
                 {
                     updateAll_applayout = true;
+                    updateAll_layoutName = layout_name;
                 }
                 
 

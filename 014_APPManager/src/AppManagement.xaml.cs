@@ -18,6 +18,7 @@ namespace APPManager
     public partial class AppManagement : UserControl
     {
         bool updateAll_applayout = false;
+        string updateAll_layoutName = "";
         public static AppManagement self;
 
         public AppManagement()
@@ -454,6 +455,7 @@ namespace APPManager
                     // Keeps the flag set so the next PleaseDoNextAppUpdate message continues this
                     // layout chain instead of the general queue.
                     updateAll_applayout = true;
+                    updateAll_layoutName = layout_name;
                 }
             }
             catch (Exception ex)
@@ -505,9 +507,9 @@ namespace APPManager
                     case "PleaseDoNextAppUpdate":
                         if (updateAll_applayout)
                         {
-                            // The empty layout name is passed on to ExecuteLayoutApps when the
-                            // chain finishes.
-                            CheckIfAppNeedUpdate2("");
+                            // The layout name of the running chain is passed on to
+                            // ExecuteLayoutApps when the chain finishes.
+                            CheckIfAppNeedUpdate2(updateAll_layoutName);
                         }
                         else
                         {

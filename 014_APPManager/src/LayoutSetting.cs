@@ -211,8 +211,7 @@ namespace APPManager
 
         /// <summary>
         /// Starts every installed app of the layout LoadLayout read (MainContent.layout_list_app),
-        /// each with its saved window placement. After a chain of updates the name comes back
-        /// empty, so each app carries its layout's name.
+        /// each with its saved window placement; each app carries its layout's name.
         /// </summary>
         public void ExecuteLayoutApps(object sender, string layoutName)
         {
