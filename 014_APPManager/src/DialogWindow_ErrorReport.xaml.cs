@@ -162,11 +162,13 @@ namespace APPManager
                         // report skips it and gets no feedback paths.
                         if (m_appid.ToLower() != "appmanager")
                         {
-                            // This window is created on this background thread although the report
-                            // window belongs to the UI thread.
+                            // The failure dialog is shown on the UI thread, which owns the report
+                            // window.
                             feedback_map = Download.AppInfo.GetAppInfoMap(MainContent.AppFilesPath + m_appid + "\\AppInfo.xml", this, true);
                             if (feedback_map == null)
                             {
+                                this.Dispatcher.Invoke(new Action(() =>
+                                {
                                 DialogWindow loading_win2 = new DialogWindow(14, true);
                                 loading_win2.text3.Text = Func.GetResource("APPM.k706", "Submit fail").ToString();
                                 try
@@ -183,6 +185,7 @@ namespace APPManager
                                 loading_win.Close();
                                 loading_win = null;
                                 this.IsEnabled = true;
+                                }));
                                 return;
                             }
                         }
@@ -392,6 +395,8 @@ namespace APPManager
                         }
                         else
                         {
+                            this.Dispatcher.Invoke(new Action(() =>
+                            {
                             DialogWindow loading_win2 = new DialogWindow(14, true);
                             loading_win2.text3.Text = Func.GetResource("APPM.k706", "Submit fail").ToString();
                             try
@@ -408,11 +413,14 @@ namespace APPManager
                             loading_win.Close();
                             loading_win = null;
                             this.IsEnabled = true;
+                            }));
                         }
                     }
                     catch (Exception ex)
                     {
                         Func.SystemLogger(0, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                        this.Dispatcher.Invoke(new Action(() =>
+                        {
                         DialogWindow loading_win2 = new DialogWindow(14, true);
                         loading_win2.text3.Text = Func.GetResource("APPM.k706", "Submit fail").ToString();
                         try
@@ -429,6 +437,7 @@ namespace APPManager
                         loading_win.Close();
                         loading_win = null;
                         this.IsEnabled = true;
+                        }));
                     }
                 }).Start();
             }
@@ -829,8 +838,7 @@ namespace APPManager
                 nvc["APPID"] = m_appid;
                 // The token is percent-escaped here because UploadFileEx joins query values into
                 // the URL without escaping them.
-                token = Uri.EscapeDataString(token);//不跳脫在server會出錯
-                nvc["TK"] = token;
+                nvc["TK"] = Uri.EscapeDataString(token);//不跳脫在server會出錯
                 string sname = Func.GetAppGlobalPermanentData("TCSystemName", "", false).ToString();
                 nvc["r"] = sname;
                 string result = UploadFileEx(file, url, "file", null, nvc, null);
@@ -925,6 +933,7 @@ namespace APPManager
                             loading_win.Activate();
                         }));
                     }
+                    upload_result_ok = true;
                     new Thread(() =>
                     {
                         try
