@@ -364,6 +364,17 @@ namespace APPManager.Download
                                 OnFailedEvent(this, new I4Framework.I4EventArgs(Define.Status.Failed, ex.StackTrace));
                                 return;
                             }
+                            finally
+                            {
+                                fileStream.Close();
+                                try
+                                {
+                                    File.Delete(strFilePath);
+                                }
+                                catch (Exception)
+                                {
+                                }
+                            }
                         }
                     }
                     else
