@@ -81,6 +81,7 @@ namespace APPManager.Download
                                 bytesRead = s.Read(data, 0, data.Length);
                             }
                             s.Close();
+                            string contentType = response.ContentType;
                             response.Close();
                             // An empty body raises neither event, so callers waiting on one of
                             // them get no signal.
@@ -90,7 +91,7 @@ namespace APPManager.Download
                                 // ContentType, PNG for image/png and JPEG for any other type.
                                 System.Drawing.Image image = System.Drawing.Image.FromStream(ms);
                                 ImageMemStream = new MemoryStream();
-                                if (response.ContentType.ToLower().Contains("image/png"))
+                                if (contentType.ToLower().Contains("image/png"))
                                     image.Save(ImageMemStream, System.Drawing.Imaging.ImageFormat.Png);
                                 else
                                     image.Save(ImageMemStream, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -108,8 +109,9 @@ namespace APPManager.Download
                 }
                 catch (Exception e)
                 {
-                    // Exceptions here are only logged; no failure event follows them.
+                    // Exceptions here are logged and reported through the failure event.
                     Func.SystemLogger(Define.LogStatus.ERROR, this, new string[] { e.StackTrace });
+                    OnFailedEvent(this, new I4EventArgs(Define.Status.FAILED, e));
                 }
             }
         }
