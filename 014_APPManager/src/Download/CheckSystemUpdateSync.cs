@@ -640,6 +640,10 @@ namespace APPManager.Download
             catch (Exception E)
             {
                 Func.SystemLogger(LogStatus.ERROR, this, E.Message + Environment.NewLine + E.StackTrace);
+                if (Common._readerWriterLock_updateXml.IsWriterLockHeld)
+                {
+                    Common._readerWriterLock_updateXml.ReleaseWriterLock();
+                }
             }
         }
 
