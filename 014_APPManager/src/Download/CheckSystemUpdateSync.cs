@@ -635,13 +635,25 @@ namespace APPManager.Download
                 catch (Exception e1)
                 {
                 }
-                Common._readerWriterLock_updateXml.ReleaseWriterLock();
             }
             catch (Exception E)
             {
                 Func.SystemLogger(LogStatus.ERROR, this, E.Message + Environment.NewLine + E.StackTrace);
+            }
+            finally
+            {
                 if (Common._readerWriterLock_updateXml.IsWriterLockHeld)
                 {
+                    try
+                    {
+                        if (File.Exists(Prop.AppRootPath + "update_decrypt.xml"))
+                        {
+                            File.Delete(Prop.AppRootPath + "update_decrypt.xml");
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
                     Common._readerWriterLock_updateXml.ReleaseWriterLock();
                 }
             }

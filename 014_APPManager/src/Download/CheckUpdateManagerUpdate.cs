@@ -333,11 +333,27 @@ namespace APPManager.Download
 				catch (Exception)
 				{
 				}
-				Common._readerWriterLock_updateXml.ReleaseWriterLock();
 			}
 			catch (Exception ex)
 			{
 				I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
+			}
+			finally
+			{
+				if (Common._readerWriterLock_updateXml.IsWriterLockHeld)
+				{
+					try
+					{
+						if (File.Exists(I4Framework.Prop.AppRootPath + @"update_decrypt.xml"))
+						{
+							File.Delete(I4Framework.Prop.AppRootPath + @"update_decrypt.xml");
+						}
+					}
+					catch (Exception)
+					{
+					}
+					Common._readerWriterLock_updateXml.ReleaseWriterLock();
+				}
 			}
 		}
 	}
