@@ -454,6 +454,8 @@ namespace APPManager.Download
                                             temp.StartInfo.RedirectStandardError = true;
                                             temp.StartInfo.CreateNoWindow = true;
                                             temp.Start();
+                                            temp.BeginOutputReadLine();
+                                            temp.BeginErrorReadLine();
                                             // The restore blocks this thread until 7-Zip exits, so
                                             // AppInfo.xml is only rewritten after the files are
                                             // back in place. The exit code is not checked.
@@ -565,6 +567,8 @@ namespace APPManager.Download
                                     temp.StartInfo.RedirectStandardError = true;
                                     temp.StartInfo.CreateNoWindow = true;
                                     temp.Start();
+                                    temp.BeginOutputReadLine();
+                                    temp.BeginErrorReadLine();
                                     temp.WaitForExit();
 
                                     string xml = MainContent.AppFilesPath + appId + "\\AppInfo.xml";
@@ -658,6 +662,7 @@ namespace APPManager.Download
                         // Only the failure dialog and OnFailedEvent follow.
                         if (Directory.Exists(appInstallPath))
                         {
+                            bool appInfoXmlExisted = File.Exists(MainContent.AppFilesPath + appId + "\\AppInfo.xml");
                             // If the folder cannot be deleted, the app is treated as not
                             // installed. It leaves the pending-update table, and the lists offer
                             // Install again instead of Update.
@@ -725,7 +730,7 @@ namespace APPManager.Download
                                     }
                                 }));
                             }
-                            else if (!File.Exists(MainContent.AppFilesPath + appId + "\\AppInfo.xml"))
+                            else if (!appInfoXmlExisted)
                             {
                                 Func.SystemLogger(LogStatus.Driver, this, "[appBinary_OnFailedEvent] 刪除失敗且info檔案不存在");
                                 if (MainContent.self.hash_update_app.ContainsKey(appId))
@@ -799,6 +804,8 @@ namespace APPManager.Download
                                     temp.StartInfo.RedirectStandardError = true;
                                     temp.StartInfo.CreateNoWindow = true;
                                     temp.Start();
+                                    temp.BeginOutputReadLine();
+                                    temp.BeginErrorReadLine();
                                     temp.WaitForExit();
 
                                     string xml = MainContent.AppFilesPath + appId + "\\AppInfo.xml";
@@ -1054,6 +1061,8 @@ namespace APPManager.Download
                             temp.StartInfo.RedirectStandardError = true;
                             temp.StartInfo.CreateNoWindow = true;
                             temp.Start();
+                            temp.BeginOutputReadLine();
+                            temp.BeginErrorReadLine();
                             temp.WaitForExit();
                         }
                     }
