@@ -93,9 +93,9 @@ namespace APPManager
         {
             string serverName = text_serverName.Text;
             string serverIP = text_serverIP.Text;
-            // Both fields must be non-empty. New rows are personal, so they get a visible remove
-            // button.
-            if(serverName != "" && serverIP != "")
+            // Both fields must be non-empty and free of commas, since rows are saved as comma
+            // lists. New rows are personal, so they get a visible remove button.
+            if(serverName != "" && serverIP != "" && !serverName.Contains(",") && !serverIP.Contains(","))
             {
                 serverItems.Add(new ServerItem(serverName, serverIP, Visibility.Visible));
             }
