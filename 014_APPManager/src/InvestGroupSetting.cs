@@ -375,6 +375,7 @@ namespace APPManager
                 {
                     investGroupDatas.Clear();
 
+                    System.IO.File.Copy(fileName_default, fileName);
                     string[] sArrSectionName = Common.ReadSections(fileName_default);
                     // On this branch too, the ALL section is written to the main file, while the
                     // group rows are read from the default file.
