@@ -297,6 +297,21 @@ namespace APPManager
             catch (Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.ERROR, Application.Current, ex.Message + Environment.NewLine + ex.StackTrace);
+
+                if (Common._readerWriterLock_updateXml.IsWriterLockHeld)
+                {
+                    try
+                    {
+                        if (File.Exists(Prop.AppRootPath + @"update_decrypt.xml"))
+                        {
+                            File.Delete(Prop.AppRootPath + @"update_decrypt.xml");
+                        }
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    Common._readerWriterLock_updateXml.ReleaseWriterLock();
+                }
             }
         }
 
