@@ -56,7 +56,7 @@ namespace APPManager
                             {
                                 // Any executable under the app's folder counts, not only the main
                                 // exe, so helper processes are closed too.
-                                if (item.Path.StartsWith(Prop.AppRootPath + @"AppFiles\" + appId))
+                                if (item.Path.StartsWith(Prop.AppRootPath + @"AppFiles\" + appId + (appId != "" ? @"\" : "")))
                                 {
                                     resultProcessList.Add(item.Process);
                                 }

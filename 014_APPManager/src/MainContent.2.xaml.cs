@@ -947,11 +947,10 @@ namespace APPManager
                                         {
                                             try
                                             {
-                                                // Matching is a plain prefix on
-                                                // <AppRootPath>AppFiles\<appId>, so an appId that
-                                                // prefixes another, such as A0007 and A00078, also
-                                                // matches that app's folder.
-                                                if (proc.Path != null && proc.Path.StartsWith(Prop.AppRootPath + @"AppFiles\" + appId))
+                                                // Matching is a prefix on <AppRootPath>AppFiles\<appId>\,
+                                                // so an appId that prefixes another, such as A0007
+                                                // and A00078, does not match that app's folder.
+                                                if (proc.Path != null && proc.Path.StartsWith(Prop.AppRootPath + @"AppFiles\" + appId + @"\"))
                                                 {
                                                     processes.Add(proc.Process);
                                                 }
@@ -1016,7 +1015,7 @@ namespace APPManager
                                         {
                                             try
                                             {
-                                                if (proc.Path != null && proc.Path.StartsWith(Prop.AppRootPath + @"AppFiles\" + a))
+                                                if (proc.Path != null && proc.Path.StartsWith(Prop.AppRootPath + @"AppFiles\" + a + @"\"))
                                                 {
                                                     processes.Add(proc.Process);
                                                 }
