@@ -39,6 +39,7 @@ namespace APPManager
     public void ExecuteApp( string exeFileName, string appId, string appCate, string timeStamp, string appName = "App", bool restoreOpenApp = false, string force_update = "0", bool askUpdate = true, layout_appid app = null, DialogWindow loadingWin = null, string uid = "", string exec_param = "", bool setOwner = true, bool registerTCore = false, string layout_name="",bool doNotShowLoading=false )
     {
       Func.SystemLogger ( LogStatus.Log_INFO, this, "[ExecuteApp] start " + appId +" layout_name = "+ layout_name ); //2016/03/01 增加紀錄
+      string orig_appName = appName;
       try
       {
         if ( dict_appName.ContainsKey ( appId ) )
@@ -137,9 +138,9 @@ namespace APPManager
                   break;
                 }
                 //下載中的app稍後再開啟
-                this.Dispatcher.BeginInvoke ( DispatcherPriority.Normal, new ThreadStart ( () =>
+                this.Dispatcher.BeginInvoke ( DispatcherPriority.ApplicationIdle, new ThreadStart ( () =>
                   {
-                    ExecuteApp ( exeFileName, appId, "", "", appName, restoreOpenApp, app: app, loadingWin: loadingWin );
+                    ExecuteApp ( exeFileName, appId, appCate, timeStamp, orig_appName, restoreOpenApp, force_update, askUpdate, app, loadingWin, uid, exec_param, setOwner, registerTCore, layout_name, doNotShowLoading );
                   } ) ); //必須覺得也在其他地方會跳出視窗，要用 BeginInvoke，不要影響到原本的執行緒
                 return;
               }
