@@ -190,6 +190,7 @@ namespace APPManager
 
                             process7z.Start();
                             process7z.BeginErrorReadLine();
+                            process7z.BeginOutputReadLine();
                             process7z.WaitForExit();
                         }
                         else
@@ -234,7 +235,7 @@ namespace APPManager
 
             foreach (var file in files)
             {
-                if (file.ToUpper().Contains(filename.ToUpper()))
+                if (Path.GetFileName(file).ToUpper().Contains(filename.ToUpper()))
                     File.Delete(file);
             }
         }

@@ -2886,7 +2886,7 @@ namespace UpdateAppManager
             string[] fileNames = Directory.GetFiles(path);
             foreach (string name in fileNames)
             {
-                if(name.ToUpper().Contains(filename.ToUpper()))
+                if(Path.GetFileName(name).ToUpper().Contains(filename.ToUpper()))
                 {
                     File.Delete(name);
                 }
