@@ -484,8 +484,7 @@ namespace APPManager
                     {
                         Func.SystemLogger(Define.LogStatus.SUCCESS, this, "ShowRiskDisclosure = " + ShowRiskDisclosure + " Common.autoLogin = " + Common.autoLogin);
                         // The disclosure is skipped on auto-login. In that case MC auto-start is
-                        // not scheduled here even if StartAutoRunMC is "1", because the else-if
-                        // only matches "0".
+                        // scheduled by the else-if when StartAutoRunMC is "1".
                         if (ShowRiskDisclosure == "1" && Common.autoLogin == false)
                         {
                             // The main window is disabled while the modal disclosure is open. If
@@ -528,12 +527,12 @@ namespace APPManager
                             }
                             System.Windows.Application.Current.MainWindow.IsEnabled = true;
                         }
-                        else if (ShowRiskDisclosure == "0")
+                        else if (ShowRiskDisclosure == "0" || (ShowRiskDisclosure == "1" && Common.autoLogin))
                         {
                             if (Func.GetAppGlobalPermanentData("StartAutoRunMC", "0", false) == "1")
                             {
                                 // Same deferred MC start as the accepted-disclosure path, used
-                                // when the disclosure is switched off.
+                                // when the disclosure is switched off or skipped on auto-login.
                                 this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle,
                                         new ThreadStart(delegate
                                         {
