@@ -724,9 +724,9 @@ namespace APPManager
                                     }
                                     else
                                     {
-                                        // No window was found, or the app is silent. The launcher
-                                        // looks for a running process with the same executable
-                                        // path to bring forward instead.
+                                        // No window was found, or the app is silent. For a visible
+                                        // launch, the launcher looks for a running process with the
+                                        // same executable path to bring forward instead.
                                         bool hwnd_got = false;
 
                                         using (ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT ProcessId, ExecutablePath, CommandLine FROM Win32_Process"))
@@ -739,7 +739,7 @@ namespace APPManager
                                             {
                                                 try
                                                 {
-                                                    if (item.Path != null && item.Path == exeFileName)
+                                                    if (silent_mode == 0 && item.Path != null && item.Path == exeFileName)
                                                     {
                                                         hwnd_got = true;
 
