@@ -98,17 +98,17 @@ namespace APPManager
                                 // 統計收到的ProcessID
                                 string[] paramSplit = strParam.Split(';');
                                 // strParam is a ';' list of key=value pairs. Only ProcessID and
-                                // Count are read, and processID and count are reset for every
-                                // pair. Count is stored only when its own pair is parsed. At that
-                                // point processID is 0, so "ProcessID=1234;Count=3" yields
-                                // dict_count[0]=3, not dict_count[1234]. The key becomes a real
-                                // PID only if a single pair carried both values.
+                                // Count are read. processID carries over to later pairs, while
+                                // count is reset for every pair. Count is stored only when its
+                                // own pair is parsed, under the last ProcessID seen, so
+                                // "ProcessID=1234;Count=3" yields dict_count[1234]=3.
                                 Dictionary<int, int> dict_count = new Dictionary<int, int>();
+                                int processID = 0;
                                 foreach (var param in paramSplit)
                                 {
                                     // A failed int.TryParse leaves the value at 0, and a zero
                                     // count is skipped. Pairs without '=' are skipped too.
-                                    int processID = 0, count = 0;
+                                    int count = 0;
                                     string[] item_param_split = param.Split('=');
                                     if (item_param_split.Length > 1)
                                     {
