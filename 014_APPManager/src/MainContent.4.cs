@@ -190,7 +190,9 @@ namespace APPManager {
                     }
                     else if (process.ExitCode == 255) {
                         //show order crash alert message
-                        ShowCrashOrderAlertMessage();
+                        this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new ThreadStart(() => {
+                            ShowCrashOrderAlertMessage();
+                        }));
                     }
                 }
                 catch (Exception err) {
