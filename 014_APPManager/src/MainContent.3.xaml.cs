@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.DirectoryServices;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Controls;
@@ -634,9 +635,9 @@ namespace APPManager
                     passwordBox_unlock.Password = "";
                 }
 
-                if ((m_notifyIcon != null) && (m_notifyIcon.ContextMenu != null))
+                if ((m_notifyIcon != null) && (m_notifyIcon.ContextMenuStrip != null))
                 {
-                    foreach (System.Windows.Forms.ToolStripMenuItem toolStripMenuItem in m_notifyIcon.ContextMenuStrip.Items)
+                    foreach (System.Windows.Forms.ToolStripMenuItem toolStripMenuItem in m_notifyIcon.ContextMenuStrip.Items.OfType<System.Windows.Forms.ToolStripMenuItem>())
                     {
                         if (toolStripMenuItem.Tag != null)
                         {
@@ -683,9 +684,9 @@ namespace APPManager
                     LockGrid.Visibility = Visibility.Collapsed;
                 }
 
-                if ((m_notifyIcon != null) && (m_notifyIcon.ContextMenu != null))
+                if ((m_notifyIcon != null) && (m_notifyIcon.ContextMenuStrip != null))
                 {
-                    foreach (System.Windows.Forms.ToolStripMenuItem toolStripMenuItem in m_notifyIcon.ContextMenuStrip.Items)
+                    foreach (System.Windows.Forms.ToolStripMenuItem toolStripMenuItem in m_notifyIcon.ContextMenuStrip.Items.OfType<System.Windows.Forms.ToolStripMenuItem>())
                     {
                         if (toolStripMenuItem.Tag != null)
                         {

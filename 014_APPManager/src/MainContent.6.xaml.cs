@@ -668,9 +668,9 @@ namespace APPManager
 
                        // Tray items tagged "unlock" are hidden and every other tagged item is
                        // shown after login.
-                       if (m_notifyIcon != null && m_notifyIcon.ContextMenu != null)
+                       if (m_notifyIcon != null && m_notifyIcon.ContextMenuStrip != null)
                        {
-                           foreach (System.Windows.Forms.ToolStripMenuItem menu in m_notifyIcon.ContextMenuStrip.Items)
+                           foreach (System.Windows.Forms.ToolStripMenuItem menu in m_notifyIcon.ContextMenuStrip.Items.OfType<System.Windows.Forms.ToolStripMenuItem>())
                            {
                                if (menu.Tag != null)
                                {

@@ -483,14 +483,13 @@ namespace APPManager
             }
 
             Border UnlockBorder = Prop.MainWindow.FindName("LockWindowBorder") as Border;
-            // While the lock border is visible, only Unlock and Close stay visible. This pass runs
-            // only when the old-style ContextMenu property is non-null, as the code stands.
-            if (UnlockBorder != null && UnlockBorder.Visibility == Visibility.Visible && m_notifyIcon.ContextMenu != null)
+            // While the lock border is visible, only Unlock and Close stay visible.
+            if (UnlockBorder != null && UnlockBorder.Visibility == Visibility.Visible && m_notifyIcon.ContextMenuStrip != null)
             {
                 foreach (var item in m_notifyIcon.ContextMenuStrip.Items)
                 {
                     System.Windows.Forms.ToolStripMenuItem tsmi = item as System.Windows.Forms.ToolStripMenuItem;
-                    if (tsmi.Tag != null)
+                    if (tsmi != null && tsmi.Tag != null)
                     {
                         if (tsmi.Tag.ToString() == "unlock" || tsmi.Tag.ToString() == "close")
                             tsmi.Visible = true;
