@@ -613,6 +613,17 @@ namespace APPManager
                                         table["RESOURCE"] = controller.FullName + @"\" + lang;
                                         table["PATH"] = controller.FullName;
 
+                                        foreach (object existing in page8.tabControl.Items)
+                                        {
+                                            TabItem existItem = existing as TabItem;
+                                            Hashtable existTable = existItem != null ? existItem.Tag as Hashtable : null;
+                                            if (existTable != null && controller.Name.Equals(existTable["APPID"]) && controllerComponent.Equals(existTable["COMPONENT"]))
+                                            {
+                                                exist = 1;
+                                                break;
+                                            }
+                                        }
+
                                         if (exist == 0)
                                         {
                                             // 0.1.0.2 Add column
