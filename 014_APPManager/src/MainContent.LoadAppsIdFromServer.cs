@@ -225,7 +225,7 @@ namespace APPManager
                     forceUpdateTimer = new Timer(ForceUpdateApp, null, dueTime, 1800000);
                 }
                 else
-                    forceUpdateTimer.Change(1000, 0);
+                    forceUpdateTimer.Change(dueTime, 1800000);
             }
             catch (Exception ex)
             {
