@@ -93,7 +93,7 @@ namespace APPManager
                         // segment is used, because of the break below.
                         if (split.StartsWith(region))
                         {
-                            string[] split2 = split.Split(':');
+                            string[] split2 = split.Split(new char[] { ':' }, 2);
                             if (split2.Length > 1)
                             {
                                 string[] strss = split2[1].Trim().Split('|');
@@ -354,8 +354,7 @@ namespace APPManager
                     }
                 }
 
-                // Addresses without a scheme get https here. SwitchAppStoreServerUrl instead picks
-                // http or https by mode, so the scheme can change after a switch.
+                // Addresses without a scheme get https here, as they do in SwitchAppStoreServerUrl.
                 if (!String.IsNullOrEmpty(ServerURL))
                 {
                     if (!ServerURL.StartsWith("http"))
@@ -552,7 +551,7 @@ namespace APPManager
 
                 var windowkey = Func.GetAppGlobalPermanentData("LoginWindowKey", "");
                 // In the newer or CTP modes, or with postfix "4", a missing scheme gets https.
-                // Otherwise it gets http, unlike the https default used at load.
+                // Otherwise it also gets https, matching the default used at load.
                 if (NewAppManager == "2" || NewAppManager == "1" || windowkey== "CTP" || MainWindowPostfix == "4")
                 {
                     if (!ServerURL.StartsWith("http"))
@@ -564,7 +563,7 @@ namespace APPManager
                 {
                     if (!ServerURL.StartsWith("http"))
                     {
-                        ServerURL = "http://" + ServerURL;
+                        ServerURL = "https://" + ServerURL;
                     }
                 }
                 AppStore_URL = ServerURL;
