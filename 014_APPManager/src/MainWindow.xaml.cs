@@ -181,12 +181,13 @@ namespace APPManager
                         // The old folder is removed before unpacking, so files missing from the
                         // new package do not survive. controllerPath is joined by plain
                         // concatenation and must end with a separator.
+                        var encoding = System.Text.Encoding.GetEncoding(Func.GetAppProperty("AppBinaryEncoding", "UTF-8").ToString());
                         DeleteDirectory(controllerPath + controllerName, this);
 
-                        var encoding = System.Text.Encoding.GetEncoding(Func.GetAppProperty("AppBinaryEncoding", "UTF-8").ToString());
-                        UnZip(fileinfo.FullName, controllerPath + controllerName, encoding);
-                        // The zip is deleted only after UnZip returns. If unpacking throws, the
-                        // package stays and is retried on the next run.
+                        // The zip is deleted only after UnZip succeeds. If unpacking fails, the
+                        // package stays in the folder UnZip made and is retried on the next run.
+                        if (!UnZip(fileinfo.FullName, controllerPath + controllerName, encoding))
+                            continue;
                         File.Delete(fileinfo.FullName);
 
                         string settingInfoXmlPath = controllerPath + controllerName + "\\SettingInfo.xml";
