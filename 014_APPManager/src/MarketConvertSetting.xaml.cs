@@ -289,7 +289,7 @@ namespace APPManager
                 {
                     foreach (var oa in dict_acc_setting_default["ALL"].Keys)
                     {
-                        var ss = dict_acc_setting_default["ALL"][oa].Split(',');
+                        var ss = dict_acc_setting_default["ALL"][oa].Split(new[] { ',' }, 2);
                         int order_type = -1;
                         List<int> ary_order = new List<int>();
                         if (ss.Length > 1)
@@ -379,7 +379,7 @@ namespace APPManager
                 {
                     foreach (var symbols in dict_acc_setting_default[acc].Keys.ToList())
                     {
-                        var ss = dict_acc_setting_default[acc][symbols].Split(',');
+                        var ss = dict_acc_setting_default[acc][symbols].Split(new[] { ',' }, 2);
                         string order_type = "";
                         string time_in_force = "";
                         string tick = "";
@@ -387,7 +387,7 @@ namespace APPManager
                         // colon-separated as orderType:timeInForce:?:tick. Only the first option
                         // is used. For example "F,10:2:x:1+22:4:x:0" gives order type 10,
                         // time-in-force 2 and tick 1.
-                        var ot = ss[1].Split('+');
+                        var ot = ss.Length > 1 ? ss[1].Split('+') : new string[0];
                         if (ot.Length > 0)
                         {
                             var vv = ot[0].Split(':');
@@ -690,6 +690,13 @@ namespace APPManager
             }
         }
         /// <summary>
+        /// Creates a row for one account, built like the matching ALL row.
+        /// </summary>
+        private MarketSettingData NewRow(MarketSettingData item)
+        {
+            return new MarketSettingData(item.Symbol, dict_acc_setting_default["ALL"][item.Symbol].Split(',')[0]);
+        }
+        /// <summary>
         /// 20240306 Add:新增帳號一開始combobox空白  讀外面的預設的market setting檔
         /// </summary>
         private void LoadDefaultSetting()
@@ -720,7 +727,7 @@ namespace APPManager
                             string s1 = item.Symbol.Split('.')[2];
                             if (symbol_list.Contains(s1))
                             {
-                                settingDatas.Add(item);
+                                settingDatas.Add(NewRow(item));
                             }
                         }
                     }
@@ -763,7 +770,7 @@ namespace APPManager
                             string s1 = item.Symbol.Split('.')[2];
                             if (symbol_list.Contains(s1))
                             {
-                                settingDatas.Add(item);
+                                settingDatas.Add(NewRow(item));
                             }
                         }
                     }
@@ -895,28 +902,31 @@ namespace APPManager
                 {
                     try
                     {
+                        string acc = "";
+                        List<MarketSettingData> rows = null;
+                        Dispatcher.Invoke(new Action(() => { acc = select_broker_acc; rows = settingDatas.ToList(); }));
                         // Writing is skipped while no account has been recorded or while the "+"
                         // item is selected, because neither names a real INI section.
-                        if (select_broker_acc == "" || select_broker_acc == "+")//20240326 Add
+                        if (acc == "" || acc == "+")//20240326 Add
                             return;
                         string ini_file = Prop.AppRootPath + "MarketConvertSetting.ini";
-                        foreach (var d in settingDatas)
+                        foreach (var d in rows)
                         {
-                            string data = Common.ReadString(select_broker_acc, d.Symbol, "", ini_file);
+                            string data = Common.ReadString(acc, d.Symbol, "", ini_file);
                             //20231019 mod Start: 送出timeInForce
                             string new_data = d.Name + "," + d.OrderType + "," + d.TimeInForce + "," + d.EnableTick + "," + d.Tick;
                             // Only rows whose stored text differs are rewritten. Only those rows
                             // are pushed to the trading interface.
                             if (data != new_data)
                             {
-                                Common.WriteString(select_broker_acc, d.Symbol, new_data, ini_file);
+                                Common.WriteString(acc, d.Symbol, new_data, ini_file);
                                 // A row's Symbol can hold several comma-separated codes. Each code
                                 // gets its own custom entry in the trading interface.
                                 foreach (string symbol in d.Symbol.Split(','))
                                 {
                                     if (symbol == "")
                                         continue;
-                                    string info = TradeAdvAPI.GetTradeCustom(select_broker_acc, symbol, "");
+                                    string info = TradeAdvAPI.GetTradeCustom(acc, symbol, "");
                                     //20231004 可能info是["EOC"]他會parse不了object 之後也會decode失敗
                                     JObject json_obj = null;
                                     try
@@ -956,15 +966,15 @@ namespace APPManager
                                     json_obj["MarketTimeInForce"] = d.TimeInForce.ToString();
                                     json_obj["MarketTick"] = d.Tick.ToString();
                                     string s = json_obj.ToString(Formatting.None);
-                                    TradeAdvAPI.SetTradeCustom(select_broker_acc, symbol, s);
-                                    Func.SystemLogger(Define.LogStatus.Info, Application.Current, "[SaveSetting] SetTradeCustom " + select_broker_acc + " " + symbol + " " + s);
+                                    TradeAdvAPI.SetTradeCustom(acc, symbol, s);
+                                    Func.SystemLogger(Define.LogStatus.Info, Application.Current, "[SaveSetting] SetTradeCustom " + acc + " " + symbol + " " + s);
                                 }
 
                             }
                         }
                         // The file is read again so that dict_acc_setting matches what was just
                         // written. The refresh notice is then published one second later.
-                        ReadINI();
+                        Dispatcher.Invoke(new Action(ReadINI));
                         if (timer == null)
                         {
                             timer = new System.Threading.Timer(MarketConvertUpdate, null, 1000, 0);//read later
@@ -1064,6 +1074,7 @@ namespace APPManager
                     // A null key and a null value are passed for the account's section.
                     Common.WriteString(select_broker_acc, null, null, ini_file);
                 }
+                dict_acc_setting.Remove(select_broker_acc);
                 if (timer == null)
                 {
                     timer = new System.Threading.Timer(MarketConvertUpdate, null, 1000, 0);//read later
