@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace APPManager
 {
@@ -290,7 +291,7 @@ namespace APPManager
             // included.
             if (MarketConvertSetting.dict_acc_setting_default.ContainsKey("ALL") && MarketConvertSetting.dict_acc_setting_default["ALL"].ContainsKey(this.Symbol))
             {
-                string[] list_all_orderType = MarketConvertSetting.dict_acc_setting_default["ALL"][this.Symbol].Split(',');
+                string[] list_all_orderType = Regex.Split(MarketConvertSetting.dict_acc_setting_default["ALL"][this.Symbol], @",(?![^\[\]]*\])");
                 // If no entry matches the order type, the values stay at these defaults.
                 // TimeInForce then becomes -1 while the visibilities keep their previous state.
                 int disable = -1;
