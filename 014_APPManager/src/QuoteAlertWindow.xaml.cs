@@ -207,7 +207,7 @@ namespace APPManager
                             try
                             {
                                 t2 = "-";
-                                DateTime d = DateTime.SpecifyKind(DateTime.Parse(t2 + " " + Time), DateTimeKind.Utc);
+                                DateTime d = DateTime.SpecifyKind(DateTime.Parse(Time), DateTimeKind.Utc);
                                 Time = d.ToLocalTime().ToString("HH:mm:ss");
 
                             }
