@@ -88,7 +88,7 @@ namespace APPManager.SystemManager
 
         private void btn_cancel_Click(object sender, RoutedEventArgs e)
         {
-            this.DialogResult = true;
+            this.DialogResult = false;
             MainContent.GrayWindow(false);
         }
 
