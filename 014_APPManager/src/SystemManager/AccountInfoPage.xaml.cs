@@ -875,6 +875,7 @@ namespace APPManager.SystemManager
                     if (text_password.Password != null && text_password.Password != "" && text_password.Password != "xxxxxxxxxx" && text_password.Password != "øøøøøøøøøø")
                     {
                         var chString = text_password.Password;
+                        password = "";
                         foreach (var ch in chString)
                         {
                             // Each box character is first decoded with DecryptChar. It is then
