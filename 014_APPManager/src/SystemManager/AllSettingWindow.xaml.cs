@@ -133,16 +133,15 @@ namespace APPManager.SystemManager
 
             #region 是否開啟 語系
             // The entry is shown only when CultureList holds at least two comma-separated entries.
-            // An empty or missing value splits into one element and stays hidden. This check
-            // controls btn_systemSetting7, which is the 主題顏色 (theme colour) button, not the 語言
-            // (language) one.
-            if (Func.GetAppGlobalPermanentData("CultureList", "", false).ToString().Split(',').Length > 1)
+            // A missing value means the Setting page's default list of three, as there. This check
+            // controls btn_systemSetting8, which is the 語言 (language) button.
+            if (Func.GetAppGlobalPermanentData("CultureList", "简体中文:zh-CHS,繁體中文:zh-CHT,English:en-US", false).ToString().Split(',').Length > 1)
             {
-                this.btn_systemSetting7.Visibility = Visibility.Visible;
+                this.btn_systemSetting8.Visibility = Visibility.Visible;
             }
             else
             {
-                this.btn_systemSetting7.Visibility = Visibility.Hidden;
+                this.btn_systemSetting8.Visibility = Visibility.Hidden;
             }
             #endregion
 
