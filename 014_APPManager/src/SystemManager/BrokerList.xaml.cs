@@ -107,6 +107,11 @@ namespace APPManager.SystemManager
                 { 
                     try
                     {
+                        Dictionary<int, string> category = new Dictionary<int, string>();
+                        Dictionary<int, JObject> brokers = new Dictionary<int, JObject>();
+                        Dictionary<int, List<int>> cateBroker = new Dictionary<int, List<int>>();
+                        Dictionary<int, string> permission = new Dictionary<int, string>();
+
                         // The region comes from the TCORE key unless LoginMCPRO is 1. The same
                         // REGIONS value later picks each broker's service ids, so the request and
                         // the lookup must use the same region.
@@ -200,15 +205,15 @@ namespace APPManager.SystemManager
                                                     // culture falls back to the simplified name.
                                                     if (Prop.AppCulture.ToLower() == "zh-cht")
                                                     {
-                                                        BrokerList.dict_category[id] = nameCht;
+                                                        category[id] = nameCht;
                                                     }
                                                     else if (Prop.AppCulture.ToLower() == "zh-chs")
                                                     {
-                                                        BrokerList.dict_category[id] = nameChs;
+                                                        category[id] = nameChs;
                                                     }
                                                     else
                                                     {
-                                                        BrokerList.dict_category[id] = nameChs;
+                                                        category[id] = nameChs;
                                                     }
 
                                                     // Pre-creating an empty list for every category
@@ -217,7 +222,7 @@ namespace APPManager.SystemManager
                                                     // dict_cate_broker by any combo tag without a
                                                     // missing-key error.
                                                     List<int> list = new List<int>();
-                                                    BrokerList.dict_cate_broker[id] = list;
+                                                    cateBroker[id] = list;
                                                 }
                                             }
 
@@ -233,16 +238,16 @@ namespace APPManager.SystemManager
                                                     if (broker["id"] != null)
                                                     {
                                                         broker_id = (int)broker["id"];
-                                                        BrokerList.dict_broker[broker_id] = broker;
+                                                        brokers[broker_id] = broker;
 
                                                         if (broker["cat"] != null)
                                                         {
                                                             foreach (var catid in broker["cat"].ToArray())
                                                             {
                                                                 int cat_id = (int)catid;
-                                                                if (BrokerList.dict_cate_broker.ContainsKey(cat_id))
+                                                                if (cateBroker.ContainsKey(cat_id))
                                                                 {
-                                                                    BrokerList.dict_cate_broker[cat_id].Add(broker_id);
+                                                                    cateBroker[cat_id].Add(broker_id);
                                                                 }
                                                             }
                                                         }
@@ -255,7 +260,7 @@ namespace APPManager.SystemManager
                                                 // Replaces the map object instead of filling the one
                                                 // cleared earlier. JSON property names must parse as
                                                 // ints, or the conversion throws.
-                                                BrokerList.dict_permission = (jObject["touServices"] as Newtonsoft.Json.Linq.JObject).ToObject<Dictionary<int, string>>();
+                                                permission = (jObject["touServices"] as Newtonsoft.Json.Linq.JObject).ToObject<Dictionary<int, string>>();
                                             }
                                         }
                                     }
@@ -263,10 +268,15 @@ namespace APPManager.SystemManager
                             }
 
                             // Both rebuilds run at ContextIdle on the UI thread after parsing
-                            // finishes. The dictionaries are complete by then because they are
-                            // filled before these calls are queued.
+                            // finishes. The worker builds local maps, which are published to the
+                            // static dictionaries here on the UI thread.
                             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, new System.Threading.ThreadStart(delegate ()
                             {
+                                BrokerList.dict_category = category;
+                                BrokerList.dict_broker = brokers;
+                                BrokerList.dict_cate_broker = cateBroker;
+                                BrokerList.dict_permission = permission;
+
                                 this.DownloadInfoIndicator2.Visibility = Visibility.Collapsed;
 
                                 // Detached while the combo is rebuilt so that Clear and
