@@ -324,6 +324,7 @@ namespace APPManager.SystemManager
 
         private void ChasingSetting_Loaded(object sender, RoutedEventArgs e)
         {
+            UnSetEvents();
             SetEvents();
             //讀取所有下單帳號
             Reload();
