@@ -423,6 +423,7 @@ namespace APPManager.SystemManager
                 Notify("VisibilityDisconnect");
                 Notify("VisibilityDelete");
                 Notify("VisibilityReserveInfo");
+                Notify("VisibilityAutoSettlement");
                 // A status of 2 forces the light back to 1. That also re-enables all the per-row
                 // action flags through the LightStatus setter.
                 if (Status == 2)
