@@ -343,7 +343,7 @@ namespace APPManager.SystemManager
             // dict_product_greeksParam, so a second load cannot clear the dictionaries
             // mid-iteration.
             stackPanel.IsEnabled = false;
-            listBox.IsHitTestVisible = false;
+            listBox.IsEnabled = false;
             dict_product_greeksParam.Clear();
             settingDatas.Clear();
 
@@ -397,14 +397,15 @@ namespace APPManager.SystemManager
 
                         // If the product-level parameters have any unset (zero) core field, all
                         // core fields plus rate and ExtCommands are copied from the symbol-type
-                        // default, so a product never shows a partial mix. This relies on the
-                        // default having been loaded above; when m_symbolType is None the lookup
-                        // throws and the whole load stops at the catch.
-                        if (greeksParameters.Model == 0 ||
+                        // default, so a product never shows a partial mix. This only happens
+                        // when the default was loaded above; when m_symbolType is None the
+                        // product values are kept as loaded.
+                        if (dict_product_greeksParam.ContainsKey(m_symbolType.ToString()) &&
+                            (greeksParameters.Model == 0 ||
                             greeksParameters.UnderlyingType == 0 ||
                             greeksParameters.AveragedVolatility == 0 ||
                             greeksParameters.VolatilityForCalculation == 0
-                            )
+                            ))
                         {
                             greeksParameters.Model = dict_product_greeksParam[m_symbolType.ToString()].Model;
                             greeksParameters.UnderlyingType = dict_product_greeksParam[m_symbolType.ToString()].UnderlyingType;
@@ -464,6 +465,7 @@ namespace APPManager.SystemManager
                         {
                             needChangeModel = true;
                             data.Model = (int)TCQuoteAdvAPILib.TCGreeksModel.TCGreeksModelType_TheoPrice;
+                            greeksParameters.Model = (int)TCQuoteAdvAPILib.TCGreeksModel.TCGreeksModelType_TheoPrice;
                         }
                     }
 
@@ -477,7 +479,7 @@ namespace APPManager.SystemManager
                             btn_apply.IsEnabled = false;
                             btn_restore.IsEnabled = false;
                             stackPanel.IsEnabled = true;
-                            listBox.IsHitTestVisible = true;
+                            listBox.IsEnabled = true;
                             if (needChangeModel)
                             {
                                 btn_apply_Click(null, null);
@@ -848,10 +850,13 @@ namespace APPManager.SystemManager
             GreeksSettingData data = (sender as Button).Tag as GreeksSettingData;
 
             // The dialog edits this product's parameter object directly through temp_greeksParam,
-            // so changes stay pending until Apply like the grid edits. It indexes slots 2 to 5
-            // without padding, so ExtCommands with fewer than six slots throws here.
+            // so changes stay pending until Apply like the grid edits. Missing slots are read
+            // with the same defaults SetExtCommands uses for padding.
             temp_greeksParam = dict_product_greeksParam[data.Product];
             var list = temp_greeksParam.ExtCommands.Replace("||", "|").Split('|').ToList();
+            string[] extDefaults = { "0", "1", "1", "0", "0", "25" };
+            while (list.Count < extDefaults.Length)
+                list.Add(extDefaults[list.Count]);
 
             int dayType;
             // An unreadable day type shows index 1.
