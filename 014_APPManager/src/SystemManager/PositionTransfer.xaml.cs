@@ -167,9 +167,12 @@ namespace APPManager.SystemManager
                         if (Status == "0")
                         {
                             //已刪除
-                            if (dict_reportData.ContainsKey(reportID))
+                            lock (dict_reportData)
                             {
-                                dict_reportData.Remove(reportID);
+                                if (dict_reportData.ContainsKey(reportID))
+                                {
+                                    dict_reportData.Remove(reportID);
+                                }
                             }
                             return;
                         }
@@ -178,7 +181,10 @@ namespace APPManager.SystemManager
                     // Every live report is cached by its report id, even for accounts or contracts
                     // not on screen, so switching the selection later can fill the panel from this
                     // cache.
-                    dict_reportData[reportID] = jo;
+                    lock (dict_reportData)
+                    {
+                        dict_reportData[reportID] = jo;
+                    }
                     // The panel is refreshed only when the report belongs to the account and
                     // contract currently selected. Account keys take the form "BrokerID-Account".
                     if (BrokerID + "-" + Account == select_broker_acc && CloseSymbol == select_symbol)
@@ -245,16 +251,27 @@ namespace APPManager.SystemManager
             {
                 // The timer is discarded first so that any change queued while this runs schedules
                 // a fresh send.
-                if (saveTimer != null)
+                lock (saveQueue)
                 {
-                    saveTimer.Dispose();
-                    saveTimer = null;
+                    if (saveTimer != null)
+                    {
+                        saveTimer.Dispose();
+                        saveTimer = null;
+                    }
                 }
 
                 while (saveQueue.Count > 0)
                 {
-                    string report_id = saveQueue.Dequeue();
-                    QueueData queueData = dict_queueData[report_id];
+                    QueueData queueData;
+                    lock (saveQueue)
+                    {
+                        if (saveQueue.Count == 0)
+                        {
+                            break;
+                        }
+                        queueData = dict_queueData[saveQueue.Dequeue()];
+                    }
+                    string report_id = queueData._report_id;
                     int nAction = queueData._nAction;
                     string broker_acc = queueData._broker_acc;
                     string symbol = queueData._symbol;
@@ -284,7 +301,7 @@ namespace APPManager.SystemManager
                         {
                             case 1:
                                 //月份模式
-                                foreach (var item in listBox_month.Items)
+                                foreach (var item in this.Dispatcher.Invoke(() => queueData._transferData.list_month.ToList()))
                                 {
                                     if (SettlementDate.Length > 0)
                                     {
@@ -316,7 +333,10 @@ namespace APPManager.SystemManager
                         // from being resent unchanged.
                         if (!String.IsNullOrEmpty(report_id))
                         {
-                            jo_data = dict_reportData[report_id];
+                            lock (dict_reportData)
+                            {
+                                jo_data = dict_reportData[report_id];
+                            }
                             string sv_CalOpen = jo_data["CalOpen"].ToString();
                             if (sv_CalOpen != "" + queueData._transferData.MonthPlus)
                             {
@@ -395,9 +415,12 @@ namespace APPManager.SystemManager
                         if (!string.IsNullOrEmpty(report_id))
                         {
 
-                            if (dict_reportData.ContainsKey(report_id))
+                            lock (dict_reportData)
                             {
-                                dict_reportData.Remove(report_id);
+                                if (dict_reportData.ContainsKey(report_id))
+                                {
+                                    dict_reportData.Remove(report_id);
+                                }
                             }
 
                             strOrderData = report_id;
@@ -1220,17 +1243,22 @@ namespace APPManager.SystemManager
             // The queued entry keeps a reference to the current transferData object, not a copy,
             // so the values sent are the ones present when the timer fires.
             QueueData queueData = new QueueData() { _nAction = nAction, _broker_acc = broker_acc, _symbol = symbol, _product_name = product_name, _report_id = report_id, _transferData = transferData };
-            // Entries are keyed by report id, so a later change for the same id replaces the
-            // earlier one and only the last requested action is sent.
-            dict_queueData[report_id] = queueData;
-            if (!saveQueue.Contains(report_id))
+            // Entries are keyed by report id (or by account and contract when there is no id yet),
+            // so a later change for the same key replaces the earlier one and only the last
+            // requested action is sent.
+            string queue_key = String.IsNullOrEmpty(report_id) ? "+" + broker_acc + "," + symbol : report_id;
+            lock (saveQueue)
             {
-                saveQueue.Enqueue(report_id);
-                // This is a one-shot timer due after 1000 ms. Edits made within that second are
-                // batched into a single send, and SetExtendOrder clears the field so the next
-                // change starts a new timer.
-                if (saveTimer == null)
-                    saveTimer = new Timer(SetExtendOrder, null, 1000, 0);
+                dict_queueData[queue_key] = queueData;
+                if (!saveQueue.Contains(queue_key))
+                {
+                    saveQueue.Enqueue(queue_key);
+                    // This is a one-shot timer due after 1000 ms. Edits made within that second are
+                    // batched into a single send, and SetExtendOrder clears the field so the next
+                    // change starts a new timer.
+                    if (saveTimer == null)
+                        saveTimer = new Timer(SetExtendOrder, null, 1000, 0);
+                }
             }
         }
 
