@@ -440,6 +440,7 @@ namespace APPManager.SystemManager
                         categoryItem.cate = "Greeks";
                         categoryItem.text.Text = Func.GetResource("SM.k148", "Greeks Quote Service").ToString();
                         stackPanel1.Children.Insert(0, categoryItem);
+                        QuoteListHeader quoteListHeader = null;
 
                         for (int i = 0; i < greeksList.Length; i++)
                         {
@@ -480,8 +481,11 @@ namespace APPManager.SystemManager
                             itemEx.group = "Greeks";
                             itemEx.brokerGroupName = brokerID;
 
-                            QuoteListHeader quoteListHeader = new QuoteListHeader("Greeks");
-                            dict_quoteHeader["Greeks"] = quoteListHeader;
+                            if (quoteListHeader == null)
+                            {
+                                quoteListHeader = new QuoteListHeader("Greeks");
+                                dict_quoteHeader["Greeks"] = quoteListHeader;
+                            }
 
                             if (!stackPanel1.Children.Contains(quoteListHeader))
                             {
