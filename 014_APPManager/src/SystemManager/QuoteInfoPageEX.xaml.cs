@@ -260,6 +260,10 @@ namespace APPManager.SystemManager
                                     break;
                                 }
                             }
+                            if (status == 1)
+                            {
+                                break;
+                            }
 
                         }
                         // Remark2 is passed empty because the Remark2 getter works it out from the
@@ -467,6 +471,7 @@ namespace APPManager.SystemManager
                 // Set by hand because the toggle is handled in preview; the style trigger takes
                 // over again only once IsDefault changes.
                 checkbox.IsChecked = true;
+                e.Handled = true;
 
                 int isDefault = 1;
                 QuoteListGroupItemEX item = quoteTableItem.QuoteGroupItem;
