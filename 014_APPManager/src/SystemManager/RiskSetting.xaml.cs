@@ -1587,7 +1587,7 @@ namespace APPManager.SystemManager
                             string whichValue_Interval2 = "TradeAlert_Frequency";
                             TradeAccount.self.ModifyTradeAlertItem(select_broker_acc, interval2, string_interval2, interval2_enable, whichValue_Interval2, select_symbol);
 
-                            jobj_setting["TradeAlert_Frequency"] = interval2.ToString();
+                            jobj_setting["TradeAlert_Frequency"] = string_interval2;
                             jobj_setting["TradeAlert_Frequency_Enable"] = interval2_enable.ToString();
                         }
                         break;
