@@ -41,6 +41,7 @@ namespace APPManager.SystemManager
         private static Boolean symbolClassisifationsReady = false;
         private ObservableCollection<SymbolLookupData> symbolList = new ObservableCollection<SymbolLookupData>();
         private TreeViewItem m_treeViewItem = null;
+        private int m_lastDoubleClickTimestamp = 0;
         public Window parent_win = null;
         private string strSymbolName = "";
         private int listResultCount = 20;
@@ -410,14 +411,14 @@ namespace APPManager.SystemManager
                                             {
                                                 string[] s1 = QuoteAPI.GetSymbolClassifications(param1, param2, param3, path_key, "").Split('|');
 
-                                                if (s1.Length > 0)
+                                                if (s1.Length > 0 && s1[0] != "")
                                                 {
                                                     String path_key1 = s1[0].Split(',')[0];
                                                     String path_name1 = s1[0].Split(',')[1];
 
                                                     string[] s2 = QuoteAPI.GetSymbolClassifications(param1, param2, param3, path_key, path_key1).Split('|');
 
-                                                    if (s2.Length > 0)
+                                                    if (s2.Length > 0 && s2[0] != "")
                                                     {
                                                         String path_key2 = s2[0].Split(',')[0];
                                                         String path_name2 = s2[0].Split(',')[1];
@@ -692,8 +693,9 @@ namespace APPManager.SystemManager
         {
             try
             {
-                if (select_key != "" && select_name != "")
+                if (select_key != "" && select_name != "" && e.Timestamp != m_lastDoubleClickTimestamp)
                 {
+                    m_lastDoubleClickTimestamp = e.Timestamp;
                     btn_ok_Click(null, null);
                 }
             }
@@ -1060,10 +1062,11 @@ namespace APPManager.SystemManager
                     {
                         results = Quote.SymbolLookup(QuoteAPI, this.listResultCount, symbol);
                     }
-                    // For an empty text, no results or a "(null)" reply, the list is cleared later
-                    // at ContextIdle instead of right away.
+                    // For an empty text, no results or a "(null)" reply, the list is cleared right
+                    // away and again later at ContextIdle.
                     if (results == null || results.Count() <= 0 || results[0].ToLower().Contains("(null)"))
                     {
+                        symbolList.Clear();
                         this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(delegate
                         {
                             try
