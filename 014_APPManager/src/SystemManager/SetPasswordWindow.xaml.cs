@@ -17,6 +17,7 @@ namespace APPManager.SystemManager
             text_password1.KeyDown += text_password_KeyDown;
             text_password2.KeyDown += text_password_KeyDown;
             this.Loaded += SetPasswordWindow_Loaded;
+            this.Closed += (s, args) => MainContent.GrayWindow(false);
         }
 
         /// <summary>
