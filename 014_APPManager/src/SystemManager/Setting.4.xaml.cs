@@ -562,6 +562,7 @@ namespace APPManager.SystemManager
                 Func.SystemLogger(Define.LogStatus.Info, this, $"[CopyFolderContents] sourceFolder={sourceFolder} destinationFolder={destinationFolder} mode={mode}");
                 int copy_count = 0;
                 int copy_total = 0;
+                bool copy_done = false;
                 if (Directory.Exists(sourceFolder))
                 {
                     copy_total = Directory.GetFiles(sourceFolder, "*", SearchOption.AllDirectories).Length;
@@ -624,9 +625,8 @@ namespace APPManager.SystemManager
 
                         // The count > 0 test stops a zero-file run from closing the dialog at
                         // once. If files are skipped by the abort flag or a thrown exception,
-                        // count never reaches copy_total, the timer keeps running and the dialog
-                        // stays open.
-                        if (count >= copy_total && count > 0)
+                        // the dialog closes once the worker has ended.
+                        if ((count >= copy_total && count > 0) || copy_done)
                         {
                             progressTimer.Stop();
                             win.dialogData.ProgressValue = win.dialogData.ProgressTotal;
@@ -741,6 +741,7 @@ namespace APPManager.SystemManager
                     finally
                     {
                         Debug.WriteLine("Copy File End");
+                        copy_done = true;
                         // The finally block restarts the downloader even after a failure partway
                         // through, so it is back up once the worker ends, whether or not every
                         // file was transferred.
