@@ -1570,6 +1570,7 @@ namespace APPManager.SystemManager
                             dict_mainBrokerAcc_status.Remove(brokerID + "-" + InventorID);
                         }
                     }
+                    dict_mainBrokerAcc_status.Remove(BrokerID + "-" + InventorID);
                 }
                 else
                 {
