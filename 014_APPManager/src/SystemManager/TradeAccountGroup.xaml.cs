@@ -142,9 +142,13 @@ namespace APPManager.SystemManager
                     dialog.Title = Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name", "").ToString()).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "").ToString();
                 }
 
-                // Its result is not read, and the group below is added once the dialog closes.
-                dialog.ShowDialog();
+                // The group below is added only when the dialog is confirmed.
+                bool? result = dialog.ShowDialog();
                 MainContent.GrayWindow(false);
+                if (result != true)
+                {
+                    return;
+                }
 
                 int id = 1;
                 string groupName = Func.GetResource("SM.k132", "Group").ToString();
