@@ -112,28 +112,15 @@ namespace APPManager.SystemManager
 
         /// <summary>
         /// Saves the group by removing it under its old name and then adding it under the name in
-        /// the text box, which makes a rename and an edit the same operation. If anything throws
-        /// after the remove, the old group is gone and the page stays open with only a log entry.
+        /// the text box, which makes a rename and an edit the same operation. The account list is
+        /// built before the remove. If anything throws, the page stays open and the error is shown.
         /// </summary>
         private void btn_ok_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                //先移除原本群組資料
-                MainContent.TradeAccountAPI.RemoveGroupAccount(groupItem.groupName);
-                Func.SystemLogger(Define.LogStatus.INFO, this,
-                    "TradeAccountAPI.RemoveGroupAccount GroupName=" + groupItem.groupName);
-
                 //取得帳號群組名稱
                 string groupName = textBox_name.Text;
-                // The rename is pushed into the list item here so the caller's display matches the
-                // saved name without a reload. groupItem is already dereferenced above, so this
-                // check never saves a null groupItem.
-                if (groupItem != null)
-                {
-                    groupItem.groupName = groupName;
-                    groupItem.text1.Text = groupName;
-                }
 
                 //取得帳號
                 string accountStr = "";
@@ -172,6 +159,20 @@ namespace APPManager.SystemManager
                     }
                 }
 
+                //先移除原本群組資料
+                MainContent.TradeAccountAPI.RemoveGroupAccount(groupItem.groupName);
+                Func.SystemLogger(Define.LogStatus.INFO, this,
+                    "TradeAccountAPI.RemoveGroupAccount GroupName=" + groupItem.groupName);
+
+                // The rename is pushed into the list item here so the caller's display matches the
+                // saved name without a reload. groupItem is already dereferenced above, so this
+                // check never saves a null groupItem.
+                if (groupItem != null)
+                {
+                    groupItem.groupName = groupName;
+                    groupItem.text1.Text = groupName;
+                }
+
                 //更新帳號群組
                 MainContent.TradeAccountAPI.AddGroupAccount(groupName, accountStr);
                 Func.SystemLogger(Define.LogStatus.INFO, this,
@@ -183,6 +184,7 @@ namespace APPManager.SystemManager
             catch (Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
+                MessageBox.Show(ex.Message);
             }
         }
 
