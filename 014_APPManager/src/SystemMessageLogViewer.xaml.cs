@@ -331,7 +331,7 @@ namespace APPManager
                             appid = arr[3];
                             title = arr[4];
                             url = arr[5];
-                            msg = arr[6];
+                            msg = string.Join("]", arr, 6, arr.Length - 6);
                         }
                         else if (arr.Length > 5)
                         {
@@ -341,7 +341,7 @@ namespace APPManager
                             code = arr[2];
                             appid = arr[3];
                             title = arr[4];
-                            msg = arr[5];
+                            msg = string.Join("]", arr, 5, arr.Length - 5);
                         }
                         else if (arr.Length > 4)
                         {
@@ -350,7 +350,7 @@ namespace APPManager
                             type = arr[1];
                             appid = arr[2];
                             title = arr[3];
-                            msg = arr[4];
+                            msg = string.Join("]", arr, 4, arr.Length - 4);
                         }
                         else if (arr.Length > 3)
                         {
@@ -358,7 +358,7 @@ namespace APPManager
                             time = arr[0];
                             appid = arr[1];
                             title = arr[2];
-                            msg = arr[3];
+                            msg = string.Join("]", arr, 3, arr.Length - 3);
                         }
                         else
                         {
