@@ -760,9 +760,9 @@ namespace APPManager
                     bool a = Common.CheckPwdRule2(1, pwd_char);
                     Array.Clear(pwd_char, 0, pwd_char.Length);
                     Array.Clear(data, 0, data.Length);
-                    text_newPwd.Password = "";
                     if (a)
                     {
+                        text_newPwd.Password = "";
                         DialogWindow dw = new DialogWindow(34, true);
                         dw.text3.Text = Func.GetResource("TCoreLogin.k051", "Your password is too weak.").ToString();
                         dw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -894,7 +894,11 @@ namespace APPManager
             catch (Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.EXCEPTION, this, ex.Message + Environment.NewLine + ex.StackTrace);
-                Environment.Exit(0);
+                DialogWindow dw = new DialogWindow(34, true);
+                dw.text3.Text = ex.Message;
+                dw.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                dw.Owner = this;
+                dw.ShowDialog();
             }
             btn_register.IsEnabled = true;
         }
