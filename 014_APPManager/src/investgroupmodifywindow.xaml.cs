@@ -160,6 +160,7 @@ namespace APPManager
             try
             {
                 var accounts = new List<string>();
+                tvm2.Trees.Clear();
                 foreach (string aid in APPManager.SystemManager.TradeAccount.hash_trade_account.Keys.Cast<string>().ToList())
                 { 
                     foreach (string account in ((List<string>)APPManager.SystemManager.TradeAccount.hash_trade_account[aid]).ToList())
