@@ -269,7 +269,7 @@ namespace APPManager
                                 startInfo.CreateNoWindow = true;
 
                                 Process.Start(startInfo);
-                                Func.SystemLogger(Define.LogStatus.DEBUG, Application.Current, "[DoSystemUpdate] args = " + startInfo.Arguments);
+                                Func.SystemLogger(Define.LogStatus.DEBUG, Application.Current, "[DoSystemUpdate] args = " + (extern_args != "" ? "***" : startInfo.Arguments));
                                 MouseHook.UnSetMouseHook();
                                 // Kill ends the process at once, with no Closing events or further
                                 // cleanup, so the mouse hook is removed first.

@@ -428,7 +428,7 @@ namespace UpdateAppManager
                 Application.Current.MainWindow.Icon = BitmapFrame.Create(uri);
 
                 string[] args = Environment.GetCommandLineArgs();
-                Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "start args = " + string.Join("@", args) });
+                Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "start args count = " + args.Length });
                 if(args.Length > 1)
                 {
                     Application.Current.MainWindow.Title = args[1].Replace("[]", " ");
@@ -688,7 +688,7 @@ namespace UpdateAppManager
                             else if(extern_args != "")
                             {
                                 startInfo.Arguments = extern_args;
-                                Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "args = " + startInfo.Arguments });
+                                Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "args = ***" });
                             }
                             
                             Process process = Process.Start(startInfo);
@@ -1693,14 +1693,14 @@ namespace UpdateAppManager
                                             FileVersionInfo vinfo1 = FileVersionInfo.GetVersionInfo(fileInfo.FullName);
                                             FileVersionInfo vinfo2 = FileVersionInfo.GetVersionInfo(dest);
 
-                                            int compareTo = String.Compare(tcore_new_ver, tcore_curr_ver);
+                                            int compareTo = CompareVersion(tcore_new_ver, tcore_curr_ver);
                                             Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "[CopyMCDlls] tcore_new_ver=" + tcore_new_ver });
                                             Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "[CopyMCDlls] tcore_curr_ver=" + tcore_curr_ver });
                                             if (compareTo > 0)
                                             {
                                                 Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "[CopyMCDlls] tcore 一般更新" });
 
-                                                int result = String.Compare(vinfo1.FileVersion, vinfo2.FileVersion);
+                                                int result = CompareVersion(vinfo1.FileVersion, vinfo2.FileVersion);
 
                                                 Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "[CopyMCDlls] vinfo1.FileVersion=" + vinfo1.FileVersion });
                                                 Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "[CopyMCDlls] vinfo2.FileVersion=" + vinfo2.FileVersion });
@@ -1733,7 +1733,7 @@ namespace UpdateAppManager
                                             DateTime writeTime1 = fileInfo.LastWriteTime;
                                             DateTime writeTime2 = finfo1.LastWriteTime;
 
-                                            int compareTo = String.Compare(tcore_new_ver, tcore_curr_ver);
+                                            int compareTo = CompareVersion(tcore_new_ver, tcore_curr_ver);
                                             Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "[CopyMCDlls] tcore_new_ver=" + tcore_new_ver });
                                             Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "[CopyMCDlls] tcore_curr_ver=" + tcore_curr_ver });
                                             if (compareTo > 0)
@@ -1787,6 +1787,24 @@ namespace UpdateAppManager
             {
                 Func.SystemLogger(LogStatus.LOG4NET_ERR_LEVEL, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
             }
+        }
+
+        private static int CompareVersion(string v1, string v2)
+        {
+            string[] p1 = (v1 ?? "").Split('.');
+            string[] p2 = (v2 ?? "").Split('.');
+            for (int i = 0; i < Math.Max(p1.Length, p2.Length); i++)
+            {
+                string s1 = i < p1.Length ? p1[i].Trim() : "0";
+                string s2 = i < p2.Length ? p2[i].Trim() : "0";
+                long n1, n2;
+                int c = (long.TryParse(s1, out n1) && long.TryParse(s2, out n2)) ? n1.CompareTo(n2) : String.Compare(s1, s2);
+                if (c != 0)
+                {
+                    return c;
+                }
+            }
+            return 0;
         }
 
         private void UpdateTCoreDescription()
@@ -2130,7 +2148,10 @@ namespace UpdateAppManager
                     }
                     else
                     {
-                        fileInfo = FileVersionInfo.GetVersionInfo(Prop.AppRootPath + "AppManager.exe");
+                        if (File.Exists(Prop.AppRootPath + "AppManager.exe"))
+                        {
+                            fileInfo = FileVersionInfo.GetVersionInfo(Prop.AppRootPath + "AppManager.exe");
+                        }
                         if (File.Exists(Prop.AppRootPath + "AlgoStars.exe"))
                         {
                             fileInfo = FileVersionInfo.GetVersionInfo(Prop.AppRootPath + "AlgoStars.exe");
@@ -2586,7 +2607,7 @@ namespace UpdateAppManager
                         }
                         else if(name == "AppManager")
                         {
-                            if((q.Process.ProcessName.StartsWith("AppManager") || q.Process.ProcessName.StartsWith("AlgoStars") || q.Process.ProcessName.StartsWith("MCTrader") || q.Process.ProcessName.StartsWith("Launcher")) && q.Path.StartsWith(Prop.AppRootPath))
+                            if((q.Process.ProcessName.StartsWith("AppManager") || q.Process.ProcessName.StartsWith("AlgoStars") || q.Process.ProcessName.StartsWith("MCTrader") || q.Process.ProcessName.StartsWith("JALRELOR") || q.Process.ProcessName.StartsWith("AlgoMaster") || q.Process.ProcessName.StartsWith("Launcher")) && q.Path.StartsWith(Prop.AppRootPath))
                             {
                                 Func.SystemLogger(LogStatus.LOG4NET_DEBUG_LEVEL, this, new string[] { "[KillProcess] " + q.Path });
                                 q.Process.Kill();
