@@ -674,7 +674,7 @@ namespace RTDService
         }
         public void SetRTDToClipboard(SymbolInfoBase symbolInfoBase, int nType)
         {
-            SetRTDToClipboard(symbolInfoBase, DefaultRTDColumns, nType);
+            SetRTDToClipboard(symbolInfoBase, nType == 1 ? DefaultRTDColumns : RTDPositionColumns, nType);
         }
         public void SetRTDToClipboard(SymbolInfoBase[] symbolInfoBaseArray)
         {
@@ -682,7 +682,7 @@ namespace RTDService
         }
         public void SetRTDToClipboard(SymbolInfoBase[] symbolInfoBaseArray, int nType)
         {
-            SetRTDToClipboard(symbolInfoBaseArray, DefaultRTDColumns, nType);
+            SetRTDToClipboard(symbolInfoBaseArray, nType == 1 ? DefaultRTDColumns : RTDPositionColumns, nType);
         }
     }
 }
