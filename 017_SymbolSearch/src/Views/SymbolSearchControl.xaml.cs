@@ -372,14 +372,16 @@ namespace SymbolSearch.Views
                         if (month2 == "HOT")//近月→ 抓HotMonth
                         {
                             real_symbol = TCoreAPI.Util.GetInstrumentInfo(viewModel.SelectedSymbolInfo.Symbol).HotMonth;
-                            month = real_symbol.Split(new char[] { '.' })[4];
+                            if (month == month2)
+                                month = real_symbol.Split(new char[] { '.' })[4];
                             SymbolInfoBase s_info = viewModel.symbolInfoService.GetSymbolInfo(real_symbol);
                             classTypeInfo = viewModel.symbolInfoService.GetClassTypeInfo(s_info.ExchangeInfo.Code, s_info.ClassTypeInfo.Code, s_info.SymbolType.ToString());
                         }
                         else if (month2 == "HOT2")//遠月→ 抓HotMonth2
                         {
                             real_symbol = TCoreAPI.Util.GetInstrumentInfo(viewModel.SelectedSymbolInfo.Symbol).HotMonth2;
-                            month = real_symbol.Split(new char[] { '.' })[4];
+                            if (month == month2)
+                                month = real_symbol.Split(new char[] { '.' })[4];
                             var s_info = viewModel.symbolInfoService.GetSymbolInfo(real_symbol);
                             classTypeInfo = viewModel.symbolInfoService.GetClassTypeInfo(s_info.ExchangeInfo.Code, s_info.ClassTypeInfo.Code, s_info.SymbolType.ToString());
                         }
