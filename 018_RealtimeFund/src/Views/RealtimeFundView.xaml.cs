@@ -112,8 +112,8 @@ namespace RealtimeFund.Views
             //行情服务
             this._quoteService = RealtimeFundModule._quoteService;
 
-            // Handlers attached to the module-wide services; Dispose detaches only the view
-            // model's events and the framework message, not these two.
+            // Handlers attached to the module-wide services; Dispose detaches these two along
+            // with the view model's events and the framework message.
             this._orderService.OnAccountUpdate += this.OnAccountUpdate;
             this._quoteService.OnSetTopic += this.OnSetTopic;
 
@@ -199,6 +199,9 @@ namespace RealtimeFund.Views
         public void Dispose()
         {
             viewModel.UnSetServiceEvents();
+
+            this._orderService.OnAccountUpdate -= this.OnAccountUpdate;
+            this._quoteService.OnSetTopic -= this.OnSetTopic;
 
             Func.UnRegisterMessage(this, "RealtimeFundView_ChangeColumnShowHide");
         }
