@@ -3,6 +3,7 @@ using QuikVol.Tools;
 using QuikVol.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using System.Linq;
 using TCoreAPI;
@@ -129,8 +130,8 @@ namespace QuikVol.Adapters
         {
             //tick size >= 1的都不行
             TCoreAPI.Util.InstrumentInfo ins = TCoreAPI.Util.GetInstrumentInfo(symbol);
-            double d1 = Convert.ToDouble(ins.TickSize);
-            double d2 = Convert.ToDouble(ins.PointValue);
+            double d1 = Convert.ToDouble(ins.TickSize, CultureInfo.InvariantCulture);
+            double d2 = Convert.ToDouble(ins.PointValue, CultureInfo.InvariantCulture);
             WriteLog($"TickSize: [{d1}] PointValue: [{d2}]");
             // The display precision comes from tick size times point value, e.g. 0.0001 * 10 =
             // 0.001 gives 3 decimals; a product of 1 or more gives 0.
@@ -139,7 +140,9 @@ namespace QuikVol.Adapters
             {
                 return 0;
             }
-            return Convert.ToString(actualTickSize).Split('.')[1].Length;
+            string tickText = ((decimal)actualTickSize).ToString("0.############################", CultureInfo.InvariantCulture);
+            int dotIndex = tickText.IndexOf('.');
+            return dotIndex < 0 ? 0 : tickText.Length - dotIndex - 1;
         }
         public override List<string> GetTheSymbolsNeedToBeSub()
         {

@@ -4,6 +4,7 @@ using QuikVol.Tools;
 using QuikVol.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
@@ -265,8 +266,8 @@ namespace QuikVol.Adapters
         public override int GetActualTickSize(string symbol)
         {
             var info = TCoreAPI.Util.GetInstrumentInfo(symbol);
-            double tickSize = Convert.ToDouble(info.TickSize);
-            double pointValue = Convert.ToDouble(info.PointValue);
+            double tickSize = Convert.ToDouble(info.TickSize, CultureInfo.InvariantCulture);
+            double pointValue = Convert.ToDouble(info.PointValue, CultureInfo.InvariantCulture);
             WriteLog($"TickSize: [{tickSize}] PointValue: [{pointValue}]");
 
             // Tick size in money terms; for 0.05 × 1 the result is 0.05 and two decimals are
@@ -280,7 +281,9 @@ namespace QuikVol.Adapters
             {
                 // Counts digits after the decimal point of the formatted value, for any tick below
                 // 1.
-                return Convert.ToString(actualTick).Split('.')[1].Length;
+                string tickText = ((decimal)actualTick).ToString("0.############################", CultureInfo.InvariantCulture);
+                int dotIndex = tickText.IndexOf('.');
+                return dotIndex < 0 ? 0 : tickText.Length - dotIndex - 1;
             }
         }
 
