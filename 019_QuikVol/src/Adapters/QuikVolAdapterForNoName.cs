@@ -21,6 +21,7 @@ namespace QuikVol.Adapters
         public readonly Puzzle.Interfaces.Infrastructure.IEventPlatform _QueryParityByRefEventPlatform;
         public readonly Puzzle.Interfaces.Infrastructure.IEventPlatform _ReturnParityByRefEventPlatform;//该pub sub模式是模块通信的机制 各模块具备独立运作能力
         private List<string> _AllMonthsSymbolWithoutPrice;//针对任一结束日的品种 均获取四个合约每个月的平值合约
+        private HashSet<string> _AnsweredMonths = new HashSet<string>();
         #region Constructors
         public QuikVolAdapterForNoName(QuikVolViewModel vm, AutoResetEvent are)
             : base(vm, are)
@@ -58,9 +59,9 @@ namespace QuikVol.Adapters
                 }
                 str = str.Remove(str.Length - 1);
                 int x;
-                // A month key is kept once, and only when its fourth field parses as an integer,
-                // e.g. SSE.SO.O.SE.1810 is dropped unless that field is numeric.
-                if (!_AllMonthsSymbolWithoutPrice.Contains(str) && int.TryParse(str.Split('.')[3], out x))//无价格合约 且　剩余时间正确解析
+                // A month key is kept once, and only when its fifth field (the year-month) parses
+                // as an integer, e.g. 1810 in SSE.SO.O.SE.1810.
+                if (!_AllMonthsSymbolWithoutPrice.Contains(str) && int.TryParse(str.Split('.')[4], out x))//无价格合约 且　剩余时间正确解析
                 {
                     _AllMonthsSymbolWithoutPrice.Add(str);
                 }
@@ -124,16 +125,19 @@ namespace QuikVol.Adapters
             if (result != null)
             {
                 var t = result;
+                if (_AllMonthsSymbolWithoutPrice.Contains(t.Item1))
+                {
+                    _AnsweredMonths.Add(t.Item1);
+                }
                 if (_AllMonthsSymbolWithoutPrice.Contains(t.Item1) && t.Item2 != string.Empty && !_AllSymbolsMightBeUsedToSub.Contains(t.Item2))
                 {//如果合集里包含了具体的合约 且合约不为空 运行的合集还不包含这个具体的合约
                     _AllSymbolsMightBeUsedToSub.Add(t.Item2);//项合集中添加这个具体合约
                     WriteLog($"{t.Item2} is collected. ");
                 }
             }
-            // Completion is counted by entries, so one month with an empty reply means the event
-            // is never set; the count check also runs for objects that are not
-            // Tuple<string,string>.
-            if (_AllSymbolsMightBeUsedToSub.Count == _AllMonthsSymbolWithoutPrice.Count)//每个月都有的平值合约的数量足够了（有几个月就统计几个合约）
+            // Completion is counted by answered months; the count check also runs for objects
+            // that are not Tuple<string,string>.
+            if (_AnsweredMonths.Count == _AllMonthsSymbolWithoutPrice.Count)//每个月都有的平值合约的数量足够了（有几个月就统计几个合约）
             {
                 _AllSymbolsMightBeUsedToSub = EditSpreadBatch(_AllSymbolsMightBeUsedToSub, true);
                 _ARE_ForAdapter.Set();//ARE安排完成后 此时进入运行模式了
