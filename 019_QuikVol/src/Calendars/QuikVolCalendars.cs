@@ -16,7 +16,7 @@ namespace QuikVol.Calendars
       // Fixed dates skipped as whole days on top of the weekend rule.
       SkipDates.Add(new DateTime(2015, 12, 25));
       SkipDates.Add(new DateTime(2016, 01, 01));
-      SkipDates.Add(new DateTime(2016, 01, 15));
+      SkipDates.Add(new DateTime(2016, 01, 18));
       SkipDates.Add(new DateTime(2016, 11, 24));
     }
   }
