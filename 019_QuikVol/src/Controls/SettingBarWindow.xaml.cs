@@ -11,11 +11,12 @@ namespace QuikVol.Controls
     }
 
     /// <summary>
-    /// Pressing anywhere on the window starts a drag that moves it.
+    /// Pressing the left button anywhere on the window starts a drag that moves it.
     /// </summary>
     private void Window_MouseDown(object sender, MouseButtonEventArgs e)
     {
-      DragMove();
+      if (e.LeftButton == MouseButtonState.Pressed)
+        DragMove();
     }
   }
 }
