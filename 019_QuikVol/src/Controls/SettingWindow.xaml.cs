@@ -41,7 +41,7 @@ namespace QuikVol.Controls
 
     private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
     {
-      if (sender is Grid)
+      if (sender is Grid && e.ChangedButton == MouseButton.Left)
       {
         DragMove();
       }
