@@ -1166,7 +1166,7 @@ namespace QuikVol.ViewModels
                     // Drops leading points that share a timestamp with the next one, so only the
                     // last value for the first second is kept. The gap-filling pass below needs
                     // unique, ascending timestamps.
-                    while(dataList[lastIndex].Item1 == dataList[lastIndex + 1].Item1)
+                    while(dataList.Count > 1 && dataList[lastIndex].Item1 == dataList[lastIndex + 1].Item1)
                     {
                         dataList.RemoveAt(lastIndex);
                     }
@@ -1201,6 +1201,10 @@ namespace QuikVol.ViewModels
                                     /// Handle the holiday
                                     if(res.Item1 != times)
                                     {
+                                        if(h == 0)
+                                        {
+                                            continue;
+                                        }
                                         // A missing second is filled by repeating the previous
                                         // value. For example, points at 09:00:00 and 09:00:03 gain
                                         // 09:00:01 and 09:00:02, each carrying the 09:00:00 value.
@@ -1532,6 +1536,10 @@ namespace QuikVol.ViewModels
                 catch(Exception e)
                 {
                     WriteLog($"KeepGettingDataForGreekData(): Exception: {e}" , true);
+                    if(this._IsKeepGettingData)
+                    {
+                        KeepGettingDataForGreekData();
+                    }
                 }
             });// Task.Factory.StartNew(() =>
 
@@ -1658,7 +1666,7 @@ namespace QuikVol.ViewModels
                     int h = 0;
                     /// Prevent there are some data with the same DateTime
                     int lastIndex = 0;
-                    while(dataList[lastIndex].Item1 == dataList[lastIndex + 1].Item1)
+                    while(dataList.Count > 1 && dataList[lastIndex].Item1 == dataList[lastIndex + 1].Item1)
                     {
                         dataList.RemoveAt(lastIndex);
                     }
@@ -1687,6 +1695,10 @@ namespace QuikVol.ViewModels
                                     /// Handle the holiday
                                     if(res.Item1 != times)
                                     {
+                                        if(h == 0)
+                                        {
+                                            continue;
+                                        }
                                         dataList.Insert(h, new Tuple<DateTime, double>(times, dataList[h - 1].Item2));
                                     }
 
@@ -1982,6 +1994,10 @@ namespace QuikVol.ViewModels
                 catch(Exception e)
                 {
                     WriteLog($"KeepGettingDataForQuoteData(): Exception: {e}" , true);
+                    if(this._IsKeepGettingData)
+                    {
+                        KeepGettingDataForQuoteData();
+                    }
                 }
             });// Task.Factory.StartNew(() =>
         }

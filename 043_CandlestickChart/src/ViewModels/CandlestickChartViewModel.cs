@@ -252,8 +252,7 @@ namespace CandlestickChart.ViewModels
 
         /// <summary>
         /// Starts the long-running worker that takes queued trades, merges them into bars and
-        /// scrolls the chart on the UI thread. Any exception ends the loop for good. It is logged
-        /// and not restarted.
+        /// scrolls the chart on the UI thread. An exception is logged and the worker started again.
         /// </summary>
         private void KeepGettingData()
         {
@@ -387,6 +386,10 @@ namespace CandlestickChart.ViewModels
                 catch (Exception ex)
                 {
                     WriteLog(string.Format("KeepGettingData(): Exception {0}", ex), true);
+                    if (_IsKeepGettingData)
+                    {
+                        KeepGettingData();
+                    }
                 }
             }
             );
