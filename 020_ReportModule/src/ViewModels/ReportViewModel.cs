@@ -705,17 +705,17 @@ namespace ReportModule.ViewModels
                     {
                         ReportSubToParent[id] = report;
                     }
+                    ReportData rd = new ReportData(report);
+                    list_all_report.Add(rd);
+                    dict_all_report[rd.ReportID] = rd;
                     if (ReportFilter(report))
                     {
-                        ReportData rd = new ReportData(report);
-                        list_all_report.Add(rd);
                         view.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
                             new System.Threading.ThreadStart(() => { reportDatas.Add(rd); }));
 
                         // The parent row is added through the dispatcher. Its child IDs are then
                         // removed from the grid in later dispatcher calls, so a child that arrived
                         // earlier as a top-level row does not also show as a separate row.
-                        dict_all_report[rd.ReportID] = rd;
 
                         foreach (string id in report.SubIds)
                         {
@@ -756,8 +756,8 @@ namespace ReportModule.ViewModels
                                 {
                                     var rd_par = dict_all_report[ReportSubToParent[report.ReportID].ReportID];
                                     // A child is shown only if the service still lists it under
-                                    // that parent and the parent row is expanded.
-                                    if ((_orderService.GetSubOrderReportID(rd_par.ReportID)).Contains(report.ReportID) && rd_par.bIsExpanded == true)
+                                    // that parent and the parent row is in the grid and expanded.
+                                    if ((_orderService.GetSubOrderReportID(rd_par.ReportID)).Contains(report.ReportID) && rd_par.bIsExpanded == true && reportDatas.Contains(rd_par))
                                         ShowSubReport(false, rd_par, rd);
                                 }
                                 else
@@ -960,6 +960,26 @@ namespace ReportModule.ViewModels
                             foreach (var item in list_add)
                             {
                                 reportDatas.Insert(ii + 1, item);
+                            }
+                            foreach (var item in list_chg)
+                            {
+                                if (!reportDatas.Contains(item))
+                                {
+                                    item.GrpOrdTypeString = rd.GrpOrdTypeString;
+                                    item.GroupOrderType = rd.GroupOrderType;
+                                    item.GroupMaster = rd.ReportID;
+                                    item.IsChanged = true;
+                                    rd.GroupOrderType = Puzzle.Predefine.Enum.Services.Order.GroupOrderType.GroupSub;
+                                    rd.GroupSymbol = item.GroupSymbol;
+                                    rd.GroupSlaver = item.ReportID;
+                                    item.GroupSymbol = "";
+                                    reportDatas.Insert(ii, item);
+                                    if (rd.IsChanged == false)
+                                    {
+                                        rd.IsChanged = true;
+                                        reportDatas.Move(ii + 1, ii + list_add.Count() + 1);
+                                    }
+                                }
                             }
                         }
                     }
