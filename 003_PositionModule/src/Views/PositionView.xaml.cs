@@ -695,7 +695,8 @@ namespace PositionModule.Views
             if (dep_obj is DataGridColumnHeader)
             {
                 DataGridColumnHeader column = (dep_obj as DataGridColumnHeader);
-                _FrozenColumnIdx = column.Column.DisplayIndex + 1;
+                if (column.Column != null)
+                    _FrozenColumnIdx = column.Column.DisplayIndex + 1;
                 return;
             }
 

@@ -199,14 +199,15 @@ namespace ReportModule.Views
                         DataGridTemplateColumn Tcol = DataGridColumn as DataGridTemplateColumn;
                         if (Tcol != null && Tcol.Header != null && Tcol.Visibility == Visibility.Visible && Tcol.DisplayIndex == ColIdx)
                         {
-                            if (ColIdx > 0) title += ",";
+                            if (Flag) title += ",";
                             title += Tcol.Header;
                             for (int DataIdx = 0; DataIdx < datagrid.Items.Count; DataIdx++)
                             {
                                 string data = datalist[DataIdx];
-                                if (ColIdx > 0) data += ",";
+                                if (Flag) data += ",";
                                 datalist[DataIdx] = data;
                             }
+                            Flag = true;
                             break;
                         }
                     }
@@ -424,7 +425,8 @@ namespace ReportModule.Views
                // The value is DisplayIndex + 1, so that the frozen count includes the clicked
                // column. For example, a right-click on the third shown column gives 3. A value of
                // -1 means the click was not on a cell or header.
-               _FrozenColumnIdx = dgcol.Column.DisplayIndex + 1;                
+               if (dgcol.Column != null)
+                   _FrozenColumnIdx = dgcol.Column.DisplayIndex + 1;                
                return;
            }
            if (obj is DataGridCell)
