@@ -105,12 +105,12 @@ namespace TCoreGreeksService
         }
 
         /// <summary>
-        /// Equals is not overridden, so this is reference equality. A null left operand throws
-        /// NullReferenceException.
+        /// Equals is not overridden, so this is reference equality. A null operand compares as a
+        /// null reference.
         /// </summary>
         public static bool operator ==(GreeksDataProvider greeksDataProvider, GreeksDataProvider other)
         {
-            return greeksDataProvider.Equals(other);
+            return ReferenceEquals(greeksDataProvider, other);
         }
 
         public static bool operator !=(GreeksDataProvider greeksDataProvider, GreeksDataProvider other)
