@@ -387,13 +387,18 @@ namespace TCoreGreeksService
 
                 UnSubGreeks(quote.Symbol, parameterData.GreeksType);
 
-                // The callback runs on the thread pool, outside every lock, and always receives
-                // null as the data argument; the rows built in result are not passed on.
+                // The callback runs on the thread pool, outside every lock, and receives the rows
+                // built in result, keyed by their order of creation.
+                var data = new Dictionary<int, PositionAnalyzerData>();
+                foreach (var row in result.Values)
+                {
+                    data.Add(data.Count, row);
+                }
                 Task.Run(() =>
                 {
                     if (callBack != null)
                     {
-                        callBack(parameterData.QueryGuid, parameterData.ChgIV, null, state, isLast);
+                        callBack(parameterData.QueryGuid, parameterData.ChgIV, data, state, isLast);
                     }
                 });
             }
