@@ -48,8 +48,8 @@ namespace TCoreGreeksService
         public void Dispose()
         {
             // tcoreGreeksDataSource is only created when at least one API handle is non-null. If
-            // both are null, this call, Initialized and GetGreeks throw NullReferenceException.
-            this.tcoreGreeksDataSource.Dispose();
+            // both are null, Initialized and GetGreeks throw NullReferenceException.
+            this.tcoreGreeksDataSource?.Dispose();
             this.ReleaseGreeksType();
         }
 
