@@ -826,6 +826,7 @@ namespace OrderTicket.ViewModels
 			QuoteAPI.OnInitialized -= OnInitialized;
 			QuoteAPI.OnQuoteData -= OnQuoteData;
 			QuoteAPI.OnGreeksData -= OnGreeksData;
+			SymbolInfoService.SymbolInfoUpdate -= SymbolInfoService_SymbolInfoUpdate;
 			CanOpenVolumeUpdateEventPlatform.Unsubscribe(CanOpenVolumeUpdate);
 			TradeAPI.OnPosition -= OnPosition;
 			TradeAPI.OnGrpAcctPosition -= OnGrpAcctPosition;
