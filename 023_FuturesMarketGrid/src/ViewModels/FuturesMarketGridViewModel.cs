@@ -159,6 +159,7 @@ namespace FuturesMarketGrid.ViewModels
             {
                 // Events with an empty account or symbol are ignored. A BSType that is neither Buy
                 // nor Sell stores nothing but still triggers a recompute.
+                readerWriterLockSlim.EnterReadLock();
                 if (string.IsNullOrEmpty(acct)) return;
                 if (!string.IsNullOrEmpty(symbol))
                 {
@@ -186,6 +187,10 @@ namespace FuturesMarketGrid.ViewModels
             }
             finally
             {
+                if (readerWriterLockSlim.IsReadLockHeld)
+                {
+                    readerWriterLockSlim.ExitReadLock();
+                }
             }
         }
 
@@ -304,6 +309,7 @@ namespace FuturesMarketGrid.ViewModels
         {
             try
             {
+                readerWriterLockSlim.EnterReadLock();
                 string acct = position.BrokerID + "-" + position.AccountID;
                 if (!dict_acc_position.ContainsKey(acct)) dict_acc_position[acct] = new Dictionary<string, int>();
                 // The latest quantity replaces the stored one for that account and symbol. The
@@ -313,6 +319,10 @@ namespace FuturesMarketGrid.ViewModels
             }
             finally
             {
+                if (readerWriterLockSlim.IsReadLockHeld)
+                {
+                    readerWriterLockSlim.ExitReadLock();
+                }
             }
         }
 
@@ -376,8 +386,8 @@ namespace FuturesMarketGrid.ViewModels
 
         /// <summary>
         /// A null symbolList clears the position on every row, and a list clears only those
-        /// symbols. dict_acc_position keeps its entries, so a later UpdatePositionQty sums them
-        /// again.
+        /// symbols. The account's entries in dict_acc_position are dropped, and the rows are then
+        /// refilled from the remaining accounts.
         /// </summary>
         private void OrderService_OnPositionRemove(string exchange, string brokerId, string accountId, List<string> symbolList)
         {
@@ -386,6 +396,13 @@ namespace FuturesMarketGrid.ViewModels
                 // Only row contents change here, not the map. A read lock is enough to keep out
                 // rebuilds, which take the write lock.
                 readerWriterLockSlim.EnterReadLock();
+
+                string acct = brokerId + "-" + accountId;
+                if (dict_acc_position.ContainsKey(acct))
+                {
+                    if (symbolList == null) dict_acc_position.Remove(acct);
+                    else foreach (var removedSymbol in symbolList) dict_acc_position[acct].Remove(removedSymbol);
+                }
 
                 if (symbolList == null)
                 {
@@ -411,6 +428,7 @@ namespace FuturesMarketGrid.ViewModels
                         }
                     }
                 }
+                UpdatePositionQty();
             }
             finally
             {
@@ -477,7 +495,10 @@ namespace FuturesMarketGrid.ViewModels
             // is cleared.
             readerWriterLockSlim.EnterWriteLock();
             updateMap.Clear();
-            ItemsSource.Clear();
+            lock (uiThreadLockObject)
+            {
+                ItemsSource.Clear();
+            }
             readerWriterLockSlim.ExitWriteLock();
 
             var classList = AddToItemSource(list);
@@ -515,7 +536,10 @@ namespace FuturesMarketGrid.ViewModels
 
                     expanderGroup.GroupName = ((ClassificationsGroupInfo)classTypeInfo).Name;
 
-                    ItemsSource.Add(expanderGroup);
+                    lock (uiThreadLockObject)
+                    {
+                        ItemsSource.Add(expanderGroup);
+                    }
 
                     foreach (var item in classTypeInfo.SymbolInfoHashSet)
                     {
@@ -548,7 +572,10 @@ namespace FuturesMarketGrid.ViewModels
 
                                 updateMap[futureSymbolInfo.Symbol].Add(quoteItem);
 
-                                ItemsSource.Add(quoteItem);
+                                lock (uiThreadLockObject)
+                                {
+                                    ItemsSource.Add(quoteItem);
+                                }
                             }
                         }
                     }
@@ -681,8 +708,8 @@ namespace FuturesMarketGrid.ViewModels
         }
 
         /// <summary>
-        /// Detaches the handlers added in the constructor. UnSubSymbol runs after ItemsSource is
-        /// cleared and still works, because updateMap keeps its symbols.
+        /// Detaches the handlers added in the constructor and in Start. Stop runs after ItemsSource
+        /// is cleared and still unsubscribes, because updateMap keeps its symbols.
         /// </summary>
         public void Release()
         {
@@ -692,7 +719,7 @@ namespace FuturesMarketGrid.ViewModels
             orderService.OnWorgingOrderQty -= OrderService_OnWorgingOrderQty;
             ItemsSource.Clear();
 
-            UnSubSymbol();
+            Stop();
         }
     }
 }

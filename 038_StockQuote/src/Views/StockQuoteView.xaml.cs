@@ -255,7 +255,13 @@ namespace StockQuote.Views
 
         private void OnPositionRemove(string Exchange, string BrokerID, string AccountID, List<string> Symbols)
         {
-
+            string brokerAcct = BrokerID + "-" + AccountID;
+            if (m_objViewModel.dict_acc_position.ContainsKey(brokerAcct))
+            {
+                if (Symbols == null) m_objViewModel.dict_acc_position.Remove(brokerAcct);
+                else foreach (string symbol in Symbols) m_objViewModel.dict_acc_position[brokerAcct].Remove(symbol);
+            }
+            m_objViewModel.UpdatePosition(null);
         }
 
         #endregion
