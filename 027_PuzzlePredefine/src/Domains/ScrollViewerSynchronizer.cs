@@ -159,8 +159,8 @@ namespace Puzzle.Predefine.Domains
 
                 var hgroup = scrollViewer.GetValue(HorizontalGroupProperty);
                 var _hgroup = null == hgroup ? string.Empty : hgroup.ToString();
-                // Horizontal groups are looked up separately, but SyncOffset applies only the
-                // vertical offset.
+                // Horizontal groups are looked up separately, and SyncOffset applies the
+                // horizontal offset for them.
                 if (!string.IsNullOrEmpty(_hgroup) && e.HorizontalChange != 0)
                 {
                     try
@@ -195,6 +195,8 @@ namespace Puzzle.Predefine.Domains
         {
             if (null != set)
             {
+                var hname = scrollViewer.GetValue(HorizontalGroupProperty) as string;
+                var horizontal = !string.IsNullOrEmpty(hname) && syncHorizontaMap.TryGetValue(hname, out var hset) && ReferenceEquals(hset, set);
                 foreach (var _scrollViewer in set)
                 {
                     if (_scrollViewer != scrollViewer)
@@ -224,7 +226,14 @@ namespace Puzzle.Predefine.Domains
                         // each other, so one group name can be reused in separate containers.
                         if (parentMap[_scrollViewer] == parentMap[scrollViewer])
                         {
-                            _scrollViewer.ScrollToVerticalOffset(e.VerticalOffset);
+                            if (horizontal)
+                            {
+                                _scrollViewer.ScrollToHorizontalOffset(e.HorizontalOffset);
+                            }
+                            else
+                            {
+                                _scrollViewer.ScrollToVerticalOffset(e.VerticalOffset);
+                            }
                         }
                     }
                 }
@@ -317,6 +326,28 @@ namespace Puzzle.Predefine.Domains
                 if (null != group)
                 {
                     Remove(group.ToString(), scrollViewer, syncHorizontaMap);
+                }
+
+                // The viewer joins its groups again if it is loaded once more.
+                scrollViewer.Loaded -= ScrollViewer_Loaded;
+                scrollViewer.Loaded += ScrollViewer_Loaded;
+            }
+        }
+
+        private static void ScrollViewer_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is ScrollViewer scrollViewer)
+            {
+                scrollViewer.Loaded -= ScrollViewer_Loaded;
+                var vname = scrollViewer.GetValue(VerticalGroupProperty) as string;
+                if (!string.IsNullOrEmpty(vname))
+                {
+                    Add(vname, scrollViewer, syncVerticalMap);
+                }
+                var hname = scrollViewer.GetValue(HorizontalGroupProperty) as string;
+                if (!string.IsNullOrEmpty(hname))
+                {
+                    Add(hname, scrollViewer, syncHorizontaMap);
                 }
             }
         }
