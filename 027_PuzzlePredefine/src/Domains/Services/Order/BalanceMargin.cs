@@ -616,8 +616,8 @@ namespace Puzzle.Predefine.Domains.Services.Order
                 this.TryExcessEquity = _margin.TryExcessEquity;
                 this.MarketPremium = _margin.MarketPremium;
                 this.DynamicEquity = _margin.DynamicEquity;
-                // RiskRate is not assigned here, so it keeps whatever value this instance already
-                // had.
+                // RiskRate is assigned here as well, so it takes the value of the newer record.
+                this.RiskRate = _margin.RiskRate;
                 this.MarginDataType = _margin.MarginDataType;
             }
         }
