@@ -436,9 +436,9 @@ namespace Puzzle.Predefine.Domains.Services.Order
         this.MatchBuyQty = this.MatchBuyQty + sm.MatchBuyQty;
         this.MatchSellQty = this.MatchSellQty + sm.MatchSellQty;
         if (MatchBuyQty != 0)
-          this.MatchBuyPrice = (long)(MatchBuyAmount / MatchBuyQty * 10000000000);
+          this.MatchBuyPrice = (long)(MatchBuyAmount / MatchBuyQty);
         if (MatchSellQty != 0)
-          this.MatchSellPrice = (long)(MatchSellAmount / MatchSellQty * 10000000000);
+          this.MatchSellPrice = (long)(MatchSellAmount / MatchSellQty);
 
         // MatchPrice and the price strings are computed or set without their own notification
         // here, so the bound views are told explicitly to refresh them.
