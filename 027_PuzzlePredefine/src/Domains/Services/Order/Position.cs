@@ -661,12 +661,15 @@ namespace Puzzle.Predefine.Domains.Services.Order
             // The existing items are removed and the incoming items are added one by one, keeping
             // this instance of the collection so that bindings to it stay attached. The items
             // themselves are shared with the source, not copied.
-            DetailData.Clear();
-            // An incoming record with an empty DetailData leaves this record with an empty list,
-            // and a null DetailData throws here.
-            foreach (var p in posi.DetailData)
+            if (!ReferenceEquals(DetailData, posi.DetailData))
             {
-                DetailData.Add(p);
+                DetailData.Clear();
+                // An incoming record with an empty DetailData leaves this record with an empty list,
+                // and a null DetailData throws here.
+                foreach (var p in posi.DetailData)
+                {
+                    DetailData.Add(p);
+                }
             }
         }
 
