@@ -93,12 +93,12 @@ namespace Puzzle.Predefine.Domains
             {
                 VirtualSettlementSymbolInfo virtualSettlementSymbolInfo = new VirtualSettlementSymbolInfo(this);
                 HotSymbolInfo = virtualSettlementSymbolInfo;
-                virtualSettlementSymbolInfo.Symbol = Symbol.Replace(Month, hotString);
-                if (Name.Contains(Month))
+                virtualSettlementSymbolInfo.Symbol = string.IsNullOrEmpty(Month) ? Symbol : Symbol.Replace(Month, hotString);
+                if (!string.IsNullOrEmpty(Month) && Name.Contains(Month))
                 {
                     virtualSettlementSymbolInfo.Name = Name.Replace(Month, hotString);
                 }
-                else
+                else if (!string.IsNullOrEmpty(Month))
                 {
                     // If Name lacks the full Month, it is tried without the first two characters,
                     // e.g. "2406".
