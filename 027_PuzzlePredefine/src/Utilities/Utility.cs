@@ -268,7 +268,7 @@ namespace Puzzle.Predefine.Utilities
                             UseShellExecute = true,
                             Verb = "runas",
                             FileName = "regsvr32.exe",
-                            Arguments = "/s " + ocxPath
+                            Arguments = "/s \"" + ocxPath + "\""
                         }
                 };
                 proc.Start();
@@ -356,7 +356,12 @@ namespace Puzzle.Predefine.Utilities
                 ms.Position = 0;
                 using (GZipStream zip = new GZipStream(ms, System.IO.Compression.CompressionMode.Decompress))
                 {
-                    zip.Read(buffer, 0, buffer.Length);
+                    int offset = 0;
+                    int read;
+                    while (offset < buffer.Length && (read = zip.Read(buffer, offset, buffer.Length - offset)) > 0)
+                    {
+                        offset += read;
+                    }
                 }
 
                 return Encoding.Unicode.GetString(buffer, 0, buffer.Length);
