@@ -41,13 +41,12 @@ namespace DaltaRio
                     var instance = (IPositionService)typeof(T).GetConstructor(new Type[0]).Invoke(new object[0]);
                     _mapBackGroundServices.Add(channel, instance);
                 }
+                return _mapBackGroundServices[channel];
             }
             finally
             {
                 _osfLock.ReleaseWriterLock();
             }
-
-            return _mapBackGroundServices[channel];
         }
 
         public IPositionService FetchPositionService(string service)
@@ -60,7 +59,7 @@ namespace DaltaRio
             return FetchPositionService(PuzzleConstant.OrderServiceName_Default);
         }
 
-        private ReaderWriterLock _osfLock = new ReaderWriterLock();
+        private static ReaderWriterLock _osfLock = new ReaderWriterLock();
         private static Dictionary<string, IPositionService> _mapBackGroundServices = new Dictionary<string, IPositionService>();
     }
 }

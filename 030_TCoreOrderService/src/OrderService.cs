@@ -952,12 +952,11 @@ namespace TCoreOrderService
 
     public class TCoreOrderServiceFactory : Puzzle.Predefine.Interfaces.Services.Order.IOrderServiceFactory {
         private static Dictionary<string, Puzzle.Predefine.Interfaces.Services.Order.IOrderService> _mapBackGroundServices = new Dictionary<string, Puzzle.Predefine.Interfaces.Services.Order.IOrderService>();
-        private ReaderWriterLock _osfLock = new ReaderWriterLock();
+        private static ReaderWriterLock _osfLock = new ReaderWriterLock();
 
         /// <summary>
         /// Returns the single instance cached for a channel, creating it on first request. The
-        /// cache is static, so all factory instances share it, but the lock is per factory
-        /// instance.
+        /// cache and its lock are static, so all factory instances share them.
         /// </summary>
         public Puzzle.Predefine.Interfaces.Services.Order.IOrderService FetchOrderService<T>(string channel) where T : Puzzle.Predefine.Interfaces.Services.Order.IOrderService
         {
@@ -990,14 +989,12 @@ namespace TCoreOrderService
                     var instance = (Puzzle.Predefine.Interfaces.Services.Order.IOrderService)typeof(T).GetConstructor(new Type[] { }).Invoke(new object[] { });
                     _mapBackGroundServices.Add(channel, instance);
                 }
+                return _mapBackGroundServices[channel];
             }
             finally
             {
                 _osfLock.ReleaseWriterLock();
             }
-            // This read happens after the writer lock is released. It relies on entries never
-            // being removed from the map in the code shown.
-            return _mapBackGroundServices[channel];
         }
 
         public Puzzle.Predefine.Interfaces.Services.Order.IOrderService FetchOrderService(string service)
