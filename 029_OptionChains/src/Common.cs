@@ -238,7 +238,7 @@ namespace OptionChains
                 {
                     if (Info.TradableTime == null || Info.TradableTime == "")
                     {
-                        hms_04 = "24:00";
+                        hms_04 = "23:59";
                     }
                     else
                     {
@@ -257,9 +257,10 @@ namespace OptionChains
 
                 if (t == 0)
                 {
-                    // The settlement time of day is read as UTC on the current date and converted
-                    // to local. Once it has passed, no time is left for today.
-                    DateTime date = DateTime.SpecifyKind(DateTime.Parse((DateTime.Now.AddSeconds(diff_servertime)).ToString("yyyy/MM/dd") + " " + hms_04), DateTimeKind.Utc).ToLocalTime();
+                    // A settlement time of day is read as UTC on the current date and converted
+                    // to local; a session end is already local. Once it has passed, no time is left for today.
+                    DateTime date = DateTime.Parse((DateTime.Now.AddSeconds(diff_servertime)).ToString("yyyy/MM/dd") + " " + hms_04);
+                    if (!string.IsNullOrEmpty(Info.SettlementTime)) date = DateTime.SpecifyKind(date, DateTimeKind.Utc).ToLocalTime();
                     // ParseExact with only a time of day puts it on the current date, so both
                     // sides compare within one day.
                     DateTime dt_now1 = DateTime.ParseExact((DateTime.Now.AddSeconds(diff_servertime)).ToString("HH:mm"), "HH:mm", System.Globalization.CultureInfo.InvariantCulture);
