@@ -1143,6 +1143,7 @@ namespace OptionChains.ViewModels
                 targetUnderlieTick = targetUnderlieTick.Substring(targetUnderlieTick.IndexOf('.') + 1);
                 digit_len = targetUnderlieTick.Length;
             }
+            int tick_digit_len = digit_len;
 
             decimal divid_point_value = 0m;
             decimal other_point_value = 0m;
@@ -1287,7 +1288,7 @@ namespace OptionChains.ViewModels
                                 // the tick decimals, and scales it back. E.g. 10.5 with point
                                 // values 1000 and 1010 and 2 digits: 10.396 rounds to 10.40, which
                                 // gives 10.504.
-                                tempDec = Math.Round(dec * other_point_value / divid_point_value, digit_len, MidpointRounding.AwayFromZero) * divid_point_value / other_point_value;
+                                tempDec = Math.Round(dec * other_point_value / divid_point_value, tick_digit_len, MidpointRounding.AwayFromZero) * divid_point_value / other_point_value;
                             }
                             else
                             {
@@ -2263,6 +2264,17 @@ namespace OptionChains.ViewModels
 
                                         if (!priceDatas.Contains(p))
                                         {
+                                            if (month_idx == priceDatas.Count - 1)
+                                            {
+                                                priceDatas.Add(p);
+                                                optionDatasCall.Add(po);
+                                                optionDatasPut.Add(pp);
+                                                if (!dict_showPriceList[month].Contains(p.Price))
+                                                {
+                                                    dict_showPriceList[month].Add(p.Price);
+                                                }
+                                                continue;
+                                            }
                                             // Walks the month's rows after its title. Each missing
                                             // strike goes before the first larger strike of the
                                             // month, or after the month's last row, keeping all
