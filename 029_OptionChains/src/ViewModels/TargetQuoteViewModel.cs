@@ -676,6 +676,7 @@ namespace OptionChains.ViewModels
         {
             string resultSymbol = strSymbol;
             IsHOT = 0;
+            if (strSymbol == null) return resultSymbol;
             
             // The rolling code sits in the fifth dot-separated field. Symbols with four or fewer
             // fields pass through unchanged.
