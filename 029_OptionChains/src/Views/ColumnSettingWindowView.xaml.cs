@@ -29,7 +29,7 @@ namespace OptionChains.Views
         ObservableCollection<ColumnData> colDatas = new ObservableCollection<ColumnData>();
         /// <summary>
         /// These four lists are filled in step, one entry per Call-grid column in order.
-        /// list_column2 gets an entry only when a matching Put column is found.
+        /// list_column2 gets false when no matching Put column is found.
         /// </summary>
         public List<string> list_column_order = new List<string>();
         public List<string> list_column_path = new List<string>();
@@ -70,7 +70,14 @@ namespace OptionChains.Views
             {
                 string optionsRB = I4Framework.Func.GetAppCommonProperty("OptionChains_ExcludeColumn", "-1").ToString();
                 List<int> temp = new List<int>();
-                optionsRB.Split(',');
+                foreach (string s in optionsRB.Split(','))
+                {
+                    int n;
+                    if (int.TryParse(s.Trim(), out n))
+                    {
+                        temp.Add(n);
+                    }
+                }
 
                 // Localized headers, with "Call" and "Put" as fallbacks when no resource exists.
                 myDataGrid.Columns[0].Header = I4Framework.Func.GetResource("OptionChains.ColumnSetting.0122", "Call").ToString();
@@ -129,7 +136,7 @@ namespace OptionChains.Views
                                 }
                             }
                             // Other columns are paired with the Put column that has the same
-                            // header. If none matches, nothing is added for this column.
+                            // header. If none matches, false is added for this column after the loop.
                             if (t.Header.ToString() == tc.Header.ToString())
                             {
                                 if (t.Visibility == Visibility.Visible)
@@ -143,6 +150,11 @@ namespace OptionChains.Views
                                     break;
                                 }
                             }
+                        }
+
+                        if (list_column2.Count < list_column1.Count)
+                        {
+                            list_column2.Add(false);
                         }
 
                     }
