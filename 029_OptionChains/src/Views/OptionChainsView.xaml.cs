@@ -560,6 +560,10 @@ namespace OptionChains.Views
                 {
                     eventPlatform.Unsubscribe(OnEventPlatformMessage);
                 }
+                if (eventPlatformPositionService != null)
+                {
+                    eventPlatformPositionService.Unsubscribe(SummaryPositionGreeksUpdate);
+                }
             }
             catch (Exception ex)
             {
@@ -952,8 +956,8 @@ namespace OptionChains.Views
                                 else
                                 {
                                     // When IsAddNewTab is false, the first product always replaces
-                                    // this view's product, but months are appended to the existing
-                                    // lists rather than replacing them.
+                                    // this view's product, and its months replace the existing
+                                    // lists.
                                     IList<ClassTypeInfo> classTypeInfoList1;
                                     if ((classTypeInfoList1 = args.Args as IList<ClassTypeInfo>) != null)
                                     {
@@ -967,6 +971,8 @@ namespace OptionChains.Views
                                                     + " Exchange=" + ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
                                                     + " Code=" + ((ClassificationsGroupInfo)classTypeInfo).Code);
                                                 SetShowStrikeCountByClassType();
+                                                list_month.Clear();
+                                                ShowMonth.Clear();
                                                 foreach (string month in this.m_classTypeInfo.MonthList)
                                                 {
                                                     list_month.Add(month);
@@ -976,6 +982,13 @@ namespace OptionChains.Views
                                                 {
                                                     SetMonth();
                                                     ShowMonth = list_month.ToList<string>().GetClone();
+                                                    foreach (ComboBoxItem oldItem in comboBox_month.Items.Cast<ComboBoxItem>().ToList())
+                                                    {
+                                                        if (oldItem.Tag == null || oldItem.Tag.ToString() != "title")
+                                                        {
+                                                            comboBox_month.Items.Remove(oldItem);
+                                                        }
+                                                    }
                                                     foreach (string month in list_month)
                                                     {
                                                         ComboBoxItem comboBoxItem = new ComboBoxItem();
