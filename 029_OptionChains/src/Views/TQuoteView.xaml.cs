@@ -1436,9 +1436,8 @@ namespace OptionChains.Views
                 string ColumnVisiblePut = Func.GetAppCommonProperty("OptionChains_ColumnVisiblePut", "").ToString();
                 string ColumnOrderCall = Func.GetAppCommonProperty("OptionChains_ColumnOrderCall", "").ToString();
                 string ColumnOrderPut = Func.GetAppCommonProperty("OptionChains_ColumnOrderPut", "").ToString();
-                // The font size comes from the default property store, while the other settings
-                // come from the common store.
-                string ColumnFontSize = Func.GetAppCommonDefaultProperty("OptionChains_ColumnFontSize", "13").ToString();
+                // The font size comes from the common store, like the other settings.
+                string ColumnFontSize = Func.GetAppCommonProperty("OptionChains_ColumnFontSize", "13").ToString();
 
                 if (ColumnVisibleCall != "")
                 {
@@ -1646,9 +1645,9 @@ namespace OptionChains.Views
                         kv.Key.ScrollToVerticalOffset(changedScrollViewer.VerticalOffset);
                     if (Common.ColumnSymmetry == "1")
                     {
-                        // A target that cannot scroll horizontally (ScrollableWidth 0) is skipped,
-                        // because dividing by it gives NaN.
-                        if (kv.Key.ScrollableWidth != 0)
+                        // A source or target that cannot scroll horizontally (ScrollableWidth 0)
+                        // is skipped, because dividing by it gives NaN.
+                        if (kv.Key.ScrollableWidth != 0 && changedScrollViewer.ScrollableWidth != 0)
                         {
                             // With symmetry the two option sides scroll in opposite directions.
                             // The source's fraction scrolled from the left becomes the target's
