@@ -368,7 +368,12 @@ namespace DaltaRio
 					// the info is fetched and stored (again on each call for a symbol without a future).
 					if (instrumentInfo.Future == null) {
 						instrumentInfo = TCoreAPI.Util.GetInstrumentInfo(symbolkey);
-						_instrumentDict_[symbolkey] = instrumentInfo;
+						try {
+							_instrumentLock_.AcquireWriterLock(-1);
+							_instrumentDict_[symbolkey] = instrumentInfo;
+						} finally {
+							_instrumentLock_.ReleaseWriterLock();
+						}
 					}
 					if (!(instrumentInfo.TickSize == null) && !(instrumentInfo.TickSize == "")) {
 						if (instrumentInfo.TickSize.Contains(".")) {
@@ -522,7 +527,12 @@ namespace DaltaRio
 					}
 					if (instrumentInfo.Future == null) {
 						instrumentInfo = global::TCoreAPI.Util.GetInstrumentInfo(symbolkey);
-						_instrumentDict_[symbolkey] = instrumentInfo;
+						try {
+							_instrumentLock_.AcquireWriterLock(-1);
+							_instrumentDict_[symbolkey] = instrumentInfo;
+						} finally {
+							_instrumentLock_.ReleaseWriterLock();
+						}
 					}
 					if (digit == -1 || digit == -2) {
 						int num = 0;

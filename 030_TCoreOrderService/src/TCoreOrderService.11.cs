@@ -40,7 +40,7 @@ namespace TCoreOrderService
                     // Synthetic is 0 when the engine lists this order type for the account and
                     // symbol, and 1 when it does not. Other order types keep the Synthetic value
                     // they came in with.
-                    if (otype.Contains(ordData.OrderType.ToString()))
+                    if (otype.Contains(ordData.OrderType.ToString().ToUpper()))
                     {
                         ordData.Synthetic = 0;
                     }
@@ -379,7 +379,15 @@ namespace TCoreOrderService
                 if (instrument.Future == null)//沒有快取 重新取得
                 {
                     instrument = Util.GetInstrumentInfo(symbolkey);
-                    _instrumentDict_[symbolkey] = instrument;
+                    try
+                    {
+                        _instrumentLock_.AcquireWriterLock(-1);
+                        _instrumentDict_[symbolkey] = instrument;
+                    }
+                    finally
+                    {
+                        _instrumentLock_.ReleaseWriterLock();
+                    }
                 }
 
                 // A digit of -1 or -2 is derived from the tick size text. For example, a tick size
@@ -556,7 +564,15 @@ namespace TCoreOrderService
                 if (instrument.Future == null)//沒有快取 重新取得
                 {
                     instrument = Util.GetInstrumentInfo(symbolkey);
-                    _instrumentDict_[symbolkey] = instrument;
+                    try
+                    {
+                        _instrumentLock_.AcquireWriterLock(-1);
+                        _instrumentDict_[symbolkey] = instrument;
+                    }
+                    finally
+                    {
+                        _instrumentLock_.ReleaseWriterLock();
+                    }
                 }
 
                 if (instrument.TickSize != null && instrument.TickSize != "")
@@ -762,9 +778,12 @@ namespace TCoreOrderService
                 dict_setSimPosition[Symbol] = Qty;
             }
             // A symbol is queued at most once while it waits.
-            if(!setSimPositionQueue.Contains(Symbol))
+            lock (setSimPositionQueue)
             {
-                setSimPositionQueue.Enqueue(Symbol);
+                if(!setSimPositionQueue.Contains(Symbol))
+                {
+                    setSimPositionQueue.Enqueue(Symbol);
+                }
             }
 
             // The one-shot timer is pushed back to 1000 ms on every call, so sending starts one
@@ -783,9 +802,17 @@ namespace TCoreOrderService
         {
             // Drains the queue on a timer thread. It stops early if a dequeued symbol has no
             // pending quantity.
-            while (setSimPositionQueue.Count > 0)
+            while (true)
             {
-                string symbol = setSimPositionQueue.Dequeue();
+                string symbol;
+                lock (setSimPositionQueue)
+                {
+                    if (setSimPositionQueue.Count == 0)
+                    {
+                        break;
+                    }
+                    symbol = setSimPositionQueue.Dequeue();
+                }
                 int qty = 0;
                 lock (dict_setSimPosition)
                 {
