@@ -550,8 +550,15 @@ namespace TCoreOrderService
                 var market = symbol.Split('.')[2];
                 var key = string.Format(PuzzleConstant.AccountKeyFormat, market, brokerID, account);
                 _PositionLock.AcquireReaderLock(-1);
-                var positions = _positions[key];
-                _PositionLock.ReleaseReaderLock();
+                Dictionary<string, Position> positions;
+                try
+                {
+                    positions = _positions[key];
+                }
+                finally
+                {
+                    _PositionLock.ReleaseReaderLock();
+                }
                 foreach (var tar in positions.Values)
                 {
                     if (tar == null)
