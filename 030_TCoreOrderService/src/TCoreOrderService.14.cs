@@ -167,10 +167,10 @@ namespace TCoreOrderService
                     List<StrategyReport> allReps = new List<StrategyReport>();
                     if (!string.IsNullOrEmpty(request.StrategyGuid) && !string.IsNullOrEmpty(request.OrderGuid))
                     {
-                        // Only a reader lock is taken, yet this block can add entries to
+                        // A writer lock is taken because this block can add entries to
                         // dict_strategy_report. The lock is released after the try/catch, so an
                         // exception inside the try still releases it.
-                        _StrategyReportLock.AcquireReaderLock(-1);
+                        _StrategyReportLock.AcquireWriterLock(-1);
                         try
                         {
                             if (File.Exists(OrderStrategyHistoryFile))
@@ -499,7 +499,7 @@ namespace TCoreOrderService
                         {
                             _logManager.Error(this, ex);
                         }
-                        _StrategyReportLock.ReleaseReaderLock();
+                        _StrategyReportLock.ReleaseWriterLock();
                     }
 
                     // The last report in the list is sent with true and all earlier ones with
