@@ -602,11 +602,15 @@ namespace TCoreOrderService
                         this._tradeApi.QueryAccountData(5, marginRequestCMD.BrokerID, marginRequestCMD.AccountID);
                         lock (this._queryMarginCallback)
                         {
-                            // While a query is pending for an account key, later queries keep the
-                            // first callback. Their own callbacks are never called.
+                            // While a query is pending for an account key, later queries add their
+                            // callbacks to the pending one, so the reply reaches every caller.
                             if (!this._queryMarginCallback.ContainsKey(marginRequestCMD.ToAccountKey()))
                             {
                                 this._queryMarginCallback[marginRequestCMD.ToAccountKey()] = marginRequestCMD.Callback;
+                            }
+                            else
+                            {
+                                this._queryMarginCallback[marginRequestCMD.ToAccountKey()] += marginRequestCMD.Callback;
                             }
                         }
                     }
