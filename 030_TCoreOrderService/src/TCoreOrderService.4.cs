@@ -496,12 +496,19 @@ namespace TCoreOrderService
                     sumpos.D_BuyFill = (int)postrk.GetSubItemValue(item, subKey, "BuyFill");
                     sumpos.D_SellFill = (int)postrk.GetSubItemValue(item, subKey, "SellFill");
                     sumpos.D_BSFill = (int)postrk.GetSubItemValue(item, subKey, "BSFill");
-                    // The fill ratio is scaled by 10^10 like the greeks, but it has no sentinel
-                    // check. A missing value divides long.MinValue into a large negative number
-                    // rather than zero.
+                    // The fill ratio is scaled by 10^10 like the greeks and uses the same
+                    // long.MinValue sentinel check.
                     long posFillRatioValue = postrk.GetSubItemValue(item, subKey, "PosFillRatio");
-                    sumpos.PosFillRatio = (decimal)posFillRatioValue / 10000000000;
-                    sumpos.PosFillRatioString = sumpos.PosFillRatio.ToString("N0");
+                    if (posFillRatioValue == long.MinValue)
+                    {
+                        sumpos.PosFillRatio = 0;
+                        sumpos.PosFillRatioString = "";
+                    }
+                    else
+                    {
+                        sumpos.PosFillRatio = (decimal)posFillRatioValue / 10000000000;
+                        sumpos.PosFillRatioString = sumpos.PosFillRatio.ToString("N0");
+                    }
                 }
 
                 string orgName = "";
@@ -779,9 +786,8 @@ namespace TCoreOrderService
 
                     if (workAccountsDictionary.ContainsKey(accountKey))
                     {
-                        // A known account is updated in place through update(). Its map entries
-                        // are not re-added, so in the single-account path, where the map was just
-                        // cleared, an existing account does not reappear in the map.
+                        // A known account is updated in place through update(). Its stored
+                        // instance is then registered in the map again below.
                         if (workAccountsDictionary[accountKey].update(account))
                         {
                             bResult = true;
@@ -790,29 +796,32 @@ namespace TCoreOrderService
                     else
                     {
                         workAccountsDictionary.Add(accountKey, account);
-                        if (!_brokerid_accountid_orderexchange_symboltype_map.ContainsKey(account.BrokerId))
+                        bResult = true;
+                    }
+                    var mapAccount = workAccountsDictionary[accountKey];
+                    {
+                        if (!_brokerid_accountid_orderexchange_symboltype_map.ContainsKey(mapAccount.BrokerId))
                         {
-                            _brokerid_accountid_orderexchange_symboltype_map.Add(account.BrokerId, new Dictionary<string, Dictionary<string, Dictionary<SymbolType, TradingAccount>>>());
+                            _brokerid_accountid_orderexchange_symboltype_map.Add(mapAccount.BrokerId, new Dictionary<string, Dictionary<string, Dictionary<SymbolType, TradingAccount>>>());
                         }
-                        if (!_brokerid_accountid_orderexchange_symboltype_map[account.BrokerId].ContainsKey(account.AccountId))
+                        if (!_brokerid_accountid_orderexchange_symboltype_map[mapAccount.BrokerId].ContainsKey(mapAccount.AccountId))
                         {
-                            _brokerid_accountid_orderexchange_symboltype_map[account.BrokerId].Add(account.AccountId, new Dictionary<string, Dictionary<SymbolType, TradingAccount>>());
+                            _brokerid_accountid_orderexchange_symboltype_map[mapAccount.BrokerId].Add(mapAccount.AccountId, new Dictionary<string, Dictionary<SymbolType, TradingAccount>>());
                         }
-                        if (!_brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId].ContainsKey(account.OrderExchange))
+                        if (!_brokerid_accountid_orderexchange_symboltype_map[mapAccount.BrokerId][mapAccount.AccountId].ContainsKey(mapAccount.OrderExchange))
                         {
-                            _brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId].Add(account.OrderExchange, new Dictionary<SymbolType, TradingAccount>());
+                            _brokerid_accountid_orderexchange_symboltype_map[mapAccount.BrokerId][mapAccount.AccountId].Add(mapAccount.OrderExchange, new Dictionary<SymbolType, TradingAccount>());
                         }
-                        foreach (var symboltype in account.SymbolTypeHashSet)
+                        foreach (var symboltype in mapAccount.SymbolTypeHashSet)
                         {
                             // The first account registered for a given
                             // broker/account/exchange/symbol type wins; later ones for the same
                             // slot are ignored.
-                            if (!_brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId][account.OrderExchange].ContainsKey(symboltype))
+                            if (!_brokerid_accountid_orderexchange_symboltype_map[mapAccount.BrokerId][mapAccount.AccountId][mapAccount.OrderExchange].ContainsKey(symboltype))
                             {
-                                _brokerid_accountid_orderexchange_symboltype_map[account.BrokerId][account.AccountId][account.OrderExchange].Add(symboltype, account);
+                                _brokerid_accountid_orderexchange_symboltype_map[mapAccount.BrokerId][mapAccount.AccountId][mapAccount.OrderExchange].Add(symboltype, mapAccount);
                             }
                         }
-                        bResult = true;
                     }
                 }
 
