@@ -174,7 +174,7 @@ namespace TCoreOrderService
                                         BrokerID = acctgrp.BrokerID,
                                         AccountID = acctgrp.Account
                                     };
-                                    dicNoAccountAccountLocalClient.Add(key, command);
+                                    dicNoAccountAccountLocalClient[key] = command;
                                 }
                             }
 
