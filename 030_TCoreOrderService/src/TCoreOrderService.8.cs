@@ -165,9 +165,9 @@ namespace TCoreOrderService
                     _logManager.Info(string.Format("[{0}] TCoreOrderService _tradeApi.GetReportData update execution[{1}]", _shortID, tcoreReport.ReportID));
                     var execution = FetchExecutionReport(tcoreReport);
                     var strategyReport = FetchStrategyReport(tcoreReport);
-                    // execution is dereferenced here before the null check further down, so this
-                    // step depends on FetchExecutionReport returning a report.
-                    if (!Utility.IsNullOrEmpty(execution.OrderID))
+                    // The leaves quantity step runs only when FetchExecutionReport returned a
+                    // report.
+                    if (execution != null && !Utility.IsNullOrEmpty(execution.OrderID))
                     {
 
                         string strBroker = string.Format("{0}-{1}:{2}-{3}-{4}", execution.BrokerID, execution.Account, execution.Exchange, execution.Symbol, execution.BSType);
