@@ -122,7 +122,7 @@ namespace TCoreOrderService
                 ret.TransactTime = transactTime;
                 DateTime dateTime;
                 // TryParse is used so that a "-" date or an empty time leaves TransactDateTime at
-                // its default instead of throwing. FetchFilledReport uses Parse here instead.
+                // its default instead of throwing. FetchFilledReport does the same.
                 if (DateTime.TryParse(transactDate + " " + transactTime, out dateTime))
                 {
                     ret.TransactDateTime = dateTime;
@@ -522,9 +522,13 @@ namespace TCoreOrderService
                 }
                 ret.TransactDate = transactDate;
                 ret.TransactTime = transactTime;
-                // Parse, not TryParse, is used here. A failed time conversion, which leaves a "-"
-                // date or an empty time, makes this throw, and the whole fill report becomes null.
-                ret.TransactDateTime = DateTime.Parse(transactDate + " " + transactTime);
+                // TryParse is used here. A failed time conversion, which leaves a "-" date or an
+                // empty time, leaves TransactDateTime at its default and the fill report is kept.
+                DateTime dateTime;
+                if (DateTime.TryParse(transactDate + " " + transactTime, out dateTime))
+                {
+                    ret.TransactDateTime = dateTime;
+                }
 
                 int displayDigit = -1;
                 ret.MatchPrice = tcoreReport.MatchedPrice;
