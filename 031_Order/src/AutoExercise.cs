@@ -1248,6 +1248,10 @@ namespace Order
                             if (item.Tag.ToString() == acc)
                             {
                                 alreadyAdd = true;
+                                if (m_broker_acc == acc)
+                                {
+                                    selIndex = combobox_account.Items.IndexOf(item);
+                                }
                                 break;
                             }
                         }
@@ -1287,9 +1291,8 @@ namespace Order
                             item.Content = dispName;
                             item.Tag = acc;
                             combobox_account.Items.Add(item);
-                            // Only a newly added item can match here. If the current account was
-                            // already listed, selIndex stays -1 and the code below reselects item
-                            // 0.
+                            // A newly added item can match the current account here. An item that
+                            // was already listed is matched in the loop above.
                             if (m_broker_acc == acc)
                             {
                                 selIndex = combobox_account.Items.IndexOf(item);
