@@ -662,9 +662,11 @@ namespace Order
         {
             try
             {
-                // Searched from myDataGrid, so the result is the first nested detail grid found in
-                // its visual tree.
-                DataGrid Detail_DataGrid = GetDataGrid(this.myDataGrid);
+                // The detail grid that opened this menu is used; otherwise the first nested detail
+                // grid found in myDataGrid's visual tree.
+                MenuItem menuItem = sender as MenuItem;
+                ContextMenu menu = menuItem != null ? menuItem.Parent as ContextMenu : null;
+                DataGrid Detail_DataGrid = (menu != null ? menu.PlacementTarget as DataGrid : null) ?? GetDataGrid(this.myDataGrid);
                 if (Detail_DataGrid != null)
                 {
                     Common.ExportCsv(Detail_DataGrid, Func.GetResource("OrderManagerPage.k101", "Closed Positions Detail").ToString(), 5);
