@@ -22,6 +22,12 @@ namespace Order
         /// replaced. Changes must run on the UI thread.
         /// </summary>
         private ObservableCollection<ClosedPositionData> DetailData = new ObservableCollection<ClosedPositionData> { };
+
+        /// <summary>
+        /// Incremented on each show message, so that rows queued for an earlier show are skipped.
+        /// Read and written on the UI thread only.
+        /// </summary>
+        private int showVersion = 0;
         private string winID = "";
         
         public ClosedPositionDetail()
@@ -158,13 +164,14 @@ namespace Order
                     // The list is cleared even when MsgData is not a ClosedPositionData, so an
                     // unexpected payload leaves the panel empty.
                     DetailData.Clear();
+                    int version = ++showVersion;
                     ClosedPositionData data = MsgData as ClosedPositionData;
                     if (data != null)
                     {
                         // The matching runs off the UI thread. Each match is posted back
                         // individually at ContextIdle, so rows appear in the order of
                         // Common.closedPositionDatas. If two show messages arrive close together,
-                        // rows queued for the earlier one can land after the second clear.
+                        // rows queued for the earlier one are skipped once the newer one arrives.
                         new System.Threading.Thread(delegate ()
                         {
                             try
@@ -181,7 +188,10 @@ namespace Order
                                         {
                                             try
                                             {
-                                                DetailData.Add(data_detail);
+                                                if (version == showVersion)
+                                                {
+                                                    DetailData.Add(data_detail);
+                                                }
                                             }
                                             catch (Exception er)
                                             {
