@@ -151,7 +151,7 @@ namespace Order
                 {
                     // Fills in empty product names from symbol lookup once lookup data arrives.
                     // Names already set are kept.
-                    foreach (var c in Common.lockReportDatas)
+                    foreach (var c in Common.combReportDatas)
                     {
                         if (c.ProductName == "")
                         {
