@@ -96,6 +96,37 @@ namespace Client.Tests.PositionModule
         }
 
         [Fact]
+        public void Two_quotes_in_quick_succession_leave_the_row_on_the_later_one()
+        {
+            var quotes = new FakeService<IQuoteService>();
+            var orders = new FakeService<IOrderService>();
+            var row = new PositionViewData(quotes.Service, orders.Service, "IF-1", null) { Symbol = "TC.F.CFFEX.IF.202612" };
+            QuoteData first = Quote(10125, "101.25"), second = Quote(10135, "101.35");
+            first.BidString = "101.20";
+            second.BidString = "101.30";
+            // The first quote's handling is held after its price until the second quote has shown
+            // its own price, or for a second.
+            var secondShown = new ManualResetEventSlim();
+            row.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName != nameof(PositionViewData.TradingPriceString))
+                    return;
+                if (row.TradingPriceString == "101.25")
+                    secondShown.Wait(1000);
+                else
+                    secondShown.Set();
+            };
+
+            quotes.Service.OnQuoteData(first.Symbol, first);
+            quotes.Service.OnQuoteData(second.Symbol, second);
+            Assert.True(SpinWait.SpinUntil(() => row.BidString == "101.30", 5000), "bid " + row.BidString);
+            Thread.Sleep(200);
+
+            Assert.Equal("101.35", row.TradingPriceString);
+            Assert.Equal("101.30", row.BidString);
+        }
+
+        [Fact]
         public void A_position_update_maps_yesterdays_quantities()
         {
             var row = new PositionViewData(null, null, "", null);
