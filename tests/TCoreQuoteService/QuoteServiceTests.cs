@@ -312,6 +312,54 @@ namespace Client.Tests.TCoreQuoteService
             Assert.False(start.Sessions.GetTradingSession("TC.F.SIMW.GC.202412", monday).InSession(monday.AddHours(10)));
         }
 
+        [Fact]
+        public void TheAtTheMoneyStrikeIsTheOneWhoseCallAndPutPricesAreClosest()
+        {
+            // Strikes 100 and 110 around a reference price of 105: the 110 pair (3 and 3.5) is
+            // closer than the 100 pair (7 and 2).
+            const string root = "TC.O.SIMP.PO.202412", underlying = "TC.F.SIMP.PF.202412";
+            var fields = new Dictionary<string, string>();
+            foreach (string key in Util.InstrumentKeys) fields[key] = "";
+            fields["Underlying"] = underlying;
+            Util.SetInstrumentFields(root + ".C.100", fields);
+            foreach (string strike in new[] { "C.100", "P.100", "C.110", "P.110" })
+                start.Server.PushSymbolClassifications("OPT", "SIMP,Sim Parity", "PO,Parity options", root + "." + strike + "," + strike);
+            Assert.True(SpinWait.SpinUntil(() => start.Symbols.GetSymbolInfo(root + ".P.110")?.ClassTypeInfo?.StrikeList.Count == 2, 10000));
+            var platforms = Platforms();
+            var replies = new BlockingCollection<object>();
+            Action<object> reply = replies.Add;
+            var returned = platforms.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.ReturnParityByRef);
+            returned.Subscribe(reply);
+            // The service takes quotes in only while a widget listens to them.
+            Action<string, QuoteData> widget = (symbol, quote) => { };
+            start.Quotes.OnQuoteData += widget;
+            try
+            {
+                platforms.FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.QueryParityByRef).Publish(Tuple.Create(root + ".C.100"));
+                // Reference prices in tenths; the server scales prices by 10^10.
+                var tenths = new Dictionary<string, long> { { underlying, 1050 }, { root + ".C.100", 70 }, { root + ".P.100", 20 }, { root + ".C.110", 30 }, { root + ".P.110", 35 } };
+                object answer = null;
+                // The legs are subscribed once the underlying has its price, through the service's worker, so
+                // the prices are sent until the answer comes.
+                for (DateTime until = DateTime.Now.AddSeconds(10); answer == null && DateTime.Now < until; replies.TryTake(out answer, 50))
+                    foreach (var price in tenths)
+                        start.Server.PushQuoteData(3, 1, new QuoteDataOption { Symbol = price.Key, ReferencePrice = price.Value * 1000000000L });
+
+                Assert.Equal(Tuple.Create(root, root + ".C.110"), answer);
+            }
+            finally
+            {
+                start.Quotes.OnQuoteData -= widget;
+                returned.Unsubscribe(reply);
+            }
+        }
+
+        /// <summary>The event platforms the service talks on (other tests' starts may replace the service locator's).</summary>
+        private Puzzle.Interfaces.Infrastructure.IEventPlatformFactory Platforms()
+        {
+            return (Puzzle.Interfaces.Infrastructure.IEventPlatformFactory)start.Quotes.GetType().GetField("_eventPlatformFactory", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(start.Quotes);
+        }
+
         /// <summary>The server's instrument information of a symbol: its trading hours, its tick size and nothing else.</summary>
         private static void Seed(string symbol, string tradableTime, string tickSize = "")
         {
