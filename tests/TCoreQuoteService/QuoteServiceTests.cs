@@ -354,6 +354,31 @@ namespace Client.Tests.TCoreQuoteService
             }
         }
 
+        [Fact]
+        public void AParityRequestForASymbolWithoutAnUnderlyingLeavesTheQuotesFlowing()
+        {
+            const string symbol = "TC.F.SIMQ.ES.202412";
+            var received = new BlockingCollection<QuoteData>();
+            Action<string, QuoteData> subscriber = (s, quote) => received.Add(quote);
+            start.Quotes.OnQuoteData += subscriber;
+            try
+            {
+                // The server knows no underlying of this option.
+                Platforms().FetchEventPlatform(Puzzle.Predefine.Enum.EventPlatformChannelEnum.QueryParityByRef).Publish(Tuple.Create("TC.O.SIMQ.NOU.202412.C.100"));
+
+                // Each quote passes the parity requests' lock after it reached the subscribers.
+                start.Quotes.SubSymbol(symbol);
+                PushUntilReceived(symbol, 1, received);
+                Push(symbol, 2);
+                Assert.Equal(2, Take(received).TradingPrice);
+            }
+            finally
+            {
+                start.Quotes.OnQuoteData -= subscriber;
+                start.Quotes.UnSubSymbol(symbol);
+            }
+        }
+
         /// <summary>The event platforms the service talks on (other tests' starts may replace the service locator's).</summary>
         private Puzzle.Interfaces.Infrastructure.IEventPlatformFactory Platforms()
         {
