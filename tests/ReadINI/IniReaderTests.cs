@@ -54,6 +54,19 @@ namespace Client.Tests.ReadINI
         }
 
         [Fact]
+        public void ABrokerOfATypeNotAllowedStaysOutWhenItsTypeComesBeforeItsName()
+        {
+            using (new FrameworkTestFolder())
+            {
+                Write(Prop.AppRootPath + "SessionType.ini", "FUT|OPT");
+                Write(Prop.AppRootPath + "BrokerList.ini", "[BL_E]", "SessionType=STK", "BrokerName=Epsilon");
+
+                new BrokerList();
+                Assert.False(BrokerList.dict_BrokerList.ContainsKey("BL_E"));
+            }
+        }
+
+        [Fact]
         public void SymbolTablesAnswerFromTheLongestListedPrefix()
         {
             using (new FrameworkTestFolder())
