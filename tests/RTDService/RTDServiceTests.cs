@@ -43,6 +43,18 @@ namespace Client.Tests.Rtd
             Assert.Equal("=RTD(\"IRTDQ\",,\"TC.O.CME.ES.202512.P.5000\",\"Instrument\")", cells[100]);
         }
 
+        [Fact]
+        public void PositionRowsAreCopiedUnderThePositionColumnsHeader()
+        {
+            var future = new FutureSymbolInfo { Symbol = "TC.F.CME.ES.202512" };
+            foreach (var lines in new[] { Copy(s => s.SetRTDToClipboard(future, 2)), Copy(s => s.SetRTDToClipboard(new SymbolInfoBase[] { future }, 2)) })
+            {
+                var names = lines[1].Split('\t');
+                Assert.Equal("RTDService.Account", names[0]);
+                Assert.Equal(lines[2].Split('\t').Length, names.Length);
+            }
+        }
+
         private static string[] Copy(Action<global::RTDService.RTDService> copy)
         {
             var service = new CopyingRTDService();
