@@ -281,6 +281,42 @@ namespace Client.Tests.TCoreOrderService
         }
 
         [Fact]
+        public void TwoMarginQueriesForOneAccountBeforeTheAnswerAreBothAnswered()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                var first = new ManualResetEventSlim();
+                var second = new ManualResetEventSlim();
+
+                // As two of 018's funds views load the same account's funds before the server answers.
+                orders.QueryMargin("B1", "A5", "", margin => first.Set());
+                orders.QueryMargin("B1", "A5", "", margin => second.Set());
+                tradeApi.PushAccountData(5, "B1-A5", new ADIMargin { BrokerID = "B1", Account = "A5", TransactDate = 20240603, TransactTime = 93000, TotalEquity = 500000000 });
+
+                Assert.True(first.Wait(10000), "no first answer");
+                Assert.True(second.Wait(10000), "no second answer");
+            }
+        }
+
+        [Fact]
+        public void AClosePercentForAnAccountWithNoPositionsLeavesThePositionsOpenToWriters()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                var positionLock = (ReaderWriterLock)Member("_PositionLock").GetValue(orders);
+
+                // As 003's close-by-percent window asks for an account that holds nothing in the market.
+                try { orders.QtyOfCloseNetPositionByPercent("B1", "A6", Future, 0.5m); }
+                catch (KeyNotFoundException) { }
+
+                var writer = Task.Run(() => { positionLock.AcquireWriterLock(-1); positionLock.ReleaseWriterLock(); });
+                Assert.True(writer.Wait(5000), "a later position update waits for ever");
+            }
+        }
+
+        [Fact]
         public void AnAccountsOrderTypesAreTheOnesTheServerHandedInWithIt()
         {
             using (new FrameworkTestFolder())
