@@ -688,7 +688,7 @@ namespace Order {
                             if (SymbolALower != new decimal(long.MinValue) && SymbolBLower != new decimal(long.MinValue))
                             {
                                 decimal lowerprice = SymbolALower - SymbolBUpper;
-                                if (lowerprice > (decimal)ChangeOrderPrice ||
+                                if ((lowerprice > (decimal)ChangeOrderPrice && this.buttonSpinner_price.Visibility == Visibility.Visible) ||
                                     (lowerprice > (decimal)ChangeOrderStopPrice && this.buttonSpinner_stopPrice.Visibility == Visibility.Visible))//超下限
                                 {
                                     I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.INFO, Application.Current, new string[] { "[ChangeOrderPriceVolume] 2隻腳  SymbolALower = " + SymbolALower + " SymbolBLower = " + SymbolBLower + " lowerprice=" + lowerprice + " Price=" + ChangeOrderPrice + " Price=" + ChangeOrderStopPrice });
@@ -704,7 +704,7 @@ namespace Order {
                             if (SymbolAUpper != new decimal(long.MinValue) && SymbolBUpper != new decimal(long.MinValue))
                             {
                                 decimal upperprice = SymbolAUpper - SymbolBLower;
-                                if (upperprice < (decimal)ChangeOrderPrice ||
+                                if ((upperprice < (decimal)ChangeOrderPrice && this.buttonSpinner_price.Visibility == Visibility.Visible) ||
                                     (upperprice < (decimal)ChangeOrderStopPrice && this.buttonSpinner_stopPrice.Visibility == Visibility.Visible))//超上限
                                 {
                                     I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.INFO, Application.Current, new string[] { "[ChangeOrderPriceVolume] 2隻腳  SymbolAUpper = " + SymbolAUpper + " SymbolBUpper = " + SymbolBUpper + " upperprice=" + upperprice + " Price=" + ChangeOrderPrice + " Price=" + ChangeOrderStopPrice });
