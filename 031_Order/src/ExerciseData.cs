@@ -707,8 +707,8 @@ namespace Order
             }
         }
         /// <summary>
-        /// The ExecStatus setter does not notify ExecStatusString, so text bound to
-        /// ExecStatusString stays stale until something else refreshes it.
+        /// The ExecStatus setter also notifies ExecStatusString, so text bound to
+        /// ExecStatusString refreshes too.
         /// </summary>
         public string ExecStatus
         {
@@ -721,6 +721,7 @@ namespace Order
                 }
                 _ExecStatus = value;
                 Notify("ExecStatus");
+                Notify("ExecStatusString");
             }
         }
         /// <summary>
