@@ -38,8 +38,8 @@ namespace Order
             try
             {
                 parentGroup = 
-                    ((CollectionViewGroup)(group.Items.
-                    GetType().GetProperty("Parent", BindingFlags.GetProperty).GetValue(group, null)));
+                    ((CollectionViewGroup)(group.
+                    GetType().GetProperty("Parent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(group, null)));
             }
             catch (Exception)
             {
