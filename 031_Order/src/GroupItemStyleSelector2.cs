@@ -59,7 +59,7 @@ namespace Order
             CollectionViewGroup rootGroup = null;
             try
             {
-                rootGroup = (CollectionViewGroup)group.Items.GetType().GetProperty("Parent", BindingFlags.GetProperty).GetValue(group, null);
+                rootGroup = (CollectionViewGroup)group.GetType().GetProperty("Parent", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(group, null);
             }
             catch (Exception)
             {
