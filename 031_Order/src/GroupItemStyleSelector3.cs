@@ -41,7 +41,7 @@ namespace Order
             // parent.
             try
             {
-                parentGroup = (CollectionViewGroup)group.Items.GetType().GetProperty("Parent", System.Reflection.BindingFlags.GetProperty).GetValue(group, null);
+                parentGroup = (CollectionViewGroup)group.GetType().GetProperty("Parent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(group, null);
             }
             catch (Exception e)
             {
