@@ -208,6 +208,7 @@ namespace Order
                 // still empties the grid.
                 this.myDataGrid.ItemsSource = null;
                 this.DerivativesMsgDatas = new ObservableCollection<CommonGenerayQueryData>();
+                this.dict_query_file_order.Clear();
                 if (this.m_broker_acc == "")
                 {
                     return;
@@ -228,6 +229,7 @@ namespace Order
                 foreach (string sub_broker in broker_acc_list)
                 {
                     string queryId_order = sub_broker + "_" + startDate + "_" + endDate;
+                    this.dict_query_file_order[queryId_order] = sub_broker;
                     // Both dates are sent as yyyyMMdd, for example
                     // "START_DATE=20240101&END_DATE=20240131".
                     string params_order = "START_DATE=" + startDate + "&END_DATE=" + endDate;
@@ -302,8 +304,9 @@ namespace Order
                         List<string> sub_account_list = Common.GetSubBrokerAccountList(this.m_broker_acc);
                         // Replies arrive asynchronously, one file per sub-account. A file whose
                         // account is not a sub-account of the current selection is ignored, so a
-                        // late reply for a previously selected account never reaches the grid.
-                        if (sub_account_list.Contains(account))
+                        // late reply for a previously selected account never reaches the grid,
+                        // nor does a reply to an earlier query.
+                        if (sub_account_list.Contains(account) && this.dict_query_file_order.Remove(account + "_" + start_date + "_" + end_date))
                         {
                             int columnCounter = 0;
                             using (StreamReader sr = new StreamReader(file))
@@ -889,8 +892,8 @@ namespace Order
                             // This pass overrides the visibility set from the header line. It uses
                             // the field count of the last data line read, so columns beyond that
                             // count are hidden even if the header named them. If the file has no
-                            // data lines, columnCounter stays 0 and every column is hidden.
-                            for (int i = 0; i < myDataGrid.Columns.Count; i++)
+                            // data lines, columnCounter stays 0 and the columns stay as they were.
+                            for (int i = 0; columnCounter > 0 && i < myDataGrid.Columns.Count; i++)
                             {
                                 if (i < columnCounter)
                                     this.myDataGrid.Columns[i].Visibility = Visibility.Visible;

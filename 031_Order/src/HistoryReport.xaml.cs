@@ -228,6 +228,8 @@ namespace Order
                 // never leaves old rows on screen.
                 myDataGrid.ItemsSource = null;
                 historyDatas = new ObservableCollection<CommonGenerayQueryData>();
+                dict_query_file_order.Clear();
+                dict_query_file_filled.Clear();
                 if (m_broker_acc == "")
                 {
                     return;
@@ -255,6 +257,7 @@ namespace Order
                         // trade API.
                         String param = "START_DATE=" + startDate + "&END_DATE=" + endDate;
                         int iQueryMode = 1;
+                        dict_query_file_order[queryFileName] = subAcc;
                         ToggleButtons.TradeAPI.GeneralQuery(iQueryMode, "QueryHistoryOrder", param, 1, subAcc);
                         Func.SystemLogger(Define.LogStatus.DEBUG, this, "TradeAPI.GeneralQuery QueryHistoryOrder " + subAcc + " param=" + param);
                     }
@@ -262,6 +265,7 @@ namespace Order
                     {
                         String param = "START_DATE=" + startDate + "&END_DATE=" + endDate;
                         int iQueryMode = 1;
+                        dict_query_file_filled[queryFileName] = subAcc;
                         ToggleButtons.TradeAPI.GeneralQuery(iQueryMode, "QueryHistoryFilled", param, 1, subAcc);
                         Func.SystemLogger(Define.LogStatus.DEBUG, this, "TradeAPI.GeneralQuery QueryHistoryFilled " + subAcc + " param=" + param);
                     }
@@ -325,9 +329,11 @@ namespace Order
                         // Only files for sub-accounts of the current broker account are shown. A
                         // result that arrives after the user has switched accounts is dropped
                         // here.
-                        if (subAccLists.Contains(subAcc))
+                        Dictionary<string, string> dict_query = (m_type == 1) ? dict_query_file_order : dict_query_file_filled;
+                        if (subAccLists.Contains(subAcc) && dict_query.ContainsKey(subAcc + "_" + startDate + "_" + endDate))
                         {
                             string queryFileName = subAcc + "_" + startDate + "_" + endDate;
+                            dict_query.Remove(queryFileName);
 
                             int count = 0;
                             String line;
@@ -1112,9 +1118,9 @@ namespace Order
                                 }
                             }
                             // Runs after the whole file is read and overrides the header loop. A
-                            // file with no data lines leaves count at 0, which collapses every
-                            // column.
-                            for (int i = 0; i < myDataGrid.Columns.Count; i++)
+                            // file with no data lines leaves count at 0, and the columns are then
+                            // left as they were.
+                            for (int i = 0; count > 0 && i < myDataGrid.Columns.Count; i++)
                             {
                                 if (i < count)
                                 {

@@ -22,6 +22,7 @@ namespace Order
         private string m_broker_acc = "";
 
         private ObservableCollection<CommonGenerayQueryData> stateDatas = new ObservableCollection<CommonGenerayQueryData>();
+        private Dictionary<string, string> dict_query_file = new Dictionary<string, string>();
         #endregion
 
         public Statement()
@@ -251,6 +252,7 @@ namespace Order
                 // with no account still empties the grid.
                 myDataGrid.ItemsSource = null;
                 stateDatas = new ObservableCollection<CommonGenerayQueryData>();
+                dict_query_file.Clear();
                 myDataGrid.HeadersVisibility = DataGridHeadersVisibility.None;
 
                 // With no account chosen, no request is sent and the overlay is never shown, so it
@@ -275,6 +277,7 @@ namespace Order
                 string end_date = datePicker_end.SelectedDate.Value.ToString("yyyyMMdd");
                 foreach (string broker_acc in list_acc)
                 {
+                    dict_query_file[broker_acc + "_" + start_date + "_" + end_date] = broker_acc;
                     if (m_type == 1)
                     {
                         // Dates go out as yyyyMMdd in a query-string form, for example
@@ -418,8 +421,9 @@ namespace Order
                         List<string> dicAccANO = Common.GetSubBrokerAccountList(m_broker_acc);
                         // Only files for a sub-account of the account selected now are shown. A
                         // reply that arrives after the user has switched accounts is dropped here,
-                        // and its rows never mix into the new account's grid.
-                        if (dicAccANO.Contains(sub_acc))
+                        // and its rows never mix into the new account's grid. So is a reply to
+                        // an earlier query.
+                        if (dicAccANO.Contains(sub_acc) && dict_query_file.Remove(sub_acc + "_" + date2 + "_" + date1))
                         {
                             int tabCount = 0;
 
@@ -1247,8 +1251,9 @@ namespace Order
 
                             // Columns are shown or hidden by the field count of the last data
                             // line. With 50 fields, for example, columns 0 to 49 are shown and the
-                            // star column at index 50 is collapsed.
-                            for (int i = 0; i < myDataGrid.Columns.Count; i++)
+                            // star column at index 50 is collapsed. A file with no data lines
+                            // leaves tabCount at 0, and the columns are then left as they were.
+                            for (int i = 0; tabCount > 0 && i < myDataGrid.Columns.Count; i++)
                             {
                                 if (i < tabCount)
                                 {

@@ -192,6 +192,8 @@ namespace Order {
             try {
                 myDataGrid.ItemsSource = null;
                 riskDatas = new ObservableCollection<CommonGenerayQueryData>();
+                dict_query_file_order.Clear();
+                dict_query_file_filled.Clear();
 
                 // The grid is cleared before this check, so pressing the button with no account
                 // still empties it.
@@ -216,19 +218,21 @@ namespace Order {
 
                 foreach (string tempAcc in accList) {
                     // This name is built in the same account-and-dates shape that ShowDataFromFile
-                    // parses, but it is not used afterwards.
+                    // parses; only a reply still listed here (by account alone for today) is shown.
                     string tempFileName = tempAcc + "_" + start_date + "_" + end_date;
                     if (m_type == 1) { //當日
                         // The today query sends the picker dates as well, even though the pickers
                         // are hidden in that mode. They still hold the range set on first load.
                         string param = "START_DATE=" + start_date + "&END_DATE=" + end_date;
                         int txid = 1;
+                        dict_query_file_order[tempAcc] = tempAcc;
                         ToggleButtons.TradeAPI.GeneralQuery(txid, "QueryRiskToday", param, 1, tempAcc);
                         Func.SystemLogger(LogStatus.INFO, this, "TradeAPI.GeneralQuery QueryRiskToday " + tempAcc + " param=" + param);
                     }
                     else if (m_type == 2) { //歷史
                         string param = "START_DATE=" + start_date + "&END_DATE=" + end_date;
                         int txid = 1;
+                        dict_query_file_filled[tempFileName] = tempAcc;
                         ToggleButtons.TradeAPI.GeneralQuery(txid, "QueryRiskHistory", param, 1, tempAcc);
                         Func.SystemLogger(LogStatus.INFO, this, "TradeAPI.GeneralQuery QueryRiskHistory " + tempAcc + " param=" + param);
                     }
@@ -291,7 +295,8 @@ namespace Order {
                         List<string> accList = Common.GetSubBrokerAccountList(m_broker_acc);
                         // This drops replies for an account other than the one currently selected,
                         // such as a late reply that arrives after the user has switched accounts.
-                        if (accList.Contains(tempAcc)) { //檔案是屬於當下登入帳號使用的
+                        if (accList.Contains(tempAcc) && (m_type == 1 ? dict_query_file_order.Remove(tempAcc)
+                                : dict_query_file_filled.Remove(tempAcc + "_" + tempLeft + "_" + tempRight))) { //檔案是屬於當下登入帳號使用的
                             int columnCount = 0;
                             using (StreamReader s = new StreamReader(file)) {
                                 string line;
