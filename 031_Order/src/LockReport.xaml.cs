@@ -442,6 +442,14 @@ namespace Order
             {
                 // The grid rows and both comboboxes are rebuilt from dict_queryCoverQtyResult
                 // every time, so that dictionary is the only source of truth.
+                string prevAccount = null;
+                string prevProduct = null;
+                ComboBoxItem prevAccItem = combobox_account.SelectedItem as ComboBoxItem;
+                ComboBoxItem prevProdItem = combobox_product.SelectedItem as ComboBoxItem;
+                if (prevAccItem != null && prevAccItem.Tag != null) { prevAccount = prevAccItem.Tag.ToString(); }
+                if (prevProdItem != null && prevProdItem.Tag != null) { prevProduct = prevProdItem.Tag.ToString(); }
+                var prevQty = intUpDown_qty.Value;
+
                 Common.coverQtyDatas.Clear();
 
                 combobox_account.Items.Clear();
@@ -553,11 +561,35 @@ namespace Order
                     }
                 }
 
-                // The first account is chosen only when nothing is selected, so the user's choice
-                // survives a rebuild if the control keeps it.
+                // The previous account and product are chosen again when still listed; otherwise
+                // the first account is chosen.
                 if (combobox_account.Items.Count > 0 && combobox_account.SelectedIndex == -1)
                 {
-                    combobox_account.SelectedIndex = 0;
+                    foreach (ComboBoxItem accItem in combobox_account.Items)
+                    {
+                        if (prevAccount != null && accItem.Tag.ToString() == prevAccount)
+                        {
+                            combobox_account.SelectedItem = accItem;
+                            break;
+                        }
+                    }
+
+                    if (combobox_account.SelectedIndex == -1)
+                    {
+                        combobox_account.SelectedIndex = 0;
+                    }
+                    else
+                    {
+                        foreach (ComboBoxItem prodItem in combobox_product.Items)
+                        {
+                            if (prevProduct != null && prodItem.Tag.ToString() == prevProduct)
+                            {
+                                combobox_product.SelectedItem = prodItem;
+                                intUpDown_qty.Value = prevQty;
+                                break;
+                            }
+                        }
+                    }
                 }
             }
             catch (Exception ex)
