@@ -268,7 +268,7 @@ namespace Order
             this.Notify("SpecProductPositionProfitByAlgString");
             this.Notify("SpecProductExchangeMarginString");
             this.Notify("ConvertedAccountValueAtMktString");
-            this.Notify("NetPLStringString");
+            this.Notify("NetPLString");
             this.Notify("ExchangeClearinigFeeString");
             this.Notify("UPLForOptionsString");
             this.Notify("ExerciseIncomeString");
@@ -2226,7 +2226,7 @@ namespace Order
             {
                 if (value == this._NetPL) return;
                 this._NetPL = value;
-                this.Notify("NetPLStringString");
+                this.Notify("NetPLString");
             }
         }
         public decimal ExchangeClearinigFee
