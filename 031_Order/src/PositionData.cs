@@ -365,6 +365,10 @@ namespace Order
             // These two go through the property setters on purpose. The setters derive NetPL, the
             // percentage texts and the P&L colours. Commission is assigned above, so NetPL already
             // takes it into account here.
+            if (day_pl == decimal.Zero)
+            {
+                _DayPL = long.MinValue;
+            }
             this.DayPL = day_pl;
             this.OpenPL = open_pl;
 
@@ -1668,7 +1672,7 @@ namespace Order
                 _TradingPrice = value;
                 Notify("TradingPrice");
 
-                if (this.StrikePrice != null || this.StrikePrice != "-")
+                if (this.StrikePrice != null && this.StrikePrice != "-" && this.CallPut != null)
                 {
                     // Text that cannot be parsed counts as 0, so a missing strike makes the
                     // intrinsic value equal the price for a call and 0 for a put.
@@ -6315,7 +6319,7 @@ namespace Order
                         // is looked up for the pair "system currency/client currency". A lookup
                         // that cannot be parsed leaves the rate at 0, and the ratio then becomes
                         // 0.
-                        if (this.ExchangeRate != long.MinValue)
+                        if (this.ExchangeRate != long.MinValue && this.ExchangeRate != decimal.Zero)
                         {
                             exRate = this.ExchangeRate;
                         }
