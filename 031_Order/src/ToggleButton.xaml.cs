@@ -803,19 +803,22 @@ namespace Order
         {
             try
             {
-                foreach (PositionData dataInMemory in Common.list_all_position.ToList())
+                lock (Common.list_all_position)
                 {
-                    if (Common.dict_groupID_showAcc[groupID].Contains(dataInMemory.BrokerID + "-" + dataInMemory.Account))
+                    foreach (PositionData dataInMemory in Common.list_all_position.ToList())
                     {
-                        Common.list_all_position.Remove(dataInMemory);
+                        if (Common.dict_groupID_showAcc[groupID].Contains(dataInMemory.BrokerID + "-" + dataInMemory.Account))
+                        {
+                            Common.list_all_position.Remove(dataInMemory);
+                        }
                     }
                 }
 
                 foreach (PositionData dataInMemory in Common.positionDatas.ToList())
                 {
-                    // Only positionDatas is locked, and only for each single removal. The other
-                    // three lists are changed without a lock here, while SendMessageToUC4 locks
-                    // list_all_position and list_all_position2.
+                    // positionDatas is locked for each single removal. list_all_position and
+                    // list_all_position2 are locked as in SendMessageToUC4; positionDatas2 is
+                    // changed without a lock here.
                     lock (Common.positionDatas)
                     {
                         if (Common.dict_groupID_showAcc[groupID].Contains(dataInMemory.BrokerID + "-" + dataInMemory.Account))
@@ -826,11 +829,14 @@ namespace Order
                     }
                 }
 
-                foreach (PositionData dataInMemory in Common.list_all_position2.ToList())
+                lock (Common.list_all_position2)
                 {
-                    if (Common.dict_groupID_showAcc[groupID].Contains(dataInMemory.BrokerID + "-" + dataInMemory.Account))
+                    foreach (PositionData dataInMemory in Common.list_all_position2.ToList())
                     {
-                        Common.list_all_position2.Remove(dataInMemory);
+                        if (Common.dict_groupID_showAcc[groupID].Contains(dataInMemory.BrokerID + "-" + dataInMemory.Account))
+                        {
+                            Common.list_all_position2.Remove(dataInMemory);
+                        }
                     }
                 }
 
