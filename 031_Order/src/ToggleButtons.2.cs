@@ -104,12 +104,19 @@ namespace Order
 
                 foreach (string key in Common.dic_closedPositionSummary.Keys.ToList())
                 {
+                    bool bDel = true;
                     foreach (string AccMask in Common.accountMap.Keys.ToList())
                     {
                         if (key.Contains(AccMask))
                         {
-                            Common.dic_closedPositionSummary.Remove(key);
+                            bDel = false;
+                            break;
                         }
+                    }
+
+                    if (bDel == true)
+                    {
+                        Common.dic_closedPositionSummary.Remove(key);
                     }
                 }
 
@@ -594,6 +601,11 @@ namespace Order
 
                                     var adiClosedItem = new TCTradeWrapperAPILib.ADIFutureClosedPosition();
                                     int ret = TradeAPI.GetAccountData(dataType, i, AccMask, adiClosedItem);
+                                    if (ret != 1)
+                                    {
+                                        Func.SystemLogger(Define.LogStatus.DEBUG, this, new string[] { "GetAccountData ret=" + ret + " dataType=" + dataType + " AccMask=" + AccMask + " i=" + i });
+                                        continue;
+                                    }
 
                                     string Account = adiClosedItem.Account;
                                     string AccountName = adiClosedItem.AccountName;

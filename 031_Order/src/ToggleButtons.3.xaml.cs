@@ -2062,6 +2062,11 @@ namespace Order
                                                 if (AccMask == "") continue;
                                                 ADIFutureClosedPosition closedPos = new ADIFutureClosedPosition();
                                                 int ret1 = TradeAPI.GetAccountData(dataType, i, AccMask, closedPos);
+                                                if (ret1 != 1)
+                                                {
+                                                    Func.SystemLogger(Define.LogStatus.TIP, this, "GetAccountData ret=" + ret1 + " dataType=" + dataType + " AccMask=" + AccMask + " i=" + i);
+                                                    continue;
+                                                }
 
                                                 string Account = closedPos.Account;
                                                 string AccountName = closedPos.AccountName;
