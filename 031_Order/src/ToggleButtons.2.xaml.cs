@@ -115,7 +115,7 @@ namespace Order
                         // An eight-digit date such as 20160421 becomes "2016/04/21". Only a
                         // ten-character result is converted below, and a longer date with a time
                         // part stays as received.
-                        if (InsertDate.Length >= 8)
+                        if (InsertDate.Length >= 8 && InsertDate.IndexOf('/') < 0)
                         {
                             date = InsertDate.Substring(0, 4) + '/' + InsertDate.Substring(4, 2)
                             + '/' + InsertDate.Substring(6, 2);
@@ -465,9 +465,14 @@ namespace Order
                         // index is skipped. The summary and refresh messages below still run.
                         if (AccMask == "") continue;
                         ADIFutureClosedPosition adi = new ADIFutureClosedPosition();
-                        // The read result is not checked here, so a failed read still builds two
-                        // rows from whatever the object holds.
+                        // A return value of 1 means the record was read. Any other value is logged
+                        // and the index is skipped.
                         int readret = TradeAPI.GetAccountData(dataType, i, AccMask, adi);
+                        if (readret != 1)
+                        {
+                            Func.SystemLogger(Define.LogStatus.Error, this, "GetAccountData ret=" + readret + " dataType=" + dataType + " AccMask=" + AccMask + " i=" + i);
+                            continue;
+                        }
 
                         string Account = adi.Account;
                         string AccountName = adi.AccountName;

@@ -2437,7 +2437,7 @@ namespace Order
                                                     timeOnly = InsertTime;
                                                 }
 
-                                                if (InsertDate.Length >= 8)
+                                                if (InsertDate.Length >= 8 && InsertDate.IndexOf('/') < 0)
                                                 {
                                                     InsertDateConv = InsertDate.Substring(0, 4) + "/" + InsertDate.Substring(4, 2) + "/" + InsertDate.Substring(6, 2);
                                                 }
