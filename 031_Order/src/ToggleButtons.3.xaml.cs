@@ -380,12 +380,9 @@ namespace Order
                                     }
                                     foreach (var key in Common.dic_closedPositionSummary.Keys.ToList())
                                     {
-                                        foreach (var account in Common.accountMap.Keys.ToList())
+                                        if (!Common.accountMap.Keys.ToList().Any(account => key.Contains(account)))
                                         {
-                                            if (key.Contains(account))
-                                            {
-                                                Common.dic_closedPositionSummary.Remove(key);
-                                            }
+                                            Common.dic_closedPositionSummary.Remove(key);
                                         }
                                     }
                                     foreach (CombReportData item in Common.combReportDatas.Cast<CombReportData>().ToList())
@@ -1463,10 +1460,19 @@ namespace Order
                             // wait for the next call. list_all_position_temp has already been
                             // cleared at this point.
                             if (AccMask == "") return;
-                            // A negative itemCount returns before the loading bookkeeping at the
-                            // end of this case. Negative values therefore never reach the -200
-                            // branch below.
-                            if (itemCount < 0) return;
+                            // A negative itemCount returns before the dispatcher pass. A -200
+                            // failure first ends this account's load and shows the failure window.
+                            if (itemCount < 0)
+                            {
+                                if (itemCount == -200 && list_showLoading_position.Contains(AccMask))
+                                {
+                                    list_showLoading_position.Remove(AccMask);
+                                    Func.SystemLogger(Define.LogStatus.TIP, this, "list_showLoading_position remove acc=" + AccMask);
+
+                                    Func.SendMessage(this, Define.MessageType.REGULAR_DELEGATE, 5, "OrderManager_ShowQueryPositionFailMsgWindow");
+                                }
+                                return;
+                            }
                             // Positions are read and applied on the dispatcher at ContextIdle, so
                             // the queue loop moves on without waiting.
                             this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(delegate
@@ -1686,26 +1692,26 @@ namespace Order
                                             if (myData.UsedMargin != long.MinValue)
                                                 Common.m_dict_UsedMargin[myData.Account + myData.Symbol] = usedMargin;
                                             if (myData.FrozenMargin != long.MinValue)
-                                                Common.m_dict_FrozenMargin[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_FrozenMargin[myData.Account + myData.Symbol] = myData.FrozenMargin;
                                             if (myData.Commission != long.MinValue)
-                                                Common.m_dict_Commission[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_Commission[myData.Account + myData.Symbol] = myData.Commission;
                                             if (myData.OpenAmount != long.MinValue)
-                                                Common.m_dict_OpenAmount[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_OpenAmount[myData.Account + myData.Symbol] = myData.OpenAmount;
                                             if (myData.CloseAmount != long.MinValue)
-                                                Common.m_dict_CloseAmount[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_CloseAmount[myData.Account + myData.Symbol] = myData.CloseAmount;
                                             if (myData.CloseProfitByDate != long.MinValue)
-                                                Common.m_dict_CloseProfitByDate[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_CloseProfitByDate[myData.Account + myData.Symbol] = myData.CloseProfitByDate;
                                             if (myData.CloseProfitByTrade != long.MinValue)
-                                                Common.m_dict_CloseProfitByTrade[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_CloseProfitByTrade[myData.Account + myData.Symbol] = myData.CloseProfitByTrade;
                                             if (myData.PreMargin != long.MinValue)
-                                                Common.m_dict_PreMargin[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_PreMargin[myData.Account + myData.Symbol] = myData.PreMargin;
                                             if (myData.FrozenCash != long.MinValue)
-                                                Common.m_dict_FrozenCash[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_FrozenCash[myData.Account + myData.Symbol] = myData.FrozenCash;
                                             if (myData.CashIn != long.MinValue)
-                                                Common.m_dict_CashIn[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_CashIn[myData.Account + myData.Symbol] = myData.CashIn;
                                             Common.m_dict_StrikeFrozen[myData.Account + myData.Symbol] = myData.StrikeFrozen;
                                             if (myData.StrikeFrozenAmount != long.MinValue)
-                                                Common.m_dict_StrikeFrozenAmount[myData.Account + myData.Symbol] = usedMargin;
+                                                Common.m_dict_StrikeFrozenAmount[myData.Account + myData.Symbol] = myData.StrikeFrozenAmount;
                                             Common.m_dict_AbandonFrozen[myData.Account + myData.Symbol] = myData.AbandonFrozen;
                                             Common.m_dict_CombLongPosition[myData.Account + myData.Symbol] = myData.CombLongPosition;
                                             Common.m_dict_CombShortPosition[myData.Account + myData.Symbol] = myData.CombShortPosition;
