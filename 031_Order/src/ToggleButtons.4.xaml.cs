@@ -45,10 +45,10 @@ namespace Order
                     List<string> dic_closedPositionSummarys = Common.dic_closedPositionSummary.Keys.ToList();
                     foreach (string dic_closedPositionSummary in dic_closedPositionSummarys)
                     {
-                        // Keys are matched with Contains, not equality. Any key that contains
-                        // AccMask anywhere is removed, including keys of accounts whose mask
-                        // contains this one.
-                        if (dic_closedPositionSummary.Contains(AccMask))
+                        // Entries are matched by the stored entry's own "BrokerID-Account", so only
+                        // this account's entries are removed.
+                        ClosedPositionData entry = Common.dic_closedPositionSummary[dic_closedPositionSummary];
+                        if (entry != null && entry.BrokerID + "-" + entry.Account == AccMask)
                         {
                             Common.dic_closedPositionSummary.Remove(dic_closedPositionSummary);
                         }
@@ -72,7 +72,8 @@ namespace Order
                             List<string> dic_closedPositionSummarys = Common.dic_closedPositionSummary.Keys.ToList();
                             foreach (string dic_closedPositionSummary in dic_closedPositionSummarys)
                             {
-                                if (dic_closedPositionSummary.Contains(AccMask))
+                                ClosedPositionData entry = Common.dic_closedPositionSummary[dic_closedPositionSummary];
+                                if (entry != null && entry.BrokerID + "-" + entry.Account == AccMask)
                                 {
                                     Common.dic_closedPositionSummary.Remove(dic_closedPositionSummary);
                                 }
