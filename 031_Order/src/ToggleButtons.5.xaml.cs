@@ -722,6 +722,11 @@ namespace Order
                     }
                 }
 
+                if (data == null)
+                {
+                    return;
+                }
+
                 if (useDispatcher)
                 {
                     // A negative ExecType drops the row. On the dispatcher path every list
