@@ -11,6 +11,8 @@ namespace Order
 {
     public partial class ToggleButtons
     {
+        private bool positionCOMRetrying = false;
+
         /// <summary>
         /// 取得手動報單回復表格監聽
         /// </summary>
@@ -485,10 +487,21 @@ namespace Order
                                     Common.RegisterTCoreDLL(64);
                                     Thread.Sleep(100);
                                     // After requeueing the account and re-registering the COM
-                                    // library, the method calls itself to drain the queue again;
-                                    // each further COM failure adds another nested call, so the
-                                    // depth grows with every consecutive failure.
-                                    DequeuePosition(state);
+                                    // library, the method calls itself once to drain the queue again;
+                                    // a failure inside that call leaves the account queued for the
+                                    // next call instead of nesting further.
+                                    if (!positionCOMRetrying)
+                                    {
+                                        positionCOMRetrying = true;
+                                        try
+                                        {
+                                            DequeuePosition(state);
+                                        }
+                                        finally
+                                        {
+                                            positionCOMRetrying = false;
+                                        }
+                                    }
                                 }
                                 else
                                 {
