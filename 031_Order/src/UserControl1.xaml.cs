@@ -308,7 +308,7 @@ namespace Order
                         List<string> list = Common.accountMap.Keys.ToList();
                         foreach (var item in list)
                         {
-                            if (item.StartsWith(md.BrokerID + "-" + md.Account))
+                            if (item == md.BrokerID + "-" + md.Account)
                             {
                                 TCTradeWrapperAPILib.ADIAccount adiAccount = Common.accountMap[item];
                                 string AccountType = adiAccount.GetStringItem("BrokerType");
@@ -341,7 +341,7 @@ namespace Order
                             md.DetailData.Clear();
                             foreach (var key in Common.dict_marginData.Keys.ToList())
                             {
-                                if(key.StartsWith(md.BrokerID + "-" + md.Account) && (!key.Contains(Common.BaseCurrencyString)) && Common.dict_marginData[key].OB == md.OB)
+                                if(Common.dict_marginData[key].BrokerID == md.BrokerID && Common.dict_marginData[key].Account == md.Account && (!key.Contains(Common.BaseCurrencyString)) && Common.dict_marginData[key].OB == md.OB)
                                 {
                                     md.DetailData.Add(Common.dict_marginData[key]);
                                 }
@@ -829,6 +829,8 @@ namespace Order
                 decimal TotalNetLiquidityValue = 0;
 
                 List<string> list_currency = new List<string>();
+                int selectIndex = -1;
+                string selectCurrency = null;
 
                 try
                 {
@@ -856,31 +858,24 @@ namespace Order
                         }
                     }
 
-                    //ObservableCollection<string> 遍歷時不能刪除某項值
-                    foreach (var currency in currencyToSystems.Cast<string>().ToList())
+                    this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(() =>
                     {
-                        if (list_currency.Contains(currency) == false)
+                        //ObservableCollection<string> 遍歷時不能刪除某項值
+                        foreach (var currency in currencyToSystems.Cast<string>().ToList())
                         {
-                            var ds = this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
+                            if (list_currency.Contains(currency) == false)
                             {
                                 currencyToSystems.Remove(currency);
-                            }));
+                            }
                         }
-                    }
 
-                    if (Common.MarginCurreccy == "" && currencyToSystems.Count <= 0)
-                    {
-                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
+                        if (Common.MarginCurreccy == "" && currencyToSystems.Count <= 0)
                         {
                             marginDataContext.SelectCurrencyIndex = -1;
-                        }));
-                    }
-                    else
-                    {
-                        int index = currencyToSystems.IndexOf(Common.MarginCurreccy);
-
-                        this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
+                        }
+                        else
                         {
+                            int index = currencyToSystems.IndexOf(Common.MarginCurreccy);
                             if (index >= 0)
                             {
                                 marginDataContext.SelectCurrencyIndex = index;
@@ -889,14 +884,19 @@ namespace Order
                             {
                                 marginDataContext.SelectCurrencyIndex = 0;
                             }
-                        }));
-                    }
+                        }
+                        selectIndex = marginDataContext.SelectCurrencyIndex;
+                        if (selectIndex >= 0 && currencyToSystems.Count > selectIndex)
+                        {
+                            selectCurrency = currencyToSystems[selectIndex];
+                        }
+                    }));
                 }
                 catch (Exception ex)
                 {
                     Func.SystemLogger(LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
                 }
-                if (marginDataContext.SelectCurrencyIndex >= 0)
+                if (selectIndex >= 0)
                 {
 
                     foreach (MarginData md in Common.marginDatas.Cast<MarginData>().ToList())
@@ -918,15 +918,15 @@ namespace Order
 
                                 decimal CurToBase = 0;//currensy To SelectCurrency's
 
-                                if (currencyToSystems.Count > marginDataContext.SelectCurrencyIndex)
+                                if (selectCurrency != null)
                                 {
-                                    if (md.CurrencyToSystem == currencyToSystems[marginDataContext.SelectCurrencyIndex])
+                                    if (md.CurrencyToSystem == selectCurrency)
                                     {
                                         CurToBase = 1;
                                     }
                                     else
                                     {
-                                        string exchangeRate = TCoreAPI.Util.GetCurrencyExchangeRate(md.CurrencyToSystem + "/" + currencyToSystems[marginDataContext.SelectCurrencyIndex]);
+                                        string exchangeRate = TCoreAPI.Util.GetCurrencyExchangeRate(md.CurrencyToSystem + "/" + selectCurrency);
                                         decimal.TryParse(exchangeRate, out CurToBase);
                                     }
                                 }
