@@ -194,12 +194,12 @@ namespace Order
                     }
                 }
                 // The second order is for qty - order_qty, with the same sample numbers 8 - 6 = 2.
-                // It is not capped at Covered, and when qty <= order_qty it comes out <= 0, so
+                // It is capped at Covered, and when qty <= order_qty it comes out <= 0, so
                 // nothing is sent.
                 if (order_qty_covered > 0)
                 {
                     SendOrder.PositionEffect = 11;
-                    SendOrder.OrderQty = qty - order_qty;
+                    SendOrder.OrderQty = Math.Min(qty - order_qty, order_qty_covered);
                     // side_str still holds the first quantity, so the message becomes for example
                     // "Buy Qty=6 Qty=2".
                     side_str += " Qty=" + SendOrder.OrderQty;
