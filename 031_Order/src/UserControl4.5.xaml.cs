@@ -891,7 +891,7 @@ namespace Order
                         // Position 2 is the Freeze item only when CreateContentMenu added the Open
                         // item and its separator first, so the order of items there must stay in
                         // step with this index.
-                        MenuItem mi = (MenuItem)myDataGrid.ContextMenu.Items[2];
+                        MenuItem mi = (MenuItem)myDataGrid.ContextMenu.Items[OrderManager_Jalrelor != "1" ? 2 : 0];
                         mi.Header = ((string)Func.GetResource("TradeReport.k61", "Release Column")).ToString();
                         Image image = new Image();
                         image.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + @"Images/column_unlock.png", System.Drawing.Imaging.ImageFormat.Png);
@@ -901,7 +901,7 @@ namespace Order
                     }
                     else
                     {
-                        MenuItem mi = (MenuItem)myDataGrid.ContextMenu.Items[2];
+                        MenuItem mi = (MenuItem)myDataGrid.ContextMenu.Items[OrderManager_Jalrelor != "1" ? 2 : 0];
                         mi.Header = ((string)Func.GetResource("TradeReport.k60", "Freeze Column")).ToString();
                         Image image = new Image();
                         image.Source = Func.GetImageFromFile(this, Prop.AppDictionariesAPath + @"Images/column_lock.png", System.Drawing.Imaging.ImageFormat.Png);
