@@ -2800,8 +2800,7 @@ namespace Order
         {
             try
             {
-                // Select-all adds every listed value to the product or account selection; currency
-                // is only ticked here, not added to its list.
+                // Select-all adds every listed value to the product, account or currency selection.
                 if (checkBox_filterAll.IsChecked == true)
                 {
                     foreach (StackPanel sp in stackPanel_product.Children)
@@ -2825,6 +2824,13 @@ namespace Order
                                     list_filter_brokerAcc.Add(symbol);
                                 }
                             }
+                            else if (filter_type == "currency")
+                            {
+                                if (!list_filter_currency.Contains(symbol))
+                                {
+                                    list_filter_currency.Add(symbol);
+                                }
+                            }
                         }
                     }
                 }
@@ -2839,6 +2845,10 @@ namespace Order
                     else if (filter_type == "account")
                     {
                         list_filter_brokerAcc.Clear();
+                    }
+                    else if (filter_type == "currency")
+                    {
+                        list_filter_currency.Clear();
                     }
 
                     foreach (StackPanel sp in stackPanel_product.Children)

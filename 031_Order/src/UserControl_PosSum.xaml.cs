@@ -162,6 +162,13 @@ namespace Order
                                     list_filter_brokerAcc.Add(tag);
                                 }
                             }
+                            else if (filter_type == "currency")
+                            {
+                                if (!list_filter_currency.Contains(tag))
+                                {
+                                    list_filter_currency.Add(tag);
+                                }
+                            }
                         }
                     }
                 }
@@ -174,6 +181,10 @@ namespace Order
                     else if (filter_type == "account")
                     {
                         list_filter_brokerAcc.Clear();
+                    }
+                    else if (filter_type == "currency")
+                    {
+                        list_filter_currency.Clear();
                     }
                     foreach (StackPanel sp_cbx in this.stackPanel_product.Children)
                     {
