@@ -729,7 +729,7 @@ namespace Order
 
         /// <summary>
         /// Toggles a row's detail rows by adding or removing its UID in list_expand_group. The view
-        /// is not refreshed here, so the detail rows appear or disappear at the next refresh.
+        /// is then refreshed, so the detail rows appear or disappear at once.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
@@ -751,6 +751,8 @@ namespace Order
                     }
                     pd.IsExpand = false;
                 }
+                if (view != null)
+                    view.Refresh();
             }
         }
 
