@@ -964,9 +964,8 @@ namespace APPManager
                         }
                         // This runs after the header handling and overrides it. Visibility is
                         // based only on the last data row's field count. If there are no data
-                        // rows, maxcol is 0 and every column is hidden, including ones a header
-                        // line just made visible.
-                        for (int i = 0; i < myDataGrid.Columns.Count; i++)
+                        // rows, maxcol is 0 and the visibility the header line set stays.
+                        for (int i = 0; maxcol > 0 && i < myDataGrid.Columns.Count; i++)
                         {
                             if (i < maxcol)
                             {

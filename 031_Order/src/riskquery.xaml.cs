@@ -873,7 +873,7 @@ namespace Order {
                             // This pass decides visibility from the data width rather than the
                             // header width, so it overrides the header pass for any column beyond
                             // the last row's field count.
-                            for (int i = 0; i < myDataGrid.Columns.Count; i++) {
+                            for (int i = 0; columnCount > 0 && i < myDataGrid.Columns.Count; i++) {
                                 if (i < columnCount) {
                                     myDataGrid.Columns[i].Visibility = Visibility.Visible;
                                 }
