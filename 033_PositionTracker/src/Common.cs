@@ -153,7 +153,7 @@ namespace PositionTracker
                                 if (f)
                                     sss = sss + ",";
 
-                                object clrow = null;
+                                object clrow = dataGrid.Items[j];
                                 if (name == "Exercise Status")
                                     clrow = dataGrid.Items[j] as PositionData;
 
@@ -1186,7 +1186,7 @@ namespace PositionTracker
                 if (_DeltaS == value)
                     return;
                 _DeltaS = value;
-                Notify("DeltaCount");
+                Notify("DeltaS");
             }
         }
 
