@@ -172,6 +172,7 @@ namespace PositionTracker
             // 由上到下，重新取得每個欄位目前的值
             foreach (CalMember member in Common.CalList)
             {
+                dec = 0;
                 DataGridCellInfo c = new DataGridCellInfo(member.Cell);
                 // Only bound columns can be read; the column's binding is applied to a throwaway
                 // element whose DataContext is the row item, so the value is obtained without the
@@ -186,7 +187,7 @@ namespace PositionTracker
 
                     // TryParse sets dec to 0 when the text is not a decimal, such as an empty
                     // cell.
-                    decimal.TryParse(e.Tag.ToString(), out dec); // This is your current displayed value in the cell
+                    decimal.TryParse(Convert.ToString(e.Tag), out dec); // This is your current displayed value in the cell
                 }
 
                 member.Dec = dec;
