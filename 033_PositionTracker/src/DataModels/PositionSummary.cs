@@ -934,7 +934,7 @@ namespace PositionTracker.DataModels
         /// </summary>
         public string CloseProfitByDateString { get { if (iLevel == 0) { if (CloseProfitByDate != 0) { return CloseProfitByDate.ToString("N" + 2); } return "-"; } else { if (Positions.Count > 0) { return Positions.Sum(p => p.CloseProfitByDate).ToString("N2"); } return "-"; } } }
 
-        public decimal CloseProfitByTrade { get { return this._closeProfitByTrade; } set { SetProperty(ref this._closeProfitByTrade, value); this.RaisePropertyChanged("FloatProfitByTradeString"); } }
+        public decimal CloseProfitByTrade { get { return this._closeProfitByTrade; } set { SetProperty(ref this._closeProfitByTrade, value); this.RaisePropertyChanged("CloseProfitByTradeString"); } }
 
         public string CloseProfitByTradeString { get { if (CloseProfitByTrade != 0) { return CloseProfitByTrade.ToString("N" + 2); } return "-"; } }
 
@@ -1626,13 +1626,13 @@ namespace PositionTracker.DataModels
                     if (pos.SymbolType == SymbolType.FutureCombination)
                     {
                         this.TodayNetQty = TodayNetQty - p.TodayNetQty;
-                        this.TodayTotalQty -= pos.TodayTotalQty;
+                        this.TodayTotalQty -= p.TodayTotalQty;
                         this.SumLongQty = this.SumLongQty - p.SumLongQty;
                         this.SumShortQty = this.SumShortQty - p.SumShortQty;
                         this.TotalQty = this.SumLongQty + this.SumShortQty;
                         this.OpenQty = this.OpenQty - p.OpenQty;
-                        this.YdLongQty = this.YdLongQty - pos.YdLongQty;
-                        this.YdShortQty = this.YdShortQty - pos.YdShortQty;
+                        this.YdLongQty = this.YdLongQty - p.YdLongQty;
+                        this.YdShortQty = this.YdShortQty - p.YdShortQty;
                         YdOrgNetQty = (this._ydLongQty - this._ydShortQty).ToString();
 
                         // Both terms are absolute values, so the denominator is never negative and
@@ -1697,6 +1697,9 @@ namespace PositionTracker.DataModels
                 this.TdBSPnL = 0;
                 this.TdBSTheoPnL = 0;
                 this.YdOrgTheoPnL = 0;
+                this.Quantity = 0;
+                this.WorkingLong = 0;
+                this.WorkingShort = 0;
                 this.TodayNetQty = 0;
                 this.TodayTotalQty = 0;
                 this.SumLongQty = 0;
