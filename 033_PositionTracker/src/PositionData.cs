@@ -1662,9 +1662,9 @@ namespace PositionTracker
             get { return _MarketPriceString; }
             set
             {
-                if (_MarketValue == value) return;
-                _MarketValue = value;
-                Notify("MarketValue");
+                if (_MarketPriceString == value) return;
+                _MarketPriceString = value;
+                Notify("MarketPriceString");
                 Notify("Sort_MarketValue");
             }
         }
