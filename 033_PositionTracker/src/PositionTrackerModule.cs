@@ -197,7 +197,7 @@ namespace PositionTracker
                     
                     var idx = 1;
 
-                    // Symbols containing the current month are skipped; each other symbol is
+                    // The first symbol and symbols containing the current month are skipped; each other symbol is
                     // paired with the next month-list entry in enumeration order, and the loop
                     // stops once the months run out.
                     foreach (var infoSymbol in ctInfo.SymbolInfoHashSet)
@@ -207,7 +207,7 @@ namespace PositionTracker
                             break;                        
                         }
 
-                        if(infoSymbol.Symbol.IndexOf(sMonth) < 0)
+                        if(infoSymbol.Symbol != sSymbol && infoSymbol.Symbol.IndexOf(sMonth) < 0)
                         {
                             sUnderlyingF = Util.GetInstrumentInfo(infoSymbol.Symbol).Underlying_F;
                             _mapFutToClassType.Add(sUnderlyingF, sClassTypeInfo);
