@@ -2926,8 +2926,8 @@ namespace PositionTracker.ViewModels
                     }
                 }
                 // The month rows are recomputed after each data pass while the month grid is
-                // visible.
-                if (MonthVisibility == Visibility.Visible && !_isMonthGreeks)
+                // visible and the month tab is selected.
+                if (MonthVisibility == Visibility.Visible && _isMonthGreeks)
                 {
                     DoUpdateMonthGreeks(null);
                 }
