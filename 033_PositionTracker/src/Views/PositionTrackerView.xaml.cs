@@ -302,15 +302,16 @@ namespace PositionTracker.Views
 			}
 		}
 		/// <summary>
-		/// Replaces one entry in a comma-separated width list and writes the list back. index must
-		/// already exist in the stored list. An empty setting splits into a single entry, so only
-		/// index 0 is valid then. Any other grid is ignored.
+		/// Replaces one entry in a comma-separated width list and writes the list back. A list too
+		/// short for index, such as an empty setting, is first lengthened with empty entries. Any
+		/// other grid is ignored.
 		/// </summary>
 		private void SaveWidth(System.Windows.Controls.DataGrid DG, double Width, int index)
 		{
 			if (DG == DetailGrid)
 			{
 				string[] width = ((System.String)I4Framework.Func.GetAppCommonProperty("PositionTracker_PositionColumnWidth", "")).ToString().Split(',');
+				if (width.Length <= index) System.Array.Resize(ref width, index + 1);
 				// Width is stored with the current culture's number format. RestoreRTColumnSetting
 				// parses it back the same way.
 				width[index] = Width.ToString();
@@ -319,12 +320,14 @@ namespace PositionTracker.Views
 			else if (DG == RTotalGrid)
 			{
 				string[] width = ((System.String)I4Framework.Func.GetAppCommonProperty("PositionTracker_PositionRTColumnWidth", "")).ToString().Split(',');
+				if (width.Length <= index) System.Array.Resize(ref width, index + 1);
 				width[index] = Width.ToString();
 				I4Framework.Func.SetAppCommonProperty("PositionTracker_PositionRTColumnWidth", string.Join(",", width.ToArray()));
 			}
 			else if ( DG == TotalGrid)
             {
                 string[] width = ((System.String)I4Framework.Func.GetAppCommonProperty("PositionTracker_PositionTColumnWidth", "")).ToString().Split(',');
+                if (width.Length <= index) System.Array.Resize(ref width, index + 1);
                 width[index] = Width.ToString();
                 I4Framework.Func.SetAppCommonProperty("PositionTracker_PositionTColumnWidth", string.Join(",", width.ToArray()));
             }
@@ -646,7 +649,7 @@ namespace PositionTracker.Views
 				var cellinfo = DetailGrid.CurrentCell;
 
 				var header = "";
-                var symbolname = "";
+                var symbolname = (cellinfo.Item as PositionData) != null ? ((PositionData)cellinfo.Item).PositionKey : "";
 
 				// Only bound columns can be read this way. Clicks on template-column cells leave
 				// the calculator list unchanged.
@@ -1488,12 +1491,14 @@ namespace PositionTracker.Views
 						RTotalGrid.FrozenColumnCount = RTfrozenColumnIndex + 1;
 						break;
 					case 11:
-						// Case 11 opens the Greeks window without the view model or ParamsInit
-						// that the toolbar image uses.
+						// Case 11 opens the Greeks window with the view model and ParamsInit,
+						// as the toolbar image does.
 						if (Mwin == null)
 						{
 							Mwin = new MonitorGreeksSetting();
 							Mwin.Owner = System.Windows.Application.Current.MainWindow;
+							Mwin.viewModel = this.viewModel;
+							Mwin.ParamsInit();
 							Mwin.ShowDialog();
 						}
 						else
