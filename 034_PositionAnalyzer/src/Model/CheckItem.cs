@@ -2,6 +2,7 @@ using Prism.Mvvm;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using System.ComponentModel;
 using System.Threading;
 using Predefine.Utilities;
@@ -61,9 +62,8 @@ namespace PositionAnalyzer.Model
 
         public bool IsThreeState
         {
-            // This getter assigns false to the field before returning it, so it always reads
-            // false. The setter's value is therefore never kept for reads.
-            get => isThreeState = false;
+            // This getter returns the value kept by the setter.
+            get => isThreeState;
             set
             {
                 if (isThreeState != value)
@@ -172,8 +172,7 @@ namespace PositionAnalyzer.Model
         }
 
         /// <summary>
-        /// Any change of a child to false or null lowers the count by one. A change from null to
-        /// false lowers it too.
+        /// Any change of a child to false or null recounts the children that are checked.
         /// </summary>
         private void Child_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -190,7 +189,7 @@ namespace PositionAnalyzer.Model
                     else
                     {
                         readerWriterLockSlim.EnterWriteLock();
-                        childCheckedCount--;
+                        childCheckedCount = Child.Count(c => c.IsChecked == true);
                         readerWriterLockSlim.ExitWriteLock();
                     }
                     UpdateCheckState();
