@@ -468,7 +468,7 @@ namespace PositionAnalyzer.ViewModels
         {
             count = percent * 2;
             interval = 1m;
-            while (count < min)
+            while (count > 0 && count < min)
             {
                 count = count * 2;
                 interval = interval / 2;
