@@ -128,9 +128,12 @@ namespace PositionAnalyzer.ViewModels
                 // filter on.
                 QueryPositions();
 
-                IsInSession = CheckInSession(value);
+                if (value != null)
+                {
+                    IsInSession = CheckInSession(value);
 
-                ProcessUnderlyingSymbol(value);
+                    ProcessUnderlyingSymbol(value);
+                }
 
                 RaisePropertyChanged(() => ClassTypeInfo);
             }
@@ -400,9 +403,11 @@ namespace PositionAnalyzer.ViewModels
         private void QueryPositions()
         {
             // Caches are emptied before querying so positions from the previous class do not mix
-            // in.
+            // in; emptying them rebuilds the list, since a class with none gets no reply.
+            bool cleared = false;
             positionReaderWriterLockSlim.WriteThreadSafe(() =>
             {
+                cleared = positionDictionary.Count != 0 || simPositionDictionary.Count != 0;
                 positionDictionary.Clear();
                 simPositionDictionary.Clear();
             });
@@ -424,6 +429,9 @@ namespace PositionAnalyzer.ViewModels
 
                 return;
             }
+
+            if (cleared)
+                UpdateItemsSource();
 
             Task.Run(() =>
             {
@@ -606,19 +614,19 @@ namespace PositionAnalyzer.ViewModels
                             {
                                 foreach (var position in positionDictionary.Values)
                                     positionList.AddRange(position.Values);
-                                positionList.AddRange(simPositionDictionary.Values);
+                                positionReaderWriterLockSlim.ReadThreadSafe(() => positionList.AddRange(simPositionDictionary.Values));
                             }
                             break;
                         case DisplayTypeEnum.SIMsOnly:
                             {
-                                positionList.AddRange(simPositionDictionary.Values);
+                                positionReaderWriterLockSlim.ReadThreadSafe(() => positionList.AddRange(simPositionDictionary.Values));
                             }
                             break;
                         case DisplayTypeEnum.PositionVsSIMs:
                             {
                                 foreach (var position in positionDictionary.Values)
                                     positionList.AddRange(position.Values);
-                                positionList.AddRange(simPositionDictionary.Values);
+                                positionReaderWriterLockSlim.ReadThreadSafe(() => positionList.AddRange(simPositionDictionary.Values));
                             }
                             break;
                     }
