@@ -59,6 +59,8 @@ namespace FlashOrderBox.Views
                     // treat as "no limit on this side".
                     lower_long = decimal.TryParse(strLowerLimitPrice, out lower) ? (long)(lower * 10000000000m) : long.MinValue;
                     long upper_long = decimal.TryParse(strUpperLimitPrice, out upper) ? (long)(upper * 10000000000m) : long.MinValue;
+                    if (upper_long == long.MinValue) upper = long.MinValue;
+                    if (lower_long == long.MinValue) lower = long.MinValue;
                 }
 
                 string upperdisplay = TCoreAPI.Util.ConvertToDisplay2(Symbol, sdenter, true, 0);
@@ -728,8 +730,8 @@ namespace FlashOrderBox.Views
                 { return false; }
 
                 decimal lower = -1m;
-                // Defaults apply only when a limit string fails to parse; TryParse then sets the
-                // value to 0, not to these defaults.
+                // TryParse overwrites these defaults; an unparsable upper limit becomes
+                // long.MinValue, which the checks below treat as "no upper limit".
                 decimal upper = 100000m;
 
                 int nCenterPos = 0;
@@ -748,10 +750,10 @@ namespace FlashOrderBox.Views
                 }
                 else
                 {
-                    decimal.TryParse(strUpperLimitPrice, out upper);
+                    if (!decimal.TryParse(strUpperLimitPrice, out upper)) upper = long.MinValue;
                     decimal.TryParse(strLowerLimitPrice, out lower);
                     lower_long = (long)(lower * 10000000000m);
-                    upper_long = (long)(upper * 10000000000m);
+                    upper_long = upper == long.MinValue ? -1 : (long)(upper * 10000000000m);
                 }
 
                 if (nGridDataCount % 2 == 0)
