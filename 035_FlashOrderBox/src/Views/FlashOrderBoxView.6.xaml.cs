@@ -595,7 +595,7 @@ namespace FlashOrderBox.Views
                     {
                         foreach (ExecutionReport report in list_all_report)
                         {
-                            if (list_check.Contains(report.BrokerID + "-" + report.Account))
+                            if (list_check.Contains(report.BrokerID + "-" + report.Account) && report.Symbol == Symbol)
                             {
                                 HandlerReport(report);
                             }
@@ -606,6 +606,8 @@ namespace FlashOrderBox.Views
                     }
                 }
             }
+            UpdateBidAskGrid();
+            UpdateCancelButton();
         }
 
         /// <summary>
