@@ -529,6 +529,8 @@ namespace StrategyOrder
 				_ExecType = value;
 				Notify("ExecType");
 				Notify("Status");
+				Notify("CumQtyString");
+				Notify("LeavesQtyString");
 				Notify("EnableCancel");
 				Notify("EnableChase");
 				Notify("EnableResend");
