@@ -134,10 +134,13 @@ namespace AccountSearch.ViewModels
             // Every refilter leaves nothing selected until a TradingAccountUpdate handler picks an
             // account.
             SelectedTradingAccount = null;
-            TradingAccountItemsSource.Clear();
-            foreach (var item in tradingAccountCollection.FilterCollection)
+            lock (uiThreadLockObject)
             {
-                TradingAccountItemsSource.Add(item);
+                TradingAccountItemsSource.Clear();
+                foreach (var item in tradingAccountCollection.FilterCollection)
+                {
+                    TradingAccountItemsSource.Add(item);
+                }
             }
             TradingAccountUpdate?.Invoke(this);
         }
