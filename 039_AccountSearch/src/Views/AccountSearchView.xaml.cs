@@ -60,8 +60,8 @@ namespace AccountSearch.Views
             viewModel.TradingAccountUpdate += ViewModel_TradingAccountUpdate;
             if (channel == Guid.Empty)
             {
-                // The channel is set up only on the first load. Later loads keep the existing
-                // subscription.
+                // The channel is set up on the first load, and again after a Basic Panel unload
+                // released it. Other loads keep the existing subscription.
                 SetChannel(this.TryGetChannel());
                 if (lastSelectionItem != null)
                 {
@@ -90,6 +90,7 @@ namespace AccountSearch.Views
                 // 如果 window == null，代表為一個 Basic Panel。
                 // 所以我們額外進行註銷 IEventPlatform。
                 eventPlatform.Unsubscribe(OnChannelMessage);
+                channel = Guid.Empty;
             }
 
             viewModel.TradingAccountUpdate -= ViewModel_TradingAccountUpdate;
