@@ -52,6 +52,7 @@ namespace VolCurveManager.ViewModels
 
         private readonly int m_iMinVisibleRange = 30;
         private bool m_bIsMouseLeave = true;
+        private volatile bool m_bIsDisposed = false;
 
         private string m_strVarietyNameCode = "";
         private string m_strUnderlyingSymbol = "";
@@ -520,9 +521,12 @@ namespace VolCurveManager.ViewModels
                         iStartTimeIndex = m_objModel.VisibleRange.Min;
                         iEndTimeIndex = m_objModel.VisibleRange.Max;
                         // Outside one-day mode the base is the value at the left edge of the
-                        // window, so that point reads 0% and the rest are relative to it. This
-                        // throws if Min is past the end of the data.
-                        dBaseValue = arrData[iStartTimeIndex].Value;
+                        // window, so that point reads 0% and the rest are relative to it. Nothing
+                        // is drawn if Min is past the end of the data.
+                        if (iStartTimeIndex < arrData.Count)
+                        {
+                            dBaseValue = arrData[iStartTimeIndex].Value;
+                        }
                     }
 
                     if (iStartTimeIndex < arrData.Count)
@@ -678,6 +682,9 @@ namespace VolCurveManager.ViewModels
             try
             {
                 WriteLog($"Dispose()");
+                m_bIsDisposed = true;
+                m_objQuoteService.OnHistoryTickData -= OnHistoryTickData;
+                m_objQuoteService.OnGreeksData -= OnGreeksData;
                 UnsubAllHistoryTick();
                 UnsubAllGreeks();
                 m_mapSourceData.Clear();
@@ -805,20 +812,23 @@ namespace VolCurveManager.ViewModels
                             AxisMarkerAnnotationViewModel objAnno = new AxisMarkerAnnotationViewModel();
 
                             string strCorrespondSymbol = m_mapUnderlyingF[arrMonth[i]];
-                            // Series and data maps are reused when a symbol already has them, so
-                            // history drawn earlier survives a month change.
-                            if (!m_mapDataSeries.ContainsKey(strCorrespondSymbol))
+                            lock (m_mapDataSeries)
                             {
-                                m_mapDataSeries[strCorrespondSymbol] = new XyDataSeries<DateTime, double>();
-                            }
-                            objDateSeries = m_mapDataSeries[strCorrespondSymbol];
-                            if (!m_mapSourceData.ContainsKey(strCorrespondSymbol))
-                            {
-                                m_mapSourceData[strCorrespondSymbol] = new SortedDictionary<DateTime, double>();
-                            }
-                            if (!m_mapProcessedData.ContainsKey(strCorrespondSymbol))
-                            {
-                                m_mapProcessedData[strCorrespondSymbol] = new SortedDictionary<DateTime, double>();
+                                // Series and data maps are reused when a symbol already has them, so
+                                // history drawn earlier survives a month change.
+                                if (!m_mapDataSeries.ContainsKey(strCorrespondSymbol))
+                                {
+                                    m_mapDataSeries[strCorrespondSymbol] = new XyDataSeries<DateTime, double>();
+                                }
+                                objDateSeries = m_mapDataSeries[strCorrespondSymbol];
+                                if (!m_mapSourceData.ContainsKey(strCorrespondSymbol))
+                                {
+                                    m_mapSourceData[strCorrespondSymbol] = new SortedDictionary<DateTime, double>();
+                                }
+                                if (!m_mapProcessedData.ContainsKey(strCorrespondSymbol))
+                                {
+                                    m_mapProcessedData[strCorrespondSymbol] = new SortedDictionary<DateTime, double>();
+                                }
                             }
 
                             viewModel.DataSeries = objDateSeries;
@@ -1148,8 +1158,8 @@ namespace VolCurveManager.ViewModels
                     // ProcessGreeksData, which is waiting on this list to start drawing live ticks
                     // for the symbol.
                     m_arrRestoreComplete.Add(strSymbol);
-                    UpdateLoadingBar();
                 }
+                UpdateLoadingBar();
                 // Called outside the lock on purpose, because UnsubHistoryTick takes the same lock
                 // itself.
                 UnsubHistoryTick(strSymbol);
@@ -1271,14 +1281,18 @@ namespace VolCurveManager.ViewModels
 
         private void ProcessGreeksData()
         {
-            try
+            while (!m_bIsDisposed)
             {
-                while (true)
+                try
                 {
                     // Runs on a dedicated long-running task for the object's lifetime. The Count
                     // check happens outside the lock, so the dequeue that follows takes the lock
                     // again before touching the queue. OnGreeksData is the only producer.
-                    SpinWait.SpinUntil(() => m_arrGreeksData.Count != 0);
+                    SpinWait.SpinUntil(() => m_bIsDisposed || m_arrGreeksData.Count != 0);
+                    if (m_bIsDisposed)
+                    {
+                        break;
+                    }
                     GreeksData objData;
                     lock (m_arrGreeksData)
                     {
@@ -1390,10 +1404,10 @@ namespace VolCurveManager.ViewModels
                         }
                     }
                 }
-            }
-            catch (Exception ex)
-            {
-                WriteLog($"ProcessGreeksData() {ex}", true);
+                catch (Exception ex)
+                {
+                    WriteLog($"ProcessGreeksData() {ex}", true);
+                }
             }
         }
         #endregion.
