@@ -422,7 +422,12 @@ namespace VolCurveManager.ViewModels
             try
             {
                 UnsubAllQuote();
-                // Quote callbacks added in Initial are not removed here.
+                // Quote callbacks added in Initial are removed here and the delay timer is stopped.
+                m_objQuoteService.OnGreeksData -= OnGreeksData;
+                m_objQuoteService.OnQuoteData -= OnQuoteData;
+                m_objQuoteService.OnHistoryTickData -= OnHistoryTickData;
+                m_objQuoteService.OnMatchListData -= OnMatchListData;
+                m_objMonthClickDelaySendTimer.Stop();
                 m_objToolbarMonthChangedEventPlatform?.Unsubscribe(OnMonthUpdated);
                 m_objToolbarCollapseListEventPlatform?.Unsubscribe(OnCollapseList);
                 m_objToolbarExpandListEventPlatform?.Unsubscribe(OnExpandList);
@@ -1280,11 +1285,11 @@ namespace VolCurveManager.ViewModels
                             string strCallSke = "-";
                             string strPutSke = "-";
                             // CallD and PutD are shown as a percentage of Volatility; e.g. CallD
-                            // 200 and Volatility 1000 gives "20.00". A Volatility of 0 throws
-                            // DivideByZeroException, which is not caught here.
-                            if (objData.CallD != long.MinValue && objData.Volatility != long.MinValue)
+                            // 200 and Volatility 1000 gives "20.00". A Volatility of 0 leaves
+                            // the value as "-".
+                            if (objData.CallD != long.MinValue && objData.Volatility != long.MinValue && objData.Volatility != 0)
                                 strCallSke = ((decimal)objData.CallD / (decimal)objData.Volatility * 100).ToString("F2");
-                            if (objData.PutD != long.MinValue && objData.Volatility != long.MinValue)
+                            if (objData.PutD != long.MinValue && objData.Volatility != long.MinValue && objData.Volatility != 0)
                                 strPutSke = ((decimal)objData.PutD / (decimal)objData.Volatility * 100).ToString("F2");
                             // Days are copied from the live header row, not from the historical
                             // tick.
@@ -1490,9 +1495,9 @@ namespace VolCurveManager.ViewModels
                 else
                 {
                     string strValue;
-                    // A missing price is marked by int.MinValue here, while CalculateSpdPercent
-                    // checks long.MinValue for the same kind of field.
-                    if (objData.TradingPrice != int.MinValue)
+                    // A missing price is marked by long.MinValue here, as CalculateSpdPercent
+                    // checks for the same kind of field.
+                    if (objData.TradingPrice != long.MinValue)
                     {
                         // TradingPrice is fixed-point scaled by 10^10 and is rounded to the tick
                         // size picked in InitialTickSize; e.g. 5,000,000,000 / 10^10 = 0.5.
@@ -1504,7 +1509,7 @@ namespace VolCurveManager.ViewModels
                     }
                     objAutofit.Spd = strValue;
 
-                    if (objData.ReferencePrice != int.MinValue)
+                    if (objData.ReferencePrice != long.MinValue)
                     {
                         strValue = GlobalFunction.ConvertValueByTickSize((decimal)objData.ReferencePrice / 10000000000, m_dTickSize);
                     }

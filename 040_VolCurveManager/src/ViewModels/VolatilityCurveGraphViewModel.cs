@@ -390,6 +390,10 @@ namespace VolCurveManager.ViewModels
             {
                 this.ResetData();
 
+                m_objQuoteService.OnGreeksData -= OnGreeksData;
+                m_objQuoteService.OnQuoteData -= OnQuoteData;
+                m_objQuoteService.OnHistoryTickData -= OnHistoryTickData;
+
                 m_objProductExpirationSelectionChangedEventPlatform?.Unsubscribe(OnMonthUpdated);
 
                 m_objATMVolatilityGraphChartClickEventPlatform?.Unsubscribe(OnMonthUpdated);
