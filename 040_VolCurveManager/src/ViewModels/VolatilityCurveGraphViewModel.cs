@@ -364,10 +364,10 @@ namespace VolCurveManager.ViewModels
                         string[] strMonthData = strAllMonthData[i].Split('&')[1].Split(';');
                         if (!m_mapRecordIVData.ContainsKey(strSelectMonth))
                             m_mapRecordIVData[strSelectMonth] = new Dictionary<double, double>();
-                        Dictionary<double, double> mapRecordIVData = m_mapRecordIVData[strSelectMonth];
-                        // The saved map and the record map now hold the same dictionary for this
-                        // month, so points parsed below land in both. A later DeleteIV nulls only
-                        // the record entry, so the saved curve survives it.
+                        Dictionary<double, double> mapRecordIVData = m_mapRecordIVData[strSelectMonth] ?? new Dictionary<double, double>();
+                        // Unless the record was deleted, the saved map and the record map now hold
+                        // the same dictionary for this month, so points parsed below land in both.
+                        // A later DeleteIV nulls only the record entry, so the saved curve survives it.
                         m_mapSaveIVData[strSelectMonth] = mapRecordIVData;
                         foreach (string objTmp in strMonthData)
                         {
