@@ -358,6 +358,7 @@ namespace OptionSkew.Views
         public override void Dispose()
         {
             WriteLog($"Dispose()");
+            m_objSymbolInfoService.ServiceReady -= M_objSymbolInfoService_ServiceReady;
             chartSelectorView.Close();
             m_objViewModel.Close();
         }

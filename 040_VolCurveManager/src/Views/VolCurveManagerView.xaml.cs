@@ -335,6 +335,8 @@ namespace VolCurveManager.Views
         {
             WriteLog("Dispose()");
 
+            m_objSymbolInfoService.ServiceReady -= M_objSymbolInfoService_ServiceReady;
+
             m_objProductExpirationView.Dispose();
             m_objATMVolatilityGraphView.Dispose();
             m_objVolatilityCurveGraphView.Dispose();
