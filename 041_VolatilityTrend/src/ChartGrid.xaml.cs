@@ -1056,17 +1056,18 @@ namespace VolatilityTrend
                     {
                         string pane = "";
                         // Tag holds the order in which each surface was created in
-                        // SciStockChartName_Initialized. Tag 0, 1 and 2 are mapped to the three
-                        // pane keys, and any other tag is skipped.
-                        if (((SciChartSurface)item).Tag.ToString() == "0")
+                        // SciStockChartName_Initialized. That position is looked up in the current
+                        // pane list to find the pane key, and any other surface is skipped.
+                        string strPaneKey = PaneKeyOf((SciChartSurface)item);
+                        if (strPaneKey == "FirstPaneViewModel")
                         {
                             pane = "FirstPaneViewModel";
                         }
-                        else if (((SciChartSurface)item).Tag.ToString() == "1")
+                        else if (strPaneKey == "SecondPaneViewModel")
                         {
                             pane = "SecondPaneViewModel";
                         }
-                        else if (((SciChartSurface)item).Tag.ToString() == "2")
+                        else if (strPaneKey == "ThirdPaneViewModel")
                         {
                             pane = "ThirdPaneViewModel";
                         }
@@ -1343,11 +1344,11 @@ namespace VolatilityTrend
                                         // Rounds the hit time to the nearest whole minute, because
                                         // m_mapCall and m_mapPut are keyed by the times that
                                         // DoDraw supplies. For example, 10:14:30 becomes 10:15:00.
-                                        // The minute at 59 goes over into 60 here.
+                                        // The minute at 59 carries over into the next hour.
                                         int min1 = dt.Minute;
                                         if (dt.Second >= 30)
                                             min1++;
-                                        key = new DateTime(dt.Year, dt.Month, dt.Day, dt.Hour, min1, 0);
+                                        key = new DateTime(dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, 0).AddMinutes(min1 - dt.Minute);
                                         if (seriesIndex == 0 && m_mapCall.ContainsKey(key))
                                         {
                                             strValue2 = m_mapCall[key].ToString("F2");
@@ -1462,6 +1463,15 @@ namespace VolatilityTrend
             // Clears the queue even if an exception happened, so a bad event cannot be replayed on
             // the next tick.
             m_arrMouseEventDataStruct.Clear();
+        }
+
+        private string PaneKeyOf(SciChartSurface surface)
+        {
+            int iIndex = (int)surface.Tag;
+            if (createMultiPane == null || iIndex < 0 || iIndex >= createMultiPane.ChartPaneViewModels.Count)
+                return "";
+            object objPane = createMultiPane.ChartPaneViewModels[iIndex];
+            return m_mapViewModel.FirstOrDefault(kv => kv.Value == objPane).Key ?? "";
         }
 
         /// <summary>
