@@ -61,7 +61,7 @@ namespace VolatilityTrend
             Int32 index = this.CrossMonth_DataGrid.SelectedIndex;
             if (index >= 0)
             {
-                CrossMonthData data = this.Collection_CrossMonthData[index];
+                CrossMonthData data = (CrossMonthData)this.CrossMonth_DataGrid.SelectedItem;
                 TCoreService.DataObject postValue = new TCoreService.DataObject();
                 // The pair is sent as "front-behind", for example "201812-201901" from the front
                 // month "201812" and the behind month "201901".
