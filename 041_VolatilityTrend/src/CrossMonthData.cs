@@ -128,7 +128,7 @@ namespace VolatilityTrend
                     return;
                 }
                 _strBehindMonth = value;
-                Notify("strCrossMonth");
+                Notify("strBehindMonth");
             }
         }
         /// <summary>
@@ -370,7 +370,7 @@ namespace VolatilityTrend
                     return;
                 }
                 _strBehindMonth = value;
-                Notify("strCrossMonth");
+                Notify("strBehindMonth");
             }
         }
         /// <summary>
