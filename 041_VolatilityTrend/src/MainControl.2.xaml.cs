@@ -312,17 +312,15 @@ namespace VolatilityTrend
 
                     foreach (SymbolInfoBase item in infos)
                     {
-                        // A symbol containing ".C." goes into the put bag and ".P." into the call
-                        // bag, so dic_Month2CallSymbolList holds ".P." symbols and
-                        // dic_Month2PutSymbolList holds ".C." symbols; later lookups that read the
-                        // put list rely on this mapping.
+                        // A symbol containing ".C." goes into the call bag and ".P." into the put
+                        // bag.
                         if (item.Symbol.Contains(".C."))
                         {
-                            cPut.Add(item.Symbol);
+                            cCall.Add(item.Symbol);
                         }
                         if (item.Symbol.Contains(".P."))
                         {
-                            cCall.Add(item.Symbol);
+                            cPut.Add(item.Symbol);
                         }
                     }
                     dic_Month2CallSymbolList[strMonth] = cCall;

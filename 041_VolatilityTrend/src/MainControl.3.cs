@@ -78,16 +78,17 @@ namespace VolatilityTrend
                         }
                         // Slot index is minute / m_interval, lowered by one on an exact multiple,
                         // so each slot covers (k*n, (k+1)*n]. With m_interval 5, minutes 3 and 5
-                        // both give slot 0, minute 6 gives slot 1, and minute 0 gives -1.
+                        // both give slot 0, minute 6 gives slot 1, and minute 0 gives the last
+                        // slot of the prior hour.
                         int DtNminute = DtN.Minute / m_interval;
                         int DtOminute = DtO.Minute / m_interval;
                         if (DtN.Minute % m_interval == 0)
                         {
-                            DtNminute--;
+                            DtNminute = (DtN.Minute + 59) % 60 / m_interval;
                         }
                         if (DtO.Minute % m_interval == 0)
                         {
-                            DtOminute--;
+                            DtOminute = (DtO.Minute + 59) % 60 / m_interval;
                         }
                         if (DtNminute == DtOminute)
                         {
@@ -346,11 +347,12 @@ namespace VolatilityTrend
                         bag_PutSymbolInfo.Add(s.Symbol);
                     }
                 }
-                dic_Month2CallSymbolList[strMonth] = bag_PutSymbolInfo;
-                dic_Month2PutSymbolList[strMonth] = bag_CallSymbolInfo;
+                dic_Month2CallSymbolList[strMonth] = bag_CallSymbolInfo;
+                dic_Month2PutSymbolList[strMonth] = bag_PutSymbolInfo;
             }
 
             ChamgeMonthDataTimer.Interval = TimeSpan.FromMilliseconds(1000);
+            ChamgeMonthDataTimer.Tick -= ChamgeMonthDataTimer_tick;
             ChamgeMonthDataTimer.Tick += ChamgeMonthDataTimer_tick;
         }
 
