@@ -64,8 +64,7 @@ namespace VolatilityTrend
             var Month = GetSymbolMonth(symbol);
             int iTotalTime = GetTotalTradableMins(symbol);
             // An empty batch is still processed when the reported count reaches the session's
-            // tradable minutes, so a full-day request always reaches the update methods. With zero
-            // items, those methods fail on FirstOrDefault().Symbol and the error is logged.
+            // tradable minutes, so a full-day request always reaches the update methods.
             if (VolDatas.Count > 0 || itemCount >= iTotalTime)
             {
                 // Symbols containing "F2" are the cross-month spread and are drawn only when their
@@ -74,17 +73,17 @@ namespace VolatilityTrend
                 if ((symbol).Contains("F2"))	//交叉.
                 {
                     if (Month == m_strMonth + m_strMonth2)
-                        UpdateHistoryDataUnderlyingCrossIV(VolDatas);
+                        UpdateHistoryDataUnderlyingCrossIV(symbol, VolDatas);
                 }
                 else    //平行.
                 {
                     if (Month == m_strMonth)
                     {
-                        UpdateHistoryDataUnderlyingIV(VolDatas);
+                        UpdateHistoryDataUnderlyingIV(symbol, VolDatas);
                     }
                     else if (Month == m_strMonth2)
                     {
-                        UpdateHistoryDataUnderlying2IV(VolDatas);
+                        UpdateHistoryDataUnderlying2IV(symbol, VolDatas);
                     }
 
                     chartGrid.SetProgressBarVisible("SecondPaneViewModel", false);
@@ -132,13 +131,12 @@ namespace VolatilityTrend
         /// 更新標的歷史波動樣式類別
         /// </summary>
         /// <param name="vols">標的歷史波動</param>
-        private void UpdateHistoryDataUnderlyingCrossIV(List<VolData> vols)
+        private void UpdateHistoryDataUnderlyingCrossIV(String strSymbol, List<VolData> vols)
         {
             try
             {
                 if (vols.Count >= 0)
                 {
-                    String strSymbol = vols.FirstOrDefault().Symbol;
                     try
                     {
                         foreach (VolData vol in vols)
@@ -217,13 +215,10 @@ namespace VolatilityTrend
         /// 更新標的歷史波動樣式類別
         /// </summary>
         /// <param name="vols">標的歷史波動</param>
-        private void UpdateHistoryDataUnderlyingIV(List<VolData> vols)
+        private void UpdateHistoryDataUnderlyingIV(String strSymbol, List<VolData> vols)
         {
             try
             {
-                String strSymbol = vols.FirstOrDefault().Symbol;
-
-
                 if (vols.Count >= 0)
                 {
                     try
@@ -248,7 +243,7 @@ namespace VolatilityTrend
                                 Time = String.Format("{0:00}:{1:00}:{2:00}", (vol.Time / 10000 % 100), (vol.Time / 100 % 100), (vol.Time % 100));
                                 DateTime VolDate = DateTime.SpecifyKind(DateTime.Parse(Date + " " + Time), DateTimeKind.Utc);
                                 DateTime local = VolDate.ToLocalTime();
-                                Double dUnderLyingIV = (Double)vol.IV;
+                                Double dUnderLyingIV = vol.IV == Int64.MinValue ? Double.NaN : (Double)vol.IV;
 
                                 //update highlow.
                                 UpdateIVHighLow(local, dUnderLyingIV);
@@ -269,7 +264,7 @@ namespace VolatilityTrend
                                 DoDraw($"Calld", local, 0, dUnderLyingIVCall, dUnderLyingIVCall * dUnderLyingIV);
                                 DoDraw($"Putd", local, 0, dUnderLyingIVPut, dUnderLyingIVPut * dUnderLyingIV);
 
-                                underLyingIV.dbUnderLyingIV = (double)vol.IV;
+                                underLyingIV.dbUnderLyingIV = dUnderLyingIV;
                                 underLyingIV.dbUnderLyingCall = (double)vol.CallD;
                                 underLyingIV.dbUnderLyingPut = (double)vol.PutD;
                                 underLyingIV.UnderLyingIVdateTime = local;
@@ -360,11 +355,10 @@ namespace VolatilityTrend
         /// 更新標的歷史波動樣式類別
         /// </summary>
         /// <param name="vols">標的歷史波動</param>
-        private void UpdateHistoryDataUnderlying2IV(List<VolData> vols)
+        private void UpdateHistoryDataUnderlying2IV(String strSymbol, List<VolData> vols)
         {
             try
             {
-                String strSymbol = vols.FirstOrDefault().Symbol;
                 if (vols.Count() >= 0)
                 {
                     try
