@@ -32,7 +32,7 @@ namespace VolatilityTrend
                     try 
                     { 
                         int lastCount = 0;
-                        string symbol = minkdatas.FirstOrDefault().Symbol;
+                        string symbol = minkdatas.FirstOrDefault()?.Symbol ?? m_strUnderlying2;
                         if (dic_LastUnderlyingHistoryCount.ContainsKey(symbol))
                         {
                             lastCount = dic_LastUnderlyingHistoryCount[symbol];
@@ -172,6 +172,7 @@ namespace VolatilityTrend
                                 var close = list_Underlying2[lastIndex - 1].lUnderLyingTradingPrice; 
                                 underLying2.lUnderLyingVolumn = list_UnderLying2Volumn[i].LongValue;
                                 underLying2.UnderLyingdateTime = list_UnderLying2Volumn[i].DatetimeValue;
+                                underLying2.lUnderLyingTradingPrice = close;
                                 UnderLyingDataType addedUnderlying2 = new UnderLyingDataType();
                                 addedUnderlying2.UnderLyingdateTime = list_UnderLying2Volumn[i].DatetimeValue;
                                 addedUnderlying2.lUnderLyingTradingPrice = list_UnderLying2Volumn[i].LongValue1;
@@ -179,7 +180,7 @@ namespace VolatilityTrend
                             }
                             double color = 0;
                             // Same up, down and flat colour rule as the history bars, comparing
-                            // the snapshot price with the last known close.
+                            // the snapshot price with the close of the bar before.
                             if (list_UnderLying2Volumn[i].LongValue1 > underLying2.lUnderLyingTradingPrice)
                             {
                                 color = 1.0;
