@@ -214,11 +214,9 @@ namespace VolatilityTrend
                                     collection_MonthData[x].SGBPutForeGround = ForeNormalsolidColorBrush;
                                 }
                             }
-                            // Unlike the call block, this checks only PutD and not the volatility.
-                            // A missing IV still ends in this block's else branch, because
-                            // volatility is then long.MinValue and so not 0 only where checked; in
-                            // fact volatility != 0 holds, so the ratio path runs with decInP = 0.
-                            if (quote.PutD != long.MinValue)
+                            // Like the call block, this checks both PutD and the volatility, so a
+                            // missing IV ends in this block's else branch.
+                            if (quote.PutD != long.MinValue && volatility != long.MinValue)
                             {
                                 if (volatility != 0 && decPutd != long.MinValue)
                                 {
@@ -308,11 +306,8 @@ namespace VolatilityTrend
                                     data.DoubleValue1 = (double)(decPutd / new decimal(100000000));
                                     this.list_Putd.Add(data);
                                 }
-                                // The time is set here, before the MonthIV check just after it.
-                                // That makes IsSameTime true, so the MonthIV gap fill below never
-                                // happens while bUnderLyingIV is set.
-                                if(this.underLyingIV.bUnderLyingIV)
-                                    this.underLyingIV.UnderLyingIVdateTime = dateTime2;
+                                // The time is set after the MonthIV check, so the MonthIV gap
+                                // fill below also runs while bUnderLyingIV is set.
                                 if (this.underLyingIV.bUnderLyingIV)
                                 {
                                     if (!IsSameTime(dateTime2, this.underLyingIV.UnderLyingIVdateTime))
@@ -322,6 +317,7 @@ namespace VolatilityTrend
                                     this.UpdateIVHighLow(dateTime2, dbIV);
                                     this.DoDraw("MonthIV", dateTime2, 0, dbIV, 0);
                                     this.underLyingIV.dbUnderLyingIV = dbIV;
+                                    this.underLyingIV.UnderLyingIVdateTime = dateTime2;
                                 }
                                 else
                                 {
@@ -397,9 +393,8 @@ namespace VolatilityTrend
 
                             double.TryParse(dic_Month2CrossMonthSettingData[DataChangeSymbol].strIVUp, out dbUp);
                             double.TryParse(dic_Month2CrossMonthSettingData[DataChangeSymbol].strIVDown, out dbDown);
-                            // Above the upper threshold is red, below the lower is green. Both
-                            // cases produce the same buy-behind / sell-front text, and only the
-                            // colour differs.
+                            // Above the upper threshold is red with buy-front / sell-behind text,
+                            // below the lower is green with buy-behind / sell-front text.
                             if (dbIV > dbUp)
                             {
                                 collection_CrossMonthData[x].SGBIVBackGround = BackRedsolidColorBrush;
@@ -407,7 +402,7 @@ namespace VolatilityTrend
 
                                 collection_CrossMonthData[x].SGBStrategyBackGround = BackRedsolidColorBrush;
                                 collection_CrossMonthData[x].SGBStrategyForeGround = ForeWhitesolidColorBrush;
-                                collection_CrossMonthData[x].strStrategy = this.strBuy + collection_CrossMonthData[x].strBehindMonth + "，" + this.strSell + collection_CrossMonthData[x].strForntMonth;
+                                collection_CrossMonthData[x].strStrategy = this.strBuy + collection_CrossMonthData[x].strForntMonth + "，" + this.strSell + collection_CrossMonthData[x].strBehindMonth;
                             }
                             else if (dbIV < dbDown)
                             {
