@@ -644,6 +644,7 @@ namespace VolatilityTrend
             list_UnderLyingChange.Clear();
             list_UnderLyingIV.Clear();
             list_UnderLying2Volumn.Clear();
+            list_UnderLying2Change.Clear();
             list_UnderLying2IV.Clear();
             list_Underlying.Clear();
             list_Underlying2.Clear();
