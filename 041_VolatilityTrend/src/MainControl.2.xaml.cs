@@ -354,7 +354,7 @@ namespace VolatilityTrend
                 {
                     diffCallIndex = HOTIndex;
                 }
-                monthAnalysisGrid.Month_DataGrid.SelectedIndex = diffCallIndex;
+                monthAnalysisGrid.Month_DataGrid.SelectedItem = monthAnalysisGrid.Collection_MonthData.ElementAtOrDefault(diffCallIndex);
 
                 // Pairs are adjacent months in list order, so n months give n-1 cross-month rows,
                 // for example months A, B, C give A/B and B/C, and a single month gives none.

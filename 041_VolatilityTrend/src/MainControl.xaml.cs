@@ -664,7 +664,7 @@ namespace VolatilityTrend
 
         /// <summary>
         /// The getter reads the live grid selection and ignores the value stored by the setter. It
-        /// returns "" when nothing is selected, or when the index or collection lookup throws.
+        /// returns "" when nothing is selected, or when reading the selected row throws.
         /// </summary>
         public string SelectionMonth
         {
@@ -674,7 +674,7 @@ namespace VolatilityTrend
                 {
                     if (this.monthAnalysisGrid.Month_DataGrid.SelectedIndex != -1)
                     {
-                        return this.monthAnalysisGrid.Collection_MonthData[this.monthAnalysisGrid.Month_DataGrid.SelectedIndex].strShowMonth;
+                        return ((MonthData)this.monthAnalysisGrid.Month_DataGrid.SelectedItem).strShowMonth;
                     }
                     else
                         return "";

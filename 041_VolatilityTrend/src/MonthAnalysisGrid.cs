@@ -15,7 +15,7 @@ namespace VolatilityTrend
     {
         private MainControl m_parent;
         /// <summary>
-        /// Grid rows come straight from this collection, and selection handling indexes into it.
+        /// Grid rows come straight from this collection, and selection handling reads the grid's selected item.
         /// </summary>
         public ObservableCollection<MonthData> Collection_MonthData = new ObservableCollection<MonthData>();
         public MonthAnalysisGrid()
@@ -68,7 +68,7 @@ namespace VolatilityTrend
             // SelectedIndex is -1 when the selection is cleared, and no month change is sent then.
             if (index >= 0)
             {
-                MonthData md = Collection_MonthData[index];
+                MonthData md = (MonthData)Month_DataGrid.SelectedItem;
                 TCoreService.DataObject dataobject = new TCoreService.DataObject();
                 dataobject.Month = md.strMonth;
                 if (m_parent != null)
