@@ -836,8 +836,12 @@ namespace VolatilityTrend
             get
             {
                 // The text is always built from decQuantity and decAvailable, joined by a plain
-                // "x".
-                return decQuantity + "x" + decAvailable;
+                // "x". A side not yet received shows as "-", and "-" alone when both are missing.
+                if (decQuantity == decimal.MinValue && decAvailable == decimal.MinValue)
+                {
+                    return "-";
+                }
+                return (decQuantity == decimal.MinValue ? "-" : decQuantity.ToString()) + "x" + (decAvailable == decimal.MinValue ? "-" : decAvailable.ToString());
             }
             set
             {
