@@ -271,7 +271,7 @@ namespace WidgetsContainer.Views
                             System.IO.FileInfo file = new System.IO.FileInfo(files[i]);
                             // Also removes companion files, so deleting "page_sales" removes
                             // "page_sales_last" too.
-                            if(file.Name == name || file.Name.StartsWith(name+"_"))
+                            if(file.Name == name || file.Name == name + "_last")
                             {
                                 System.IO.File.Delete(files[i]);
                             }
