@@ -74,11 +74,11 @@ namespace WidgetsContainer.Views
                     if (!isChildWindow)//主視窗不處理，在子視窗處理即可
                         return;
 
-                    // Message format is "<SAVE_LAYOUT prefix>_<layoutName>". Index 1 is the text
-                    // between the first and second underscore, so a layout name that contains '_'
-                    // is cut short, and a message with no '_' throws IndexOutOfRange, which the
+                    // Message format is "<SAVE_LAYOUT prefix>_<layoutName>". Index 1 is all the
+                    // text after the first underscore, so a layout name that contains '_' is kept
+                    // whole, and a message with no '_' throws IndexOutOfRange, which the
                     // outer catch logs.
-                    string[] SaveLayout = objStr.Split(new char[] { '_' });
+                    string[] SaveLayout = objStr.Split(new char[] { '_' }, 2);
                     string layout_name = SaveLayout[1];
 
                     SaveLayout2(layout_name);
