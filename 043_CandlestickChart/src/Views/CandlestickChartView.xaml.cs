@@ -169,6 +169,7 @@ namespace CandlestickChart.Views
         {
             try
             {
+                Application.Current.MainWindow.Closing -= MainWindow_Closing;
                 _CandlestickChartViewModel.Dispose();
                 WriteLog("Dispose(): Completed ");
             }
