@@ -24,13 +24,21 @@ namespace OptionSheets
         /// </summary>
         private Dictionary<string, long> dict_symbol_tradingPrice = new Dictionary<string, long>();
 
+        /// <summary>
+        /// Quote updates are chained one after another on this task, in arrival order.
+        /// </summary>
+        private Task quoteTask = Task.FromResult(0);
+        private readonly object quoteTaskLock = new object();
+
 
         private void OptionQuoteDataHandler(QuoteData quoteData)
         {
             // The whole update runs on a thread-pool task, so this handler returns at once, and
             // the fields below are read and written from those tasks rather than from the caller's
             // thread.
-            Task.Factory.StartNew(() =>
+            lock (quoteTaskLock)
+            {
+            quoteTask = quoteTask.ContinueWith(previous =>
             {
                 // Quotes for symbols that are not in the subscription list are dropped before any
                 // cache is touched.
@@ -1189,6 +1197,7 @@ namespace OptionSheets
                     }
                 }
             });
+            }
         }
 
         /// <summary>
