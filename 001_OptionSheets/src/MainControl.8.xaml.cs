@@ -275,9 +275,6 @@ namespace OptionSheets
 
 							#region BIV_SIV_Change
 							{
-								// For the horizontal change table, the call and put change values
-								// are looked up but no cell is written. Only the vertical branch
-								// below updates cells.
 								tableKey = "BIV_SIV_Change";
 								if (dict_quoteTableDatas.ContainsKey(tableKey))
 								{
@@ -301,6 +298,30 @@ namespace OptionSheets
 										{
 											sivchange = dict_SIVChange[key];
 										}
+										int bivchange_iCons = (x * 5) + 1;
+										int sivchange_iCons = (x * 5) + 2;
+										if (dict_quoteTableDatas[tableKey].Count > bivchange_iCons)
+										{
+											if (ShowBidAskVolume == 1)
+											{
+												dict_quoteTableDatas[tableKey][bivchange_iCons].SetData(i, bivchange + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
+											}
+											else
+											{
+												dict_quoteTableDatas[tableKey][bivchange_iCons].SetData(i, bivchange);
+											}
+										}
+										if (dict_quoteTableDatas[tableKey].Count > sivchange_iCons)
+										{
+											if (ShowBidAskVolume == 1)
+											{
+												dict_quoteTableDatas[tableKey][sivchange_iCons].SetData(i, sivchange + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
+											}
+											else
+											{
+												dict_quoteTableDatas[tableKey][sivchange_iCons].SetData(i, sivchange);
+											}
+										}
 
 										if (strike_strikePrice_map.ContainsKey(strikePrice))
 										{
@@ -319,6 +340,30 @@ namespace OptionSheets
 										if (dict_SIVChange.ContainsKey(key))
 										{
 											sivchange = dict_SIVChange[key];
+										}
+										bivchange_iCons = (x * 5) + 3;
+										sivchange_iCons = (x * 5) + 4;
+										if (dict_quoteTableDatas[tableKey].Count > bivchange_iCons)
+										{
+											if (ShowBidAskVolume == 1)
+											{
+												dict_quoteTableDatas[tableKey][bivchange_iCons].SetData(i, bivchange + " (" + (dict_bidVolume.ContainsKey(key) ? dict_bidVolume[key][0].ToString() : "-") + ")");
+											}
+											else
+											{
+												dict_quoteTableDatas[tableKey][bivchange_iCons].SetData(i, bivchange);
+											}
+										}
+										if (dict_quoteTableDatas[tableKey].Count > sivchange_iCons)
+										{
+											if (ShowBidAskVolume == 1)
+											{
+												dict_quoteTableDatas[tableKey][sivchange_iCons].SetData(i, sivchange + " (" + (dict_askVolume.ContainsKey(key) ? dict_askVolume[key][0].ToString() : "-") + ")");
+											}
+											else
+											{
+												dict_quoteTableDatas[tableKey][sivchange_iCons].SetData(i, sivchange);
+											}
 										}
 									}
 								}

@@ -282,6 +282,30 @@ namespace OptionSheets
                                     {
                                         siv = dict_SIVChange[symbol];
                                     }
+                                    int rowIndex = m * 5 + 1;
+                                    int rowIndex2 = m * 5 + 2;
+                                    if (dict_quoteTableDatas[pat].Count > rowIndex)
+                                    {
+                                        if (ShowBidAskVolume == 1)
+                                        {
+                                            dict_quoteTableDatas[pat][rowIndex].SetData(k, biv + " (" + dict_bidVolume[symbol][0] + ")");
+                                        }
+                                        else
+                                        {
+                                            dict_quoteTableDatas[pat][rowIndex].SetData(k, biv);
+                                        }
+                                    }
+                                    if (dict_quoteTableDatas[pat].Count > rowIndex2)
+                                    {
+                                        if (ShowBidAskVolume == 1)
+                                        {
+                                            dict_quoteTableDatas[pat][rowIndex2].SetData(k, siv + " (" + dict_askVolume[symbol][0] + ")");
+                                        }
+                                        else
+                                        {
+                                            dict_quoteTableDatas[pat][rowIndex2].SetData(k, siv);
+                                        }
+                                    }
 
                                     //put
                                     if (strike_strikePrice_map.ContainsKey(strikePrice))
@@ -301,6 +325,30 @@ namespace OptionSheets
                                     if (dict_SIVChange.ContainsKey(symbol))
                                     {
                                         siv = dict_SIVChange[symbol];
+                                    }
+                                    rowIndex = m * 5 + 3;
+                                    rowIndex2 = m * 5 + 4;
+                                    if (dict_quoteTableDatas[pat].Count > rowIndex)
+                                    {
+                                        if (ShowBidAskVolume == 1)
+                                        {
+                                            dict_quoteTableDatas[pat][rowIndex].SetData(k, biv + " (" + dict_bidVolume[symbol][0] + ")");
+                                        }
+                                        else
+                                        {
+                                            dict_quoteTableDatas[pat][rowIndex].SetData(k, biv);
+                                        }
+                                    }
+                                    if (dict_quoteTableDatas[pat].Count > rowIndex2)
+                                    {
+                                        if (ShowBidAskVolume == 1)
+                                        {
+                                            dict_quoteTableDatas[pat][rowIndex2].SetData(k, siv + " (" + dict_askVolume[symbol][0] + ")");
+                                        }
+                                        else
+                                        {
+                                            dict_quoteTableDatas[pat][rowIndex2].SetData(k, siv);
+                                        }
                                     }
                                 }
 
