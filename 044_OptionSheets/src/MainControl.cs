@@ -792,14 +792,18 @@ namespace OptionSheets
         /// <param name="_symbol">有給值的時候看該標的是否在此交易所種類中，如果不是就直接跳出計算</param>
         public void CalcReportGreeks(string _symbol = "")
         {
-            // With no trading account selected, all four order Greek fields show "-" and nothing
-            // is summed.
+            // With no trading account selected, the four order and four report Greek fields show
+            // "-" and nothing is summed.
             if (SelectTradingAccount == null)
             {
                 uc1.greeksData.Order_Buy_Delta = "-";
                 uc1.greeksData.Order_Sell_Delta = "-";
                 uc1.greeksData.Order_Buy_Vega = "-";
                 uc1.greeksData.Order_Sell_Vega = "-";
+                uc1.greeksData.Report_Buy_Delta = "-";
+                uc1.greeksData.Report_Sell_Delta = "-";
+                uc1.greeksData.Report_Buy_Vega = "-";
+                uc1.greeksData.Report_Sell_Vega = "-";
                 return;
             }
 
