@@ -185,6 +185,7 @@ namespace OptionSheets
 
         private string m_ExchangeInfo_code = "";
         private string m_ClassTypeInfo_code = "";
+        private LayoutSettingData pendingLayoutSettingData;
 
 
 
@@ -401,6 +402,8 @@ namespace OptionSheets
             // symbolInfoService is detached without a null check, unlike the other two services;
             // the constructor has already dereferenced it.
             this.symbolInfoService.SymbolInfoUpdate -= SymbolInfoService_SymbolInfoUpdate;
+            this.symbolInfoService.ServiceReady -= SymbolInfoService_ServiceReady;
+            this.symbolInfoService.ServiceReady -= SymbolInfoService_LayoutReady;
 
             // 注銷商品
             this.UnSubSymbol();
@@ -578,12 +581,17 @@ namespace OptionSheets
                 else
                 {
                     // 等待初始化完成
-                    this.symbolInfoService.ServiceReady += () =>
-                    {
-                        ApplyLayoutSettingData(layoutSettingData);
-                    };
+                    this.pendingLayoutSettingData = layoutSettingData;
+                    this.symbolInfoService.ServiceReady -= SymbolInfoService_LayoutReady;
+                    this.symbolInfoService.ServiceReady += SymbolInfoService_LayoutReady;
                 }
             }
+        }
+
+        private void SymbolInfoService_LayoutReady()
+        {
+            this.symbolInfoService.ServiceReady -= SymbolInfoService_LayoutReady;
+            ApplyLayoutSettingData(this.pendingLayoutSettingData);
         }
 
         private void ApplyLayoutSettingData(LayoutSettingData layoutSettingData)
