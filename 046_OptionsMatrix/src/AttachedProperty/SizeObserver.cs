@@ -53,6 +53,8 @@ namespace OptionsMatrix.AttachedProperty
 			{
 				frameworkElement.SizeChanged += OnFrameworkElementSizeChanged;
                 frameworkElement.Unloaded += FrameworkElement_Unloaded;
+                frameworkElement.Loaded -= FrameworkElement_Loaded;
+                frameworkElement.Loaded += FrameworkElement_Loaded;
 
                 UpdateObservedSizesForFrameworkElement(frameworkElement);
             }
@@ -70,6 +72,18 @@ namespace OptionsMatrix.AttachedProperty
             {
                 frameworkElement.Unloaded -= FrameworkElement_Unloaded;
                 frameworkElement.SizeChanged -= OnFrameworkElementSizeChanged;
+            }
+        }
+
+        private static void FrameworkElement_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is FrameworkElement frameworkElement && GetObserve(frameworkElement))
+            {
+                frameworkElement.SizeChanged -= OnFrameworkElementSizeChanged;
+                frameworkElement.SizeChanged += OnFrameworkElementSizeChanged;
+                frameworkElement.Unloaded -= FrameworkElement_Unloaded;
+                frameworkElement.Unloaded += FrameworkElement_Unloaded;
+                UpdateObservedSizesForFrameworkElement(frameworkElement);
             }
         }
 
