@@ -33,6 +33,9 @@ namespace OptionsMatrix.DataStruct
 
         private ViewModels.OptionsMatrixViewModel objOptionsMatrixViewModel;
 
+        private readonly object updateLock = new object();
+        private Task updateTask = Task.FromResult(0);
+
         /// <summary>
         /// Only cells in a ValueSourceChangeColumn accept a new source type; for any other column
         /// the setter silently does nothing.
@@ -156,13 +159,15 @@ namespace OptionsMatrix.DataStruct
 
         /// <summary>
         /// The work runs on a thread-pool task, so the call returns before Value changes, and
-        /// updates from several calls can finish in any order.
+        /// updates from several calls are applied in call order.
         /// </summary>
         public void Update(object obj)
         {
             if (obj == null) return;
 
-            Task.Run(() =>
+            lock (updateLock)
+            {
+            updateTask = updateTask.ContinueWith(_ =>
             {
                 switch (obj)
                 {
@@ -186,7 +191,8 @@ namespace OptionsMatrix.DataStruct
                         }
                         break;
                 }
-            });
+            }, TaskScheduler.Default);
+            }
         }
 
         public virtual void Dispose()

@@ -165,10 +165,7 @@ namespace OptionsMatrix.DataStruct
 
 				return;
 
-			Task.Run(() =>
-			{
-				this.Update(greeksData);
-			});
+			this.Update(greeksData);
 		}
 
 		private void QuoteService_OnQuoteData(string symbol, QuoteData quoteData)
@@ -180,10 +177,7 @@ namespace OptionsMatrix.DataStruct
 			// Volume is set on the event thread; the cell updates run on a pool thread.
 			this.Volume = quoteData.Volume;
 
-			Task.Run(() =>
-			{
-				this.Update(quoteData);
-			});
+			this.Update(quoteData);
 		}
 
 		/// <summary>
