@@ -84,6 +84,7 @@ namespace OptionsMatrix.ViewModels
         private readonly Stack<string> previousMonthStack = new Stack<string>();
         private readonly Stack<string> nextMonthStack = new Stack<string>();
         private readonly List<string> currentMonths = new List<string>(OptionsMatrixQuoteCount);
+        private volatile bool isMonthChanging;
 
         public List<DefaultColumn> list_defaultCol = new List<DefaultColumn>();
 
@@ -97,6 +98,11 @@ namespace OptionsMatrix.ViewModels
 
         private void PreviousMonthCommandExcute()
         {
+            if (isMonthChanging)
+            {
+                return;
+            }
+            isMonthChanging = true;
             // Rotate the last panel to the front and reuse it for the earlier month instead of
             // building a new one; the four flattened collections must be rotated the same way to
             // stay index-aligned with QuoteItemsSource.
@@ -130,6 +136,7 @@ namespace OptionsMatrix.ViewModels
             })
             .ContinueWith((task) =>
             {
+                isMonthChanging = false;
                 nextMonthCommand.RaiseCanExecuteChanged();
                 previousMonthCommand.RaiseCanExecuteChanged();
             });
@@ -145,6 +152,11 @@ namespace OptionsMatrix.ViewModels
 
         private void NextMonthCommandExcute()
         {
+            if (isMonthChanging)
+            {
+                return;
+            }
+            isMonthChanging = true;
             // Mirror of PreviousMonth: the first panel moves to the end and is refilled with the
             // next month.
             var firstViewModel = QuoteItemsSource[0];
@@ -183,6 +195,7 @@ namespace OptionsMatrix.ViewModels
             })
             .ContinueWith((task) =>
             {
+                isMonthChanging = false;
                 nextMonthCommand.RaiseCanExecuteChanged();
                 previousMonthCommand.RaiseCanExecuteChanged();
             });
@@ -231,6 +244,13 @@ namespace OptionsMatrix.ViewModels
                     {
                         currentMonths.Add(pushMonth);
                     }
+                }
+                // Reverse nextMonthStack so the month just after the window is on top.
+                var nextMonths = nextMonthStack.ToArray();
+                nextMonthStack.Clear();
+                foreach (var nextMonth in nextMonths)
+                {
+                    nextMonthStack.Push(nextMonth);
                 }
                 Task.Run(() =>
                 {
