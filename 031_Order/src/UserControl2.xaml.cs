@@ -413,6 +413,7 @@ namespace Order
                                                     try
                                                     {
 
+                                                        strdate = fillOrderReport.TransactDate.ToString();
                                                         if (strdate.Length >= 8)
                                                         {
                                                             strdate = strdate.Substring(0, 4) + "/" + strdate.Substring(4, 2) + "/" + strdate.Substring(6, 2);
