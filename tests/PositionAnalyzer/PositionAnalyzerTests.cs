@@ -113,5 +113,36 @@ namespace Client.Tests.PositionAnalyzer
             Assert.Equal(new[] { "PositionAnalyzer.SelectAll", "202406", "202410" }, filter.ItemsSource.Select(i => i.Display));
             filter.Release();
         }
+
+        [Fact]
+        public void SwitchingToAClassWithNoPositionsTakesTheOldClassGroupsOffTheChart()
+        {
+            Module.LanguageSupport = new Texts();
+            Module.Logger = new CommonLogsFactory().GetInstance();
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var orders = new Fakes.OrderService();
+            var symbols = new Fakes.SymbolInfoService();
+            var options = new ClassTypeInfo { Code = "IO", SymbolType = SymbolType.Options };
+            var info = new OptionSymbolInfo { Symbol = Jun3800, Month = "202406" };
+            options.SymbolInfoHashSet.Add(info);
+            symbols.Symbols[Jun3800] = info;
+            var filter = new PositionsFilterViewModel(orders, symbols, new Fakes.Sessions());
+            var updated = new AutoResetEvent(false);
+            filter.ItemsSourceUpdate += _ => updated.Set();
+            filter.SetClassTypeInfo(options);
+            Assert.True(SpinWait.SpinUntil(() => orders.PositionQueries.Count == 1, 5000));
+            orders.OnPosition(new Position { Key = "A1", Symbol = Jun3800, Quantity = 2, SumLongQty = 2 }, orders.PositionQueries[0], true);
+            Assert.True(updated.WaitOne(5000));
+            Assert.Equal(2, filter.ItemsSource.Count);
+
+            // The server answers a query that finds no position with nothing at all.
+            var other = new ClassTypeInfo { Code = "HO", SymbolType = SymbolType.Options };
+            other.SymbolInfoHashSet.Add(new OptionSymbolInfo { Symbol = "TC.O.CFFEX.HO.202406.C.2500", Month = "202406" });
+            filter.SetClassTypeInfo(other);
+            Assert.True(updated.WaitOne(5000));
+            Assert.Empty(filter.ItemsSource);
+            Assert.Empty(filter.GetSymbolParameter().Result);
+            filter.Release();
+        }
     }
 }
