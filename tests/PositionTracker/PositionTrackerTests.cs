@@ -71,6 +71,27 @@ namespace Client.Tests.PositionTracker
         }
 
         [Fact]
+        public void AClassTypeWhoseFirstSymbolIsALaterMonthStillGivesItsMonths()
+        {
+            const string june = "TC.F.SIMT.CD.202406", september = "TC.F.SIMT.CD.202409";
+            var classType = new ClassTypeInfo();
+            classType.MonthList.AddRange(new[] { "202406", "202409" });
+            // The set lists September before June.
+            classType.SymbolInfoHashSet.Add(new FutureSymbolInfo { Symbol = september });
+            classType.SymbolInfoHashSet.Add(new FutureSymbolInfo { Symbol = june });
+            var service = new FakeSymbolInfoService();
+            service.ClassTypes["SIMT.CD.Futures"] = classType;
+            Seed(june, june, june);
+            Seed(september, september, september);
+
+            using (UseService(service))
+            {
+                Assert.Same(classType.MonthList, PositionTrackerModule.getSymbolMonthList("SIMT.CD"));
+                Assert.Equal("SIMT.CD", PositionTrackerModule._mapFutToClassType[september]);
+            }
+        }
+
+        [Fact]
         public void TheWorkerRunsOnePassOnStartOneMoreOnEachResumeAndNoneAfterStop()
         {
             int passes = 0;
