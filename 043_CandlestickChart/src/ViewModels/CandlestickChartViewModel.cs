@@ -252,7 +252,8 @@ namespace CandlestickChart.ViewModels
 
         /// <summary>
         /// Starts the long-running worker that takes queued trades, merges them into bars and
-        /// scrolls the chart on the UI thread. An exception is logged and the worker started again.
+        /// scrolls the chart on the UI thread. An exception is logged and the worker started again
+        /// unless Dispose has stopped it.
         /// </summary>
         private void KeepGettingData()
         {
@@ -264,10 +265,10 @@ namespace CandlestickChart.ViewModels
                     {
                         // Waits until a symbol and its trading intervals are set, because
                         // CheckIntervalIndex needs _TradingInterval.
-                        SpinWait.SpinUntil(() => { return _IsInitialized; });
+                        SpinWait.SpinUntil(() => { return _IsInitialized || !_IsKeepGettingData; });
                         // Busy-waits until the queue has items. SpinUntil spins, then yields or
                         // sleeps, so an idle chart still polls.
-                        SpinWait.SpinUntil(() => { return !_QueueForOnQuoteData.IsEmpty; });
+                        SpinWait.SpinUntil(() => { return !_QueueForOnQuoteData.IsEmpty || !_IsKeepGettingData; });
 
                         // While history is loading, the queue is left alone. Trades pile up until
                         // OnMinKData clears the progress flag, so they merge after the history
@@ -338,6 +339,9 @@ namespace CandlestickChart.ViewModels
                                             {
                                                 var changedCount = newCount - _LastUpdatedDataIndex;
                                                 _LastUpdatedDataIndex = newCount;
+                                                // Rebuilds the grouped cache so the new bar is included.
+                                                _AllDatasForPeriodMode.Clear();
+                                                UpdateChartWithinTheRange();
 
                                                 switch (_ShowDayMode)
                                                 {
@@ -908,6 +912,9 @@ namespace CandlestickChart.ViewModels
 
         public void Dispose()
         {
+            _IsKeepGettingData = false;
+            _QuoteService.OnMinKData -= OnMinKData;
+            _QuoteService.OnQuoteData -= OnQuoteData;
             UnsubAll();
         }
 
@@ -1203,8 +1210,11 @@ namespace CandlestickChart.ViewModels
                 int start = Int32.MaxValue;
                 int end = Int32.MinValue;
 
-                // Needs the grouped cache to be built first, so that _DayIndexList exists and is
-                // not empty.
+                // Without grouped bars (no history in session) there is no day to show.
+                if (_DayIndexList == null || _DayIndexList.Count == 0)
+                {
+                    return;
+                }
                 int totalCountOfDay = _DayIndexList.Count;
 
                 // The enum value counts days back from the latest. Taking it modulo the number of
