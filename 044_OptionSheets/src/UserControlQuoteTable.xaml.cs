@@ -403,9 +403,11 @@ namespace OptionSheets
                     }
                 }
                 m_symbol = "";
+                m_side = 0;
                 if (symbol_temp != "")
                 {
                     m_symbol = symbol_temp;
+                    m_side = side;
                     if (side == 1)
                     {
                         this.MainControl.SetBuySymbol(symbol_temp);
