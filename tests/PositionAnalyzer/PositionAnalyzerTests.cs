@@ -64,14 +64,26 @@ namespace Client.Tests.PositionAnalyzer
             Assert.Null(top.IsChecked);
         }
 
+        /// <summary>
+        /// A filter over the fakes, as the module builds it, with an event set on each new list.
+        /// </summary>
+        private static PositionsFilterViewModel NewFilter(Fakes.OrderService orders, Fakes.SymbolInfoService symbols, out AutoResetEvent updated)
+        {
+            Module.LanguageSupport = new Texts();
+            Module.Logger = new CommonLogsFactory().GetInstance();
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var filter = new PositionsFilterViewModel(orders, symbols, new Fakes.Sessions());
+            var signal = new AutoResetEvent(false);
+            filter.ItemsSourceUpdate += _ => signal.Set();
+            updated = signal;
+            return filter;
+        }
+
         private const string Jun3800 = "TC.O.CFFEX.IO.202406.C.3800", Jun3900 = "TC.O.CFFEX.IO.202406.P.3900", Sep3800 = "TC.O.CFFEX.IO.202409.C.3800";
 
         [Fact]
         public void PositionsAreGroupedByMonthOrExpiryAndTheCheckedGroupsGoToTheChart()
         {
-            Module.LanguageSupport = new Texts();
-            Module.Logger = new CommonLogsFactory().GetInstance();
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var orders = new Fakes.OrderService();
             var symbols = new Fakes.SymbolInfoService();
             var options = new ClassTypeInfo { Code = "IO", SymbolType = SymbolType.Options };
@@ -82,9 +94,7 @@ namespace Client.Tests.PositionAnalyzer
                 symbols.Symbols[symbol] = info;
                 symbols.Expiries[symbol] = DateTime.ParseExact(expiry.ToString(), "yyyyMMdd", null);
             }
-            var filter = new PositionsFilterViewModel(orders, symbols, new Fakes.Sessions());
-            var updated = new AutoResetEvent(false);
-            filter.ItemsSourceUpdate += _ => updated.Set();
+            var filter = NewFilter(orders, symbols, out AutoResetEvent updated);
 
             // The class queries its positions; the server answers under the query's id.
             filter.SetClassTypeInfo(options);
@@ -117,18 +127,13 @@ namespace Client.Tests.PositionAnalyzer
         [Fact]
         public void SwitchingToAClassWithNoPositionsTakesTheOldClassGroupsOffTheChart()
         {
-            Module.LanguageSupport = new Texts();
-            Module.Logger = new CommonLogsFactory().GetInstance();
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var orders = new Fakes.OrderService();
             var symbols = new Fakes.SymbolInfoService();
             var options = new ClassTypeInfo { Code = "IO", SymbolType = SymbolType.Options };
             var info = new OptionSymbolInfo { Symbol = Jun3800, Month = "202406" };
             options.SymbolInfoHashSet.Add(info);
             symbols.Symbols[Jun3800] = info;
-            var filter = new PositionsFilterViewModel(orders, symbols, new Fakes.Sessions());
-            var updated = new AutoResetEvent(false);
-            filter.ItemsSourceUpdate += _ => updated.Set();
+            var filter = NewFilter(orders, symbols, out AutoResetEvent updated);
             filter.SetClassTypeInfo(options);
             Assert.True(SpinWait.SpinUntil(() => orders.PositionQueries.Count == 1, 5000));
             orders.OnPosition(new Position { Key = "A1", Symbol = Jun3800, Quantity = 2, SumLongQty = 2 }, orders.PositionQueries[0], true);
