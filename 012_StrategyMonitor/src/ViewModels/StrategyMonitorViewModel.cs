@@ -164,16 +164,16 @@ namespace StrategyMonitor.ViewModels
 
             foreach (Puzzle.Predefine.Domains.Services.Order.TradingAccount account in list_tradingAccount)
             {
-                bool add = false;
-                foreach (Puzzle.Predefine.Domains.Services.Order.TradingAccount account2 in Common.list_tradingAccount)
+                bool listed = false;
+                foreach (Puzzle.Predefine.Domains.Services.Order.TradingAccount listedAccount in Common.list_tradingAccount)
                 {
-                    if (account2.BrokerId == account.BrokerId && account2.AccountId == account.AccountId)
+                    if (listedAccount.BrokerId == account.BrokerId && listedAccount.AccountId == account.AccountId)
                     {
-                        add = true;
+                        listed = true;
                         break;
                     }
                 }
-                if (!add)
+                if (!listed)
                 {
                     Common.list_tradingAccount.Add(account);
                 }
@@ -316,13 +316,13 @@ namespace StrategyMonitor.ViewModels
             decimal gamma = 0;
             decimal theta = 0;
             decimal vega = 0;
-            foreach (SymbolItem item2 in symbolItems)
+            foreach (SymbolItem leg in symbolItems)
             {
-                string symbol = item2.Symbol;
-                int qty = item2.Qty;
+                string symbol = leg.Symbol;
+                int qty = leg.Qty;
                 // Side 2 legs count as short, so their quantity enters every total as a negative
                 // number.
-                if (item2.Side == 2)
+                if (leg.Side == 2)
                 {
                     qty = qty * -1;
                 }
@@ -686,8 +686,8 @@ namespace StrategyMonitor.ViewModels
         {
             foreach (string symbol in list_symbol)
             {
-                string symbol2 = Common.ConvertFromHOT(symbol);
-                TradeAPI.CancelStrategyOrder(view.StrategyGuid, view.OrderGuid, symbol2);
+                string resolvedSymbol = Common.ConvertFromHOT(symbol);
+                TradeAPI.CancelStrategyOrder(view.StrategyGuid, view.OrderGuid, resolvedSymbol);
             }
         }
 
@@ -695,9 +695,9 @@ namespace StrategyMonitor.ViewModels
         {
             foreach (string symbol in list_symbol)
             {
-                string symbol2 = Common.ConvertFromHOT(symbol);
+                string resolvedSymbol = Common.ConvertFromHOT(symbol);
                 // ChaseTick is read at call time and defaults to 1.
-                TradeAPI.ChaseStrategyOrder(view.StrategyGuid, view.OrderGuid, symbol2, ChaseTick);
+                TradeAPI.ChaseStrategyOrder(view.StrategyGuid, view.OrderGuid, resolvedSymbol, ChaseTick);
             }
         }
 
