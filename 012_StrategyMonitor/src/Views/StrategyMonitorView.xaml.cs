@@ -461,7 +461,7 @@ namespace StrategyMonitor.Views
         {
             if ((sender as CheckBox).IsChecked == true)
             {
-                bool b = false;
+                bool hasUnsentSelected = false;
                 foreach (SymbolItem si in viewModel.symbolItems)
                 {
 
@@ -469,38 +469,38 @@ namespace StrategyMonitor.Views
                     // at least one selected row is still unsent.
                     if (si.Selected && si.ExecType == -1)
                     {
-                        b = true;
+                        hasUnsentSelected = true;
                         break;
                     }
                 }
-                viewModel.EnableButton = b;
+                viewModel.EnableButton = hasUnsentSelected;
 
-                bool b2 = true;
+                bool allSelected = true;
 
                 foreach (SymbolItem sii in viewModel.symbolItems)
                 {
                     if (!sii.Selected)
                     {
-                        b2 = false;
+                        allSelected = false;
                         break;
                     }
                 }
                 // The header checkbox is ticked only when every row is selected, and is cleared as
                 // soon as any row is unticked.
-                viewModel.SelectAll = b2;
+                viewModel.SelectAll = allSelected;
             }
             else
             {
-                bool b3 = false;
+                bool hasUnsentSelected = false;
                 foreach (SymbolItem si in viewModel.symbolItems)
                 {
                     if (si.Selected && si.ExecType == -1)
                     {
-                        b3 = true;
+                        hasUnsentSelected = true;
                         break;
                     }
                 }
-                viewModel.EnableButton = b3;
+                viewModel.EnableButton = hasUnsentSelected;
 
                 viewModel.SelectAll = false;
             }
