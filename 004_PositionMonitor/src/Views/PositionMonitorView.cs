@@ -185,26 +185,26 @@ namespace PositionMonitor.Views
 
         private void OnEventPlatformMessage(object obj)
         {
-            EventPlatformArgs objSub1 = obj as EventPlatformArgs;
-            if (objSub1 != null)
+            EventPlatformArgs platformArgs = obj as EventPlatformArgs;
+            if (platformArgs != null)
             {
                 // Messages for another channel are dropped, so each view reacts only to its own
                 // window.
-                if (objSub1.Guid != channel)
+                if (platformArgs.Guid != channel)
                 {
                     return;
                 }
-                switch (objSub1.EventPlatformChannel)
+                switch (platformArgs.EventPlatformChannel)
                 {
                     case EventPlatformChannelEnum.AddNewTab:
                         {
-                            AddNewTabEventPlatformArgs addNewTab = objSub1 as AddNewTabEventPlatformArgs;
+                            AddNewTabEventPlatformArgs addNewTab = platformArgs as AddNewTabEventPlatformArgs;
                             if (addNewTab != null && addNewTab.IsAddNewTab && _FirstLoaded)
                             {
                                 // Tabs are only opened here once this view has taken its own
                                 // underlying; the first item gets the first flag set to true and
                                 // the rest false.
-                                if (objSub1.Args is IList<ClassTypeInfo> classInfoList)
+                                if (platformArgs.Args is IList<ClassTypeInfo> classInfoList)
                                 {
                                     for (int i = 0; i < classInfoList.Count; i++)
                                     {
@@ -226,7 +226,7 @@ namespace PositionMonitor.Views
                                 // On the first message, item 0 becomes this view's symbol and the
                                 // remaining items open as extra tabs. _FirstLoaded belongs to
                                 // this instance only.
-                                if (objSub1.Args is List<ClassTypeInfo> argList)
+                                if (platformArgs.Args is List<ClassTypeInfo> argList)
                                 {
                                     _FirstLoaded = true;
 
@@ -885,114 +885,114 @@ namespace PositionMonitor.Views
 
                 Grid gd = new Grid();
 
-                TextBlock tb1 = new TextBlock();
-                tb1.Foreground = Resources["DataGridFG"] as SolidColorBrush;
-                tb1.FontSize = 13;
-                tb1.HorizontalAlignment = HorizontalAlignment.Right;
-                tb1.Margin = new Thickness(5, 3, 5, 0);
-                tb1.Tag = month;
+                TextBlock valueText = new TextBlock();
+                valueText.Foreground = Resources["DataGridFG"] as SolidColorBrush;
+                valueText.FontSize = 13;
+                valueText.HorizontalAlignment = HorizontalAlignment.Right;
+                valueText.Margin = new Thickness(5, 3, 5, 0);
+                valueText.Tag = month;
 
-                Binding bindTitle1 = new Binding();
+                Binding valueBinding = new Binding();
                 switch (i)
                 {
                     case 1:
-                        bindTitle1.Path = new PropertyPath("QtyDelta");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtyDelta");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 2:
-                        bindTitle1.Path = new PropertyPath("QtyGamma");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtyGamma");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 3:
-                        bindTitle1.Path = new PropertyPath("QtyTheta");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtyTheta");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 4:
-                        bindTitle1.Path = new PropertyPath("QtyVega");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtyVega");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 5:
-                        bindTitle1.Path = new PropertyPath("QtyRho");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtyRho");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 6:
-                        bindTitle1.Path = new PropertyPath("QtyCharm");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtyCharm");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 7:
-                        bindTitle1.Path = new PropertyPath("QtyVanna");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtyVanna");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 8:
-                        bindTitle1.Path = new PropertyPath("QtyVomma");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtyVomma");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 9:
-                        bindTitle1.Path = new PropertyPath("QtySpeed");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtySpeed");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 10:
-                        bindTitle1.Path = new PropertyPath("QtyZomma");
-                        bindTitle1.Converter = new NumToStringConverter();
-                        bindTitle1.ConverterParameter = "1";
+                        valueBinding.Path = new PropertyPath("QtyZomma");
+                        valueBinding.Converter = new NumToStringConverter();
+                        valueBinding.ConverterParameter = "1";
                         break;
                     case 11:
-                        bindTitle1.Path = new PropertyPath("CallOI");
+                        valueBinding.Path = new PropertyPath("CallOI");
                         break;
                     case 12:
-                        bindTitle1.Path = new PropertyPath("PutOI");
+                        valueBinding.Path = new PropertyPath("PutOI");
                         break;
                     case 13:
-                        bindTitle1.Path = new PropertyPath("NetOI");
+                        valueBinding.Path = new PropertyPath("NetOI");
                         break;
                     case 14:
-                        bindTitle1.Path = new PropertyPath("TodayNetQty");
+                        valueBinding.Path = new PropertyPath("TodayNetQty");
                         break;
                     case 15:
-                        bindTitle1.Path = new PropertyPath("TodayFillQty");
+                        valueBinding.Path = new PropertyPath("TodayFillQty");
                         break;
                     case 16:
-                        bindTitle1.Path = new PropertyPath("QtyTimeValue");
-                        bindTitle1.StringFormat = "N0";
+                        valueBinding.Path = new PropertyPath("QtyTimeValue");
+                        valueBinding.StringFormat = "N0";
                         break;
                     case 17:
-                        bindTitle1.Path = new PropertyPath("PNL");
+                        valueBinding.Path = new PropertyPath("PNL");
                         break;
                     case 18:
-                        bindTitle1.Path = new PropertyPath("TheoPNL");
+                        valueBinding.Path = new PropertyPath("TheoPNL");
                         break;
                     case 19:
-                        bindTitle1.Path = new PropertyPath("RightQty");
+                        valueBinding.Path = new PropertyPath("RightQty");
                         break;
                     case 20:
-                        bindTitle1.Path = new PropertyPath("YdOrgNetQty");
+                        valueBinding.Path = new PropertyPath("YdOrgNetQty");
                         break;
                     case 21:
-                        bindTitle1.Path = new PropertyPath("TotalQty");
+                        valueBinding.Path = new PropertyPath("TotalQty");
                         break;
                     case 22:
-                        bindTitle1.Path = new PropertyPath("OpenQty");
+                        valueBinding.Path = new PropertyPath("OpenQty");
                         break;
                     case 23:
-                        bindTitle1.Path = new PropertyPath("PosFillRatio");
+                        valueBinding.Path = new PropertyPath("PosFillRatio");
                         break;
                 }
-                bindTitle1.Source = oData;
-                bindTitle1.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-                BindingOperations.SetBinding(tb1, TextBlock.TextProperty, bindTitle1);
+                valueBinding.Source = oData;
+                valueBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+                BindingOperations.SetBinding(valueText, TextBlock.TextProperty, valueBinding);
 
-                tb1.DataContext = oData;
+                valueText.DataContext = oData;
 
-                gd.Children.Add(tb1);
+                gd.Children.Add(valueText);
 
                 bd.Child = gd;
 
@@ -1421,11 +1421,11 @@ namespace PositionMonitor.Views
         {
             try
             {
-                ColumnSettingWindow c0 = new ColumnSettingWindow(this, datagrid);
+                ColumnSettingWindow settingWindow = new ColumnSettingWindow(this, datagrid);
                 // Places the dialog up and to the left of the click point on screen.
-                c0.Top = point.Y - 100;
-                c0.Left = point.X - 70;
-                c0.ShowDialog();
+                settingWindow.Top = point.Y - 100;
+                settingWindow.Left = point.X - 70;
+                settingWindow.ShowDialog();
             }
             catch (Exception ex)
             {
