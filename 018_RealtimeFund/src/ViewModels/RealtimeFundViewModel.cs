@@ -720,12 +720,12 @@ namespace RealtimeFund.ViewModels
                     // Accounts are de-duplicated by DisplayName only. The first account with a
                     // name is kept, and later accounts with the same name are dropped even if
                     // their broker or account IDs differ.
-                    string key2 = value.DisplayName;
+                    string displayName = value.DisplayName;
 
                     bool isRepeat = false;
                     foreach (ComboBoxItem item in ListAccount)
                     {
-                        if (item.Content.ToString() == key2)
+                        if (item.Content.ToString() == displayName)
                         {
                             isRepeat = true;
                             break;
@@ -736,7 +736,7 @@ namespace RealtimeFund.ViewModels
                     {
                         ComboBoxItem ci = new ComboBoxItem();
                         ci.Tag = value;
-                        ci.Content = key2;
+                        ci.Content = displayName;
                         ListAccount.Add(ci);
                     }
                 }
