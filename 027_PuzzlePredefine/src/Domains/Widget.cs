@@ -173,18 +173,18 @@ namespace Puzzle.Predefine.Domains
             OpenWidgetEventPlatformArgs args = new OpenWidgetEventPlatformArgs(this, Guid.Empty);
             args.Symbol = symbol;
             // Unparsable lots default to 1; an unparsable price leaves Price at 0.
-            if (int.TryParse(qtyString, out int temp))
+            if (int.TryParse(qtyString, out int lots))
             {
-                args.Lots = temp;
+                args.Lots = lots;
             }
             else
             {
                 args.Lots = 1;
             }
 
-            if (decimal.TryParse(priceString, out decimal temp2))
+            if (decimal.TryParse(priceString, out decimal price))
             {
-                args.Price = temp2;
+                args.Price = price;
             }
             args.BrokerId = brokerId;
             args.AccountId = accountId;
