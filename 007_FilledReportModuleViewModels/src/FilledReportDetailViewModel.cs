@@ -660,8 +660,7 @@ namespace FilledReportModule.ViewModels
 
         public string GetSettingString()
         {
-            string sRet = string.Empty;
-            return sRet;
+            return string.Empty;
         }
         public void SetSettingString(string setting)
         {
