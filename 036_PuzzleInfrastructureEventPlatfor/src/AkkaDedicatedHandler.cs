@@ -211,23 +211,23 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
         /// </summary>
         private int GetHashNumber(string key)
         {
-            int ha = key.GetHashCode();
-            if (ha < 0)
+            int hash = key.GetHashCode();
+            if (hash < 0)
             {
-                ha *= -1;
+                hash *= -1;
             }
-            ha = ha % _actorRefs.Length;
-            return ha;
+            hash = hash % _actorRefs.Length;
+            return hash;
         }
 
         private IActorRef GetActorRef(EPDedicatedEventBase ev)
         {
-            int ha = GetHashNumber(ev.Key);
-            if (ha < 0)
+            int index = GetHashNumber(ev.Key);
+            if (index < 0)
             {
                 return null;
             }
-            return _actorRefs[ha];
+            return _actorRefs[index];
         }
 
         /// <summary>
@@ -235,12 +235,12 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
         /// </summary>
         public string GetActorName(string key)
         {
-            int ha = GetHashNumber(key);
-            if (ha < 0)
+            int index = GetHashNumber(key);
+            if (index < 0)
             {
                 return null;
             }
-            return GetActorName(ha);
+            return GetActorName(index);
         }
 
         /// <summary>
