@@ -90,7 +90,7 @@ namespace Puzzle.Predefine.Utilities
 
         public static bool IsNullDecimal(decimal dec)
         {
-            if (dec == new decimal(-1, -1, -1, true, 0))
+            if (dec == NullDecimalValue)
             {
                 return true;
             }
@@ -131,7 +131,7 @@ namespace Puzzle.Predefine.Utilities
         public static DateTime GetNextCloseTime(int hh, int mm, int ss)
         {
             var rightNow = DateTime.Today;
-            var tommorrow = rightNow.AddDays((double)1);
+            var tommorrow = rightNow.AddDays(1);
             var inputTime = new DateTime(rightNow.Year, rightNow.Month, rightNow.Day, hh, mm, ss);
             var returnValue = DateTime.Now;
             if (inputTime > DateTime.Now)
