@@ -606,7 +606,7 @@ namespace RealtimeFund.ViewModels
 
             // Real-time mode shows Risk and query mode shows RiskRate. Both are written to strRisk
             // using the same number format as the money figures.
-            if (_Mode == 0)
+            if (_Mode == (int)MarginDataType.RealTime)
             {
                 if (decimal.TryParse(margin.Risk, out tempDec))
                 {

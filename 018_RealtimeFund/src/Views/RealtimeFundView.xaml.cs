@@ -404,7 +404,7 @@ namespace RealtimeFund.Views
                     btnQuery.Visibility = Visibility.Visible;
                     // Query mode (1) stops live updates and fetches once; btnQuery then fetches on
                     // demand.
-                    viewModel._Mode = 1;
+                    viewModel._Mode = (int)MarginDataType.Query;
 
                     if (viewModel._IsSetServiceEvents)
                     {
@@ -417,7 +417,7 @@ namespace RealtimeFund.Views
                     btnQuery.Visibility = Visibility.Hidden;
                     // Live mode (0) hides the query button and reattaches events only when they
                     // are not already attached.
-                    viewModel._Mode = 0;
+                    viewModel._Mode = (int)MarginDataType.RealTime;
 
                     if (!viewModel._IsSetServiceEvents)
                     {
