@@ -465,16 +465,16 @@ namespace PositionMonitor.Views
                     {
                         // GridType 1 shows the column grid and GridType 2 shows the row grid; any
                         // other value switches to 1.
-                        if (viewModel.GridType == 1)
+                        if (viewModel.GridType == (int)EnumList.GridType.Column)
                         {
                             ColumnGrid.Visibility = Visibility.Collapsed;
-                            viewModel.GridType = 2;
+                            viewModel.GridType = (int)EnumList.GridType.Row;
                             RowGrid.Visibility = Visibility.Visible;
                         }
                         else
                         {
                             ColumnGrid.Visibility = Visibility.Visible;
-                            viewModel.GridType = 1;
+                            viewModel.GridType = (int)EnumList.GridType.Column;
                             RowGrid.Visibility = Visibility.Collapsed;
                         }
 
