@@ -124,10 +124,10 @@ namespace Puzzle.Predefine.Domains
                 }
 
                 // Only the first change is undone; the added characters are cut out at its offset.
-                var tc = e.Changes.First();
+                var change = e.Changes.First();
                 // The handler is detached so the reset of Text does not run the check again.
                 textBox.TextChanged -= Textbox_TextChanged;
-                textBox.Text = textBox.Text.Remove(tc.Offset, tc.AddedLength);
+                textBox.Text = textBox.Text.Remove(change.Offset, change.AddedLength);
                 // The caret goes to the end, not to where the edit was.
                 textBox.CaretIndex = textBox.Text.Length;
                 textBox.TextChanged += Textbox_TextChanged;
