@@ -141,12 +141,12 @@ namespace Puzzle.Predefine.Domains.Services.Order
         // Symbols starting with "TC.S." show no open/close label at all.
         if (_Symbol.StartsWith("TC.S."))
           return "";
-        var m = "-";
+        var label = "-";
         // Only values at or above Open get a label from the resource dictionary; anything below
         // shows "-".
         if (this.OpenClose >= OpenCloseType.Open)
-          m = Application.Current.FindResource("PositionEffect.k"+((int)OpenClose)).ToString();
-        return m;
+          label = Application.Current.FindResource("PositionEffect.k"+((int)OpenClose)).ToString();
+        return label;
       }
     }
     public string BuySell {
