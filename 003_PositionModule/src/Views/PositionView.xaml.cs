@@ -177,15 +177,15 @@ namespace PositionModule.Views
         /// </summary>
         protected override void OnEventPlatformMessage(object obj)
         {
-            if (obj is EventPlatformArgs eh && eh.Guid == this.channel)
+            if (obj is EventPlatformArgs platformArgs && platformArgs.Guid == this.channel)
             {
-                if (eh.Args is int)
+                if (platformArgs.Args is int)
                 {
-                    this.viewModel.CloseNetPosition((int)eh.Args);
+                    this.viewModel.CloseNetPosition((int)platformArgs.Args);
                 }
-                else if (eh.Args is decimal)
+                else if (platformArgs.Args is decimal)
                 {
-                    this.viewModel.CloseNetPositionByPercent((decimal)eh.Args);
+                    this.viewModel.CloseNetPositionByPercent((decimal)platformArgs.Args);
                 }
             }
         }
