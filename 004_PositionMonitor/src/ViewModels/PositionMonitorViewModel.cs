@@ -253,17 +253,17 @@ namespace PositionMonitor.ViewModels
 
                     // The Sum rows are appended after all months, so they always sit last in each
                     // list.
-                    PositionSummary objPosTotal1 = new PositionSummary(new PositionTracker.PositionData(), 0, I4Framework.Func.GetResource("PositionTracker.TGrid00", "Sum").ToString());
-                    objPosTotal1.Security = "Total";
-                    objPosTotal1.Section = "Position";
-                    objPosTotal1.isBlock = false;
-                    posList.Add(objPosTotal1);
+                    PositionSummary objPosTotal = new PositionSummary(new PositionTracker.PositionData(), 0, I4Framework.Func.GetResource("PositionTracker.TGrid00", "Sum").ToString());
+                    objPosTotal.Security = "Total";
+                    objPosTotal.Section = "Position";
+                    objPosTotal.isBlock = false;
+                    posList.Add(objPosTotal);
 
-                    PositionSummary objPosTotal2 = new PositionSummary(new PositionTracker.PositionData(), 0, I4Framework.Func.GetResource("PositionTracker.TGrid00", "Sum").ToString());
-                    objPosTotal2.Security = "Total";
-                    objPosTotal2.Section = "Day";
-                    objPosTotal2.isBlock = false;
-                    tdList.Add(objPosTotal2);
+                    PositionSummary objDayTotal = new PositionSummary(new PositionTracker.PositionData(), 0, I4Framework.Func.GetResource("PositionTracker.TGrid00", "Sum").ToString());
+                    objDayTotal.Security = "Total";
+                    objDayTotal.Section = "Day";
+                    objDayTotal.isBlock = false;
+                    tdList.Add(objDayTotal);
 
                     // Only the last position row, which is the Sum row, is marked visible.
                     posList[posList.Count - 1].IsVisibility = true;
@@ -583,10 +583,10 @@ namespace PositionMonitor.ViewModels
                             }
                             else if (_nGridType == (int) EnumList.GridType.Row)
                             {
-                                PositionSummary day2 = RowGreekSummaries.FirstOrDefault(p => p.Security == item.Key && p.Section == "Day");
-                                setMonthData(day2, tmpSumPos, (int) EnumList.DayPos.day);
-                                PositionSummary pos2 = RowGreekSummaries.FirstOrDefault(p => p.Security == item.Key && p.Section == "Position");
-                                setMonthData(pos2, tmpSumPos, (int) EnumList.DayPos.position);
+                                PositionSummary dayRow = RowGreekSummaries.FirstOrDefault(p => p.Security == item.Key && p.Section == "Day");
+                                setMonthData(dayRow, tmpSumPos, (int) EnumList.DayPos.day);
+                                PositionSummary positionRow = RowGreekSummaries.FirstOrDefault(p => p.Security == item.Key && p.Section == "Position");
+                                setMonthData(positionRow, tmpSumPos, (int) EnumList.DayPos.position);
                             }
                         }
                     }
@@ -619,10 +619,10 @@ namespace PositionMonitor.ViewModels
                         }
                         else if (_nGridType == (int) EnumList.GridType.Row)
                         {
-                            PositionSummary day2 = RowGreekSummaries.FirstOrDefault(p => p.Security == "Total" && p.Section == "Day");
-                            setMonthData(day2, tmpSumPos, (int) EnumList.DayPos.day);
-                            PositionSummary pos2 = RowGreekSummaries.FirstOrDefault(p => p.Security == "Total" && p.Section == "Position");
-                            setMonthData(pos2, tmpSumPos, (int) EnumList.DayPos.position);
+                            PositionSummary dayRow = RowGreekSummaries.FirstOrDefault(p => p.Security == "Total" && p.Section == "Day");
+                            setMonthData(dayRow, tmpSumPos, (int) EnumList.DayPos.day);
+                            PositionSummary positionRow = RowGreekSummaries.FirstOrDefault(p => p.Security == "Total" && p.Section == "Position");
+                            setMonthData(positionRow, tmpSumPos, (int) EnumList.DayPos.position);
                         }
                     }
                 }
@@ -684,10 +684,10 @@ namespace PositionMonitor.ViewModels
                             }
                             else if (_nGridType == (int) EnumList.GridType.Row)
                             {
-                                PositionSummary day2 = RowGreekSummaries.FirstOrDefault(p => p.Security == item.Key && p.Section == "Day");
-                                setMonthData(day2, tmpSumPos, (int) EnumList.DayPos.day);
-                                PositionSummary pos2 = RowGreekSummaries.FirstOrDefault(p => p.Security == item.Key && p.Section == "Position");
-                                setMonthData(pos2, tmpSumPos, (int) EnumList.DayPos.position);
+                                PositionSummary dayRow = RowGreekSummaries.FirstOrDefault(p => p.Security == item.Key && p.Section == "Day");
+                                setMonthData(dayRow, tmpSumPos, (int) EnumList.DayPos.day);
+                                PositionSummary positionRow = RowGreekSummaries.FirstOrDefault(p => p.Security == item.Key && p.Section == "Position");
+                                setMonthData(positionRow, tmpSumPos, (int) EnumList.DayPos.position);
                             }
                         }
                     }
@@ -709,10 +709,10 @@ namespace PositionMonitor.ViewModels
                     }
                     else if (_nGridType == (int) EnumList.GridType.Row)
                     {
-                        PositionSummary day2 = RowGreekSummaries.FirstOrDefault(p => p.Security == "Total" && p.Section == "Day");
-                        setMonthData(day2, tmpSumPos, (int) EnumList.DayPos.day);
-                        PositionSummary pos2 = RowGreekSummaries.FirstOrDefault(p => p.Security == "Total" && p.Section == "Position");
-                        setMonthData(pos2, tmpSumPos, (int) EnumList.DayPos.position);
+                        PositionSummary dayRow = RowGreekSummaries.FirstOrDefault(p => p.Security == "Total" && p.Section == "Day");
+                        setMonthData(dayRow, tmpSumPos, (int) EnumList.DayPos.day);
+                        PositionSummary positionRow = RowGreekSummaries.FirstOrDefault(p => p.Security == "Total" && p.Section == "Position");
+                        setMonthData(positionRow, tmpSumPos, (int) EnumList.DayPos.position);
                     }
                 }
             }
