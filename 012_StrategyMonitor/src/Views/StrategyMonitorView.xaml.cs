@@ -518,16 +518,16 @@ namespace StrategyMonitor.Views
                 {
                     si.Selected = true;
                 }
-                bool b = false;
+                bool hasUnsentSelected = false;
                 foreach (SymbolItem si in viewModel.symbolItems)
                 {
                     if (si.Selected && si.ExecType == -1)
                     {
-                        b = true;
+                        hasUnsentSelected = true;
                         break;
                     }
                 }
-                viewModel.EnableButton = b;
+                viewModel.EnableButton = hasUnsentSelected;
             }
             else
             {
