@@ -197,10 +197,10 @@ namespace FilledReportModule.ViewModels
                                 cv.Filter = (o) =>
                                 {
                                     bool result = true;
-                                    ReportData tmp = o as ReportData;
+                                    ReportData report = o as ReportData;
                                     if (VisibleIds == null)
                                         result = true;
-                                    else if (!VisibleIds.Contains(tmp.OrderID))
+                                    else if (!VisibleIds.Contains(report.OrderID))
                                         result = false;
 
                                     return result;
@@ -440,10 +440,10 @@ namespace FilledReportModule.ViewModels
         public void FilterUpdate()
         {
             List<ReportData> datas = new List<ReportData>();
-            foreach (ReportData tmp in list_all_report)
+            foreach (ReportData report in list_all_report)
             {
-                if(ReportFilter(tmp))
-                    datas.Add(tmp);
+                if(ReportFilter(report))
+                    datas.Add(report);
             }
 
             try
@@ -466,21 +466,21 @@ namespace FilledReportModule.ViewModels
 
         private bool ReportFilter(object o)
         {
-            ReportData tmp = o as ReportData;
-            if (tmp != null)
+            ReportData report = o as ReportData;
+            if (report != null)
             {
                 bool result = true;
                 // An empty list means there is no filter on that column. A row must pass all three
                 // filters to be shown.
-                if (result && FilterContact.Count > 0 && !FilterContact.Contains(tmp.ProductName))
+                if (result && FilterContact.Count > 0 && !FilterContact.Contains(report.ProductName))
                 {
                     result = false;
                 }
-                if (result && FilterAccount.Count > 0 && !FilterAccount.Contains(tmp.ShowAccount))
+                if (result && FilterAccount.Count > 0 && !FilterAccount.Contains(report.ShowAccount))
                 {
                     result = false;
                 }
-                if (result && FilterExchange.Count > 0 && !FilterExchange.Contains(tmp.Exchange))
+                if (result && FilterExchange.Count > 0 && !FilterExchange.Contains(report.Exchange))
                 {
                     result = false;
                 }
@@ -522,10 +522,10 @@ namespace FilledReportModule.ViewModels
                         cv.Filter = (o) =>
                         {
                             bool result = true;
-                            ReportData tmp = o as ReportData;
+                            ReportData report = o as ReportData;
                             if (VisibleIds == null)
                                 result = true;
-                            else if (!VisibleIds.Contains(tmp.OrderID))
+                            else if (!VisibleIds.Contains(report.OrderID))
                                 result = false;
 
                             return result;
