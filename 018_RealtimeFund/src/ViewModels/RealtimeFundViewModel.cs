@@ -606,7 +606,7 @@ namespace RealtimeFund.ViewModels
 
             // Real-time mode shows Risk and query mode shows RiskRate. Both are written to strRisk
             // using the same number format as the money figures.
-            if (_Mode == 0)
+            if (_Mode == (int)MarginDataType.RealTime)
             {
                 if (decimal.TryParse(margin.Risk, out tempDec))
                 {
@@ -720,12 +720,12 @@ namespace RealtimeFund.ViewModels
                     // Accounts are de-duplicated by DisplayName only. The first account with a
                     // name is kept, and later accounts with the same name are dropped even if
                     // their broker or account IDs differ.
-                    string key2 = value.DisplayName;
+                    string displayName = value.DisplayName;
 
                     bool isRepeat = false;
                     foreach (ComboBoxItem item in ListAccount)
                     {
-                        if (item.Content.ToString() == key2)
+                        if (item.Content.ToString() == displayName)
                         {
                             isRepeat = true;
                             break;
@@ -736,7 +736,7 @@ namespace RealtimeFund.ViewModels
                     {
                         ComboBoxItem ci = new ComboBoxItem();
                         ci.Tag = value;
-                        ci.Content = key2;
+                        ci.Content = displayName;
                         ListAccount.Add(ci);
                     }
                 }
