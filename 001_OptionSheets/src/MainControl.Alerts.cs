@@ -253,11 +253,11 @@ namespace OptionSheets
                                                     rowIndex3 = 3;
                                                 }
 
-                                                // Flag meanings: 0 clears the alert, 1 means IV rose
+                                                // Alert values: 0 clears the alert, 1 means IV rose
                                                 // past the up threshold, 2 means IV fell past the
                                                 // down threshold. A month or side with no setting
                                                 // always writes 0.
-                                                int flag = 0;
+                                                int alert = 0;
                                                 if (dict_alert_iv_up.ContainsKey(monthCode + "." + callput))
                                                 {
                                                     up_setting_value = dict_alert_iv_up[monthCode + "." + callput];
@@ -282,11 +282,11 @@ namespace OptionSheets
                                                     dict_iv.TryGetValue(iv_key, out show_iv_value);
                                                     if (show_iv_value - reset_iv_value > up_setting_value)
                                                     {
-                                                        flag = 1;
+                                                        alert = 1;
                                                     }
                                                     else if (show_iv_value - reset_iv_value < down_setting_value)
                                                     {
-                                                        flag = 2;
+                                                        alert = 2;
                                                     }
                                                 }
 
@@ -300,11 +300,11 @@ namespace OptionSheets
                                                             {
                                                                 // A table with too few rows is skipped, so a table
                                                                 // that does not show this month is left alone.
-                                                                dict_quoteTableDatas[uuid][rowIndex1].SetIVAlert(colIndex, flag);
+                                                                dict_quoteTableDatas[uuid][rowIndex1].SetIVAlert(colIndex, alert);
                                                             }
                                                             if (dict_quoteTableDatas.ContainsKey(uuid) && dict_quoteTableDatas[uuid].Count > rowIndex2)
                                                             {
-                                                                dict_quoteTableDatas[uuid][rowIndex2].SetIVAlert(colIndex, flag);
+                                                                dict_quoteTableDatas[uuid][rowIndex2].SetIVAlert(colIndex, alert);
                                                             }
                                                         }
                                                     }
@@ -319,8 +319,8 @@ namespace OptionSheets
                                                             {
                                                                 // A vertical table that does not show this month is
                                                                 // skipped.
-                                                                dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3, flag);
-                                                                dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3 + 1, flag);
+                                                                dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3, alert);
+                                                                dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3 + 1, alert);
                                                             }
                                                         }
                                                     }
@@ -379,7 +379,7 @@ namespace OptionSheets
                             rowIndex3 = 3;
                         }
 
-                        int flag = 0;
+                        int alert = 0;
                         if (dict_alert_iv_up.ContainsKey(monthCode + "." + callput))
                         {
                             up_setting_value = dict_alert_iv_up[monthCode + "." + callput];
@@ -395,11 +395,11 @@ namespace OptionSheets
                             dict_iv.TryGetValue(symbol, out show_iv_value);
                             if (show_iv_value - reset_iv_value > up_setting_value)
                             {
-                                flag = 1;
+                                alert = 1;
                             }
                             else if (show_iv_value - reset_iv_value < down_setting_value)
                             {
-                                flag = 2;
+                                alert = 2;
                             }
                         }
 
@@ -408,18 +408,18 @@ namespace OptionSheets
                             //上 = 買  下 = 賣
                             if (dict_quoteTableDatas[uuid].Count > rowIndex1)
                             {
-                                dict_quoteTableDatas[uuid][rowIndex1].SetIVAlert(colIndex, flag);
+                                dict_quoteTableDatas[uuid][rowIndex1].SetIVAlert(colIndex, alert);
                             }
                             if (dict_quoteTableDatas[uuid].Count > rowIndex2)
                             {
-                                dict_quoteTableDatas[uuid][rowIndex2].SetIVAlert(colIndex, flag);
+                                dict_quoteTableDatas[uuid][rowIndex2].SetIVAlert(colIndex, alert);
                             }
                         }
                         foreach (string uuid in dict_quoteTableVerticalDatas.Keys.ToList())
                         {
                             /// 上 = 買  下 = 賣
-                            dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3, flag);
-                            dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3 + 1, flag);
+                            dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3, alert);
+                            dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetIVAlert(rowIndex3 + 1, alert);
                         }
                     }
                 }
@@ -482,7 +482,7 @@ namespace OptionSheets
                                         rowIndex3 = 3;
                                     }
 
-                                    int flag = 0;
+                                    int alert = 0;
                                     if (dict_alert_volume.ContainsKey(monthCode + "." + callput))
                                     {
                                         int alert_volume_lots = 0;
@@ -493,7 +493,7 @@ namespace OptionSheets
                                         // traded gives no alert.
                                         if (dict_tradQuantity[volume_key] > alert_volume_lots)
                                         {
-                                            flag = 1;
+                                            alert = 1;
                                         }
                                     }
 
@@ -502,11 +502,11 @@ namespace OptionSheets
                                         //上 = 買  下 = 賣
                                         if (dict_quoteTableDatas[uuid].Count > rowIndex1)
                                         {
-                                            dict_quoteTableDatas[uuid][rowIndex1].SetVolumeAlert(colIndex, flag);
+                                            dict_quoteTableDatas[uuid][rowIndex1].SetVolumeAlert(colIndex, alert);
                                         }
                                         if (dict_quoteTableDatas[uuid].Count > rowIndex2)
                                         {
-                                            dict_quoteTableDatas[uuid][rowIndex2].SetVolumeAlert(colIndex, flag);
+                                            dict_quoteTableDatas[uuid][rowIndex2].SetVolumeAlert(colIndex, alert);
                                         }
                                     }
                                     foreach (string uuid in dict_quoteTableVerticalDatas.Keys.ToList())
@@ -516,8 +516,8 @@ namespace OptionSheets
                                         {
                                             // Calls mark vertical cells 0 and 1, and puts mark
                                             // cells 3 and 4.
-                                            dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3, flag);
-                                            dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3 + 1, flag);
+                                            dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3, alert);
+                                            dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3 + 1, alert);
                                         }
                                     }
                                 }
@@ -567,7 +567,7 @@ namespace OptionSheets
                             rowIndex3 = 3;
                         }
 
-                        int flag = 0;
+                        int alert = 0;
                         if (dict_alert_volume.ContainsKey(monthCode + "." + callput))
                         {
                             int alert_volume_lots = 0;
@@ -578,7 +578,7 @@ namespace OptionSheets
                             // A symbol with no recorded volume is treated as not over the limit.
                             if (dict_tradQuantity.TryGetValue(symbol, out real_volume_lots) && real_volume_lots > alert_volume_lots)
                             {
-                                flag = 1;
+                                alert = 1;
                             }
                         }
 
@@ -587,11 +587,11 @@ namespace OptionSheets
                             //上 = 買  下 = 賣
                             if (dict_quoteTableDatas[uuid].Count > rowIndex1)
                             {
-                                dict_quoteTableDatas[uuid][rowIndex1].SetVolumeAlert(colIndex, flag);
+                                dict_quoteTableDatas[uuid][rowIndex1].SetVolumeAlert(colIndex, alert);
                             }
                             if (dict_quoteTableDatas[uuid].Count > rowIndex2)
                             {
-                                dict_quoteTableDatas[uuid][rowIndex2].SetVolumeAlert(colIndex, flag);
+                                dict_quoteTableDatas[uuid][rowIndex2].SetVolumeAlert(colIndex, alert);
                             }
                         }
                         // This loop iterates the live key collection, not a snapshot, so adding or
@@ -601,8 +601,8 @@ namespace OptionSheets
                             /// 上 = 買  下 = 賣
                             if (dict_quoteTableVerticalDatas.ContainsKey(uuid) && dict_quoteTableVerticalDatas[uuid].ContainsKey(monthCode))
                             {
-                                dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3, flag);
-                                dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3 + 1, flag);
+                                dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3, alert);
+                                dict_quoteTableVerticalDatas[uuid][monthCode][colIndex].SetVolumeAlert(rowIndex3 + 1, alert);
                             }
                         }
                     }
