@@ -99,7 +99,7 @@ namespace OptionSheets
                     // The indexer throws KeyNotFoundException for an unknown key. The outer catch
                     // then logs it, and the accounts after that one are not added.
                     TCTradeWrapperAPILib.ADIAccount account = accountGroupMap[broker_acc];
-                    bool flag = true;
+                    bool isNewAccount = true;
                     foreach (System.Windows.Controls.ComboBoxItem comboboxItem2 in AccountSelector.self.comboBox_account.Items.Cast<System.Windows.Controls.ComboBoxItem>().ToList<System.Windows.Controls.ComboBoxItem>())
                     {
                         TCTradeWrapperAPILib.ADIAccount acc2 = comboboxItem2.Tag as TCTradeWrapperAPILib.ADIAccount;
@@ -107,11 +107,11 @@ namespace OptionSheets
                         // it is not added twice.
                         if (acc2.BrokerID == account.BrokerID && acc2.Account == account.Account)
                         {
-                            flag = false;
+                            isNewAccount = false;
                             break;
                         }
                     }
-                    if (flag)
+                    if (isNewAccount)
                     {
                         // Puts "/" after every character and then drops the last one, so "SFO"
                         // becomes "S/F/O" before each letter is swapped for its localized name. An
@@ -167,7 +167,7 @@ namespace OptionSheets
                 foreach (string broker_acc in list_broker_acc)
                 {
                     TCTradeWrapperAPILib.ADIAccount account = accountMap[broker_acc];
-                    bool flag = true;
+                    bool isNewAccount = true;
                     if (account.Status == 2)
                     {
                         foreach (System.Windows.Controls.ComboBoxItem comboboxItem2 in AccountSelector.self.comboBox_account.Items.Cast<System.Windows.Controls.ComboBoxItem>().ToList<System.Windows.Controls.ComboBoxItem>())
@@ -175,11 +175,11 @@ namespace OptionSheets
                             TCTradeWrapperAPILib.ADIAccount acc2 = comboboxItem2.Tag as TCTradeWrapperAPILib.ADIAccount;
                             if (acc2.BrokerID == account.BrokerID && acc2.Account == account.Account)
                             {
-							    flag = false;
+							    isNewAccount = false;
 							    break;									
 							}
 						}
-                        if (flag)
+                        if (isNewAccount)
 						{
 						    string accountType = Regex.Replace(account.AccountType, ".{1}", "$0/").Trim();
                             accountType = accountType.Substring(0, accountType.Length - 1);
@@ -350,7 +350,7 @@ namespace OptionSheets
                         // Vertical tables hold one collection per month, ordered by strike.
                         foreach (ObservableCollection<QuoteTableVerticalData> OCs in quoteTable2.m_dicMonth2data.Values)
                         {
-                            bool flag = false;
+                            bool abovePrice = false;
                             foreach (QuoteTableVerticalData p in OCs)
                             {
                                 // A row with a zero strike has no price of its own. It takes the
@@ -358,7 +358,7 @@ namespace OptionSheets
                                 // price has already appeared in this month.
                                 if (p.StrikePrice == decimal.Zero)
                                 {
-                                    if (!flag)
+                                    if (!abovePrice)
                                     {
                                         p.SetColor2(0, 0);
                                         p.SetColor2(1, 0);
@@ -382,9 +382,9 @@ namespace OptionSheets
                                 }
                                 else
                                 {
-                                    // Once one strike exceeds price, flag stays set, so later
+                                    // Once one strike exceeds price, abovePrice stays set, so later
                                     // zero-strike rows are shaded as above price.
-                                    flag = true;
+                                    abovePrice = true;
                                     p.SetColor2(0, 1);
                                     p.SetColor2(1, 1);
                                     p.SetColor2(3, 0);
@@ -467,12 +467,12 @@ namespace OptionSheets
                             {
                                 if (key == ary_symbol[4])
                                 {
-                                    bool flag = false;
+                                    bool abovePrice = false;
                                     foreach (QuoteTableVerticalData p in quoteTable2.m_dicMonth2data[key])
                                     {
                                         if (p.StrikePrice == decimal.Zero)
                                         {
-                                            if (!flag)
+                                            if (!abovePrice)
                                             {
                                                 p.SetColor2(0, 0);
                                                 p.SetColor2(1, 0);
@@ -496,7 +496,7 @@ namespace OptionSheets
                                         }
                                         else
                                         {
-                                            flag = true;
+                                            abovePrice = true;
                                             p.SetColor2(0, 1);
                                             p.SetColor2(1, 1);
                                             p.SetColor2(3, 0);
