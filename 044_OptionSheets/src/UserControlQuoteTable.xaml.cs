@@ -56,10 +56,10 @@ namespace OptionSheets
                         String line;
                         while ((line = sr.ReadLine()) != null)
                         {
-                            string[] array = line.Split(',');
-                            if (array.Length > 1)
+                            string[] fields = line.Split(',');
+                            if (fields.Length > 1)
                             {
-                                dict_widget_name[array[0]] = array[1];
+                                dict_widget_name[fields[0]] = fields[1];
                             }
                         }
                     }
