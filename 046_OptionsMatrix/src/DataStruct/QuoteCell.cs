@@ -216,7 +216,7 @@ namespace OptionsMatrix.DataStruct
                 case ColumnValueSourceTypeEnum.Model:
                     // Only Model columns show the simulated quantity; any other source type
                     // returns without clearing the stored SimPosition.
-                    Value = (this.simPosition as Position).Quantity.ToString();
+                    Value = this.simPosition.Quantity.ToString();
                     ValueChange = DEFAULT_DISPLAY;
                     break;
                 default:
