@@ -301,7 +301,7 @@ namespace OptionSheets
             {
                 string cost = "-";
                 decimal decCost = 0;
-                bool b = false;
+                bool hasPrice = false;
 
                 int QTY = 0;
                 if (UserControl1.self != null)
@@ -327,7 +327,7 @@ namespace OptionSheets
                             decimal decAsk = 0;
                             if (decimal.TryParse(ask, out decAsk))
                             {
-                                b = true;
+                                hasPrice = true;
                                 decCost += decAsk * QTY * decPointValue;
                             }
                         }
@@ -340,7 +340,7 @@ namespace OptionSheets
                             decimal decMid = 0;
                             if (decimal.TryParse(mid, out decMid))
                             {
-                                b = true;
+                                hasPrice = true;
                                 decCost += decMid * QTY * decPointValue;
                             }
                         }
@@ -361,7 +361,7 @@ namespace OptionSheets
                             decimal decBid = 0;
                             if (decimal.TryParse(bid, out decBid))
                             {
-                                b = true;
+                                hasPrice = true;
                                 decCost -= decBid * QTY * decPointValue;
                             }
                         }
@@ -374,7 +374,7 @@ namespace OptionSheets
                             decimal decMid = 0;
                             if (decimal.TryParse(mid, out decMid))
                             {
-                                b = true;
+                                hasPrice = true;
                                 decCost -= decMid * QTY * decPointValue;
                             }
                         }
@@ -388,7 +388,7 @@ namespace OptionSheets
 
                 if (UserControl1.self != null)
                 {
-                    if (b)
+                    if (hasPrice)
                     {
                         // Rounded to a whole number through double before formatting, so the cost
                         // shows no decimals.

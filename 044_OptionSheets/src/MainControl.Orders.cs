@@ -38,9 +38,9 @@ namespace OptionSheets
             {
                 string sCost = "-";
                 decimal cost = 0;
-                // Despite its name, this becomes true once any leg has a parsable price. It
+                // This becomes true once any leg has a parsable price. It
                 // decides whether a number or "-" is shown.
-                bool empty = false;
+                bool hasPrice = false;
                 int qty = 0;
                 if (uc1 != null)
                 {
@@ -53,7 +53,7 @@ namespace OptionSheets
                     string pv = Util.GetInstrumentInfo(symbol).PointValue;
                     decimal pointValue = 0;
                     // A point value that fails to parse stays 0, so that leg adds nothing but
-                    // still counts toward "empty".
+                    // still counts toward "hasPrice".
                     decimal.TryParse(pv, out pointValue);
                     // PriceType 1 prices buys at the first ask level. Any other value uses the
                     // mid.
@@ -67,7 +67,7 @@ namespace OptionSheets
                             decimal price = 0;
                             if (decimal.TryParse(price_s, out price))
                             {
-                                empty = true;
+                                hasPrice = true;
                                 cost += price * qty * pointValue;
                             }
                         }
@@ -80,7 +80,7 @@ namespace OptionSheets
                             decimal price = 0;
                             if (decimal.TryParse(price_s, out price))
                             {
-                                empty = true;
+                                hasPrice = true;
                                 cost += price * qty * pointValue;
                             }
                         }
@@ -99,7 +99,7 @@ namespace OptionSheets
                             decimal price = 0;
                             if (decimal.TryParse(price_s, out price))
                             {
-                                empty = true;
+                                hasPrice = true;
                                 cost -= price * qty * pointValue;
                             }
                         }
@@ -112,7 +112,7 @@ namespace OptionSheets
                             decimal price = 0;
                             if (decimal.TryParse(price_s, out price))
                             {
-                                empty = true;
+                                hasPrice = true;
                                 cost -= price * qty * pointValue;
                             }
                         }
@@ -122,7 +122,7 @@ namespace OptionSheets
                 cost = -cost;
                 if (uc1 != null)
                 {
-                    if (empty)
+                    if (hasPrice)
                     {
                         // Rounds to whole currency through double, and "N" adds group separators.
                         // Banker's rounding applies at .5.
