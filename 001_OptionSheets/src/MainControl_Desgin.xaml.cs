@@ -845,8 +845,8 @@ namespace OptionSheets
                 while (true)
                 {
                     RPTExecutionReport executionReport;
-                    bool t = executionReportQueue.TryDequeue(out executionReport);
-                    if (!t)
+                    bool dequeued = executionReportQueue.TryDequeue(out executionReport);
+                    if (!dequeued)
                     {
                         break;
                     }
@@ -871,8 +871,8 @@ namespace OptionSheets
                 while (true)
                 {
                     OnAccountUpdateStruct queueItem;
-                    bool t = onAccountUpdateQueue.TryDequeue(out queueItem);
-                    if (!t)
+                    bool dequeued = onAccountUpdateQueue.TryDequeue(out queueItem);
+                    if (!dequeued)
                     {
                         break;
                     }
