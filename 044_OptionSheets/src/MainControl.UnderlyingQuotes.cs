@@ -764,12 +764,12 @@ namespace OptionSheets
             {
                 foreach (var tabItem in PART_OptionQuoteView.tabControl.Items)
                 {
-                    var tmp = (tabItem as TabItem);
+                    var tab = (tabItem as TabItem);
                     // Tabs without content are skipped. Vertical tables are never scrolled, and
                     // they do not clear needJumpToATM.
-                    if (tmp.Content != null)
+                    if (tab.Content != null)
                     {
-                        var viewer = tmp.Content as UserControlQuoteTable;
+                        var viewer = tab.Content as UserControlQuoteTable;
                         if (viewer != null)
                         {
                             needJumpToATM = false;
