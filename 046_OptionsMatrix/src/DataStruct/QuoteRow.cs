@@ -315,7 +315,7 @@ namespace OptionsMatrix.DataStruct
 
 		/// <summary>
 		/// The column source type picks the cell kind: Model gives an editable cell,
-		/// Impliedvolatility gives QuoteCell2, anything else gives a plain QuoteCell.
+		/// Impliedvolatility gives ValueChangeQuoteCell, anything else gives a plain QuoteCell.
 		/// </summary>
 		private void AddCells(IEnumerable<IColumn> columnDefines)
 		{
@@ -327,7 +327,7 @@ namespace OptionsMatrix.DataStruct
 				}
 				else if (item.ColumnValueSourceType == ColumnValueSourceTypeEnum.Impliedvolatility)
 				{
-					this.Cells.Add(new QuoteCell2(item, this.objOptionsMatrixViewModel));
+					this.Cells.Add(new ValueChangeQuoteCell(item, this.objOptionsMatrixViewModel));
 				}
 				else
 				{
