@@ -385,21 +385,21 @@ namespace OptionSheets
                         int side = 0;
                         if (m_row % 5 == 1 || m_row % 5 == 3)
                         {
-                            side = 1;
+                            side = (int)FastOrderBox.FastOrderDefine.side.BUY;
                         }
                         else if (m_row % 5 == 2 || m_row % 5 == 4)
                         {
-                            side = 2;
+                            side = (int)FastOrderBox.FastOrderDefine.side.SELL;
                         }
                         if (MainControl.BrokerMode == 1)
                         {
-                            if (side == 1)
+                            if (side == (int)FastOrderBox.FastOrderDefine.side.BUY)
                             {
-                                side = 2;
+                                side = (int)FastOrderBox.FastOrderDefine.side.SELL;
                             }
-                            else if (side == 2)
+                            else if (side == (int)FastOrderBox.FastOrderDefine.side.SELL)
                             {
-                                side = 1;
+                                side = (int)FastOrderBox.FastOrderDefine.side.BUY;
                             }
                         }
                         m_side = side;
@@ -439,7 +439,7 @@ namespace OptionSheets
                                 MainControl.list_buy_symbol.Clear();
                                 MainControl.list_sell_symbol.Clear();
                             }
-                            if (side == 1)
+                            if (side == (int)FastOrderBox.FastOrderDefine.side.BUY)
                             {
                                 if (MainControl.list_buy_symbol.Contains(symbol))
                                 {
@@ -450,7 +450,7 @@ namespace OptionSheets
                                     MainControl.list_buy_symbol.Add(symbol);
                                 }
                             }
-                            else if (side == 2)
+                            else if (side == (int)FastOrderBox.FastOrderDefine.side.SELL)
                             {
                                 if (MainControl.list_sell_symbol.Contains(symbol))
                                 {
@@ -501,11 +501,11 @@ namespace OptionSheets
                                     }
                                     MainControl.dict_quoteTableDatas[k][m_row].SetSelected(m_col - 1, 1);
                                 }
-                                if (side == 1)
+                                if (side == (int)FastOrderBox.FastOrderDefine.side.BUY)
                                 {
                                     MainControl.self.SetBuySymbol(symbol);
                                 }
-                                else if (side == 2)
+                                else if (side == (int)FastOrderBox.FastOrderDefine.side.SELL)
                                 {
                                     MainControl.self.SetSellSymbol(symbol);
                                 }
