@@ -93,8 +93,7 @@ namespace CandlestickChart.Tools
                 // before it, and the price is what comes before that token. A code with no ".C."
                 // throws when array[1] is read.
                 string priceStr = System.Text.RegularExpressions.Regex.Split(array[1], array[0].Split(new char[] { '.' })[0]).FirstOrDefault();
-                var price = Convert.ToDouble(priceStr);
-                return price;
+                return Convert.ToDouble(priceStr);
 
             }
             catch (Exception ex)
