@@ -88,11 +88,11 @@ namespace CandlestickChart.Tools
             try
             {
                 fullSpread = fullSpread.Replace(header, "");
-                string[] array = System.Text.RegularExpressions.Regex.Split(fullSpread, @"\.C\.");
+                string[] parts = System.Text.RegularExpressions.Regex.Split(fullSpread, @"\.C\.");
                 // The part after ".C." is split on the first dot-separated token of the part
                 // before it, and the price is what comes before that token. A code with no ".C."
-                // throws when array[1] is read.
-                string priceStr = System.Text.RegularExpressions.Regex.Split(array[1], array[0].Split(new char[] { '.' })[0]).FirstOrDefault();
+                // throws when parts[1] is read.
+                string priceStr = System.Text.RegularExpressions.Regex.Split(parts[1], parts[0].Split(new char[] { '.' })[0]).FirstOrDefault();
                 return Convert.ToDouble(priceStr);
 
             }
@@ -112,8 +112,8 @@ namespace CandlestickChart.Tools
             try
             {
                 fullSpread = fullSpread.Replace(header, "");
-                string[] array = System.Text.RegularExpressions.Regex.Split(fullSpread, @"\.C\.");
-                string priceStr = System.Text.RegularExpressions.Regex.Split(array[1], array[0].Split(new char[] { '.' })[0]).FirstOrDefault();
+                string[] parts = System.Text.RegularExpressions.Regex.Split(fullSpread, @"\.C\.");
+                string priceStr = System.Text.RegularExpressions.Regex.Split(parts[1], parts[0].Split(new char[] { '.' })[0]).FirstOrDefault();
                 return string.Format("{0}", priceStr);
             }
             catch (Exception ex)

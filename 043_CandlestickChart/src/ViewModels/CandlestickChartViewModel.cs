@@ -611,13 +611,13 @@ namespace CandlestickChart.ViewModels
                         KData kd = new KData();
                         // Items are pulled one by one by index. A null item is skipped, and IsLast
                         // ends the loop early.
-                        var temp = _QuoteService.GetMinKData(symbolName, startTime, endTime, x);
-                        if (temp != null)
+                        var minKData = _QuoteService.GetMinKData(symbolName, startTime, endTime, x);
+                        if (minKData != null)
                         {
                             DateTime dateTime;
-                            if (!GlobalFunction.GetLocalTime(temp.Date, temp.Time, out dateTime))
+                            if (!GlobalFunction.GetLocalTime(minKData.Date, minKData.Time, out dateTime))
                             {
-                                WriteLog(String.Format("OnMinKData() time error!! Date:{0}, Time:{1}", temp.Date, temp.Time));
+                                WriteLog(String.Format("OnMinKData() time error!! Date:{0}, Time:{1}", minKData.Date, minKData.Time));
                                 continue;
                             }
 
@@ -628,10 +628,10 @@ namespace CandlestickChart.ViewModels
                                 continue;
                             }
 
-                            kd.Open = Convert.ToDouble(temp.OpenString);
-                            kd.High = Convert.ToDouble(temp.HighString);
-                            kd.Low = Convert.ToDouble(temp.LowString);
-                            kd.Close = Convert.ToDouble(temp.CloseString);
+                            kd.Open = Convert.ToDouble(minKData.OpenString);
+                            kd.High = Convert.ToDouble(minKData.HighString);
+                            kd.Low = Convert.ToDouble(minKData.LowString);
+                            kd.Close = Convert.ToDouble(minKData.CloseString);
 
                             // Zero-price bars are only logged. They are still added to the chart.
                             if (kd.Open == 0 || kd.High == 0 || kd.Low == 0 || kd.Close == 0)
@@ -640,9 +640,9 @@ namespace CandlestickChart.ViewModels
                             }
 
                             kd.DataDateTime = dateTime;
-                            kd.Volume = temp.Volume;
+                            kd.Volume = minKData.Volume;
 
-                            kd.UnchVolume = temp.UnchVolume;
+                            kd.UnchVolume = minKData.UnchVolume;
                             _AllDatas.Add(kd);
 
                             if (_AllDatas.Count == 1)
@@ -653,7 +653,7 @@ namespace CandlestickChart.ViewModels
                             {
                                 WriteLog(string.Format("OnMinKData(): Getting last data Symbol: [{0}] Time: [{1}] Open: [{2}] High: [{3}] Low: [{4}] Close: [{5}] Volume: [{6}]", symbolName, kd.DataDateTime.ToString("yyyyMMdd HH:mm:ss"), kd.Open, kd.High, kd.Low, kd.Close, kd.Volume));
                             }
-                            if (temp.IsLast)
+                            if (minKData.IsLast)
                             {
                                 break;
                             }

@@ -153,17 +153,17 @@ namespace CandlestickChart.ViewModels
             {
                 // On deselection, the shared selection is cleared only when no pane still reports
                 // a selected series.
-                var tmp1 = false;
+                var anySelected = false;
                 foreach (var item in PaneViewModels)
                 {
                     if (item.SelectedSeries != null)
                     {
-                        tmp1 = true;
+                        anySelected = true;
                         break;
                     }
                 }
 
-                if (!tmp1) SelectedSeries = null;
+                if (!anySelected) SelectedSeries = null;
             }
         }
 
