@@ -69,7 +69,7 @@ namespace WidgetsContainer
                 }
                 if (!bFind)
                 {
-                    MenuItem item2 = new MenuItem()
+                    MenuItem newPageItem = new MenuItem()
                     {
                         FontSize = 13,
                         Header = head,
@@ -77,8 +77,8 @@ namespace WidgetsContainer
                     };
                     // Relies on WidgetsContainerControl.self being set before this control loads;
                     // if it is null, this line throws.
-                    item2.Click += new RoutedEventHandler( Views.WidgetsContainerControl.self.MenuItem_page_Click);
-                    menu_newPage.Items.Add(item2);
+                    newPageItem.Click += new RoutedEventHandler( Views.WidgetsContainerControl.self.MenuItem_page_Click);
+                    menu_newPage.Items.Add(newPageItem);
                 }
             }
         }

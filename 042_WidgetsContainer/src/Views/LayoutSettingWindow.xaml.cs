@@ -161,9 +161,9 @@ namespace WidgetsContainer.Views
                     string layoutFile = dirinfo.Directory.FullName + "\\WorkSpace\\" + "Layout.ini";
                     if (System.IO.File.Exists(layoutFile))
                     {
-                        var array = TCoreAPI.Util.ReadSections(layoutFile);
+                        var sectionNames = TCoreAPI.Util.ReadSections(layoutFile);
 
-                        foreach (var name in array)
+                        foreach (var name in sectionNames)
                         {
                             if (name != "last")
                             {

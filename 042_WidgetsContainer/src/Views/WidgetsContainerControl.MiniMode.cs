@@ -90,9 +90,9 @@ namespace WidgetsContainer.Views
                                         if (mCtx.RegionType.ToString() + StartUpParam_1_from_parent == currentItem.RegionType.ToString() + StartUpParam_1)
                                         {
                                             mItem.IsChecked = false;
-                                            var tmp = mItem.Template.FindName("checkBox_isFavorite", mItem) as CheckBox;
-                                            if (tmp != null)
-                                                tmp.IsChecked = false;
+                                            var favoriteCheckBox = mItem.Template.FindName("checkBox_isFavorite", mItem) as CheckBox;
+                                            if (favoriteCheckBox != null)
+                                                favoriteCheckBox.IsChecked = false;
                                         }
                                     }
                                 }
@@ -124,9 +124,9 @@ namespace WidgetsContainer.Views
                                         if (mCtx.RegionType.ToString() + StartUpParam_1_from_parent == currentItem.RegionType.ToString() + StartUpParam_1)
                                         {
                                             mItem.IsChecked = false;
-                                            var tmp = mItem.Template.FindName("checkBox_isFavorite", mItem) as CheckBox;
-                                            if (tmp != null)
-                                                tmp.IsChecked = false;
+                                            var favoriteCheckBox = mItem.Template.FindName("checkBox_isFavorite", mItem) as CheckBox;
+                                            if (favoriteCheckBox != null)
+                                                favoriteCheckBox.IsChecked = false;
                                         }
                                     }
                                 }

@@ -489,10 +489,10 @@ namespace WidgetsContainer.Views
                     var subKeyNames = key1.GetSubKeyNames();
                     foreach (var subKeyName in subKeyNames)
                     {
-                        double num = 0;
+                        double version = 0;
                         // Only keys whose names parse as numbers are treated as Office versions;
                         // other subkeys are skipped.
-                        if (double.TryParse(subKeyName, out num))
+                        if (double.TryParse(subKeyName, out version))
                         {
                             string officeVersionPath = key1.OpenSubKey(subKeyName).Name + "\\Excel\\Options";
 

@@ -776,30 +776,30 @@ namespace WidgetsContainer.Views
                             // The workspace name is always read from the second comma-separated
                             // part; an argument such as "WINTYPE=1,StartArg=abc" gives "abc".
                             workSpaceName = arg.Split(',')[1].Replace(START_ARG, string.Empty);
-                            string[] tmp = arg.Split(',');
-                            foreach (string tmp_s in tmp)
+                            string[] argParts = arg.Split(',');
+                            foreach (string argPart in argParts)
                             {
-                                if (tmp_s.StartsWith(START_REGIONTYPE))
+                                if (argPart.StartsWith(START_REGIONTYPE))
                                 {
-                                    start_regionType = tmp_s.Replace(START_REGIONTYPE, string.Empty);
+                                    start_regionType = argPart.Replace(START_REGIONTYPE, string.Empty);
                                     if (!string.IsNullOrEmpty(start_regionType))
                                         needStartRegionType = true;
                                 }
-                                else if (tmp_s.StartsWith(WINNAME))
+                                else if (argPart.StartsWith(WINNAME))
                                 {
-                                    windowName = tmp_s.Replace(WINNAME, string.Empty);
+                                    windowName = argPart.Replace(WINNAME, string.Empty);
                                     CommonLogs.Debug(this, "[GetWorkSpaceName] windowName=" + windowName);
                                 }
-                                else if (tmp_s.StartsWith(SILENT_MODE))
+                                else if (argPart.StartsWith(SILENT_MODE))
                                 {
-                                    int.TryParse(tmp_s.Replace(SILENT_MODE, string.Empty), out m_silent_mode);
+                                    int.TryParse(argPart.Replace(SILENT_MODE, string.Empty), out m_silent_mode);
                                 }
-                                else if (tmp_s.StartsWith(PAGENAME))
+                                else if (argPart.StartsWith(PAGENAME))
                                 {
                                     // A page name that exists as a file path is kept whole;
                                     // otherwise the page-file prefix is removed, so
                                     // "PAGENAME=page_Main" gives "Main".
-                                    string pageFileName = tmp_s.Substring(PAGENAME.Length);
+                                    string pageFileName = argPart.Substring(PAGENAME.Length);
                                     if (System.IO.File.Exists(pageFileName))
                                     {
                                         pageName = pageFileName;
@@ -810,9 +810,9 @@ namespace WidgetsContainer.Views
                                     }
                                     CommonLogs.Debug(this, "[GetWorkSpaceName] pageFileName=" + pageFileName + " pageName=" + pageName);
                                 }
-                                else if (tmp_s.StartsWith("PID="))
+                                else if (argPart.StartsWith("PID="))
                                 {
-                                    string parent_id = tmp_s.Replace("PID=", string.Empty);
+                                    string parent_id = argPart.Replace("PID=", string.Empty);
                                     if (!string.IsNullOrEmpty(parent_id))
                                     {
                                         int parent_window_pid = 0;
