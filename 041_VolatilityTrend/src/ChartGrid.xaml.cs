@@ -721,24 +721,24 @@ namespace VolatilityTrend
         {
             // The other intervals are made by replacing "1" in the localized text, so their order
             // must match the index mapping in lbl_Type_SelectionChanged: 1, 3, 5, 10, 15, 30.
-            string str1 = Func.GetResource("VolatilityTrend.SciChart.k01", "1分").ToString();
+            string oneMinuteText = Func.GetResource("VolatilityTrend.SciChart.k01", "1分").ToString();
             ComboBoxItem cb = new ComboBoxItem();
-            cb.Content = str1;
+            cb.Content = oneMinuteText;
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "3");
+            cb.Content = oneMinuteText.Replace("1", "3");
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "5");
+            cb.Content = oneMinuteText.Replace("1", "5");
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "10");
+            cb.Content = oneMinuteText.Replace("1", "10");
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "15");
+            cb.Content = oneMinuteText.Replace("1", "15");
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "30");
+            cb.Content = oneMinuteText.Replace("1", "30");
             lbl_Type.Items.Add(cb);
             lbl_Type.SelectedIndex = 0;
         }
