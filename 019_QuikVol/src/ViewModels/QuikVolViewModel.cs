@@ -2952,15 +2952,15 @@ namespace QuikVol.ViewModels
                         string[] uniqueIDCut = uniqueID.Split(new char[] { '.' });
 
                         string settlementMonth = uniqueIDCut[4];
-                        string temp = TCoreAPI.Util.GetSingleInstrumentInfo("SetPRIADJ", uniqueID);
+                        string priceAdjustment = TCoreAPI.Util.GetSingleInstrumentInfo("SetPRIADJ", uniqueID);
                         string forShow;
                         if(uniqueIDCut.Length == 7)
                         {
-                            forShow = $"{uniqueIDCut[6]}{temp}";
+                            forShow = $"{uniqueIDCut[6]}{priceAdjustment}";
                         }
                         else
                         {
-                            forShow = $"{uniqueIDCut[6]}.{uniqueIDCut[7]}{temp}";
+                            forShow = $"{uniqueIDCut[6]}.{uniqueIDCut[7]}{priceAdjustment}";
                         }
 
                         if(!selectionMenuInfo.SelectionMenuDic.ContainsKey(settlementMonth))
