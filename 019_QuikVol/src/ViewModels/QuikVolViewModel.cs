@@ -1620,7 +1620,7 @@ namespace QuikVol.ViewModels
                                 {
                                     // Traded prices are fixed-point integers scaled by 10^10.
                                     // long.MinValue marks a missing value and is skipped.
-                                    currentValue = Convert.ToDouble(matchListData.TradingPrice / Math.Pow(10d, 10));
+                                    currentValue = matchListData.TradingPrice / Math.Pow(10d, 10);
                                 }
                                 else
                                 {
@@ -1823,7 +1823,7 @@ namespace QuikVol.ViewModels
                                 }
                                 else
                                 {
-                                    currentValue = Convert.ToDouble(matchList.TradingPrice / Math.Pow(10d, 10));
+                                    currentValue = matchList.TradingPrice / Math.Pow(10d, 10);
                                 }
 
                                 if(_Chart.SeriesInfos.ContainsKey(symbolName))
