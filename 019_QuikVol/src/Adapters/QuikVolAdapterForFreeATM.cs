@@ -130,12 +130,12 @@ namespace QuikVol.Adapters
         {
             //tick size >= 1的都不行
             TCoreAPI.Util.InstrumentInfo ins = TCoreAPI.Util.GetInstrumentInfo(symbol);
-            double d1 = Convert.ToDouble(ins.TickSize, CultureInfo.InvariantCulture);
-            double d2 = Convert.ToDouble(ins.PointValue, CultureInfo.InvariantCulture);
-            WriteLog($"TickSize: [{d1}] PointValue: [{d2}]");
+            double tickSize = Convert.ToDouble(ins.TickSize, CultureInfo.InvariantCulture);
+            double pointValue = Convert.ToDouble(ins.PointValue, CultureInfo.InvariantCulture);
+            WriteLog($"TickSize: [{tickSize}] PointValue: [{pointValue}]");
             // The display precision comes from tick size times point value, e.g. 0.0001 * 10 =
             // 0.001 gives 3 decimals; a product of 1 or more gives 0.
-            double actualTickSize = d1 * d2;
+            double actualTickSize = tickSize * pointValue;
             if (actualTickSize >= 1)
             {
                 return 0;
