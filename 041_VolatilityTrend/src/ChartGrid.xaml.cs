@@ -1328,12 +1328,12 @@ namespace VolatilityTrend
                                         }
                                         if (index >= 0)
                                         {
-                                            double dbValue = (double)a.YValues[index];
+                                            double dbValue = a.YValues[index];
                                             strValue1 = dbValue.ToString(strTextformat);
                                         }
                                         else
                                         {
-                                            double dbValue = (double)a.YValues[a.Count - 1];
+                                            double dbValue = a.YValues[a.Count - 1];
                                             strValue1 = dbValue.ToString(strTextformat);
                                         }
                                     }
@@ -1381,7 +1381,7 @@ namespace VolatilityTrend
                                         int count1 = a.Count;
                                         if (count1 > 0)
                                         {
-                                            double d = (double)a.YValues[count1 - 1];
+                                            double d = a.YValues[count1 - 1];
                                             double c = a.ZValues[count1 - 1];
                                             DateTime key1 = a.XValues[count1 - 1];
                                             // Without a cursor, the key is the last point
@@ -1416,7 +1416,7 @@ namespace VolatilityTrend
                                             // label shows the latest real value.
                                             for (int i = count1 - 1; i >= 0; i--)
                                             {
-                                                double d = (double)a.YValues[i];
+                                                double d = a.YValues[i];
                                                 if (!double.IsNaN(d))
                                                 {
                                                     DateTime key1 = a.XValues[i];
