@@ -124,15 +124,14 @@ namespace QuikVol.Adapters
             Tuple<string, string> result = obj as Tuple<string, string>;
             if (result != null)
             {
-                var t = result;
-                if (_AllMonthsSymbolWithoutPrice.Contains(t.Item1))
+                if (_AllMonthsSymbolWithoutPrice.Contains(result.Item1))
                 {
-                    _AnsweredMonths.Add(t.Item1);
+                    _AnsweredMonths.Add(result.Item1);
                 }
-                if (_AllMonthsSymbolWithoutPrice.Contains(t.Item1) && t.Item2 != string.Empty && !_AllSymbolsMightBeUsedToSub.Contains(t.Item2))
+                if (_AllMonthsSymbolWithoutPrice.Contains(result.Item1) && result.Item2 != string.Empty && !_AllSymbolsMightBeUsedToSub.Contains(result.Item2))
                 {//如果合集里包含了具体的合约 且合约不为空 运行的合集还不包含这个具体的合约
-                    _AllSymbolsMightBeUsedToSub.Add(t.Item2);//项合集中添加这个具体合约
-                    WriteLog($"{t.Item2} is collected. ");
+                    _AllSymbolsMightBeUsedToSub.Add(result.Item2);//项合集中添加这个具体合约
+                    WriteLog($"{result.Item2} is collected. ");
                 }
             }
             // Completion is counted by answered months; the count check also runs for objects
