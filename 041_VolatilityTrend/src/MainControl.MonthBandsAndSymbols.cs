@@ -48,7 +48,7 @@ namespace VolatilityTrend
                         decimal decPutIV = 0;
                         // long.MinValue marks a missing value; it and zero both skip the division
                         // so the ratios stay 0.
-                        if (decIV != 0 && decIV != -9223372036854775808)
+                        if (decIV != 0 && decIV != long.MinValue)
                         {
                             decCallIV = decCalld / decIV;
                             decPutIV = decPutd / decIV;
@@ -70,7 +70,7 @@ namespace VolatilityTrend
                         dobDown = dobDown / 100;
                         // A missing IV or call value keeps the normal colours regardless of the
                         // bands.
-                        if (item.decIV == -9223372036854775808 || item.decCalld == -9223372036854775808)
+                        if (item.decIV == long.MinValue || item.decCalld == long.MinValue)
                         {
                             item.SGBCallBackGround = BackTrensolidColorBrush;
                             item.SGBCallForeGround = ForeNormalsolidColorBrush;
@@ -95,7 +95,7 @@ namespace VolatilityTrend
                         double.TryParse(dic_Month2MonthSettingData[strMonth].strPutdDown, out dobDown);
                         dobDown = dobDown / 100;
 
-                        if (item.decIV == -9223372036854775808 || item.decPutd == -9223372036854775808)
+                        if (item.decIV == long.MinValue || item.decPutd == long.MinValue)
                         {
                             item.SGBPutBackGround = BackTrensolidColorBrush;
                             item.SGBPutForeGround = ForeNormalsolidColorBrush;
@@ -181,7 +181,7 @@ namespace VolatilityTrend
                         double.TryParse(dic_Month2CrossMonthSettingData[stre].strIVUp, out dblUp);
                         double dblDown;
                         double.TryParse(dic_Month2CrossMonthSettingData[stre].strIVDown, out dblDown);
-                        if (item.decIV == -9223372036854775808)
+                        if (item.decIV == long.MinValue)
                         {
                             item.SGBIVBackGround = BackTrensolidColorBrush;
                             item.SGBIVForeGround = ForeNormalsolidColorBrush;
