@@ -1574,7 +1574,7 @@ namespace VolatilityTrend
             {
                 TCoreService.DataObject dataObject = new TCoreService.DataObject();
                 dataObject.Month = this.m_objParent.m_strMonth + "-" + this.m_objParent.m_strMonth2;
-                this.m_objParent.VolatilityTrend_ChangeMonth(dataObject, 4);
+                this.m_objParent.VolatilityTrend_ChangeMonth(dataObject, (int)WindowMode.Calendarspread);
             }
         }
     }

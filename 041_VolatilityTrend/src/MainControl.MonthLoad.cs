@@ -225,7 +225,7 @@ namespace VolatilityTrend
 
                     this.chartGrid.ChangeSeriesName("ThirdPaneViewModel", "Line1", Str1);
                 }
-                else if (msgData.index == 4)//跨月資金
+                else if (msgData.index == (int)WindowMode.Calendarspread)//跨月資金
                 {
                     monthAnalysisGrid.Month_DataGrid.SelectedIndex = -1;
                     iSelectType = 2;
@@ -785,7 +785,7 @@ namespace VolatilityTrend
                     monthSettingWindow.Icon = Application.Current.MainWindow.Icon;
                     monthSettingWindow.Show();
                 }
-                else if (nUserControlIndex == 4)
+                else if (nUserControlIndex == (int)WindowMode.Calendarspread)
                 {
                     crossMonthSettingWindow.Owner = Application.Current.MainWindow;
                     crossMonthSettingWindow.Icon = Application.Current.MainWindow.Icon;
