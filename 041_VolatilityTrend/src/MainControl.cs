@@ -81,9 +81,9 @@ namespace VolatilityTrend
                                 // Feed values carry 8 implied decimals: 2534000000 / 100000000
                                 // gives 25.34, shown as "25.34%". decIV keeps the raw unscaled
                                 // long.
-                                collection_MonthData[x].StrIV = (volatility / new decimal(100000000)).ToString("F2") + "%";
+                                collection_MonthData[x].StrIV = (volatility / Defines.Volatility_Factor).ToString("F2") + "%";
                                 collection_MonthData[x].decIV = volatility;
-                                double.TryParse((volatility / new decimal(100000000)).ToString(), out dbIV);
+                                double.TryParse((volatility / Defines.Volatility_Factor).ToString(), out dbIV);
 
                             }
                             else
@@ -262,7 +262,7 @@ namespace VolatilityTrend
                             if (this.m_strMonth == DataChangeSymbol)
                             {
                                 if (quote.PreImpVolString != "-")
-                                    this.chartGrid.SetYIV((double)((decimal)quote.PreImpVol / new decimal(100000000)));
+                                    this.chartGrid.SetYIV((double)((decimal)quote.PreImpVol / Defines.Volatility_Factor));
                                 
                                 // When the flag is off, points are buffered in list_Calld and not
                                 // drawn; the flag appears to mark that history has been loaded.
@@ -381,10 +381,10 @@ namespace VolatilityTrend
                             return;
 
                         double dbIV = double.NaN;
-                        collection_CrossMonthData[x].StrIV = (volatility / new decimal(100000000)).ToString("F2") + "%";
+                        collection_CrossMonthData[x].StrIV = (volatility / Defines.Volatility_Factor).ToString("F2") + "%";
                         // Unlike monthly rows, decIV here holds the scaled value, so the
                         // thresholds below are compared without the /100 used for monthly rows.
-                        collection_CrossMonthData[x].decIV = volatility / new decimal(100000000);
+                        collection_CrossMonthData[x].decIV = volatility / Defines.Volatility_Factor;
                         double.TryParse(collection_CrossMonthData[x].decIV.ToString(), out dbIV);
                         if (dic_Month2CrossMonthSettingData.ContainsKey(DataChangeSymbol))
                         {

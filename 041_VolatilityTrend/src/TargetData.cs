@@ -369,7 +369,7 @@ namespace VolatilityTrend
                 {
                     // Raw IV is scaled by 10^8, so 2534000000 becomes "25.34". F2 rounds to two
                     // decimal places.
-                    this.StrIV = (_decIV / 100000000).ToString("F2");
+                    this.StrIV = (_decIV / Defines.Volatility_Factor).ToString("F2");
                 }
 
                 Notify("decIV");
