@@ -1352,7 +1352,7 @@ namespace VolCurveManager.ViewModels
                         // StraddleWeight; e.g. ATV = 12,500,000,000 with weight 2 gives 1.25 * 2 =
                         // 2.5. The "#.####" format prints up to four decimals and drops trailing
                         // zeros.
-                        strATV = ((decimal)objData.ATV / 10000000000 * (decimal)objData.StraddleWeight).ToString("#.####");
+                        strATV = ((decimal)objData.ATV / GlobalDefine.TCORE_PRICE * (decimal)objData.StraddleWeight).ToString("#.####");
                     }
 
                     
@@ -1365,7 +1365,7 @@ namespace VolCurveManager.ViewModels
                     {
                         // Same scaling as ATV: YATV / 10^10 * StraddleWeight gives the
                         // settlement-side ATV shown on the Settlement row.
-                        strYATV = ((decimal)objData.YATV / 10000000000 * (decimal)objData.StraddleWeight).ToString("#.####");
+                        strYATV = ((decimal)objData.YATV / GlobalDefine.TCORE_PRICE * (decimal)objData.StraddleWeight).ToString("#.####");
                     }
 
                     objAutofit.IV = objData.VolatilityString;
@@ -1501,7 +1501,7 @@ namespace VolCurveManager.ViewModels
                     {
                         // TradingPrice is fixed-point scaled by 10^10 and is rounded to the tick
                         // size picked in InitialTickSize; e.g. 5,000,000,000 / 10^10 = 0.5.
-                        strValue = GlobalFunction.ConvertValueByTickSize((decimal)objData.TradingPrice / 10000000000, m_dTickSize);
+                        strValue = GlobalFunction.ConvertValueByTickSize((decimal)objData.TradingPrice / GlobalDefine.TCORE_PRICE, m_dTickSize);
                     }
                     else
                     {
@@ -1511,7 +1511,7 @@ namespace VolCurveManager.ViewModels
 
                     if (objData.ReferencePrice != long.MinValue)
                     {
-                        strValue = GlobalFunction.ConvertValueByTickSize((decimal)objData.ReferencePrice / 10000000000, m_dTickSize);
+                        strValue = GlobalFunction.ConvertValueByTickSize((decimal)objData.ReferencePrice / GlobalDefine.TCORE_PRICE, m_dTickSize);
                     }
                     else
                     {
