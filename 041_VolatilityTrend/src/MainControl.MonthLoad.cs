@@ -501,13 +501,13 @@ namespace VolatilityTrend
 
             foreach (var ss in sessions)
             {
-                var v = ss.Split('~');
+                var times = ss.Split('~');
                 int open = 0;
-                // A session with no "~" leaves v[1] out of range and throws. Nothing in this
+                // A session with no "~" leaves times[1] out of range and throws. Nothing in this
                 // method catches that.
-                int.TryParse(v[0].Replace(":", ""), out open);
+                int.TryParse(times[0].Replace(":", ""), out open);
                 int end = 0;
-                int.TryParse(v[1].Replace(":", ""), out end);
+                int.TryParse(times[1].Replace(":", ""), out end);
                 // Each time is read as an HHMM integer and turned into minutes since midnight as
                 // hour * 60 + minute. A session that ends past midnight gives a negative
                 // difference. A time that does not parse counts as 0.
@@ -606,7 +606,7 @@ namespace VolatilityTrend
 
                     foreach (var ss in sessions)
                     {
-                        var v = ss.Split('~');
+                        var times = ss.Split('~');
                         long iDate = curTime.Year * 10000 + curTime.Month * 100 + curTime.Day;
                         // Holidays are skipped for every session. Once curTime has moved, later
                         // sessions of the same pass use the new date.
@@ -615,10 +615,10 @@ namespace VolatilityTrend
                             curTime = curTime.AddDays(-1);
                             iDate = curTime.Year * 10000 + curTime.Month * 100 + curTime.Day;
                         }
-                        var of = DateTime.Parse($"{curTime:yyyy-MM-dd} {v[0]}:00").ToLocalTime();
-                        m_arrListOpenTime.Add(of);
-                        var cf = DateTime.Parse($"{curTime:yyyy-MM-dd} {v[1]}:00").ToLocalTime();
-                        m_arrListCloseTime.Add(cf);
+                        var openTime = DateTime.Parse($"{curTime:yyyy-MM-dd} {times[0]}:00").ToLocalTime();
+                        m_arrListOpenTime.Add(openTime);
+                        var closeTime = DateTime.Parse($"{curTime:yyyy-MM-dd} {times[1]}:00").ToLocalTime();
+                        m_arrListCloseTime.Add(closeTime);
                     }
                 }
                 // The two lists are sorted separately. Index i pairs an open with a close only
