@@ -875,9 +875,9 @@ namespace WidgetsContainer.Views
                 // otherwise the miss is logged.
                 if (menuContext != null && menuContext.RegionType != null)
                 {
-                    var s = menuContext.RegionType;
-                    CommonLogs.Debug(this, "[OnOpenWidget] RegionType=" + s.ToString());
-                    AddMdiChildToMdiContainer(menuContext, s.ToString(), x, WindowState.Normal);
+                    var regionType = menuContext.RegionType;
+                    CommonLogs.Debug(this, "[OnOpenWidget] RegionType=" + regionType.ToString());
+                    AddMdiChildToMdiContainer(menuContext, regionType.ToString(), x, WindowState.Normal);
                     return;
                 }
 
