@@ -721,24 +721,24 @@ namespace VolatilityTrend
         {
             // The other intervals are made by replacing "1" in the localized text, so their order
             // must match the index mapping in lbl_Type_SelectionChanged: 1, 3, 5, 10, 15, 30.
-            string str1 = Func.GetResource("VolatilityTrend.SciChart.k01", "1分").ToString();
+            string oneMinuteText = Func.GetResource("VolatilityTrend.SciChart.k01", "1分").ToString();
             ComboBoxItem cb = new ComboBoxItem();
-            cb.Content = str1;
+            cb.Content = oneMinuteText;
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "3");
+            cb.Content = oneMinuteText.Replace("1", "3");
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "5");
+            cb.Content = oneMinuteText.Replace("1", "5");
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "10");
+            cb.Content = oneMinuteText.Replace("1", "10");
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "15");
+            cb.Content = oneMinuteText.Replace("1", "15");
             lbl_Type.Items.Add(cb);
             cb = new ComboBoxItem();
-            cb.Content = str1.Replace("1", "30");
+            cb.Content = oneMinuteText.Replace("1", "30");
             lbl_Type.Items.Add(cb);
             lbl_Type.SelectedIndex = 0;
         }
@@ -1328,12 +1328,12 @@ namespace VolatilityTrend
                                         }
                                         if (index >= 0)
                                         {
-                                            double dbValue = (double)a.YValues[index];
+                                            double dbValue = a.YValues[index];
                                             strValue1 = dbValue.ToString(strTextformat);
                                         }
                                         else
                                         {
-                                            double dbValue = (double)a.YValues[a.Count - 1];
+                                            double dbValue = a.YValues[a.Count - 1];
                                             strValue1 = dbValue.ToString(strTextformat);
                                         }
                                     }
@@ -1381,7 +1381,7 @@ namespace VolatilityTrend
                                         int count1 = a.Count;
                                         if (count1 > 0)
                                         {
-                                            double d = (double)a.YValues[count1 - 1];
+                                            double d = a.YValues[count1 - 1];
                                             double c = a.ZValues[count1 - 1];
                                             DateTime key1 = a.XValues[count1 - 1];
                                             // Without a cursor, the key is the last point
@@ -1416,7 +1416,7 @@ namespace VolatilityTrend
                                             // label shows the latest real value.
                                             for (int i = count1 - 1; i >= 0; i--)
                                             {
-                                                double d = (double)a.YValues[i];
+                                                double d = a.YValues[i];
                                                 if (!double.IsNaN(d))
                                                 {
                                                     DateTime key1 = a.XValues[i];
@@ -1574,7 +1574,7 @@ namespace VolatilityTrend
             {
                 TCoreService.DataObject dataObject = new TCoreService.DataObject();
                 dataObject.Month = this.m_objParent.m_strMonth + "-" + this.m_objParent.m_strMonth2;
-                this.m_objParent.VolatilityTrend_ChangeMonth(dataObject, 4);
+                this.m_objParent.VolatilityTrend_ChangeMonth(dataObject, (int)WindowMode.Calendarspread);
             }
         }
     }
