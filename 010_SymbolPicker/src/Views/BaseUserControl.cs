@@ -81,42 +81,42 @@ namespace SymbolPicker.Views
                 // A culture-specific file takes precedence, with the root path as the fallback. If
                 // neither file exists, both dictionaries stay empty and every new instance tries
                 // again.
-                string text = Prop.AppCulturePath + "widget_menu.txt";
-                if (!File.Exists(text))
+                string menuFilePath = Prop.AppCulturePath + "widget_menu.txt";
+                if (!File.Exists(menuFilePath))
                 {
-                    text = Prop.AppRootPath + "widget_menu.txt";
+                    menuFilePath = Prop.AppRootPath + "widget_menu.txt";
                 }
-                if (File.Exists(text))
+                if (File.Exists(menuFilePath))
                 {
-                    using (StreamReader streamReader = new StreamReader(text))
+                    using (StreamReader streamReader = new StreamReader(menuFilePath))
                     {
                         string line;
                         while ((line = streamReader.ReadLine()) != null)
                         {
                             // Blank lines and lines starting with "[" are skipped. Every other
-                            // line needs at least one comma, or array[1] throws.
+                            // line needs at least one comma, or fields[1] throws.
                             if (!(line.Trim() == "") && !line.StartsWith("["))
                             {
-                                string[] array = line.Trim().Split(new char[]
+                                string[] fields = line.Trim().Split(new char[]
                                 {
                                     ','
                                 });
-                                string text2 = array[1];
-                                string text3 = "";
-                                string text4 = "";
-                                if (array.Length > 2)
+                                string label = fields[1];
+                                string newChildWindow = "";
+                                string startUpParam = "";
+                                if (fields.Length > 2)
                                 {
-                                    text3 = array[2];
+                                    newChildWindow = fields[2];
                                 }
-                                if (array.Length > 3)
+                                if (fields.Length > 3)
                                 {
-                                    text4 = array[3];
+                                    startUpParam = fields[3];
                                 }
                                 // Keyed by the second field: the fourth field becomes the startup
                                 // parameter and the third the child-window value, with "" when
                                 // they are missing. A duplicate key overwrites the earlier line.
-                                dict_StartUpParam[text2] = text4;
-                                dict_NewChildWindow[text2] = text3;
+                                dict_StartUpParam[label] = startUpParam;
+                                dict_NewChildWindow[label] = newChildWindow;
                             }
                         }
                         streamReader.Dispose();
