@@ -222,11 +222,11 @@ namespace FlashOrderBox.Views
             {
                 // Value is nullable; an empty box throws here, and the catch below logs it. When
                 // the value equals m_qty, nothing is sent and the window only closes.
-                int flag = intUpDown_qty.Value.Value;
-                if (flag > m_qty)
+                int newQty = intUpDown_qty.Value.Value;
+                if (newQty > m_qty)
                 {
                     // 修改價位增量下單
-                    int num = flag - m_qty;
+                    int addedQty = newQty - m_qty;
                     // With exactly one resting order, its parameters are reused directly for the
                     // added quantity.
                     if (list_report.Count == 1)
@@ -241,7 +241,7 @@ namespace FlashOrderBox.Views
                             orderData.UserKey3 = "FlashOrderBoxView";
                             orderData.OrderAction = OrderAction.ReplacePriceAndQty;
                             orderData.ReportID = end_rp.ReportID;
-                            orderData.OrderQty = -num;
+                            orderData.OrderQty = -addedQty;
                             orderService.SendOrder(orderData);
                         }
                         else
@@ -253,7 +253,7 @@ namespace FlashOrderBox.Views
                             orderData.Symbol = end_rp.Symbol;
                             orderData.BrokerId = end_rp.BrokerID;
                             orderData.AccountId = end_rp.Account;
-                            orderData.OrderQty = num;
+                            orderData.OrderQty = addedQty;
                             orderData.BSType = end_rp.BSType;
                             orderData.OrderType = end_rp.OrderType;
                             orderData.TimeInForce = (TimeInForce)end_rp.TimeInForce;
@@ -286,36 +286,36 @@ namespace FlashOrderBox.Views
                                 break;
                             }
                         }
-                        commonLogs.Debug($"[New Order] 增量 qty={flag} side={t_side} OrderType={otype}" +
+                        commonLogs.Debug($"[New Order] 增量 qty={newQty} side={t_side} OrderType={otype}" +
                             $"PositionEffect={t_positionEffect} TimeInForce={tif} price={parent.strRpWinPrice}" +
                             $"synthetic{t_synthetic}");
-                        if (flag > 0 && p < list_report.Count)
+                        if (newQty > 0 && p < list_report.Count)
                         {
-                            parent.NewOrderStockFutureOption(num, t_side, t_positionEffect, otype, tif
+                            parent.NewOrderStockFutureOption(addedQty, t_side, t_positionEffect, otype, tif
                            , parent.strRpWinPrice, t_synthetic, -1, -1, -1);
                         }
                     }
                 }
-                else if (flag < m_qty)
+                else if (newQty < m_qty)
                 {
                     //部分成交依照修價器先後順序刪單
-                    int num = m_qty - flag;
+                    int cutQty = m_qty - newQty;
                     // Walks from newest to oldest. Example: newest order 3, older order 4, reduce
                     // by 5: the 3 is cancelled, then the 4 is amended with quantity 2.
                     foreach (var rp in list_report)
                     {
-                        if (num <= 0)
+                        if (cutQty <= 0)
                         {
                             break;
                         }
                         // An order whose whole leaves quantity fits in the remaining reduction is
                         // cancelled outright.
-                        if (num >= rp.LeavesQty)
+                        if (cutQty >= rp.LeavesQty)
                         {
                             // 按照修價器視窗 時間先後 先刪單
                             orderService.CancelOrder(rp.ReportID);
                             commonLogs.Debug("[CancelOrder] ReportID=" + rp.ReportID);
-                            num -= rp.LeavesQty;
+                            cutQty -= rp.LeavesQty;
                         }
                         else
                         {
@@ -325,9 +325,9 @@ namespace FlashOrderBox.Views
                             orderData.OrderAction = OrderAction.ReplacePriceAndQty;
                             orderData.ReportID = rp.ReportID;
                             // A positive quantity on an amend reduces the order by this amount.
-                            orderData.OrderQty = num;
+                            orderData.OrderQty = cutQty;
                             orderService.SendOrder(orderData);
-                            num = 0;
+                            cutQty = 0;
                         }
                     }
                 }
