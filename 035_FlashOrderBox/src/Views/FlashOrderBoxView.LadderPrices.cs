@@ -97,7 +97,7 @@ namespace FlashOrderBox.Views
                 // every candidate price below.
                 GetBidAskMaxMinPrice();
 
-                decimal _CenterPrice = (decimal)sdenter / 10000000000m;
+                decimal _CenterPrice = sdenter / 10000000000m;
 
                 // Only runs when the centre sits below the first row (nGridDataCount of 3 or
                 // more); with 1 or 2 rows nCenterPos is 0 and no price is written here, but
@@ -118,7 +118,7 @@ namespace FlashOrderBox.Views
                         price = GetUpPrice(symbol, price, nMergeTick);
                         strShow = TCoreAPI.Util.ConvertToDisplay2(symbol, price, true, accuracy);
 
-                        decimal pricenow = (decimal)price / 10000000000m;
+                        decimal pricenow = price / 10000000000m;
 
                         if (CheckCompressLevel(price))
                         {
@@ -149,7 +149,7 @@ namespace FlashOrderBox.Views
                         nModCount++;
                         price = GetDownPrice(symbol, price, nMergeTick);
                         strShow =TCoreAPI.Util.ConvertToDisplay2(symbol, price, true, accuracy);
-                        decimal pricenow = (decimal)price / 10000000000m;
+                        decimal pricenow = price / 10000000000m;
 
                         if (CheckCompressLevel(price))
                         {
@@ -765,7 +765,7 @@ namespace FlashOrderBox.Views
 
                 GetBidAskMaxMinPrice();
 
-                decimal _CenterPrice = (decimal)nCenterPrice / 10000000000m;
+                decimal _CenterPrice = nCenterPrice / 10000000000m;
 
                 if (nCount < 0)
                 {

@@ -27,7 +27,7 @@ namespace FlashOrderBox.Views
         {
             // Menu rebuilding is deferred to ContextIdle so it runs on the UI thread after pending
             // layout and input work, whichever thread calls this method.
-            base.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, (Delegate)new ThreadStart(delegate
+            base.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(delegate
         {
             ////市价
             menu_buy_market.Items.Clear();

@@ -281,7 +281,7 @@ namespace FlashOrderBox.Views
         {
             // Invoke at Background priority blocks the caller until the UI thread gets to it. The
             // title falls back from the symbol name, to Symbol, to NoSymbolString.
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (this.m_symbolInfoBase == null)
                 {
@@ -291,7 +291,7 @@ namespace FlashOrderBox.Views
                 {
                     this.Tag = string.IsNullOrEmpty(this.m_symbolInfoBase.Name) ? string.IsNullOrEmpty(Symbol) ? NoSymbolString : Symbol : this.m_symbolInfoBase.Name;
                 }
-            }), DispatcherPriority.Background);
+            }, DispatcherPriority.Background);
         }
 
         /// <summary>

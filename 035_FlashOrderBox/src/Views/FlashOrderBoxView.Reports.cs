@@ -371,7 +371,7 @@ namespace FlashOrderBox.Views
             if (decimal.TryParse(str, out v))
                 return v;
             else
-                return (decimal)long.MinValue;
+                return long.MinValue;
         }
 
         /// <summary>
@@ -694,11 +694,11 @@ namespace FlashOrderBox.Views
                 if (reportHelper.Count == 0)
                 {
                     viewModel.CancelSellEnable = false;
-                    viewModel.CancelSellText = ((object)I4Framework.Func.GetResource("FastOrderBox.k004", null)).ToString();
+                    viewModel.CancelSellText = I4Framework.Func.GetResource("FastOrderBox.k004", null).ToString();
                     viewModel.CancelBuyEnable = false;
-                    viewModel.CancelBuyText = ((object)I4Framework.Func.GetResource("FastOrderBox.k001", null)).ToString();
+                    viewModel.CancelBuyText = I4Framework.Func.GetResource("FastOrderBox.k001", null).ToString();
                     viewModel.CancelAllEnable = false;
-                    viewModel.CancelAllText = ((object)I4Framework.Func.GetResource("FastOrderBox.k002", null)).ToString();
+                    viewModel.CancelAllText = I4Framework.Func.GetResource("FastOrderBox.k002", null).ToString();
                     return;
                 }
                 // The quantities are recomputed before they are read, so BidQty and AskQty reflect
@@ -709,36 +709,36 @@ namespace FlashOrderBox.Views
                 if (askQty > 0)
                 {
                     viewModel.CancelSellEnable = true;
-                    viewModel.CancelSellText = ((object)I4Framework.Func.GetResource("FastOrderBox.k004", null)).ToString()
+                    viewModel.CancelSellText = I4Framework.Func.GetResource("FastOrderBox.k004", null).ToString()
                                                  + "(" + askQty.ToString() + ")";
                 }
                 else
                 {
                     viewModel.CancelSellEnable = false;
-                    viewModel.CancelSellText = ((object)I4Framework.Func.GetResource("FastOrderBox.k004", null)).ToString();
+                    viewModel.CancelSellText = I4Framework.Func.GetResource("FastOrderBox.k004", null).ToString();
                 }
                 if (bidQty > 0)
                 {
                     viewModel.CancelBuyEnable = true;
-                    viewModel.CancelBuyText = ((object)I4Framework.Func.GetResource("FastOrderBox.k001", null)).ToString()
+                    viewModel.CancelBuyText = I4Framework.Func.GetResource("FastOrderBox.k001", null).ToString()
                                                  + "(" + bidQty.ToString() + ")";
                 }
                 else
                 {
                     viewModel.CancelBuyEnable = false;
-                    viewModel.CancelBuyText = ((object)I4Framework.Func.GetResource("FastOrderBox.k001", null)).ToString();
+                    viewModel.CancelBuyText = I4Framework.Func.GetResource("FastOrderBox.k001", null).ToString();
                 }
                 if (bidQty > 0 || askQty > 0)
                 {
                     viewModel.CancelAllEnable = true;
-                    viewModel.CancelAllText = ((object)I4Framework.Func.GetResource("FastOrderBox.k002", null)).ToString()
+                    viewModel.CancelAllText = I4Framework.Func.GetResource("FastOrderBox.k002", null).ToString()
                                                + "(" + (bidQty + askQty).ToString() + ")";
 
                 }
                 else
                 {
                     viewModel.CancelAllEnable = false;
-                    viewModel.CancelAllText = ((object)I4Framework.Func.GetResource("FastOrderBox.k002", null)).ToString();
+                    viewModel.CancelAllText = I4Framework.Func.GetResource("FastOrderBox.k002", null).ToString();
                 }
             }
             catch (Exception ex)

@@ -880,7 +880,7 @@ namespace FlashOrderBox.Views
                 // Prices are stored as fixed point with 10 decimal places. For example, 12.5 is
                 // stored as 125000000000, is stepped one tick at a time as a decimal, and is
                 // converted back with the fractional part truncated.
-                decimal newPrice = (decimal)price / 10000000000m;
+                decimal newPrice = price / 10000000000m;
                 // With jump 0 or less the loop does not run, and the price comes back unchanged
                 // apart from the round trip.
                 for (int i = 1; i <= jump; i++)
@@ -912,7 +912,7 @@ namespace FlashOrderBox.Views
                 if (price == long.MinValue)
                     return 0;
 
-                decimal newPrice = (decimal)price / 10000000000m;
+                decimal newPrice = price / 10000000000m;
                 for (int i = 1; i <= jump; i++)
                 {
                     newPrice = TCoreAPI.Util.GetPriceByTick(symbol, newPrice, -1);
