@@ -257,7 +257,7 @@ namespace SymbolPicker.ViewModels
                 {
                     if (CallItemsSource[i].ItemsSource[j].SymbolInfoBase != null)
                     {
-                        symbolInfoBaseList.Add((SymbolInfoBase)CallItemsSource[i].ItemsSource[j].SymbolInfoBase);
+                        symbolInfoBaseList.Add(CallItemsSource[i].ItemsSource[j].SymbolInfoBase);
                     }
                 }
             }
@@ -267,7 +267,7 @@ namespace SymbolPicker.ViewModels
                 {
                     if (PutItemsSource[i].ItemsSource[j].SymbolInfoBase != null)
                     {
-                        symbolInfoBaseList.Add((SymbolInfoBase)PutItemsSource[i].ItemsSource[j].SymbolInfoBase);
+                        symbolInfoBaseList.Add(PutItemsSource[i].ItemsSource[j].SymbolInfoBase);
                     }
                 }
             }
@@ -288,7 +288,7 @@ namespace SymbolPicker.ViewModels
                 {
                     if (CallItemsSource[i].ItemsSource[j].IsChecked)
                     {
-                        symbolInfoBaseList.Add((SymbolInfoBase)CallItemsSource[i].ItemsSource[j].SymbolInfoBase);
+                        symbolInfoBaseList.Add(CallItemsSource[i].ItemsSource[j].SymbolInfoBase);
                     }
                 }
             }
@@ -298,7 +298,7 @@ namespace SymbolPicker.ViewModels
                 {
                     if (PutItemsSource[i].ItemsSource[j].IsChecked)
                     {
-                        symbolInfoBaseList.Add((SymbolInfoBase)PutItemsSource[i].ItemsSource[j].SymbolInfoBase);
+                        symbolInfoBaseList.Add(PutItemsSource[i].ItemsSource[j].SymbolInfoBase);
                     }
                 }
             }
