@@ -77,7 +77,7 @@ namespace SymbolPicker.Views
                                 // Visibility value 0 is Visible: when the basket grid shows, the
                                 // double-clicked symbol is added to the basket; otherwise it acts
                                 // as OK.
-                                if ((byte)grid_strategy.Visibility == 0)
+                                if (grid_strategy.Visibility == Visibility.Visible)
                                 {
                                     // Posted asynchronously, so the add runs after this message
                                     // handler returns.
@@ -254,7 +254,7 @@ namespace SymbolPicker.Views
             {
                 // In basket mode, an empty basket or empty name returns without saving and keeps
                 // the window open.
-                if ((byte)grid_strategy.Visibility == 0)
+                if (grid_strategy.Visibility == Visibility.Visible)
                 {
                     if (strategyItems.Count == 0)
                     {
