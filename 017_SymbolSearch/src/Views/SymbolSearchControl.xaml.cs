@@ -141,7 +141,7 @@ namespace SymbolSearch.Views
         {
             // IsSync is sent as the inverse of IsLock, matching the inverse read in
             // OnEventPlatformMessage.
-            var e = new SetSyncSymbolEventPlatformArgs(this, this.channel) { IsSync = !(bool)viewModel.IsLock };
+            var e = new SetSyncSymbolEventPlatformArgs(this, this.channel) { IsSync = !viewModel.IsLock };
             e.SetChannel(EventPlatformChannelEnum.SetSyncSymbol);
             if (eventPlatform != null) eventPlatform.Publish(e);
             if (mdiWindow != null)
