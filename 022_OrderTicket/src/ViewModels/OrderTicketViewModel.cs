@@ -2046,7 +2046,7 @@ namespace OrderTicket.ViewModels
 					// gives 12.5. The answer comes back through CanOpenVolumeUpdate.
 					if (Ask > 0)
 					{
-						var queue_input = Tuple.Create(SelectTradingAccount.BrokerId, SelectTradingAccount.AccountId, Symbol, QueryCanOpenVolumeTxid, BSType.Buy, (decimal)Ask / 10000000000m);
+						var queue_input = Tuple.Create(SelectTradingAccount.BrokerId, SelectTradingAccount.AccountId, Symbol, QueryCanOpenVolumeTxid, BSType.Buy, Ask / 10000000000m);
 
 						QueryCanOpenVolumeEventPlatform.Publish(queue_input);
 					}
@@ -2060,7 +2060,7 @@ namespace OrderTicket.ViewModels
 				{
 					if (Bid > 0)
 					{
-						var queue_input = Tuple.Create(SelectTradingAccount.BrokerId, SelectTradingAccount.AccountId, Symbol, QueryCanOpenVolumeTxid, BSType.Sell, (decimal)Bid / 10000000000m);
+						var queue_input = Tuple.Create(SelectTradingAccount.BrokerId, SelectTradingAccount.AccountId, Symbol, QueryCanOpenVolumeTxid, BSType.Sell, Bid / 10000000000m);
 						QueryCanOpenVolumeEventPlatform.Publish(queue_input);
 					}
 					else
