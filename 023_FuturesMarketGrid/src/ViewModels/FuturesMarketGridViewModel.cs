@@ -482,7 +482,7 @@ namespace FuturesMarketGrid.ViewModels
         {
             // list[0] alone sets Exchange and Title. The cast throws if its ExchangeInfo is not a
             // ClassificationsGroupInfo.
-            Exchange = ((ClassificationsGroupInfo)list[0].ExchangeInfo).Code;
+            Exchange = list[0].ExchangeInfo.Code;
             Title = list[0].ExchangeInfo.GetDisplayExchange();
             IsFirstApplyClassType = false;
 
@@ -531,10 +531,10 @@ namespace FuturesMarketGrid.ViewModels
                         continue;
                     }
 
-                    hashSet.Add(((ClassificationsGroupInfo)classTypeInfo).Code);
+                    hashSet.Add(classTypeInfo.Code);
                     GroupItemModel expanderGroup = new GroupItemModel();
 
-                    expanderGroup.GroupName = ((ClassificationsGroupInfo)classTypeInfo).Name;
+                    expanderGroup.GroupName = classTypeInfo.Name;
 
                     lock (uiThreadLockObject)
                     {

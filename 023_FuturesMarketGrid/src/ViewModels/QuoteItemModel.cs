@@ -37,7 +37,7 @@ namespace FuturesMarketGrid.ViewModels
         /// <summary>
         /// Requires futureSymbolInfo to be a SettlementSymbolInfo.
         /// </summary>
-        public string IsHOT { get { return (futureSymbolInfo as SettlementSymbolInfo).IsHot ? " *" : string.Empty; } set { RaisePropertyChanged("IsHOT"); } }
+        public string IsHOT { get { return futureSymbolInfo.IsHot ? " *" : string.Empty; } set { RaisePropertyChanged("IsHOT"); } }
 
         public bool IsParent { get { return quoteLevel == 0; } set { RaisePropertyChanged("IsParent"); } }
 
