@@ -426,12 +426,12 @@ namespace FlashOrderBox.Views
                     try
                     {
                         string selectedItem = "";
-                        var item2 = combobox_TimeInForce.SelectedItem as ComboBoxItem;
-                        if (item2 != null)
+                        var selectedComboItem = combobox_TimeInForce.SelectedItem as ComboBoxItem;
+                        if (selectedComboItem != null)
                         {
                             // The current choice is remembered before the list is refiltered, so
                             // it can be restored if still allowed.
-                            selectedItem = item2.Tag.ToString();
+                            selectedItem = selectedComboItem.Tag.ToString();
                         }
                         if (dict_orderTypeMatrix.ContainsKey("LIMIT"))
                         {
