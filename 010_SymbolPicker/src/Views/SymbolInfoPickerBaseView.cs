@@ -63,8 +63,8 @@ namespace SymbolPicker.Views
                             {
                                 if (arg == "AddAll")
                                 {
-                                    var o = this.viewModel.GetAllSymbol();
-                                    if (o != null && o is List<SymbolInfoBase> symbolInfos)
+                                    var allSymbols = this.viewModel.GetAllSymbol();
+                                    if (allSymbols != null && allSymbols is List<SymbolInfoBase> symbolInfos)
                                     {
                                         foreach (SymbolInfoBase symbolInfo in symbolInfos)
                                         {
@@ -96,10 +96,10 @@ namespace SymbolPicker.Views
                                 {
                                     // GetSelected can return a single symbol or a list; both are
                                     // merged into strategyItems without duplicates.
-                                    var o = this.viewModel.GetSelected();
-                                    if (o != null)
+                                    var selected = this.viewModel.GetSelected();
+                                    if (selected != null)
                                     {
-                                        if (o is SymbolInfoBase symbolInfo)
+                                        if (selected is SymbolInfoBase symbolInfo)
                                         {
                                             this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(() =>
                                             {
@@ -119,7 +119,7 @@ namespace SymbolPicker.Views
                                                 }
                                             }));
                                         }
-                                        else if (o != null && o is List<SymbolInfoBase> symbolInfos)
+                                        else if (selected != null && selected is List<SymbolInfoBase> symbolInfos)
                                         {
                                             foreach (SymbolInfoBase listSymbolInfo in symbolInfos)
                                             {
