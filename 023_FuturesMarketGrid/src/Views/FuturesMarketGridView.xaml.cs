@@ -530,8 +530,7 @@ namespace FuturesMarketGrid.Views
         private int FindRowIndex(DataGridRow row)
         {
             DataGrid dataGrid = ItemsControl.ItemsControlFromItemContainer(row) as DataGrid;
-            int index = dataGrid.ItemContainerGenerator.IndexFromContainer(row);
-            return index;
+            return dataGrid.ItemContainerGenerator.IndexFromContainer(row);
         }
 
         /// <summary>
