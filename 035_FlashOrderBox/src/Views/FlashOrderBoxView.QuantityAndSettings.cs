@@ -47,23 +47,23 @@ namespace FlashOrderBox.Views
         {
             try
             {
-                var dd = sender as Button;
-                var n = GetNumber(dd.Content);
+                var button = sender as Button;
+                var number = GetNumber(button.Content);
                 var qty = 0;
                 if (viewModel.NumberSetterControlViewModel.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Add)
                 {
                     if (int.TryParse(this.textBox_qty.Text, out qty))
                     {
-                        viewModel.NumberSetterControlViewModel.CurrentNumber = qty + n;
+                        viewModel.NumberSetterControlViewModel.CurrentNumber = qty + number;
                     }
                     else
                     {
-                        viewModel.NumberSetterControlViewModel.CurrentNumber = n;
+                        viewModel.NumberSetterControlViewModel.CurrentNumber = number;
                     }
                 }
                 else
                 {
-                    viewModel.NumberSetterControlViewModel.CurrentNumber = n;
+                    viewModel.NumberSetterControlViewModel.CurrentNumber = number;
                 }
                 this.UpdateGroupAccountOrderQty();
             }
