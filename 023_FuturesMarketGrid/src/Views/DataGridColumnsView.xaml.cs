@@ -160,13 +160,13 @@ namespace FuturesMarketGrid.Views
                 DataGridColumnsViewModel.colDatas.Clear();
                 for (int i = 0; i < list_column_order.Count; i++)
                 {
-                    string s = list_column_order[i];
-                    bool b = false;
+                    string columnName = list_column_order[i];
+                    bool visible = false;
                     // If the visibility list is shorter than the header list, the extra columns
                     // are shown unchecked.
                     if (list_column1.Count - 1 >= i)
-                        b = list_column1[i];
-                    DataGridColumnsViewModel.colDatas.Add(new ColumnData(s, b));
+                        visible = list_column1[i];
+                    DataGridColumnsViewModel.colDatas.Add(new ColumnData(columnName, visible));
                 }
             }
             catch (Exception ex)
@@ -183,17 +183,17 @@ namespace FuturesMarketGrid.Views
 
                 // The click has already toggled the bound value; if no column is still checked,
                 // the box is re-checked so at least one column stays visible.
-                bool b = false;
+                bool anyVisible = false;
                 foreach (ColumnData cd in DataGridColumnsViewModel.colDatas)
                 {
                     if (cd.BVisible)
                     {
-                        b = true;
+                        anyVisible = true;
                         break;
                     }
                 }
 
-                if (!b)
+                if (!anyVisible)
                 {
                     cb.IsChecked = true;
                     return;
@@ -219,15 +219,15 @@ namespace FuturesMarketGrid.Views
                             // with "1" (visible) up to it, and the new state goes in the last
                             // slot. Example: 2 saved entries and idx 4 add "1","1" and then this
                             // column's value.
-                            int n = sVisibles.Count();
-                            for (int i = 0; i <= idx - n; i++)
+                            int savedCount = sVisibles.Count();
+                            for (int i = 0; i <= idx - savedCount; i++)
                             {
-                                string v1 = "1";
-                                if (idx == n + i)
-                                    v1 = cd.BVisible ? "1" : "0";
-                                List<string> l = sVisibles.ToList();
-                                l.Add(v1);
-                                sVisibles = l.ToArray();
+                                string entry = "1";
+                                if (idx == savedCount + i)
+                                    entry = cd.BVisible ? "1" : "0";
+                                List<string> entries = sVisibles.ToList();
+                                entries.Add(entry);
+                                sVisibles = entries.ToArray();
                             }
                         }
 
