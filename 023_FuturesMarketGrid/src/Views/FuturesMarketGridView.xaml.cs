@@ -179,10 +179,10 @@ namespace FuturesMarketGrid.Views
                     case Puzzle.Predefine.Enum.EventPlatformChannelEnum.FilterAccount: FilterAccount(obj); ; break;
                     case Puzzle.Predefine.Enum.EventPlatformChannelEnum.AddNewTab:
                         {
-                            var oo = e as Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs;
+                            var addNewTabArgs = e as Puzzle.Predefine.Domains.AddNewTabEventPlatformArgs;
                             // Only AddNewTabEventPlatformArgs carry the new-tab flag; any other
                             // args type counts as false.
-                            bool isFirstApplyClassType = oo != null ? oo.IsAddNewTab : false;
+                            bool isFirstApplyClassType = addNewTabArgs != null ? addNewTabArgs.IsAddNewTab : false;
                             var list = e.Args as List<Puzzle.Predefine.Domains.ClassTypeInfo>;
                             if (list != null)
                             {
