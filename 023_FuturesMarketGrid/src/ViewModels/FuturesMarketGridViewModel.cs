@@ -167,8 +167,7 @@ namespace FuturesMarketGrid.ViewModels
                     {
                         if (!dict_workingBuyQty.ContainsKey(acct))
                         {
-                            Dictionary<string, int> d = new Dictionary<string, int>();
-                            dict_workingBuyQty[acct] = d;
+                            dict_workingBuyQty[acct] = new Dictionary<string, int>();
                         }
                         dict_workingBuyQty[acct][symbol] = workingQty;
                     }
@@ -176,8 +175,7 @@ namespace FuturesMarketGrid.ViewModels
                     {
                         if (!dict_workingSellQty.ContainsKey(acct))
                         {
-                            Dictionary<string, int> d = new Dictionary<string, int>();
-                            dict_workingSellQty[acct] = d;
+                            dict_workingSellQty[acct] = new Dictionary<string, int>();
                         }
                         dict_workingSellQty[acct][symbol] = workingQty;
                     }
