@@ -212,21 +212,19 @@ namespace StockQuote.Views
             {
                 // BSType 0 goes to the buy map and 1 to the sell map. Any other value changes
                 // neither map, but UpdateWorkingOrderQty still runs.
-                if (BSType == 0)
+                if (BSType == (int)Puzzle.Predefine.Domains.Services.Order.BSType.Buy)
                 {
                     if (!m_objViewModel.dict_workingBuyQty.ContainsKey(acct))
                     {
-                        var item = new Dictionary<string, int>();
-                        m_objViewModel.dict_workingBuyQty[acct] = item;
+                        m_objViewModel.dict_workingBuyQty[acct] = new Dictionary<string, int>();
                     }
                     m_objViewModel.dict_workingBuyQty[acct][symbol] = workingQty;
                 }
-                else if (BSType == 1)
+                else if (BSType == (int)Puzzle.Predefine.Domains.Services.Order.BSType.Sell)
                 {
                     if (!m_objViewModel.dict_workingSellQty.ContainsKey(acct))
                     {
-                        var item = new Dictionary<string, int>();
-                        m_objViewModel.dict_workingSellQty[acct] = item;
+                        m_objViewModel.dict_workingSellQty[acct] = new Dictionary<string, int>();
                     }
                     m_objViewModel.dict_workingSellQty[acct][symbol] = workingQty;
                 }
