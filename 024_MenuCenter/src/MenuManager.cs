@@ -122,7 +122,7 @@ namespace MenuCenter
                 string sLine = null;
                 MenuItem menuItem = null;
                 MenuItem mi = null;
-                string tlmi = "";
+                string groupHeader = "";
                 while ((sLine = sr.ReadLine()) != null)
                 {
                     if (sLine.Trim() != "")
@@ -131,12 +131,12 @@ namespace MenuCenter
                         {
                             // Replace strips every bracket, not only the outer pair. For example,
                             // "[A[1]]" gives "A1".
-                            tlmi = sLine.Replace("[", "").Replace("]", "");
+                            groupHeader = sLine.Replace("[", "").Replace("]", "");
                             menuItem = new MenuItem();
-                            menuItem.Header = tlmi;
+                            menuItem.Header = groupHeader;
                             menuList.Add(menuItem);
                         }
-                        else if (tlmi != "" && menuItem != null)
+                        else if (groupHeader != "" && menuItem != null)
                         {
                             string[] cfgItems = sLine.Trim().Split(',');
                             mi = new MenuItem();
