@@ -453,7 +453,7 @@ namespace OrderTicket.Views
 
         public override string GetSettingString()
         {
-            string str = "";
+            string setting = "";
             try
             {
                 JObject jsonObject = new JObject
@@ -469,14 +469,14 @@ namespace OrderTicket.Views
                 // SyncSymbol is saved as the string "1" or "0", the only two values
                 // SetSettingString reads.
                 jsonObject["SyncSymbol"] = this.SyncSymbol ? "1" : "0";
-                str = jsonObject.ToString(Formatting.None);
+                setting = jsonObject.ToString(Formatting.None);
             }
             catch (Exception ex)
             {
                 OrderTicketModule.CommonLogs.Error(this, ex);
             }
             // An exception while building the JSON returns an empty string.
-            return str;
+            return setting;
         }
 
         public override void SetSettingString(string setting)
