@@ -34,28 +34,28 @@ namespace AccountSearch.Model
                         return displayNameMap.Keys.ToList();
                     }
                     AccountSearchModule.m_objCommonLogs.Debug(this, "=========[FilterCollection] FilterSymbolInfo.ExchangeInfo.Code=" + FilterSymbolInfo.ExchangeInfo.Code + " FilterSymbolInfo.SymbolType="+ FilterSymbolInfo.SymbolType);
-                    List<string> tmp = new List<string>();
+                    List<string> filteredNames = new List<string>();
                     foreach (var item in displayNameMap)
                     {
                         for (int i = 0; i < item.Value.Count; i++)
                         {
                             TradingAccount tradingAccount = item.Value[i];
                             AccountSearchModule.m_objCommonLogs.Debug(this, "[FilterCollection] " + item.Key + " BrokerId =" + tradingAccount.BrokerId + " AccountId=" + tradingAccount.AccountId + " OrderExchange=" + tradingAccount.OrderExchange);
-                            foreach (var symbolType2 in tradingAccount.SymbolTypeHashSet)
+                            foreach (var symbolType in tradingAccount.SymbolTypeHashSet)
                             {
-                                AccountSearchModule.m_objCommonLogs.Debug(this, "[FilterCollection] symbolType=" + symbolType2);
+                                AccountSearchModule.m_objCommonLogs.Debug(this, "[FilterCollection] symbolType=" + symbolType);
                             }
                             if (tradingAccount.OrderExchange == FilterSymbolInfo.ExchangeInfo.Code
                                 && tradingAccount.SymbolTypeHashSet.Contains(FilterSymbolInfo.SymbolType))
                             {
-                                tmp.Add(item.Key);
+                                filteredNames.Add(item.Key);
                                 AccountSearchModule.m_objCommonLogs.Debug(this, "[FilterCollection] add!!!!");
                                 break;
                             }
                         }
                     }
 
-                    return tmp;
+                    return filteredNames;
                 }
                 catch (Exception)
                 {
