@@ -167,8 +167,7 @@ namespace FuturesMarketGrid.ViewModels
                     {
                         if (!dict_workingBuyQty.ContainsKey(acct))
                         {
-                            Dictionary<string, int> d = new Dictionary<string, int>();
-                            dict_workingBuyQty[acct] = d;
+                            dict_workingBuyQty[acct] = new Dictionary<string, int>();
                         }
                         dict_workingBuyQty[acct][symbol] = workingQty;
                     }
@@ -176,8 +175,7 @@ namespace FuturesMarketGrid.ViewModels
                     {
                         if (!dict_workingSellQty.ContainsKey(acct))
                         {
-                            Dictionary<string, int> d = new Dictionary<string, int>();
-                            dict_workingSellQty[acct] = d;
+                            dict_workingSellQty[acct] = new Dictionary<string, int>();
                         }
                         dict_workingSellQty[acct][symbol] = workingQty;
                     }
@@ -482,7 +480,7 @@ namespace FuturesMarketGrid.ViewModels
         {
             // list[0] alone sets Exchange and Title. The cast throws if its ExchangeInfo is not a
             // ClassificationsGroupInfo.
-            Exchange = ((ClassificationsGroupInfo)list[0].ExchangeInfo).Code;
+            Exchange = list[0].ExchangeInfo.Code;
             Title = list[0].ExchangeInfo.GetDisplayExchange();
             IsFirstApplyClassType = false;
 
@@ -531,10 +529,10 @@ namespace FuturesMarketGrid.ViewModels
                         continue;
                     }
 
-                    hashSet.Add(((ClassificationsGroupInfo)classTypeInfo).Code);
+                    hashSet.Add(classTypeInfo.Code);
                     GroupItemModel expanderGroup = new GroupItemModel();
 
-                    expanderGroup.GroupName = ((ClassificationsGroupInfo)classTypeInfo).Name;
+                    expanderGroup.GroupName = classTypeInfo.Name;
 
                     lock (uiThreadLockObject)
                     {

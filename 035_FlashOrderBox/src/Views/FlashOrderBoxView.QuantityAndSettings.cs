@@ -47,23 +47,23 @@ namespace FlashOrderBox.Views
         {
             try
             {
-                var dd = sender as Button;
-                var n = GetNumber(dd.Content);
+                var button = sender as Button;
+                var number = GetNumber(button.Content);
                 var qty = 0;
                 if (viewModel.NumberSetterControlViewModel.NumberSetterOperatingType == NumberSetterOperatingTypeEnum.Add)
                 {
                     if (int.TryParse(this.textBox_qty.Text, out qty))
                     {
-                        viewModel.NumberSetterControlViewModel.CurrentNumber = qty + n;
+                        viewModel.NumberSetterControlViewModel.CurrentNumber = qty + number;
                     }
                     else
                     {
-                        viewModel.NumberSetterControlViewModel.CurrentNumber = n;
+                        viewModel.NumberSetterControlViewModel.CurrentNumber = number;
                     }
                 }
                 else
                 {
-                    viewModel.NumberSetterControlViewModel.CurrentNumber = n;
+                    viewModel.NumberSetterControlViewModel.CurrentNumber = number;
                 }
                 this.UpdateGroupAccountOrderQty();
             }
@@ -281,7 +281,7 @@ namespace FlashOrderBox.Views
         {
             // Invoke at Background priority blocks the caller until the UI thread gets to it. The
             // title falls back from the symbol name, to Symbol, to NoSymbolString.
-            this.Dispatcher.Invoke((Action)(() =>
+            this.Dispatcher.Invoke(() =>
             {
                 if (this.m_symbolInfoBase == null)
                 {
@@ -291,7 +291,7 @@ namespace FlashOrderBox.Views
                 {
                     this.Tag = string.IsNullOrEmpty(this.m_symbolInfoBase.Name) ? string.IsNullOrEmpty(Symbol) ? NoSymbolString : Symbol : this.m_symbolInfoBase.Name;
                 }
-            }), DispatcherPriority.Background);
+            }, DispatcherPriority.Background);
         }
 
         /// <summary>
