@@ -137,8 +137,8 @@ namespace DaltaRio
 			try {
 				this._positions.Clear();
 				this._grpacctpositions.Clear();
-			} catch (Exception value) {
-				this._logManager.Error(this, value);
+			} catch (Exception ex) {
+				this._logManager.Error(this, ex);
 			}
 			_PositionLock.ReleaseWriterLock();
 
@@ -339,8 +339,8 @@ namespace DaltaRio
 		private static Dictionary<string, TCoreAPI.Util.InstrumentInfo> _instrumentDict_ = new Dictionary<string, TCoreAPI.Util.InstrumentInfo>();
 
 		public decimal TCoreConvertToDecimal(string symbolkey, long lng) {
-			int num = -1;
-			return this.TCoreConvertToDecimal(symbolkey, lng, out num);
+			int digit = -1;
+			return this.TCoreConvertToDecimal(symbolkey, lng, out digit);
 		}
 
 		/// <summary>
@@ -377,10 +377,10 @@ namespace DaltaRio
 					}
 					if (!(instrumentInfo.TickSize == null) && !(instrumentInfo.TickSize == "")) {
 						if (instrumentInfo.TickSize.Contains(".")) {
-							string[] array = instrumentInfo.TickSize.Split(new char[] {
+							string[] tickSizeParts = instrumentInfo.TickSize.Split(new char[] {
 						'.'
 					});
-							digit = array[1].Length;
+							digit = tickSizeParts[1].Length;
 						} else {
 							digit = 0;
 						}
@@ -402,14 +402,10 @@ namespace DaltaRio
 						if (numerator != null) {
 							decimal d = default(decimal);
 							decimal.TryParse(numerator, out d);
-							decimal d2 = d;
-							decimal one = decimal.One;
 						}
 						if (denominator != null) {
 							decimal d = default(decimal);
 							decimal.TryParse(denominator, out d);
-							decimal d2 = d;
-							decimal one2 = decimal.One;
 						}
 						// On this path the cached divisor is always 10000000000, whatever the
 						// numerator and denominator are.
@@ -442,7 +438,7 @@ namespace DaltaRio
 		/// "-".
 		/// </summary>
 		public string TCoreConvertToDisplay(string symbolkey, long lng) {
-			int num = -1;
+			int digit = -1;
 			string result;
 			try {
 				if (lng == long.MinValue) {
@@ -451,11 +447,11 @@ namespace DaltaRio
 					TCoreAPI.Util.InstrumentInfo instrumentInfo = TCoreAPI.Util.GetInstrumentInfo(symbolkey);
 					if (!(instrumentInfo.TickSize == null) && !(instrumentInfo.TickSize == "")) {
 						if (instrumentInfo.TickSize.Contains(".")) {
-							num = instrumentInfo.TickSize.Split(new char[] {
+							digit = instrumentInfo.TickSize.Split(new char[] {
 						'.'
 					})[1].Length;
 						} else {
-							num = 0;
+							digit = 0;
 						}
 					}
 					try {
@@ -463,7 +459,7 @@ namespace DaltaRio
 						if (_convertDict_.ContainsKey(symbolkey)) {
 							// Normalize drops trailing zeros, then "f" pads to the tick-size
 							// decimals. Example: 1234.5 with tick "0.01" gives "1234.50".
-							result = Normalize((decimal)lng / _convertDict_[symbolkey]).ToString("f" + num);
+							result = Normalize((decimal)lng / _convertDict_[symbolkey]).ToString("f" + digit);
 							return result;
 						}
 					} finally {
@@ -471,7 +467,7 @@ namespace DaltaRio
 					}
 					try {
 						_coverterLock_.AcquireWriterLock(-1);
-						bool flag = false;
+						bool isFractional = false;
 						if (TCoreAPI.Util.GetInstrumentInfo(symbolkey).Numerator != null) {
 							decimal value;
 							decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(symbolkey).Numerator, out value);
@@ -479,21 +475,21 @@ namespace DaltaRio
 							// ConvertToDisplay2. Nothing is cached for it, so every call for that
 							// symbol takes the writer lock.
 							if (value > decimal.One) {
-								flag = true;
+								isFractional = true;
 							}
 						}
 						if (TCoreAPI.Util.GetInstrumentInfo(symbolkey).Denominator != null) {
 							decimal value2;
 							decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(symbolkey).Denominator, out value2);
 							if (value2 > decimal.One) {
-								flag = true;
+								isFractional = true;
 							}
 						}
-						if (flag) {
+						if (isFractional) {
 							result = TCoreAPI.Util.ConvertToDisplay2(symbolkey, lng, true, 0);
 						} else {
 							_convertDict_.Add(symbolkey, 10000000000m);
-							result = Normalize((decimal)lng / 10000000000m).ToString("f" + num);
+							result = Normalize((decimal)lng / 10000000000m).ToString("f" + digit);
 						}
 					} finally {
 						_coverterLock_.ReleaseWriterLock();
@@ -535,21 +531,21 @@ namespace DaltaRio
 						}
 					}
 					if (digit == -1 || digit == -2) {
-						int num = 0;
+						int tickDigits = 0;
 						if (instrumentInfo.TickSize != null && instrumentInfo.TickSize != "") {
 							if (instrumentInfo.TickSize.Contains(".")) {
-								num = instrumentInfo.TickSize.Split(new char[] {
+								tickDigits = instrumentInfo.TickSize.Split(new char[] {
 							'.'
 						})[1].Length;
 							} else {
-								num = 0;
+								tickDigits = 0;
 							}
 						}
 						if (digit == -1) {
-							digit = num;
+							digit = tickDigits;
 						}
 						if (digit == -2) {
-							digit = num + _gobalSetting.AvgPriceShowDigitLength;
+							digit = tickDigits + _gobalSetting.AvgPriceShowDigitLength;
 						}
 					} else if (digit == -3) {
 						if (_gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.Integer) {
@@ -572,28 +568,24 @@ namespace DaltaRio
 					}
 					try {
 						_coverterLock_.AcquireWriterLock(-1);
-						bool flag = false;
+						bool isFractional = false;
 						string numerator = instrumentInfo.Numerator;
 						string denominator = instrumentInfo.Denominator;
 						if (numerator != null) {
 							decimal d = default(decimal);
 							decimal.TryParse(numerator, out d);
-							decimal d2 = d;
-							decimal one = decimal.One;
-							if (d2 > one) {
-								flag = true;
+							if (d > decimal.One) {
+								isFractional = true;
 							}
 						}
 						if (denominator != null) {
 							decimal d = default(decimal);
 							decimal.TryParse(denominator, out d);
-							decimal d2 = d;
-							decimal one2 = decimal.One;
-							if (d2 > one2) {
-								flag = true;
+							if (d > decimal.One) {
+								isFractional = true;
 							}
 						}
-						if (flag) {
+						if (isFractional) {
 							// Values with a numerator or denominator above 1 are formatted by
 							// ConvertToDisplay and never cached.
 							result = global::TCoreAPI.Util.ConvertToDisplay(symbolkey, lng);
