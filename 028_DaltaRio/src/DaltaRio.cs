@@ -284,7 +284,7 @@ namespace DaltaRio
 				_PositionLock.AcquireWriterLock(-1);
 				// Only iUpdateType 33 goes to the group-account map. Every other value goes to
 				// _positions.
-				if (position.iUpdateType == 33) {//apiPosition 持仓交易所统计  type 33
+				if (position.iUpdateType == (int)RtnPosiType.Sim) {//apiPosition 持仓交易所统计  type 33
 					if (!(_grpacctpositions.ContainsKey(acctkey))) {
 						_grpacctpositions.Add(acctkey, new Dictionary<string, Position>());
 					}

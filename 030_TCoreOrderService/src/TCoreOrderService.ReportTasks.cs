@@ -481,7 +481,7 @@ namespace TCoreOrderService
                 {
                     // Positions with update type 33 go to the group-account listener. All others
                     // go to the plain position listener.
-                    if (addedPosition.iUpdateType == 33)
+                    if (addedPosition.iUpdateType == (int)RtnPosiType.Sim)
                     {
                         if (this.OnGrpAcctPosition != null)
                         {
