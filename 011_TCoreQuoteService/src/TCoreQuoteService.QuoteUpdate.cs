@@ -322,14 +322,14 @@ namespace TCoreQuoteService
                     }
                     // Symbols with a numerator or denominator above 1 are always converted by the
                     // feed library and never cached, since a single divisor cannot describe them.
-                    bool flag = false;
+                    bool isFractional = false;
                     decimal nr;
                     if (TCoreAPI.Util.GetInstrumentInfo(symbolkey).Numerator != null)
                     {
                         decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(symbolkey).Numerator, out nr);
                         if (nr > 1)
                         {
-                            flag = true;
+                            isFractional = true;
                         }
                     }
                     if (TCoreAPI.Util.GetInstrumentInfo(symbolkey).Denominator != null)
@@ -338,10 +338,10 @@ namespace TCoreQuoteService
                         decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(symbolkey).Denominator, out dr);
                         if (dr > 1)
                         {
-                            flag = true;
+                            isFractional = true;
                         }
                     }
-                    if (flag)
+                    if (isFractional)
                     {
                         return Convert.ToDecimal(TCoreAPI.Util.ConvertToDisplay(symbolkey, lng));
                     }
@@ -430,14 +430,14 @@ namespace TCoreQuoteService
                 {
                     _coverterLock_.AcquireWriterLock(-1);
 
-                    bool flag = false;
+                    bool isFractional = false;
                     if (TCoreAPI.Util.GetInstrumentInfo(symbolkey).Numerator != null)
                     {
                         decimal nr;
                         decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(symbolkey).Numerator, out nr);
                         if (nr > 1)
                         {
-                            flag = true;
+                            isFractional = true;
                         }
                     }
                     if (TCoreAPI.Util.GetInstrumentInfo(symbolkey).Denominator != null)
@@ -446,12 +446,12 @@ namespace TCoreQuoteService
                         decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(symbolkey).Denominator, out dr);
                         if (dr > 1)
                         {
-                            flag = true;
+                            isFractional = true;
                         }
                     }
                     // Fractional symbols are formatted entirely by the feed library and left out
                     // of the cache.
-                    if (flag)
+                    if (isFractional)
                     {
                         return TCoreAPI.Util.ConvertToDisplay2(symbolkey, lng, true, 0);
                     }
