@@ -730,11 +730,10 @@ namespace NorbeNor
                 if (string.IsNullOrEmpty(receiveMsg))
                     continue;
 
-                string strReceiveData = receiveMsg;
-                OMQReply rep = null;
+                OMQReply reply = null;
                 try
                 {
-                    rep = Utility.FromJson<OMQReply>(strReceiveData);
+                    reply = Utility.FromJson<OMQReply>(receiveMsg);
                 }
                 catch (Exception)
                 {
@@ -742,7 +741,6 @@ namespace NorbeNor
                     continue;
                 }
                 
-                var reply = rep;
                 if (reply.DataType == "EXECUTIONREPORT")
                 {
                     API_OnExecutionReport(reply.Report);
