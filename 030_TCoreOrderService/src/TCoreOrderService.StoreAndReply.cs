@@ -301,12 +301,12 @@ namespace TCoreOrderService
             // result is ignored silently.
             if (_tradeApi.GetReportData(0, strReportID, rpt) == 1)
             {
-                string ss = rpt.GetItemData("SpreadType");
+                string spreadType = rpt.GetItemData("SpreadType");
 
                 // An empty SpreadType is logged as "0".
-                if (ss == "")
+                if (spreadType == "")
                 {
-                    ss = "0";
+                    spreadType = "0";
                 }
 
                 I4Framework.Func.SystemLogger(LogStatus.Info, this,
@@ -342,7 +342,7 @@ namespace TCoreOrderService
                     + " ●UserKey1=" + rpt.UserKey1
                     + " ●UserKey2=" + rpt.UserKey2
                     + " ●UserKey3=" + rpt.UserKey3
-                    + " ●SpreadType=" + ss
+                    + " ●SpreadType=" + spreadType
                     + " ●SetPRIADJ=" + rpt.GetItemData("SetPRIADJ"));
             }
 
