@@ -156,9 +156,9 @@ namespace TCoreOrderService
                 // The -2 and -1 last arguments are passed on unchanged to TCoreConvertToDisplay.
                 // Average price and stop or touch prices use different values here, so keep them
                 // as they are when editing.
-                ret.AvgPriceString = TCoreConvertToDisplay(ret.Symbol, tcoreReport.AvgPrice, -2);
+                ret.AvgPriceString = TCoreConvertToDisplay(ret.Symbol, tcoreReport.AvgPrice, (int)DigitalFormatIndex.AvgPriceShowDigitLength);
                 ret.StopPrice = tcoreReport.StopPrice;
-                ret.StopPriceString = TCoreConvertToDisplay(ret.Symbol, tcoreReport.StopPrice, -1);
+                ret.StopPriceString = TCoreConvertToDisplay(ret.Symbol, tcoreReport.StopPrice, (int)DigitalFormatIndex.CommonWithSymbolDigit);
 
                 ret.DisplayDigit = displayDigit > 0 ? displayDigit : 2;
                 ret.OrderType = (OrderType)tcoreReport.OrderType;
@@ -227,7 +227,7 @@ namespace TCoreOrderService
                     long.TryParse(touchPriceXLS, out touchPrice);
                 }
                 ret.TouchPrice = touchPrice;
-                ret.TouchPriceString = TCoreConvertToDisplay(ret.Symbol, touchPrice, -1);
+                ret.TouchPriceString = TCoreConvertToDisplay(ret.Symbol, touchPrice, (int)DigitalFormatIndex.CommonWithSymbolDigit);
                 ret.Group = tcoreReport.Group;
                 ret.ProductName = TCoreAPI.Util.GetSymbolName(tcoreReport.Symbol);
                 // The symbol name is preferred. The product show name is a fallback when the
@@ -364,9 +364,9 @@ namespace TCoreOrderService
                 int displayDigit = -1;
 
                 ret.AvgPrice = tcoreReport.AvgPrice;
-                ret.AvgPriceString = TCoreConvertToDisplay(ret.Symbol, tcoreReport.AvgPrice, -2);
+                ret.AvgPriceString = TCoreConvertToDisplay(ret.Symbol, tcoreReport.AvgPrice, (int)DigitalFormatIndex.AvgPriceShowDigitLength);
                 ret.StopPrice = tcoreReport.StopPrice;
-                ret.StopPriceString = TCoreConvertToDisplay(ret.Symbol, tcoreReport.StopPrice, -1);
+                ret.StopPriceString = TCoreConvertToDisplay(ret.Symbol, tcoreReport.StopPrice, (int)DigitalFormatIndex.CommonWithSymbolDigit);
 
                 ret.DisplayDigit = displayDigit > 0 ? displayDigit : 2;
                 ret.OrderType = (OrderType)tcoreReport.OrderType;
@@ -424,7 +424,7 @@ namespace TCoreOrderService
                     long.TryParse(touchPriceXLS, out touchPrice);
                 }
                 ret.TouchPrice = touchPrice;
-                ret.TouchPriceString = TCoreConvertToDisplay(ret.Symbol, touchPrice, -1);
+                ret.TouchPriceString = TCoreConvertToDisplay(ret.Symbol, touchPrice, (int)DigitalFormatIndex.CommonWithSymbolDigit);
                 ret.Group = tcoreReport.Group;
                 ret.ProductName = TCoreAPI.Util.GetSymbolName(tcoreReport.Symbol);
                 if (Utility.IsNullOrEmpty(ret.ProductName))
@@ -532,7 +532,7 @@ namespace TCoreOrderService
 
                 int displayDigit = -1;
                 ret.MatchPrice = tcoreReport.MatchedPrice;
-                ret.MatchPriceString = TCoreConvertToDisplay(tcoreReport.Symbol, tcoreReport.MatchedPrice, -1);
+                ret.MatchPriceString = TCoreConvertToDisplay(tcoreReport.Symbol, tcoreReport.MatchedPrice, (int)DigitalFormatIndex.CommonWithSymbolDigit);
                 // displayDigit stays at -1, so DisplayDigit is always 2.
                 ret.DisplayDigit = displayDigit > 0 ? displayDigit : 2;
 

@@ -392,7 +392,7 @@ namespace TCoreOrderService
 
                 // A digit of -1 or -2 is derived from the tick size text. For example, a tick size
                 // of "0.05" gives 2 decimals. A tick size with no dot, or an empty one, gives 0.
-                if (digit == -1 || digit == -2)
+                if (digit == (int)DigitalFormatIndex.CommonWithSymbolDigit || digit == (int)DigitalFormatIndex.AvgPriceShowDigitLength)
                 {
                     int fireDigit = 0;
                     if (instrument.TickSize != null && instrument.TickSize != "")
@@ -406,18 +406,18 @@ namespace TCoreOrderService
                             fireDigit = 0;
                         }
                     }
-                    if (digit == -1)
+                    if (digit == (int)DigitalFormatIndex.CommonWithSymbolDigit)
                     {
                         digit = fireDigit;
                     }
-                    if (digit == -2)
+                    if (digit == (int)DigitalFormatIndex.AvgPriceShowDigitLength)
                     {
                         // With -2 the average-price setting is added to the tick decimals. For
                         // example, a tick of "0.01" with a setting of 2 shows 4 decimals.
                         digit = fireDigit + _gobalSetting.AvgPriceShowDigitLength;
                     }
                 }
-                else if (digit == -3)
+                else if (digit == (int)DigitalFormatIndex.MarginIsInteger)
                 {
                     // -3 is the margin format: 0 decimals when margin is set to integers, 2
                     // otherwise.

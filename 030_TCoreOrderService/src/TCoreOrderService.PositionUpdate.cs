@@ -134,8 +134,8 @@ namespace TCoreOrderService
                                 position.CallPut2 = adiPosition.CallPut2;
                                 // Strike text uses display mode -1, the same mode used for
                                 // settlement prices. Amounts use -3 and average prices use -2.
-                                position.StrikeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.StrikePrice, -1);
-                                position.Strike2String = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.StrikePrice2, -1);
+                                position.StrikeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.StrikePrice, (int)DigitalFormatIndex.CommonWithSymbolDigit);
+                                position.Strike2String = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.StrikePrice2, (int)DigitalFormatIndex.CommonWithSymbolDigit);
 
                                 var yLongQty = 0;
                                 // A missing or non-numeric item makes TryParse write 0, so that
@@ -247,81 +247,81 @@ namespace TCoreOrderService
 
                                 //greeks 汇总相关显示信息
                                 position.PosDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("PosDelta"), -3);
+                                    adiPosition.GetItemData("PosDelta"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdPosDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("TdPosDelta"), -3);
+                                    adiPosition.GetItemData("TdPosDelta"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdPosDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrgPosDelta"), -3);
+                                    adiPosition.GetItemData("YdOrgPosDelta"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                 position.DDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("$Delta"), -3);
+                                    adiPosition.GetItemData("$Delta"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdDDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("Td$Delta"), -3);
+                                    adiPosition.GetItemData("Td$Delta"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdDDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrg$Delta"), -3);
+                                    adiPosition.GetItemData("YdOrg$Delta"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                 position.DGammaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("$Gamma"), -3);
+                                    adiPosition.GetItemData("$Gamma"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdDGammaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("Td$Gamma"), -3);
+                                    adiPosition.GetItemData("Td$Gamma"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdDGammaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrg$Gamma"), -3);
+                                    adiPosition.GetItemData("YdOrg$Gamma"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                 position.DVegaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("$Vega"), -3);
+                                    adiPosition.GetItemData("$Vega"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdDVegaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("Td$Vega"), -3);
+                                    adiPosition.GetItemData("Td$Vega"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdDVegaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrg$Vega"), -3);
+                                    adiPosition.GetItemData("YdOrg$Vega"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                 position.DThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("$Theta"), -3);
+                                    adiPosition.GetItemData("$Theta"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.DLongThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("$LongTheta"), -3);
+                                    adiPosition.GetItemData("$LongTheta"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.DShortThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("$ShortTheta"), -3);
+                                    adiPosition.GetItemData("$ShortTheta"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdDThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("Td$Theta"), -3);
+                                    adiPosition.GetItemData("Td$Theta"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdDThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrg$Theta"), -3);
+                                    adiPosition.GetItemData("YdOrg$Theta"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                 position.DRhoString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("$Rho"), -3);
+                                    adiPosition.GetItemData("$Rho"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdDRhoString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("Td$Rho"), -3);
+                                    adiPosition.GetItemData("Td$Rho"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdDRhoString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrg$Rho"), -3);
+                                    adiPosition.GetItemData("YdOrg$Rho"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                 position.TimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("TimeValue"), -3);
+                                    adiPosition.GetItemData("TimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.LongTimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("LongTimeValue"), -3);
+                                    adiPosition.GetItemData("LongTimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.ShortTimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("ShortTimeValue"), -3);
+                                    adiPosition.GetItemData("ShortTimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdTimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("TdTimeValue"), -3);
+                                    adiPosition.GetItemData("TdTimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdTimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrgTimeValue"), -3);
+                                    adiPosition.GetItemData("YdOrgTimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                 position.TheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("TheoPnL"), -3);
+                                    adiPosition.GetItemData("TheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdBSTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("TdBSTheoPnL"), -3);
+                                    adiPosition.GetItemData("TdBSTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdBuyTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("TdBuyTheoPnL"), -3);
+                                    adiPosition.GetItemData("TdBuyTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.TdSellTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("TdSellTheoPnL"), -3);
+                                    adiPosition.GetItemData("TdSellTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrgTheoPnL"), -3);
+                                    adiPosition.GetItemData("YdOrgTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdLongTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrgLongTheoPnL"), -3);
+                                    adiPosition.GetItemData("YdOrgLongTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                 position.YdShortTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                    adiPosition.GetItemData("YdOrgShortTheoPnL"), -3);
+                                    adiPosition.GetItemData("YdOrgShortTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                 position.TodayProfit = TCoreConvertToDecimal(adiPosition.Symbol,
                                     adiPosition.GetItemData("TodayProfit"));
                                 position.TodayProfitString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                                                    adiPosition.GetItemData("TodayProfit"), -3);
+                                                                    adiPosition.GetItemData("TodayProfit"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                 // The working quantity is worked out only after the summary fields
                                 // above are set, and only for summary updates.
@@ -359,8 +359,8 @@ namespace TCoreOrderService
                                 position.Month2 = adiPosition.Month2;
                                 position.CallPut = adiPosition.CallPut;
                                 position.CallPut2 = adiPosition.CallPut2;
-                                position.StrikeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.StrikePrice, -1);
-                                position.Strike2String = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.StrikePrice2, -1);
+                                position.StrikeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.StrikePrice, (int)DigitalFormatIndex.CommonWithSymbolDigit);
+                                position.Strike2String = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.StrikePrice2, (int)DigitalFormatIndex.CommonWithSymbolDigit);
 
                                 position.IsMultiLegs = mustis;
                                 // The overall side and the two leg sides are each mapped on their
@@ -410,18 +410,18 @@ namespace TCoreOrderService
                                     // is read separately from item data.
                                     position.Currency = adiPosition.CurrencyToSystem;
 
-                                    position.OpenAmountString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.OpenAmount, -3);
-                                    position.CloseAmountString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.CloseAmount, -3);
-                                    position.CommissionString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.Commission, -3);
-                                    position.UsedMarginString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.UsedMargin, -3);
-                                    position.PreMarginString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.PreMargin, -3);
-                                    position.FrozenMarginString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.FrozenMargin, -3);
+                                    position.OpenAmountString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.OpenAmount, (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.CloseAmountString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.CloseAmount, (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.CommissionString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.Commission, (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.UsedMarginString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.UsedMargin, (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.PreMarginString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.PreMargin, (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.FrozenMarginString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.FrozenMargin, (int)DigitalFormatIndex.MarginIsInteger);
                                     // Settlement prices use display mode -1, the same mode as
                                     // strikes, and not the -3 used for amounts.
-                                    position.SettlementPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.SettlementPrice, -1);
-                                    position.PrevSettlementPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.PrevSettlementPrice, -1);
-                                    position.LongFrozenAmountString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.LongFrozenAmount, -3);
-                                    position.ShortFrozenAmountString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.ShortFrozenAmount, -3);
+                                    position.SettlementPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.SettlementPrice, (int)DigitalFormatIndex.CommonWithSymbolDigit);
+                                    position.PrevSettlementPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.PrevSettlementPrice, (int)DigitalFormatIndex.CommonWithSymbolDigit);
+                                    position.LongFrozenAmountString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.LongFrozenAmount, (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.ShortFrozenAmountString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.ShortFrozenAmount, (int)DigitalFormatIndex.MarginIsInteger);
                                     position.HedgeFlag = adiPosition.GetItemData("HedgeFlag");//投保标志
                                 }
                                 else if (type == (int)ADITransactionType.ADI_UPD_POSITION_DETAIL)//持仓点击合约
@@ -511,32 +511,32 @@ namespace TCoreOrderService
 
                                     // Average and open price text uses display mode -2, while cost
                                     // and profit text uses -3.
-                                    position.AveragePriceString = TCoreConvertToDisplay(adiPosition.Symbol, (long)adiPosition.AvgPrice, -2);
-                                    position.OpenPriceString = TCoreConvertToDisplay(adiPosition.Symbol, (long)adiPosition.OpenPrice, -2);
-                                    position.LongAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.LongAvgPrice, -2);
-                                    position.ShortAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.ShortAvgPrice, -2);
-                                    position.LongOpenPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("LongOpenPrice"), -2);
-                                    position.ShortOpenPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("ShortOpenPrice"), -2);
-                                    position.TodayBuyAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdBuyAvgPrice"), -2);
-                                    position.TodaySellAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdSellAvgPrice"), -2);
-                                    position.TodayNetAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdNetAvgPrice"), -2);
+                                    position.AveragePriceString = TCoreConvertToDisplay(adiPosition.Symbol, (long)adiPosition.AvgPrice, (int)DigitalFormatIndex.AvgPriceShowDigitLength);
+                                    position.OpenPriceString = TCoreConvertToDisplay(adiPosition.Symbol, (long)adiPosition.OpenPrice, (int)DigitalFormatIndex.AvgPriceShowDigitLength);
+                                    position.LongAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.LongAvgPrice, (int)DigitalFormatIndex.AvgPriceShowDigitLength);
+                                    position.ShortAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.ShortAvgPrice, (int)DigitalFormatIndex.AvgPriceShowDigitLength);
+                                    position.LongOpenPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("LongOpenPrice"), (int)DigitalFormatIndex.AvgPriceShowDigitLength);
+                                    position.ShortOpenPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("ShortOpenPrice"), (int)DigitalFormatIndex.AvgPriceShowDigitLength);
+                                    position.TodayBuyAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdBuyAvgPrice"), (int)DigitalFormatIndex.AvgPriceShowDigitLength);
+                                    position.TodaySellAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdSellAvgPrice"), (int)DigitalFormatIndex.AvgPriceShowDigitLength);
+                                    position.TodayNetAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdNetAvgPrice"), (int)DigitalFormatIndex.AvgPriceShowDigitLength);
 
-                                    position.OpenCostString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.OpenCost, -3);
-                                    position.PositionCostString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.PositionCost, -3);
+                                    position.OpenCostString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.OpenCost, (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.PositionCostString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.PositionCost, (int)DigitalFormatIndex.MarginIsInteger);
 
-                                    position.FloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("FloatProfitByDate"), -3);
-                                    position.FloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("FloatProfitByTrade"), -3);
-                                    position.CloseProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("CloseProfitByTrade"), -3);
-                                    position.CloseProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("CloseProfitByDate"), -3);
-                                    position.TodayProfitString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TodayProfit"), -3);
-                                    position.TotalProfitString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TotalProfit"), -3);
-                                    position.LongFloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("LongFloatProfitByDate"), -3);
-                                    position.ShortFloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("ShortFloatProfitByDate"), -3);
-                                    position.LongFloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("LongFloatProfitByTrade"), -3);
-                                    position.ShortFloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("ShortFloatProfitByTrade"), -3);
+                                    position.FloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("FloatProfitByDate"), (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.FloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("FloatProfitByTrade"), (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.CloseProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("CloseProfitByTrade"), (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.CloseProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("CloseProfitByDate"), (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.TodayProfitString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TodayProfit"), (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.TotalProfitString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TotalProfit"), (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.LongFloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("LongFloatProfitByDate"), (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.ShortFloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("ShortFloatProfitByDate"), (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.LongFloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("LongFloatProfitByTrade"), (int)DigitalFormatIndex.MarginIsInteger);
+                                    position.ShortFloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("ShortFloatProfitByTrade"), (int)DigitalFormatIndex.MarginIsInteger);
 
-                                    position.TdBuyAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdBuyAvgPrice"), -2);
-                                    position.TdSellAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdSellAvgPrice"), -2);
+                                    position.TdBuyAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdBuyAvgPrice"), (int)DigitalFormatIndex.AvgPriceShowDigitLength);
+                                    position.TdSellAvgPriceString = TCoreConvertToDisplay(adiPosition.Symbol, adiPosition.GetItemData("TdSellAvgPrice"), (int)DigitalFormatIndex.AvgPriceShowDigitLength);
 
                                     position.TdBSPnL = TCoreConvertToDecimal(adiPosition.Symbol,
                                         adiPosition.GetItemData("TdBSPnL"));
@@ -638,87 +638,87 @@ namespace TCoreOrderService
 
                                     //greeks 汇总相关显示信息
                                     position.PosDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("PosDelta"), -3);
+                                        adiPosition.GetItemData("PosDelta"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdPosDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("TdPosDelta"), -3);
+                                        adiPosition.GetItemData("TdPosDelta"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdPosDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrgPosDelta"), -3);
+                                        adiPosition.GetItemData("YdOrgPosDelta"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                     position.DDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Delta"), -3);
+                                        adiPosition.GetItemData("$Delta"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdDDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("Td$Delta"), -3);
+                                        adiPosition.GetItemData("Td$Delta"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdDDeltaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrg$Delta"), -3);
+                                        adiPosition.GetItemData("YdOrg$Delta"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                     position.DGammaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Gamma"), -3);
+                                        adiPosition.GetItemData("$Gamma"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdDGammaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("Td$Gamma"), -3);
+                                        adiPosition.GetItemData("Td$Gamma"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdDGammaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrg$Gamma"), -3);
+                                        adiPosition.GetItemData("YdOrg$Gamma"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                     position.DVegaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Vega"), -3);
+                                        adiPosition.GetItemData("$Vega"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdDVegaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("Td$Vega"), -3);
+                                        adiPosition.GetItemData("Td$Vega"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdDVegaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrg$Vega"), -3);
+                                        adiPosition.GetItemData("YdOrg$Vega"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                     position.DThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Theta"), -3);
+                                        adiPosition.GetItemData("$Theta"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.DLongThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$LongTheta"), -3);
+                                        adiPosition.GetItemData("$LongTheta"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.DShortThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$ShortTheta"), -3);
+                                        adiPosition.GetItemData("$ShortTheta"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdDThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("Td$Theta"), -3);
+                                        adiPosition.GetItemData("Td$Theta"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdDThetaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrg$Theta"), -3);
+                                        adiPosition.GetItemData("YdOrg$Theta"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                     position.DRhoString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Rho"), -3);
+                                        adiPosition.GetItemData("$Rho"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdDRhoString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("Td$Rho"), -3);
+                                        adiPosition.GetItemData("Td$Rho"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdDRhoString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrg$Rho"), -3);
+                                        adiPosition.GetItemData("YdOrg$Rho"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                     position.TimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("TimeValue"), -3);
+                                        adiPosition.GetItemData("TimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.LongTimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("LongTimeValue"), -3);
+                                        adiPosition.GetItemData("LongTimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.ShortTimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("ShortTimeValue"), -3);
+                                        adiPosition.GetItemData("ShortTimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdTimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("TdTimeValue"), -3);
+                                        adiPosition.GetItemData("TdTimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdTimeValueString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrgTimeValue"), -3);
+                                        adiPosition.GetItemData("YdOrgTimeValue"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                     position.TheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("TheoPnL"), -3);
+                                        adiPosition.GetItemData("TheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdBSTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("TdBSTheoPnL"), -3);
+                                        adiPosition.GetItemData("TdBSTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdBuyTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("TdBuyTheoPnL"), -3);
+                                        adiPosition.GetItemData("TdBuyTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.TdSellTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("TdSellTheoPnL"), -3);
+                                        adiPosition.GetItemData("TdSellTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrgTheoPnL"), -3);
+                                        adiPosition.GetItemData("YdOrgTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdLongTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrgLongTheoPnL"), -3);
+                                        adiPosition.GetItemData("YdOrgLongTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.YdShortTheoPnLString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("YdOrgShortTheoPnL"), -3);
+                                        adiPosition.GetItemData("YdOrgShortTheoPnL"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                     position.DCharmString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Charm"), -3);
+                                        adiPosition.GetItemData("$Charm"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.DVannaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Vanna"), -3);
+                                        adiPosition.GetItemData("$Vanna"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.DVommaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Vomma"), -3);
+                                        adiPosition.GetItemData("$Vomma"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.DSpeedString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Speed"), -3);
+                                        adiPosition.GetItemData("$Speed"), (int)DigitalFormatIndex.MarginIsInteger);
                                     position.DZommaString = TCoreConvertToDisplay(adiPosition.Symbol,
-                                        adiPosition.GetItemData("$Zomma"), -3);
+                                        adiPosition.GetItemData("$Zomma"), (int)DigitalFormatIndex.MarginIsInteger);
 
                                     // Market price arrives as a scaled integer string. An empty
                                     // string or long.MinValue shows "-".
@@ -894,14 +894,14 @@ namespace TCoreOrderService
                                     // The long row uses the long average price as its average
                                     // price.
                                     first.AveragePrice = TCoreConvertToDecimal(adiPosition.Symbol, (long)adiPosition.LongAvgPrice);
-                                    first.AveragePriceString = TCoreConvertToDisplay(adiPosition.Symbol, (long)adiPosition.LongAvgPrice, -2);
+                                    first.AveragePriceString = TCoreConvertToDisplay(adiPosition.Symbol, (long)adiPosition.LongAvgPrice, (int)DigitalFormatIndex.AvgPriceShowDigitLength);
 
                                     // Floating profits are taken from the parent's long fields,
                                     // which were set in the detail branch above.
                                     first.FloatProfitByDate = position.LongFloatProfitByDate;
                                     first.FloatProfitByTrade = position.LongFloatProfitByTrade;
-                                    first.FloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, position.LongFloatProfitByDate, -3);
-                                    first.FloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, position.LongFloatProfitByTrade, -3);
+                                    first.FloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, position.LongFloatProfitByDate, (int)DigitalFormatIndex.MarginIsInteger);
+                                    first.FloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, position.LongFloatProfitByTrade, (int)DigitalFormatIndex.MarginIsInteger);
 
                                 }
 
@@ -961,14 +961,14 @@ namespace TCoreOrderService
                                     // The short row uses the short average price as its average
                                     // price.
                                     second.AveragePrice = TCoreConvertToDecimal(adiPosition.Symbol, (long)adiPosition.ShortAvgPrice);
-                                    second.AveragePriceString = TCoreConvertToDisplay(adiPosition.Symbol, (long)adiPosition.ShortAvgPrice, -2);
+                                    second.AveragePriceString = TCoreConvertToDisplay(adiPosition.Symbol, (long)adiPosition.ShortAvgPrice, (int)DigitalFormatIndex.AvgPriceShowDigitLength);
 
                                     // Floating profits are taken from the parent's short fields.
                                     second.FloatProfitByDate = position.ShortFloatProfitByDate;
                                     second.FloatProfitByTrade = position.ShortFloatProfitByTrade;
 
-                                    second.FloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, position.ShortFloatProfitByDate, -3);
-                                    second.FloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, position.ShortFloatProfitByTrade, -3);
+                                    second.FloatProfitByDateString = TCoreConvertToDisplay(adiPosition.Symbol, position.ShortFloatProfitByDate, (int)DigitalFormatIndex.MarginIsInteger);
+                                    second.FloatProfitByTradeString = TCoreConvertToDisplay(adiPosition.Symbol, position.ShortFloatProfitByTrade, (int)DigitalFormatIndex.MarginIsInteger);
                                 }
                                 // The children are attached to the parent. Only the parent is
                                 // queued, and the children travel inside it.
