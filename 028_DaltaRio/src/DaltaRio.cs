@@ -530,7 +530,7 @@ namespace DaltaRio
 							_instrumentLock_.ReleaseWriterLock();
 						}
 					}
-					if (digit == -1 || digit == -2) {
+					if (digit == (int)DigitalFormatIndex.CommonWithSymbolDigit || digit == (int)DigitalFormatIndex.AvgPriceShowDigitLength) {
 						int tickDigits = 0;
 						if (instrumentInfo.TickSize != null && instrumentInfo.TickSize != "") {
 							if (instrumentInfo.TickSize.Contains(".")) {
@@ -541,13 +541,13 @@ namespace DaltaRio
 								tickDigits = 0;
 							}
 						}
-						if (digit == -1) {
+						if (digit == (int)DigitalFormatIndex.CommonWithSymbolDigit) {
 							digit = tickDigits;
 						}
-						if (digit == -2) {
+						if (digit == (int)DigitalFormatIndex.AvgPriceShowDigitLength) {
 							digit = tickDigits + _gobalSetting.AvgPriceShowDigitLength;
 						}
-					} else if (digit == -3) {
+					} else if (digit == (int)DigitalFormatIndex.MarginIsInteger) {
 						if (_gobalSetting.MarginIsIntegerType == MarginIsIntegerTypeEnum.Integer) {
 							digit = 0;
 						} else {
