@@ -636,17 +636,17 @@ namespace TCoreQuoteService
                         // Dividing by 1e10 and multiplying by 100 shows the value as a percentage
                         // rounded to frac_IV places. For example, 2500000000 becomes 25 and is
                         // shown as "25.00" when frac_IV is 2.
-                        string volatilityString = (opt_Volatility == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", (Decimal)Math.Round((Decimal)opt_Volatility / 10000000000 * 100, frac_IV));
-                        string preImpVolString = (opt_PreImpVol == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", (Decimal)Math.Round((Decimal)opt_PreImpVol / 10000000000 * 100, frac_IV));
-                        string callDString = (opt_Call == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", (Decimal)Math.Round((Decimal)opt_Call / 10000000000 * 100, frac_IV));
-                        string putDString = (opt_Put == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", (Decimal)Math.Round((Decimal)opt_Put / 10000000000 * 100, frac_IV));
+                        string volatilityString = (opt_Volatility == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((Decimal)opt_Volatility / 10000000000 * 100, frac_IV));
+                        string preImpVolString = (opt_PreImpVol == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((Decimal)opt_PreImpVol / 10000000000 * 100, frac_IV));
+                        string callDString = (opt_Call == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((Decimal)opt_Call / 10000000000 * 100, frac_IV));
+                        string putDString = (opt_Put == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((Decimal)opt_Put / 10000000000 * 100, frac_IV));
                         // CPIV and the four volume figures are divided by 1e10 with no percentage
                         // step. For example, 2500000000 is shown as "0.25" when frac_IV is 2.
-                        string cpivString = (opt_CPIV == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", (Decimal)Math.Round((Decimal)opt_CPIV / 10000000000, frac_IV));
-                        string tvString = tv == Int64.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", (Decimal)Math.Round((Decimal)tv / 10000000000, frac_IV));
-                        string tvyString = tvy == Int64.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", (Decimal)Math.Round((Decimal)tvy / 10000000000, frac_IV));
-                        string atvString = atv == Int64.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", (Decimal)Math.Round((Decimal)atv / 10000000000, frac_IV));
-                        string atvyString = atvy == Int64.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", (Decimal)Math.Round((Decimal)atvy / 10000000000, frac_IV));
+                        string cpivString = (opt_CPIV == Int64.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((Decimal)opt_CPIV / 10000000000, frac_IV));
+                        string tvString = tv == Int64.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((Decimal)tv / 10000000000, frac_IV));
+                        string tvyString = tvy == Int64.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((Decimal)tvy / 10000000000, frac_IV));
+                        string atvString = atv == Int64.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((Decimal)atv / 10000000000, frac_IV));
+                        string atvyString = atvy == Int64.MinValue ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((Decimal)atvy / 10000000000, frac_IV));
 
                         //new object instance
                         var historyTickData = new HistoryTickData();
