@@ -50,7 +50,7 @@ namespace TCoreOrderService
                         // A zero return ends the read loop early. Records already collected for
                         // lower indexes are still queued below, and the last of them is flagged
                         // isLast.
-                        if (_tradeApi.GetAccountData((int)type, i, accountMask, adiPosition) == 0)
+                        if (_tradeApi.GetAccountData(type, i, accountMask, adiPosition) == 0)
                         {
                             break;
                         }
@@ -98,7 +98,7 @@ namespace TCoreOrderService
                             // set of fields.
                             if (type == (int)ADITransactionType.ADI_UPD_POSITION)
                             {
-                                position.iUpdateType = (int)type;
+                                position.iUpdateType = type;
                                 position.Key = str;
                                 position.LoginID = adiPosition.LoginID;
                                 position.BrokerID = adiPosition.BrokerID;
@@ -329,7 +329,7 @@ namespace TCoreOrderService
                             }
                             else
                             {
-                                position.iUpdateType = (int)type;
+                                position.iUpdateType = type;
                                 // The transaction date is unpacked as year*10000 + month*100 +
                                 // day, and the time as hour*10000 + minute*100 + second, both in
                                 // UTC. A field outside the DateTime range throws, and the outer
