@@ -31,7 +31,7 @@ namespace DaltaRio
 		//RegisterTypes，主要用於執行任務註冊功能。
 		public void RegisterTypes(IContainerRegistry containerRegistry)
 		{
-            containerRegistry.RegisterInstance(PositionServiceFactory as IPositionServiceFactory);
+            containerRegistry.RegisterInstance(PositionServiceFactory);
             // The same instances built in the static constructor are registered, so the container
             // and the factory hand out the same shared service.
             containerRegistry.RegisterInstance(daltaRioInstance as IPositionService);
