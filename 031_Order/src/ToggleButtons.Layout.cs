@@ -4,7 +4,7 @@ namespace Order
 {
     public partial class ToggleButtons
     {
-        // The parts of the account bar that InitializeComponent (ToggleButtons.6) builds in code.
+        // The parts of the account bar that InitializeComponent (ToggleButtons.FrameworkMessages) builds in code.
         private bool _contentLoaded;
         /// <summary>Selects or clears every account button.</summary>
         private CheckBox checkBox_all;
