@@ -37,7 +37,7 @@ namespace Order
 
                 List<LockReportData> list_data = new List<LockReportData>();
 
-                for (int i = 0; i < (int)count; i++)
+                for (int i = 0; i < count; i++)
                 {
                     try
                     {
@@ -266,7 +266,7 @@ namespace Order
 
                 List<CombReportData> list_data = new List<CombReportData>();
 
-                for (int i = 0; i < (int)count; i++)
+                for (int i = 0; i < count; i++)
                 {
                     try
                     {
@@ -457,7 +457,7 @@ namespace Order
                     }
                 }
 
-                for (int i = 0; i < (int)count; i++)
+                for (int i = 0; i < count; i++)
                 {
                     try
                     {
@@ -543,11 +543,11 @@ namespace Order
                         data1.BrokerID = BrokerID;
                         data1.BrokerName = BrokerName;
                         data1.ClosePrice = adi.ClosePrice;
-                        data1.CloseProfitByDate = (decimal)closeProfitByDate;
-                        data1.CloseProfitByTrade = (decimal)closeProfitByTrade;
+                        data1.CloseProfitByDate = closeProfitByDate;
+                        data1.CloseProfitByTrade = closeProfitByTrade;
                         data1.CloseVolume = closeQuantity;
 
-                        data1.Fee = (decimal)fee;
+                        data1.Fee = fee;
                         // The closing leg shows no open price. Its price goes into the
                         // side-specific average below instead.
                         data1.OpenPrice = long.MinValue;
