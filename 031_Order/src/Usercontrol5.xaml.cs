@@ -66,8 +66,8 @@ namespace Order
 
             // TryParse writes 0 to the out variable when it fails, which replaces the 14 set
             // above; the <= 0 checks below restore the defaults in that case.
-            int.TryParse(((object)Func.GetAppCommonProperty("ColumnFontSize", "14")).ToString() , out fontsize);
-            int.TryParse(((object)Func.GetAppCommonProperty("ColumnRowHeight", "30")).ToString() , out rowheight);
+            int.TryParse(Func.GetAppCommonProperty("ColumnFontSize", "14").ToString() , out fontsize);
+            int.TryParse(Func.GetAppCommonProperty("ColumnRowHeight", "30").ToString() , out rowheight);
 
             if (fontsize <= 0) fontsize = 14;
             if (rowheight <= 0) rowheight = 30;
@@ -169,7 +169,7 @@ namespace Order
                 if (isFirstLoad)
                 {
                     isFirstLoad = false;
-                    string symbol = ((object)Func.GetAppCommonProperty("TargetSymbolList", "")).ToString();
+                    string symbol = Func.GetAppCommonProperty("TargetSymbolList", "").ToString();
                     // Whatever symbol string the setting holds is passed in, but SetFilter does
                     // not use its argument.
                     SetFilter(symbol);
