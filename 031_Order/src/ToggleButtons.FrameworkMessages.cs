@@ -755,7 +755,7 @@ namespace Order
         /// Logout path. Buttons, margin, report and account data are all cleared, and the
         /// select-all box is hidden until accounts are added again.
         /// </summary>
-        private void cm()
+        private void ClearOnLogout()
         {
             try
             {
@@ -776,7 +776,7 @@ namespace Order
             }
         }
 
-        private void cn()
+        private void ClearGroupButtons()
         {
             try
             {
@@ -812,7 +812,7 @@ namespace Order
             }
         }
 
-        private void co()
+        private void AddGroupButtons()
         {
             // Iterate over a copy of the keys so the map may change during AddBtn without breaking
             // the loop.
