@@ -23,7 +23,7 @@ namespace Order
         /// Refreshes the shared view so its sorting, filtering and grouping are worked out again.
         /// Any failure is logged rather than thrown, so the caller carries on.
         /// </summary>
-        void dt()
+        void RefreshSharedView()
         {
             try
             {
