@@ -319,76 +319,76 @@ namespace Order
                                 posData.TdBuyAvgPrice = TdBuyAvgPrice;
                                 posData.TdSellAvgPrice = TdSellAvgPrice;
 
-                                decimal dude;
+                                decimal storedValue;
                                 // Values already stored in these shared tables for the account and
                                 // symbol replace the ones just read from the position item.
-                                if (Common.m_dict_UsedMargin.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_UsedMargin.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.UsedMargin = dude;
+                                    posData.UsedMargin = storedValue;
                                 }
-                                if (Common.m_dict_FrozenMargin.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_FrozenMargin.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.FrozenMargin = dude;
+                                    posData.FrozenMargin = storedValue;
                                 }
-                                if (Common.m_dict_Commission.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_Commission.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.Commission = dude;
+                                    posData.Commission = storedValue;
                                 }
-                                if (Common.m_dict_OpenAmount.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_OpenAmount.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.OpenAmount = dude;
+                                    posData.OpenAmount = storedValue;
                                 }
-                                if (Common.m_dict_CloseAmount.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_CloseAmount.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.CloseAmount = dude;
+                                    posData.CloseAmount = storedValue;
                                 }
-                                if (Common.m_dict_CloseProfitByDate.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_CloseProfitByDate.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.CloseProfitByDate = dude;
+                                    posData.CloseProfitByDate = storedValue;
                                 }
-                                if (Common.m_dict_CloseProfitByTrade.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_CloseProfitByTrade.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.CloseProfitByTrade = dude;
+                                    posData.CloseProfitByTrade = storedValue;
                                 }
-                                if (Common.m_dict_PreMargin.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_PreMargin.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.PreMargin = dude;
+                                    posData.PreMargin = storedValue;
                                 }
-                                if (Common.m_dict_FrozenCash.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_FrozenCash.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.FrozenCash = dude;
+                                    posData.FrozenCash = storedValue;
                                 }
-                                if (Common.m_dict_CashIn.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_CashIn.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.CashIn = dude;
+                                    posData.CashIn = storedValue;
                                 }
-                                if (Common.m_dict_StrikeFrozen.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_StrikeFrozen.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.StrikeFrozen = (int)dude;
+                                    posData.StrikeFrozen = (int)storedValue;
                                 }
-                                if (Common.m_dict_StrikeFrozenAmount.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_StrikeFrozenAmount.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.StrikeFrozenAmount = dude;
+                                    posData.StrikeFrozenAmount = storedValue;
                                 }
-                                if (Common.m_dict_AbandonFrozen.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_AbandonFrozen.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.AbandonFrozen = (int)dude;
+                                    posData.AbandonFrozen = (int)storedValue;
                                 }
-                                if (Common.m_dict_CombLongPosition.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_CombLongPosition.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.CombLongPosition = (int)dude;
+                                    posData.CombLongPosition = (int)storedValue;
                                 }
-                                if (Common.m_dict_CombShortPosition.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_CombShortPosition.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.CombShortPosition = (int)dude;
+                                    posData.CombShortPosition = (int)storedValue;
                                 }
-                                if (Common.m_dict_CombLongFrozen.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_CombLongFrozen.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.CombLongFrozen = (int)dude;
+                                    posData.CombLongFrozen = (int)storedValue;
                                 }
-                                if (Common.m_dict_CombShortFrozen.TryGetValue(posData.Account + posData.Symbol, out dude))
+                                if (Common.m_dict_CombShortFrozen.TryGetValue(posData.Account + posData.Symbol, out storedValue))
                                 {
-                                    posData.CombShortFrozen = (int)dude;
+                                    posData.CombShortFrozen = (int)storedValue;
                                 }
 
                                 // Side 2 is a short position; its position cost is always stored
