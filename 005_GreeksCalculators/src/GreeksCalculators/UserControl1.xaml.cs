@@ -561,19 +561,19 @@ namespace GreeksCalculators
             {
                 if (DataType == 7)
                 {
-                    TCQuoteWrapperAPILib.UsedefQuote usedefQuote3 = (TCQuoteWrapperAPILib.UsedefQuote)QuoteData;
+                    TCQuoteWrapperAPILib.UsedefQuote usedefQuote = (TCQuoteWrapperAPILib.UsedefQuote)QuoteData;
                     // Index 1 of a user-defined quote holds its symbol. Only the "UD.AEQ." quote
                     // built for the current underlying is used here.
-                    if (usedefQuote3.GetStringFromIndex(1) == "UD.AEQ." + requestData.strTargetSymbol)
+                    if (usedefQuote.GetStringFromIndex(1) == "UD.AEQ." + requestData.strTargetSymbol)
                     {
                         if (requestData.strIV == "" || requestData.strIV == "-")
                         {
-                            long int64 = usedefQuote3.GetValueFromIndex(30);
+                            long rawIV = usedefQuote.GetValueFromIndex(30);
                             // long.MinValue marks a missing value and shows as "-". Otherwise the
                             // raw value is divided by 100 and then by 10^10, so 2500000000000
                             // gives 2.5 before rounding to frac_IV places.
-                            string Value = (int64 == long.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((decimal)int64 / 100 / 10000000000, frac_IV));
-                            requestData.strIV = Value;
+                            string ivText = (rawIV == long.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((decimal)rawIV / 100 / 10000000000, frac_IV));
+                            requestData.strIV = ivText;
                         }
 
                         // Once an IV has been filled in, the user-defined quote is no longer
@@ -590,11 +590,11 @@ namespace GreeksCalculators
                     {
                         case 1:
                             {
-                                TCQuoteWrapperAPILib.OptionGreeks optionGreeks4 = (TCQuoteWrapperAPILib.OptionGreeks)QuoteData;
+                                TCQuoteWrapperAPILib.OptionGreeks optionGreeks = (TCQuoteWrapperAPILib.OptionGreeks)QuoteData;
                                 // A message for any symbol other than the current underlying
                                 // cancels the underlying's Greeks subscription and is otherwise
                                 // ignored.
-                                if (optionGreeks4.Symbol != requestData.strTargetSymbol)
+                                if (optionGreeks.Symbol != requestData.strTargetSymbol)
                                 {
                                     UnSubQuote(requestData.strTargetSymbol, 2);
                                     break;
@@ -602,7 +602,7 @@ namespace GreeksCalculators
 
                                 // Replies of type "OptionTraderGreeks" are ignored here. Only the
                                 // IV fallback is read from this stream.
-                                if (optionGreeks4.GreeksType != null && optionGreeks4.GreeksType == "OptionTraderGreeks")
+                                if (optionGreeks.GreeksType != null && optionGreeks.GreeksType == "OptionTraderGreeks")
                                 {
                                     break;
                                 }
@@ -611,7 +611,7 @@ namespace GreeksCalculators
                                 {
                                     // HV_W4 uses the same scaling as the user-defined IV: divide
                                     // by 100 and then by 10^10.
-                                    string Value2 = (optionGreeks4.HV_W4 == long.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((decimal)optionGreeks4.HV_W4 / 100 / 10000000000, frac_IV));
+                                    string ivText = (optionGreeks.HV_W4 == long.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((decimal)optionGreeks.HV_W4 / 100 / 10000000000, frac_IV));
                                     // The Greeks subscription on the underlying is dropped after
                                     // the first usable message, whether or not it carried an HV
                                     // value.
@@ -619,42 +619,42 @@ namespace GreeksCalculators
                                     // When HV_W4 carries the missing-value sentinel, the IV is
                                     // requested through the user-defined quote instead. It is then
                                     // filled in by the DataType 7 branch above.
-                                    if ((decimal)optionGreeks4.HV_W4 == long.MinValue || (decimal)optionGreeks4.HV_W4 == decimal.MinValue)
+                                    if ((decimal)optionGreeks.HV_W4 == long.MinValue || (decimal)optionGreeks.HV_W4 == decimal.MinValue)
                                     {
                                         SubUserDefQuote(requestData.strTargetSymbol);
                                         break;
                                     }
 
-                                    requestData.strIV = Value2;
+                                    requestData.strIV = ivText;
                                 }
 
                                 break;
                             }
                         case 2:
                             {
-                                TCQuoteWrapperAPILib.OptionGreeks optionGreeks6 = (TCQuoteWrapperAPILib.OptionGreeks)QuoteData;
-                                if (optionGreeks6.Symbol != requestData.strTargetSymbol)
+                                TCQuoteWrapperAPILib.OptionGreeks optionGreeks = (TCQuoteWrapperAPILib.OptionGreeks)QuoteData;
+                                if (optionGreeks.Symbol != requestData.strTargetSymbol)
                                 {
                                     UnSubQuote(requestData.strTargetSymbol, 2);
                                     break;
                                 }
 
-                                if (optionGreeks6.GreeksType != null && optionGreeks6.GreeksType == "OptionTraderGreeks")
+                                if (optionGreeks.GreeksType != null && optionGreeks.GreeksType == "OptionTraderGreeks")
                                 {
                                     break;
                                 }
 
                                 if (requestData.strIV == "" || requestData.strIV == "-")
                                 {
-                                    string Value3 = (optionGreeks6.HV_W4 == long.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((decimal)optionGreeks6.HV_W4 / 100 / 10000000000, frac_IV));
+                                    string ivText = (optionGreeks.HV_W4 == long.MinValue) ? "-" : string.Format("{0:F" + frac_IV + "}", Math.Round((decimal)optionGreeks.HV_W4 / 100 / 10000000000, frac_IV));
                                     UnSubQuote(requestData.strTargetSymbol, 2);
-                                    if ((decimal)optionGreeks6.HV_W4 == long.MinValue || (decimal)optionGreeks6.HV_W4 == decimal.MinValue)
+                                    if ((decimal)optionGreeks.HV_W4 == long.MinValue || (decimal)optionGreeks.HV_W4 == decimal.MinValue)
                                     {
                                         SubUserDefQuote(requestData.strTargetSymbol);
                                         break;
                                     }
 
-                                    requestData.strIV = Value3;
+                                    requestData.strIV = ivText;
                                 }
 
                                 break;
@@ -667,29 +667,29 @@ namespace GreeksCalculators
                     {
                         case 3:
                             {
-                                TCQuoteWrapperAPILib.QuoteDataOption quoteDataOption2 = (TCQuoteWrapperAPILib.QuoteDataOption)QuoteData;
-                                if (quoteDataOption2.Symbol != requestData.strSymbol)
+                                TCQuoteWrapperAPILib.QuoteDataOption quoteDataOption = (TCQuoteWrapperAPILib.QuoteDataOption)QuoteData;
+                                if (quoteDataOption.Symbol != requestData.strSymbol)
                                 {
-                                    UnSubQuote(quoteDataOption2.Symbol, 1);
+                                    UnSubQuote(quoteDataOption.Symbol, 1);
                                     break;
                                 }
 
-                                decimal price4 = quoteDataOption2.TradingPrice;
+                                decimal price = quoteDataOption.TradingPrice;
                                 // The price falls back from trading price to reference price to
                                 // yesterday's close, taking the first one above zero.
-                                if (price4 <= 0m)
+                                if (price <= 0m)
                                 {
-                                    price4 = quoteDataOption2.ReferencePrice;
+                                    price = quoteDataOption.ReferencePrice;
                                 }
 
-                                if (price4 <= 0m)
+                                if (price <= 0m)
                                 {
-                                    price4 = quoteDataOption2.YClosedPrice;
+                                    price = quoteDataOption.YClosedPrice;
                                 }
 
                                 // The long.MinValue sentinel becomes "0" for the option's own
                                 // price. Any other value is unscaled by 10^10.
-                                requestData.strTradingPrice = ((price4 == long.MinValue) ? "0" : (price4 / 10000000000m).ToString());
+                                requestData.strTradingPrice = ((price == long.MinValue) ? "0" : (price / 10000000000m).ToString());
 
                                 // Option price updates keep arriving, so each one retries the
                                 // default request. That request is sent at most once per
@@ -699,8 +699,8 @@ namespace GreeksCalculators
                             }
                         case 1:
                             {
-                                TCQuoteWrapperAPILib.QuoteDataStock quoteDataStock1 = (TCQuoteWrapperAPILib.QuoteDataStock)QuoteData;
-                                if (quoteDataStock1.Symbol != requestData.strTargetSymbol)
+                                TCQuoteWrapperAPILib.QuoteDataStock quoteDataStock = (TCQuoteWrapperAPILib.QuoteDataStock)QuoteData;
+                                if (quoteDataStock.Symbol != requestData.strTargetSymbol)
                                 {
                                     UnSubQuote(requestData.strTargetSymbol, 1);
                                     break;
@@ -711,20 +711,20 @@ namespace GreeksCalculators
                                 // subscription is dropped after the first fill.
                                 if (requestData.strTargetPrice == "" || requestData.strTargetPrice == "-")
                                 {
-                                    decimal price2 = quoteDataStock1.TradingPrice;
-                                    if (price2 <= 0m)
+                                    decimal price = quoteDataStock.TradingPrice;
+                                    if (price <= 0m)
                                     {
-                                        price2 = quoteDataStock1.ReferencePrice;
+                                        price = quoteDataStock.ReferencePrice;
                                     }
 
-                                    if (price2 <= 0m)
+                                    if (price <= 0m)
                                     {
-                                        price2 = quoteDataStock1.YClosedPrice;
+                                        price = quoteDataStock.YClosedPrice;
                                     }
 
                                     // For the underlying, a missing price becomes "-". That blocks
                                     // SetCustomGreeksSetting until a price is entered.
-                                    requestData.strTargetPrice = ((price2 == long.MinValue) ? "-" : (price2 / 10000000000m).ToString());
+                                    requestData.strTargetPrice = ((price == long.MinValue) ? "-" : (price / 10000000000m).ToString());
 
                                     SetCustomGreeksSetting(-1);
                                     UnSubQuote(requestData.strTargetSymbol, 1);
@@ -743,18 +743,18 @@ namespace GreeksCalculators
 
                                 if (requestData.strTargetPrice == "" || requestData.strTargetPrice == "-")
                                 {
-                                    decimal price3 = quoteDataFuture.TradingPrice;
-                                    if (price3 <= 0m)
+                                    decimal price = quoteDataFuture.TradingPrice;
+                                    if (price <= 0m)
                                     {
-                                        price3 = quoteDataFuture.ReferencePrice;
+                                        price = quoteDataFuture.ReferencePrice;
                                     }
 
-                                    if (price3 <= 0m)
+                                    if (price <= 0m)
                                     {
-                                        price3 = quoteDataFuture.YClosedPrice;
+                                        price = quoteDataFuture.YClosedPrice;
                                     }
 
-                                    requestData.strTargetPrice = ((price3 == long.MinValue) ? "-" : (price3 / 10000000000m).ToString());
+                                    requestData.strTargetPrice = ((price == long.MinValue) ? "-" : (price / 10000000000m).ToString());
 
                                     SetCustomGreeksSetting(-1);
                                     UnSubQuote(requestData.strTargetSymbol, 1);
