@@ -470,7 +470,7 @@ namespace GreeksCalculators
                 dataParameters.Symbol = "UD.AEQ." + strSymbol;
                 dataParameters.SecurityType = 9;
                 dataParameters.ExtParam = "TargetSymbol=" + strSymbol + ";RTHV=1,20";
-                QuoteAPI.UnsubQuote(7, dataParameters);
+                QuoteAPI.UnsubQuote((int)TCQuoteWrapperAPILib.DataKind.DATA_USEDEF_QUOTE, dataParameters);
 
                 Func.SystemLogger(Define.LogStatus.Log, this, "UnsubQuote DATA_USEDEF_QUOTE " + strSymbol);
 
@@ -538,7 +538,7 @@ namespace GreeksCalculators
                 dataParameters.Symbol = "UD.AEQ." + strSymbol;
                 dataParameters.SecurityType = 9;
                 dataParameters.ExtParam = "TargetSymbol=" + strSymbol + ";RTHV=1,20";
-                QuoteAPI.SubQuote(7, dataParameters);
+                QuoteAPI.SubQuote((int)TCQuoteWrapperAPILib.DataKind.DATA_USEDEF_QUOTE, dataParameters);
 
                 Func.SystemLogger(Define.LogStatus.Log, this, "SubQuote DATA_USEDEF_QUOTE "  + strSymbol);
 
@@ -559,7 +559,7 @@ namespace GreeksCalculators
         {
             try
             {
-                if (DataType == 7)
+                if (DataType == (int)TCQuoteWrapperAPILib.DataKind.DATA_USEDEF_QUOTE)
                 {
                     TCQuoteWrapperAPILib.UsedefQuote usedefQuote = (TCQuoteWrapperAPILib.UsedefQuote)QuoteData;
                     // Index 1 of a user-defined quote holds its symbol. Only the "UD.AEQ." quote
@@ -584,11 +584,11 @@ namespace GreeksCalculators
                         }
                     }
                 }
-                else if (DataType == 6)
+                else if (DataType == (int)TCQuoteWrapperAPILib.OnQuoteDataType.LAPI_QUOTE_DATA_TYPE_GREEKS)
                 {
                     switch (SecurityType)
                     {
-                        case 1:
+                        case (int)Define.CodeInfo.SECURITY_STOCK:
                             {
                                 TCQuoteWrapperAPILib.OptionGreeks optionGreeks = (TCQuoteWrapperAPILib.OptionGreeks)QuoteData;
                                 // A message for any symbol other than the current underlying
@@ -630,7 +630,7 @@ namespace GreeksCalculators
 
                                 break;
                             }
-                        case 2:
+                        case (int)Define.CodeInfo.SECURITY_FUTURE:
                             {
                                 TCQuoteWrapperAPILib.OptionGreeks optionGreeks = (TCQuoteWrapperAPILib.OptionGreeks)QuoteData;
                                 if (optionGreeks.Symbol != requestData.strTargetSymbol)
@@ -661,11 +661,11 @@ namespace GreeksCalculators
                             }
                     }
                 }
-                else if (DataType == 1)
+                else if (DataType == (int)TCQuoteWrapperAPILib.OnQuoteDataType.LAPI_QUOTE_DATA_TYPE_QUOTE)
                 {
                     switch (SecurityType)
                     {
-                        case 3:
+                        case (int)Define.CodeInfo.SECURITY_OPTION:
                             {
                                 TCQuoteWrapperAPILib.QuoteDataOption quoteDataOption = (TCQuoteWrapperAPILib.QuoteDataOption)QuoteData;
                                 if (quoteDataOption.Symbol != requestData.strSymbol)
@@ -697,7 +697,7 @@ namespace GreeksCalculators
                                 SetCustomGreeksSetting(-1);
                                 break;
                             }
-                        case 1:
+                        case (int)Define.CodeInfo.SECURITY_STOCK:
                             {
                                 TCQuoteWrapperAPILib.QuoteDataStock quoteDataStock = (TCQuoteWrapperAPILib.QuoteDataStock)QuoteData;
                                 if (quoteDataStock.Symbol != requestData.strTargetSymbol)
@@ -732,7 +732,7 @@ namespace GreeksCalculators
 
                                 break;
                             }
-                        case 2:
+                        case (int)Define.CodeInfo.SECURITY_FUTURE:
                             {
                                 TCQuoteWrapperAPILib.QuoteDataFuture quoteDataFuture = (TCQuoteWrapperAPILib.QuoteDataFuture)QuoteData;
                                 if (quoteDataFuture.Symbol != requestData.strTargetSymbol)
