@@ -13,7 +13,7 @@ namespace Order
         /// Takes the trade client shared by the whole order manager (TradeAPI) and hooks the
         /// handlers that feed accounts, orders, positions and queries into the lists.
         /// </summary>
-        private void cl()
+        private void ConnectTradeAPI()
         {
             try
             {
@@ -42,7 +42,7 @@ namespace Order
         /// <summary>
         /// Takes the quote client of the position list and hooks its quote handlers.
         /// </summary>
-        private void ds()
+        private void ConnectQuoteAPI()
         {
             try
             {
@@ -62,7 +62,7 @@ namespace Order
         /// <summary>
         /// Takes the quote client of the position list and hooks its quote handlers.
         /// </summary>
-        private void dy()
+        private void ConnectQuoteAPI()
         {
             try
             {
@@ -82,7 +82,7 @@ namespace Order
         /// <summary>
         /// Takes the quote client of the strategy position list and hooks its quote handlers.
         /// </summary>
-        private void ec()
+        private void ConnectQuoteAPI()
         {
             try
             {
@@ -102,7 +102,7 @@ namespace Order
         /// <summary>
         /// Takes the quote client of the exercise windows and hooks its quote handlers.
         /// </summary>
-        private void ce()
+        private void ConnectQuoteAPI()
         {
             try
             {
@@ -124,7 +124,7 @@ namespace Order
         /// symbols are subscribed. The shared client is connected before it is handed out, so its
         /// connect message has gone by: the symbols are subscribed here, and again on a reconnect.
         /// </summary>
-        private void cc()
+        private void ConnectQuoteAPI()
         {
             try
             {

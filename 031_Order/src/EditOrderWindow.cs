@@ -223,10 +223,10 @@ namespace Order {
                 }
             }
             
-            // QuoteAPI is always null here, so a background thread running cc is always started.
+            // QuoteAPI is always null here, so a background thread running ConnectQuoteAPI is always started.
             // The limit fields stay at the marker until quote data comes back.
             if (QuoteAPI == null) {
-                new Thread(new ThreadStart(this.cc)).Start();
+                new Thread(new ThreadStart(this.ConnectQuoteAPI)).Start();
             }
             
             this.intUpDown_qty.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<object>(this.intUpDown_qty_ValueChanged);

@@ -72,7 +72,7 @@ namespace Order
             // thread.
             if (QuoteAPI == null)
             {
-                new Thread(ce).Start();
+                new Thread(ConnectQuoteAPI).Start();
             }
 
             // The combined-position radio button shows unless this setting is explicitly something

@@ -285,7 +285,7 @@ namespace Order
                     // layout, and the Loaded handler is not blocked.
                     Thread t = new Thread(delegate () 
                     { 
-                        this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(cl)); 
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new ThreadStart(ConnectTradeAPI)); 
                     
 
                     });

@@ -220,7 +220,7 @@ namespace Order
             // QuoteAPI is still null.
             if (QuoteAPI == null)
 			{
-				Thread thread_runQuoteDataServer = new Thread(this.ds);
+				Thread thread_runQuoteDataServer = new Thread(this.ConnectQuoteAPI);
 				thread_runQuoteDataServer.Start();
 			}
             floatingFilter.Placement = PlacementMode.Center;

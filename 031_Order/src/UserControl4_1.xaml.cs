@@ -166,7 +166,7 @@ namespace Order
             // per process.
             if (QuoteAPI == null)
             {
-                Thread thread1 = new Thread(dy);
+                Thread thread1 = new Thread(ConnectQuoteAPI);
                 thread1.Start();
             }    
            

@@ -177,7 +177,7 @@ namespace Order
 
                 if (QuoteAPI == null)
                 {
-                    Thread connectThread = new Thread(ec);
+                    Thread connectThread = new Thread(ConnectQuoteAPI);
                     connectThread.Start();
                 }
             }
