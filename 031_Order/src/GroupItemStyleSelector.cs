@@ -12,7 +12,7 @@ namespace Order
         {
             Style groupStyle;
             CollectionViewGroup group = item as CollectionViewGroup;
-            DependencyObject t = abc.GetParentObject(container);
+            DependencyObject t = DependencyObjectExtensions.GetParentObject(container);
             ExerciseStatus stackH = new ExerciseStatus();
 
             // Groups that are not bottom level get the first-level header style; only the

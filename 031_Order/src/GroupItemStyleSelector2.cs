@@ -19,7 +19,7 @@ namespace Order
 
             CollectionViewGroup group = item as CollectionViewGroup;
 
-            DependencyObject parent = abc.GetParentObject(container);
+            DependencyObject parent = DependencyObjectExtensions.GetParentObject(container);
             // Makes sure an instance exists, because the header styles are looked up from its
             // resources.
             if (UserControl4.self == null)

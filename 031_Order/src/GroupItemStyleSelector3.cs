@@ -15,7 +15,7 @@ namespace Order
         {
             Style style2=null;
             CollectionViewGroup group = item as CollectionViewGroup;
-            DependencyObject parent = abc.GetParentObject(container);
+            DependencyObject parent = DependencyObjectExtensions.GetParentObject(container);
             
 
             // The styles live in this shared view's resources, so it is created once on first use

@@ -3,7 +3,7 @@ using System.Windows.Media;
 
 namespace Order
 {
-    public static class abc
+    public static class DependencyObjectExtensions
     {
         /// <summary>
         /// Returns the next parent up the tree. It tries the logical parent first and falls back to
