@@ -1391,8 +1391,7 @@ namespace Order
         {
             get
             {
-                decimal sortNetPL = this.NetPL;
-                return sortNetPL;
+                return this.NetPL;
             }
             set
             {
@@ -1645,8 +1644,7 @@ namespace Order
         {
             get
             {
-                decimal positionCost = this.PositionCost;
-                return positionCost;
+                return this.PositionCost;
             }
             set
             {
@@ -2078,8 +2076,7 @@ namespace Order
         {
             get
             {
-                decimal marketValue = this.MarketValue;
-                return marketValue;
+                return this.MarketValue;
             }
             set
             {
@@ -2286,8 +2283,7 @@ namespace Order
         {
             get
             {
-                decimal realValue = _RealValue;
-                return realValue;
+                return _RealValue;
             }
             set
             {
@@ -2324,8 +2320,7 @@ namespace Order
         {
             get
             {
-                decimal usedMargin = this.UsedMargin;
-                return usedMargin;
+                return this.UsedMargin;
             }
             set
             {
@@ -2363,8 +2358,7 @@ namespace Order
         {
             get
             {
-                decimal frozenMargin = this.FrozenMargin;
-                return frozenMargin;
+                return this.FrozenMargin;
             }
             set
             {
@@ -2410,8 +2404,7 @@ namespace Order
         {
             get
             {
-                decimal commission = this.Commission;
-                return commission;
+                return this.Commission;
             }
             set
             {
@@ -5898,8 +5891,7 @@ namespace Order
         {
             get
             {
-                string str = Func.GetResource("PositionAssembleSettingWindow.k01." + OptCombCode, OptCombCode).ToString();
-                return str;
+                return Func.GetResource("PositionAssembleSettingWindow.k01." + OptCombCode, OptCombCode).ToString();
             }
             set
             {
