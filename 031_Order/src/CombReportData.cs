@@ -221,8 +221,7 @@ namespace Order
 		{
 			get
 			{
-				string sOptCombCode = I4Framework.Func.GetResource("PositionAssembleSettingWindow.k01." + this.OptCombCode, this.OptCombCode).ToString();
-				return sOptCombCode;
+				return I4Framework.Func.GetResource("PositionAssembleSettingWindow.k01." + this.OptCombCode, this.OptCombCode).ToString();
 			}
 			set { }
 		}
