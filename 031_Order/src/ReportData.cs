@@ -1014,8 +1014,7 @@ namespace Order
         {
             get
             {
-                string p = TCoreAPI.Util.GetTimeInForceText(this.TimeInForce);
-                return p;
+                return TCoreAPI.Util.GetTimeInForceText(this.TimeInForce);
             }
             set
             {
