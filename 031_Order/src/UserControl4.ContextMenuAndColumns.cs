@@ -408,8 +408,7 @@ namespace Order
         private int FindRowIndex(DataGridRow row)
         {
             DataGrid dataGrid = ItemsControl.ItemsControlFromItemContainer(row) as DataGrid;
-            int index = dataGrid.ItemContainerGenerator.IndexFromContainer(row);
-            return index;
+            return dataGrid.ItemContainerGenerator.IndexFromContainer(row);
         }
 
         /// <summary>
