@@ -116,7 +116,7 @@ namespace Order
                 item1.Click += subitem_Click;
 
                 System.Windows.Controls.Image image = new System.Windows.Controls.Image();
-                image.Source = (System.Windows.Media.ImageSource)Func.GetImageFromFile(this,
+                image.Source = Func.GetImageFromFile(this,
                     Prop.AppDictionariesAPath + "Images/tool.png", System.Drawing.Imaging.ImageFormat.Png, true);
                 image.Height = 16;
                 image.Width = 16;
