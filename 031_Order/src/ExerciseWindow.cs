@@ -369,7 +369,7 @@ namespace Order
                 combobox_position2.Items.Clear();
                 if (selectedcomb != null)
                 {
-                    PositionData sel = data as PositionData;
+                    PositionData sel = data;
 
                     string underlying1 = Common.GetUnderlying(sel.Symbol);
                     // A point value or strike that fails to parse becomes 0. Two legs that both
