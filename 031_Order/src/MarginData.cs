@@ -345,7 +345,7 @@ namespace Order
                         // most two decimals. Example: margin 2500 and dynamic 10000 give 0.25,
                         // which shows as "25.00%". A zero dynamic leaves risk at 0, so the view
                         // shows "0.00%".
-                        risk = Math.Round((decimal)(currMargin / dynamic), 4) * 100;
+                        risk = Math.Round(currMargin / dynamic, 4) * 100;
                     }
                 }
                 else
@@ -356,7 +356,7 @@ namespace Order
                         // Any other mode inverts the ratio to dynamic / currMargin. Example:
                         // dynamic 10000 and margin 2500 give 4, which shows as "400.00%". A zero
                         // margin leaves risk at 0 and shows "0.00%".
-                        risk = Math.Round((decimal)(dynamic / currMargin), 4) * 100;
+                        risk = Math.Round(dynamic / currMargin, 4) * 100;
                     }
                 }
 
