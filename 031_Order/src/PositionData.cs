@@ -4555,7 +4555,7 @@ namespace Order
         {
             get
             {
-                _AvailableAmount = Math.Abs((int)this.Qty) - Math.Abs((int)this._FrozenAmount);
+                _AvailableAmount = Math.Abs(this.Qty) - Math.Abs(this._FrozenAmount);
 
                 if (this.SumLongQty < this.SumShortQty)
                 {
