@@ -172,7 +172,7 @@ namespace Order
                     // shows "123", and an account with no dash is shown as is.
                     if (ToggleButtons.dict_brokerAcc_showName.ContainsKey(broker_acc))
                     {
-                        showString = (string)ToggleButtons.dict_brokerAcc_showName[broker_acc];
+                        showString = ToggleButtons.dict_brokerAcc_showName[broker_acc];
                     }
                     else if (Common.accountMap[broker_acc].Account.StartsWith("1998_") || Common.accountMap[broker_acc].Account.StartsWith("1999_"))
                     {
