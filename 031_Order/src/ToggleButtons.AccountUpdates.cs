@@ -2340,7 +2340,7 @@ namespace Order
                             }
                             // This compares the whole quotient with 1, not a single digit. A value
                             // of 2000 or more therefore never ends the report load here.
-                            if ((int)(itemCount / 1000) == 1)
+                            if (itemCount / 1000 == 1)
                             {
                                 if (list_showLoading_report.Contains(AccMask))
                                 {
