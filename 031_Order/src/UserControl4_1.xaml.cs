@@ -441,7 +441,7 @@ namespace Order
                             // ignoring the quoted delta.
                             if (data.Symbol.StartsWith("TC.F."))
                             {
-                                d = String.Format("{0:F" + Common.frac_Delta + "}", ((int)1));
+                                d = String.Format("{0:F" + Common.frac_Delta + "}", 1);
                                 qdata.DeltaLong = 10000000000;
                             }
                             else
@@ -1212,7 +1212,7 @@ namespace Order
                 }
 
                 // Reached only when no rule above kept the row.
-                Common.positionDatas2.Remove((PositionData)olditem);
+                Common.positionDatas2.Remove(olditem);
             }
         }
 
@@ -1368,7 +1368,7 @@ namespace Order
                     {
                         if (item.BrokerID + "-" + item.Account == broker_acc)
                         {
-                            CalculatePL(item as PositionData);
+                            CalculatePL(item);
                         }
                     }
 
@@ -2334,7 +2334,7 @@ namespace Order
 
                         foreach (var obj in Common.list_all_position2.ToList())
                         {
-                            var data = (PositionData)obj;
+                            var data = obj;
                             if (data.IsShow)
                             {
                                 if (!list_filter_symbol.Contains(data.Symbol) && Common.dict_groupID_showAcc.ContainsKey(ToggleButtons.groupID) && Common.dict_groupID_showAcc[ToggleButtons.groupID].Contains(data.BrokerID + "-" + data.Account) && !list_filter_symbol_temp.Contains(data.Symbol))//Symbol
@@ -2436,7 +2436,7 @@ namespace Order
 
                         foreach (var obj in Common.list_all_position2.ToList())
                         {
-                            var data = (PositionData)obj;
+                            var data = obj;
                             var key = data.BrokerID + "-" + data.Account;
                             if (data.IsShow)
                             {
@@ -2527,7 +2527,7 @@ namespace Order
 
                         foreach (var obj in Common.list_all_position2.ToList())
                         {
-                            var data = (PositionData)obj;
+                            var data = obj;
                             string key = data.CurrencyToClient;
                             if (data.IsShow)
                             {
