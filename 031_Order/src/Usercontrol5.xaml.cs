@@ -97,11 +97,11 @@ namespace Order
                 MenuItem submenu;
 
                 submenu = new MenuItem();
-                submenu.Header = ((object)Func.GetResource("ColumnSettingWindow.k0100", "Column Setting")).ToString();
+                submenu.Header = Func.GetResource("ColumnSettingWindow.k0100", "Column Setting").ToString();
                 submenu.Tag = 2;
                 submenu.FontSize = 14;
                 submenu.Click += new RoutedEventHandler(subitem_Click);
-                MOreIconIMG = (ImageSource)Func.GetImageFromFile(this, (I4Framework.Prop.AppDictionariesAPath + "Images/tool.png"), System.Drawing.Imaging.ImageFormat.Png, true);
+                MOreIconIMG = Func.GetImageFromFile(this, (I4Framework.Prop.AppDictionariesAPath + "Images/tool.png"), System.Drawing.Imaging.ImageFormat.Png, true);
                 MOreIcon_IMG = new System.Windows.Controls.Image();
                 MOreIcon_IMG.Source = MOreIconIMG;
                 MOreIcon_IMG.Height = 18;
@@ -407,7 +407,7 @@ namespace Order
                         {
                             try
                             {
-                                PositionData data = Common.positionDatas2[index] as PositionData;
+                                PositionData data = Common.positionDatas2[index];
                                 if (data.Symbol == Symbol)
                                 {
                                     data.TradingPrice = TCoreAPI.Util.ConvertToDisplay(data.Symbol, TradingPrice);
