@@ -1090,7 +1090,7 @@ namespace Order
                 // The percentage uses the absolute open cost, so the sign follows the P&L alone.
                 // For example, 50 on a cost of -1000 gives "5.00%". A zero or missing cost shows
                 // "-".
-                decimal dc = this.OpenCost == long.MinValue ? (decimal)0 : this.OpenCost;
+                decimal dc = this.OpenCost == long.MinValue ? 0 : this.OpenCost;
                 if (dc == decimal.Zero)
                 {
                     OpenPLPercent = "-";
@@ -1216,13 +1216,13 @@ namespace Order
 
                 // A missing day P&L or commission counts as 0 here, so NetPL is always a real
                 // number after this step. For example, DayPL 300 and Commission 20 give NetPL 280.
-                decimal dCommission = this.Commission == long.MinValue ? (decimal)0 : this.Commission;
-                decimal dDayPL = _DayPL == long.MinValue ? (decimal)0 : _DayPL;
+                decimal dCommission = this.Commission == long.MinValue ? 0 : this.Commission;
+                decimal dDayPL = _DayPL == long.MinValue ? 0 : _DayPL;
                 this.NetPL = dDayPL - dCommission;
 
                 // The day percentage is measured against the absolute position cost. For example,
                 // 300 on a cost of 6000 gives "5.00%". A zero or missing cost shows "-".
-                decimal dc = this.PositionCost == long.MinValue ? (decimal)0 : this.PositionCost;
+                decimal dc = this.PositionCost == long.MinValue ? 0 : this.PositionCost;
                 if (dc == decimal.Zero)
                 {
                     DayPLPercent = "-";
@@ -1344,7 +1344,7 @@ namespace Order
                 Notify("Sort_NetPL");
 
                 // A missing value is treated as zero for the colour, so it shows neutral.
-                decimal dc = this._NetPL == long.MinValue ? (decimal)0 : this._NetPL;
+                decimal dc = this._NetPL == long.MinValue ? 0 : this._NetPL;
                 if (dc > decimal.Zero)
                 {
                     ColorNetPL = 1;
@@ -1364,7 +1364,7 @@ namespace Order
                 }
                 else
                 {
-                    decimal dpc = this.PositionCost == long.MinValue ? (decimal)0 : this.PositionCost;
+                    decimal dpc = this.PositionCost == long.MinValue ? 0 : this.PositionCost;
                     if (dpc == decimal.Zero)
                     {
                         NetPLPercent = "0%";
@@ -1568,7 +1568,7 @@ namespace Order
                 Notify("PositionCostString");
                 Notify("Sort_PositionCost");
 
-                decimal dc = this.PositionCost == long.MinValue ? (decimal)0 : this.PositionCost;
+                decimal dc = this.PositionCost == long.MinValue ? 0 : this.PositionCost;
                 if (dc == decimal.Zero)
                 {
                     DayPLPercent = "-";
@@ -1586,7 +1586,7 @@ namespace Order
                 }
 
                 // A missing NetPL counts as 0 here, so a valid cost then shows "0.00%".
-                decimal dcNetPL = this.NetPL == long.MinValue ? (decimal)0 : this.NetPL;
+                decimal dcNetPL = this.NetPL == long.MinValue ? 0 : this.NetPL;
                 if (dc == decimal.Zero)
                 {
                     NetPLPercent = "-";
@@ -2386,8 +2386,8 @@ namespace Order
                 Notify("Sort_Commission");
 
 
-                decimal dCommission = this.Commission == long.MinValue ? (decimal)0 : this.Commission;
-                decimal dDayPL = _DayPL == long.MinValue ? (decimal)0 : _DayPL;
+                decimal dCommission = this.Commission == long.MinValue ? 0 : this.Commission;
+                decimal dDayPL = _DayPL == long.MinValue ? 0 : _DayPL;
                 this.NetPL = dDayPL - dCommission;
             }
         }
@@ -4775,7 +4775,7 @@ namespace Order
                 _OpenCost = value;
 
 
-                decimal dc = this.OpenCost == long.MinValue ? (decimal)0 : this.OpenCost;
+                decimal dc = this.OpenCost == long.MinValue ? 0 : this.OpenCost;
                 if (dc == decimal.Zero)
                 {
                     OpenPLPercent = "-";
@@ -4796,7 +4796,7 @@ namespace Order
 
                 if (this.OpenPrice >= 0)
                 {
-                    decimal tmpPC = this.PositionCost == long.MinValue ? (decimal)0 : this.PositionCost;
+                    decimal tmpPC = this.PositionCost == long.MinValue ? 0 : this.PositionCost;
                     if (tmpPC > decimal.Zero)
                     {
                         this.ColorOpenCost = 1;
@@ -6462,7 +6462,7 @@ namespace Order
                             }
                         }
 
-                        decimal tmpPC = this.PositionCost == long.MinValue ? (decimal)0 : this.PositionCost;
+                        decimal tmpPC = this.PositionCost == long.MinValue ? 0 : this.PositionCost;
                         if (tmpPC > decimal.Zero)
                         {
                             this.ColorOpenCost = 1;
