@@ -66,8 +66,8 @@ namespace Order
 
             // TryParse writes 0 to the out variable when it fails, which replaces the 14 set
             // above; the <= 0 checks below restore the defaults in that case.
-            int.TryParse(((object)Func.GetAppCommonProperty("ColumnFontSize", "14")).ToString() , out fontsize);
-            int.TryParse(((object)Func.GetAppCommonProperty("ColumnRowHeight", "30")).ToString() , out rowheight);
+            int.TryParse(Func.GetAppCommonProperty("ColumnFontSize", "14").ToString() , out fontsize);
+            int.TryParse(Func.GetAppCommonProperty("ColumnRowHeight", "30").ToString() , out rowheight);
 
             if (fontsize <= 0) fontsize = 14;
             if (rowheight <= 0) rowheight = 30;
@@ -97,11 +97,11 @@ namespace Order
                 MenuItem submenu;
 
                 submenu = new MenuItem();
-                submenu.Header = ((object)Func.GetResource("ColumnSettingWindow.k0100", "Column Setting")).ToString();
+                submenu.Header = Func.GetResource("ColumnSettingWindow.k0100", "Column Setting").ToString();
                 submenu.Tag = 2;
                 submenu.FontSize = 14;
                 submenu.Click += new RoutedEventHandler(subitem_Click);
-                MOreIconIMG = (ImageSource)Func.GetImageFromFile(this, (I4Framework.Prop.AppDictionariesAPath + "Images/tool.png"), System.Drawing.Imaging.ImageFormat.Png, true);
+                MOreIconIMG = Func.GetImageFromFile(this, (I4Framework.Prop.AppDictionariesAPath + "Images/tool.png"), System.Drawing.Imaging.ImageFormat.Png, true);
                 MOreIcon_IMG = new System.Windows.Controls.Image();
                 MOreIcon_IMG.Source = MOreIconIMG;
                 MOreIcon_IMG.Height = 18;
@@ -169,7 +169,7 @@ namespace Order
                 if (isFirstLoad)
                 {
                     isFirstLoad = false;
-                    string symbol = ((object)Func.GetAppCommonProperty("TargetSymbolList", "")).ToString();
+                    string symbol = Func.GetAppCommonProperty("TargetSymbolList", "").ToString();
                     // Whatever symbol string the setting holds is passed in, but SetFilter does
                     // not use its argument.
                     SetFilter(symbol);
@@ -177,7 +177,7 @@ namespace Order
 
                 if (QuoteAPI == null)
                 {
-                    Thread connectThread = new Thread(ec);
+                    Thread connectThread = new Thread(ConnectQuoteAPI);
                     connectThread.Start();
                 }
             }
@@ -407,7 +407,7 @@ namespace Order
                         {
                             try
                             {
-                                PositionData data = Common.positionDatas2[index] as PositionData;
+                                PositionData data = Common.positionDatas2[index];
                                 if (data.Symbol == Symbol)
                                 {
                                     data.TradingPrice = TCoreAPI.Util.ConvertToDisplay(data.Symbol, TradingPrice);
