@@ -128,7 +128,7 @@ namespace PositionTracker
                 }
                 // Becomes true once the first text column is written, so every later text column
                 // is preceded by a comma in both the header and the rows.
-                bool f = false;
+                bool columnWritten = false;
                 // The outer loop walks display positions 0..Count-1, and the inner loop finds the
                 // one column at that position. The break after a match ends the search for that
                 // position. Example: columns declared A, B, C with display indexes 2, 0, 1 are
@@ -150,7 +150,7 @@ namespace PositionTracker
                             for (int j = 0; j < dataGrid.Items.Count; j++)
                             {
                                 string sss = csvlist[j];
-                                if (f)
+                                if (columnWritten)
                                     sss = sss + ",";
 
                                 object clrow = dataGrid.Items[j];
@@ -175,10 +175,10 @@ namespace PositionTracker
 
                                 csvlist[j] = sss;
                             }
-                            if (f)
+                            if (columnWritten)
                                 strCsv = strCsv + ",";//第0列不用逗號隔開
                             else
-                                f = true;
+                                columnWritten = true;
                             strCsv = strCsv + tc.Header;
                             break;
                         }
@@ -270,26 +270,26 @@ namespace PositionTracker
                 list.AsParallel().ForAll(
                     pd =>
                     {
-                        bool f = false;
+                        bool matched = false;
                         foreach (string s in symbol)
                         {
                             if (isall)
                             {
                                 if (pd.Symbol.StartsWith("TC.O."))
                                 {
-                                    f = true;
+                                    matched = true;
                                     break;
                                 }
                                 if (pd.Symbol.StartsWith("TC.F."))
                                 {
-                                    f = true;
+                                    matched = true;
                                     break;
                                 }
                                 else if (!pd.Symbol.StartsWith(s))
                                     continue;
                                 else
                                 {
-                                    f = true;
+                                    matched = true;
                                     break;
                                 }
                             }
@@ -299,7 +299,7 @@ namespace PositionTracker
                                 // "TC.F.XY".
                                 if (pd.Symbol.StartsWith(s))
                                 {
-                                    f = true;
+                                    matched = true;
                                     break;
                                 }
                             }
@@ -307,7 +307,7 @@ namespace PositionTracker
 
                         lock (result)
                         {
-                            if (f)
+                            if (matched)
                             {
                                 result.Add(pd);
                             }
