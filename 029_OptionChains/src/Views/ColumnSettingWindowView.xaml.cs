@@ -175,7 +175,7 @@ namespace OptionChains.Views
 
             I4Framework.Func.SendMessage(this,
             I4Framework.Define.MessageType.KeepDataToDict,
-            (object)colDatas,
+            colDatas,
             "OptionChains_ChangeColumnShowHide" + parent.GetHashCode());
         }
 
@@ -341,7 +341,7 @@ namespace OptionChains.Views
         {
             I4Framework.Func.SendMessage(this,
             I4Framework.Define.MessageType.KeepDataToDict,
-            (object)colDatas,
+            colDatas,
             "OptionChains_ChangeColumnShowHide" + parent.GetHashCode());
         }
 
@@ -454,7 +454,7 @@ namespace OptionChains.Views
                 // 恢复默认列顺序 and 恢复默认列显示设置
                 I4Framework.Func.SendMessage(this,
                     I4Framework.Define.MessageType.KeepDataToDict,
-                    (object)null,
+                    null,
                     "OptionChains_ResetToDefault" + parent.GetHashCode());
 
                 Close();
