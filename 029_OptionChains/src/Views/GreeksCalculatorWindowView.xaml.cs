@@ -421,7 +421,7 @@ namespace OptionChains.Views
                 TimeSpan span = dtEndDate - DateTime.Today;
                 if (iLeftDate > span.Days)
                 {
-                    iLeftDate = (int)span.Days;
+                    iLeftDate = span.Days;
                 }
                 // The view model is written rather than the TextBox. The TwoWay binding then
                 // refreshes the text.
