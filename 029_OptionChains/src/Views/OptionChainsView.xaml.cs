@@ -253,7 +253,7 @@ namespace OptionChains.Views
 
             if (m_classTypeInfo != null)
             {
-                commonLogs.Debug(this, "[SetMonth] " + ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code + " " + ((ClassificationsGroupInfo)this.m_classTypeInfo).Code);
+                commonLogs.Debug(this, "[SetMonth] " + this.m_classTypeInfo.ExchangeInfo.Code + " " + this.m_classTypeInfo.Code);
             }
             else
             {
@@ -524,8 +524,8 @@ namespace OptionChains.Views
                 {
                     // Message format is "exchange,class,count". OnFrameworkMessageEx splits on ','
                     // and reads exactly these three parts.
-                    string msg = ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
-                         + "," + ((ClassificationsGroupInfo)this.m_classTypeInfo).Code + "," + m_show_strike_count;
+                    string msg = this.m_classTypeInfo.ExchangeInfo.Code
+                         + "," + this.m_classTypeInfo.Code + "," + m_show_strike_count;
                     Func.SendMessage(this, MessageType.Normal, msg, "OptionChains_ChangeShowStrike");
                 }
             }
@@ -599,7 +599,7 @@ namespace OptionChains.Views
                 if (m_classTypeInfo != null)
                 {
                     jobject["ClassTypeInfo"] = this.m_classTypeInfo.Code;
-                    jobject["ExchangeInfo"] = ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code;
+                    jobject["ExchangeInfo"] = this.m_classTypeInfo.ExchangeInfo.Code;
                 }
                 else
                 {
@@ -738,11 +738,11 @@ namespace OptionChains.Views
 
                             list_month = this.m_classTypeInfo.MonthList.ToList<string>();
                             commonLogs.Debug(this, "1 classTypeInfo.MonthList=" + string.Join(",", this.m_classTypeInfo.MonthList)
-                                + " Exchange=" + ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
-                                + " Code=" + ((ClassificationsGroupInfo)classTypeInfo).Code);
+                                + " Exchange=" + this.m_classTypeInfo.ExchangeInfo.Code
+                                + " Code=" + classTypeInfo.Code);
                             SetShowStrikeCountByClassType();
-                            commonLogs.Debug(this, "[SetSettingString] " + ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
-                                + " " + ((ClassificationsGroupInfo)this.m_classTypeInfo).Code);
+                            commonLogs.Debug(this, "[SetSettingString] " + this.m_classTypeInfo.ExchangeInfo.Code
+                                + " " + this.m_classTypeInfo.Code);
                         }
                         else
                         {
@@ -901,8 +901,8 @@ namespace OptionChains.Views
                                                 {
                                                     this.m_classTypeInfo = classTypeInfo;
                                                     commonLogs.Debug(this, "2 classTypeInfo.MonthList=" + string.Join(",", this.m_classTypeInfo.MonthList)
-                                                        + " Exchange=" + ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
-                                                        + " Code=" + ((ClassificationsGroupInfo)classTypeInfo).Code);
+                                                        + " Exchange=" + this.m_classTypeInfo.ExchangeInfo.Code
+                                                        + " Code=" + classTypeInfo.Code);
                                                     SetShowStrikeCountByClassType();
                                                     foreach (string month in this.m_classTypeInfo.MonthList)
                                                     {
@@ -968,8 +968,8 @@ namespace OptionChains.Views
                                             {
                                                 this.m_classTypeInfo = classTypeInfo;
                                                 commonLogs.Debug(this, "3 classTypeInfo.MonthList=" + string.Join(",", this.m_classTypeInfo.MonthList)
-                                                    + " Exchange=" + ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
-                                                    + " Code=" + ((ClassificationsGroupInfo)classTypeInfo).Code);
+                                                    + " Exchange=" + this.m_classTypeInfo.ExchangeInfo.Code
+                                                    + " Code=" + classTypeInfo.Code);
                                                 SetShowStrikeCountByClassType();
                                                 list_month.Clear();
                                                 ShowMonth.Clear();
@@ -1042,7 +1042,7 @@ namespace OptionChains.Views
                 string path = Prop.AppRootPath + @"UserSetting.ini";
                 if (File.Exists(path))
                 {
-                    string ShowStrikeCount = TCoreAPI.Util.ReadString("OptionChains", "ShowStrikeCount_" + ((ClassificationsGroupInfo)m_classTypeInfo.ExchangeInfo).Code + "_" + ((ClassificationsGroupInfo)m_classTypeInfo).Code, "", path);
+                    string ShowStrikeCount = TCoreAPI.Util.ReadString("OptionChains", "ShowStrikeCount_" + m_classTypeInfo.ExchangeInfo.Code + "_" + m_classTypeInfo.Code, "", path);
                     if (!string.IsNullOrEmpty(ShowStrikeCount))
                     {
                         this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
@@ -1093,7 +1093,7 @@ namespace OptionChains.Views
                         if (comboBoxItem.Tag != null)
                         {
                             string path = Prop.AppRootPath + @"UserSetting.ini";
-                            TCoreAPI.Util.WriteString("OptionChains", "ShowStrikeCount_" + ((ClassificationsGroupInfo)m_classTypeInfo.ExchangeInfo).Code + "_" + ((ClassificationsGroupInfo)m_classTypeInfo).Code, comboBoxItem.Tag.ToString(), path);
+                            TCoreAPI.Util.WriteString("OptionChains", "ShowStrikeCount_" + m_classTypeInfo.ExchangeInfo.Code + "_" + m_classTypeInfo.Code, comboBoxItem.Tag.ToString(), path);
                         }
                     }
                 })).Wait();
@@ -1119,8 +1119,8 @@ namespace OptionChains.Views
                     {
                         this.m_classTypeInfo = classTypeInfo;
                         commonLogs.Debug(this, "4 classTypeInfo.MonthList=" + string.Join(",", this.m_classTypeInfo.MonthList)
-                            + " Exchange=" + ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
-                            + " Code=" + ((ClassificationsGroupInfo)classTypeInfo).Code);
+                            + " Exchange=" + this.m_classTypeInfo.ExchangeInfo.Code
+                            + " Code=" + classTypeInfo.Code);
 
                         SetShowStrikeCountByClassType();
                         foreach (string month in classTypeInfo.MonthList)
@@ -1271,8 +1271,8 @@ namespace OptionChains.Views
                         m_classTypeInfo = classTypeInfo;
                         list_month = this.m_classTypeInfo.MonthList.ToList<string>();
                         commonLogs.Debug(this, "[OnSymbolClassificationsUpdate] 1 classTypeInfo.MonthList=" + string.Join(",", this.m_classTypeInfo.MonthList)
-                            + " Exchange=" + ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
-                            + " Code=" + ((ClassificationsGroupInfo)classTypeInfo).Code);
+                            + " Exchange=" + this.m_classTypeInfo.ExchangeInfo.Code
+                            + " Code=" + classTypeInfo.Code);
                         SetShowStrikeCountByClassType();
 
                         need_refresh = true;
@@ -1292,8 +1292,8 @@ namespace OptionChains.Views
 
                     List<string> list_month_new = this.m_classTypeInfo.MonthList.ToList<string>();
                     commonLogs.Debug(this, "[OnSymbolClassificationsUpdate] 2 classTypeInfo.MonthList=" + string.Join(",", this.m_classTypeInfo.MonthList)
-                        + " Exchange=" + ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
-                        + " Code=" + ((ClassificationsGroupInfo)this.m_classTypeInfo).Code);
+                        + " Exchange=" + this.m_classTypeInfo.ExchangeInfo.Code
+                        + " Code=" + this.m_classTypeInfo.Code);
 
                     SetShowStrikeCountByClassType();
                     // Months are compared as sorted joined strings. An empty old or new list never
@@ -1863,8 +1863,8 @@ namespace OptionChains.Views
                         comboBox_strike.SelectionChanged -= comboBox_strike_SelectionChanged;
                         string[] splited = MsgData.ToString().Split(',');
                         // Only messages for the same exchange and class apply here.
-                        if (splited[0] == ((ClassificationsGroupInfo)this.m_classTypeInfo.ExchangeInfo).Code
-                            && splited[1] == ((ClassificationsGroupInfo)this.m_classTypeInfo).Code)
+                        if (splited[0] == this.m_classTypeInfo.ExchangeInfo.Code
+                            && splited[1] == this.m_classTypeInfo.Code)
                         {
                             int tag_num = -1;
                             if (!Int32.TryParse(splited[2], out tag_num))
