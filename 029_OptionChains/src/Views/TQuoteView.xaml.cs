@@ -2222,7 +2222,7 @@ namespace OptionChains.Views
                 string month = border.Tag.ToString();
                 foreach (var item in viewModel.priceDatas)
                 {
-                    PriceData pri = (PriceData)item;
+                    PriceData pri = item;
                     if (pri.IsTitle && pri.Month == month)
                     {
                         pri.TitleColor = OptionChainsView.Title_Row;
@@ -2232,7 +2232,7 @@ namespace OptionChains.Views
 
                 foreach (var item in viewModel.optionDatasCall)
                 {
-                    OptionData od = (OptionData)item;
+                    OptionData od = item;
                     if (od.IsTitle && od.Month == month)
                     {
                         od.TitleColor = OptionChainsView.Title_Row;
@@ -2242,7 +2242,7 @@ namespace OptionChains.Views
 
                 foreach (var item in viewModel.optionDatasPut)
                 {
-                    OptionData od = (OptionData)item;
+                    OptionData od = item;
                     if (od.IsTitle && od.Month == month)
                     {
                         od.TitleColor = OptionChainsView.Title_Row;
@@ -2260,7 +2260,7 @@ namespace OptionChains.Views
                 string month = border.Tag.ToString();
                 foreach (var item in viewModel.priceDatas)
                 {
-                    PriceData pri = (PriceData)item;
+                    PriceData pri = item;
                     if (pri.IsTitle && pri.Month == month)
                     {
                         pri.TitleColor = Brushes.Transparent;
@@ -2270,7 +2270,7 @@ namespace OptionChains.Views
 
                 foreach (var item in viewModel.optionDatasCall)
                 {
-                    OptionData od = (OptionData)item;
+                    OptionData od = item;
                     if (od.IsTitle && od.Month == month)
                     {
                         od.TitleColor = Brushes.Transparent;
@@ -2280,7 +2280,7 @@ namespace OptionChains.Views
 
                 foreach (var item in viewModel.optionDatasPut)
                 {
-                    OptionData od = (OptionData)item;
+                    OptionData od = item;
                     if (od.IsTitle && od.Month == month)
                     {
                         od.TitleColor = Brushes.Transparent;
