@@ -700,7 +700,7 @@ namespace PositionTracker.Views
 							}
 							else if (data.Operation == OperationCal.Subtraction)
 							{
-								cell.Style = data.Oristyle as System.Windows.Style;
+								cell.Style = data.Oristyle;
 								Common.CalList.Remove(data);
 							}
 						}
