@@ -718,8 +718,7 @@ namespace PositionAnalyzer.ViewModels
 
         private decimal GetPositionGreeks(int qty, decimal greeks, decimal factor)
         {
-            var value = greeks * qty * factor;
-            return value;
+            return greeks * qty * factor;
         }
 
         /// <summary>
