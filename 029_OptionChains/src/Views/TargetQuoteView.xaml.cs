@@ -343,11 +343,11 @@ namespace OptionChains.Views
                 }
 
                 m_list_month = list.ToList();
-                string text2 = "Total";
+                string totalLabel = "Total";
                 // This appends to the caller's list. m_list_month is copied first so the
                 // comparison above always works on expiries without "Total". The caller's list
                 // grows by one on every call.
-                list.Add(text2);
+                list.Add(totalLabel);
 
                 foreach (string item in list)
                 {
@@ -367,7 +367,7 @@ namespace OptionChains.Views
                     int index = list.IndexOf(item);
 
                     //到期日
-                    if (item != text2)
+                    if (item != totalLabel)
                     {
                         Border border = new Border();
 
@@ -378,7 +378,7 @@ namespace OptionChains.Views
                         // This drops the first two characters. For example, "202406" shows as
                         // "2406". An item shorter than two characters throws here; the catch below
                         // logs it and the rest of the build is abandoned.
-                        textBlock.Text = item == text2 ? item : item.Substring(2);
+                        textBlock.Text = item == totalLabel ? item : item.Substring(2);
                         textBlock.Tag = item;
                    
 
@@ -492,7 +492,7 @@ namespace OptionChains.Views
 
                         TextBlock textBlock = new TextBlock();
                         textBlock.Foreground = Brushes.White;
-                        textBlock.Text = item == text2 ? item : item.Substring(2);
+                        textBlock.Text = item == totalLabel ? item : item.Substring(2);
                         textBlock.Tag = item;
 
 
@@ -574,7 +574,7 @@ namespace OptionChains.Views
 
                         TextBlock textBlock = new TextBlock();
                         textBlock.Foreground = Brushes.White;
-                        textBlock.Text = item == text2 ? item : item.Substring(2);
+                        textBlock.Text = item == totalLabel ? item : item.Substring(2);
                         textBlock.Tag = item;
 
 
