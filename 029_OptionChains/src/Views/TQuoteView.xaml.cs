@@ -282,68 +282,68 @@ namespace OptionChains.Views
 
                     if (!disableWidgetList.Contains("OrderTicket"))
                     {
-                        MenuItem item1 = new MenuItem();
+                        MenuItem widgetItem = new MenuItem();
                         // The title falls back to the lookup key when the parent has no display
                         // name for the widget.
                         if (parent.dict_widget_name.ContainsKey("OrderTicket"))
                         {
-                            item1.Header = parent.dict_widget_name["OrderTicket"];
+                            widgetItem.Header = parent.dict_widget_name["OrderTicket"];
                         }
                         else
                         {
-                            item1.Header = "OrderTicket";
+                            widgetItem.Header = "OrderTicket";
                         }
 
-                        item1.Tag = "OrderTicket";
-                        item1.FontSize = 13;
-                        item1.Click += item_Click;
-                        contM.Items.Add(item1);
+                        widgetItem.Tag = "OrderTicket";
+                        widgetItem.FontSize = 13;
+                        widgetItem.Click += item_Click;
+                        contM.Items.Add(widgetItem);
                     }
 
                     if (!disableWidgetList.Contains("FlashOrderBox"))
                     {
-                        MenuItem item1 = new MenuItem();
+                        MenuItem widgetItem = new MenuItem();
                         if (parent.dict_widget_name.ContainsKey("FlashOrderBoxView"))
                         {
-                            item1.Header = parent.dict_widget_name["FlashOrderBoxView"];
+                            widgetItem.Header = parent.dict_widget_name["FlashOrderBoxView"];
                         }
                         else
                         {
-                            item1.Header = "FlashOrderBoxView";
+                            widgetItem.Header = "FlashOrderBoxView";
                         }
 
-                        item1.Tag = "FlashOrderBox";
-                        item1.FontSize = 13;
-                        item1.Click += item_Click;
-                        contM.Items.Add(item1);
+                        widgetItem.Tag = "FlashOrderBox";
+                        widgetItem.FontSize = 13;
+                        widgetItem.Click += item_Click;
+                        contM.Items.Add(widgetItem);
                     }
 
                     if (!disableWidgetList.Contains("TrendChart"))
                     {
-                        MenuItem item1 = new MenuItem();
+                        MenuItem widgetItem = new MenuItem();
                         if (parent.dict_widget_name.ContainsKey("TrendChartView"))
                         {
-                            item1.Header = parent.dict_widget_name["TrendChartView"];
+                            widgetItem.Header = parent.dict_widget_name["TrendChartView"];
                         }
                         else
                         {
-                            item1.Header = "TrendChartView";
+                            widgetItem.Header = "TrendChartView";
                         }
 
-                        item1.Tag = "TrendChart";
-                        item1.FontSize = 13;
-                        item1.Click += item_Click;
-                        contM.Items.Add(item1);
+                        widgetItem.Tag = "TrendChart";
+                        widgetItem.FontSize = 13;
+                        widgetItem.Click += item_Click;
+                        contM.Items.Add(widgetItem);
                     }
 
                     if (!disableWidgetList.Contains("TimeAndSales"))
                     {
-                        MenuItem item1 = new MenuItem();
-                        item1.Header = Func.GetResource("OptionChains.TimeAndSales", "分时表").ToString();
-                        item1.Tag = "TimeAndSales";
-                        item1.FontSize = 13;
-                        item1.Click += item_Click;
-                        contM.Items.Add(item1);
+                        MenuItem widgetItem = new MenuItem();
+                        widgetItem.Header = Func.GetResource("OptionChains.TimeAndSales", "分时表").ToString();
+                        widgetItem.Tag = "TimeAndSales";
+                        widgetItem.FontSize = 13;
+                        widgetItem.Click += item_Click;
+                        contM.Items.Add(widgetItem);
                     }
 
                     Separator openS = new Separator();
