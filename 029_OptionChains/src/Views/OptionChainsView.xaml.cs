@@ -1302,9 +1302,9 @@ namespace OptionChains.Views
                     {
                         list_month.Sort();
                         list_month_new.Sort();
-                        string list1 = string.Join(",", list_month);
-                        string list2 = string.Join(",", list_month_new);
-                        if (list1 != list2)
+                        string oldMonths = string.Join(",", list_month);
+                        string newMonths = string.Join(",", list_month_new);
+                        if (oldMonths != newMonths)
                         {
                             UnSubAll(null);
                             
