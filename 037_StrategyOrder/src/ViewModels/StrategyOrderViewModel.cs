@@ -162,10 +162,10 @@ namespace StrategyOrder.ViewModels
             foreach (var item in TradeAPI.GetTradingAccount().ToList())
             {
                 bool isExist = false;
-                foreach (var item2 in Common.list_tradingAccount)
+                foreach (var listedAccount in Common.list_tradingAccount)
                 {
-                    if (item2.BrokerId == item.BrokerId
-                        && item2.AccountId == item.AccountId)
+                    if (listedAccount.BrokerId == item.BrokerId
+                        && listedAccount.AccountId == item.AccountId)
                     {
                         isExist = true;
                         break;
