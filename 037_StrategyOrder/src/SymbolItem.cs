@@ -899,11 +899,11 @@ namespace StrategyOrder
 					PositionEffectIndex = -1;
 					if (ListPositionEffect.Count > 0)
 					{
-						foreach (ComboBoxItem item2 in ListPositionEffect)
+						foreach (ComboBoxItem effectItem in ListPositionEffect)
 						{
-							if (item2.Tag.ToString() == "4")
+							if (effectItem.Tag.ToString() == "4")
 							{
-								PositionEffectIndex = ListPositionEffect.IndexOf(item2);
+								PositionEffectIndex = ListPositionEffect.IndexOf(effectItem);
 								break;
 							}
 						}
