@@ -2422,89 +2422,89 @@ namespace PositionTracker.ViewModels
                             }
                             else
                             {
-                                var obj = mapTotalGreeks[moGreek.Key];
-                                obj.D_Delta += moGreek.Value.D_Delta;
-                                obj.D_Gamma += moGreek.Value.D_Gamma;
-                                obj.D_Vega += moGreek.Value.D_Vega;
-                                obj.D_Theta += moGreek.Value.D_Theta;
-                                obj.D_Rho += moGreek.Value.D_Rho;
+                                var monthTotal = mapTotalGreeks[moGreek.Key];
+                                monthTotal.D_Delta += moGreek.Value.D_Delta;
+                                monthTotal.D_Gamma += moGreek.Value.D_Gamma;
+                                monthTotal.D_Vega += moGreek.Value.D_Vega;
+                                monthTotal.D_Theta += moGreek.Value.D_Theta;
+                                monthTotal.D_Rho += moGreek.Value.D_Rho;
 
-                                obj.D_Charm += moGreek.Value.D_Charm;
-                                obj.D_Vanna += moGreek.Value.D_Vanna;
-                                obj.D_Vomma += moGreek.Value.D_Vomma;
-                                obj.D_Speed += moGreek.Value.D_Speed;
-                                obj.D_Zomma += moGreek.Value.D_Zomma;
+                                monthTotal.D_Charm += moGreek.Value.D_Charm;
+                                monthTotal.D_Vanna += moGreek.Value.D_Vanna;
+                                monthTotal.D_Vomma += moGreek.Value.D_Vomma;
+                                monthTotal.D_Speed += moGreek.Value.D_Speed;
+                                monthTotal.D_Zomma += moGreek.Value.D_Zomma;
 
-                                obj.TotalTimeValue += moGreek.Value.TotalTimeValue;
-                                obj.D_BSFill += moGreek.Value.D_BSFill;
-                                obj.D_BuyFill += moGreek.Value.D_BuyFill;
-                                obj.D_SellFill += moGreek.Value.D_SellFill;
+                                monthTotal.TotalTimeValue += moGreek.Value.TotalTimeValue;
+                                monthTotal.D_BSFill += moGreek.Value.D_BSFill;
+                                monthTotal.D_BuyFill += moGreek.Value.D_BuyFill;
+                                monthTotal.D_SellFill += moGreek.Value.D_SellFill;
                                 // Merging accounts treats int.MinValue as "no data". Two real
                                 // values add; a real value replaces a missing one; two missing
                                 // values stay int.MinValue. This keeps the sentinel out of the
                                 // arithmetic.
-                                if (obj.D_CallOI != int.MinValue && moGreek.Value.D_CallOI != int.MinValue)
-                                    obj.D_CallOI += moGreek.Value.D_CallOI;
+                                if (monthTotal.D_CallOI != int.MinValue && moGreek.Value.D_CallOI != int.MinValue)
+                                    monthTotal.D_CallOI += moGreek.Value.D_CallOI;
                                 else if (moGreek.Value.D_CallOI != int.MinValue)
-                                    obj.D_CallOI = moGreek.Value.D_CallOI;
-                                if (obj.D_PutOI != int.MinValue && moGreek.Value.D_PutOI != int.MinValue)
-                                    obj.D_PutOI += moGreek.Value.D_PutOI;
+                                    monthTotal.D_CallOI = moGreek.Value.D_CallOI;
+                                if (monthTotal.D_PutOI != int.MinValue && moGreek.Value.D_PutOI != int.MinValue)
+                                    monthTotal.D_PutOI += moGreek.Value.D_PutOI;
                                 else if (moGreek.Value.D_PutOI != int.MinValue)
-                                    obj.D_PutOI = moGreek.Value.D_PutOI;
-                                obj.TotalPnL += moGreek.Value.TotalPnL;
+                                    monthTotal.D_PutOI = moGreek.Value.D_PutOI;
+                                monthTotal.TotalPnL += moGreek.Value.TotalPnL;
                                 // The display strings are rebuilt after each add, so the cloned
                                 // first entry's string never goes stale.
-                                obj.TotalPnLString = obj.TotalPnL.ToString("N0");
+                                monthTotal.TotalPnLString = monthTotal.TotalPnL.ToString("N0");
 
-                                obj.TotalTheoPnL += moGreek.Value.TotalTheoPnL;
-                                obj.TotalTheoPnLString = obj.TotalTheoPnL.ToString("N0");
+                                monthTotal.TotalTheoPnL += moGreek.Value.TotalTheoPnL;
+                                monthTotal.TotalTheoPnLString = monthTotal.TotalTheoPnL.ToString("N0");
 
-                                obj.D_LongOI += moGreek.Value.D_LongOI;
-                                obj.D_ShortOI += moGreek.Value.D_ShortOI;
+                                monthTotal.D_LongOI += moGreek.Value.D_LongOI;
+                                monthTotal.D_ShortOI += moGreek.Value.D_ShortOI;
 
-                                obj.D_TdOpenQty += moGreek.Value.D_TdOpenQty;
-                                obj.D_TdDelta += moGreek.Value.D_TdDelta;
-                                obj.D_TdGamma += moGreek.Value.D_TdGamma;
-                                obj.D_TdVega += moGreek.Value.D_TdVega;
-                                obj.D_TdTheta += moGreek.Value.D_TdTheta;
-                                obj.D_TdRho += moGreek.Value.D_TdRho;
+                                monthTotal.D_TdOpenQty += moGreek.Value.D_TdOpenQty;
+                                monthTotal.D_TdDelta += moGreek.Value.D_TdDelta;
+                                monthTotal.D_TdGamma += moGreek.Value.D_TdGamma;
+                                monthTotal.D_TdVega += moGreek.Value.D_TdVega;
+                                monthTotal.D_TdTheta += moGreek.Value.D_TdTheta;
+                                monthTotal.D_TdRho += moGreek.Value.D_TdRho;
 
-                                obj.D_TdCharm += moGreek.Value.D_TdCharm;
-                                obj.D_TdVanna += moGreek.Value.D_TdVanna;
-                                obj.D_TdVomma += moGreek.Value.D_TdVomma;
-                                obj.D_TdSpeed += moGreek.Value.D_TdSpeed;
-                                obj.D_TdZomma += moGreek.Value.D_TdZomma;
+                                monthTotal.D_TdCharm += moGreek.Value.D_TdCharm;
+                                monthTotal.D_TdVanna += moGreek.Value.D_TdVanna;
+                                monthTotal.D_TdVomma += moGreek.Value.D_TdVomma;
+                                monthTotal.D_TdSpeed += moGreek.Value.D_TdSpeed;
+                                monthTotal.D_TdZomma += moGreek.Value.D_TdZomma;
 
-                                obj.TdTimeValue += moGreek.Value.TdTimeValue;
-                                obj.TdBSPnL += moGreek.Value.TdBSPnL;
-                                obj.TdBSPnLString = obj.TdBSPnL.ToString("N0");
-                                obj.TdBSTheoPnL += moGreek.Value.TdBSTheoPnL;
-                                obj.TdBSTheoPnLString = obj.TdBSTheoPnL.ToString("N0");
+                                monthTotal.TdTimeValue += moGreek.Value.TdTimeValue;
+                                monthTotal.TdBSPnL += moGreek.Value.TdBSPnL;
+                                monthTotal.TdBSPnLString = monthTotal.TdBSPnL.ToString("N0");
+                                monthTotal.TdBSTheoPnL += moGreek.Value.TdBSTheoPnL;
+                                monthTotal.TdBSTheoPnLString = monthTotal.TdBSTheoPnL.ToString("N0");
 
-                                obj.D_YdOrgDelta += moGreek.Value.D_YdOrgDelta;
-                                obj.D_YdOrgGamma += moGreek.Value.D_YdOrgGamma;
-                                obj.D_YdOrgVega += moGreek.Value.D_YdOrgVega;
-                                obj.D_YdOrgTheta += moGreek.Value.D_YdOrgTheta;
-                                obj.D_YdOrgRho += moGreek.Value.D_YdOrgRho;
+                                monthTotal.D_YdOrgDelta += moGreek.Value.D_YdOrgDelta;
+                                monthTotal.D_YdOrgGamma += moGreek.Value.D_YdOrgGamma;
+                                monthTotal.D_YdOrgVega += moGreek.Value.D_YdOrgVega;
+                                monthTotal.D_YdOrgTheta += moGreek.Value.D_YdOrgTheta;
+                                monthTotal.D_YdOrgRho += moGreek.Value.D_YdOrgRho;
 
-                                obj.YdOrgTimeValue += moGreek.Value.YdOrgTimeValue;
+                                monthTotal.YdOrgTimeValue += moGreek.Value.YdOrgTimeValue;
                                 // The same missing-value merge rule as CallOI/PutOI, applied to
                                 // yesterday's call OI.
-                                if (obj.D_YdOrgCallOI != int.MinValue && moGreek.Value.D_YdOrgCallOI != int.MinValue)
-                                    obj.D_YdOrgCallOI += moGreek.Value.D_YdOrgCallOI;
+                                if (monthTotal.D_YdOrgCallOI != int.MinValue && moGreek.Value.D_YdOrgCallOI != int.MinValue)
+                                    monthTotal.D_YdOrgCallOI += moGreek.Value.D_YdOrgCallOI;
                                 else if (moGreek.Value.D_YdOrgCallOI != int.MinValue)
-                                    obj.D_YdOrgCallOI = moGreek.Value.D_YdOrgCallOI;
+                                    monthTotal.D_YdOrgCallOI = moGreek.Value.D_YdOrgCallOI;
                                 // The same missing-value merge rule, applied to yesterday's put
                                 // OI.
-                                if (obj.D_YdOrgPutOI != int.MinValue && moGreek.Value.D_YdOrgPutOI != int.MinValue)
-                                    obj.D_YdOrgPutOI += moGreek.Value.D_YdOrgPutOI;
+                                if (monthTotal.D_YdOrgPutOI != int.MinValue && moGreek.Value.D_YdOrgPutOI != int.MinValue)
+                                    monthTotal.D_YdOrgPutOI += moGreek.Value.D_YdOrgPutOI;
                                 else if (moGreek.Value.D_YdOrgPutOI != int.MinValue)
-                                    obj.D_YdOrgPutOI = moGreek.Value.D_YdOrgPutOI;
-                                obj.YdOrgPnL += moGreek.Value.YdOrgPnL;
-                                obj.YdOrgPnLString = obj.YdOrgPnL.ToString("N0");
+                                    monthTotal.D_YdOrgPutOI = moGreek.Value.D_YdOrgPutOI;
+                                monthTotal.YdOrgPnL += moGreek.Value.YdOrgPnL;
+                                monthTotal.YdOrgPnLString = monthTotal.YdOrgPnL.ToString("N0");
 
-                                obj.YdOrgTheoPnL += moGreek.Value.YdOrgTheoPnL;
-                                obj.YdOrgTheoPnLString = obj.YdOrgTheoPnL.ToString("N0");
+                                monthTotal.YdOrgTheoPnL += moGreek.Value.YdOrgTheoPnL;
+                                monthTotal.YdOrgTheoPnLString = monthTotal.YdOrgTheoPnL.ToString("N0");
                             }
                         }
                     }
