@@ -175,37 +175,37 @@ namespace StrategySetting.ViewModels
         /// <summary>
         /// Each collection gets its own lock, so filling one exchange list never waits on another.
         /// </summary>
-        private readonly object uiThreadLockObject1 = new object();
-        private readonly object uiThreadLockObject2 = new object();
-        private readonly object uiThreadLockObject3 = new object();
-        private readonly object uiThreadLockObject4 = new object();
-        private readonly object uiThreadLockObject5 = new object();
-        private readonly object uiThreadLockObject6 = new object();
-        private readonly object uiThreadLockObject7 = new object();
-        private readonly object uiThreadLockObject8 = new object();
-        private readonly object uiThreadLockObject9 = new object();
-        private readonly object uiThreadLockObject10 = new object();
-        private readonly object uiThreadLockObject11 = new object();
-        private readonly object uiThreadLockObject12 = new object();
-        private readonly object uiThreadLockObject13 = new object();
+        private readonly object uiThreadLockObject_SSE_S = new object();
+        private readonly object uiThreadLockObject_SSE_FO = new object();
+        private readonly object uiThreadLockObject_CFFEX_F = new object();
+        private readonly object uiThreadLockObject_CFFEX_O = new object();
+        private readonly object uiThreadLockObject_SZSE_S = new object();
+        private readonly object uiThreadLockObject_SZSE_FO = new object();
+        private readonly object uiThreadLockObject_SHFE_F = new object();
+        private readonly object uiThreadLockObject_SHFE_O = new object();
+        private readonly object uiThreadLockObject_DCE_F = new object();
+        private readonly object uiThreadLockObject_DCE_O = new object();
+        private readonly object uiThreadLockObject_CZCE_F = new object();
+        private readonly object uiThreadLockObject_CZCE_O = new object();
+        private readonly object uiThreadLockObject_INE_F = new object();
         public AccountSettingWindowViewModel()
         {
             // EnableCollectionSynchronization lets WPF bindings observe changes made on other
             // threads. Those threads must lock the matching object while they modify the list, or
             // the view can read it mid-change.
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SSE_S, uiThreadLockObject1);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SSE_FO, uiThreadLockObject2);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_CFFEX_F, uiThreadLockObject3);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_CFFEX_O, uiThreadLockObject4);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SZSE_S, uiThreadLockObject5);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SZSE_FO, uiThreadLockObject6);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SHFE_F, uiThreadLockObject7);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SHFE_O, uiThreadLockObject8);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_DCE_F, uiThreadLockObject9);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_DCE_O, uiThreadLockObject10);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_CZCE_F, uiThreadLockObject11);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_CZCE_O, uiThreadLockObject12);
-            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_INE_F, uiThreadLockObject13);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SSE_S, uiThreadLockObject_SSE_S);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SSE_FO, uiThreadLockObject_SSE_FO);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_CFFEX_F, uiThreadLockObject_CFFEX_F);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_CFFEX_O, uiThreadLockObject_CFFEX_O);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SZSE_S, uiThreadLockObject_SZSE_S);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SZSE_FO, uiThreadLockObject_SZSE_FO);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SHFE_F, uiThreadLockObject_SHFE_F);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_SHFE_O, uiThreadLockObject_SHFE_O);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_DCE_F, uiThreadLockObject_DCE_F);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_DCE_O, uiThreadLockObject_DCE_O);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_CZCE_F, uiThreadLockObject_CZCE_F);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_CZCE_O, uiThreadLockObject_CZCE_O);
+            BindingOperations.EnableCollectionSynchronization(ListTradingAccount_INE_F, uiThreadLockObject_INE_F);
         }
     }
 
