@@ -87,16 +87,16 @@ namespace PositionAnalyzer.ViewModels
 
                 if (classTypeInfo != null)
                 {
-                    decimal temp = decimal.Zero;
-                    bool state = false;
+                    decimal tickSize = decimal.Zero;
+                    bool underlyingAdded = false;
                     foreach (var symbolInfo in classTypeInfo.SymbolInfoHashSet)
                     {
                         // Only the first symbol's underlying is added, so the underlying position
                         // is queried along with every option symbol.
-                        if (!state)
+                        if (!underlyingAdded)
                         {
                             querySymbolHashSet.Add(TCoreAPI.Util.GetUnderlying(symbolInfo.Symbol));
-                            state = true;
+                            underlyingAdded = true;
                         }
 
                         if (!querySymbolHashSet.Contains(symbolInfo.Symbol))
@@ -104,11 +104,11 @@ namespace PositionAnalyzer.ViewModels
 
                         // The tick size comes from the underlying of the first symbol that reports
                         // a non-zero one.
-                        if (temp == decimal.Zero)
-                            temp = symbolInfoService.GetTickSize(symbolInfoService.GetUnderlying(symbolInfo.Symbol));
+                        if (tickSize == decimal.Zero)
+                            tickSize = symbolInfoService.GetTickSize(symbolInfoService.GetUnderlying(symbolInfo.Symbol));
                     }
 
-                    TickSize = temp;
+                    TickSize = tickSize;
                     int i = 0;
                     decimal dec = decimal.One;
                     // Counts the decimal places of the tick size. For 0.05, both 0.05 % 1 and 0.05
@@ -116,7 +116,7 @@ namespace PositionAnalyzer.ViewModels
                     // zero tick size gives 0.
                     while (true)
                     {
-                        if (temp % dec == decimal.Zero)
+                        if (tickSize % dec == decimal.Zero)
                             break;
                         dec /= new decimal(10);
                         i++;
@@ -145,7 +145,7 @@ namespace PositionAnalyzer.ViewModels
         /// </summary>
         private void ProcessUnderlyingSymbol(ClassTypeInfo classTypeInfo)
         {
-            HashSet<string> s = new HashSet<string>();
+            HashSet<string> seriesPrefixes = new HashSet<string>();
             m_arrUnderlyingSymbol.Clear();
             foreach (var v in classTypeInfo.SymbolInfoHashSet)
             {
@@ -156,11 +156,11 @@ namespace PositionAnalyzer.ViewModels
                     iIndex = v.Symbol.IndexOf(".P.");
                 }
 
-                string str = v.Symbol.Substring(0, iIndex);
-                if (!s.Contains(str))
+                string seriesPrefix = v.Symbol.Substring(0, iIndex);
+                if (!seriesPrefixes.Contains(seriesPrefix))
                 {
                     m_arrUnderlyingSymbol.Add(TCoreAPI.Util.GetUnderlying(v.Symbol));
-                    s.Add(str);
+                    seriesPrefixes.Add(seriesPrefix);
                 }
             }
         }
