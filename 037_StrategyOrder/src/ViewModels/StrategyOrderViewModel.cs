@@ -317,39 +317,39 @@ namespace StrategyOrder.ViewModels
                     {
                         side = side * -1;
                     }
-                    var margin2 = Util.GetSingleInstrumentInfo("6", symbol);//ĘÇ·ńĽŻÖĐÓĂÓÚĽĆËăGreeks
-                    decimal margin3 = 1;
+                    var multiplierText = Util.GetSingleInstrumentInfo("6", symbol);//ĘÇ·ńĽŻÖĐÓĂÓÚĽĆËăGreeks
+                    decimal multiplier = 1;
                     // If the instrument info value cannot be parsed as a decimal, the leg is
                     // weighted by 1. A failed TryParse sets the out value to zero, so it has to be
                     // reset here.
-                    if (!decimal.TryParse(margin2, out margin3))
+                    if (!decimal.TryParse(multiplierText, out multiplier))
                     {
-                        margin3 = 1;
+                        multiplier = 1;
                     }
                     // Symbols that do not start with "TC.O" count one unit of delta per contract,
-                    // times margin3 and the signed quantity. They never add to Gamma, Theta or
+                    // times multiplier and the signed quantity. They never add to Gamma, Theta or
                     // Vega.
                     if (!symbol.StartsWith("TC.O"))
                     {
-                        sum_Delta += 1 * margin3 * side;
+                        sum_Delta += 1 * multiplier * side;
                         continue;
                     }
                     //Delta=ĆÚČ¨*ŐëĐˇŁEĘ××Ö*ĚáÇ°ĆÚĐÔÁżÖµ
                     if (dict_symbol_delta.TryGetValue(symbol, out long dbl_delta))
                     {
                         // Option delta is scaled down by 10^10 and then by another 100 before
-                        // weighting. For example, a raw delta of 5,000,000,000,000 with margin3 =
+                        // weighting. For example, a raw delta of 5,000,000,000,000 with multiplier =
                         // 1 and Qty 2 on a sell leg adds 5,000,000,000,000 / 10^10 / 100 * -2 =
                         // -10.
-                        sum_Delta += (decimal)dbl_delta*margin3 / 10000000000 / 100 * side;
+                        sum_Delta += (decimal)dbl_delta*multiplier / 10000000000 / 100 * side;
                     }
                     if (dict_symbol_theta.TryGetValue(symbol, out long dbl_theta))
                     {
-                        sum_Theta += (decimal)dbl_theta * margin3 / 10000000000 * side;
+                        sum_Theta += (decimal)dbl_theta * multiplier / 10000000000 * side;
                     }
                     if (dict_symbol_vega.TryGetValue(symbol, out long dbl_vega))
                     {
-                        sum_Vega += (decimal)dbl_vega * margin3 / 10000000000 * side;
+                        sum_Vega += (decimal)dbl_vega * multiplier / 10000000000 * side;
                     }
 
                     //Gamma={0.5*Gamma*ŐëĐˇŁEĘ××Ö*ĚáÇ°ĆÚĐÔÁżÖµ*ĚáÇ°ŐäŔű*ĚáÇ°ŐäŔű/10000*ĚáÇ°ŐäŔű/10000/100}
@@ -363,7 +363,7 @@ namespace StrategyOrder.ViewModels
                         // of the underlying price, with price and gamma each scaled down by 10^10.
                         // For example, a price of 10^14 gives 10^14 / 10^10 * 0.01 = 100, and that
                         // factor is squared to 10,000.
-                        sum_Gamma += (decimal)0.5 * (decimal)dbl_gamma * margin3 / 10000000000 * side * ((decimal)dict_underlying_price[underlyingSymbol] / 10000000000 * ((decimal)0.01)) * ((decimal)dict_underlying_price[underlyingSymbol] / 10000000000 * ((decimal)0.01));
+                        sum_Gamma += (decimal)0.5 * (decimal)dbl_gamma * multiplier / 10000000000 * side * ((decimal)dict_underlying_price[underlyingSymbol] / 10000000000 * ((decimal)0.01)) * ((decimal)dict_underlying_price[underlyingSymbol] / 10000000000 * ((decimal)0.01));
                     }
                 }
                 // When the "MarginIsInteger" setting is "1", the sums are shown without decimals.
