@@ -1,9 +1,5 @@
 using I4Framework;
 using static I4Framework.Define;
-using AppGlobalPermanentProperty = System.String;
-using AppPermanentProperty = System.String;
-using AppCommonProperty = System.Object;
-using AppLanguageProperty = System.Object;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -33,7 +29,7 @@ namespace APPManager
 
                 if (json_appIdList == "")
                 {
-                    try { json_appIdList = ((AppPermanentProperty)Func.GetAppPermanentData("AppIdList", "")).ToString(); }
+                    try { json_appIdList = Func.GetAppPermanentData("AppIdList", "").ToString(); }
                     catch (Exception ex) { Func.SystemLogger(LogStatus.ERROR, this, ex.Message + System.Environment.NewLine + ex.StackTrace); json_appIdList = ""; }
                     if (!string.IsNullOrEmpty(json_appIdList))
                         UpdateAppListFromJsonString(json_appIdList, true);
@@ -42,13 +38,13 @@ namespace APPManager
                 if (TCSystemName.StartsWith("MCTrader") && !Common.all_mc_system_name.Contains(TCSystemName))
                 {
                     if (Common.LoginMCPRO == 1)
-                        AppRegions = ((AppGlobalPermanentProperty)Func.GetAppGlobalPermanentData("MCPROREGIONS", "0", false)).ToString();
+                        AppRegions = Func.GetAppGlobalPermanentData("MCPROREGIONS", "0", false).ToString();
                     else
-                        AppRegions = ((AppGlobalPermanentProperty)Func.GetAppGlobalPermanentData("REGIONS", "0", false)).ToString();
+                        AppRegions = Func.GetAppGlobalPermanentData("REGIONS", "0", false).ToString();
                 }
                 else
                 {
-                    AppRegions = ((AppGlobalPermanentProperty)Func.GetAppGlobalPermanentData("REGIONS", "0", false)).ToString();
+                    AppRegions = Func.GetAppGlobalPermanentData("REGIONS", "0", false).ToString();
                 }
 
                 // New Thread - Load apps from Server
@@ -59,7 +55,7 @@ namespace APPManager
                         if (NewAppManager == "2")
                         {
                             string server = ServerURL.Replace("https://", "").Replace("http://", "").Replace("/AppServlet/", "").Replace("/AppServlet", "").Replace("AppServlet/", "").Replace("AppServlet", "");
-                            string sURL = ((AppGlobalPermanentProperty)Func.GetAppGlobalPermanentData("AppListURL", "", false)).Replace("[AppManagerServer]", server);
+                            string sURL = Func.GetAppGlobalPermanentData("AppListURL", "", false).Replace("[AppManagerServer]", server);
                             Func.SystemLogger(LogStatus.INFO, Application.Current, "[LoadAppsIdFromServer] AppListURL=" + sURL);
                             if (sURL != "")
                             {
@@ -215,7 +211,7 @@ namespace APPManager
             try
             {
                 Func.SystemLogger(LogStatus.INFO, this, "[SetForceUpdateTimer] dueTime=" + dueTime);
-                if (((AppGlobalPermanentProperty)Func.GetAppGlobalPermanentData("EnableForceUpdate", "1", false)) == "0")
+                if (Func.GetAppGlobalPermanentData("EnableForceUpdate", "1", false) == "0")
                 {
                     return;
                 }
@@ -263,13 +259,13 @@ namespace APPManager
                 Func.SystemLogger(LogStatus.INFO, this, "[SetAutoUpdateTimer] dueTime=" + dueTime);
                 if (Common.version_type == Common.VersionType.AlgoStarsOEM && !TCSystemName.StartsWith("AlgoMaster") && !TCSystemName.StartsWith("AlgoM2"))
                 {
-                    if (((AppGlobalPermanentProperty)Func.GetAppGlobalPermanentData("EnableAutoUpdateApp", "0", false)) == "0")
+                    if (Func.GetAppGlobalPermanentData("EnableAutoUpdateApp", "0", false) == "0")
                     {
                         return;
                     }
                 }
 
-                if (((AppCommonProperty)Func.GetAppCommonProperty("AutoUpdateApp", "0")).ToString() == "1")
+                if (Func.GetAppCommonProperty("AutoUpdateApp", "0").ToString() == "1")
                 {
                     if (autoUpdateTimer == null)
                     {
@@ -324,9 +320,9 @@ namespace APPManager
                                 {
                                     item.btn_update.IsEnabled = false;
                                     item.btn_delete.IsEnabled = false;
-                                    if (item.btn_update.Content.ToString() == ((AppLanguageProperty)Func.GetResource("APPM.k1804", "Update")).ToString())
+                                    if (item.btn_update.Content.ToString() == Func.GetResource("APPM.k1804", "Update").ToString())
                                     {
-                                        item.btn_update.Content = ((AppLanguageProperty)Func.GetResource("APPM.k949", "Waiting")).ToString();
+                                        item.btn_update.Content = Func.GetResource("APPM.k949", "Waiting").ToString();
                                     }
                                 }
                             }
@@ -340,9 +336,9 @@ namespace APPManager
                                         item.btn_execute.Visibility = Visibility.Collapsed;
                                         item.btn_install.Visibility = Visibility.Visible;
                                         item.btn_install.IsEnabled = false;
-                                        if (item.btn_execute.Content.ToString() == ((AppLanguageProperty)Func.GetResource("APPM.k2005", "Go")).ToString() || item.btn_execute.Content.ToString() == ((AppLanguageProperty)Func.GetResource("APPM.k2001", "Execute")).ToString())
+                                        if (item.btn_execute.Content.ToString() == Func.GetResource("APPM.k2005", "Go").ToString() || item.btn_execute.Content.ToString() == Func.GetResource("APPM.k2001", "Execute").ToString())
                                         {
-                                            item.btn_install.Content = ((AppLanguageProperty)Func.GetResource("APPM.k949", "Waiting")).ToString();
+                                            item.btn_install.Content = Func.GetResource("APPM.k949", "Waiting").ToString();
                                         }
                                     }
                                 }
@@ -355,7 +351,7 @@ namespace APPManager
                                     AppListItem subitem = item as AppListItem;
                                     if (subitem != null && update_queue.Contains(subitem.appId))
                                     {
-                                        subitem.text_status.Text = ((AppLanguageProperty)Func.GetResource("APPM.k949", "Waiting")).ToString();
+                                        subitem.text_status.Text = Func.GetResource("APPM.k949", "Waiting").ToString();
                                         subitem.text_status.Visibility = Visibility.Visible;
                                         subitem.border_highlight.Visibility = Visibility.Collapsed;
                                         subitem.grid.Cursor = Cursors.Arrow;
@@ -404,7 +400,7 @@ namespace APPManager
                                 AppListItem subitem = item as AppListItem;
                                 if (subitem != null && update_queue.Contains(subitem.appId))
                                 {
-                                    subitem.text_status.Text = ((AppLanguageProperty)Func.GetResource("APPM.k949", "Waiting")).ToString();
+                                    subitem.text_status.Text = Func.GetResource("APPM.k949", "Waiting").ToString();
                                     subitem.text_status.Visibility = Visibility.Visible;
                                     subitem.border_highlight.Visibility = Visibility.Collapsed;
                                     subitem.grid.Cursor = Cursors.Arrow;
@@ -496,9 +492,9 @@ namespace APPManager
                                 {
                                     item.btn_update.IsEnabled = false;
                                     item.btn_delete.IsEnabled = false;
-                                    if (item.btn_update.Content.ToString() == ((AppLanguageProperty)Func.GetResource("APPM.k1804", "Update")).ToString())
+                                    if (item.btn_update.Content.ToString() == Func.GetResource("APPM.k1804", "Update").ToString())
                                     {
-                                        item.btn_update.Content = ((AppLanguageProperty)Func.GetResource("APPM.k949", "Waiting")).ToString();
+                                        item.btn_update.Content = Func.GetResource("APPM.k949", "Waiting").ToString();
                                     }
 
                                     appId = d;
