@@ -39,7 +39,7 @@ namespace APPManager
             {
                 if (ShowApps == "1")
                 {
-                    string layout_name = ((object)Func.GetAppCommonProperty("DefaultLayout", "")).ToString();
+                    string layout_name = Func.GetAppCommonProperty("DefaultLayout", "").ToString();
                     if (layout_name == "")
                     {
                         layout_name = Func.GetAppGlobalPermanentData("DefaultLayout");
@@ -207,12 +207,12 @@ namespace APPManager
                     }
                     else if (UpdateBeta == "1")
                     {
-                        if (((object)Func.GetAppCommonProperty("OnlyRelease", "1")).ToString() == "0")
+                        if (Func.GetAppCommonProperty("OnlyRelease", "1").ToString() == "0")
                         {
                             flags = "06";
                         }
                     }
-                    Func.SystemLogger(Define.LogStatus.DEBUG, null, "9 UpdateReview=" + Func.GetAppGlobalPermanentData("UpdateReview", "0", false) + " OnlyRelease=" + ((object)Func.GetAppCommonProperty("OnlyRelease", "0")).ToString());
+                    Func.SystemLogger(Define.LogStatus.DEBUG, null, "9 UpdateReview=" + Func.GetAppGlobalPermanentData("UpdateReview", "0", false) + " OnlyRelease=" + Func.GetAppCommonProperty("OnlyRelease", "0").ToString());
                     DownloadingApp downloadingWindow = new DownloadingApp(appid.ToString(), "", "", null, flags, "1", "", false, true);
 
                     try
@@ -674,7 +674,7 @@ namespace APPManager
 
                 // Reads the cached list, not a fresh one. PreLoadAppsIdFromServer replaces this
                 // value once the server responds.
-                json_appIdList = ((object)Func.GetAppPermanentData("AppIdList")).ToString();
+                json_appIdList = Func.GetAppPermanentData("AppIdList").ToString();
                 string AutoUpdateApp = Func.GetAppCommonProperty("AutoUpdateApp", "0").ToString();
                 if (AutoUpdateApp == "1")
                 {
@@ -808,7 +808,7 @@ namespace APPManager
                     if (NewAppManager == "2")
                     {
                         string AppManagerServer = ServerURL.Replace("https://", "").Replace("http://", "").Replace("/AppServlet/", "").Replace("/AppServlet", "").Replace("AppServlet/", "").Replace("AppServlet", "");
-                        string AppListURL = ((object)Func.GetAppGlobalPermanentData("AppListURL", "", false)).ToString().Replace("[AppManagerServer]", AppManagerServer);
+                        string AppListURL = Func.GetAppGlobalPermanentData("AppListURL", "", false).ToString().Replace("[AppManagerServer]", AppManagerServer);
                         Func.SystemLogger(Define.LogStatus.DEBUG, Application.Current, "[PreLoadAppsIdFromServer] AppListURL=" + AppListURL);
                         if (AppListURL != "")
                         {
@@ -994,7 +994,7 @@ namespace APPManager
                                                     Func.SystemLogger(Define.LogStatus.DEBUG, Application.Current, "[PreLoadAppsIdFromServer] appid=" + appid + " version=" + appID_ver_map[appid] + " force_ver=" + forceVer + " --> 需要強制更新");
                                                 }
 
-                                                if (((object)Func.GetAppCommonProperty("AutoUpdateApp", "0")).ToString() == "1")
+                                                if (Func.GetAppCommonProperty("AutoUpdateApp", "0").ToString() == "1")
                                                 {
                                                     JObject ver_info = null;
                                                     bool needPath = false;

@@ -876,7 +876,7 @@ namespace APPManager
                         {
                             dlgWin.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen;
                             dlgWin.ShowInTaskbar = true;
-                            dlgWin.Title = Func.GetResource("App.LoginWindowTitle", (object)Func.GetResource("App.Name", "").ToString()).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false).ToString();
+                            dlgWin.Title = Func.GetResource("App.LoginWindowTitle", Func.GetResource("App.Name", "").ToString()).ToString() + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture, "", false).ToString();
                         }
                         dlgWin.ShowDialog();
                         return;
