@@ -677,7 +677,7 @@ namespace APPManager
             }));
             // Broadcasting 0 resets the progress display on every listener for this app. A value
             // of 0 also hides the local status text.
-            Func.SendMessage(this, Define.MessageType.BROADCAST, (object)0, "UpdateDownloadProgressBarValue" + appId);
+            Func.SendMessage(this, Define.MessageType.BROADCAST, 0, "UpdateDownloadProgressBarValue" + appId);
             UpdateDownloadProgressBarValue(0);
         }
 
@@ -789,7 +789,7 @@ namespace APPManager
             {
                 MainContent.GrayWindow(false);
             }));
-            Func.SendMessage(this, Define.MessageType.BROADCAST, (object)0, "UpdateDownloadProgressBarValue" + appId);
+            Func.SendMessage(this, Define.MessageType.BROADCAST, 0, "UpdateDownloadProgressBarValue" + appId);
             UpdateDownloadProgressBarValue(0);
         }
 

@@ -1584,7 +1584,7 @@ namespace APPManager
                 {
                     // param1 is first used as a lookup suffix. If no resource exists, it becomes
                     // empty and the name is left out of the message.
-                    param1 = ((object)Func.GetResource("RemoteVirtualAuthWindow." + param1, "")).ToString();
+                    param1 = Func.GetResource("RemoteVirtualAuthWindow." + param1, "").ToString();
                 }
                 // The name is wrapped in parentheses only when non-empty; otherwise [NAME] is
                 // removed entirely.

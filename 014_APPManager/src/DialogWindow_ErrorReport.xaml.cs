@@ -1071,7 +1071,7 @@ namespace APPManager
                 requestStream.Write(postHeaderBytes, 0, postHeaderBytes.Length);
 
                 // Write out the file contents
-                byte[] buffer = new Byte[(int)Math.Min(4096, (int)fileStream.Length)];
+                byte[] buffer = new Byte[Math.Min(4096, (int)fileStream.Length)];
                 int bytesRead = 0;
                 while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
                     requestStream.Write(buffer, 0, bytesRead);

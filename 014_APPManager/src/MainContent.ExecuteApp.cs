@@ -1134,7 +1134,7 @@ namespace APPManager
                   {
                     process_exit = true;
                   }
-                  hwnd = (IntPtr)eprocess.MainWindowHandle;
+                  hwnd = eprocess.MainWindowHandle;
                   break;
                 }
                 time_out--;
@@ -1149,7 +1149,7 @@ namespace APPManager
                   if ( silent_mode == 0 )
                   {
                     ShowWindowAsync ( hwnd, SW_SHOWNOACTIVATE );
-                    SetWindowPos ( (IntPtr)hwnd, new IntPtr ( -1 ), 0, 0, 0, 0, SWP_NOSIZE|SWP_NOMOVE);
+                    SetWindowPos ( hwnd, new IntPtr ( -1 ), 0, 0, 0, 0, SWP_NOSIZE|SWP_NOMOVE);
                     SetWindowText ( hwnd, psinfo.Arguments );  //TP-537
 
                     if ( restoreOpenApp  )//.重新開啟 2015/12/08

@@ -974,7 +974,7 @@ partial class MainContent : UserControl
 
                                             foreach (AppListItemSmall appListSmall in list_appListItemSmall)
                                             {
-                                                AppListItemSmall appList = appListSmall as AppListItemSmall;
+                                                AppListItemSmall appList = appListSmall;
                                                 if (appList.appId == dict["ID"])
                                                 {
                                                     have2 = true;

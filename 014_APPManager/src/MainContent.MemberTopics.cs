@@ -312,14 +312,14 @@ namespace APPManager
                             // lParam 1 or any non-empty payload opens the validation page. lParam
                             // 0 with a non-empty payload also takes the second branch. Any other
                             // lParam with an empty payload does nothing.
-                            if (lParam == 0 && (pvparam == null || (string)pvparam == ""))
+                            if (lParam == 0 && (pvparam == null || pvparam == ""))
                             {
                                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(
                                 () =>
                                 { TradeEvent_DontPostChallenge(strTopic, pvparam); }
                                 ));
                             }
-                            else if (lParam == 1 || (pvparam != null && (string)pvparam != ""))
+                            else if (lParam == 1 || (pvparam != null && pvparam != ""))
                             {
                                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(
                                     () =>
@@ -384,9 +384,9 @@ namespace APPManager
                                 string serialID = "";
                                 // The serial ID is the first ';' field of pvparam. The message is
                                 // sent only when both proc and serialID are non-empty.
-                                if (!string.IsNullOrEmpty(pvparam as string))
+                                if (!string.IsNullOrEmpty(pvparam))
                                 {
-                                    string[] rspverfys = ((string)pvparam).Split(';');
+                                    string[] rspverfys = pvparam.Split(';');
                                     if (rspverfys.Length > 0)
                                     {
                                         serialID = rspverfys[0];
@@ -417,7 +417,7 @@ namespace APPManager
                                         // The popup object is built and stored, but this branch
                                         // does not show it. It only fills the status-bar message
                                         // area with the same text.
-                                        TradePopupMessageProperty = new PopupMessageProperty(parentShell, popupMessageType, (string)pvparam, "", "",
+                                        TradePopupMessageProperty = new PopupMessageProperty(parentShell, popupMessageType, pvparam, "", "",
                                                         PopupMessageProperty.GetDefaultButtonResultsDic(popupMessageType), PopupMessageProperty.GetDefaultCountDownButtonResult(popupMessageType));
                                         TradePopupMessageProperty.MessageTitle = "";
 
@@ -429,7 +429,7 @@ namespace APPManager
                                         // StatusBarTradeMessageBox.Margin.Left + 4.
                                         StatusBarTradeMessageTextBlock.Width = 268;
 
-                                        StatusBarTradeMessageTextBlock.Text = (string)pvparam;
+                                        StatusBarTradeMessageTextBlock.Text = pvparam;
 
                                         statusBarSystemMessageGrid.Visibility = TCoreAPI.Consts.WindowsVisibility.VISIBLE;
                                         statusBarSystemMessageGrid.Width = 293;

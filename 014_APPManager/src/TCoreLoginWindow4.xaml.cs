@@ -863,7 +863,7 @@ namespace APPManager
 
                                 string login = "";
                                 if (jsonObj["login"] != null)
-                                    login = (jsonObj["login"] as JToken).ToString();
+                                    login = jsonObj["login"].ToString();
 
                                 if (code == 0 && login != "")
                                 {

@@ -163,7 +163,7 @@ namespace APPManager.Download
 
                 bool isNewInstall = false;
 
-                using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(result) as HttpWebResponse)
+                using (HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(result))
                 {
                     state.response = response;
                     strStatus = response.StatusDescription;

@@ -25,7 +25,7 @@ namespace APPManager.Download
 
 		public void CheckAvailableUpdateManager()
         {
-			Thread t0 = new Thread((ThreadStart)(() => 
+			Thread t0 = new Thread(() => 
 			{
 				try
 				{
@@ -48,7 +48,7 @@ namespace APPManager.Download
 				{
 					I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
 				}
-			}));
+			});
 
 			t0.SetApartmentState(ApartmentState.MTA);
 			t0.Start();
@@ -63,7 +63,7 @@ namespace APPManager.Download
         {
 			update_manager_server_ver = version;
 			update_manager_new_ver = curr_version;
-			Thread t0 = new Thread((ThreadStart)(() =>
+			Thread t0 = new Thread(() =>
 			{
 				try
 				{
@@ -76,7 +76,7 @@ namespace APPManager.Download
 				{
 					I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
 				}
-			}));
+			});
 
 			t0.SetApartmentState(ApartmentState.MTA);
 			t0.Start();
@@ -98,7 +98,7 @@ namespace APPManager.Download
 				}
 				else if (update_manager_new_ver != update_manager_ver)
 				{
-					Thread t0 = new Thread((ThreadStart)(() =>
+					Thread t0 = new Thread(() =>
 					{
 						try
 						{
@@ -111,7 +111,7 @@ namespace APPManager.Download
 						{
 							I4Framework.Func.SystemLogger(I4Framework.Define.LogStatus.Error, this, new string[] { ex.Message + Environment.NewLine + ex.StackTrace });
 						}
-					}));
+					});
 					t0.SetApartmentState(ApartmentState.MTA);
 					t0.Start();
 				}

@@ -1043,7 +1043,7 @@ namespace APPManager.SystemManager
                 {
                     if (TradeAccount.dict_broker_canChangePwd.ContainsKey(data.SelectBrokerID))
                     {
-                        if ((int)TradeAccount.dict_broker_canChangePwd[data.SelectBrokerID] == 1)
+                        if (TradeAccount.dict_broker_canChangePwd[data.SelectBrokerID] == 1)
                         {
                             image_changePwd.Visibility = Visibility.Visible;
                         }

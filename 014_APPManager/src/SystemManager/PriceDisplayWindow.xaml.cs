@@ -199,8 +199,8 @@ namespace APPManager.SystemManager
                 // Clearing the combo items raises this event with no selection. combobox_item is
                 // then null, and the resulting exception is logged by the outer catch.
                 ComboBoxItem combobox_item = comboBox_exchange.SelectedItem as ComboBoxItem;
-                m_classification = combobox_item.Name as string;
-                Func.SetAppProperty("DefaultSymbolClassType", combobox_item.Name as string);
+                m_classification = combobox_item.Name;
+                Func.SetAppProperty("DefaultSymbolClassType", combobox_item.Name);
 
                 // GetGroupList runs on a worker thread and posts its tree changes back to the
                 // dispatcher.

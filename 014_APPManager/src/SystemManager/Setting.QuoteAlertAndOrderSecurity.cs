@@ -598,7 +598,7 @@ namespace APPManager.SystemManager
                         {
                             try
                             {
-                                MainContent.self.ShowSystemTrayMessage(Func.GetResource("APPM.k918.3", (object)"TradeAdvAPI Error").ToString(), MsgString);
+                                MainContent.self.ShowSystemTrayMessage(Func.GetResource("APPM.k918.3", "TradeAdvAPI Error").ToString(), MsgString);
                             }
                             catch (Exception er)
                             {
