@@ -36,10 +36,10 @@ namespace APPManager
                 // If deserialization returns null, the message skips all of the JSON handling and
                 // goes to the plain-string branch at the end of the method. There the raw text is
                 // shown as MsgType 2, code 11.
-                object obj = JsonConvert.DeserializeObject(MsgString);
-                if (obj != null)
+                object parsedMsg = JsonConvert.DeserializeObject(MsgString);
+                if (parsedMsg != null)
                 {
-                    JObject jo = obj as JObject;
+                    JObject jo = parsedMsg as JObject;
                     if (jo["MsgType"] != null)
                     {
                         // int.Parse throws on a non-integer MsgType. The outer catch then logs it,

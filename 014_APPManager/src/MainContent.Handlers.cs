@@ -219,8 +219,8 @@ namespace APPManager
                     return;
                 }
 
-                string[] array = strParam.Split(',');
-                string appId = array[0];
+                string[] paramParts = strParam.Split(',');
+                string appId = paramParts[0];
                 string placement = "";
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT ProcessId, ExecutablePath, CommandLine FROM Win32_Process"))
                 using (ManagementObjectCollection results = searcher.Get())
@@ -246,7 +246,7 @@ namespace APPManager
                                     right = -1;
                                     bottom = -1;
                                 }
-                                string extra = array.Length > 6 ? array[6] : "";
+                                string extra = paramParts.Length > 6 ? paramParts[6] : "";
                                 placement = appId + "," + left + "," + top + "," + right + "," + bottom + "," + wp.showCmd + "," + extra;
                                 break;
                             }
@@ -329,19 +329,19 @@ namespace APPManager
         {
             x = -1.0;
             y = -1.0;
-            string[] array = (strParam ?? "").Split(' ');
+            string[] paramParts = (strParam ?? "").Split(' ');
             string position = null;
-            if (array.Length > 2)
+            if (paramParts.Length > 2)
             {
                 if (NewAppManager != "1")
                 {
-                    ShowAppInfoPageForStore(array[1]);
+                    ShowAppInfoPageForStore(paramParts[1]);
                 }
-                position = array[2];
+                position = paramParts[2];
             }
-            else if (array.Length > 1)
+            else if (paramParts.Length > 1)
             {
-                string[] pages = array[0].Split(',');
+                string[] pages = paramParts[0].Split(',');
                 int page, subPage;
                 if (pages.Length > 1)
                 {
@@ -352,15 +352,15 @@ namespace APPManager
                         ShowPage(page, subPage);
                     }
                 }
-                else if (int.TryParse(array[0], out page))
+                else if (int.TryParse(paramParts[0], out page))
                 {
                     ShowPage(page);
                 }
-                position = array[1];
+                position = paramParts[1];
             }
-            else if (array.Length == 1)
+            else if (paramParts.Length == 1)
             {
-                position = array[0];
+                position = paramParts[0];
             }
 
             string[] xy = position == null ? new string[0] : position.Split(',');
@@ -406,9 +406,9 @@ namespace APPManager
         {
             try
             {
-                string[] array = strParam.Split('?');
-                string appId = array[0];
-                string query = array.Length > 1 ? array[1] : "";
+                string[] paramParts = strParam.Split('?');
+                string appId = paramParts[0];
+                string query = paramParts.Length > 1 ? paramParts[1] : "";
                 if (File.Exists(appPath + appId + "\\AppInfo.xml"))
                 {
                     Func.SystemLogger(LogStatus.DEBUG, this, "[ExecRunAsApp] 1");

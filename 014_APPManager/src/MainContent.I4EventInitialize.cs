@@ -726,11 +726,11 @@ namespace APPManager
                     }
                 }
 
-                object obj = Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCSystemName, "TCore", "");
+                object tcoreValue = Registry.GetValue("HKEY_LOCAL_MACHINE\\Software\\JALRELOR\\" + TCSystemName, "TCore", "");
                 string TCorePath = "";
-                if (obj != null)
+                if (tcoreValue != null)
                 {
-                    DirectoryInfo dirInfo = new DirectoryInfo(obj.ToString());
+                    DirectoryInfo dirInfo = new DirectoryInfo(tcoreValue.ToString());
                     // The registry value is a path to the TCore executable, and its parent
                     // directory becomes the prefix that a running process must match.
                     TCorePath = dirInfo.Parent.FullName;

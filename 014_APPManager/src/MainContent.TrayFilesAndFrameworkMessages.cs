@@ -112,52 +112,52 @@ namespace APPManager
 
         public static int CopyTo(DirectoryInfo source, string destDirectory, bool recursive)
         {
-            int num = 1;
+            int result = 1;
             try
             {
-                DirectoryInfo info = new DirectoryInfo(destDirectory);
-                if (!info.Exists)
+                DirectoryInfo destFolder = new DirectoryInfo(destDirectory);
+                if (!destFolder.Exists)
                 {
-                    info.Create();
+                    destFolder.Create();
                 }
-                foreach (FileInfo info2 in source.GetFiles())
+                foreach (FileInfo file in source.GetFiles())
                 {
                     try
                     {
-                        info2.CopyTo(info.FullName + @"\" + info2.Name, true);
+                        file.CopyTo(destFolder.FullName + @"\" + file.Name, true);
                     }
                     catch (Exception exception)
                     {
-                        num = 0;
-                        Func.SystemLogger(LogStatus.ERROR, null, new string[] { "檔案複製失敗 " + info.FullName + @"\" + info2.Name });
+                        result = 0;
+                        Func.SystemLogger(LogStatus.ERROR, null, new string[] { "檔案複製失敗 " + destFolder.FullName + @"\" + file.Name });
                         Func.SystemLogger(LogStatus.ERROR, null, new string[] { exception.Message + Environment.NewLine + exception.StackTrace });
                     }
                 }
                 if (recursive)
                 {
-                    foreach (DirectoryInfo info3 in source.GetDirectories())
+                    foreach (DirectoryInfo subFolder in source.GetDirectories())
                     {
                         try
                         {
-                            int num2 = CopyTo(info3, info.FullName + @"\" + info3.Name, recursive);
-                            if (num2 == 0)
+                            int subResult = CopyTo(subFolder, destFolder.FullName + @"\" + subFolder.Name, recursive);
+                            if (subResult == 0)
                             {
-                                num = num2;
+                                result = subResult;
                             }
                         }
                         catch (Exception)
                         {
-                            num = 0;
+                            result = 0;
                         }
                     }
                 }
             }
             catch (Exception exception2)
             {
-                num = 0;
+                result = 0;
                 Func.SystemLogger(LogStatus.ERROR, null, new string[] { exception2.Message + Environment.NewLine + exception2.StackTrace });
             }
-            return num;
+            return result;
         }
 
         public static bool UnZip(string zipFilePath, string destinationPath, Encoding encoding)
@@ -611,12 +611,11 @@ namespace APPManager
 
                     int width = 16;
                     int height = 16;
-                    string text = count;
                     RenderTargetBitmap rtb = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Default);
 
                     ContentControl cc = new ContentControl();
                     cc.ContentTemplate = (DataTemplate)Application.Current.MainWindow.Resources["OverlayIcon"];
-                    cc.Content = text;
+                    cc.Content = count;
                     cc.Arrange(new Rect(0, 0, width, height)); //must call or it will not render
                     rtb.Render(cc);
 
