@@ -556,7 +556,7 @@ namespace APPManager.SystemManager
         /// <param name="destinationFolder"></param>
         private bool CopyFolderContents(string sourceFolder, string destinationFolder, int mode)
         {
-            bool flag = true;
+            bool started = true;
             try
             {
                 Func.SystemLogger(Define.LogStatus.Info, this, $"[CopyFolderContents] sourceFolder={sourceFolder} destinationFolder={destinationFolder} mode={mode}");
@@ -667,15 +667,15 @@ namespace APPManager.SystemManager
                                         // the source and "TXF_2024_1.db" is moved.
                                         case 2:
                                             int target_year = int.Parse(DateTime.Now.ToString("yyyy")) - 1;
-                                            bool flag2 = false;
+                                            bool isLastYearFile = false;
                                             foreach (string s in sArr)
                                             {
                                                 if (s.Trim() == target_year.ToString())
                                                 {
-                                                    flag2 = true;
+                                                    isLastYearFile = true;
                                                 }
                                             }
-                                            if (!flag2)
+                                            if (!isLastYearFile)
                                             {
                                                 File.Move(file, file.Replace(sourceFolder, destinationFolder));
                                             }
@@ -757,11 +757,11 @@ namespace APPManager.SystemManager
             catch (Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
-                flag = false;
+                started = false;
             }
             // This result only covers setting up and starting the worker. The copy itself finishes
             // later, on its own thread.
-            return flag;
+            return started;
         }
 
         private void KillTickDownloader()
