@@ -499,16 +499,16 @@ namespace APPManager.SystemManager
                                 Name = item;
                                 Content = item;
                             }
-                            bool flag = false;
+                            bool alreadyListed = false;
 
                             foreach (ComboBoxItem cb_item in comboBox_exchange.Items)
                             {
                                 if (cb_item.Name == item)
                                 {
-                                    flag = true;
+                                    alreadyListed = true;
                                 }
                             }
-                            if (!flag)
+                            if (!alreadyListed)
                             {
                                 // The saved class type may match either the code or the label. i
                                 // stays 0 when nothing matches, so the first exchange is selected.
