@@ -3036,10 +3036,10 @@ namespace APPManager.SystemManager
             {
                 if (e.Key == Key.Return)
                 {
-                    int num = 0;
-                    if (Int32.TryParse(intUpDown_oc_interval.Text, out num))
+                    int enteredValue = 0;
+                    if (Int32.TryParse(intUpDown_oc_interval.Text, out enteredValue))
                     {
-                        if (num < intUpDown_oc_interval.Minimum)
+                        if (enteredValue < intUpDown_oc_interval.Minimum)
                         {
                             DialogWindow w = new DialogWindow(76, true, "", "", true);
                             w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_oc_interval.Minimum.ToString()));
@@ -3069,10 +3069,10 @@ namespace APPManager.SystemManager
             {
                 if (e.Key == Key.Return)
                 {
-                    int num = 0;
-                    if (Int32.TryParse(intUpDown_place_count.Text, out num))
+                    int enteredValue = 0;
+                    if (Int32.TryParse(intUpDown_place_count.Text, out enteredValue))
                     {
-                        if (num > intUpDown_place_count.Maximum)
+                        if (enteredValue > intUpDown_place_count.Maximum)
                         {
                             DialogWindow w = new DialogWindow(77, true, "", "", true);
                             w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_place_count.Maximum.ToString()));
@@ -3098,10 +3098,10 @@ namespace APPManager.SystemManager
             {
                 if (e.Key == Key.Return)
                 {
-                    int num = 0;
-                    if (Int32.TryParse(intUpDown_cancel_count.Text, out num))
+                    int enteredValue = 0;
+                    if (Int32.TryParse(intUpDown_cancel_count.Text, out enteredValue))
                     {
-                        if (num > intUpDown_cancel_count.Maximum)
+                        if (enteredValue > intUpDown_cancel_count.Maximum)
                         {
                             DialogWindow w = new DialogWindow(77, true, "", "", true);
                             w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_cancel_count.Maximum.ToString()));
@@ -3125,10 +3125,10 @@ namespace APPManager.SystemManager
         {
             try
             {
-                int num = 0;
-                if (Int32.TryParse(intUpDown_oc_interval.Text, out num))
+                int enteredValue = 0;
+                if (Int32.TryParse(intUpDown_oc_interval.Text, out enteredValue))
                 {
-                    if (num < intUpDown_oc_interval.Minimum)
+                    if (enteredValue < intUpDown_oc_interval.Minimum)
                     {
                         DialogWindow w = new DialogWindow(76, true, "", "", true);
                         w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_oc_interval.Minimum.ToString()));
@@ -3151,10 +3151,10 @@ namespace APPManager.SystemManager
         {
             try
             {
-                int num = 0;
-                if (Int32.TryParse(intUpDown_place_count.Text, out num))
+                int enteredValue = 0;
+                if (Int32.TryParse(intUpDown_place_count.Text, out enteredValue))
                 {
-                    if (num > intUpDown_place_count.Maximum)
+                    if (enteredValue > intUpDown_place_count.Maximum)
                     {
                         DialogWindow w = new DialogWindow(77, true, "", "", true);
                         w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_place_count.Maximum.ToString()));
@@ -3177,10 +3177,10 @@ namespace APPManager.SystemManager
         {
             try
             {
-                int num = 0;
-                if (Int32.TryParse(intUpDown_cancel_count.Text, out num))
+                int enteredValue = 0;
+                if (Int32.TryParse(intUpDown_cancel_count.Text, out enteredValue))
                 {
-                    if (num > intUpDown_cancel_count.Maximum)
+                    if (enteredValue > intUpDown_cancel_count.Maximum)
                     {
                         DialogWindow w = new DialogWindow(77, true, "", "", true);
                         w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_cancel_count.Maximum.ToString()));
