@@ -107,12 +107,12 @@ namespace APPManager
                                 if (System.IO.File.Exists(filePath))
                                 {
                                     StreamReader reader = new StreamReader(filePath);
-                                    string text = null;
-                                    while ((text = reader.ReadLine()) != null)
+                                    string line = null;
+                                    while ((line = reader.ReadLine()) != null)
                                     {
                                         // Each line starts with the app id before the first comma.
                                         // Other fields are ignored here.
-                                        string[] seg = text.Split(',');
+                                        string[] seg = line.Split(',');
                                         string appid = seg[0];
                                         string _path = appPath + appid + "\\";
 

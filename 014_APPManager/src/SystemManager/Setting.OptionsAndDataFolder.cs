@@ -356,9 +356,7 @@ namespace APPManager.SystemManager
                             string temp_guid = Guid.NewGuid().ToString();
                             string txt_path = destinationFolder + "\\tcore_test_file_" + temp_guid + ".txt";
                             StreamWriter sw = new StreamWriter(txt_path);
-                            string text = "";
-
-                            sw.WriteLine(text);
+                            sw.WriteLine("");
                             sw.Close();
 
                             if (File.Exists(txt_path))
