@@ -587,8 +587,8 @@ namespace APPManager
                 TCMemberLoginAPILib.MemberLoginAPI memberApi = MainContent.memberAPI;
                 string strTopic = "InvestGroupSettingChange";                             //商品族群設定檔案有改
                 int number = 0;
-                object str3 = null;
-                memberApi.TopicPublish(strTopic, number, null, ref str3);
+                object traceNo = null;
+                memberApi.TopicPublish(strTopic, number, null, ref traceNo);
                 I4Framework.Func.SystemLogger(LogStatus.Debug, this, "InvestGroupSettingChange");
             }
             catch (Exception ex)
@@ -791,16 +791,16 @@ namespace APPManager
             }
             else
             {
-                string str6 = p5;
+                string classPath = p5;
                 string resp6 = "";
                 // Extends the fifth argument with "." plus the first child id until the reply
                 // turns to symbols or comes back empty, e.g. "X" then "X.Y" then "X.Y.Z".
                 do
                 {
-                    resp6 = Convert.ToString(QuoteAPI.GetSymbolClassifications(p1, p2, p3, p4, str6));
+                    resp6 = Convert.ToString(QuoteAPI.GetSymbolClassifications(p1, p2, p3, p4, classPath));
                     if (resp6 != "" && resp6.Contains("TC.") == false)
                     {
-                        str6 = str6 + "." + resp6.Split('|')[0].Split(',')[0];
+                        classPath = classPath + "." + resp6.Split('|')[0].Split(',')[0];
                     }
                 }
                 while (resp6 != "" && !resp6.Contains("TC."));
