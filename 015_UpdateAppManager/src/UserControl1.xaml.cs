@@ -227,18 +227,18 @@ namespace UpdateAppManager
                         using (var reader = new StreamReader(updateInfoFile))
                         {
                             string line;
-                            int flag = 0;
+                            int section = 0;
                             while ((line = reader.ReadLine()) != null)
                             {
                                 if (line == @"[AppManager]")
                                 {
-                                    flag = 1;
+                                    section = 1;
                                 }
                                 else if (line == @"[TCore]")
                                 {
-                                    flag = 2;
+                                    section = 2;
                                 }
-                                else if (flag == 1)
+                                else if (section == 1)
                                 {
                                     if (UpdateInfoAppManager.Length > 0)
                                     {
@@ -246,7 +246,7 @@ namespace UpdateAppManager
                                     }
                                     UpdateInfoAppManager += line;
                                 }
-                                else if (flag == 2)
+                                else if (section == 2)
                                 {
                                     if (UpdateInfoTCore.Length > 0)
                                     {
@@ -1120,16 +1120,16 @@ namespace UpdateAppManager
                                                         mc_root64 += @"\";
                                                     }
                                                 }
-                                                object obj = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\TS Support\MultiCharts\", "Directory", null);
-                                                if (obj != null)
+                                                object registryValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\TS Support\MultiCharts\", "Directory", null);
+                                                if (registryValue != null)
                                                 {
-                                                    mc_root32 = obj.ToString();
+                                                    mc_root32 = registryValue.ToString();
                                                 }
 
-                                                obj = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\TS Support\MultiCharts\", "MainChartApp", null);
-                                                if (obj != null)
+                                                registryValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\TS Support\MultiCharts\", "MainChartApp", null);
+                                                if (registryValue != null)
                                                 {
-                                                    mc_exe32 = obj.ToString();
+                                                    mc_exe32 = registryValue.ToString();
                                                 }
                                                 
                                                 if(mc_root32 != "" && !mc_root32.EndsWith(@"\"))
@@ -1139,16 +1139,16 @@ namespace UpdateAppManager
 
                                                 if(mc_root32 == "")
                                                 {
-                                                    obj = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\TS Support\MultiCharts\", "Directory", null);
-                                                    if (obj != null)
+                                                    registryValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\TS Support\MultiCharts\", "Directory", null);
+                                                    if (registryValue != null)
                                                     {
-                                                        mc_root32 = obj.ToString();
+                                                        mc_root32 = registryValue.ToString();
                                                     }
 
-                                                    obj = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\TS Support\MultiCharts\", "MainChartApp", null);
-                                                    if (obj != null)
+                                                    registryValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\TS Support\MultiCharts\", "MainChartApp", null);
+                                                    if (registryValue != null)
                                                     {
-                                                        mc_exe32 = obj.ToString();
+                                                        mc_exe32 = registryValue.ToString();
                                                     }
                                                     if(mc_root32 != "" && !mc_root32.EndsWith(@"\"))
                                                     {
@@ -1513,10 +1513,10 @@ namespace UpdateAppManager
                             mcRoot64 += @"\";
                         }
                     }
-                    object obj = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\TS Support\MultiCharts\", "Directory", null);
-                    if (obj != null)
+                    object registryValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\TS Support\MultiCharts\", "Directory", null);
+                    if (registryValue != null)
                     {
-                        mcRoot32 = obj.ToString();
+                        mcRoot32 = registryValue.ToString();
                     }
                     
                     if(mcRoot32 != "" && !mcRoot32.EndsWith(@"\"))
@@ -1526,10 +1526,10 @@ namespace UpdateAppManager
 
                     if(mcRoot32 == "")
                     {
-                        obj = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\TS Support\MultiCharts\", "Directory", null);
-                        if (obj != null)
+                        registryValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\TS Support\MultiCharts\", "Directory", null);
+                        if (registryValue != null)
                         {
-                            mcRoot32 = obj.ToString();
+                            mcRoot32 = registryValue.ToString();
                         }
                         if(mcRoot32 != "" && !mcRoot32.EndsWith(@"\"))
                         {
@@ -1640,10 +1640,10 @@ namespace UpdateAppManager
                             mcRoot64 += @"\";
                         }
                     }
-                    object obj = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\TS Support\MultiCharts\", "Directory", null);
-                    if (obj != null)
+                    object registryValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\TS Support\MultiCharts\", "Directory", null);
+                    if (registryValue != null)
                     {
-                        mcRoot32 = obj.ToString();
+                        mcRoot32 = registryValue.ToString();
                     }
                     
                     if(mcRoot32 != "" && !mcRoot32.EndsWith(@"\"))
@@ -1653,10 +1653,10 @@ namespace UpdateAppManager
 
                     if(mcRoot32 == "")
                     {
-                        obj = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\TS Support\MultiCharts\", "Directory", null);
-                        if (obj != null)
+                        registryValue = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\TS Support\MultiCharts\", "Directory", null);
+                        if (registryValue != null)
                         {
-                            mcRoot32 = obj.ToString();
+                            mcRoot32 = registryValue.ToString();
                         }
                         if(mcRoot32 != "" && !mcRoot32.EndsWith(@"\"))
                         {
