@@ -29,7 +29,7 @@ namespace APPManager
         private Border my_cursor = new Border();
         
         private Point startPoint;
-        AppListItem obj;
+        AppListItem draggedItem;
 
         bool isDragging = false;
 
@@ -99,19 +99,19 @@ namespace APPManager
 
 
                 //找出滑鼠點下去的物件（必須實作TryFindFromPoint<T>)
-                obj = TreeHelper.TryFindFromPoint<AppListItem>((UIElement)sender, e.GetPosition(stackPanel1));
+                draggedItem = TreeHelper.TryFindFromPoint<AppListItem>((UIElement)sender, e.GetPosition(stackPanel1));
 
                 // my_cursor is rebuilt only when the press hits an item. A press elsewhere leaves
-                // obj null, so no drag can start and the old my_cursor is never shown.
-                if (obj != null)
+                // draggedItem null, so no drag can start and the old my_cursor is never shown.
+                if (draggedItem != null)
                 {
                     Image image = new Image();
-                    image.Source = obj.image.Source;
+                    image.Source = draggedItem.image.Source;
                     image.Width = 25;
                     image.Height = 25;
                     TextBlock textBlock = new TextBlock();
-                    textBlock.Text = obj.text.Text;
-                    textBlock.Style = obj.text.Style;
+                    textBlock.Text = draggedItem.text.Text;
+                    textBlock.Style = draggedItem.text.Style;
                     textBlock.VerticalAlignment = VerticalAlignment.Center;
                     textBlock.Margin = new Thickness(5, 0, 0, 0);
                     // This local shadows the stackPanel1 field. It is only the content of the drag
@@ -151,18 +151,18 @@ namespace APPManager
                     Vector diff = startPoint - mousePos;
 
                     //如果有拖曳物件 ， 滑鼠移動的距離大於可拖曳範圍——開始拖曳
-                    if (obj != null && obj.dragDropEffect != DragDropEffects.None && isDragging != true &&
+                    if (draggedItem != null && draggedItem.dragDropEffect != DragDropEffects.None && isDragging != true &&
                         e.LeftButton == MouseButtonState.Pressed && (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
                         Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
                     {
                         // The temporary shortcut is named after the app plus the culture postfix.
                         // Two apps with the same name and postfix share one temp path.
-                        string fileName = System.IO.Path.GetTempPath() + obj.appName + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture) + ".lnk";
+                        string fileName = System.IO.Path.GetTempPath() + draggedItem.appName + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture) + ".lnk";
 
                         try
                         {
                             DataObject da = new DataObject();
-                            if (obj.dragDropEffect == DragDropEffects.Copy)
+                            if (draggedItem.dragDropEffect == DragDropEffects.Copy)
                             {
                                 // The dropped shortcut starts the manager exe with "run <appId>"
                                 // rather than the app itself, so launching still goes through the
@@ -170,11 +170,11 @@ namespace APPManager
                                 new ShellLink()
                                 {
                                     Target = I4Framework.Prop.AppRootPath + APPManager.MainContent.AppManagerExeName,
-                                    Arguments = "run " + obj.appId,
+                                    Arguments = "run " + draggedItem.appId,
                                     WorkingDirectory = I4Framework.Prop.AppRootPath,
-                                    Description = obj.appName,
+                                    Description = draggedItem.appName,
                                     DisplayMode = ShellLink.LinkDisplayMode.edmNormal,
-                                    IconPath = obj.IconFileName.Replace('\\', '/')
+                                    IconPath = draggedItem.IconFileName.Replace('\\', '/')
                                 }.Save(fileName);
                                 StringCollection files = new StringCollection();
                                 files.Add(fileName); da.SetFileDropList(files);
@@ -189,7 +189,7 @@ namespace APPManager
                             // The handler is attached only for this drag, so the custom cursor
                             // replaces the default one only while dragging from this list.
                             this.GiveFeedback += givefeedback;
-                            DragDrop.DoDragDrop(this, da, obj.dragDropEffect);
+                            DragDrop.DoDragDrop(this, da, draggedItem.dragDropEffect);
                             this.GiveFeedback -= givefeedback;
 
                             // This line is skipped if DoDragDrop throws. isDragging then stays
@@ -209,7 +209,7 @@ namespace APPManager
                 {
                     // Releasing the button forgets the pressed item. A later move with the button
                     // down cannot drag it without a new press.
-                    obj = null;
+                    draggedItem = null;
                 }
             }
             catch (Exception ex)
@@ -226,7 +226,7 @@ namespace APPManager
                 // A new cursor is rendered from my_cursor on every feedback event, at 96 dpi with
                 // the hotspot at its top-left corner.
                 Mouse.SetCursor(CursorHelper.CreateCursor(my_cursor, 0, 0, 96, 96));
-                if (obj.dragDropEffect == DragDropEffects.Copy)
+                if (draggedItem.dragDropEffect == DragDropEffects.Copy)
                 {
                     my_cursor.Visibility = Visibility.Visible;
                 }

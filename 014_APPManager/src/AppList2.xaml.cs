@@ -36,7 +36,7 @@ namespace APPManager
 
 
         private Point startPoint;
-        AppListItemBig obj;
+        AppListItemBig draggedItem;
         private Border my_cursor = null;
 
         bool isDragging = false;
@@ -74,16 +74,16 @@ namespace APPManager
                 startPoint = e.GetPosition(null);
 
                 //找出滑鼠點下去的物件（必須實作TryFindFromPoint<T>)
-                obj = TreeHelper.TryFindFromPoint<AppListItemBig>((UIElement)sender, e.GetPosition(wrapPanel));
+                draggedItem = TreeHelper.TryFindFromPoint<AppListItemBig>((UIElement)sender, e.GetPosition(wrapPanel));
 
-                if (obj != null)
+                if (draggedItem != null)
                 {
                     Image image = new Image();
-                    image.Source = obj.image.Source;
+                    image.Source = draggedItem.image.Source;
                     image.Width = 48;
                     image.Height = 48;
                     TextBlock textBlock = new TextBlock();
-                    textBlock.Text = obj.text.Text;
+                    textBlock.Text = draggedItem.text.Text;
                     textBlock.FontSize = 15;
                     textBlock.TextWrapping = TextWrapping.Wrap;
                     textBlock.LineStackingStrategy = LineStackingStrategy.BlockLineHeight;
@@ -132,25 +132,25 @@ namespace APPManager
                     Vector diff = startPoint - mousePos;
 
                     //如果有拖曳物件 ， 滑鼠移動的距離大於可拖曳範圍——開始拖曳
-                    if (obj != null && obj.dragDropEffect != DragDropEffects.None && isDragging != true &&
+                    if (draggedItem != null && draggedItem.dragDropEffect != DragDropEffects.None && isDragging != true &&
                         e.LeftButton == MouseButtonState.Pressed && (Math.Abs(diff.X) > SystemParameters.MinimumHorizontalDragDistance ||
                         Math.Abs(diff.Y) > SystemParameters.MinimumVerticalDragDistance))
                     {
-                        string fileName = System.IO.Path.GetTempPath() + obj.appName + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture) + ".lnk";
+                        string fileName = System.IO.Path.GetTempPath() + draggedItem.appName + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture) + ".lnk";
 
                         try
                         {
                             DataObject da = new DataObject();
-                            if (obj.dragDropEffect == DragDropEffects.Copy)
+                            if (draggedItem.dragDropEffect == DragDropEffects.Copy)
                             {
                                 new ShellLink()
                                 {
                                     Target = I4Framework.Prop.AppRootPath + APPManager.MainContent.AppManagerExeName,
-                                    Arguments = "run " + obj.appId,
+                                    Arguments = "run " + draggedItem.appId,
                                     WorkingDirectory = I4Framework.Prop.AppRootPath,
-                                    Description = obj.appName,
+                                    Description = draggedItem.appName,
                                     DisplayMode = ShellLink.LinkDisplayMode.edmNormal,
-                                    IconPath = obj.IconFileName.Replace('\\', '/')
+                                    IconPath = draggedItem.IconFileName.Replace('\\', '/')
                                 }.Save(fileName);
                                 StringCollection files = new StringCollection();
                                 files.Add(fileName); da.SetFileDropList(files);
@@ -160,7 +160,7 @@ namespace APPManager
                             GiveFeedbackEventHandler givefeedback = new GiveFeedbackEventHandler(DragSource_GiveFeedback);
 
                             this.GiveFeedback += givefeedback;
-                            DragDrop.DoDragDrop(this, da, obj.dragDropEffect);
+                            DragDrop.DoDragDrop(this, da, draggedItem.dragDropEffect);
                             this.GiveFeedback -= givefeedback;
 
                             this.isDragging = false;
@@ -173,7 +173,7 @@ namespace APPManager
                 }
                 else
                 {
-                    obj = null;
+                    draggedItem = null;
                 }
             }
             catch (Exception ex)
@@ -188,7 +188,7 @@ namespace APPManager
             {
                 Point p = Mouse.GetPosition(null); ;
                 Mouse.SetCursor(CursorHelper.CreateCursor(my_cursor, 0, 0, 96, 96));
-                if (obj.dragDropEffect == DragDropEffects.Copy)
+                if (draggedItem.dragDropEffect == DragDropEffects.Copy)
                 {
                     my_cursor.Visibility = Visibility.Visible;
                 }

@@ -36,7 +36,7 @@ namespace APPManager
 		public static AppList3 self;
 
 		private Point startPoint;
-		private AppListItemBig2 obj = null;
+		private AppListItemBig2 draggedItem = null;
 		private Border my_cursor = null;
 		private bool isDragging = false;
 
@@ -143,14 +143,14 @@ namespace APPManager
 			{
 				startPoint = e.GetPosition(null);
 
-				obj = TreeHelper.TryFindFromPoint<AppListItemBig2>((UIElement)sender, e.GetPosition(wrapPanel));
+				draggedItem = TreeHelper.TryFindFromPoint<AppListItemBig2>((UIElement)sender, e.GetPosition(wrapPanel));
 
-				if (obj == null)
+				if (draggedItem == null)
 				{
 					return;
 				}
 
-				if (obj.btn_install.Visibility == Visibility.Visible)
+				if (draggedItem.btn_install.Visibility == Visibility.Visible)
 				{
 					return;
 				}
@@ -158,12 +158,12 @@ namespace APPManager
 				// Drag card layout: a 48px icon over the name, wrapped to at most two 15px lines,
 				// inside a 102x99 card. DragSource_GiveFeedback turns this card into the cursor.
 				Image appIcon = new Image();
-				appIcon.Source = obj.image.Source;
+				appIcon.Source = draggedItem.image.Source;
 				appIcon.Width = 48;
 				appIcon.Height = 48;
 
 				TextBlock appName = new TextBlock();
-				appName.Text = obj.text.Text;
+				appName.Text = draggedItem.text.Text;
 				appName.FontSize = 15;
 				appName.TextWrapping = System.Windows.TextWrapping.Wrap;
 				appName.LineStackingStrategy = LineStackingStrategy.BlockLineHeight;
@@ -211,9 +211,9 @@ namespace APPManager
 			{
 				if (e.LeftButton != MouseButtonState.Pressed)
 				{
-					if (obj != null)
+					if (draggedItem != null)
 					{
-						obj = null; // clear data
+						draggedItem = null; // clear data
 					}
 
 					return;
@@ -222,7 +222,7 @@ namespace APPManager
 				Point mousePos = e.GetPosition(null);
 				Vector diff = startPoint - mousePos;
 
-				if ((obj != null) && (obj.dragDropEffect != DragDropEffects.None) && (!isDragging) && (e.LeftButton == MouseButtonState.Pressed))
+				if ((draggedItem != null) && (draggedItem.dragDropEffect != DragDropEffects.None) && (!isDragging) && (e.LeftButton == MouseButtonState.Pressed))
 				{
 					// A drag starts only after the pointer passes the system drag threshold on
 					// either axis, so a plain click never starts one.
@@ -231,23 +231,23 @@ namespace APPManager
 						// The shortcut is written to the temp folder as app name plus culture
 						// postfix plus ".lnk". DoDragDrop blocks until the drop ends, and only
 						// then does the finally block delete the file.
-						string shortcutPath = Path.GetTempPath() + obj.appName + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture) + ".lnk";
+						string shortcutPath = Path.GetTempPath() + draggedItem.appName + Func.GetAppGlobalPermanentData("Postfix." + Prop.AppCulture) + ".lnk";
 						
 						try
 						{
 							DataObject dragData = new DataObject();
 
-							if (obj.dragDropEffect == DragDropEffects.Copy)
+							if (draggedItem.dragDropEffect == DragDropEffects.Copy)
 							{
 								ShellLink ins = new ShellLink();
 								ins.Target = Prop.AppRootPath + MainContent.AppManagerExeName;
 								// The shortcut relaunches the manager executable with "run
 								// <appId>".
-								ins.Arguments = "run " + obj.appId;
+								ins.Arguments = "run " + draggedItem.appId;
 								ins.WorkingDirectory = Prop.AppRootPath;
-								ins.Description = obj.appName;
+								ins.Description = draggedItem.appName;
 								ins.DisplayMode = ShellLink.LinkDisplayMode.edmNormal;
-								ins.IconPath = obj.IconFileName.Replace('\\', '/');
+								ins.IconPath = draggedItem.IconFileName.Replace('\\', '/');
 								ins.Save(shortcutPath);
 
 								System.Collections.Specialized.StringCollection fileDropList = new System.Collections.Specialized.StringCollection();
@@ -265,7 +265,7 @@ namespace APPManager
 							// drag.
 							this.GiveFeedback += giveFeedbackHandler;
 
-							System.Windows.DragDrop.DoDragDrop(this, dragData, obj.dragDropEffect);
+							System.Windows.DragDrop.DoDragDrop(this, dragData, draggedItem.dragDropEffect);
 
 							this.GiveFeedback -= giveFeedbackHandler;
 
@@ -296,7 +296,7 @@ namespace APPManager
 
 				Mouse.SetCursor(CursorHelper.CreateCursor(my_cursor, 0, 0, 96, 96));
 
-				if (obj.dragDropEffect == DragDropEffects.Copy)
+				if (draggedItem.dragDropEffect == DragDropEffects.Copy)
 				{
 					my_cursor.Visibility = Visibility.Visible;
 				}
