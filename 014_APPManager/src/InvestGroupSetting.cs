@@ -421,10 +421,10 @@ namespace APPManager
         {
             try
             {
-                Button obj = sender as Button;
-                Func.SystemLogger(I4Framework.Define.LogStatus.Info, this, "btn_modify_Click" + obj.Tag.ToString());
+                Button button = sender as Button;
+                Func.SystemLogger(I4Framework.Define.LogStatus.Info, this, "btn_modify_Click" + button.Tag.ToString());
 
-                string modifyguid = obj.Tag.ToString();
+                string modifyguid = button.Tag.ToString();
                 InvestGroupModifyWindow modifyWindow = new InvestGroupModifyWindow();
                 modifyWindow.guid = modifyguid;
                 modifyWindow.addormodify = "modify";
@@ -446,8 +446,8 @@ namespace APPManager
         {
             try
             {
-                Button obj = sender as Button;
-                string deleteguid = obj.Tag.ToString();
+                Button button = sender as Button;
+                string deleteguid = button.Tag.ToString();
                 // ToList copies the rows first, because removing from an ObservableCollection
                 // while enumerating it throws InvalidOperationException. Every row with this Guid
                 // is removed.
