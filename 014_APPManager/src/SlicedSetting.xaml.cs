@@ -764,8 +764,8 @@ namespace APPManager
         {
             try
             {
-                object obj = comboBox_account.SelectedItem;
-                var cmbItem = obj as ComboBoxItem;
+                object selectedItem = comboBox_account.SelectedItem;
+                var cmbItem = selectedItem as ComboBoxItem;
                 if(cmbItem != null)
                 {
                     // Type numbers 1-4 select the same file/dictionary pairs as in ConfirmChange
@@ -824,7 +824,7 @@ namespace APPManager
                 }
                 // The item is removed and the selection returns to "ALL"; setting SelectedIndex
                 // reloads the product list for ALL.
-                comboBox_account.Items.Remove(obj);
+                comboBox_account.Items.Remove(selectedItem);
                 comboBox_account.SelectedIndex = 0; 
             }
             catch (Exception ex)
@@ -1720,12 +1720,12 @@ namespace APPManager
                                 if (!string.IsNullOrEmpty(win.select_broker_acc))
                                 {
                                     int target_index = -1;
-                                    foreach (var obj in comboBox_account.Items)
+                                    foreach (var accountItem in comboBox_account.Items)
                                     {
-                                        var cmbItem = obj as ComboBoxItem;
+                                        var cmbItem = accountItem as ComboBoxItem;
                                         if ((cmbItem != null) && (cmbItem.Tag.ToString() == win.select_broker_acc))
                                         {
-                                            target_index = comboBox_account.Items.IndexOf(obj);
+                                            target_index = comboBox_account.Items.IndexOf(accountItem);
                                             break;
                                         }
                                     }

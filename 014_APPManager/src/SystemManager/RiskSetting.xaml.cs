@@ -1349,8 +1349,8 @@ namespace APPManager.SystemManager
         {
             try
             {
-                var obj = comboBox_account.SelectedItem;
-                ComboBoxItem comboBoxItem = obj as ComboBoxItem;
+                var selectedItem = comboBox_account.SelectedItem;
+                ComboBoxItem comboBoxItem = selectedItem as ComboBoxItem;
                 if (comboBoxItem != null)
                 {
                     string broker_acc = comboBoxItem.Tag.ToString();
@@ -1358,7 +1358,7 @@ namespace APPManager.SystemManager
 
                     // The combo box is reset to index 0 (the "ALL" entry), which reloads the
                     // product list and settings for "ALL".
-                    comboBox_account.Items.Remove(obj);
+                    comboBox_account.Items.Remove(selectedItem);
                     comboBox_account.SelectedIndex = 0;
                 }
 
@@ -2626,12 +2626,12 @@ namespace APPManager.SystemManager
                             foreach (string item in TradeAccount.dict_tradeAlertSymbolList[select_broker_acc])
                             {
                                 int findIndex = -1;
-                                foreach (var obj in listBox_product.Items)
+                                foreach (var productItem in listBox_product.Items)
                                 {
-                                    ListBoxItem cbItem = obj as ListBoxItem;
+                                    ListBoxItem cbItem = productItem as ListBoxItem;
                                     if (cbItem.Tag.ToString() == item)
                                     {
-                                        findIndex = listBox_product.Items.IndexOf(obj);
+                                        findIndex = listBox_product.Items.IndexOf(productItem);
                                         break;
                                     }
                                 }
