@@ -639,7 +639,7 @@ namespace APPManager
         {
           try
           {
-            if(!doNotShowLoading && string.IsNullOrEmpty(win_type) )// TP-272 
+            if(!doNotShowLoading && string.IsNullOrEmpty(win_type) )
             {
               if ( loadingWin == null || !loadingWin.IsLoaded )
               {
@@ -649,7 +649,7 @@ namespace APPManager
                 {
                   loadingDialog.Tag = exeFileName;
                 }
-                else if ( !exec_param.Contains ( "WINTYPE=CHILD" ) )//TW-1177
+                else if ( !exec_param.Contains ( "WINTYPE=CHILD" ) )
                 {
                   loadingDialog.Tag = exeFileName;
                 }
@@ -1052,7 +1052,7 @@ namespace APPManager
               }
               if ( appId != "" )
               {
-                Func.SendMessage ( this, MessageType.Cmd_CloseProcessByName, null, "EnableAppListItem" + appId ); //TW-1046
+                Func.SendMessage ( this, MessageType.Cmd_CloseProcessByName, null, "EnableAppListItem" + appId );
               }
             }
             return;
@@ -1060,7 +1060,6 @@ namespace APPManager
 
           hash_waitToExec_app.Remove ( appId );
 
-          //TW-775 
           hash_pid_uid[eprocess.Id] = uid; //記錄執行程式 pid 對應 uid
           dict_pid_appid[eprocess.Id] = appId; //記錄 appid 對應 的 process id
 
@@ -1150,7 +1149,7 @@ namespace APPManager
                   {
                     ShowWindowAsync ( hwnd, SW_SHOWNOACTIVATE );
                     SetWindowPos ( hwnd, new IntPtr ( -1 ), 0, 0, 0, 0, SWP_NOSIZE|SWP_NOMOVE);
-                    SetWindowText ( hwnd, psinfo.Arguments );  //TP-537
+                    SetWindowText ( hwnd, psinfo.Arguments );
 
                     if ( restoreOpenApp  )//.重新開啟 2015/12/08
                     {
@@ -1201,7 +1200,6 @@ namespace APPManager
                 }
               } ) );
 
-              //TW-775 
               if ( need_show == false )
               {
                 if ( process_exit == false )

@@ -246,7 +246,7 @@ namespace APPManager
 			}
 		}
 
-		// WI-7700 MC授權軟體退出系統後，無損壞的檔案(A50NP/DLL/VXD等)，皆需關閉 - 0.修改關閉系統時刪除MC的規則
+		// MC授權軟體退出系統後，無損壞的檔案(A50NP/DLL/VXD等)，皆需關閉
 		public static bool KillProcess(string name, bool useCoreQuit = false, bool killMCApp = true)
 		{
 			Func.SystemLogger(LogStatus.DEBUG, null, "[KillProcess] name=" + name + " useCoreQuit=" + useCoreQuit +
