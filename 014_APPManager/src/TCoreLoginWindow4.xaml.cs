@@ -2175,16 +2175,16 @@ namespace APPManager
                 {
                     string group = item.Tag.ToString();
                     int selected_index = -1;
-                    var list = ReadINI.BrokerList.dict_BrokerSessionKey[group];
-                    var list2 = ReadINI.BrokerList.dict_BrokerSessionName[group];
-                    for (int i = 0; i < list.Count; i++)
+                    var sessionKeys = ReadINI.BrokerList.dict_BrokerSessionKey[group];
+                    var sessionNames = ReadINI.BrokerList.dict_BrokerSessionName[group];
+                    for (int i = 0; i < sessionKeys.Count; i++)
                     {
-                        string key = list[i];
-                        string val = list2[i];
-                        System.Windows.Controls.ComboBoxItem item2 = new System.Windows.Controls.ComboBoxItem();
-                        item2.Tag = key;
-                        item2.Content = val;
-                        combobox_connect.Items.Add(item2);
+                        string key = sessionKeys[i];
+                        string val = sessionNames[i];
+                        System.Windows.Controls.ComboBoxItem sessionItem = new System.Windows.Controls.ComboBoxItem();
+                        sessionItem.Tag = key;
+                        sessionItem.Content = val;
+                        combobox_connect.Items.Add(sessionItem);
                         if (ConnectType2 == val)
                             selected_index = combobox_connect.Items.Count - 1;
                     }
