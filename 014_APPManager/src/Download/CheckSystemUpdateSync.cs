@@ -696,35 +696,35 @@ namespace APPManager.Download
                     Func.SystemLogger(LogStatus.DEBUG, this, "PermanentDataServerFVer=" + PermanentDataServerFVer);
                     Func.SystemLogger(LogStatus.DEBUG, this, "FilesServerFVer=" + FilesServerFVer);
                     Func.SystemLogger(LogStatus.DEBUG, this, "==============================================");
-                    Boolean flag0 = false;
-                    Boolean flag1 = false;
-                    Boolean flag2 = false;
-                    Boolean flag3 = false;
+                    Boolean needTCoreUpdate = false;
+                    Boolean needAppManagerUpdate = false;
+                    Boolean needPermanentDataUpdate = false;
+                    Boolean needFilesUpdate = false;
 
                     if (!String.IsNullOrEmpty(tcore_server_fver) && !String.IsNullOrEmpty(tcore_ver))
                     {
-                        flag0 = MainContent.CompareVersion2(tcore_server_fver, tcore_ver);
+                        needTCoreUpdate = MainContent.CompareVersion2(tcore_server_fver, tcore_ver);
                     }
 
                     if (!String.IsNullOrEmpty(appm_server_fver) && !String.IsNullOrEmpty(appm_ver))
                     {
-                        flag1 = MainContent.CompareVersion2(appm_server_fver, appm_ver);
+                        needAppManagerUpdate = MainContent.CompareVersion2(appm_server_fver, appm_ver);
                     }
 
                     if (!String.IsNullOrEmpty(PermanentDataServerFVer) && !String.IsNullOrEmpty(PermanentDataCurrVer))
                     {
-                        flag2 = MainContent.CompareVersion2(PermanentDataServerFVer, PermanentDataCurrVer);
+                        needPermanentDataUpdate = MainContent.CompareVersion2(PermanentDataServerFVer, PermanentDataCurrVer);
                     }
 
                     if (!String.IsNullOrEmpty(FilesServerFVer) && !String.IsNullOrEmpty(FilesCurrVer))
                     {
-                        flag3 = MainContent.CompareVersion2(FilesServerFVer, FilesCurrVer);
+                        needFilesUpdate = MainContent.CompareVersion2(FilesServerFVer, FilesCurrVer);
                     }
 
-                    if (flag0 || flag1 || flag2 || flag3)
+                    if (needTCoreUpdate || needAppManagerUpdate || needPermanentDataUpdate || needFilesUpdate)
                     {
                         force_downloadSuccess = false;
-                        if (flag0)
+                        if (needTCoreUpdate)
                         {
                             if (MainContent.startWin != null)
                             {
@@ -735,7 +735,7 @@ namespace APPManager.Download
                             CheckTCoreUpdate(tcore_server_fver);
                         }
 
-                        if (flag1)
+                        if (needAppManagerUpdate)
                         {
                             if (MainContent.startWin != null)
                             {
@@ -746,7 +746,7 @@ namespace APPManager.Download
                             CheckAppManagerUpdate(appm_server_fver);
                         }
 
-                        if (flag2)
+                        if (needPermanentDataUpdate)
                         {
                             if (MainContent.startWin != null)
                             {
@@ -757,7 +757,7 @@ namespace APPManager.Download
                             CheckPermanentDataUpdate(PermanentDataServerFVer);
                         }
 
-                        if (flag3)
+                        if (needFilesUpdate)
                         {
                             if (MainContent.startWin != null)
                             {
