@@ -150,10 +150,10 @@ namespace APPManager.Download
                             {
                                 try
                                 {
-                                    AppManagerBinary info2 = new AppManagerBinary();
-                                    info2.OnDownloadCompletedEvent += filesBinary_OnCompletedEvent;
-                                    info2.OnFailedEvent += filesBinary_OnFailedEvent;
-                                    info2.Download(files_id, files_new_ver, "FilesNewVer", files_ver);
+                                    AppManagerBinary filesBinary = new AppManagerBinary();
+                                    filesBinary.OnDownloadCompletedEvent += filesBinary_OnCompletedEvent;
+                                    filesBinary.OnFailedEvent += filesBinary_OnFailedEvent;
+                                    filesBinary.Download(files_id, files_new_ver, "FilesNewVer", files_ver);
                                 }
                                 catch (Exception ex)
                                 {
