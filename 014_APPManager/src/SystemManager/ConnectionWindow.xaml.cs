@@ -936,11 +936,11 @@ namespace APPManager.SystemManager
                         {
                             return true;
                         }
-                        ConnectionData obj1 = item as ConnectionData;
-                        if (obj1 != null)
+                        ConnectionData connData = item as ConnectionData;
+                        if (connData != null)
                         {
-                            if (obj1.InventorID.ToLower().Contains(acc) ||
-                                obj1.InventorName.ToLower().Contains(acc))
+                            if (connData.InventorID.ToLower().Contains(acc) ||
+                                connData.InventorName.ToLower().Contains(acc))
                             {
                                 return true;
                             }
@@ -955,11 +955,11 @@ namespace APPManager.SystemManager
                         {
                             return true;
                         }
-                        ConnectionData obj1 = item as ConnectionData;
-                        if (obj1 != null)
+                        ConnectionData connData = item as ConnectionData;
+                        if (connData != null)
                         {
-                            if (obj1.InventorID.ToLower().Contains(acc) ||
-                                obj1.InventorName.ToLower().Contains(acc))
+                            if (connData.InventorID.ToLower().Contains(acc) ||
+                                connData.InventorName.ToLower().Contains(acc))
                             {
                                 return true;
                             }
