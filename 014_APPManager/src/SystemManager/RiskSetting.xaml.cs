@@ -2565,14 +2565,14 @@ namespace APPManager.SystemManager
                                 if (!string.IsNullOrEmpty(w.select_broker_acc))
                                 {
                                     int findIndex = -1;
-                                    foreach (var obj2 in comboBox_account.Items)
+                                    foreach (var accountItem in comboBox_account.Items)
                                     {
-                                        ComboBoxItem cbItem2 = obj2 as ComboBoxItem;
+                                        ComboBoxItem cbItem2 = accountItem as ComboBoxItem;
                                         if (cbItem2 != null)
                                         {
                                             if (cbItem2.Tag.ToString() == w.select_broker_acc)
                                             {
-                                                findIndex = comboBox_account.Items.IndexOf(obj2);
+                                                findIndex = comboBox_account.Items.IndexOf(accountItem);
                                                 break;
 
                                             }
