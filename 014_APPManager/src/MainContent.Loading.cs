@@ -557,17 +557,17 @@ partial class MainContent : UserControl
                                 // posted without waiting, so it may run after later steps.
                                 if ((NewAppManager == "0") && (AppList.self != null))
                                 {
-                                    foreach (Object obj in AppList.self.stackPanel1.Children)
+                                    foreach (Object child in AppList.self.stackPanel1.Children)
                                     {
-                                        AppListCategoryItem item = obj as AppListCategoryItem;
+                                        AppListCategoryItem item = child as AppListCategoryItem;
                                         if (item != null)
                                         {
                                             item.text.Text = hash_cate_des[item.cate + Prop.AppCulture].ToString();
                                         }
                                     }
-                                    foreach (Object obj in AppList.self.stackPanel2.Children)
+                                    foreach (Object child in AppList.self.stackPanel2.Children)
                                     {
-                                        AppListCategoryItem item = obj as AppListCategoryItem;
+                                        AppListCategoryItem item = child as AppListCategoryItem;
                                         if (item != null)
                                         {
                                             item.text.Text = hash_cate_des[item.cate + Prop.AppCulture].ToString();
@@ -656,9 +656,9 @@ partial class MainContent : UserControl
                                         // because removing from Children while enumerating it
                                         // throws.
                                         List<AppListItemSmall> appList = new List<AppListItemSmall>();
-                                        foreach (Object obj in AppManagement.self.stackPanel.Children)
+                                        foreach (Object child in AppManagement.self.stackPanel.Children)
                                         {
-                                            AppListItemSmall appItem = obj as AppListItemSmall;
+                                            AppListItemSmall appItem = child as AppListItemSmall;
                                             if ((appItem != null) && (appItem.appId == appId))
                                             {
                                                 appList.Add(appItem);
@@ -671,9 +671,9 @@ partial class MainContent : UserControl
                                         if (MainWindowPostfix == "4")
                                         {
                                             List<AppListItemSmall2> appList2 = new List<AppListItemSmall2>();
-                                            foreach (Object obj in AppManagement2.self.stackPanel.Children)
+                                            foreach (Object child in AppManagement2.self.stackPanel.Children)
                                             {
-                                                AppListItemSmall2 appItem = obj as AppListItemSmall2;
+                                                AppListItemSmall2 appItem = child as AppListItemSmall2;
                                                 if ((appItem != null) && (appItem.appId == appId))
                                                 {
                                                     appList2.Add(appItem);
@@ -688,9 +688,9 @@ partial class MainContent : UserControl
                                     else
                                     {
                                         List<AppListItem> appList = new List<AppListItem>();
-                                        foreach (Object obj in AppList.self.stackPanel1.Children)
+                                        foreach (Object child in AppList.self.stackPanel1.Children)
                                         {
-                                            AppListItem appItem = obj as AppListItem;
+                                            AppListItem appItem = child as AppListItem;
                                             if ((appItem != null) && (appItem.appId == appId))
                                             {
                                                 appList.Add(appItem);
@@ -893,9 +893,9 @@ partial class MainContent : UserControl
                                             // Both panels keep their own category header. A header
                                             // is added to each panel that lacks one, so an app can
                                             // later be inserted after its header.
-                                            foreach (Object obj in AppList.self.stackPanel1.Children)
+                                            foreach (Object child in AppList.self.stackPanel1.Children)
                                             {
-                                                AppListCategoryItem item2 = obj as AppListCategoryItem;
+                                                AppListCategoryItem item2 = child as AppListCategoryItem;
                                                 if ((item2 != null) && (item2.cate == category))
                                                 {
                                                     have = true;
@@ -903,9 +903,9 @@ partial class MainContent : UserControl
                                                 }
                                             }
 
-                                            foreach (Object obj in AppList.self.stackPanel2.Children)
+                                            foreach (Object child in AppList.self.stackPanel2.Children)
                                             {
-                                                AppListCategoryItem item2 = obj as AppListCategoryItem;
+                                                AppListCategoryItem item2 = child as AppListCategoryItem;
                                                 if ((item2 != null) && (item2.cate == category))
                                                 {
                                                     haveDown = true;
@@ -1042,9 +1042,9 @@ partial class MainContent : UserControl
                                         // it exists, so a match there also counts as existing.
                                         if (AppList.self != null)
                                         {
-                                            foreach (Object obj in AppList.self.stackPanel1.Children)
+                                            foreach (Object child in AppList.self.stackPanel1.Children)
                                             {
-                                                AppListItem appList = obj as AppListItem;
+                                                AppListItem appList = child as AppListItem;
                                                 if ((appList != null) && (appList.appId == dict["ID"]))
                                                 {
                                                     have2 = true;
@@ -1054,9 +1054,9 @@ partial class MainContent : UserControl
                                                 }
                                             }
 
-                                            foreach (Object obj in AppList.self.stackPanel2.Children)
+                                            foreach (Object child in AppList.self.stackPanel2.Children)
                                             {
-                                                AppListItem appList = obj as AppListItem;
+                                                AppListItem appList = child as AppListItem;
                                                 if ((appList != null) && (appList.appId == dict["ID"]))
                                                 {
                                                     have2 = true;
@@ -1180,9 +1180,9 @@ partial class MainContent : UserControl
 
                                                 if (appIsInstalled)
                                                 {
-                                                    foreach (Object obj in AppList.self.stackPanel1.Children)
+                                                    foreach (Object child in AppList.self.stackPanel1.Children)
                                                     {
-                                                        AppListCategoryItem categoryItem = obj as AppListCategoryItem;
+                                                        AppListCategoryItem categoryItem = child as AppListCategoryItem;
                                                         if ((categoryItem != null) && (categoryItem.cate == category))
                                                         {
                                                             if (AppCategoryOrder != "")
@@ -1200,9 +1200,9 @@ partial class MainContent : UserControl
                                                 }
                                                 else
                                                 {
-                                                    foreach (Object obj in AppList.self.stackPanel2.Children)
+                                                    foreach (Object child in AppList.self.stackPanel2.Children)
                                                     {
-                                                        AppListCategoryItem categoryItem = obj as AppListCategoryItem;
+                                                        AppListCategoryItem categoryItem = child as AppListCategoryItem;
                                                         if ((categoryItem != null) && (categoryItem.cate == category))
                                                         {
                                                             if (AppCategoryOrder != "")
@@ -1574,9 +1574,9 @@ partial class MainContent : UserControl
                         try
                         {
                             List<AppListItem> appList = new List<AppListItem>();
-                            foreach (Object obj in AppList.self.stackPanel1.Children)
+                            foreach (Object child in AppList.self.stackPanel1.Children)
                             {
-                                AppListItem appItem = obj as AppListItem;
+                                AppListItem appItem = child as AppListItem;
                                 if ((appItem != null) && (!add_appid.Contains(appItem.appId)))
                                 {
                                     appList.Add(appItem);
@@ -1598,9 +1598,9 @@ partial class MainContent : UserControl
                         try
                         {
                             List<AppListItem> appList = new List<AppListItem>();
-                            foreach (Object obj in AppList.self.stackPanel2.Children)
+                            foreach (Object child in AppList.self.stackPanel2.Children)
                             {
-                                AppListItem appItem = obj as AppListItem;
+                                AppListItem appItem = child as AppListItem;
                                 if ((appItem != null) && (!add_appid.Contains(appItem.appId)))
                                 {
                                     appList.Add(appItem);
