@@ -274,45 +274,45 @@ namespace APPManager
                         {
                             // Any element that is not an object throws here. Rows added before it
                             // stay, and the method returns false.
-                            foreach (JObject obj in dataObj)
+                            foreach (JObject entry in dataObj)
                             {
-                                if (obj != null)
+                                if (entry != null)
                                 {
                                     string type = "";
-                                    if (obj["TYPE"] != null)
+                                    if (entry["TYPE"] != null)
                                     {
-                                        type = obj["TYPE"].ToString();
+                                        type = entry["TYPE"].ToString();
                                     }
                                     // The per-row ACCOUNT is read but not kept; every row takes
                                     // the ids and display name of the envelope's ACCOUNT.
-                                    if (obj["ACCOUNT"] != null)
+                                    if (entry["ACCOUNT"] != null)
                                     {
-                                        obj["ACCOUNT"].ToString();
+                                        entry["ACCOUNT"].ToString();
                                     }
                                     string stk_id = "";
-                                    if (obj["STK_ID"] != null)
+                                    if (entry["STK_ID"] != null)
                                     {
-                                        stk_id = obj["STK_ID"].ToString();
+                                        stk_id = entry["STK_ID"].ToString();
                                     }
                                     string lock_amount = "";
-                                    if (obj["LOCK_AMOUNT"] != null)
+                                    if (entry["LOCK_AMOUNT"] != null)
                                     {
-                                        lock_amount = obj["LOCK_AMOUNT"].ToString();
+                                        lock_amount = entry["LOCK_AMOUNT"].ToString();
                                     }
                                     string short_amount = "";
-                                    if (obj["SHORT_AMOUNT"] != null)
+                                    if (entry["SHORT_AMOUNT"] != null)
                                     {
-                                        short_amount = obj["SHORT_AMOUNT"].ToString();
+                                        short_amount = entry["SHORT_AMOUNT"].ToString();
                                     }
                                     string preshort_amount = "";
-                                    if (obj["PRESHORT_AMOUNT"] != null)
+                                    if (entry["PRESHORT_AMOUNT"] != null)
                                     {
-                                        preshort_amount = obj["PRESHORT_AMOUNT"].ToString();
+                                        preshort_amount = entry["PRESHORT_AMOUNT"].ToString();
                                     }
                                     string notice = "";
-                                    if (obj["NOTICE"] != null)
+                                    if (entry["NOTICE"] != null)
                                     {
-                                        notice = obj["NOTICE"].ToString();
+                                        notice = entry["NOTICE"].ToString();
                                     }
 
                                     // All values are kept as the JSON text, so the amounts are
