@@ -199,8 +199,8 @@ namespace APPManager.SystemManager
                 // Clearing the combo items raises this event with no selection. combobox_item is
                 // then null, and the resulting exception is logged by the outer catch.
                 ComboBoxItem combobox_item = comboBox_exchange.SelectedItem as ComboBoxItem;
-                m_classification = combobox_item.Name as string;
-                Func.SetAppProperty("DefaultSymbolClassType", combobox_item.Name as string);
+                m_classification = combobox_item.Name;
+                Func.SetAppProperty("DefaultSymbolClassType", combobox_item.Name);
 
                 // GetGroupList runs on a worker thread and posts its tree changes back to the
                 // dispatcher.
@@ -499,16 +499,16 @@ namespace APPManager.SystemManager
                                 Name = item;
                                 Content = item;
                             }
-                            bool flag = false;
+                            bool alreadyListed = false;
 
                             foreach (ComboBoxItem cb_item in comboBox_exchange.Items)
                             {
                                 if (cb_item.Name == item)
                                 {
-                                    flag = true;
+                                    alreadyListed = true;
                                 }
                             }
-                            if (!flag)
+                            if (!alreadyListed)
                             {
                                 // The saved class type may match either the code or the label. i
                                 // stays 0 when nothing matches, so the first exchange is selected.

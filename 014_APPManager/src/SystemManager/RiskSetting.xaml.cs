@@ -1349,8 +1349,8 @@ namespace APPManager.SystemManager
         {
             try
             {
-                var obj = comboBox_account.SelectedItem;
-                ComboBoxItem comboBoxItem = obj as ComboBoxItem;
+                var selectedItem = comboBox_account.SelectedItem;
+                ComboBoxItem comboBoxItem = selectedItem as ComboBoxItem;
                 if (comboBoxItem != null)
                 {
                     string broker_acc = comboBoxItem.Tag.ToString();
@@ -1358,7 +1358,7 @@ namespace APPManager.SystemManager
 
                     // The combo box is reset to index 0 (the "ALL" entry), which reloads the
                     // product list and settings for "ALL".
-                    comboBox_account.Items.Remove(obj);
+                    comboBox_account.Items.Remove(selectedItem);
                     comboBox_account.SelectedIndex = 0;
                 }
 
@@ -2565,14 +2565,14 @@ namespace APPManager.SystemManager
                                 if (!string.IsNullOrEmpty(w.select_broker_acc))
                                 {
                                     int findIndex = -1;
-                                    foreach (var obj2 in comboBox_account.Items)
+                                    foreach (var accountItem in comboBox_account.Items)
                                     {
-                                        ComboBoxItem cbItem2 = obj2 as ComboBoxItem;
+                                        ComboBoxItem cbItem2 = accountItem as ComboBoxItem;
                                         if (cbItem2 != null)
                                         {
                                             if (cbItem2.Tag.ToString() == w.select_broker_acc)
                                             {
-                                                findIndex = comboBox_account.Items.IndexOf(obj2);
+                                                findIndex = comboBox_account.Items.IndexOf(accountItem);
                                                 break;
 
                                             }
@@ -2626,12 +2626,12 @@ namespace APPManager.SystemManager
                             foreach (string item in TradeAccount.dict_tradeAlertSymbolList[select_broker_acc])
                             {
                                 int findIndex = -1;
-                                foreach (var obj in listBox_product.Items)
+                                foreach (var productItem in listBox_product.Items)
                                 {
-                                    ListBoxItem cbItem = obj as ListBoxItem;
+                                    ListBoxItem cbItem = productItem as ListBoxItem;
                                     if (cbItem.Tag.ToString() == item)
                                     {
-                                        findIndex = listBox_product.Items.IndexOf(obj);
+                                        findIndex = listBox_product.Items.IndexOf(productItem);
                                         break;
                                     }
                                 }
@@ -3036,10 +3036,10 @@ namespace APPManager.SystemManager
             {
                 if (e.Key == Key.Return)
                 {
-                    int num = 0;
-                    if (Int32.TryParse(intUpDown_oc_interval.Text, out num))
+                    int enteredValue = 0;
+                    if (Int32.TryParse(intUpDown_oc_interval.Text, out enteredValue))
                     {
-                        if (num < intUpDown_oc_interval.Minimum)
+                        if (enteredValue < intUpDown_oc_interval.Minimum)
                         {
                             DialogWindow w = new DialogWindow(76, true, "", "", true);
                             w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_oc_interval.Minimum.ToString()));
@@ -3069,10 +3069,10 @@ namespace APPManager.SystemManager
             {
                 if (e.Key == Key.Return)
                 {
-                    int num = 0;
-                    if (Int32.TryParse(intUpDown_place_count.Text, out num))
+                    int enteredValue = 0;
+                    if (Int32.TryParse(intUpDown_place_count.Text, out enteredValue))
                     {
-                        if (num > intUpDown_place_count.Maximum)
+                        if (enteredValue > intUpDown_place_count.Maximum)
                         {
                             DialogWindow w = new DialogWindow(77, true, "", "", true);
                             w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_place_count.Maximum.ToString()));
@@ -3098,10 +3098,10 @@ namespace APPManager.SystemManager
             {
                 if (e.Key == Key.Return)
                 {
-                    int num = 0;
-                    if (Int32.TryParse(intUpDown_cancel_count.Text, out num))
+                    int enteredValue = 0;
+                    if (Int32.TryParse(intUpDown_cancel_count.Text, out enteredValue))
                     {
-                        if (num > intUpDown_cancel_count.Maximum)
+                        if (enteredValue > intUpDown_cancel_count.Maximum)
                         {
                             DialogWindow w = new DialogWindow(77, true, "", "", true);
                             w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_cancel_count.Maximum.ToString()));
@@ -3125,10 +3125,10 @@ namespace APPManager.SystemManager
         {
             try
             {
-                int num = 0;
-                if (Int32.TryParse(intUpDown_oc_interval.Text, out num))
+                int enteredValue = 0;
+                if (Int32.TryParse(intUpDown_oc_interval.Text, out enteredValue))
                 {
-                    if (num < intUpDown_oc_interval.Minimum)
+                    if (enteredValue < intUpDown_oc_interval.Minimum)
                     {
                         DialogWindow w = new DialogWindow(76, true, "", "", true);
                         w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_oc_interval.Minimum.ToString()));
@@ -3151,10 +3151,10 @@ namespace APPManager.SystemManager
         {
             try
             {
-                int num = 0;
-                if (Int32.TryParse(intUpDown_place_count.Text, out num))
+                int enteredValue = 0;
+                if (Int32.TryParse(intUpDown_place_count.Text, out enteredValue))
                 {
-                    if (num > intUpDown_place_count.Maximum)
+                    if (enteredValue > intUpDown_place_count.Maximum)
                     {
                         DialogWindow w = new DialogWindow(77, true, "", "", true);
                         w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_place_count.Maximum.ToString()));
@@ -3177,10 +3177,10 @@ namespace APPManager.SystemManager
         {
             try
             {
-                int num = 0;
-                if (Int32.TryParse(intUpDown_cancel_count.Text, out num))
+                int enteredValue = 0;
+                if (Int32.TryParse(intUpDown_cancel_count.Text, out enteredValue))
                 {
-                    if (num > intUpDown_cancel_count.Maximum)
+                    if (enteredValue > intUpDown_cancel_count.Maximum)
                     {
                         DialogWindow w = new DialogWindow(77, true, "", "", true);
                         w.text3.Text = w.text3.Text.Replace("[VALUE]", (intUpDown_cancel_count.Maximum.ToString()));

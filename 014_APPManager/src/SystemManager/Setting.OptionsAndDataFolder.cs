@@ -356,9 +356,7 @@ namespace APPManager.SystemManager
                             string temp_guid = Guid.NewGuid().ToString();
                             string txt_path = destinationFolder + "\\tcore_test_file_" + temp_guid + ".txt";
                             StreamWriter sw = new StreamWriter(txt_path);
-                            string text = "";
-
-                            sw.WriteLine(text);
+                            sw.WriteLine("");
                             sw.Close();
 
                             if (File.Exists(txt_path))
@@ -556,7 +554,7 @@ namespace APPManager.SystemManager
         /// <param name="destinationFolder"></param>
         private bool CopyFolderContents(string sourceFolder, string destinationFolder, int mode)
         {
-            bool flag = true;
+            bool started = true;
             try
             {
                 Func.SystemLogger(Define.LogStatus.Info, this, $"[CopyFolderContents] sourceFolder={sourceFolder} destinationFolder={destinationFolder} mode={mode}");
@@ -667,15 +665,15 @@ namespace APPManager.SystemManager
                                         // the source and "TXF_2024_1.db" is moved.
                                         case 2:
                                             int target_year = int.Parse(DateTime.Now.ToString("yyyy")) - 1;
-                                            bool flag2 = false;
+                                            bool isLastYearFile = false;
                                             foreach (string s in sArr)
                                             {
                                                 if (s.Trim() == target_year.ToString())
                                                 {
-                                                    flag2 = true;
+                                                    isLastYearFile = true;
                                                 }
                                             }
-                                            if (!flag2)
+                                            if (!isLastYearFile)
                                             {
                                                 File.Move(file, file.Replace(sourceFolder, destinationFolder));
                                             }
@@ -757,11 +755,11 @@ namespace APPManager.SystemManager
             catch (Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
-                flag = false;
+                started = false;
             }
             // This result only covers setting up and starting the worker. The copy itself finishes
             // later, on its own thread.
-            return flag;
+            return started;
         }
 
         private void KillTickDownloader()
