@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 namespace Order
 {
     /// <summary>
-    /// ToggleButton.xaml 的互動邏輯
+    /// ToggleButtons.xaml 的互動邏輯
     /// </summary>
     public partial class ToggleButtons : UserControl
     {
