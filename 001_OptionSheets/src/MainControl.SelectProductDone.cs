@@ -81,7 +81,7 @@ namespace OptionSheets
 							}
 						}
 
-						//bug13215 - 期貨匯率期權，期權報價表下month的call，有半年期
+						//期貨匯率期權，期權報價表下month的call，有半年期
 						if (s_exchangeId == "SFE,CDL,HF_CADUSDF")
 						{
 							// For this product, param3 always comes from the first child's first
@@ -89,7 +89,7 @@ namespace OptionSheets
 							param3 = ((UserControlItem)((UserControl1)((Panel)((Border)UserControl5.FindChild(each, "textbox_container")).Child).Children[0]).cb_productASubClassBomb2.SelectedItem).Key;
 						}
 
-						//bug12809 - HKFE, SFE due date月份
+						//HKFE, SFE due date月份
 						if ((s_exchangeId.Contains("HKFE,HKFE") && param3 == "125J")
 							||
 							(s_exchangeId.Contains("HKFE,HSI") && param3 == "31HSIA2"))
@@ -123,7 +123,6 @@ namespace OptionSheets
                         foreach (string underLV_name in list_underlying.ToList())
                         {
                             TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, underLV_name);//標的物
-                            //bug10998加log
                             Func.SystemLogger(LogStatus.FileLogOnly, this, "UnSubSymbol  " + underLV_name);
                             if (underLV_name == underlying_hot)
                             {
@@ -132,7 +131,6 @@ namespace OptionSheets
                                 dp.SecurityType = 9;
                                 dp.ExtParam = "TargetSymbol=" + underlying_hot + ";IVAge=1,30,60,90;RTHV=1,10,20,30,60";
                                 QuoteAPI.UnsubQuote((int)DataKind.DATA_USEDEF_QUOTE, dp);
-                                //bug10998加log
                                 Func.SystemLogger(LogStatus.FileLogOnly, this, "UnsubQuote DATA_USEDEF_QUOTE " + dp.ExtParam);
                             }
                         }
@@ -145,7 +143,6 @@ namespace OptionSheets
                         // The hot underlying is unsubscribed separately when it is not among the
                         // listed underlyings. The loop above already covers it when it is.
                         TCoreAPI.Quote.UnSubSymbol(QuoteAPI, 1, underlying_hot);//標的物
-                        //bug10998加log
                         Func.SystemLogger(LogStatus.FileLogOnly, this, "UnSubSymbol  " + underlying_hot);
 
                         DataParameters dp = new DataParameters();
@@ -153,7 +150,6 @@ namespace OptionSheets
                         dp.SecurityType = 9;
                         dp.ExtParam = "TargetSymbol=" + underlying_hot + ";IVAge=1,30,60,90;RTHV=1,10,20,30,60";
                         QuoteAPI.UnsubQuote((int)DataKind.DATA_USEDEF_QUOTE, dp);
-                        //bug10998加log
                         Func.SystemLogger(LogStatus.FileLogOnly, this, "UnsubQuote DATA_USEDEF_QUOTE " + dp.ExtParam);
                     }
 
@@ -211,7 +207,7 @@ namespace OptionSheets
                         {
                             UserControl2.self.text_loading.Text = Func.GetResource("UserControlQuote.k10", "Failed").ToString();
                             UserControl2.self.border_loading.Visibility = System.Windows.Visibility.Visible;
-                            //bug13215 - 報價失敗後就可以繼續造貨了
+                            //報價失敗後就可以繼續造貨了
                             Func.SendMessage(this, Define.MessageType.OptionSheets, "1", "OptionSheets_EnableProductSelector");
                         }
                         catch (Exception ex)
@@ -249,7 +245,7 @@ namespace OptionSheets
                                 {
                                     UserControl2.self.text_loading.Text = Func.GetResource("UserControlQuote.k10", "Failed").ToString();
                                     UserControl2.self.border_loading.Visibility = System.Windows.Visibility.Visible;
-                                    //bug13215 - 報價失敗後就可以繼續造貨了
+                                    //報價失敗後就可以繼續造貨了
                                     Func.SendMessage(this, Define.MessageType.OptionSheets, "1", "OptionSheets_EnableProductSelector");
                                 }
                                 catch (Exception ex)
@@ -261,7 +257,7 @@ namespace OptionSheets
                         }
 
                         #region 每個月的最後到期日
-                        //bug10366 報價表格頁籤增加顯示 該權利金月/該期貨月份 的實際最後到期日
+                        //報價表格頁籤增加顯示 該權利金月/該期貨月份 的實際最後到期日
                         string[] ssArray1 = calls.Split('|');
                         // Only the first call's code is used for each month's expiry date, and it
                         // is only looked up once per month.
@@ -269,7 +265,7 @@ namespace OptionSheets
                         {
 							string expirationDate_Last = TCoreAPI.Util.GetExpirationDate(ssArray1[0].Split(',')[0]).Trim();
 
-							//bug12817 - 報價表格回報的最後到期日改為8碼 需轉換2020/05/06
+							//報價表格回報的最後到期日改為8碼 需轉換2020/05/06
 							if (expirationDate_Last.Length >= 8)
 							{
 								// An 8-character (or longer) date is reformatted as yyyy/MM/dd, so
@@ -328,7 +324,7 @@ namespace OptionSheets
                         {
                             string code = info.Split(',')[0];
 
-                            //bug10749 分割
+                            //分割
                             string[] ssArray = code.Split('.');
 
 							string strikeString = "";
@@ -352,7 +348,6 @@ namespace OptionSheets
 							// underlying. Later codes in the same load keep it.
 							if (underlying_hot == "")
 							{
-                                //bug10998加log
                                 Func.SystemLogger(LogStatus.FileLogOnly, this, "[GetSymbolClassifications] GetUnderlying symbol=" + code + " underlying=" + underlying);
 
                                 if (underlying.StartsWith("TC.F."))
@@ -370,7 +365,6 @@ namespace OptionSheets
 									if (ssArray_R.Length > 4)
 										this.HotMonth = ssArray_R[4];
 
-                                    //bug10998加log
                                     Func.SystemLogger(LogStatus.FileLogOnly, this, "[GetSymbolClassifications] GetUnderlying 1 symbol=" + code + " underlying_hot=" + underlying);
                                 }
 								else if (underlying.StartsWith("TC.S."))
@@ -382,7 +376,6 @@ namespace OptionSheets
 									if (ssArray_R.Length > 4)
 										this.HotMonth = ssArray_R[4];
 
-                                    //bug10998加log
                                     Func.SystemLogger(LogStatus.FileLogOnly, this, "[GetSymbolClassifications] GetUnderlying 2 symbol=" + code + " underlying_hot=" + underlying);
                                 }
 								
@@ -407,9 +400,9 @@ namespace OptionSheets
                                 decimal d_strikePrice_col = d;
                                 if (pointValue > 0 && pointValue_NoAdj > 0)
                                 {
-                                    //bug10603 - 需帶小數點沒有被進位的值到Historical chart
+                                    //需帶小數點沒有被進位的值到Historical chart
                                     int i = 0;
-                                    //bug10919 - TXO 550.61934物件參考設定為執行個體
+                                    //TXO 550.61934物件參考設定為執行個體
 
                                     string tmp1 = TCoreAPI.Util.GetInstrumentInfo(underlying).TickSize;
                                     // Decimal places are counted from the tick size text, so
@@ -448,7 +441,7 @@ namespace OptionSheets
                                 }
 
 
-                                //bug10366之後 為了配合小數點問題左邊數值可能會有變動，所以需要去轉換
+                                //為了配合小數點問題左邊數值可能會有變動，所以需要去轉換
                                 strike_strikePrice_map[d_strikePrice_col] = d + settlementPrice;
 
 
@@ -519,7 +512,7 @@ namespace OptionSheets
 					{
 						try
 						{
-							//bug11060 将报价表格做分段读入，不然容易超档而抛错
+							//将报价表格做分段读入，不然容易超档而抛错
 							bool isNeedCreate = true;
 							//穷举dict_quoteTable，看是否含当前模式与报价类别的数据，有则不须重新创建表格，仅更新数据
                             foreach (string quTable in dict_quoteTable.Keys)
@@ -649,7 +642,7 @@ namespace OptionSheets
 											qtd.Month = month;
 											uct.datas.Add(qtd);
 
-											//bug10366 報價表格頁籤增加顯示 該權利金月/該期貨月份 的實際最後到期日
+											//報價表格頁籤增加顯示 該權利金月/該期貨月份 的實際最後到期日
 											//新增過期點
 											qtd.ExpandarVisibility = System.Windows.Visibility.Visible;
 											if (dict_month_enddate.ContainsKey(month))
@@ -719,7 +712,7 @@ namespace OptionSheets
 													// that month's title row.
 													if (dict_month_strke[month].Contains(strike))
 													{
-														//bug11060 strike_strikePrice_map若不含索引值，會抓到預設為0的數據顯示，會造成中間值消失
+														//strike_strikePrice_map若不含索引值，會抓到預設為0的數據顯示，會造成中間值消失
 														string s = "";
 														if (strike_strikePrice_map.ContainsKey(strike))
 														{
@@ -831,7 +824,7 @@ namespace OptionSheets
                                         }
                                         #endregion
 
-										//bug11060 要先清除所有大月份yyyyMM之存储值，避免用vertical顯示後再變成horizontal顯示時，因相通yyyyMM而被當成StrikePrice來提取
+										//要先清除所有大月份yyyyMM之存储值，避免用vertical顯示後再變成horizontal顯示時，因相通yyyyMM而被當成StrikePrice來提取
 										uct.m_dicMonth2data.Clear();
 										foreach (string month in list_month.ToList())
 										{
@@ -883,17 +876,17 @@ namespace OptionSheets
 													}
 													qd.Data3 = s;
 													qd.StrikePrice = strike;
-													//bug13390SetColor去掉tag2影響
+													//SetColor去掉tag2影響
 
 													list.Add(qd);
 												}
 												else
 												{
-													//bug13390填入空字串避免剩下前一品項
+													//填入空字串避免剩下前一品項
 													qd.Data3 = "";
 													qd.StrikePrice = 0;
 
-													//bug11060改為全數加入，不然會造成m_dicMonth2data就少了一個數據，在horizontal模式下為NULL，抓取該月份對應之m_dicMonth2data會出錯
+													//改為全數加入，不然會造成m_dicMonth2data就少了一個數據，在horizontal模式下為NULL，抓取該月份對應之m_dicMonth2data會出錯
 													list.Add(qd);
 												}
 
@@ -933,7 +926,6 @@ namespace OptionSheets
 							foreach (string s in list_underlying)
 							{
 								TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, s);//標的物
-								//bug10998加log
 								Func.SystemLogger(LogStatus.FileLogOnly, this, "SubSymbol  " + s);
 
 								if (s == underlying_hot)
@@ -943,7 +935,6 @@ namespace OptionSheets
 									dp.SecurityType = 9;
 									dp.ExtParam = "TargetSymbol=" + underlying_hot + ";IVAge=1,30,60,90;RTHV=1,10,20,30,60";
 									QuoteAPI.SubQuote((int)DataKind.DATA_USEDEF_QUOTE, dp);
-									//bug10998加log
 									Func.SystemLogger(LogStatus.FileLogOnly, this, "SubQuote DATA_USEDEF_QUOTE " + dp.ExtParam);
 								}
 							}
@@ -951,7 +942,6 @@ namespace OptionSheets
 							if (list_underlying.Contains(underlying_hot) == false)
 							{
 								TCoreAPI.Quote.SubSymbol(QuoteAPI, 1, underlying_hot);//for HOT SubGreeks
-																	  //bug10998加log
 								Func.SystemLogger(LogStatus.FileLogOnly, this, "SubSymbol  " + underlying_hot);
 
 								DataParameters dp = new DataParameters();//for hot-greek
@@ -959,7 +949,6 @@ namespace OptionSheets
 								dp.SecurityType = 9;
 								dp.ExtParam = "TargetSymbol=" + underlying_hot + ";IVAge=1,30,60,90;RTHV=1,10,20,30,60";
 								QuoteAPI.SubQuote((int)DataKind.DATA_USEDEF_QUOTE, dp);
-								//bug10998加log
 								Func.SystemLogger(LogStatus.FileLogOnly, this, "SubQuote DATA_USEDEF_QUOTE " + dp.ExtParam);
 							}
 
@@ -1001,7 +990,7 @@ namespace OptionSheets
 									//ProductType, Month, Strike, CallPut
 
 									{
-										//bug11585 - 每次點scroll一併訂閱報價以及拿tick等行情
+										//每次點scroll一併訂閱報價以及拿tick等行情
 										List<string> getStocksHisInfoCodes = new List<string>();
 
 										// This loop runs once per non-HOT month and covers every

@@ -1087,7 +1087,7 @@ namespace Order
                     else
                     {
                         _Product = TCoreAPI.Util.GetProductShowName(_Symbol);
-                        _ProductName = TCoreAPI.Util.GetSymbolName(_Symbol); //#476
+                        _ProductName = TCoreAPI.Util.GetSymbolName(_Symbol);
                     }
                 }
                 else
@@ -1193,7 +1193,7 @@ namespace Order
             }
         }
 
-        public static List<string> list_filter_position_symbol = new List<string>();    //#1899 帳號下的子帳設定過濾期權持倉查詢
+        public static List<string> list_filter_position_symbol = new List<string>();    //帳號下的子帳設定過濾期權持倉查詢
         /// <summary>
         /// Expands a comma-separated list. Entries that are group keys in accountGroupDetail become
         /// one "broker-account" item per "broker:account" pair, and pairs without ':' are skipped.

@@ -363,7 +363,7 @@ namespace Order
                                         item.ShowTradingPrice = "";
                                     }
 
-                                    //#11747 成交價Change不動
+                                    //成交價Change不動
                                     var TradingPrice = item.ShowTradingPrice;
                                     var val_delta = "";
                                     long ltp = long.MinValue;
