@@ -48,6 +48,12 @@ namespace FilledReportModule.ViewModels
 
         private Worker _DataUpdate = new Worker();
         private Worker _FilterUpdate = new Worker();
+        /// <summary>
+        /// Set beside each ItemsSource assignment on the UI thread. The worker and the order
+        /// service's thread read this instead, since reading the grid's property off the UI thread
+        /// throws.
+        /// </summary>
+        private volatile bool _gridBound;
 
         private List<string> _filterContact = new List<string>();
         private List<string> _filterAccount = new List<string>();
@@ -110,6 +116,7 @@ namespace FilledReportModule.ViewModels
             if (this.view.dataGrid.ItemsSource != null)
             {
                 view.dataGrid.ItemsSource = null;
+                _gridBound = false;
                 reportDatas = new ObservableCollection<ReportData>();
                 list_all_report.Clear();
                 dict_report.Clear();
@@ -119,7 +126,7 @@ namespace FilledReportModule.ViewModels
 
         private void OnReportReset()
         {
-            if (this.view.dataGrid.ItemsSource != null)
+            if (_gridBound)
             {
                 // Wait blocks until the grid is unbound on the UI thread. Only then are the
                 // backing collections cleared, so the grid never sees them change underneath it.
@@ -128,6 +135,7 @@ namespace FilledReportModule.ViewModels
                     new ThreadStart(
                         () => {
                             view.dataGrid.ItemsSource = null;
+                            _gridBound = false;
                         }
                 )).Wait();
                 dict_report.Clear();
@@ -182,13 +190,14 @@ namespace FilledReportModule.ViewModels
 
                 // The grid is bound only when it was unbound and the query returned rows. An empty
                 // result leaves it unbound, so a later live batch binds it instead.
-                if (this.view.dataGrid.ItemsSource == null && fillreports.Count > 0)
+                if (!_gridBound && fillreports.Count > 0)
                 {
                     Application.Current.Dispatcher.BeginInvoke(
                     DispatcherPriority.Background,
                     new ThreadStart(
                         () => {
                             view.dataGrid.ItemsSource = reportDatas;
+                            _gridBound = true;
                             ICollectionView cv = CollectionViewSource.GetDefaultView(reportDatas);
                             if (cv != null)
                             {
@@ -577,7 +586,7 @@ namespace FilledReportModule.ViewModels
                     // can be changed directly on the worker thread. After binding, every change
                     // has to go through the dispatcher, because a bound ObservableCollection must
                     // be changed on the UI thread.
-                    if (this.view.dataGrid.ItemsSource == null)
+                    if (!_gridBound)
                     {
                         try
                         {
@@ -621,7 +630,7 @@ namespace FilledReportModule.ViewModels
 
             // The first batch that arrives while the grid is unbound also binds it and applies the
             // visible-id filter.
-            if (this.view.dataGrid.ItemsSource == null)
+            if (!_gridBound)
             {
                 WriteLog(string.Format("[{0}-DoUpdateFilledReport] First", "FilledReportDetailViewModel"), 1);
                 view.Dispatcher.BeginInvoke(
@@ -630,6 +639,7 @@ namespace FilledReportModule.ViewModels
                         () =>
                         {
                             view.dataGrid.ItemsSource = reportDatas;
+                            _gridBound = true;
                             FilterSummary(null);
                         }
                     ));
