@@ -134,6 +134,11 @@ namespace SymbolPicker.ViewModels
         /// </summary>
         private bool? isChecked = false;
         /// <summary>
+        /// Whether the node was checked before its latest change, so that its parent takes one off
+        /// only for a child it had counted.
+        /// </summary>
+        private bool wasChecked;
+        /// <summary>
         /// 是否勾选
         /// </summary>
         public bool? IsChecked
@@ -147,6 +152,7 @@ namespace SymbolPicker.ViewModels
                 // 3 and the node goes null, null, true.
                 if (isChecked != value)
                 {
+                    wasChecked = isChecked == true;
                     isChecked = value;
                     RaisePropertyChanged(nameof(IsChecked));
                     if (value.HasValue)
@@ -224,7 +230,7 @@ namespace SymbolPicker.ViewModels
         }
 
         /// <summary>
-        /// A child moving to true adds one. Moving to false or to null subtracts one.
+        /// A child moving to true adds one. Moving from true to false or to null subtracts one.
         /// </summary>
         private void symbolInfoTreeViewItemModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -238,12 +244,12 @@ namespace SymbolPicker.ViewModels
                         {
                             childSelectCount++;
                         }
-                        else
+                        else if (symbolInfoTreeViewItemModel.wasChecked)
                         {
                             childSelectCount--;
                         }
                     }
-                    else
+                    else if (symbolInfoTreeViewItemModel.wasChecked)
                     {
                         childSelectCount--;
                     }
