@@ -481,15 +481,14 @@ namespace APPManager.SystemManager
                     selectedFileName = dialog.FileName;
                 }
 
-                // The saved file and its label are cleared before the result is checked.
-                // Cancelling therefore leaves no saved sound file, and the next load falls back to
-                // tada.wav. The in-memory path keeps its previous value.
-                text_alertMessage_select_file.Text = "";
-                Func.SetAppCommonProperty("AlertMessageSoundFile", "");
+                // Cancelling keeps the saved file and its label. A chosen file clears them before
+                // it is checked.
                 if (selectedFileName == "")
                 {
                     return;
                 }
+                text_alertMessage_select_file.Text = "";
+                Func.SetAppCommonProperty("AlertMessageSoundFile", "");
 
                 // Checked again because the file may be gone between the dialog closing and this
                 // point. A missing file is only logged, so the setting stays empty.
