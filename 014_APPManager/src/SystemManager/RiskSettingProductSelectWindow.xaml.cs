@@ -984,7 +984,7 @@ namespace APPManager.SystemManager
 
         /// <summary>
         /// Enter runs a fresh lookup and confirms the first result. A ".HOT" text is already
-        /// confirmed inside DoSymbolLookup.
+        /// confirmed inside DoSymbolLookup, so it is not confirmed again here.
         /// </summary>
         private void Text_Contract_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -992,8 +992,9 @@ namespace APPManager.SystemManager
             {
                 if (e.Key == Key.Return)
                 {
-                    DoSymbolLookup(this.Text_Contract.Text);
-                    if (this.symbolList.Count > 0)
+                    string text = this.Text_Contract.Text;
+                    DoSymbolLookup(text);
+                    if (this.symbolList.Count > 0 && !text.Contains(".HOT"))
                     {
                         select_key = symbolList[0].ID;
                         select_name = symbolList[0].Name;
