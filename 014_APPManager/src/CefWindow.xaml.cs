@@ -1,6 +1,7 @@
 using APPManager;
 using System;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace APPManager {
     /// <summary>
@@ -20,6 +21,10 @@ namespace APPManager {
             // Reuses the main window's icon. Application.Current.MainWindow must already be set
             // when this window is constructed.
             this.Icon = Application.Current.MainWindow.Icon;
+            // The page is shown in a WebBrowser filling the grid, as ShowWebPage shows its pages.
+            WebBrowser browser = new WebBrowser();
+            grid.Children.Add(browser);
+            browser.Navigate(url);
         }
 
         private void CEFWindow_Closed(object sender, EventArgs e) {
