@@ -143,10 +143,9 @@ namespace ReportModule
 
         private void DataGrid_ColumnReordered(object sender, DataGridColumnEventArgs e)
         {
-            // A user drag changes DisplayIndex without passing through the setter, so the change
-            // is announced here.
-            if (e.Column == this.dataGridColumn)
-                this.RaisePropertyChanged(nameof(DisplayIndex));
+            // A user drag changes DisplayIndex without passing through the setter, and shifts
+            // the columns in between as well, so every column's setting announces it here.
+            this.RaisePropertyChanged(nameof(DisplayIndex));
         }
 
         public void RestoreDefault()
