@@ -96,9 +96,9 @@ namespace ReportModule.Views
                 var bRet = decimal.TryParse(TCoreAPI.Util.GetInstrumentInfo(report.Symbol).TickSize, out m_priceInterval);
                 #endregion
                 #region stop price
-                // The stop price row is shown only for S and CS. For LS the stop price is still
-                // compared on OK even though the row is hidden here.
-                if (report.OrderType == OrderType.STOPLIMIT || report.OrderType == OrderType.STOP)
+                // The stop price row is shown for S and CS, and as the touch price for MIT and LIT,
+                // the types whose stop price is compared on OK.
+                if (report.OrderType == OrderType.STOPLIMIT || report.OrderType == OrderType.STOP || report.OrderType == OrderType.MIT || report.OrderType == OrderType.LIT)
                 {
                     title_stopPrice.Visibility = System.Windows.Visibility.Visible;
                     buttonSpinner_stopPrice.Visibility = System.Windows.Visibility.Visible;
