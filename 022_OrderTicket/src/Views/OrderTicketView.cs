@@ -504,10 +504,9 @@ namespace OrderTicket.Views
                         m_symbolInfo = OrderTicketModule.SymbolInfoService.GetSymbolInfo(this.viewModel.ConvertToHOT(m_symbol));
                         if (m_symbolInfo != null)
                         {
-                            // Symbol is assigned before SetSymbol, so SetSymbol sees an equal
-                            // Symbol and returns at once; here only the stored text is restored,
-                            // with no clearing or position query.
-                            this.viewModel.Symbol = this.m_symbol;
+                            // SetSymbol assigns the Symbol, as on the retry in
+                            // OnSymbolClassificationsUpdate, and also loads the trade preferences,
+                            // sets the tab title and hides the search mask.
                             this.SetSymbol(m_symbolInfo);
                         }
                         else
