@@ -64,7 +64,7 @@ namespace FlashOrderBox.Views
           {
             // Prices are fixed-point with 10^10 units per display unit. Dividing by 10000000000
             // gives a decimal for display. If either side is absent, the spread shows "-".
-            QuoteSummary.Spread = ((decimal)(quote.Bid - quote.Ask) / 10000000000).ToString();
+            QuoteSummary.Spread = ((decimal)(quote.Ask - quote.Bid) / 10000000000).ToString();
           }
           else
           {
