@@ -417,20 +417,10 @@ namespace Order
                     }
                 }
 
-                // Selecting the first visible strategy raises its SelectionChanged handler, which
-                // rebuilds the leg lists for it. If nothing is visible, the selection stays at -1.
-                foreach (ComboBoxItem item in comboBox_strategy.Items)
-                {
-                    if (item.Visibility == Visibility.Visible)
-                    {
-                        item.IsSelected = true;
-                        break;
-                    }
-                }
                 // This must run after the settings file has made items visible. Otherwise entries
-                // permitted by the file would show again even with EnableCoverage set to "0". The
-                // first visible item has already been selected above, so it can be one of the
-                // items hidden here.
+                // permitted by the file would show again even with EnableCoverage set to "0". It
+                // must also run before the first visible item is selected below, so a hidden
+                // coverage strategy is never the one selected.
                 string EnableCoverage = Func.GetAppGlobalPermanentData("EnableCoverage", "1");
                 if (EnableCoverage == "0")
                 {
@@ -441,6 +431,16 @@ namespace Order
                         {
                             item.Visibility = Visibility.Collapsed;
                         }
+                    }
+                }
+                // Selecting the first visible strategy raises its SelectionChanged handler, which
+                // rebuilds the leg lists for it. If nothing is visible, the selection stays at -1.
+                foreach (ComboBoxItem item in comboBox_strategy.Items)
+                {
+                    if (item.Visibility == Visibility.Visible)
+                    {
+                        item.IsSelected = true;
+                        break;
                     }
                 }
             }
