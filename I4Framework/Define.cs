@@ -72,7 +72,9 @@ namespace I4Framework
             public const string BackupCommTotalAssetsByCoin = "";
         }
 
-        public enum OP_SIDE { BUY = 1, SELL = 2 }
+        /// <summary>Side codes of the position-close calls: SELL (1) closes a long, BUY (2) a short.
+        /// An order's own Side is 1 buy, 2 sell, so a close sends the other member's value.</summary>
+        public enum OP_SIDE { SELL = 1, BUY = 2 }
 
         public enum ORDER_COND { MARKET = 1, STOP = 3, STOP_LIMIT = 4, CHASE = 5, BBook = 6, GO_BLOCK = 7 }
 

@@ -443,9 +443,9 @@ namespace Order
 
                 //取得下單文字
                 String StrategyName = "";
-                // side is the side that closes the position, while NOP.Side is set to the opposite
-                // value and StrategyName to the opposite word, so the two stay paired: a SELL
-                // close is logged as "Sell".
+                // side is the side that closes the position in OP_SIDE's codes (SELL 1); the
+                // order's Side numbers sell 2, which is OP_SIDE.BUY's value, so a SELL close sends
+                // Side 2 and is logged as "Sell".
                 if (side == (int)I4Framework.Define.OP_SIDE.SELL)
                 {
                     NOP.Side = (int)I4Framework.Define.OP_SIDE.BUY;
