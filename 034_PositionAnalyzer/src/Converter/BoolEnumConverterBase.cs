@@ -57,10 +57,14 @@ namespace PositionAnalyzer.Converter
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // The bool itself is ignored. Unchecking a radio button still returns the parameter's
-            // member, and an unknown name returns default(T).
+            // Unchecking a radio button leaves the source alone, so a button unchecked by its group
+            // does not overwrite the member just chosen. An unknown name returns default(T).
             if (value is bool && parameter != null)
             {
+                if (!(bool)value)
+                {
+                    return Binding.DoNothing;
+                }
                 var valuestr = parameter.ToString();
                 if (dictionary.ContainsKey(GetType()) && dictionary[GetType()].ContainsKey(valuestr))
                 {

@@ -283,9 +283,17 @@ namespace PositionAnalyzer.ViewModels
             {
                 lock (ivMap)
                 {
+                    // A reply that came after an earlier symbol stopped waiting must not end this
+                    // wait.
+                    autoResetEvent.Reset();
                     ivMap.Add(symbol, 0);
                     quoteService.SubGreeks(symbol);
-                    autoResetEvent.WaitOne();
+                    // A symbol that sends no greeks within 5 s keeps 0, as an unreadable value does,
+                    // so the query goes on.
+                    if (!autoResetEvent.WaitOne(5000))
+                    {
+                        quoteService.UnSubGreeks(symbol);
+                    }
                     result = ivMap[symbol];
                     ivMap.Remove(symbol);
                 }
