@@ -342,19 +342,13 @@ namespace Puzzle.Infrastructure.EventPlatform.Akka
                 }
                 else if (obj is EPBackGroundTaskExec)
                 {
-                    // Step tasks run only while _serviceElements is non-null. They are called with
-                    // each cached key, its cache and the share cache.
-                    if (_serviceElements != null)
+                    // Step tasks are called once a tick with each cached key, its cache and the
+                    // share cache, whatever dedicated tasks are registered.
+                    if (_stepTask != null)
                     {
-                        for (int i = 0; i < _serviceElements.Length; i++)
+                        foreach (var item in _caches)
                         {
-                            if (_stepTask != null)
-                            {
-                                foreach (var item in _caches)
-                                {
-                                    _stepTask(item.Key, item.Value, _shareCaches);
-                                }
-                            }
+                            _stepTask(item.Key, item.Value, _shareCaches);
                         }
                     }
                 }

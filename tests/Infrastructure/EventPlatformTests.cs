@@ -105,5 +105,35 @@ namespace Client.Tests.Infrastructure
                 factory.DestroyDedicatedEventService(channel);
             }
         }
+
+        [Fact]
+        public void AStepTaskRunsOnceATickForEachKeyWhateverDedicatedTasksAreRegistered()
+        {
+            var factory = new AkkaDedicatedEventServiceFactory();
+            string channel = "Ticks_" + Guid.NewGuid().ToString("N");
+            var service = factory.FetchDedicatedEventService(channel, 1, 200, 2000);
+            int runs = 0;
+            var ran = new SemaphoreSlim(0);
+            var handled = new ManualResetEventSlim();
+            try
+            {
+                // No dedicated task: the key's cache comes from an event that carries its own task.
+                service.Feed(new QuoteEvent { Key = "TXF", DedicateTask = (key, value, cache, shareCache) => { } });
+                service.RegisterStepTask((key, cache, shareCache) => { Interlocked.Increment(ref runs); ran.Release(); });
+                Assert.True(ran.Wait(TimeSpan.FromSeconds(10)));
+
+                // Two dedicated tasks: the next tick still runs it once for the one key.
+                service.AddTask("a", typeof(QuoteEvent), (key, value, cache, shareCache) => { })
+                    .AddTask("b", typeof(QuoteEvent), (key, value, cache, shareCache) => { });
+                Assert.True(ran.Wait(TimeSpan.FromSeconds(10)));
+                service.Feed(new QuoteEvent { Key = "TXF", DedicateTask = (key, value, cache, shareCache) => handled.Set() });
+                Assert.True(handled.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal(2, runs);
+            }
+            finally
+            {
+                factory.DestroyDedicatedEventService(channel);
+            }
+        }
     }
 }
