@@ -553,16 +553,16 @@ namespace TCoreOrderService
                         _grpacctpositions.Remove(acctKey);
                     }
 
-                    // Besides the exact account key, every entry whose key contains
-                    // "BrokerID-AccountID" is removed. Contains is a substring match, so an
-                    // account id that is a prefix of another also matches the longer one.
-                    string prefix = string.Format("{0}-{1}", command.BrokerID, command.AccountID);
+                    // Besides the exact account key, every entry whose key ends with
+                    // ")BrokerID-AccountID" is removed, whatever its exchange, so an account whose
+                    // id only begins with this one keeps its positions.
+                    string prefix = string.Format("){0}-{1}", command.BrokerID, command.AccountID);
                     // Matching keys are collected first and removed afterwards, because a
                     // Dictionary cannot be modified while it is being enumerated.
                     var emptyEntries = new List<string>();
                     foreach (var item in _grpacctpositions)
                     {
-                        if (item.Key.Contains(prefix))
+                        if (item.Key.EndsWith(prefix))
                         {
                             emptyEntries.Add(item.Key);
                         }
@@ -599,11 +599,11 @@ namespace TCoreOrderService
                     {
                         _positions.Remove(acctKey);
                     }
-                    string prefix = string.Format("{0}-{1}", command.BrokerID, command.AccountID);
+                    string prefix = string.Format("){0}-{1}", command.BrokerID, command.AccountID);
                     var emptyEntries = new List<string>();
                     foreach (var item in _positions)
                     {
-                        if (item.Key.Contains(prefix))
+                        if (item.Key.EndsWith(prefix))
                         {
                             emptyEntries.Add(item.Key);
                         }

@@ -363,6 +363,39 @@ namespace Client.Tests.TCoreOrderService
         }
 
         [Fact]
+        public void ClearingAnAccountsPositionsLeavesThoseOfAnAccountWhoseIdItBegins()
+        {
+            using (new FrameworkTestFolder())
+            {
+                IOrderService orders = Service();
+                const string symbol = "TC.F.TWF.FITX.202507";
+                var stored = new ManualResetEventSlim();
+                orders.OnGrpAcctPosition = (position, txid, isLast) => { if (position.Symbol == symbol) stored.Set(); };
+                tradeApi.PushAccountData(33, "B1-A12", new ADIPosition { BrokerID = "B1", Account = "A12", Exchange = "TWF", Symbol = symbol, SecurityType = "F", Quantity = 4 });
+                Assert.True(stored.Wait(10000), "no position");
+                var positions = (Dictionary<string, Dictionary<string, Position>>)Member("_positions").GetValue(orders);
+                var groupPositions = (Dictionary<string, Dictionary<string, Position>>)Member("_grpacctpositions").GetValue(orders);
+                positions["(TWF)B1-A12"] = new Dictionary<string, Position>();
+
+                // As a new account list resets the positions of account A1 (group and single).
+                Type command = typeof(global::TCoreOrderService.TCoreOrderService).Assembly.GetType("TCoreOrderService.RemoveAccountPositionsCommand");
+                MethodInfo remove = typeof(global::TCoreOrderService.TCoreOrderService).GetMethod("RemovePositions", BindingFlags.Instance | BindingFlags.NonPublic);
+                foreach (bool group in new[] { true, false })
+                {
+                    object clear = Activator.CreateInstance(command, true);
+                    command.GetProperty("BrokerID").SetValue(clear, "B1");
+                    command.GetProperty("AccountID").SetValue(clear, "A1");
+                    command.GetProperty("Exchange").SetValue(clear, "TWF");
+                    command.GetProperty("IsGroupAccount").SetValue(clear, group);
+                    remove.Invoke(orders, new[] { clear });
+                }
+
+                Assert.True(groupPositions.ContainsKey("(TWF)B1-A12"), "A12's group positions were cleared");
+                Assert.True(positions.ContainsKey("(TWF)B1-A12"), "A12's positions were cleared");
+            }
+        }
+
+        [Fact]
         public void APositionTrackersMonthSumsReachTheMonthGreeksChannelPerAccountAndUnderlying()
         {
             using (new FrameworkTestFolder())
