@@ -139,6 +139,30 @@ namespace TCoreOrderService
                                     // Common accounts leave both at their defaults.
                                     if (tract.AccountGroupType == AccountGroupType.Group)
                                     {
+                                        // Maps the account's string code to the group order type.
+                                        // An empty or unrecognised code becomes Multiplier, the
+                                        // same as "11". It is set before the sub-accounts are
+                                        // read, as each of them copies it.
+                                        string sGrpAcctOrdType = account.GetStringItem("GrpAcctOrdType");
+                                        switch (sGrpAcctOrdType)
+                                        {
+                                            case "10":
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.DefinedQty;
+                                                break;
+                                            case "11":
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.Multiplier;
+                                                break;
+                                            case "21":
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.AutoOpenClose;
+                                                break;
+                                            case "22":
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.AssignQty;
+                                                break;
+                                            default:
+                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.Multiplier;
+                                                break;
+                                        }
+
                                         int subaccount_count = account.GetSubAccountCount();
                                         for (int i = 0; i < subaccount_count; i++)
                                         {
@@ -167,29 +191,6 @@ namespace TCoreOrderService
                                                 GrpAcctOrdType = tract.GrpAcctOrdType
                                             };
                                             tract.SubAccounts.Add(subAccount);
-                                        }
-
-                                        // Maps the account's string code to the group order type.
-                                        // An empty or unrecognised code becomes
-                                        // BlockTrade_Allocate_12, the same as "11".
-                                        string sGrpAcctOrdType = account.GetStringItem("GrpAcctOrdType");
-                                        switch (sGrpAcctOrdType)
-                                        {
-                                            case "10":
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.DefinedQty;
-                                                break;
-                                            case "11":
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.Multiplier;
-                                                break;
-                                            case "21":
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.AutoOpenClose;
-                                                break;
-                                            case "22":
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.AssignQty;
-                                                break;
-                                            default:
-                                                tract.GrpAcctOrdType = GrpAcctOrdTypeType.Multiplier;
-                                                break;
                                         }
                                     }
 
