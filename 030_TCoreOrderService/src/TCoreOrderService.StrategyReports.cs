@@ -31,12 +31,14 @@ namespace TCoreOrderService
                     int cum_qty = 0;
                     int leaves_qty = 0;
                     // Without a caller-supplied order, the new order copies open/close, time in
-                    // force, order type and displayed price from the cached report. With a
-                    // caller-supplied order, those fields are kept and only its quantity is used
-                    // as the starting amount.
+                    // force, order type and displayed price from the cached report, and the
+                    // report's order quantity is the starting amount. With a caller-supplied
+                    // order, those fields are kept and only its quantity is used as the starting
+                    // amount.
                     if (objOrder == null)
                     {
                         objOrder = new OrderData();
+                        qty = report.OrderQty;
                         objOrder.OpenClose = report.OpenClose;
                         // The numeric time-in-force code is matched as text. Codes not listed
                         // here, including -1 and 7, leave the new order's TimeInForce at its
@@ -86,11 +88,9 @@ namespace TCoreOrderService
                         }
                     }
 
-                    // Remaining quantity to send is the caller's quantity minus what is already
+                    // Remaining quantity to send is the starting amount minus what is already
                     // filled and what is still working, summed over the counted reports. For
-                    // example, qty 10 with one report of CumQty 3 and LeavesQty 2 resends 5. When
-                    // objOrder was null, qty stays 0, so the result is zero or negative and
-                    // nothing is sent.
+                    // example, qty 10 with one report of CumQty 3 and LeavesQty 2 resends 5.
                     objOrder.OrderQty = qty - cum_qty - leaves_qty;
                     _logManager.Info(string.Format("[ResendStrategyOrder] OrderQty={0}, qty={1}, cum_qty={2}, leaves_qty={3}", objOrder.OrderQty, qty, cum_qty, leaves_qty));
                     // Zero counts as nothing left as well as below zero, so a fully filled or
