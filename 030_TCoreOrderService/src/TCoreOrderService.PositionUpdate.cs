@@ -56,10 +56,9 @@ namespace TCoreOrderService
                         }
                         //根据新框架重构代码 begin
                         str = String.Empty;
-                        // Only records that are not multi-leg get a Position built. A multi-leg
-                        // record adds nothing to the batch.
+                        // Multi-leg records get a Position built too; mustis marks them and
+                        // fills their leg symbols below.
                         bool mustis = IsMultiLegs(adiPosition.SecurityType);
-                        if (!mustis)
                         {
                             // The record key is built from exchange, symbol, broker and account
                             // through Position.KeyFormat. The long and short detail rows reuse the
