@@ -556,13 +556,13 @@ namespace TCoreOrderService
                     // Besides the exact account key, every entry whose key ends with
                     // ")BrokerID-AccountID" is removed, whatever its exchange, so an account whose
                     // id only begins with this one keeps its positions.
-                    string prefix = string.Format("){0}-{1}", command.BrokerID, command.AccountID);
+                    string suffix = string.Format("){0}-{1}", command.BrokerID, command.AccountID);
                     // Matching keys are collected first and removed afterwards, because a
                     // Dictionary cannot be modified while it is being enumerated.
                     var emptyEntries = new List<string>();
                     foreach (var item in _grpacctpositions)
                     {
-                        if (item.Key.EndsWith(prefix))
+                        if (item.Key.EndsWith(suffix))
                         {
                             emptyEntries.Add(item.Key);
                         }
@@ -599,11 +599,11 @@ namespace TCoreOrderService
                     {
                         _positions.Remove(acctKey);
                     }
-                    string prefix = string.Format("){0}-{1}", command.BrokerID, command.AccountID);
+                    string suffix = string.Format("){0}-{1}", command.BrokerID, command.AccountID);
                     var emptyEntries = new List<string>();
                     foreach (var item in _positions)
                     {
-                        if (item.Key.EndsWith(prefix))
+                        if (item.Key.EndsWith(suffix))
                         {
                             emptyEntries.Add(item.Key);
                         }
