@@ -743,17 +743,17 @@ namespace VolCurveManager.ViewModels
                 TCoreSymbolInfo objSymbolInfo = GlobalFunction.ParseTCoreSymbol(m_mapUnderlying[strMonth]);
                 if(objSymbolInfo.Type == "S")
                 {
-                    // Waits with no timeout until OnQuoteData has stored a price for this
-                    // underlying, so the caller blocks until the first quote arrives. Stock
-                    // underlyings are keyed by Variety, others by display month, matching
-                    // OnQuoteData.
-                    SpinWait.SpinUntil(() => m_mapTradingPrice.ContainsKey(objSymbolInfo.Variety));
+                    // Waits up to 3 seconds for OnQuoteData to store a price for this underlying;
+                    // the caller is on the UI thread. With no price by then the lookup below
+                    // throws and the catch returns null. Stock underlyings are keyed by Variety,
+                    // others by display month, matching OnQuoteData.
+                    SpinWait.SpinUntil(() => m_mapTradingPrice.ContainsKey(objSymbolInfo.Variety), 3000);
                     GetParIndex(m_mapCallSymbols[strMonth], m_mapTradingPrice[objSymbolInfo.Variety], ref iIndex, ref bIsMatchPrice);
                     WriteLog(string.Format("ProcessSingleSelection() [{0}] -> {1}", objSymbolInfo.Variety, m_mapTradingPrice[objSymbolInfo.Variety]));
                 }
                 else
                 {
-                    SpinWait.SpinUntil(() => m_mapTradingPrice.ContainsKey(strMonth));
+                    SpinWait.SpinUntil(() => m_mapTradingPrice.ContainsKey(strMonth), 3000);
                     GetParIndex(m_mapCallSymbols[strMonth], m_mapTradingPrice[strMonth], ref iIndex, ref bIsMatchPrice);
                     WriteLog(string.Format("ProcessSingleSelection() [{0}] -> {1}", strMonth, m_mapTradingPrice[strMonth]));
                 }
@@ -781,6 +781,7 @@ namespace VolCurveManager.ViewModels
                 CreateLine(Legend.BIV, 12);
                 CreateLine(Legend.SIV, 13);
                 CreateLine(Legend.Settle, 9);
+                CreateLine(Legend.Historical, 11);
                 CreateLine(Legend.User, 10);
                 #endregion
 
@@ -1204,7 +1205,7 @@ namespace VolCurveManager.ViewModels
                     return;
 
                 // Without a trade price fall back to yesterday's close. With neither, no price is
-                // stored, so a GetOTMSymbols waiting on this key keeps spinning.
+                // stored, so a GetOTMSymbols waiting on this key gives up after its timeout.
                 if(objData.TradingPriceString == "-")
                 {
                     if (objData.YClosedPriceString == "-")
