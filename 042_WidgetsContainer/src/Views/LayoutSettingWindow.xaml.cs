@@ -79,9 +79,10 @@ namespace WidgetsContainer.Views
             }
         }
         /// <summary>
-        /// A typed name is trimmed and all spaces are removed, so " My Layout " becomes "MyLayout".
-        /// The reserved names "last" and "default" are ignored and the dialog stays open. Any other
-        /// name is added as a new item and selected.
+        /// In the save modes a typed name is trimmed and all spaces are removed, so " My Layout "
+        /// becomes "MyLayout". The reserved names "last" and "default" are ignored and the dialog
+        /// stays open. Any other name is added as a new item and selected. In the load modes, whose
+        /// name box is hidden, the picked item is taken as it is.
         /// </summary>
         private void btn_ok_Click(object sender, RoutedEventArgs e)
         {
@@ -93,7 +94,7 @@ namespace WidgetsContainer.Views
                 {
                     name = viewModel.NewLayoutName.Trim().Replace(" ", "");
                 }
-                if (!String.IsNullOrEmpty(name))
+                if (!String.IsNullOrEmpty(name) && m_type != 2 && m_type != 3)
                 {
                     if (name == "last" || name == "default")
                     {
@@ -295,8 +296,8 @@ namespace WidgetsContainer.Views
                 }
                 if (viewModel.SelectLayout != null && viewModel.SelectLayout.text_name != null)
                 {
-                    // This updates NewLayoutName through the binding, so OK takes the typed-name
-                    // path for a picked item as well.
+                    // This updates NewLayoutName through the binding, so in the save modes OK
+                    // takes the typed-name path for a picked item as well.
                     text1.Text = viewModel.SelectLayout.text_name.Text;
                 }
             }
