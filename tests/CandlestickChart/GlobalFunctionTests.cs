@@ -13,14 +13,20 @@ namespace Client.Tests.CandlestickChart
         private const string Spread = Header + "TC.O.TWF.TXO.202406.C.18000" + "TC.O.TWF.TXO.202406.P.18000";
 
         [Fact]
-        public void QuoteTimesAreUtcZeroIsNoTimeAndIntDatesAddHourToMinute()
+        public void QuoteTimesAreUtcZeroIsNoTimeAndIntDatesKeepHourAndMinute()
         {
             Assert.False(GlobalFunction.GetLocalTime(0, 0, out _));
             Assert.True(GlobalFunction.GetLocalTime(20240604, 93005, out DateTime local));
             Assert.Equal(new DateTime(2024, 6, 4, 9, 30, 5, DateTimeKind.Utc).ToLocalTime(), local);
 
-            Assert.Equal(2024060415, GlobalFunction.GetIntDate(new DateTime(2024, 6, 4, 10, 5, 0)));
+            Assert.Equal(202406041005, GlobalFunction.GetIntDate(new DateTime(2024, 6, 4, 10, 5, 0)));
             Assert.Equal(0, GlobalFunction.GetIntDate(default(DateTime)));
+        }
+
+        [Fact]
+        public void TimesOfADayWithHourAndMinuteSwappedGiveDifferentIntDates()
+        {
+            Assert.NotEqual(GlobalFunction.GetIntDate(new DateTime(2024, 6, 4, 10, 5, 0)), GlobalFunction.GetIntDate(new DateTime(2024, 6, 4, 5, 10, 0)));
         }
 
         [Fact]

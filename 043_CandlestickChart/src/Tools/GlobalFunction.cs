@@ -44,22 +44,23 @@ namespace CandlestickChart.Tools
         }
 
         /// <summary>
-        /// 日期时间转int型
+        /// 日期时间转long型
         /// <para>真实数据整形数一般比较特殊 分时的时候保留到小时分钟，日线的时候保留到年月日</para>
+        /// <para>Digits are YYYYMMDDHHmm, so 2024-06-04 10:05 gives 202406041005; that is too long for an int.</para>
         /// </summary>
         /// <param name="dateTime">日期时间</param>
         /// <returns></returns>
-        public static int GetIntDate(DateTime dateTime)
+        public static long GetIntDate(DateTime dateTime)
         {
             if (dateTime == default(DateTime))
             {
                 return 0;
             }
 
-            return dateTime.Year * 1000000
-                + dateTime.Month * 10000
-                + dateTime.Day * 100
-                + dateTime.Hour + dateTime.Minute;
+            return dateTime.Year * 100000000L
+                + dateTime.Month * 1000000
+                + dateTime.Day * 10000
+                + dateTime.Hour * 100 + dateTime.Minute;
         }
 
         public static string FullSpreadToSimpleSymbol(string header, string fullSpread)
