@@ -161,15 +161,14 @@ namespace Order
 
                 Func.SystemLogger(Define.LogStatus.Info, this, "TradeAPI.GeneralQuery SELFCLOSE " + paramstr + " " + tag);
 
+                // Set only once the request went out; if building or sending it threw, the dialog
+                // stays open, as the close window does.
+                this.DialogResult = true;
             }
             catch (Exception ex)
             {
                 Func.SystemLogger(Define.LogStatus.Error, this, ex.Message + Environment.NewLine + ex.StackTrace);
             }
-
-            // Runs after the try block, so the dialog closes with a true result even when building
-            // or sending the request threw.
-            this.DialogResult = true;
         }
 
         #endregion
