@@ -776,6 +776,10 @@ namespace Order {
                         {
                             inputqty = (int)shortradeunit;
                         }
+                        else if (report.BuySellForEditOrderWindow == "1")//買進公債及其他債券: long unit, as the spinner
+                        {
+                            inputqty = (int)longtradeunit;
+                        }
                         if (report.BuySellForEditOrderWindow == "1")
                         {
                             if ((q) % inputqty != 0)
