@@ -171,6 +171,17 @@ namespace Order
         {
             try
             {
+                // The shared clients outlive the window, so the constructor's handlers come off.
+                if (TradeAPI != null)
+                {
+                    TradeAPI.OnCommandMsg -= TradeAPI_OnCommandMsg;
+                }
+                if (QuoteAPI != null)
+                {
+                    QuoteAPI.OnQuoteData -= QuoteAPI_OnQuoteData;
+                    QuoteAPI.OnCommandMsg -= QuoteAPI_OnCommandMsg;
+                }
+
                 // QuoteAPI may still be null if the window closes before the init thread has run;
                 // the catch logs that case.
                 if (this.pdata != null)
