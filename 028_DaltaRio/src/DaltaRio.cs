@@ -397,19 +397,28 @@ namespace DaltaRio
 					}
 					try {
 						_coverterLock_.AcquireWriterLock(-1);
+						bool isFractional = false;
 						string numerator = instrumentInfo.Numerator;
 						string denominator = instrumentInfo.Denominator;
 						if (numerator != null) {
 							decimal d = default(decimal);
 							decimal.TryParse(numerator, out d);
+							if (d > decimal.One) {
+								isFractional = true;
+							}
 						}
 						if (denominator != null) {
 							decimal d = default(decimal);
 							decimal.TryParse(denominator, out d);
+							if (d > decimal.One) {
+								isFractional = true;
+							}
 						}
-						// On this path the cached divisor is always 10000000000, whatever the
-						// numerator and denominator are.
-						_convertDict_.Add(symbolkey, 10000000000m);
+						// The divisor is always 10000000000, but as in the display conversion it is
+						// not cached for a fractional symbol, so the display keeps showing fractions.
+						if (!isFractional) {
+							_convertDict_.Add(symbolkey, 10000000000m);
+						}
 						result = (decimal)lng / 10000000000m;
 					} finally {
 						_coverterLock_.ReleaseWriterLock();

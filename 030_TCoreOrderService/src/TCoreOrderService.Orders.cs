@@ -594,8 +594,6 @@ namespace TCoreOrderService
                     _coverterLock_.AcquireReaderLock(-1);
                     if (_convertDict_.ContainsKey(symbolkey))
                     {
-                        // Unlike the display conversion, no numerator or denominator check is
-                        // made, so every uncached symbol is divided by 10^10.
                         return (decimal)lng / _convertDict_[symbolkey];
                     }
                 }
@@ -608,6 +606,16 @@ namespace TCoreOrderService
                 try
                 {
                     _coverterLock_.AcquireWriterLock(-1);
+                    // As in the display conversion, a symbol with a numerator or denominator above
+                    // 1 gets no cached ratio, so the display keeps showing it as a fraction; its
+                    // value is the engine's integer over 10^10 all the same.
+                    decimal numerator, denominator;
+                    decimal.TryParse(instrument.Numerator, out numerator);
+                    decimal.TryParse(instrument.Denominator, out denominator);
+                    if (numerator > 1 || denominator > 1)
+                    {
+                        return (decimal)lng / 10000000000M;
+                    }
                     _convertDict_.Add(symbolkey, 10000000000);
                     return (decimal)lng / 10000000000M;
                 }

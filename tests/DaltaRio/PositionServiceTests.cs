@@ -127,6 +127,19 @@ namespace Client.Tests.DaltaRio
         }
 
         [Fact]
+        public void AFractionalSymbolReadAsADecimalFirstIsStillShownAsAFraction()
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (string key in Util.InstrumentKeys) fields[key] = "";
+            fields["TickSize"] = "0.03125";
+            fields["Denominator"] = "32";
+            Util.SetInstrumentFields("TC.F.SIMP.BOND.202406", fields);
+
+            Assert.Equal(98.5m, start.Positions.TCoreConvertToDecimal("TC.F.SIMP.BOND.202406", 985000000000L));
+            Assert.Equal("98 16/32", start.Positions.TCoreConvertToDisplay("TC.F.SIMP.BOND.202406", 985000000000L));
+        }
+
+        [Fact]
         public void ThePositionsTheOrderServiceReportsAreKeptPerAccountAndAQueryBringsBackOnlyThatAccounts()
         {
             var answers = new BlockingCollection<Tuple<Position, string>>();

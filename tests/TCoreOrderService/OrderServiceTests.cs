@@ -467,6 +467,21 @@ namespace Client.Tests.TCoreOrderService
         }
 
         [Fact]
+        public void AFractionalSymbolReadAsADecimalFirstIsStillShownAsAFraction()
+        {
+            const string bond = "TC.F.CBOT.ZB.202609";
+            var fields = new Dictionary<string, string>();
+            foreach (string key in global::TCoreAPI.Util.InstrumentKeys) fields[key] = "";
+            fields["TickSize"] = "0.03125";
+            fields["Denominator"] = "32";
+            global::TCoreAPI.Util.SetInstrumentFields(bond, fields);
+            var orders = (global::TCoreOrderService.TCoreOrderService)Service();
+
+            Assert.Equal(98.5m, orders.TCoreConvertToDecimal(bond, 985000000000L));
+            Assert.Equal("98 16/32", orders.TCoreConvertToDisplay(bond, 985000000000L, -1));
+        }
+
+        [Fact]
         public void TheLaunchersMarginSettingOnTheMemberClientReachesTheServiceOnTheTradeClient()
         {
             IOrderService orders = Service();
