@@ -74,10 +74,11 @@ namespace TCoreQuoteService
                         lock (_QuoteUpdateDicct_)
                         {
                             // While a symbol is still waiting for the worker, later pushes for it
-                            // return here. The object stored first stays the one delivered, and
-                            // the queue holds each symbol at most once.
+                            // only replace its stored object and return here, so the newest quote
+                            // is the one delivered and the queue holds each symbol at most once.
                             if (_QuoteUpdateDicct_.ContainsKey(symbol))
                             {
+                                quoteUptToObj[symbol] = quoteData;
                                 return;
                             }
                             _QuoteUpdateDicct_.Add(symbol, symbol);
@@ -227,6 +228,7 @@ namespace TCoreQuoteService
                         {
                             if (_GreeksUpdateDicct_.ContainsKey(symbol))
                             {
+                                grkUptToObj[symbol] = quoteData;
                                 return;
                             }
                             _GreeksUpdateDicct_.Add(symbol, symbol);

@@ -258,6 +258,33 @@ namespace Client.Tests.TCoreQuoteService
             }
         }
 
+        [Fact]
+        public void OfTwoQuotesOfASymbolWaitingForTheWorkerTheNewerIsDelivered()
+        {
+            const string symbol = "TC.F.SIMZ.GC.202412";
+            var received = new BlockingCollection<QuoteData>();
+            Action<string, QuoteData> subscriber = (s, quote) => received.Add(quote);
+            start.Quotes.OnQuoteData += subscriber;
+            try
+            {
+                start.Quotes.SubSymbol(symbol);
+                PushUntilReceived(symbol, 1, received);
+                // The worker takes the waiting quotes under this lock, so both wait for it together.
+                object waiting = start.Quotes.GetType().GetField("_QuoteUpdateDicct_", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                lock (waiting)
+                {
+                    Push(symbol, 2);
+                    Push(symbol, 3);
+                }
+                Assert.Equal(3, Take(received).TradingPrice);
+            }
+            finally
+            {
+                start.Quotes.OnQuoteData -= subscriber;
+                start.Quotes.UnSubSymbol(symbol);
+            }
+        }
+
         private void Push(string symbol, long price)
         {
             start.Server.PushQuoteData(2, 1, new QuoteDataFuture { Symbol = symbol, TradingPrice = price });
