@@ -127,8 +127,7 @@ namespace TCoreGreeksService
         public void Dispose()
         {
             // Each parameter object also hands its pooled GreeksType back, so that type can be
-            // reused by later queries. The list is not cleared here; calling Clear before Dispose
-            // skips releasing them.
+            // reused by later queries. The list is not cleared here; Clear disposes them too.
             if (this.queryList.Count > 0)
             {
                 foreach (var task in this.queryList)
@@ -142,11 +141,12 @@ namespace TCoreGreeksService
         #region Public Methods (1)
 
         /// <summary>
-        /// Only drops the references. The dropped parameter objects are never disposed, so their
-        /// GreeksType pool entries stay marked as in use.
+        /// Disposes the parameter objects, handing their GreeksType back to the pool, then drops
+        /// them.
         /// </summary>
         public void Clear()
         {
+            this.Dispose();
             this.queryList.Clear();
         }
         #endregion Public Methods

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Client.Tests.I4Framework;
@@ -110,6 +111,20 @@ namespace Client.Tests.TCoreGreeksService
 
             Assert.Equal(new object[] { "no volatility", "no expiry" }, results.Select(r => r.State));
             Assert.All(results, Assert.Empty);
+        }
+
+        [Fact]
+        public void ClearingAProviderHandsItsQueriesGreeksTypesBackToThePool()
+        {
+            var provider = (GreeksDataProvider)start.Greeks.GetGreeksDataProvider(100, DateTime.Today, 1, 10);
+            provider.AddQuery(Call, 0, 0.2, "call");
+            var queries = (List<Tuple<string, PositionAnalyzerParameterData>>)typeof(GreeksDataProvider).GetField("queryList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(provider);
+            string greeksType = queries[0].Item2.GreeksType;
+
+            provider.Clear();
+
+            var pool = (Dictionary<string, bool>)typeof(PositionAnalyzerParameterData).GetField("greeksTypePoolDictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.False(pool[greeksType]);
         }
     }
 }
