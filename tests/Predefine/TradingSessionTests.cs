@@ -51,6 +51,18 @@ namespace Client.Tests.Predefine
         }
 
         [Fact]
+        public void TickPointsAskedAgainWithTheSameIntervalIncludeASessionAddedSince()
+        {
+            var day = new TradingSession(DayOfWeek.Monday);
+            day.AddSession(T(9, 0), T(9, 30));
+            day.GetTimeSpanPoint(15);
+            day.AddSession(T(10, 0), T(10, 30), true);
+
+            Assert.Equal(new List<TimeSpan> { T(9, 0), T(9, 15), T(9, 30), T(10, 0), T(10, 15), T(10, 30) },
+                day.GetTimeSpanPoint(15));
+        }
+
+        [Fact]
         public void AWeekAnswersOnlyWithinItsDatesAndForDaysItHolds()
         {
             var week = new WeekTradingSession(new DateTime(2024, 6, 3), new DateTime(2024, 6, 8));

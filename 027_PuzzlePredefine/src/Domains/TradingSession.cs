@@ -52,8 +52,8 @@ namespace Puzzle.Predefine.Domains
             }
             set
             {
-                // Unchanged or non-positive values are ignored, so tick points are rebuilt only
-                // when the interval really changes.
+                // Unchanged or non-positive values are ignored, so setting it rebuilds tick points
+                // only when the interval really changes.
                 if (interval == value)
                 {
                     return;
@@ -85,8 +85,8 @@ namespace Puzzle.Predefine.Domains
         }
 
         /// <summary>
-        /// Setting Interval rebuilds the points only when the value differs, so the list can be
-        /// stale if sessions were added after the last rebuild with the same interval.
+        /// Setting Interval rebuilds the points only when the value differs; AddSession rebuilds
+        /// them once an interval is set, so they include sessions added since.
         /// </summary>
         public List<TimeSpan> GetTimeSpanPoint(int interval)
         {
@@ -199,6 +199,10 @@ namespace Puzzle.Predefine.Domains
             {
                 this.DoAddSession(start, end, isLast);
             });
+            if (interval > 0)
+            {
+                DoExpandDateTime(interval);
+            }
         }
 
         private void DoAddSession(TimeSpan start, TimeSpan end, bool isLast = false)
