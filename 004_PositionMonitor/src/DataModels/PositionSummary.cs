@@ -1007,6 +1007,8 @@ namespace PositionMonitor.DataModels
             QtyRho = pos.DRho;
             QtyVega = pos.DVega;
             QtyTheta = pos.DTheta;
+            _longTheta = pos.DLongTheta;
+            _shortTheta = pos.DShortTheta;
             QtyTimeValue = pos.TimeValue;
             LongTimeValue = pos.LongTimeValue;
             ShortTimeValue = pos.ShortTimeValue;
