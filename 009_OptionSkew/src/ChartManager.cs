@@ -17,6 +17,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Media;
+using System.Windows.Threading;
 
 namespace OptionSkew
 {
@@ -28,7 +29,7 @@ namespace OptionSkew
     {
         /// <summary>
         /// Guards the plotted point lists and the subscription list, which are touched from the
-        /// quote worker thread, framework messages and the UI calls.
+        /// quote worker's draws, framework messages and the UI calls.
         /// </summary>
         private object m_objLock = new object();
 
@@ -104,7 +105,7 @@ namespace OptionSkew
 
         /// <summary>
         /// Consumer side of m_quGreeksInfo: fills in the expiration date and pushes each quote to
-        /// the chart.
+        /// the chart on the line's UI thread, as the series are controls.
         /// </summary>
         private void ThreadGreeksQuote()
         {
@@ -132,7 +133,7 @@ namespace OptionSkew
                             }
                             objInfo.ExpirationDate = Global.g_mapExpirationDate[objInfo.Symbol];
                         }
-                        UpdateGreeks(objInfo);
+                        ((DispatcherObject)m_objFastLineCall).Dispatcher.Invoke(() => UpdateGreeks(objInfo));
                     }
                 }
             }
