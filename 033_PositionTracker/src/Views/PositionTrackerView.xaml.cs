@@ -688,11 +688,11 @@ namespace PositionTracker.Views
 
 						if (data != null)
 						{
-							// The click cycle for an existing entry: Nothing becomes Subtraction
+							// The click cycle for an existing entry: Addition becomes Subtraction
 							// with the reduce style, and Subtraction is removed with the cell's
 							// original style put back. An entry in any other state is left as it
 							// is.
-							if (data.Operation == OperationCal.Nothing)
+							if (data.Operation == OperationCal.Addition)
 							{
 								cell.Style = I4Framework.Func.GetResource("ReduceCellStyle") as System.Windows.Style;
 								data.Operation = OperationCal.Subtraction;
