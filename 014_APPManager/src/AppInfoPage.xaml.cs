@@ -547,22 +547,15 @@ namespace APPManager
         {
             try
             {
-                this.btn_install.IsEnabled = false;
-                this.btn_execute.IsEnabled = false;
-                this.btn_delete.IsEnabled = false;
-                this.btn_update.IsEnabled = false;
-                this.text_status.Text = "";
-                text_status.Visibility = Visibility.Visible;
-
-                // The buttons are already disabled at this point, and returning here leaves them
-                // disabled until the page is loaded again.
+                // The buttons are disabled only once the update goes ahead, so returning here
+                // leaves them as they are.
                 if (MainContent.ProcessRunning(exeFileName, appId, appName))
                 {
                     return;
                 }
 
                 // When btn3 or btn4 is visible the update is refused with dialog 8 and no download
-                // starts. The buttons stay disabled.
+                // starts.
                 if (MainContent.self.btn3.Visibility == Visibility.Visible || (MenuBar.btn4 != null && MenuBar.btn4.Visibility == Visibility.Visible))
                 {
                     DialogWindow dw = new DialogWindow(8);
@@ -583,6 +576,13 @@ namespace APPManager
                     dw.ShowDialog();
                     return;
                 }
+
+                this.btn_install.IsEnabled = false;
+                this.btn_execute.IsEnabled = false;
+                this.btn_delete.IsEnabled = false;
+                this.btn_update.IsEnabled = false;
+                this.text_status.Text = "";
+                text_status.Visibility = Visibility.Visible;
 
                 // The shared cancel flag is cleared before a new download window starts, so a
                 // cancel left over from an earlier download cannot stop this one.
