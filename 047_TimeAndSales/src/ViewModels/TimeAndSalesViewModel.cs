@@ -101,9 +101,20 @@ namespace TimeAndSales.ViewModels
             {
                 return;
             }
-            this.symbol = symbol;
-            currentCount = 0;
-            ItemsSource.Clear();
+            // Under the load's write lock, so a load still running for the old symbol finishes
+            // before the reset and one queued behind it sees the new symbol.
+            readerWriterLockSlim.EnterWriteLock();
+            try
+            {
+                this.symbol = symbol;
+                currentCount = 0;
+                lock (uiThreadLockObject)
+                    ItemsSource.Clear();
+            }
+            finally
+            {
+                readerWriterLockSlim.ExitWriteLock();
+            }
             IsLoading = true;
             Start();
         }
@@ -174,8 +185,9 @@ namespace TimeAndSales.ViewModels
                 {
                     readerWriterLockSlim.EnterWriteLock();
                     // The count only grows while there is a subscription; a count at or below what
-                    // is already loaded has nothing new.
-                    if (count <= currentCount)
+                    // is already loaded has nothing new. An update queued before a symbol change is
+                    // dropped.
+                    if (symbol != Symbol || count <= currentCount)
                         return;
 
                     List<MatchListData> matchListDataList = null;
@@ -201,7 +213,8 @@ namespace TimeAndSales.ViewModels
                         {
                             // A partial history is discarded instead of being shown with a gap,
                             // and currentCount stays unchanged so the next update retries.
-                            ItemsSource.Clear();
+                            lock (uiThreadLockObject)
+                                ItemsSource.Clear();
                             return;
                         }
                         AddToItemsSource(matchListDataList);
@@ -261,7 +274,8 @@ namespace TimeAndSales.ViewModels
                     else
                         timeSalesData.PriceGroup = timeSalesData.NextNode.PriceGroup == 1 ? 0 : 1;
                 }
-                ItemsSource.Add(timeSalesData);
+                lock (uiThreadLockObject)
+                    ItemsSource.Add(timeSalesData);
             }
         }
         /// <summary>
@@ -292,7 +306,8 @@ namespace TimeAndSales.ViewModels
                     else
                         timeSalesData.PriceGroup = timeSalesData.PreviousNode.PriceGroup == 1 ? 0 : 1;
                 }
-                ItemsSource.Insert(0, timeSalesData);
+                lock (uiThreadLockObject)
+                    ItemsSource.Insert(0, timeSalesData);
             }
         }
 

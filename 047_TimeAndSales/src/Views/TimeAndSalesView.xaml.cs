@@ -208,8 +208,9 @@ namespace TimeAndSales.Views
                 return;
             }
             // Called from a worker thread when the view model loads data, so the control must be
-            // reached through the dispatcher.
-            Dispatcher.Invoke(() =>
+            // reached through the dispatcher. It is queued, not waited for: the worker holds the
+            // load lock that a symbol change on the UI thread waits for.
+            Dispatcher.InvokeAsync(() =>
             {
                 PART_AllRadioButton.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, PART_AllRadioButton));
             });
