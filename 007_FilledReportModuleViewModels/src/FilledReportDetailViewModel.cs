@@ -583,9 +583,9 @@ namespace FilledReportModule.ViewModels
                     reportData = new ReportData(fr);
 
                     // Before the grid is bound, reportDatas has no UI listener, so the collections
-                    // can be changed directly on the worker thread. After binding, every change
-                    // has to go through the dispatcher, because a bound ObservableCollection must
-                    // be changed on the UI thread.
+                    // can be changed directly on the worker thread. After binding, every change to
+                    // the lists has to go through the dispatcher, because a bound
+                    // ObservableCollection must be changed on the UI thread.
                     if (!_gridBound)
                     {
                         try
@@ -607,12 +607,16 @@ namespace FilledReportModule.ViewModels
                         continue;
                     }
 
+                    // The id is set here, before the queued work runs, so a later batch for it
+                    // updates this row instead of adding it again.
+                    dict_report[fr.ReportID] = reportData;
                     Application.Current.Dispatcher.BeginInvoke(
                     DispatcherPriority.Background,
                     new ThreadStart(
                         () =>
                         {
-                            dict_report.Add(fr.ReportID, reportData);
+                            // Set again, as a refresh may have cleared the map since.
+                            dict_report[fr.ReportID] = reportData;
                             list_all_report.Add(reportData);
                             if (ReportFilter(reportData))
                             {
