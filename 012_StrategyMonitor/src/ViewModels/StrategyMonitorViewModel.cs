@@ -179,7 +179,10 @@ namespace StrategyMonitor.ViewModels
                 }
             }
 
-            foreach (SymbolItem item in symbolItems)
+            List<SymbolItem> items;
+            lock (symbolItems)
+                items = symbolItems.ToList();
+            foreach (SymbolItem item in items)
             {
                 item.UpdateAccount();
             }
@@ -316,7 +319,11 @@ namespace StrategyMonitor.ViewModels
             decimal gamma = 0;
             decimal theta = 0;
             decimal vega = 0;
-            foreach (SymbolItem leg in symbolItems)
+            // The legs are copied under the lock the view holds while it adds or clears them.
+            List<SymbolItem> legs;
+            lock (symbolItems)
+                legs = symbolItems.ToList();
+            foreach (SymbolItem leg in legs)
             {
                 string symbol = leg.Symbol;
                 int qty = leg.Qty;
@@ -851,7 +858,10 @@ namespace StrategyMonitor.ViewModels
                 return;
             }
 
-            foreach (SymbolItem item in symbolItems)
+            List<SymbolItem> items;
+            lock (symbolItems)
+                items = symbolItems.ToList();
+            foreach (SymbolItem item in items)
             {
                 string symbol2 = Common.ConvertFromHOT(item.Symbol);
 
@@ -881,7 +891,10 @@ namespace StrategyMonitor.ViewModels
                 return;
             }
 
-            foreach (SymbolItem item in symbolItems)
+            List<SymbolItem> items;
+            lock (symbolItems)
+                items = symbolItems.ToList();
+            foreach (SymbolItem item in items)
             {
                 string symbol2 = Common.ConvertFromHOT(item.Symbol);
 

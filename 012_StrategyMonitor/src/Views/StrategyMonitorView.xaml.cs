@@ -214,7 +214,10 @@ namespace StrategyMonitor.Views
             // race.
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate
             {
-                viewModel.symbolItems.Clear();
+                // The legs change under this lock, which the view model's loops off the UI thread
+                // copy them under.
+                lock (viewModel.symbolItems)
+                    viewModel.symbolItems.Clear();
             }));
 
             viewModel.SelectAll = false;
@@ -282,7 +285,8 @@ namespace StrategyMonitor.Views
 
                                 viewModel.dict_symbol_item[symbol] = item;
 
-                                viewModel.symbolItems.Add(item);
+                                lock (viewModel.symbolItems)
+                                    viewModel.symbolItems.Add(item);
 
                                 viewModel.SubSymbol(symbol);
 
