@@ -120,5 +120,18 @@ namespace Client.Tests.NorbeNor
                 Assert.DoesNotContain(core.Requests, r => r.Request == "NEWORDER");
             }
         }
+
+        [Fact]
+        public void ConnectsWhenNoClientListensForTheConnectionStatus()
+        {
+            var bridge = new NorbeNorCom();
+            // "C-Trade" sums to 608.
+            using (var core = new TradingCoreStandIn(50608))
+            {
+                Assert.Equal(2, bridge.Connect("C"));
+                Assert.Equal(7, bridge.SendOrder("C", "Account=AC1,Symbol=X"));
+                bridge.Logout("C");
+            }
+        }
     }
 }

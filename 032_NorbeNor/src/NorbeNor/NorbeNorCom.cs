@@ -256,7 +256,8 @@ namespace NorbeNor
                     var subThread = new Thread(() => this.SubClientThread(SystemName));
                     subThread.Start();
                     dictTCoreSystemToSubThread.Add(SystemName, subThread);
-                    OnConnectionStatus(SystemName, "1");
+                    if (OnConnectionStatus != null)
+                        OnConnectionStatus(SystemName, "1");
                 }
                 // A login reply that is not OK still returns 2 and leaves the socket registered,
                 // but without a session, subscriber or thread.
@@ -298,7 +299,8 @@ namespace NorbeNor
                         sock.ReceiveFrameString();
 
                         DelTCore(SystemName);
-                        OnConnectionStatus(SystemName, "0");
+                        if (OnConnectionStatus != null)
+                            OnConnectionStatus(SystemName, "0");
                     }
                 }
             }
@@ -315,7 +317,8 @@ namespace NorbeNor
                 sock.ReceiveFrameString();
 
                 DelTCore(SystemName);
-                OnConnectionStatus(SystemName, "0");
+                if (OnConnectionStatus != null)
+                    OnConnectionStatus(SystemName, "0");
             }
             
          
@@ -709,12 +712,14 @@ namespace NorbeNor
                     {
                         if (GetTCore(SystemName) == null)
                         {
-                            OnConnectionStatus(SystemName, "-1");
+                            if (OnConnectionStatus != null)
+                                OnConnectionStatus(SystemName, "-1");
                             DelTCore(SystemName); 
                         }
                         else if (sock == GetTCore(SystemName))
                         {
-                            OnConnectionStatus(SystemName, "-1");
+                            if (OnConnectionStatus != null)
+                                OnConnectionStatus(SystemName, "-1");
                             DelTCore(SystemName);
                         }
                         break;
