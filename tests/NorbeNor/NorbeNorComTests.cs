@@ -23,13 +23,13 @@ namespace Client.Tests.NorbeNor
         volatile bool _stop;
         public readonly List<OMQRequest> Requests = new List<OMQRequest>();
 
-        public TradingCoreStandIn(int port)
+        public TradingCoreStandIn(int port, string accounts = null)
         {
             var answers = new Dictionary<string, string>
             {
                 ["LOGIN"] = "{\"Success\":\"OK\",\"SessionKey\":\"S1\",\"SubPort\":\"" + (port + 1000) + "\"}",
                 // The core names the account field "Account".
-                ["ACCOUNTS"] = "{\"DataType\":\"ACCOUNTS\",\"Accounts\":[{\"Account\":\"AC1\",\"AccountMask\":\"AC1\",\"BrokerID\":\"B7\"}]}",
+                ["ACCOUNTS"] = "{\"DataType\":\"ACCOUNTS\",\"Accounts\":[" + (accounts ?? "{\"Account\":\"AC1\",\"AccountMask\":\"AC1\",\"BrokerID\":\"B7\"}") + "]}",
                 ["RESTOREREPORT"] = "{\"Orders\":[]}",
                 ["NEWORDER"] = "{\"Success\":\"7\"}",
                 ["LOGOUT"] = "{\"Success\":\"OK\"}",
@@ -131,6 +131,23 @@ namespace Client.Tests.NorbeNor
                 Assert.Equal(2, bridge.Connect("C"));
                 Assert.Equal(7, bridge.SendOrder("C", "Account=AC1,Symbol=X"));
                 bridge.Logout("C");
+            }
+        }
+
+        [Fact]
+        public void AnAccountRepeatedUnderAnotherMaskDoesNotDropTheAccountsAfterIt()
+        {
+            var bridge = new NorbeNorCom();
+            // "D-Trade" sums to 609.
+            using (var core = new TradingCoreStandIn(50609,
+                "{\"Account\":\"AC1\",\"AccountMask\":\"M1\",\"BrokerID\":\"B7\"}," +
+                "{\"Account\":\"AC1\",\"AccountMask\":\"M2\",\"BrokerID\":\"B7\"}," +
+                "{\"Account\":\"AC2\",\"AccountMask\":\"M3\",\"BrokerID\":\"B8\"}"))
+            {
+                Connect(bridge, "D");
+                Assert.Equal(7, bridge.SendOrder("D", "Account=AC2,Symbol=X"));
+                bridge.Logout("D");
+                Assert.Equal("B8", core.Requests.Single(r => r.Request == "NEWORDER").Param.BrokerID);
             }
         }
     }

@@ -391,10 +391,8 @@ namespace NorbeNor
                 dictAccount.Clear();
                 foreach (var item in reply.Accounts)
                 {
-                    // The duplicate check looks up AccountMask but the entry is added under
-                    // AccountID. When the two differ, a repeated AccountID throws, which ends the
-                    // loop in the catch and leaves the map partly filled.
-                    if (!dictAccount.ContainsKey(item.AccountMask))
+                    // A repeated AccountID keeps its first entry.
+                    if (!dictAccount.ContainsKey(item.AccountID))
                         dictAccount.Add(item.AccountID, item);
                 }
                 _logger.Info("():End");
@@ -765,7 +763,7 @@ namespace NorbeNor
                     dictAccount.Clear();
                     foreach (var item in reply.Accounts)
                     {
-                        if (!dictAccount.ContainsKey(item.AccountMask))
+                        if (!dictAccount.ContainsKey(item.AccountID))
                             dictAccount.Add(item.AccountID, item);
                     }
                 }
