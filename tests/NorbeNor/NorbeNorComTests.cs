@@ -13,17 +13,19 @@ namespace Client.Tests.NorbeNor
     /// <summary>
     /// Stands in for the trading core on the loopback: a reply socket at the port the bridge
     /// computes, answering each request with the JSON text given for its name, and a publisher at
-    /// port + 1000 (the SubPort of the login reply) that keeps sending one execution report.
+    /// port + 1000 (the SubPort of the login reply) that keeps sending one execution report, and a
+    /// PING after it when asked.
     /// </summary>
     sealed class TradingCoreStandIn : IDisposable
     {
         const string Report = "{\"DataType\":\"EXECUTIONREPORT\",\"Report\":{\"ReportID\":\"R1\",\"Account\":\"AC1\"}}";
+        const string Ping = "{\"DataType\":\"PING\"}";
         readonly Thread _thread;
         readonly ManualResetEventSlim _bound = new ManualResetEventSlim();
         volatile bool _stop;
         public readonly List<OMQRequest> Requests = new List<OMQRequest>();
 
-        public TradingCoreStandIn(int port, string accounts = null)
+        public TradingCoreStandIn(int port, string accounts = null, bool ping = false)
         {
             var answers = new Dictionary<string, string>
             {
@@ -33,6 +35,7 @@ namespace Client.Tests.NorbeNor
                 ["RESTOREREPORT"] = "{\"Orders\":[]}",
                 ["NEWORDER"] = "{\"Success\":\"7\"}",
                 ["LOGOUT"] = "{\"Success\":\"OK\"}",
+                ["PONG"] = "{\"Success\":\"OK\"}",
             };
             _thread = new Thread(() =>
             {
@@ -47,6 +50,8 @@ namespace Client.Tests.NorbeNor
                     while (!_stop)
                     {
                         pub.SendFrame(Report);
+                        if (ping)
+                            pub.SendFrame(Ping);
                         string text;
                         if (!rep.TryReceiveFrameString(TimeSpan.FromMilliseconds(50), out text))
                             continue;
@@ -148,6 +153,23 @@ namespace Client.Tests.NorbeNor
                 Assert.Equal(7, bridge.SendOrder("D", "Account=AC2,Symbol=X"));
                 bridge.Logout("D");
                 Assert.Equal("B8", core.Requests.Single(r => r.Request == "NEWORDER").Param.BrokerID);
+            }
+        }
+
+        [Fact]
+        public void OrdersSentWhileTheListenerAnswersPingsAllGetTheirReplies()
+        {
+            var bridge = new NorbeNorCom();
+            // "E-Trade" sums to 610; the core sends a PING with every report.
+            using (var core = new TradingCoreStandIn(50610, ping: true))
+            {
+                Connect(bridge, "E");
+                var orders = new System.Threading.Tasks.Task<int[]>(() =>
+                    Enumerable.Range(0, 200).Select(i => bridge.SendOrder("E", "Account=AC1,Symbol=X")).ToArray());
+                orders.Start();
+                Assert.True(orders.Wait(TimeSpan.FromSeconds(30)));
+                Assert.All(orders.Result, n => Assert.Equal(7, n));
+                bridge.Logout("E");
             }
         }
     }

@@ -221,11 +221,14 @@ namespace NorbeNor
                 request.Request = OMQRequestString.Login;
                 request.Param.SystemName = "ExcelLib";
                 request.Param.ServiceKey = "YOUR_SERVICE_KEY";
-                sock.TrySendFrame(Utility.ToJson(request));
                 string strReceiveData;
-                // Waits at most 5 seconds so a missing terminal cannot hang the spreadsheet; on
-                // timeout strReceiveData stays null and the entry is removed below.
-                sock.TryReceiveFrameString(TimeSpan.FromSeconds(5), out strReceiveData);
+                lock (sock)
+                {
+                    sock.TrySendFrame(Utility.ToJson(request));
+                    // Waits at most 5 seconds so a missing terminal cannot hang the spreadsheet; on
+                    // timeout strReceiveData stays null and the entry is removed below.
+                    sock.TryReceiveFrameString(TimeSpan.FromSeconds(5), out strReceiveData);
+                }
                 _logger.Info(string.Format("Connect. strReceiveData.Length={0}", strReceiveData != null ? strReceiveData.Length : 0));
                 if (string.IsNullOrEmpty(strReceiveData))
                 {
@@ -295,8 +298,11 @@ namespace NorbeNor
                         OMQRequest request = new OMQRequest();
                         request.Request = OMQRequestString.Logout;
                         request.SessionKey = GetSessionKey(SystemName);
-                        sock.SendFrame(Utility.ToJson(request), false);
-                        sock.ReceiveFrameString();
+                        lock (sock)
+                        {
+                            sock.SendFrame(Utility.ToJson(request), false);
+                            sock.ReceiveFrameString();
+                        }
 
                         DelTCore(SystemName);
                         if (OnConnectionStatus != null)
@@ -313,8 +319,11 @@ namespace NorbeNor
                 OMQRequest request = new OMQRequest();
                 request.Request = OMQRequestString.Logout;
                 request.SessionKey = GetSessionKey(SystemName);
-                sock.SendFrame(Utility.ToJson(request), false);
-                sock.ReceiveFrameString();
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    sock.ReceiveFrameString();
+                }
 
                 DelTCore(SystemName);
                 if (OnConnectionStatus != null)
@@ -344,8 +353,12 @@ namespace NorbeNor
                     request.Request = OMQRequestString.ResotreReport;
                     request.SessionKey = GetSessionKey(SystemName);
                     request.QryIndex = Index;
-                    sock.SendFrame(Utility.ToJson(request), false);
-                    string strReceiveData = sock.ReceiveFrameString();
+                    string strReceiveData;
+                    lock (sock)
+                    {
+                        sock.SendFrame(Utility.ToJson(request), false);
+                        strReceiveData = sock.ReceiveFrameString();
+                    }
                     OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                     _logger.Info(Utility.ToJson(reply));
                     // An empty page ends paging, and a null Orders list falls into the catch
@@ -374,8 +387,12 @@ namespace NorbeNor
                 OMQRequest request = new OMQRequest();
                 request.Request = OMQRequestString.Accounts;
                 request.SessionKey = GetSessionKey(SystemName);
-                sock.SendFrame(Utility.ToJson(request), false);
-                string strReceiveData = sock.ReceiveFrameString();
+                string strReceiveData;
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    strReceiveData = sock.ReceiveFrameString();
+                }
                 OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                 _logger.Info(Utility.ToJson(reply));
                 Dictionary<string, Account> dictAccount = null;
@@ -429,8 +446,12 @@ namespace NorbeNor
                     {
                         var account = item.Value;
                         request.AccountMask = account.AccountMask;
-                        sock.SendFrame(Utility.ToJson(request), false);
-                        string strReceiveData = sock.ReceiveFrameString();
+                        string strReceiveData;
+                        lock (sock)
+                        {
+                            sock.SendFrame(Utility.ToJson(request), false);
+                            strReceiveData = sock.ReceiveFrameString();
+                        }
                         OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                         _logger.Info(Utility.ToJson(reply));
                         foreach (var margin in reply.Margins)
@@ -480,8 +501,12 @@ namespace NorbeNor
                             var account = item.Value;
                             request.AccountMask = account.AccountMask;
                             request.QryIndex = Index;
-                            sock.SendFrame(Utility.ToJson(request), false);
-                            string strReceiveData = sock.ReceiveFrameString();
+                            string strReceiveData;
+                            lock (sock)
+                            {
+                                sock.SendFrame(Utility.ToJson(request), false);
+                                strReceiveData = sock.ReceiveFrameString();
+                            }
                             OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                             _logger.Info(Utility.ToJson(reply));
                             if (reply.Positions.Count <= 0)
@@ -581,8 +606,12 @@ namespace NorbeNor
                     return -1001;
 
                 _logger.Info(string.Format("Start: param:{0}", Utility.ToJson(request.Param)));
-                sock.SendFrame(Utility.ToJson(request), false);
-                string strReceiveData = sock.ReceiveFrameString();
+                string strReceiveData;
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    strReceiveData = sock.ReceiveFrameString();
+                }
                 OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                 _logger.Info(reply.Success);
                 int n;
@@ -627,8 +656,12 @@ namespace NorbeNor
                 request.Request = OMQRequestString.CancelOrder;
                 request.SessionKey = GetSessionKey(SystemName);
                 request.Param.ReportID = reportID;
-                sock.SendFrame(Utility.ToJson(request), false);
-                string strReceiveData = sock.ReceiveFrameString();
+                string strReceiveData;
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    strReceiveData = sock.ReceiveFrameString();
+                }
                 OMQReply rep = Utility.FromJson<OMQReply>(strReceiveData);
                 _logger.Info("End");
             }
@@ -668,8 +701,12 @@ namespace NorbeNor
                 request.Param.Price = GetOrderInfo(ref dictOrderInfo, "PRICE");
                 request.Param.ReplaceExecType = GetOrderInfo(ref dictOrderInfo, "REPLACEEXECTYPE");
                 request.Param.StopPrice = GetOrderInfo(ref dictOrderInfo, "STOPPRICE");
-                sock.SendFrame(Utility.ToJson(request), false);
-                string strReceiveData = sock.ReceiveFrameString();
+                string strReceiveData;
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    strReceiveData = sock.ReceiveFrameString();
+                }
                 OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                 _logger.Info("ReplaceOrder End. " + reply.ToString());
             }
@@ -770,8 +807,8 @@ namespace NorbeNor
                 else if (reply.DataType == "REPORTRESET")
                 {
                     // Runs on this listener thread and shares the request socket with the caller's
-                    // thread. The socket has no lock, so a call made at the same moment can break
-                    // the REQ send/receive order.
+                    // thread; every send and its receive are made under a lock on the socket, so
+                    // the REQ send/receive order holds.
                     ResotreReport(SystemName);
                 }
                 else if (reply.DataType == "PING")
@@ -783,8 +820,11 @@ namespace NorbeNor
                         // keep the REQ order intact.
                         request.Request = "PONG";
                         request.SessionKey = GetSessionKey(SystemName);
-                        sock.SendFrame(Utility.ToJson(request), false);
-                        Utility.FromJson<OMQReply>(sock.ReceiveFrameString());
+                        lock (sock)
+                        {
+                            sock.SendFrame(Utility.ToJson(request), false);
+                            Utility.FromJson<OMQReply>(sock.ReceiveFrameString());
+                        }
                     }
                     catch (Exception)
                     {
@@ -815,8 +855,12 @@ namespace NorbeNor
             request.Request = OMQRequestString.QueryAllInstrument;
             request.SessionKey = GetSessionKey(SystemName);
             request.Type = name;
-            comm.SendFrame(Utility.ToJson(request), false);
-            string reply = comm.ReceiveFrameString();
+            string reply;
+            lock (comm)
+            {
+                comm.SendFrame(Utility.ToJson(request), false);
+                reply = comm.ReceiveFrameString();
+            }
             _logger.Info(reply);
 
             // The instrument list is cut out of the raw JSON text rather than parsed. The result
@@ -844,8 +888,12 @@ namespace NorbeNor
             request.Request = OMQRequestString.QueryInstrumentInfo;
             request.SessionKey = GetSessionKey(SystemName);
             request.Symbol = symbol;
-            comm.SendFrame(Utility.ToJson(request), false);
-            string reply = comm.ReceiveFrameString();
+            string reply;
+            lock (comm)
+            {
+                comm.SendFrame(Utility.ToJson(request), false);
+                reply = comm.ReceiveFrameString();
+            }
             _logger.Info(reply);
 
             // Same text cut as QueryAllInstrument, here on the ,"Info": field.
