@@ -221,11 +221,14 @@ namespace NorbeNor
                 request.Request = OMQRequestString.Login;
                 request.Param.SystemName = "ExcelLib";
                 request.Param.ServiceKey = "YOUR_SERVICE_KEY";
-                sock.TrySendFrame(Utility.ToJson(request));
                 string strReceiveData;
-                // Waits at most 5 seconds so a missing terminal cannot hang the spreadsheet; on
-                // timeout strReceiveData stays null and the entry is removed below.
-                sock.TryReceiveFrameString(TimeSpan.FromSeconds(5), out strReceiveData);
+                lock (sock)
+                {
+                    sock.TrySendFrame(Utility.ToJson(request));
+                    // Waits at most 5 seconds so a missing terminal cannot hang the spreadsheet; on
+                    // timeout strReceiveData stays null and the entry is removed below.
+                    sock.TryReceiveFrameString(TimeSpan.FromSeconds(5), out strReceiveData);
+                }
                 _logger.Info(string.Format("Connect. strReceiveData.Length={0}", strReceiveData != null ? strReceiveData.Length : 0));
                 if (string.IsNullOrEmpty(strReceiveData))
                 {
@@ -256,7 +259,8 @@ namespace NorbeNor
                     var subThread = new Thread(() => this.SubClientThread(SystemName));
                     subThread.Start();
                     dictTCoreSystemToSubThread.Add(SystemName, subThread);
-                    OnConnectionStatus(SystemName, "1");
+                    if (OnConnectionStatus != null)
+                        OnConnectionStatus(SystemName, "1");
                 }
                 // A login reply that is not OK still returns 2 and leaves the socket registered,
                 // but without a session, subscriber or thread.
@@ -294,11 +298,15 @@ namespace NorbeNor
                         OMQRequest request = new OMQRequest();
                         request.Request = OMQRequestString.Logout;
                         request.SessionKey = GetSessionKey(SystemName);
-                        sock.SendFrame(Utility.ToJson(request), false);
-                        sock.ReceiveFrameString();
+                        lock (sock)
+                        {
+                            sock.SendFrame(Utility.ToJson(request), false);
+                            sock.ReceiveFrameString();
+                        }
 
                         DelTCore(SystemName);
-                        OnConnectionStatus(SystemName, "0");
+                        if (OnConnectionStatus != null)
+                            OnConnectionStatus(SystemName, "0");
                     }
                 }
             }
@@ -311,11 +319,15 @@ namespace NorbeNor
                 OMQRequest request = new OMQRequest();
                 request.Request = OMQRequestString.Logout;
                 request.SessionKey = GetSessionKey(SystemName);
-                sock.SendFrame(Utility.ToJson(request), false);
-                sock.ReceiveFrameString();
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    sock.ReceiveFrameString();
+                }
 
                 DelTCore(SystemName);
-                OnConnectionStatus(SystemName, "0");
+                if (OnConnectionStatus != null)
+                    OnConnectionStatus(SystemName, "0");
             }
             
          
@@ -341,8 +353,12 @@ namespace NorbeNor
                     request.Request = OMQRequestString.ResotreReport;
                     request.SessionKey = GetSessionKey(SystemName);
                     request.QryIndex = Index;
-                    sock.SendFrame(Utility.ToJson(request), false);
-                    string strReceiveData = sock.ReceiveFrameString();
+                    string strReceiveData;
+                    lock (sock)
+                    {
+                        sock.SendFrame(Utility.ToJson(request), false);
+                        strReceiveData = sock.ReceiveFrameString();
+                    }
                     OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                     _logger.Info(Utility.ToJson(reply));
                     // An empty page ends paging, and a null Orders list falls into the catch
@@ -371,8 +387,12 @@ namespace NorbeNor
                 OMQRequest request = new OMQRequest();
                 request.Request = OMQRequestString.Accounts;
                 request.SessionKey = GetSessionKey(SystemName);
-                sock.SendFrame(Utility.ToJson(request), false);
-                string strReceiveData = sock.ReceiveFrameString();
+                string strReceiveData;
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    strReceiveData = sock.ReceiveFrameString();
+                }
                 OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                 _logger.Info(Utility.ToJson(reply));
                 Dictionary<string, Account> dictAccount = null;
@@ -388,10 +408,8 @@ namespace NorbeNor
                 dictAccount.Clear();
                 foreach (var item in reply.Accounts)
                 {
-                    // The duplicate check looks up AccountMask but the entry is added under
-                    // AccountID. When the two differ, a repeated AccountID throws, which ends the
-                    // loop in the catch and leaves the map partly filled.
-                    if (!dictAccount.ContainsKey(item.AccountMask))
+                    // A repeated AccountID keeps its first entry.
+                    if (!dictAccount.ContainsKey(item.AccountID))
                         dictAccount.Add(item.AccountID, item);
                 }
                 _logger.Info("():End");
@@ -428,8 +446,12 @@ namespace NorbeNor
                     {
                         var account = item.Value;
                         request.AccountMask = account.AccountMask;
-                        sock.SendFrame(Utility.ToJson(request), false);
-                        string strReceiveData = sock.ReceiveFrameString();
+                        string strReceiveData;
+                        lock (sock)
+                        {
+                            sock.SendFrame(Utility.ToJson(request), false);
+                            strReceiveData = sock.ReceiveFrameString();
+                        }
                         OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                         _logger.Info(Utility.ToJson(reply));
                         foreach (var margin in reply.Margins)
@@ -479,8 +501,12 @@ namespace NorbeNor
                             var account = item.Value;
                             request.AccountMask = account.AccountMask;
                             request.QryIndex = Index;
-                            sock.SendFrame(Utility.ToJson(request), false);
-                            string strReceiveData = sock.ReceiveFrameString();
+                            string strReceiveData;
+                            lock (sock)
+                            {
+                                sock.SendFrame(Utility.ToJson(request), false);
+                                strReceiveData = sock.ReceiveFrameString();
+                            }
                             OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                             _logger.Info(Utility.ToJson(reply));
                             if (reply.Positions.Count <= 0)
@@ -580,8 +606,12 @@ namespace NorbeNor
                     return -1001;
 
                 _logger.Info(string.Format("Start: param:{0}", Utility.ToJson(request.Param)));
-                sock.SendFrame(Utility.ToJson(request), false);
-                string strReceiveData = sock.ReceiveFrameString();
+                string strReceiveData;
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    strReceiveData = sock.ReceiveFrameString();
+                }
                 OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                 _logger.Info(reply.Success);
                 int n;
@@ -626,8 +656,12 @@ namespace NorbeNor
                 request.Request = OMQRequestString.CancelOrder;
                 request.SessionKey = GetSessionKey(SystemName);
                 request.Param.ReportID = reportID;
-                sock.SendFrame(Utility.ToJson(request), false);
-                string strReceiveData = sock.ReceiveFrameString();
+                string strReceiveData;
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    strReceiveData = sock.ReceiveFrameString();
+                }
                 OMQReply rep = Utility.FromJson<OMQReply>(strReceiveData);
                 _logger.Info("End");
             }
@@ -667,8 +701,12 @@ namespace NorbeNor
                 request.Param.Price = GetOrderInfo(ref dictOrderInfo, "PRICE");
                 request.Param.ReplaceExecType = GetOrderInfo(ref dictOrderInfo, "REPLACEEXECTYPE");
                 request.Param.StopPrice = GetOrderInfo(ref dictOrderInfo, "STOPPRICE");
-                sock.SendFrame(Utility.ToJson(request), false);
-                string strReceiveData = sock.ReceiveFrameString();
+                string strReceiveData;
+                lock (sock)
+                {
+                    sock.SendFrame(Utility.ToJson(request), false);
+                    strReceiveData = sock.ReceiveFrameString();
+                }
                 OMQReply reply = Utility.FromJson<OMQReply>(strReceiveData);
                 _logger.Info("ReplaceOrder End. " + reply.ToString());
             }
@@ -709,12 +747,14 @@ namespace NorbeNor
                     {
                         if (GetTCore(SystemName) == null)
                         {
-                            OnConnectionStatus(SystemName, "-1");
+                            if (OnConnectionStatus != null)
+                                OnConnectionStatus(SystemName, "-1");
                             DelTCore(SystemName); 
                         }
                         else if (sock == GetTCore(SystemName))
                         {
-                            OnConnectionStatus(SystemName, "-1");
+                            if (OnConnectionStatus != null)
+                                OnConnectionStatus(SystemName, "-1");
                             DelTCore(SystemName);
                         }
                         break;
@@ -760,15 +800,15 @@ namespace NorbeNor
                     dictAccount.Clear();
                     foreach (var item in reply.Accounts)
                     {
-                        if (!dictAccount.ContainsKey(item.AccountMask))
+                        if (!dictAccount.ContainsKey(item.AccountID))
                             dictAccount.Add(item.AccountID, item);
                     }
                 }
                 else if (reply.DataType == "REPORTRESET")
                 {
                     // Runs on this listener thread and shares the request socket with the caller's
-                    // thread. The socket has no lock, so a call made at the same moment can break
-                    // the REQ send/receive order.
+                    // thread; every send and its receive are made under a lock on the socket, so
+                    // the REQ send/receive order holds.
                     ResotreReport(SystemName);
                 }
                 else if (reply.DataType == "PING")
@@ -780,8 +820,11 @@ namespace NorbeNor
                         // keep the REQ order intact.
                         request.Request = "PONG";
                         request.SessionKey = GetSessionKey(SystemName);
-                        sock.SendFrame(Utility.ToJson(request), false);
-                        Utility.FromJson<OMQReply>(sock.ReceiveFrameString());
+                        lock (sock)
+                        {
+                            sock.SendFrame(Utility.ToJson(request), false);
+                            Utility.FromJson<OMQReply>(sock.ReceiveFrameString());
+                        }
                     }
                     catch (Exception)
                     {
@@ -812,8 +855,12 @@ namespace NorbeNor
             request.Request = OMQRequestString.QueryAllInstrument;
             request.SessionKey = GetSessionKey(SystemName);
             request.Type = name;
-            comm.SendFrame(Utility.ToJson(request), false);
-            string reply = comm.ReceiveFrameString();
+            string reply;
+            lock (comm)
+            {
+                comm.SendFrame(Utility.ToJson(request), false);
+                reply = comm.ReceiveFrameString();
+            }
             _logger.Info(reply);
 
             // The instrument list is cut out of the raw JSON text rather than parsed. The result
@@ -841,8 +888,12 @@ namespace NorbeNor
             request.Request = OMQRequestString.QueryInstrumentInfo;
             request.SessionKey = GetSessionKey(SystemName);
             request.Symbol = symbol;
-            comm.SendFrame(Utility.ToJson(request), false);
-            string reply = comm.ReceiveFrameString();
+            string reply;
+            lock (comm)
+            {
+                comm.SendFrame(Utility.ToJson(request), false);
+                reply = comm.ReceiveFrameString();
+            }
             _logger.Info(reply);
 
             // Same text cut as QueryAllInstrument, here on the ,"Info": field.
