@@ -501,7 +501,7 @@ namespace StrategyOrder.ViewModels
 
                     TradingAccount account = Common.GetAccount(item.Symbol);
                     if (account == null)
-                    { commonLogs.Debug(this, $"[SendOrder] no account"); return; }
+                    { commonLogs.Debug(this, $"[SendOrder] no account"); continue; }
 
                     OrderData orderData = new OrderData();
 
@@ -605,14 +605,14 @@ namespace StrategyOrder.ViewModels
                                 orderData.DisplayPrice = "ASK+0T";
                             }
                             break;
-                        // Price types 2 and 3 return from SendOrder entirely. This leg and every
-                        // later selected leg are not sent.
+                        // Price types 2 and 3 skip this leg: it is not sent and its setting is not
+                        // saved, and the later selected legs are still sent.
                         case 2://ˇ¸ ¸Ó»ů
 
-                            return;
+                            continue;
                         case 3://ˇ¸ ¦ÓłŻşĘ
 
-                            return;
+                            continue;
                         case 4://ˇ¸ żâ©Ą
                             StrategyType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
                             orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
@@ -705,7 +705,7 @@ namespace StrategyOrder.ViewModels
 
                 TradingAccount account = Common.GetAccount(item.Symbol);
                 if (account == null)
-                { commonLogs.Debug(this, $"[SendOrder] no account"); return; }
+                { commonLogs.Debug(this, $"[SendOrder] no account"); continue; }
 
                 OrderData orderData = new OrderData();
                 orderData.BrokerId = account.BrokerId;
@@ -796,11 +796,11 @@ namespace StrategyOrder.ViewModels
                         }
                         break;
                     case 2://ˇ¸ ¸Ó»ů
-                            // Price types 2 and 3 stop the resend loop, so later legs in
-                            // list_symbol are not resent.
-                            return;
+                            // Price types 2 and 3 skip this leg; later legs in list_symbol
+                            // are still resent.
+                            continue;
                     case 3://ˇ¸ ¦ÓłŻşĘ
-                            return;
+                            continue;
                     case 4://ˇ¸ żâ©Ą
                         orderData.OrderType = Puzzle.Predefine.Enum.Services.Order.OrderType.MARKET;
                         break;
