@@ -293,14 +293,14 @@ namespace TimeAndSales.ViewModels
                 {
                     timeSalesData.PreviousNode = ItemsSource[0];
                     timeSalesData.PreviousNode.NextNode = timeSalesData;
-                    // This compares the new trade's own bid and ask against the previous price,
-                    // which mirrors the comparison made when appending.
+                    // The previous trade is coloured by its price against the new trade's bid and
+                    // ask, as appending colours each row against the following trade's.
                     if (timeSalesData.OriginalBid >= timeSalesData.PreviousNode.OriginalPrice)
-                        timeSalesData.PriceColor = 1;
+                        timeSalesData.PreviousNode.PriceColor = 1;
                     else if (timeSalesData.OriginalAsk <= timeSalesData.PreviousNode.OriginalPrice)
-                        timeSalesData.PriceColor = 2;
+                        timeSalesData.PreviousNode.PriceColor = 2;
                     else
-                        timeSalesData.PriceColor = 0;
+                        timeSalesData.PreviousNode.PriceColor = 0;
                     if (timeSalesData.OriginalPrice == timeSalesData.PreviousNode.OriginalPrice)
                         timeSalesData.PriceGroup = timeSalesData.PreviousNode.PriceGroup;
                     else
