@@ -400,8 +400,8 @@ namespace OptionsMatrix.DataStruct
                     this.ValueChange = this.greeksData.ImpVolChangeString;
                     break;
                 case ColumnValueSourceTypeEnum.ImpliedvolatilityChangePercent:
-                    this.Value = this.greeksData.ImpVolChangeString;
-                    this.ValueChange = this.greeksData.ImpVolChangeString;
+                    this.Value = this.greeksData.ImpVolChangePercentString;
+                    this.ValueChange = this.greeksData.ImpVolChangePercentString;
                     break;
                 case ColumnValueSourceTypeEnum.STD:
                     {
