@@ -2646,6 +2646,7 @@ namespace PositionTracker
             {
                 if (_DVega == value) return;
                 _DVega = value;
+                Notify("QtyDVega");
             }
         }
 
