@@ -359,6 +359,7 @@ namespace OptionSkew.Views
         {
             WriteLog($"Dispose()");
             m_objSymbolInfoService.ServiceReady -= M_objSymbolInfoService_ServiceReady;
+            I4Framework.Func.UnRegisterAllMessage(this);
             chartSelectorView.Close();
             m_objViewModel.Close();
         }
