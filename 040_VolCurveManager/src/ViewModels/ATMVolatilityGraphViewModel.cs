@@ -1568,9 +1568,26 @@ namespace VolCurveManager.ViewModels
             {
                 // Marks the args as a settings restore before rebuilding the chart with the
                 // toggled ShowEmptyData. This matters because padding is decided only when data is
-                // drawn.
+                // drawn, so the stored history is dropped and its subscriptions released; the
+                // rebuild then asks for the shown symbols' history again and pads it anew.
                 m_objOldArg.IsRestoreSetting = true;
                 SetSetting(GetSetting());
+                UnsubAllHistoryTick();
+                UnsubAllGreeks();
+                lock (m_mapDataSeries)
+                {
+                    m_mapSourceData.Clear();
+                    m_mapProcessedData.Clear();
+                    m_mapDataSeries.Clear();
+                }
+                lock (m_mapLastDrawTime)
+                {
+                    m_mapLastDrawTime.Clear();
+                }
+                lock (m_arrSubHistoryQuote)
+                {
+                    m_arrRestoreComplete.Clear();
+                }
                 MonthUpdated(m_objOldArg);
             }
         }
