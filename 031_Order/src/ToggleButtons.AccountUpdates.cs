@@ -162,14 +162,16 @@ namespace Order
                             {
                                 Func.SystemLogger(Define.LogStatus.ERROR, this, ex.Message + Environment.NewLine + ex.StackTrace);
                             }
-                            // dict_groupID_showAcc[groupID] must exist; a missing key throws here
-                            // and ends the drain. Only accounts still logged in stay in this
-                            // group's shown list.
-                            foreach (string key in Common.dict_groupID_showAcc[groupID].ToList())
+                            // Only accounts still logged in stay in this group's shown list. A
+                            // group with no shown list yet has nothing to prune.
+                            if (Common.dict_groupID_showAcc.ContainsKey(groupID))
                             {
-                                if (!Common.accountMap.ContainsKey(key))
+                                foreach (string key in Common.dict_groupID_showAcc[groupID].ToList())
                                 {
-                                    Common.dict_groupID_showAcc[groupID].Remove(key);
+                                    if (!Common.accountMap.ContainsKey(key))
+                                    {
+                                        Common.dict_groupID_showAcc[groupID].Remove(key);
+                                    }
                                 }
                             }
                             try
@@ -531,7 +533,7 @@ namespace Order
                                                 // this group's shown list. Any other account is
                                                 // removed, and the margin column tooltip is
                                                 // refreshed after each change.
-                                                if (default_BrokerAccount != "")
+                                                if (default_BrokerAccount != "" && Common.dict_groupID_showAcc.ContainsKey(groupID))
                                                 {
                                                     string temp = adiAccount.BrokerID + "-" + adiAccount.Account;
                                                     if (temp == default_BrokerAccount)

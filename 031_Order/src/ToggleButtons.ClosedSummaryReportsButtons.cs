@@ -655,11 +655,12 @@ namespace Order
                     if (!isGroupAccount)
                     {
                         // When a default account is set, it is the only account button left
-                        // checked. It is also added to the group's shown accounts.
+                        // checked. It is also added to the group's shown accounts, when the group
+                        // has a shown list.
                         if (default_BrokerAccount != "")
                         {
                             tBtn.IsChecked = default_BrokerAccount == acc.BrokerID + "-" + acc.Account;
-                            if (tBtn.IsChecked == true && !Common.dict_groupID_showAcc[groupID].Contains(default_BrokerAccount))
+                            if (tBtn.IsChecked == true && Common.dict_groupID_showAcc.ContainsKey(groupID) && !Common.dict_groupID_showAcc[groupID].Contains(default_BrokerAccount))
                             {
                                 Common.dict_groupID_showAcc[groupID].Add(default_BrokerAccount);
                                 Func.SendMessage(this, MessageType.All, null, "OrderManager_UpdateMarginColumnHeaderTooltip");
@@ -689,7 +690,7 @@ namespace Order
                                     tBtn.IsChecked = true;
                                 }
 
-                                if (tBtn.IsChecked == true)
+                                if (tBtn.IsChecked == true && Common.dict_groupID_showAcc.ContainsKey(groupID))
                                 {
                                     string brokerAccount = acc.BrokerID + "-" + acc.Account;
                                     if (!Common.dict_groupID_showAcc[groupID].Contains(brokerAccount))
