@@ -14,7 +14,7 @@ namespace Client.Tests.NorbeNor
     /// Stands in for the trading core on the loopback: a reply socket at the port the bridge
     /// computes, answering each request with the JSON text given for its name, and a publisher at
     /// port + 1000 (the SubPort of the login reply) that keeps sending one execution report, and a
-    /// PING after it when asked.
+    /// PING after it when asked. A login reply other than OK can be given.
     /// </summary>
     sealed class TradingCoreStandIn : IDisposable
     {
@@ -25,11 +25,11 @@ namespace Client.Tests.NorbeNor
         volatile bool _stop;
         public readonly List<OMQRequest> Requests = new List<OMQRequest>();
 
-        public TradingCoreStandIn(int port, string accounts = null, bool ping = false)
+        public TradingCoreStandIn(int port, string accounts = null, bool ping = false, string login = null)
         {
             var answers = new Dictionary<string, string>
             {
-                ["LOGIN"] = "{\"Success\":\"OK\",\"SessionKey\":\"S1\",\"SubPort\":\"" + (port + 1000) + "\"}",
+                ["LOGIN"] = login ?? "{\"Success\":\"OK\",\"SessionKey\":\"S1\",\"SubPort\":\"" + (port + 1000) + "\"}",
                 // The core names the account field "Account".
                 ["ACCOUNTS"] = "{\"DataType\":\"ACCOUNTS\",\"Accounts\":[" + (accounts ?? "{\"Account\":\"AC1\",\"AccountMask\":\"AC1\",\"BrokerID\":\"B7\"}") + "]}",
                 ["RESTOREREPORT"] = "{\"Orders\":[]}",
@@ -170,6 +170,20 @@ namespace Client.Tests.NorbeNor
                 Assert.True(orders.Wait(TimeSpan.FromSeconds(30)));
                 Assert.All(orders.Result, n => Assert.Equal(7, n));
                 bridge.Logout("E");
+            }
+        }
+
+        [Fact]
+        public void ARefusedLoginLeavesTheSystemUnconnectedSoTheNextConnectLogsInAgain()
+        {
+            var bridge = new NorbeNorCom();
+            // "F-Trade" sums to 611; the core refuses the login.
+            using (var core = new TradingCoreStandIn(50611, login: "{\"Success\":\"FAIL\"}"))
+            {
+                Assert.Equal(2, bridge.Connect("F"));
+                Assert.Equal(-2, bridge.SendOrder("F", "Account=AC1,Symbol=X"));
+                Assert.Equal(2, bridge.Connect("F"));
+                Assert.Equal(2, core.Requests.Count(r => r.Request == "LOGIN"));
             }
         }
     }

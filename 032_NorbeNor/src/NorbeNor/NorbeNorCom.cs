@@ -262,8 +262,10 @@ namespace NorbeNor
                     if (OnConnectionStatus != null)
                         OnConnectionStatus(SystemName, "1");
                 }
-                // A login reply that is not OK still returns 2 and leaves the socket registered,
-                // but without a session, subscriber or thread.
+                // A login reply that is not OK still returns 2, but the socket is unregistered, so
+                // a later Connect logs in again.
+                else
+                    DelTCore(SystemName);
                 return 2;
             }
             catch (Exception ex)
